@@ -1,0 +1,230 @@
+using System.Collections;
+using System.Collections.Generic;
+/// <summary>
+/// Crafts a recipe's product at a workshop of one structure type, drawing ingredients from the
+/// workshop's stock.
+/// </summary>
+public class ACCraft : AIActivity
+{
+	private StructureName structureName;
+
+	private ResourceName craftedResource;
+
+	private bool storeTimeInTarget;
+
+	private bool useAllTargets;
+
+	private bool requireNonReserved;
+
+	public override ResourceConsumeOption ActivityResourceConsumeOption => ResourceConsumeOption.Condition;
+
+	public override ResourceFlowTargetType ConsumptionResourceFlowTargetType => ResourceFlowTargetType.Other;
+
+	public override ResourceFlowTargetType ProductionResourceFlowTargetType => ResourceFlowTargetType.Agent;
+
+	public ACCraft(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments, ProductionRecipe recipe, NPCProfessionName professionName, StructureName structureName, int weight, bool useAllTargets = false, bool storeTimeInTarget = false, bool requireNonReserved = false, string extraSuffix = "")
+		: base(aiAgent, sfxData, bonusEquipments, recipe.production[0].first.resourceName.ToString() + extraSuffix)
+	{
+		craftedResource = recipe.production[0].first.resourceName;
+		this.useAllTargets = useAllTargets;
+		ProcessRecipe(recipe);
+		base.weight = weight;
+		requiredProfession = professionName;
+		this.structureName = structureName;
+		// Passing NPCProfessionName.Undefined lets any agent craft.
+		requiresProfession = requiredProfession != NPCProfessionName.Undefined;
+		this.storeTimeInTarget = storeTimeInTarget;
+		this.requireNonReserved = requireNonReserved;
+	}
+
+	public override string GetActivityGerund()
+	{
+		return LocalizationManager.GetDisplayName(GenericActivityGerund.Making) + " " + LocalizationManager.GetDisplayName(craftedResource);
+	}
+
+	protected override bool ValidateTargetable(IAITargetable targetable)
+	{
+		Structure structure = targetable as Structure;
+		if (structure != null && structure.GetStructureAsset().structureName == structureName)
+		{
+			return true;
+		}
+		return false;
+	}
+
+	protected override GOAPPlanner.GOAPEdge TryCalculateContext(GOAPPlanner.GOAPNode node)
+	{
+		List<IAITargetable> list = activityTargets;
+		if (useAllTargets)
+		{
+			list = allTargets;
+		}
+		if (list.Count == 0)
+		{
+			return null;
+		}
+		if (transaction == null)
+		{
+			// With no transaction, the first target is used directly, with no cost or stock check.
+			return new GOAPPlanner.GOAPEdge(this, list[0], null, null, stateEffects, statePreconditions, node, weight);
+		}
+		if (transaction.consumption == null || transaction.consumption.Count == 0)
+		{
+			if (storeTimeInTarget)
+			{
+				// storeTimeInTarget targets must be able to take this product's context, so a
+				// partly crafted item can resume at the same workshop.
+				IAITargetable iAITargetable = TryGetBestTargetByContext(craftedResource, list, node, requireNonReserved);
+				if (iAITargetable == null)
+				{
+					return null;
+				}
+				return new GOAPPlanner.GOAPEdge(this, iAITargetable, transaction.consumption, transaction.production, stateEffects, statePreconditions, node, weight);
+			}
+			IAITargetable iAITargetable2 = TryGetBestTarget(list, node, requireNonReserved);
+			if (iAITargetable2 == null)
+			{
+				return null;
+			}
+			return new GOAPPlanner.GOAPEdge(this, iAITargetable2, transaction.consumption, transaction.production, stateEffects, statePreconditions, node, weight);
+		}
+		// The consumption is copied so per-node adjustments made by target selection do not change
+		// the recipe's transaction.
+		List<ResourceCostTuple> consumption = DeepCopyConsumption();
+		if (storeTimeInTarget)
+		{
+			IAITargetable iAITargetable3 = TryGetBestTargetByContextAndInventory(craftedResource, list, ref consumption, node, requireNonReserved);
+			if (iAITargetable3 == null)
+			{
+				return null;
+			}
+			return new GOAPPlanner.GOAPEdge(this, iAITargetable3, consumption, transaction.production, stateEffects, statePreconditions, node, weight);
+		}
+		IAITargetable iAITargetable4 = TryGetBestTargetByInventory(list, ref consumption, node, requireNonReserved);
+		if (iAITargetable4 == null)
+		{
+			return null;
+		}
+		return new GOAPPlanner.GOAPEdge(this, iAITargetable4, consumption, transaction.production, stateEffects, statePreconditions, node, weight);
+	}
+
+	public override List<ResourceCostTuple> GetExecutionCost(IAITargetable target)
+	{
+		if (transaction == null)
+		{
+			return null;
+		}
+		return transaction.consumption;
+	}
+
+	protected override List<IAITargetable> TryGetValidTargets(Dictionary<ResourceName, int> targetProduction)
+	{
+		List<IAITargetable> list = activityTargets;
+		if (useAllTargets)
+		{
+			list = allTargets;
+		}
+		if (list.Count == 0)
+		{
+			return null;
+		}
+		List<IAITargetable> list2 = new List<IAITargetable>();
+		if (storeTimeInTarget)
+		{
+			foreach (IAITargetable item in list)
+			{
+				// The hard casts assume every target is a Structure with an
+				// InteractiveStructureBehavior.
+				if (!((item as Structure).GetStructureBehavior() as StructureBehavior.InteractiveStructureBehavior).CanProduceContext(craftedResource))
+				{
+					continue;
+				}
+				if (requireNonReserved)
+				{
+					if (!item.IsOrHasPlannedReservers(AIAgent))
+					{
+						list2.Add(item);
+					}
+				}
+				else
+				{
+					list2.Add(item);
+				}
+			}
+		}
+		else
+		{
+			foreach (IAITargetable item2 in list)
+			{
+				if (requireNonReserved)
+				{
+					if (!item2.IsOrHasPlannedReservers(AIAgent))
+					{
+						list2.Add(item2);
+					}
+				}
+				else
+				{
+					list2.Add(item2);
+				}
+			}
+		}
+		if (list2.Count == 0)
+		{
+			return null;
+		}
+		return SortTargetsByDistance(list2, AIAgent.posInGrid);
+	}
+
+	protected override IEnumerator ExecuteActivitySteps()
+	{
+		StructureBehavior.InteractiveStructureBehavior structureBehavior = (((Structure)activityExecutionTarget).GetStructureBehavior() as StructureBehavior.InteractiveStructureBehavior);
+		// The active state is switched off on every path at the end, including interruption.
+		structureBehavior.ToggleActiveState(isBeingDelivered: true);
+		float time = CalculateTargetTime(baseExecutionTime);
+		if (storeTimeInTarget)
+		{
+			structureBehavior.SetProduceContext(craftedResource);
+		}
+		// The second argument matches storeTimeInTarget, so elapsed time is kept in the target
+		// only when contexts are used.
+		yield return ExecuteForTime(time, storeTimeInTarget);
+		if (!IsExecutionInterrupted())
+		{
+			List<ResourceCostTuple> products = DeepCopyProduction();
+			// Side products are added only on a successful chance roll; they go to a copy, so the
+			// recipe's production list is never changed.
+			if (sideProduction != null && sideProduction.Count != 0 && MathUtils.RollChance(sideProductionProbability))
+			{
+				foreach (ResourceCostTuple item in sideProduction)
+				{
+					products.Add(new ResourceCostTuple(item.first, item.second));
+				}
+			}
+			if (transaction != null)
+			{
+				executedSuccessfuly = AIAgent.ProcessProduction(products, activityExecutionTarget);
+			}
+			else
+			{
+				executedSuccessfuly = true;
+			}
+			if (storeTimeInTarget)
+			{
+				// The context is removed only on completion, so an interrupted craft leaves it set
+				// for resuming.
+				structureBehavior.RemoveProduceContext();
+			}
+		}
+		else
+		{
+			executedSuccessfuly = false;
+		}
+		structureBehavior.ToggleActiveState(isBeingDelivered: false);
+	}
+
+	public override bool IsReservingAccessPoints(IAITargetable target)
+	{
+		return true;
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine.Events;
+using UnityEngine;
+
+/// <summary>
+/// Concrete subclass so Unity can serialize this crop name and integer event.
+/// </summary>
+public class CropChangedEvent : UnityEvent<CropName, int>
+{
+}

@@ -1,0 +1,19 @@
+using Inworld;
+using Polyglot;
+using Sirenix.OdinInspector;
+using UnityEngine;
+
+/// <summary>
+/// Implicit numbering, so the order of modes fixes their values; Idle is zero and the default.
+/// </summary>
+public enum CursorModes
+{
+    Idle,
+    IdleHighlightRoom,
+    DrawSingleObject,
+    DrawRectangle,
+    DrawRectangleCentered,
+    DrawFilledRectangle,
+    DrawFilledRectangleCentered,
+    DrawCursorFromBuilding,
+}

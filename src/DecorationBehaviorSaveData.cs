@@ -1,0 +1,5 @@
+[System.Serializable]
+public class DecorationBehaviorSaveData : ISerializableItem
+{
+    public string behaviorSaveDataAsJSON;
+}

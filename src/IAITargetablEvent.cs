@@ -1,0 +1,8 @@
+using UnityEngine.Events;
+
+/// <summary>
+/// Concrete subclass so Unity can serialize the generic event and show it in the inspector.
+/// </summary>
+public class IAITargetablEvent : UnityEvent<IAITargetable>
+{    
+}

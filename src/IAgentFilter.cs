@@ -1,0 +1,15 @@
+using ProjectDawnUtils;
+using Sirenix.OdinInspector;
+using UnityEngine;
+using UnityEngine.UI;
+using Polyglot;
+
+/// <summary>
+/// Filters are ordered in the UI by their order ID.
+/// </summary>
+public interface IAgentFilter
+{
+    Sprite GetFilterIcon();
+    int GetUIOrderID();
+    AgentFilterType GetAgentFilterType();
+}

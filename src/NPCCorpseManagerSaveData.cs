@@ -1,0 +1,7 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class NPCCorpseManagerSaveData : ISerializableItem {
+    public ObjectDBSaveData<CorpseSaveData> corpseDB;
+}

@@ -1,0 +1,71 @@
+public enum NotificationName
+{
+    AdoptionRequested,
+    AnimalDied,
+    AnimalTamed,
+    ArtisanFamilyLeftVillage,
+    AssassinationUncovered,
+    BadClergyReputation,
+    /// <summary>
+    /// Raised when a construction has no entrance, from outside or to its inner cells.
+    /// </summary>
+    BuildingAccessBlocked,      //no entrance to construction - either outside or to internal cells
+    CaravanArrived,
+    CaravanMarketChange,
+    CelebrationCanceled,
+    CelebrationStarted,
+    ChildAdopted,
+    CollectIntelligenceFinished,
+    CoupDangerous,
+    CoupDismantled,
+    CoupRumored,
+    CriminalActOccured,
+    CriminalCaptured,
+    CriminalFreed,
+    EmergencySupply,
+    ExecutionStarting,
+    FamilyDeliveryQuestCompleted,
+    FavorPointsAdded,
+    HighCouncilMemberLost,
+    InsufficientExecutionDisplays, 
+    MarketOutOfStock,
+    MarketSoldOut,
+    MonkInitiated,
+    NewModuleUnlocked,
+    NoJailAvailable,
+    NoPublicStage,
+    NotEnoughMoneyForConstruction,
+    PropagandaFailure,
+    PropagandaSuccess,
+    RegimentDiedFromWar,
+    RegimentReturnedFromWar,
+    ResistanceDangerous,
+    ResistanceDismantled,
+    ResistanceRumored,
+    ResourceNotProfitable,      //alert when resource sold for less in caravan than cost to produce
+    ResourceProfitableAgain,    //alert when resource turned profitable again
+    RevolutionFought,
+    RoyalDeliveryQuestCompleted,
+    RoyalRequestsUpdated,
+    SundayService,
+    TargetInaccessible,    
+    TaxCollection,
+    TaxPaymentDay,
+    TooManyTrashpiles,
+    UnsafeMarketplace,
+    UnsafeTourism,
+    UprisingGathers,
+    VillagerBorn,
+    VillagerDied,
+    VillagerJoinedClergy,
+    VillagerPregnant,
+    VillagersFighting,
+    VillagersMarried,
+    /// <summary>
+    /// Values are implicit, so new names belong at the end to keep stored numbers.
+    /// </summary>
+    RoyalReputationInfluenced,
+    NobleFamilyArrivedForVisit,
+    NobleFamilyEndedVisit,
+    NobleSentDonation
+}

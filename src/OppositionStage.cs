@@ -1,0 +1,10 @@
+public enum OppositionStage
+{
+    /// <summary>
+    /// Stages rise from None to Active.
+    /// </summary>
+    None,
+    Rumored,
+    Dangerous,
+    Active,
+}

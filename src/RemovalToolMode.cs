@@ -1,0 +1,7 @@
+public enum RemovalToolMode
+{
+    /// <summary>
+    /// Selects what the removal tool acts on.
+    /// </summary>
+    Constructions, Blueprints, Commands
+}

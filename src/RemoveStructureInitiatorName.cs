@@ -1,0 +1,7 @@
+public enum RemoveStructureInitiatorName
+{
+    /// <summary>
+    /// Records what started a structure removal.
+    /// </summary>
+    Selected, Blueprint, Destruction
+}

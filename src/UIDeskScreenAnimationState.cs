@@ -1,0 +1,7 @@
+/// <summary>
+/// Closed is 0 and is the default state.
+/// </summary>
+public enum UIDeskScreenAnimationState
+{
+    Closed, Open
+}

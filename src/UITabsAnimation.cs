@@ -1,0 +1,7 @@
+/// <summary>
+/// There is no None entry, so the default (0) is opening.
+/// </summary>
+public enum UITabsAnimation 
+{
+    opening, closing, swapping
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Ignored is 0 and so is the default.
+/// </summary>
+public enum VandalismType 
+{ 
+    Ignored, Normal, Preferred
+}
