@@ -1,0 +1,60 @@
+// Stand-in for Unity's UnityEngine.Component and Behaviour (Unity is not on this machine).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        internal GameObject owner;
+
+        public GameObject gameObject => owner;
+
+        public Transform transform => owner?.transform;
+
+        public override string name
+        {
+            get => owner != null ? owner.name : base.name;
+            set { if (owner != null) owner.name = value; else base.name = value; }
+        }
+
+        public string tag
+        {
+            get => owner.tag;
+            set => owner.tag = value;
+        }
+
+        public bool CompareTag(string tag) => owner.CompareTag(tag);
+
+        public T GetComponent<T>() => owner.GetComponent<T>();
+        public Component GetComponent(Type type) => owner.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
+        public T[] GetComponents<T>() => owner.GetComponents<T>();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) => owner.GetComponentsInParent<T>(includeInactive);
+    }
+
+    public class Behaviour : Component
+    {
+        bool isEnabled = true;
+
+        public bool enabled
+        {
+            get => isEnabled;
+            set
+            {
+                if (isEnabled == value)
+                    return;
+                isEnabled = value;
+                OnEnabledChanged();
+            }
+        }
+
+        public bool isActiveAndEnabled => isEnabled && owner != null && owner.activeInHierarchy;
+
+        /// <summary>Called when <see cref="enabled"/> changes; the lifecycle hooks in here.</summary>
+        internal virtual void OnEnabledChanged() { }
+    }
+}
