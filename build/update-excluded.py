@@ -2,12 +2,14 @@
 """Rewrites src/Excluded.props so that the src build holds every file that compiles with what
 stubs/ holds now: it builds all of src, leaves out each file that reports an error, and builds
 again until no error is left. The repeats (first group of Excluded.props) stay as they are.
-Run from anywhere in the checkout: python3 build/update-excluded.py"""
+Run from anywhere in the checkout: python3 build/update-excluded.py
+With --declarations it leaves out only the files whose declarations fail (method bodies are not
+compiled), so that a normal build then shows the errors in the bodies of all the others."""
 import os, re, subprocess, sys
 
 root = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
 props = os.path.join(root, "src", "Excluded.props")
-error = re.compile(r"^(.*?)\(\d+,\d+\): error (CS\d+)")
+error = re.compile(r"^(.*?)\(\d+,\d+\): error ([A-Z]+\d+)")
 
 def write(left_out):
     text = open(props).read()
@@ -17,8 +19,10 @@ def write(left_out):
                            "  <ItemGroup Condition=\"'$(AllSrc)' != 'true'\">\n" + lines + "  </ItemGroup>\n</Project>\n")
 
 def failing():
-    out = subprocess.run(["dotnet", "build", os.path.join(root, "src", "Game.csproj"), "-nologo", "-clp:ErrorsOnly;NoSummary"],
-                         capture_output=True, text=True).stdout
+    command = ["dotnet", "build", os.path.join(root, "src", "Game.csproj"), "-nologo", "-clp:ErrorsOnly;NoSummary"]
+    if "--declarations" in sys.argv:
+        command.append("-p:ProduceOnlyReferenceAssembly=true")
+    out = subprocess.run(command, capture_output=True, text=True).stdout
     files = set()
     for line in out.splitlines():
         m = error.match(line.strip())
