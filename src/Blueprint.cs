@@ -1080,7 +1080,7 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
     {
         if (hasBeenBuilt)
         {
-            Logger.Logger.LogAllError("Blueprint was tried to be built twice");
+            Logger.LogAllError("Blueprint was tried to be built twice");
             return;
         }
 

@@ -200,12 +200,12 @@ public class LoadingManager : MonoBehaviour
                 if (!File.Exists(destinationFile))
                 {
                     File.Move(fileToMove, destinationFile);
-                    Logger.Logger.LogAll("Migrating save file to a new location: " + fileToMove + " => " + destinationFile);
+                    Logger.LogAll("Migrating save file to a new location: " + fileToMove + " => " + destinationFile);
                 }
             }
             catch (Exception e)
             {
-                Logger.Logger.LogAll("Failed to migrate a save file.\nSource: " + fileToMove + "\nDestination: " + destinationFile + "\n" + e);
+                Logger.LogAll("Failed to migrate a save file.\nSource: " + fileToMove + "\nDestination: " + destinationFile + "\n" + e);
             }
             
         }
@@ -216,7 +216,7 @@ public class LoadingManager : MonoBehaviour
                 if(!File.Exists(configPath))
                 {
                     File.Move(loadConfigFilePath, configPath);
-                    Logger.Logger.LogAll("Migrating config file to a new location: " + loadConfigFilePath + " => " + configPath);
+                    Logger.LogAll("Migrating config file to a new location: " + loadConfigFilePath + " => " + configPath);
                 }
                 else
                 {
@@ -224,12 +224,12 @@ public class LoadingManager : MonoBehaviour
                     if (!File.Exists(configObsoletePath))
                     {
                         File.Move(loadConfigFilePath, configObsoletePath);
-                        Logger.Logger.LogAll("Renaming obsolete config because conflicting config found: " + loadConfigFilePath + " => " + configObsoletePath);
+                        Logger.LogAll("Renaming obsolete config because conflicting config found: " + loadConfigFilePath + " => " + configObsoletePath);
                     }
                     else
                     {
                         File.Delete(loadConfigFilePath);
-                        Logger.Logger.LogAll("Deleting config, too many configs." + loadConfigFilePath);
+                        Logger.LogAll("Deleting config, too many configs." + loadConfigFilePath);
                     }
                 }
 
@@ -237,7 +237,7 @@ public class LoadingManager : MonoBehaviour
             }
             catch (Exception e)
             {
-                Logger.Logger.LogAll("Failed to migrate a config file.\nSource: " + loadConfigFilePath + "\nDestination: " + configPath + "\n" + e);
+                Logger.LogAll("Failed to migrate a config file.\nSource: " + loadConfigFilePath + "\nDestination: " + configPath + "\n" + e);
             }
 
         }
@@ -389,7 +389,7 @@ public class LoadingManager : MonoBehaviour
             GenerateNewGameData(configData.lastGameConfigData);
         }
 
-        Logger.Logger.LogAll("Game version: " + currentVersion.x + "." + currentVersion.y + "." + currentVersion.z);
+        Logger.LogAll("Game version: " + currentVersion.x + "." + currentVersion.y + "." + currentVersion.z);
     }
 
     // This function is responsible for the initialization of all managers
@@ -652,7 +652,7 @@ public class LoadingManager : MonoBehaviour
                 File.Move(savePath + tmpExtension, savePath);
             }
 
-            Logger.Logger.LogAllError(ex);
+            Logger.LogAllError(ex);
             UIConfirmMessageDialogue errorUI = UIManager.instance.InstantiateUIDialogue(UIDialogueName.ConfirmMessageDialogue, true) as UIConfirmMessageDialogue;
             IOException ioException = ex as IOException;
             // The low 16 bits of HResult hold the Win32 error code, and 0x70 (112) is the
@@ -670,7 +670,7 @@ public class LoadingManager : MonoBehaviour
         }
 
         fileStream.Close();
-        Logger.Logger.LogAll("Game saved to: " + savePath);
+        Logger.LogAll("Game saved to: " + savePath);
 
         // The screenshot is written only after a successful save. Its file shares the save's base
         // name with a .png extension.
@@ -762,7 +762,7 @@ public class LoadingManager : MonoBehaviour
     /// </summary>
     private ConfigData CreateDefaultGameSettings()
     {
-        Logger.Logger.LogAll("Creating new config.ini");
+        Logger.LogAll("Creating new config.ini");
         if (!Directory.Exists(Path.GetDirectoryName(configPath)))
         {
             Directory.CreateDirectory(Path.GetDirectoryName(configPath));
@@ -948,12 +948,12 @@ public class LoadingManager : MonoBehaviour
             }
             else
             {
-                Logger.Logger.LogAllError("File does not exist: " + saveFilePath);
+                Logger.LogAllError("File does not exist: " + saveFilePath);
             }
         }
         else
         {
-            Logger.Logger.LogAllError("File must be provided");
+            Logger.LogAllError("File must be provided");
         }
     }
 
@@ -1004,7 +1004,7 @@ public class LoadingManager : MonoBehaviour
         else if (config != null) GenerateNewGameData(config);
         else
         {
-            Logger.Logger.LogAllError("Must provide either save file or new game config");
+            Logger.LogAllError("Must provide either save file or new game config");
         }
     }
 
@@ -1146,7 +1146,7 @@ public class LoadingManager : MonoBehaviour
             // since this is fired in the OnVersionMisatchAccepted callback set the flag
             // that we want to display the error
             displayErrorAfterLoading = true;
-            Logger.Logger.LogAllError(e);
+            Logger.LogAllError(e);
             ExitToMainMenu();
             // Rethrowing after ExitToMainMenu lets the throwing-coroutine wrapper see the failure,
             // while the menu load has already been started.
@@ -1206,7 +1206,7 @@ public class LoadingManager : MonoBehaviour
             {
                 fileStream.Close();
                 displayErrorAfterLoading = true;
-                Logger.Logger.LogAllError(e);
+                Logger.LogAllError(e);
                 ExitToMainMenu();
                 // The error is rethrown after the exit to the main menu is queued.
                 // displayErrorAfterLoading makes the menu load show the load-error dialog once it
@@ -1215,7 +1215,7 @@ public class LoadingManager : MonoBehaviour
             }
 
             // Load required data
-            Logger.Logger.LogAll("Loading game: " + saveFilePath);
+            Logger.LogAll("Loading game: " + saveFilePath);
             yield return Utils.StartThrowingCoroutine(this, LoadAndBindStreamedSaveData(), OnLoadAndBindStreamedSavedDataFinished);
         }
         else if (saveFilePath.EndsWith(".sgz")) // Binary save file support >= 1.3.0
@@ -1261,13 +1261,13 @@ public class LoadingManager : MonoBehaviour
             {
                 fileStream.Close();
                 displayErrorAfterLoading = true;
-                Logger.Logger.LogAllError(e);
+                Logger.LogAllError(e);
                 ExitToMainMenu();
                 throw;
             }
 
             // Load required data
-            Logger.Logger.LogAll("Loading game: " + saveFilePath);
+            Logger.LogAll("Loading game: " + saveFilePath);
             yield return Utils.StartThrowingCoroutine(this, LoadAndBindStreamedSaveData(), OnLoadAndBindStreamedSavedDataFinished);
         }
     }
@@ -1286,8 +1286,8 @@ public class LoadingManager : MonoBehaviour
                 log += s + " ";
             }
         }
-        Logger.Logger.LogAll(log);
-        Logger.Logger.LogAll("Current loaded version: " + loadedVersion.x + "." + loadedVersion.y + "." + loadedVersion.z);
+        Logger.LogAll(log);
+        Logger.LogAll("Current loaded version: " + loadedVersion.x + "." + loadedVersion.y + "." + loadedVersion.z);
         // The list from the save is reused, not copied. SaveGame writes this same list back, so
         // the history builds up across loads.
         previousLoadedVersions = streamedSaveData.previousVersions;

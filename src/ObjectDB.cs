@@ -6,7 +6,6 @@ using OdinSerializer;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Logger = LorleLia.Logger;
 
 [System.Serializable]
 public class ObjectDBSaveData<D> : ISerializableItem where D : IDBItemSaveData

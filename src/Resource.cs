@@ -154,8 +154,8 @@ public class Resource : ISerializable
             return true;
         }
 
-        if (amount < toSpend) Logger.Logger.LogAllError($"Something tried to spend resources that do not exist: {resourceDefinition.resourceName.ToString()} {toSpend.ToString()} / {amount.ToString()} ({reserved.ToString()} reserved, {blocked.ToString()} blocked)");
-        else Logger.Logger.LogAllError($"Something tried to spend resources without reservation: {resourceDefinition.resourceName.ToString()} {toSpend.ToString()} / {amount.ToString()} ({reserved.ToString()} reserved, {blocked.ToString()} blocked)");
+        if (amount < toSpend) Logger.LogAllError($"Something tried to spend resources that do not exist: {resourceDefinition.resourceName.ToString()} {toSpend.ToString()} / {amount.ToString()} ({reserved.ToString()} reserved, {blocked.ToString()} blocked)");
+        else Logger.LogAllError($"Something tried to spend resources without reservation: {resourceDefinition.resourceName.ToString()} {toSpend.ToString()} / {amount.ToString()} ({reserved.ToString()} reserved, {blocked.ToString()} blocked)");
         return false;
     }
 
@@ -172,7 +172,7 @@ public class Resource : ISerializable
         }
         else
         {
-            Logger.Logger.LogAllError($"Something tried to remove resources that do not exist: {resourceDefinition.resourceName.ToString()} {toSpend.ToString()} / {amount.ToString()} ({reserved.ToString()} reserved, {blocked.ToString()} blocked)");
+            Logger.LogAllError($"Something tried to remove resources that do not exist: {resourceDefinition.resourceName.ToString()} {toSpend.ToString()} / {amount.ToString()} ({reserved.ToString()} reserved, {blocked.ToString()} blocked)");
             // On overdraw, the stock is cleared instead of being left unchanged.
             amount = 0;
             return false;

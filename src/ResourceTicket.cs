@@ -116,12 +116,12 @@ public class ResourceTicket : IDBItem, ISerializable
         reserverOwner = (IResourceReserver)Utils.GetDBItemByID(convertedSaveData.reserverID);
         if (reserverOwner == null)
         {
-            Logger.Logger.LogAllError($"Could not load reserver {convertedSaveData.reserverID}");
+            Logger.LogAllError($"Could not load reserver {convertedSaveData.reserverID}");
         }
         inventoryOwner = (IInventoryOwner)Utils.GetDBItemByID(convertedSaveData.inventoryOwnerID);
         if (inventoryOwner == null)
         {
-            Logger.Logger.LogAllError($"Could not load inventory owner {convertedSaveData.inventoryOwnerID}");
+            Logger.LogAllError($"Could not load inventory owner {convertedSaveData.inventoryOwnerID}");
         }
 
         yield break;

@@ -3,7 +3,6 @@ namespace StructureBehavior
     using System.Collections.Generic;
     using UnityEngine;
     using UnityEngine.Events;
-    using Logger = Logger.Logger;
 
     /// <summary>
     /// Behaviour for a storage structure that picks a sprite frame from how full it is, plays drop

@@ -2,7 +2,6 @@ namespace StructureBehavior
 {
     using System.Collections.Generic;
     using UnityEngine;
-    using Logger = Logger.Logger;
 
     [System.Serializable]
     public class ChairBehaviorSaveData : ISerializableItem
