@@ -14,8 +14,8 @@ public class ACCollectSealedBarrel : AIActivity
     /// Consumption comes from the tub, not from the agent, while production still goes to the
     /// agent.
     /// </summary>
-    public override StructureBehavior.ResourceFlowTargetType ConsumptionResourceFlowTargetType { get => StructureBehavior.ResourceFlowTargetType.Other; }
-    public override StructureBehavior.ResourceFlowTargetType ProductionResourceFlowTargetType { get => StructureBehavior.ResourceFlowTargetType.Agent; }
+    public override ResourceFlowTargetType ConsumptionResourceFlowTargetType { get => ResourceFlowTargetType.Other; }
+    public override ResourceFlowTargetType ProductionResourceFlowTargetType { get => ResourceFlowTargetType.Agent; }
 
     public ACCollectSealedBarrel(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment, int weight) : base(aiAgent, sfxData, bonusEquipment)
     {

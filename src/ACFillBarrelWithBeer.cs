@@ -9,8 +9,8 @@ using Debuffs;
 public class ACFillBarrelWithBeer : AIActivity
 {
     public override ResourceConsumeOption ActivityResourceConsumeOption { get => ResourceConsumeOption.Condition; }
-    public override StructureBehavior.ResourceFlowTargetType ConsumptionResourceFlowTargetType { get => StructureBehavior.ResourceFlowTargetType.Agent; }
-    public override StructureBehavior.ResourceFlowTargetType ProductionResourceFlowTargetType { get => StructureBehavior.ResourceFlowTargetType.Agent; }
+    public override ResourceFlowTargetType ConsumptionResourceFlowTargetType { get => ResourceFlowTargetType.Agent; }
+    public override ResourceFlowTargetType ProductionResourceFlowTargetType { get => ResourceFlowTargetType.Agent; }
 
     public ACFillBarrelWithBeer(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment, int weight) : base(aiAgent, sfxData, bonusEquipment)
     {

@@ -9,7 +9,7 @@ using Pathfinding;
 
 using UnityEngine;
 
-using static Utils.Constants;
+using static Constants;
 
 
 public partial class ActiveOrganization : ISerializable, IHasInventory, IResourceReserver, IDBItem, INotificationTarget, Debuffs.IDebuffModuleOwner<Debuffs.FamilyDebuffType> {

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Scripts.UI;
 
 /// <summary>
 /// The linked scrollview is shown exactly while the toggle is on.

@@ -2,6 +2,7 @@ using System.Globalization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Scripts.UI;
 
 /// <summary>
 /// One family offer bought with favor points, shown as used, as a family or as arriving.

@@ -10,8 +10,6 @@ using UI;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 
-namespace Managers
-{
     /// <summary>
     /// Keeps the planned (blueprint) layer of the map. Each kind of buildable has a placed tilemap
     /// and an in-progress tilemap, and removal marks sit on separate tilemaps above both. The
@@ -819,4 +817,3 @@ namespace Managers
             }
         }
     }
-}

@@ -11,7 +11,7 @@ namespace StructureBehavior
     /// Beehive that shows bees by time, season and weather and fills with honey while bees are out;
     /// full at filledAmount 1, emptied by Harvest.
     /// </summary>
-    public class BeeHiveBehavior : StructureBehavior.IStructureBehavior, ISerializable
+    public class BeeHiveBehavior : IStructureBehavior, ISerializable
     {
         private Structure parent;
         private SpriteRenderer beeSpriteRenderer;

@@ -16,7 +16,7 @@ namespace StructureBehavior
     /// Bloomery with three states (Empty, Blooming, Open); it counts as an active heat source only
     /// while Blooming.
     /// </summary>
-    public class BloomeryBehavior : StructureBehavior.IStructureBehavior, ISerializable, IHeatSource
+    public class BloomeryBehavior : IStructureBehavior, ISerializable, IHeatSource
     {
         private Structure parent;
         private BloomeryState state;

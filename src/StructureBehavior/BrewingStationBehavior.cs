@@ -20,7 +20,7 @@ namespace StructureBehavior
     /// Barrel that goes NoBarrel, EmptyBarrel, FilledBarrel, CoveredBarrel, SealedBarrel; content
     /// must be one of the brewing options.
     /// </summary>
-    public class BrewingStationBehavior : StructureBehavior.IStructureBehavior, ISerializable
+    public class BrewingStationBehavior : IStructureBehavior, ISerializable
     {
         private struct BrewingOptionDefinition
         {

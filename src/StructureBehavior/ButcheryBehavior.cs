@@ -15,7 +15,7 @@ namespace StructureBehavior
     /// <summary>
     /// Butcher's table showing either a carcass sprite or, when meat is stored, the occupied set.
     /// </summary>
-    public class ButchersTableBehavior : StructureBehavior.IStructureBehavior, ISerializable
+    public class ButchersTableBehavior : IStructureBehavior, ISerializable
     {
         private Structure parent;
         private BaseAnimal activeAnimal; // The Animal to be Butchered
