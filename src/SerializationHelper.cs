@@ -73,3 +73,111 @@ sealed class QuaternionSerializationSurrogate : ISerializationSurrogate
         return obj;
     }
 }
+
+/// <summary>
+/// Stores the two components by name, as the quaternion surrogate does.
+/// </summary>
+sealed class Vector2SerializationSurrogate : ISerializationSurrogate
+{
+    // Method called to serialize a Vector2 object.
+    public void GetObjectData(System.Object obj, SerializationInfo info, StreamingContext context)
+    {
+
+        Vector2 v2 = (Vector2)obj;
+        info.AddValue("x", v2.x);
+        info.AddValue("y", v2.y);
+
+    }
+
+    // Method called to deserialize a Vector2 object.
+    public System.Object SetObjectData(System.Object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+
+        float x = (float)info.GetValue("x", typeof(float));
+        float y = (float)info.GetValue("y", typeof(float));
+        obj = new Vector2(x, y);
+        return obj;
+    }
+}
+
+/// <summary>
+/// Stores the two int components by name.
+/// </summary>
+sealed class Vector2IntSerializationSurrogate : ISerializationSurrogate
+{
+    // Method called to serialize a Vector2Int object.
+    public void GetObjectData(System.Object obj, SerializationInfo info, StreamingContext context)
+    {
+
+        Vector2Int v2i = (Vector2Int)obj;
+        info.AddValue("x", v2i.x);
+        info.AddValue("y", v2i.y);
+
+    }
+
+    // Method called to deserialize a Vector2Int object.
+    public System.Object SetObjectData(System.Object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+
+        int x = (int)info.GetValue("x", typeof(int));
+        int y = (int)info.GetValue("y", typeof(int));
+        obj = new Vector2Int(x, y);
+        return obj;
+    }
+}
+
+/// <summary>
+/// Stores the three components by name.
+/// </summary>
+sealed class Vector3SerializationSurrogate : ISerializationSurrogate
+{
+    // Method called to serialize a Vector3 object.
+    public void GetObjectData(System.Object obj, SerializationInfo info, StreamingContext context)
+    {
+
+        Vector3 v3 = (Vector3)obj;
+        info.AddValue("x", v3.x);
+        info.AddValue("y", v3.y);
+        info.AddValue("z", v3.z);
+
+    }
+
+    // Method called to deserialize a Vector3 object.
+    public System.Object SetObjectData(System.Object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+
+        float x = (float)info.GetValue("x", typeof(float));
+        float y = (float)info.GetValue("y", typeof(float));
+        float z = (float)info.GetValue("z", typeof(float));
+        obj = new Vector3(x, y, z);
+        return obj;
+    }
+}
+
+/// <summary>
+/// Stores the three int components by name.
+/// </summary>
+sealed class Vector3IntSerializationSurrogate : ISerializationSurrogate
+{
+    // Method called to serialize a Vector3Int object.
+    public void GetObjectData(System.Object obj, SerializationInfo info, StreamingContext context)
+    {
+
+        Vector3Int v3i = (Vector3Int)obj;
+        info.AddValue("x", v3i.x);
+        info.AddValue("y", v3i.y);
+        info.AddValue("z", v3i.z);
+
+    }
+
+    // Method called to deserialize a Vector3Int object.
+    public System.Object SetObjectData(System.Object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+    {
+
+        int x = (int)info.GetValue("x", typeof(int));
+        int y = (int)info.GetValue("y", typeof(int));
+        int z = (int)info.GetValue("z", typeof(int));
+        obj = new Vector3Int(x, y, z);
+        return obj;
+    }
+}

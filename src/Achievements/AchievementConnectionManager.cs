@@ -151,7 +151,7 @@ namespace Achievements
         /// Returns false when the module refuses changes, the stat is missing or of another type,
         /// or the stat is locked in the main menu.
         /// </summary>
-        public bool SetIntStat(StatAPIName statAPIName, int newValue)
+        public bool SetIntStat(StatAPIName statAPIName, int newValue = 1)
         {
             if (!ValidateStatsCanBeChanged())
                 return false;
@@ -173,7 +173,7 @@ namespace Achievements
             return false;
         }
 
-        public bool ChangeIntStat(StatAPIName statAPIName, int valueChange)
+        public bool ChangeIntStat(StatAPIName statAPIName, int valueChange = 1)
         {
             if (!ValidateStatsCanBeChanged())
                 return false;
