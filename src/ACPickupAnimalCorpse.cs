@@ -13,7 +13,7 @@ public class ACPickupAnimalCorpse : AIActivity
 
     public ACPickupAnimalCorpse(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment, "")
     {
-        AddUncountableResourceStateEffect(ResourceName.AnimalCorpse);
+        AddUncountableResourceStateEffect(ResourceName.AnimalCorpse, true);
         weight = 3;
         baseExecutionTime = 500f;
     }

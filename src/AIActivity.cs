@@ -83,7 +83,7 @@ public abstract class AIActivity : ISerializable
     public delegate void CheckpointAction();
 
     public AIActivity(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments,
-        string nameSuffix, ActivityLaborCategory activityLaborCategory = ActivityLaborCategory.None)
+        string nameSuffix = "", ActivityLaborCategory activityLaborCategory = ActivityLaborCategory.None)
     {
         stateEffects = new List<Tuple<string, bool>>();
         statePreconditions = new List<Tuple<string, bool>>();
@@ -318,7 +318,7 @@ public abstract class AIActivity : ISerializable
     /// Decoy effects go to stateEffects only, so GetStateEffectsWithoutDecoys leaves out the
     /// NPC_produce effects.
     /// </summary>
-    protected void AddStateEffect(string state, bool value, bool isDecoy)
+    protected void AddStateEffect(string state, bool value = true, bool isDecoy = false)
     {
         stateEffects.Add(new Tuple<string, bool>(state, value));
         if (!isDecoy)
@@ -937,7 +937,7 @@ public abstract class AIActivity : ISerializable
 
             foreach (var equipmentName in bonusEquipments)
             {
-                AIAgent.AIAgentType.TryUseEquipment(equipmentName);
+                AIAgent.AIAgentType.TryUseEquipment(equipmentName, 1f);
             }
 
             TryGainExperience(baseExecutionTime);
@@ -955,7 +955,7 @@ public abstract class AIActivity : ISerializable
     /// interrupted. On completion it is reset to 0. On interruption it keeps its value, so a
     /// stored-time target can resume.
     /// </summary>
-    public IEnumerator ExecuteForTime(float targetTimeInSeconds, bool storeTimeInTarget, SFXData executingSFXOverride = null, bool showBar = true)
+    public IEnumerator ExecuteForTime(float targetTimeInSeconds, bool storeTimeInTarget = false, SFXData executingSFXOverride = null, bool showBar = true)
     {
         if (executingSFXOverride != null)
         {

@@ -2562,7 +2562,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 	/// Only structures and location targetables can be occupied. Any other target leaves the agent
 	/// unoccupied, because LeaveTargetable has already run.
 	/// </summary>
-	public void OccupyTargetable(IAITargetable target, bool noShadows)
+	public void OccupyTargetable(IAITargetable target, bool noShadows = false)
 	{
 		//If already in the target, do not do anything
 		if (occupiedTargetable == target)
@@ -4801,7 +4801,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 		}
 	}
 
-	public void SetFightingTarget(AIAgent target, bool wantsTargetDead)
+	public void SetFightingTarget(AIAgent target, bool wantsTargetDead = false)
 	{
 		if (fightingTarget == null)
 		{

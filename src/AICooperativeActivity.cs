@@ -13,7 +13,7 @@ public abstract class AICooperativeActivity : AIActivity
 {
     protected bool partnerArrived;
 
-    public AICooperativeActivity(AIAgent agent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment, string nameSuffix) : base(agent, sfxData, bonusEquipment, nameSuffix, Debuffs.ActivityLaborCategory.None)
+    public AICooperativeActivity(AIAgent agent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment, string nameSuffix = "") : base(agent, sfxData, bonusEquipment, nameSuffix, Debuffs.ActivityLaborCategory.None)
     {
     }
 

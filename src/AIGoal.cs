@@ -225,7 +225,7 @@ public abstract class AIGoal : ISerializable
         return false;
     }
 
-    protected void AddGoalState(string stateName, bool goalVal, bool isDecoy)
+    protected void AddGoalState(string stateName, bool goalVal = true, bool isDecoy = false)
     {
         Tuple<string, bool> newGoalState = new Tuple<string, bool>(stateName, goalVal);
         if (isDecoy)

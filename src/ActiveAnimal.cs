@@ -1046,72 +1046,72 @@ public class ActiveAnimal : IAIAgentType, IAITargetable, IGridObject, IAIResourc
     {
         AIAgent.AddActivity(new ACReservePartner(AIAgent));
 
-        AIAgent.AddActivity(new ACWalkToRandomNearbyHerdPosition(AIAgent));
-        AIAgent.AddActivity(new ACWalkToRandomNearbyPosition(AIAgent));
-        AIAgent.AddActivity(new ACAnimalLeaveMap(AIAgent));
+        AIAgent.AddActivity(new ACWalkToRandomNearbyHerdPosition(AIAgent, null, null));
+        AIAgent.AddActivity(new ACWalkToRandomNearbyPosition(AIAgent, null, null));
+        AIAgent.AddActivity(new ACAnimalLeaveMap(AIAgent, null, null));
         switch (animalName)
         {
             case AnimalName.Cow:
-                AIAgent.AddActivity(new ACMilkCow(AIAgent));
-                AIAgent.AddActivity(new ACTame(AIAgent,animalName));
+                AIAgent.AddActivity(new ACMilkCow(AIAgent, null, null));
+                AIAgent.AddActivity(new ACTame(AIAgent,animalName, null));
                 break;
             case AnimalName.Sheep:
-                AIAgent.AddActivity(new ACShearSheep(AIAgent));
-                AIAgent.AddActivity(new ACTame(AIAgent,animalName));
+                AIAgent.AddActivity(new ACShearSheep(AIAgent, null, null));
+                AIAgent.AddActivity(new ACTame(AIAgent,animalName, null));
                 break;
             case AnimalName.Horse:
-                AIAgent.AddActivity(new ACEquipAnimal(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.EquipEquipment), null)));
-                AIAgent.AddActivity(new ACTame(AIAgent, animalName));
-                AIAgent.AddActivity(new ACRemainMounted(AIAgent));
-                AIAgent.AddActivity(new ACMount(AIAgent));
-                AIAgent.AddActivity(new ACGroom(AIAgent));
+                AIAgent.AddActivity(new ACEquipAnimal(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.EquipEquipment), null), null));
+                AIAgent.AddActivity(new ACTame(AIAgent, animalName, null));
+                AIAgent.AddActivity(new ACRemainMounted(AIAgent, null, null));
+                AIAgent.AddActivity(new ACMount(AIAgent, null, null));
+                AIAgent.AddActivity(new ACGroom(AIAgent, null, null));
                 break;
             case AnimalName.Chicken:
             case AnimalName.Pig:
             case AnimalName.Dog:
             case AnimalName.Cat:
-                AIAgent.AddActivity(new ACTame(AIAgent, animalName));
+                AIAgent.AddActivity(new ACTame(AIAgent, animalName, null));
                 break;
         }
-        AIAgent.AddActivity(new ACAnimalSleep(AIAgent));
-        AIAgent.AddActivity(new ACAnimalHaveSex(AIAgent));
-        AIAgent.AddActivity(new ACButcherAnimal(AIAgent));
-        AIAgent.AddActivity(new ACLeashMarkedWildAnimalInVillage(AIAgent));
-        AIAgent.AddActivity(new ACLeashAnimalInVillage(AIAgent));
-        AIAgent.AddActivity(new ACLeashLeavingAnimal(AIAgent));
-        AIAgent.AddActivity(new AcGetRelocatedAnimalInVillage(AIAgent));
-        AIAgent.AddActivity(new ACGetRelocateLeaving(AIAgent));
-        AIAgent.AddActivity(new ACGetRelocatedMarkedWildInVillage(AIAgent));
+        AIAgent.AddActivity(new ACAnimalSleep(AIAgent, null, null));
+        AIAgent.AddActivity(new ACAnimalHaveSex(AIAgent, null, null));
+        AIAgent.AddActivity(new ACButcherAnimal(AIAgent, null, null));
+        AIAgent.AddActivity(new ACLeashMarkedWildAnimalInVillage(AIAgent, null, null));
+        AIAgent.AddActivity(new ACLeashAnimalInVillage(AIAgent, null, null));
+        AIAgent.AddActivity(new ACLeashLeavingAnimal(AIAgent, null, null));
+        AIAgent.AddActivity(new AcGetRelocatedAnimalInVillage(AIAgent, null, null));
+        AIAgent.AddActivity(new ACGetRelocateLeaving(AIAgent, null, null));
+        AIAgent.AddActivity(new ACGetRelocatedMarkedWildInVillage(AIAgent, null, null));
 
         if (animalAsset.layEggs)
         {
-            AIAgent.AddActivity(new ACLayEgg(AIAgent));
-            AIAgent.AddActivity(new ACSitOnEggs(AIAgent));
+            AIAgent.AddActivity(new ACLayEgg(AIAgent, null, null));
+            AIAgent.AddActivity(new ACSitOnEggs(AIAgent, null, null));
         }
         else
         {
-            AIAgent.AddActivity(new ACAnimalGiveBirth(AIAgent));
+            AIAgent.AddActivity(new ACAnimalGiveBirth(AIAgent, null, null));
         }
 
         if (!animalAsset.isPet)
         {
             if (animalAsset.carnivore)
             {
-                AIAgent.AddActivity(new ACAnimalCarnivoreEat(AIAgent, new ActivitySFXData(null, SFXDefinitions.AnimalEat_Corpse, null, null)));
-                AIAgent.AddActivity(new ACAnimalHunt(AIAgent));
+                AIAgent.AddActivity(new ACAnimalCarnivoreEat(AIAgent, new ActivitySFXData(null, SFXDefinitions.AnimalEat_Corpse, null, null), null));
+                AIAgent.AddActivity(new ACAnimalHunt(AIAgent, null, null));
             }
             else
             {
-                AIAgent.AddActivity(new ACAnimalHerbivoreEat(AIAgent));
+                AIAgent.AddActivity(new ACAnimalHerbivoreEat(AIAgent, null, null));
             }
         }
 
         //combat
-        AIAgent.AddActivity(new ACRemainFainted(AIAgent));
-        AIAgent.AddActivity(new ACFight(AIAgent));
-        AIAgent.AddActivity(new ACMoveToFight(AIAgent));
-        AIAgent.AddActivity(new ACFleeToNearbyLocation(AIAgent));
-        AIAgent.AddActivity(new ACCoolDownFromFleeingAtNearbyPosition(AIAgent));
+        AIAgent.AddActivity(new ACRemainFainted(AIAgent, null, null));
+        AIAgent.AddActivity(new ACFight(AIAgent, null, null));
+        AIAgent.AddActivity(new ACMoveToFight(AIAgent, null, null));
+        AIAgent.AddActivity(new ACFleeToNearbyLocation(AIAgent, null, null));
+        AIAgent.AddActivity(new ACCoolDownFromFleeingAtNearbyPosition(AIAgent, null, null));
     }
 
     private void AddGoalsByType()

@@ -165,17 +165,17 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Butter, 11 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
         AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Egg, 11 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
 
-        AIAgent.AddActivity(new ACNPCSleepOnGround(AIAgent, null));
-        AIAgent.AddActivity(new ACNPCSleepInPrisonBed(AIAgent, null));
-        AIAgent.AddActivity(new ACSitOnFurniture(AIAgent, null));
-        AIAgent.AddActivity(new ACWarmUp(AIAgent, null));
-        AIAgent.AddActivity(new ACCoolDown(AIAgent, null));
-        AIAgent.AddActivity(new ACRemainFainted(AIAgent, null));
-        AIAgent.AddActivity(new ACFight(AIAgent, null));
-        AIAgent.AddActivity(new ACMoveToFight(AIAgent, null));
-        AIAgent.AddActivity(new ACFleeToNearbyLocation(AIAgent, null));
-        AIAgent.AddActivity(new ACCoolDownFromFleeingAtNearbyPosition(AIAgent, null));
-        AIAgent.AddActivity(new ACWalkToRandomZonePosition(AIAgent, null));
+        AIAgent.AddActivity(new ACNPCSleepOnGround(AIAgent, null, null));
+        AIAgent.AddActivity(new ACNPCSleepInPrisonBed(AIAgent, null, null));
+        AIAgent.AddActivity(new ACSitOnFurniture(AIAgent, null, null));
+        AIAgent.AddActivity(new ACWarmUp(AIAgent, null, null));
+        AIAgent.AddActivity(new ACCoolDown(AIAgent, null, null));
+        AIAgent.AddActivity(new ACRemainFainted(AIAgent, null, null));
+        AIAgent.AddActivity(new ACFight(AIAgent, null, null));
+        AIAgent.AddActivity(new ACMoveToFight(AIAgent, null, null));
+        AIAgent.AddActivity(new ACFleeToNearbyLocation(AIAgent, null, null));
+        AIAgent.AddActivity(new ACCoolDownFromFleeingAtNearbyPosition(AIAgent, null, null));
+        AIAgent.AddActivity(new ACWalkToRandomZonePosition(AIAgent, null, null));
 
         // The two lists are named against what they hold: oppositeMealQuality starts with
         // mealNormal and mealQuality starts with mealOpposite, each followed by the same
@@ -199,41 +199,41 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
     private void AddBaseActivitiesIfNotPrisoner() {
         // ACCollectTrash is added twice, here and a few lines down; whether the second replaces or
         // duplicates the first depends on AddActivity.
-        AIAgent.AddActivity(new ACCollectTrash(AIAgent, null));
-        AIAgent.AddActivity(new ACLoadLoadingSite(AIAgent, null));
-        AIAgent.AddActivity(new ACCollectDeliveryFromLoadingSite(AIAgent, null));
+        AIAgent.AddActivity(new ACCollectTrash(AIAgent, null, null));
+        AIAgent.AddActivity(new ACLoadLoadingSite(AIAgent, null, null));
+        AIAgent.AddActivity(new ACCollectDeliveryFromLoadingSite(AIAgent, null, null));
         AIAgent.AddActivity(new ACLeaveVillagerForDelivery(AIAgent, null));
-        AIAgent.AddActivity(new ACEmptyLoadingSite(AIAgent, null));
-        AIAgent.AddActivity(new ACCollectTrash(AIAgent, null));
-        AIAgent.AddActivity(new ACRelocateResourceByPriority(AIAgent, null));
-        AIAgent.AddActivity(new ACCollectWrongStoredResources(AIAgent, null));
-        AIAgent.AddActivity(new ACStoreAwayUnusedInventory(AIAgent, null));
-        AIAgent.AddActivity(new ACStoreInTargetAll(AIAgent, null));
-        AIAgent.AddActivity(new ACTakeFromTarget(AIAgent, null));
-        AIAgent.AddActivity(new ACCarryAllInventory(AIAgent, null));
+        AIAgent.AddActivity(new ACEmptyLoadingSite(AIAgent, null, null));
+        AIAgent.AddActivity(new ACCollectTrash(AIAgent, null, null));
+        AIAgent.AddActivity(new ACRelocateResourceByPriority(AIAgent, null, null));
+        AIAgent.AddActivity(new ACCollectWrongStoredResources(AIAgent, null, null));
+        AIAgent.AddActivity(new ACStoreAwayUnusedInventory(AIAgent, null, null));
+        AIAgent.AddActivity(new ACStoreInTargetAll(AIAgent, null, null));
+        AIAgent.AddActivity(new ACTakeFromTarget(AIAgent, null, null));
+        AIAgent.AddActivity(new ACCarryAllInventory(AIAgent, null, null));
         // Carried meals follow the same class-based ordering the NPC eats by.
         AIAgent.AddActivity(new ACCarryMeals(AIAgent, null, null, IsOppositeMealQualityEater() ? mealOpposite : mealNormal));
-        AIAgent.AddActivity(new ACCarryMoney(AIAgent, null));
-        AIAgent.AddActivity(new ACWalkToRandomPublicCelebrationZonePosition(AIAgent, null));
-        AIAgent.AddActivity(new ACSitOnFurnitureInPublicCelebration(AIAgent, null));
-        AIAgent.AddActivity(new ACNPCSleepInOwnBed(AIAgent, null));
-        AIAgent.AddActivity(new ACNPCSleepInHospitalBed(AIAgent, null));
-        AIAgent.AddActivity(new ACNPCSleepInRentedBed(AIAgent, null));
+        AIAgent.AddActivity(new ACCarryMoney(AIAgent, null, null));
+        AIAgent.AddActivity(new ACWalkToRandomPublicCelebrationZonePosition(AIAgent, null, null));
+        AIAgent.AddActivity(new ACSitOnFurnitureInPublicCelebration(AIAgent, null, null));
+        AIAgent.AddActivity(new ACNPCSleepInOwnBed(AIAgent, null, null));
+        AIAgent.AddActivity(new ACNPCSleepInHospitalBed(AIAgent, null, null));
+        AIAgent.AddActivity(new ACNPCSleepInRentedBed(AIAgent, null, null));
         // Mead is added for everyone; one of wine or beer is added as well, by class, below.
         AIAgent.AddActivity(new ACConsumeAlcohol(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Drinking), null), null, ResourceName.MeadGlass));
-        AIAgent.AddActivity(new ACPickupFaintedNPC(AIAgent, null));
-        AIAgent.AddActivity(new ACRelocateFaintedNPC(AIAgent, null));
-        AIAgent.AddActivity(new ACGetRelocatedFaintedNPC(AIAgent, null));
-        AIAgent.AddActivity(new ACArrest(AIAgent, null));
-        AIAgent.AddActivity(new ACObserveArt(AIAgent, null));
-        AIAgent.AddActivity(new ACSeeTheatrePlay(AIAgent, null));
-        AIAgent.AddActivity(new ACPayForTheatre(AIAgent, null));
-        AIAgent.AddActivity(new ACVisitBuriedPerson(AIAgent, null));
+        AIAgent.AddActivity(new ACPickupFaintedNPC(AIAgent, null, null));
+        AIAgent.AddActivity(new ACRelocateFaintedNPC(AIAgent, null, null));
+        AIAgent.AddActivity(new ACGetRelocatedFaintedNPC(AIAgent, null, null));
+        AIAgent.AddActivity(new ACArrest(AIAgent, null, null));
+        AIAgent.AddActivity(new ACObserveArt(AIAgent, null, null));
+        AIAgent.AddActivity(new ACSeeTheatrePlay(AIAgent, null, null));
+        AIAgent.AddActivity(new ACPayForTheatre(AIAgent, null, null));
+        AIAgent.AddActivity(new ACVisitBuriedPerson(AIAgent, null, null));
         // Throws if the library lacks a "MakeFirewood" recipe, as a dictionary indexer would on a
         // missing key.
         AIAgent.AddActivity(new ACCraftWithWoodBlock(AIAgent, new ActivitySFXData(null, SFXDefinitions.TreeCuttingSFX, null, null), new List<EquipmentName>() { EquipmentName.Tool }, EconomyManager.instance.productionRecipesLibrary["MakeFirewood"], NPCProfessionName.Undefined));
         AIAgent.AddActivity(new ACBuryNPC(AIAgent, new ActivitySFXData(new SFXData(SFXName.Drop_General), SFXDefinitions.DiggingSFX, null, null), new List<EquipmentName>() { EquipmentName.Tool }));
-        AIAgent.AddActivity(new ACPickupFamilyNPCCorpse(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_General), null)));
+        AIAgent.AddActivity(new ACPickupFamilyNPCCorpse(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_General), null), null));
 
 
         if (baseNPC.IsArtisanClassOutsideClergy()) {
@@ -259,17 +259,17 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             // Prisoners are offered meals from SimpleMeal up to ExcellentMeal in that order, with
             // no raw foods.
             AIAgent.AddActivity(new ACFeedPrisoner(AIAgent, null, null, new List<ResourceName>() { ResourceName.SimpleMeal, ResourceName.NormalMeal, ResourceName.GoodMeal, ResourceName.ExcellentMeal }));
-            AIAgent.AddActivity(new ACPickupCriminalToFree(AIAgent, null));
-            AIAgent.AddActivity(new ACPickupCriminalToExecution(AIAgent, null));
-            AIAgent.AddActivity(new ACPickupCriminalToLockUp(AIAgent, null));
-            AIAgent.AddActivity(new ACRelocateAndFreeCriminal(AIAgent, null));
-            AIAgent.AddActivity(new ACGetRelocatedAndFreeCriminal(AIAgent, null));
-            AIAgent.AddActivity(new ACRelocateCriminalToBench(AIAgent, null));
-            AIAgent.AddActivity(new ACGetRelocatedCriminalToBench(AIAgent, null));
-            AIAgent.AddActivity(new ACRelocateCriminalToExecution(AIAgent, null));
-            AIAgent.AddActivity(new ACGetRelocatedCriminalToExecution(AIAgent, null));
-            AIAgent.AddActivity(new ACBecomeExecuted(AIAgent, null));
-            AIAgent.AddActivity(new ACPlanOpposition(AIAgent, null));
+            AIAgent.AddActivity(new ACPickupCriminalToFree(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPickupCriminalToExecution(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPickupCriminalToLockUp(AIAgent, null, null));
+            AIAgent.AddActivity(new ACRelocateAndFreeCriminal(AIAgent, null, null));
+            AIAgent.AddActivity(new ACGetRelocatedAndFreeCriminal(AIAgent, null, null));
+            AIAgent.AddActivity(new ACRelocateCriminalToBench(AIAgent, null, null));
+            AIAgent.AddActivity(new ACGetRelocatedCriminalToBench(AIAgent, null, null));
+            AIAgent.AddActivity(new ACRelocateCriminalToExecution(AIAgent, null, null));
+            AIAgent.AddActivity(new ACGetRelocatedCriminalToExecution(AIAgent, null, null));
+            AIAgent.AddActivity(new ACBecomeExecuted(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPlanOpposition(AIAgent, null, null));
         }
 
     }

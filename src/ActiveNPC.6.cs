@@ -17,7 +17,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         OrganizationType organizationType = activeOrganization.GetOrganizationType();
         // Only NPCs not owned by the settlement get a way to leave the village, so settlement
         // members never get this exit.
-        if (organizationOwner != OrganizationOwner.Settlement) AIAgent.AddActivity(new ACLeaveVillage(AIAgent));
+        if (organizationOwner != OrganizationOwner.Settlement) AIAgent.AddActivity(new ACLeaveVillage(AIAgent, null, null));
         // Noble houses share the meal, healing, purchase-collection and heating activities with
         // the settlement even when they are not settlement owned, but they get none of the
         // settlement-only activities below.
@@ -29,8 +29,8 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             AIAgent.AddActivity(new ACEatPurchasedMealAtCelebration(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating)), null, ResourceName.NormalMeal, 3, true));
             AIAgent.AddActivity(new ACEatPurchasedMealAtCelebration(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating)), null, ResourceName.GoodMeal, 2, true, true));
             AIAgent.AddActivity(new ACEatPurchasedMealAtCelebration(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating)), null, ResourceName.ExcellentMeal, 1, true, true));
-            AIAgent.AddActivity(new ACWalkToBed(AIAgent));
-            AIAgent.AddActivity(new ACAttendSundayService(AIAgent));
+            AIAgent.AddActivity(new ACWalkToBed(AIAgent, null, null));
+            AIAgent.AddActivity(new ACAttendSundayService(AIAgent, null, null));
             // Each health condition is paired with the one resource that treats it: fracture with
             // one bandage, injury with one salve, sickness with one cure. The structure and in-bed
             // variants use the same pairs, so a change to one should be mirrored in the other.
@@ -40,7 +40,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             AIAgent.AddActivity(new ACTendByDoctorInBed(AIAgent, null, null, Debuffs.HealthConditionType.Fracture, new ResourceCostTuple(ResourceName.Bandage, 1)));
             AIAgent.AddActivity(new ACTendByDoctorInBed(AIAgent, null, null, Debuffs.HealthConditionType.Injury, new ResourceCostTuple(ResourceName.Salve, 1)));
             AIAgent.AddActivity(new ACTendByDoctorInBed(AIAgent, null, null, Debuffs.HealthConditionType.Sickness, new ResourceCostTuple(ResourceName.Cure, 1)));
-            AIAgent.AddActivity(new ACRestToHeal(AIAgent));
+            AIAgent.AddActivity(new ACRestToHeal(AIAgent, null, null));
             AIAgent.AddActivity(new ACCollectContractedResourcesFromPurchaseGoal(AIAgent, null, null, ResourceType.Potions));
             AIAgent.AddActivity(new ACCollectContractedResourcesFromPurchaseGoal(AIAgent, null, null, ResourceType.Commodity));
             AIAgent.AddActivity(new ACCollectContractedResourcesFromPurchaseGoal(AIAgent, null, null, ResourceType.Material));
@@ -51,33 +51,33 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             // The recipe key must exist in the production recipes library; a missing key makes the
             // dictionary indexer throw and stops every later activity from being registered.
             AIAgent.AddActivity(new ACTurnHeatSourceOn(AIAgent, null, null, EconomyManager.instance.productionRecipesLibrary["TurnOnHeatSourceFirewood"], 3, "Firewood"));
-            AIAgent.AddActivity(new ACTurnHeatSourceOff(AIAgent));
+            AIAgent.AddActivity(new ACTurnHeatSourceOff(AIAgent, null, null));
         }
         // Settlement-only activities cover crime, public hearings, coups, bars, animals, taxes,
         // harvesting, building services and learning.
         if (organizationOwner == OrganizationOwner.Settlement) {
             AIAgent.AddActivity(new ACDropResources(AIAgent));
-            AIAgent.AddActivity(new ACCommitVandalization(AIAgent));
-            AIAgent.AddActivity(new ACTemperDown(AIAgent));
-            AIAgent.AddActivity(new ACCommitMurderByCrime(AIAgent));
-            AIAgent.AddActivity(new ACCommitCoupMurderByCrime(AIAgent));
-            AIAgent.AddActivity(new ACCommitMurderByAssassination(AIAgent));
-            AIAgent.AddActivity(new ACCommitTheft(AIAgent));
-            AIAgent.AddActivity(new ACComposeYourself(AIAgent));
-            AIAgent.AddActivity(new ACAttendExecution(AIAgent));
-            AIAgent.AddActivity(new ACAttendPublicHearingPresenter(AIAgent));
-            AIAgent.AddActivity(new ACAttendPublicHearingAsCounciler(AIAgent));
-            AIAgent.AddActivity(new ACPresentPublicHearingAttenderIssue(AIAgent));
-            AIAgent.AddActivity(new ACPresentExecution(AIAgent));
-            AIAgent.AddActivity(new ACCollectCollectionContract(AIAgent));
-            AIAgent.AddActivity(new ACGatherForUprisingDemesne(AIAgent));
-            AIAgent.AddActivity(new ACGatherForUprisingOpposition(AIAgent));
-            AIAgent.AddActivity(new ACPrepareForCoup(AIAgent));
-            AIAgent.AddActivity(new ACPresentPublicHearingCoupIssue(AIAgent));
-            AIAgent.AddActivity(new ACMoveToRuler(AIAgent));
-            AIAgent.AddActivity(new ACProtectRuler(AIAgent));
-            AIAgent.AddActivity(new ACOccupyPrivateStore(AIAgent));
-            AIAgent.AddActivity(new ACOccupyMarketStore(AIAgent));
+            AIAgent.AddActivity(new ACCommitVandalization(AIAgent, null, null));
+            AIAgent.AddActivity(new ACTemperDown(AIAgent, null, null));
+            AIAgent.AddActivity(new ACCommitMurderByCrime(AIAgent, null, null));
+            AIAgent.AddActivity(new ACCommitCoupMurderByCrime(AIAgent, null, null));
+            AIAgent.AddActivity(new ACCommitMurderByAssassination(AIAgent, null, null));
+            AIAgent.AddActivity(new ACCommitTheft(AIAgent, null, null));
+            AIAgent.AddActivity(new ACComposeYourself(AIAgent, null, null));
+            AIAgent.AddActivity(new ACAttendExecution(AIAgent, null, null));
+            AIAgent.AddActivity(new ACAttendPublicHearingPresenter(AIAgent, null, null));
+            AIAgent.AddActivity(new ACAttendPublicHearingAsCounciler(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPresentPublicHearingAttenderIssue(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPresentExecution(AIAgent, null, null));
+            AIAgent.AddActivity(new ACCollectCollectionContract(AIAgent, null, null));
+            AIAgent.AddActivity(new ACGatherForUprisingDemesne(AIAgent, null, null));
+            AIAgent.AddActivity(new ACGatherForUprisingOpposition(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPrepareForCoup(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPresentPublicHearingCoupIssue(AIAgent, null, null));
+            AIAgent.AddActivity(new ACMoveToRuler(AIAgent, null, null));
+            AIAgent.AddActivity(new ACProtectRuler(AIAgent, null, null));
+            AIAgent.AddActivity(new ACOccupyPrivateStore(AIAgent, null, null));
+            AIAgent.AddActivity(new ACOccupyMarketStore(AIAgent, null, null));
             // Every string lookup into the recipe library in this block runs when the activities
             // are built, so a renamed recipe fails here rather than when the activity is later
             // chosen.
@@ -87,34 +87,34 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             AIAgent.AddActivity(new ACRefillBarWithAlcoholNormal(AIAgent, new ActivitySFXData(null, SFXDefinitions.CookingSFX), null, EconomyManager.instance.productionRecipesLibrary["LoadBarWithBeerPint"]));
             AIAgent.AddActivity(new ACRefillBarWithAlcoholNormal(AIAgent, new ActivitySFXData(null, SFXDefinitions.CookingSFX), null, EconomyManager.instance.productionRecipesLibrary["LoadBarWithWineCup"]));
             AIAgent.AddActivity(new ACRefillBarWithAlcoholNormal(AIAgent, new ActivitySFXData(null, SFXDefinitions.CookingSFX), null, EconomyManager.instance.productionRecipesLibrary["LoadBarWithMeadGlass"]));
-            AIAgent.AddActivity(new ACRefillBarWithMealsNormal(AIAgent));
+            AIAgent.AddActivity(new ACRefillBarWithMealsNormal(AIAgent, null, null));
             AIAgent.AddActivity(new ACRefillBarWithAlcoholCelebration(AIAgent, new ActivitySFXData(null, SFXDefinitions.CookingSFX), null, EconomyManager.instance.productionRecipesLibrary["LoadBarWithBeerPint"]));
             AIAgent.AddActivity(new ACRefillBarWithAlcoholCelebration(AIAgent, new ActivitySFXData(null, SFXDefinitions.CookingSFX), null, EconomyManager.instance.productionRecipesLibrary["LoadBarWithWineCup"]));
             AIAgent.AddActivity(new ACRefillBarWithAlcoholCelebration(AIAgent, new ActivitySFXData(null, SFXDefinitions.CookingSFX), null, EconomyManager.instance.productionRecipesLibrary["LoadBarWithMeadGlass"]));
-            AIAgent.AddActivity(new ACRefillBarWithMealsCelebration(AIAgent));
-            AIAgent.AddActivity(new ACOccupyBar(AIAgent));
-            AIAgent.AddActivity(new ACOccupyCelebrationBar(AIAgent));
-            AIAgent.AddActivity(new ACLeashAnimalInVillage(AIAgent));
-            AIAgent.AddActivity(new ACRelocateAnimalInVillage(AIAgent));
-            AIAgent.AddActivity(new ACLeashMarkedWildAnimalInVillage(AIAgent));
-            AIAgent.AddActivity(new ACRelocateMarkedWildAnimalInVillage(AIAgent));
-            AIAgent.AddActivity(new ACCleanFeeder(AIAgent));
-            AIAgent.AddActivity(new ACScareAwayHerd(AIAgent));
-            AIAgent.AddActivity(new ACMilkCow(AIAgent, new ActivitySFXData(null, SFXDefinitions.MilkingSFX)));
+            AIAgent.AddActivity(new ACRefillBarWithMealsCelebration(AIAgent, null, null));
+            AIAgent.AddActivity(new ACOccupyBar(AIAgent, null, null));
+            AIAgent.AddActivity(new ACOccupyCelebrationBar(AIAgent, null, null));
+            AIAgent.AddActivity(new ACLeashAnimalInVillage(AIAgent, null, null));
+            AIAgent.AddActivity(new ACRelocateAnimalInVillage(AIAgent, null, null));
+            AIAgent.AddActivity(new ACLeashMarkedWildAnimalInVillage(AIAgent, null, null));
+            AIAgent.AddActivity(new ACRelocateMarkedWildAnimalInVillage(AIAgent, null, null));
+            AIAgent.AddActivity(new ACCleanFeeder(AIAgent, null, null));
+            AIAgent.AddActivity(new ACScareAwayHerd(AIAgent, null, null));
+            AIAgent.AddActivity(new ACMilkCow(AIAgent, new ActivitySFXData(null, SFXDefinitions.MilkingSFX), null));
             AIAgent.AddActivity(new ACShearSheep(AIAgent, new ActivitySFXData(null, SFXDefinitions.SheepSheeringSFX), new List<EquipmentName> { EquipmentName.Tool }));
-            AIAgent.AddActivity(new ACTame(AIAgent, animalName: AnimalName.Chicken));
-            AIAgent.AddActivity(new ACTame(AIAgent, animalName: AnimalName.Cow));
-            AIAgent.AddActivity(new ACTame(AIAgent, animalName: AnimalName.Sheep));
-            AIAgent.AddActivity(new ACTame(AIAgent, animalName: AnimalName.Pig));
-            AIAgent.AddActivity(new ACTame(AIAgent, animalName: AnimalName.Horse));
-            AIAgent.AddActivity(new ACPayTaxes(AIAgent));
-            AIAgent.AddActivity(new ACPayClergyTaxes(AIAgent));
-            AIAgent.AddActivity(new ACCollectTaxReturns(AIAgent));
-            AIAgent.AddActivity(new ACPayServiceFees(AIAgent));
-            AIAgent.AddActivity(new ACFillDomesticatedFeeder(AIAgent, new ActivitySFXData(new SFXData(SFXName.FeederRefill))));
-            AIAgent.AddActivity(new ACCollectEggs(AIAgent));
-            AIAgent.AddActivity(new ACPurchaseNormalAnimal(AIAgent));
-            AIAgent.AddActivity(new ACPurchaseButcherableOrCorpseAnimal(AIAgent));
+            AIAgent.AddActivity(new ACTame(AIAgent, null, null, animalName: AnimalName.Chicken));
+            AIAgent.AddActivity(new ACTame(AIAgent, null, null, animalName: AnimalName.Cow));
+            AIAgent.AddActivity(new ACTame(AIAgent, null, null, animalName: AnimalName.Sheep));
+            AIAgent.AddActivity(new ACTame(AIAgent, null, null, animalName: AnimalName.Pig));
+            AIAgent.AddActivity(new ACTame(AIAgent, null, null, animalName: AnimalName.Horse));
+            AIAgent.AddActivity(new ACPayTaxes(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPayClergyTaxes(AIAgent, null, null));
+            AIAgent.AddActivity(new ACCollectTaxReturns(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPayServiceFees(AIAgent, null, null));
+            AIAgent.AddActivity(new ACFillDomesticatedFeeder(AIAgent, new ActivitySFXData(new SFXData(SFXName.FeederRefill)), null));
+            AIAgent.AddActivity(new ACCollectEggs(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPurchaseNormalAnimal(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPurchaseButcherableOrCorpseAnimal(AIAgent, null, null));
             AIAgent.AddActivity(new ACHarvestRocks(AIAgent, new ActivitySFXData(null, SFXDefinitions.MiningSFX, new SFXData(SFXName.MountainCollapse)), new List<EquipmentName> { EquipmentName.Tool }, StructureName.SmallRock));
             // The first harvest entry groups four crops under one label, mushroom among them; the
             // next line adds mushroom again on its own.
@@ -124,20 +124,20 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             AIAgent.AddActivity(new ACHarvestFruitsFromTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Food)), null, ResourceName.Apples));
             AIAgent.AddActivity(new ACHarvestFruitsFromTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Food)), null, ResourceName.Acorns));
             AIAgent.AddActivity(new ACHarvestFruitsFromTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Food)), null, ResourceName.Pears));
-            AIAgent.AddActivity(new ACFillCasketWithWater(AIAgent));
-            AIAgent.AddActivity(new ACGetWater(AIAgent));
-            AIAgent.AddActivity(new ACPlantDecorativePlant(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant))));
-            AIAgent.AddActivity(new ACRemoveSickDecorativePlant(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Harvest))));
-            AIAgent.AddActivity(new ACEquip(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.EquipEquipment))));
-            AIAgent.AddActivity(new ACPickupAnimalCorpse(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_General))));
-            AIAgent.AddActivity(new ACStoreAnimalCorpseInKnackery(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Drop_General))));
-            AIAgent.AddActivity(new ACStoreAnimalCorpseInZone(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Drop_General))));
+            AIAgent.AddActivity(new ACFillCasketWithWater(AIAgent, null, null));
+            AIAgent.AddActivity(new ACGetWater(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPlantDecorativePlant(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant)), null));
+            AIAgent.AddActivity(new ACRemoveSickDecorativePlant(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Harvest)), null));
+            AIAgent.AddActivity(new ACEquip(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.EquipEquipment)), null));
+            AIAgent.AddActivity(new ACPickupAnimalCorpse(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_General)), null));
+            AIAgent.AddActivity(new ACStoreAnimalCorpseInKnackery(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Drop_General)), null));
+            AIAgent.AddActivity(new ACStoreAnimalCorpseInZone(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Drop_General)), null));
             AIAgent.AddActivity(new ACRepairStructure(AIAgent, new ActivitySFXData(null, SFXDefinitions.BuildingSFX), new List<EquipmentName> { EquipmentName.Tool }));
             // One pair of build-service purchases is added per tier value, so a new tier in the
             // enum gets these activities without any change here.
             foreach (BuildableTierName buildableTierName in Enum.GetValues(typeof(BuildableTierName))) {
-                AIAgent.AddActivity(new ACPurchaseBuildService(AIAgent, buildableTierName: buildableTierName));
-                AIAgent.AddActivity(new ACPurchaseBuildServiceUnowned(AIAgent, buildableTierName: buildableTierName));
+                AIAgent.AddActivity(new ACPurchaseBuildService(AIAgent, null, null, buildableTierName: buildableTierName));
+                AIAgent.AddActivity(new ACPurchaseBuildServiceUnowned(AIAgent, null, null, buildableTierName: buildableTierName));
             }
             // Read once and shared by the teaching and learning durations below. Example: with 8
             // library hours, teaching takes 7 × 8 × 3600 = 201600 seconds and learning takes 10 ×
@@ -156,7 +156,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             // Heavier labour, ovens, brewing, love potions, grooming and arguing are limited to
             // adults and the old; the young and any other age group are left out.
             if (ageGroup == NPCAgeGroup.Adult || ageGroup == NPCAgeGroup.Old) {
-                AIAgent.AddActivity(new ACOccupyWarehouseStore(AIAgent));
+                AIAgent.AddActivity(new ACOccupyWarehouseStore(AIAgent, null, null));
                 AIAgent.AddActivity(new ACHarvestRocks(AIAgent, new ActivitySFXData(null, SFXDefinitions.MiningSFX, new SFXData(SFXName.MountainCollapse)), new List<EquipmentName> { EquipmentName.Tool }, StructureName.ClayRock));
                 AIAgent.AddActivity(new ACHarvestRocks(AIAgent, new ActivitySFXData(null, SFXDefinitions.MiningSFX, new SFXData(SFXName.MountainCollapse)), new List<EquipmentName> { EquipmentName.Tool }, StructureName.BigRock));
                 // The oven context and the structure name must match the collect entries below:
@@ -173,38 +173,38 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                 AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectBlueberryPie"], OvenContext.Bakery));
                 AIAgent.AddActivity(new ACPrepareBrewingBarrel(AIAgent, null, new List<EquipmentName> { EquipmentName.Tool }, EconomyManager.instance.productionRecipesLibrary["PrepareBrewingBarrel"], NPCProfessionName.Undefined, StructureName.BrewingStation, 5));
                 AIAgent.AddActivity(new ACConsumeLovePotion(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Drinking)), null));
-                AIAgent.AddActivity(new ACGroom(AIAgent));
-                AIAgent.AddActivity(new ACClearBrewingBarrel(AIAgent));
-                AIAgent.AddActivity(new ACGoToArgue(AIAgent));
+                AIAgent.AddActivity(new ACGroom(AIAgent, null, null));
+                AIAgent.AddActivity(new ACClearBrewingBarrel(AIAgent, null, null));
+                AIAgent.AddActivity(new ACGoToArgue(AIAgent, null, null));
             }
             // Clergy get their own tree-planting variant further down instead of this one, and
             // they never get dating. Non-clergy of any age except young can go on dates.
             if (organizationType != OrganizationType.Clergy) {
-                AIAgent.AddActivity(new ACPlantTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant))));
-                if (ageGroup != NPCAgeGroup.Young) AIAgent.AddActivity(new ACGoOnDate(AIAgent));
+                AIAgent.AddActivity(new ACPlantTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant)), null));
+                if (ageGroup != NPCAgeGroup.Young) AIAgent.AddActivity(new ACGoOnDate(AIAgent, null, null));
             }
             if (organizationType == OrganizationType.Clergy) {
-                AIAgent.AddActivity(new ACHoldSundayService(AIAgent));
-                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent));
+                AIAgent.AddActivity(new ACHoldSundayService(AIAgent, null, null));
+                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent, null, null));
                 AIAgent.AddActivity(new ACCraftHolyWater(AIAgent, null, null, EconomyManager.instance.productionRecipesLibrary["MakeHolyWater"]));
-                AIAgent.AddActivity(new ACPlantTreeClergy(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant))));
+                AIAgent.AddActivity(new ACPlantTreeClergy(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant)), null));
             }
             // The demesne shares clergy initiation with the clergy and alone gets execution and
             // the coup exit.
             if (organizationType == OrganizationType.Demesne) {
-                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent));
-                AIAgent.AddActivity(new ACPerformExecution(AIAgent));
-                AIAgent.AddActivity(new ACLeaveVillageByCoup(AIAgent));
+                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent, null, null));
+                AIAgent.AddActivity(new ACPerformExecution(AIAgent, null, null));
+                AIAgent.AddActivity(new ACLeaveVillageByCoup(AIAgent, null, null));
             }
             // Family donations and demesne payment collection apply only to NPCs who spend their
             // own money.
             if (UsesPrivateMoney()) {
                 AIAgent.AddActivity(new ACDonateToOriginFamily(AIAgent));
-                AIAgent.AddActivity(new ACCollectDemesnePayment(AIAgent));
+                AIAgent.AddActivity(new ACCollectDemesnePayment(AIAgent, null, null));
             }
             if (baseNPC.GetWorkGroupCategory() == global::WorkGroupCategory.Military || baseNPC.GetWorkGroupCategory() == global::WorkGroupCategory.Ruler) {
-                AIAgent.AddActivity(new ACMount(AIAgent));
-                AIAgent.AddActivity(new ACTrainHorseRidingSkill(AIAgent));
+                AIAgent.AddActivity(new ACMount(AIAgent, null, null));
+                AIAgent.AddActivity(new ACTrainHorseRidingSkill(AIAgent, null, null));
             }
         }
         // Delivery organizations get only the two delivery activities from settlement life.
@@ -219,19 +219,19 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             AIAgent.AddActivity(new ACEatPurchasedMeal(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating)), null, ResourceName.NormalMeal, 3, true));
             AIAgent.AddActivity(new ACEatPurchasedMeal(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating)), null, ResourceName.GoodMeal, 2, true, true));
             AIAgent.AddActivity(new ACEatPurchasedMeal(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating)), null, ResourceName.ExcellentMeal, 1, true, true));
-            AIAgent.AddActivity(new ACRelocateLeavingAnimal(AIAgent));
-            AIAgent.AddActivity(new ACLeashLeavingAnimal(AIAgent));
-            AIAgent.AddActivity(new ACFleeFromVillage(AIAgent));
+            AIAgent.AddActivity(new ACRelocateLeavingAnimal(AIAgent, null, null));
+            AIAgent.AddActivity(new ACLeashLeavingAnimal(AIAgent, null, null));
+            AIAgent.AddActivity(new ACFleeFromVillage(AIAgent, null, null));
         }
         if (organizationType == OrganizationType.Caravan) {
-            AIAgent.AddActivity(new ACOccupyCaravanStore(AIAgent));
-            AIAgent.AddActivity(new ACFillCaravanStorage(AIAgent));
-            AIAgent.AddActivity(new ACCollectContractedResourcesBelowMarketValue(AIAgent));
-            AIAgent.AddActivity(new ACPurchaseNormalAnimalBelowMarketPrice(AIAgent));
+            AIAgent.AddActivity(new ACOccupyCaravanStore(AIAgent, null, null));
+            AIAgent.AddActivity(new ACFillCaravanStorage(AIAgent, null, null));
+            AIAgent.AddActivity(new ACCollectContractedResourcesBelowMarketValue(AIAgent, null, null));
+            AIAgent.AddActivity(new ACPurchaseNormalAnimalBelowMarketPrice(AIAgent, null, null));
             // A settlement-owned caravan NPC would register these two animal activities a second
             // time, because the settlement block adds them as well.
-            AIAgent.AddActivity(new ACLeashAnimalInVillage(AIAgent));
-            AIAgent.AddActivity(new ACRelocateAnimalInVillage(AIAgent));
+            AIAgent.AddActivity(new ACLeashAnimalInVillage(AIAgent, null, null));
+            AIAgent.AddActivity(new ACRelocateAnimalInVillage(AIAgent, null, null));
         }
         // Contracted bar meals share a fixed value of 2 for every quality, while the meal purchase
         // uses 4. Private money decides how purchases are paid.
@@ -248,18 +248,18 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                 AIAgent.AddActivity(new ACCollectContractedAlcoholFromBar(AIAgent, null, null, ResourceName.MeadGlass));
                 // Caravan members get drinking but no sex, birth or child hand-over.
                 if (organizationType != OrganizationType.Caravan) {
-                    AIAgent.AddActivity(new ACNPCHaveSex(AIAgent));
-                    AIAgent.AddActivity(new ACNPCGiveBirth(AIAgent));
-                    AIAgent.AddActivity(new ACHandOverChild(AIAgent));
+                    AIAgent.AddActivity(new ACNPCHaveSex(AIAgent, null, null));
+                    AIAgent.AddActivity(new ACNPCGiveBirth(AIAgent, null, null));
+                    AIAgent.AddActivity(new ACHandOverChild(AIAgent, null, null));
                 }
             }
             // Military NPCs are kept out of general resource buying and store emptying.
             if (!baseNPC.IsMilitary()) {
-                AIAgent.AddActivity(new ACCollectContractedResourcesByGoal(AIAgent));
-                AIAgent.AddActivity(new ACCollectContractedResourcesExistingAdHoc(AIAgent));
-                AIAgent.AddActivity(new ACPurchaseResources(AIAgent));
-                AIAgent.AddActivity(new ACEmptyAfterOccupyStore(AIAgent));
-                AIAgent.AddActivity(new ACEmptyStore(AIAgent));
+                AIAgent.AddActivity(new ACCollectContractedResourcesByGoal(AIAgent, null, null));
+                AIAgent.AddActivity(new ACCollectContractedResourcesExistingAdHoc(AIAgent, null, null));
+                AIAgent.AddActivity(new ACPurchaseResources(AIAgent, null, null));
+                AIAgent.AddActivity(new ACEmptyAfterOccupyStore(AIAgent, null, null));
+                AIAgent.AddActivity(new ACEmptyStore(AIAgent, null, null));
             }
         }
         // An adoption organization is checked last, so its early return for young NPCs skips
@@ -267,10 +267,10 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         // an NPC, while older members hand the child over.
         if (organizationType == OrganizationType.Adoption) {
             if (ageGroup == NPCAgeGroup.Young) {
-                AIAgent.AddActivity(new ACStayCloseToNPC(AIAgent));
+                AIAgent.AddActivity(new ACStayCloseToNPC(AIAgent, null, null));
                 return;
             }
-            AIAgent.AddActivity(new ACHandOverChild(AIAgent));
+            AIAgent.AddActivity(new ACHandOverChild(AIAgent, null, null));
         }
     }
     #endregion

@@ -7,22 +7,22 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 	{
 		if (WorkGroup.GetWorkGroupName() == WorkGroupName.Soldiers)
 		{
-			AIAgent.AddActivity(new ACWaitOnSpecificSpot(AIAgent));
-			AIAgent.AddActivity(new ACLeaveVillageForWar(AIAgent));
-			AIAgent.AddActivity(new ACTrainFightingSkill(AIAgent));
+			AIAgent.AddActivity(new ACWaitOnSpecificSpot(AIAgent, null, null));
+			AIAgent.AddActivity(new ACLeaveVillageForWar(AIAgent, null, null));
+			AIAgent.AddActivity(new ACTrainFightingSkill(AIAgent, null, null));
 		}
 		if (WorkGroup.GetWorkGroupName() == WorkGroupName.DayJailors || WorkGroup.GetWorkGroupName() == WorkGroupName.NightJailors)
 		{
-			AIAgent.AddActivity(new ACGuardExecution(AIAgent));
+			AIAgent.AddActivity(new ACGuardExecution(AIAgent, null, null));
 		}
 		if (baseNPC.GetWorkGroupCategory() == WorkGroupCategory.Military)
 		{
-			AIAgent.AddActivity(new ACHoldGuard(AIAgent));
-			AIAgent.AddActivity(new ACHuntMarkedAnimal(AIAgent));
+			AIAgent.AddActivity(new ACHoldGuard(AIAgent, null, null));
+			AIAgent.AddActivity(new ACHuntMarkedAnimal(AIAgent, null, null));
 		}
 		if (WorkGroup.GetWorkGroupName() == WorkGroupName.Stablehands)
 		{
-			AIAgent.AddActivity(new ACEquipAnimal(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.EquipEquipment, 0f, 0f, false))));
+			AIAgent.AddActivity(new ACEquipAnimal(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.EquipEquipment, 0f, 0f, false)), null));
 		}
 	}
 
@@ -31,15 +31,15 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 		ImportantPersonType importantPersonType = baseNPC.GetImportantPersonType();
 		if (importantPersonType == ImportantPersonType.IntelligenceOfficer)
 		{
-			AIAgent.AddActivity(new ACCollectIntelligence(AIAgent));
+			AIAgent.AddActivity(new ACCollectIntelligence(AIAgent, null, null));
 		}
 		if (importantPersonType == ImportantPersonType.Ruler || importantPersonType == ImportantPersonType.MasterOfAffairs)
 		{
-			AIAgent.AddActivity(new ACHoldPublicHearing(AIAgent));
+			AIAgent.AddActivity(new ACHoldPublicHearing(AIAgent, null, null));
 		}
 		if (baseNPC.IsImportantPerson() || baseNPC.IsRuler())
 		{
-			AIAgent.AddActivity(new ACBossAround(AIAgent));
+			AIAgent.AddActivity(new ACBossAround(AIAgent, null, null));
 		}
 	}
 

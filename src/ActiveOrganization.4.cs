@@ -208,7 +208,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
             }
 
             nonZoneTargetables.Add(targetable);
-            AddAITargetableToFamily(targetable);
+            AddAITargetableToFamily(targetable, null);
 
             return true;
         }
@@ -270,7 +270,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
             }
 
             nonZoneTargetables.Remove(targetable);
-            RemoveAITargetableFromFamily(targetable);
+            RemoveAITargetableFromFamily(targetable, null);
 
             return true;
         }

@@ -39,7 +39,7 @@ public class BaseAnimal : ISerializable, IMortalObject, IDBItem
     {
         parents = new List<BaseAnimal>();
         children = new List<BaseAnimal>();
-        ancestry = new Ancestry(null, null);
+        ancestry = new Ancestry(null, null, -1);
 
         InitAllowedEquipment();
     }

@@ -922,7 +922,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 
    #endregion
 
-    public bool TryMarkAccessPointObjectsForRemoval(List<Vector3Int> positions, RemoveStructureInitiatorName initiatorName, int placementIndex)
+    public bool TryMarkAccessPointObjectsForRemoval(List<Vector3Int> positions, RemoveStructureInitiatorName initiatorName, int placementIndex = 0)
     {
 	    bool success = false;
 
@@ -1070,7 +1070,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 	    return success;
     }
 
-    public bool TryRemoveMarkAccessPointObjectsForRemoval(List<Vector3Int> positions, RemoveStructureInitiatorName initiatorName, int placementIndex)
+    public bool TryRemoveMarkAccessPointObjectsForRemoval(List<Vector3Int> positions, RemoveStructureInitiatorName initiatorName, int placementIndex = 0)
     {
 	    bool success = false;
 
@@ -1093,7 +1093,7 @@ public class BuildManager : MonoBehaviour, ISerializable
      /// <param name="buildMenuAssetType"> The object type of the removal mark tilemap that should be painted. </param>
      /// <param name="position"> The position to update on the removal mark tilemap. </param>
      /// <param name="placementIndex"> The cell placement index or sub type position of the related object in the grid system. </param>
-     public void PaintRemovalMarkTilemapVisual(BuildMenuAssetType buildMenuAssetType, Vector3Int position, int placementIndex)
+     public void PaintRemovalMarkTilemapVisual(BuildMenuAssetType buildMenuAssetType, Vector3Int position, int placementIndex = 0)
     {
 	    BlueprintManager.instance.PaintTilemapRemovalMarkVisual(buildMenuAssetType, position, placementIndex);
     }
@@ -1104,7 +1104,7 @@ public class BuildManager : MonoBehaviour, ISerializable
     /// <param name="buildMenuAssetType"> The object type of the removal mark tilemap that should be updated. </param>
     /// <param name="position"> The position to update on the removal mark tilemap. </param>
     /// <param name="placementIndex"> The cell placement index or sub type position of the related object in the grid system. </param>
-    public void EraseRemovalMarkTilemapVisual(BuildMenuAssetType buildMenuAssetType, Vector3Int position, int placementIndex)
+    public void EraseRemovalMarkTilemapVisual(BuildMenuAssetType buildMenuAssetType, Vector3Int position, int placementIndex = 0)
     {
 	    BlueprintManager.instance.EraseRemovalMarkTilemapVisual(buildMenuAssetType, position, placementIndex);
     }

@@ -540,7 +540,7 @@ public class Cursor : MonoBehaviour
         UpdateCursorTile(cursorEraseTile, null);
     }
 
-    public void UpdateCursorTile(Tile cursorTile, Tile cursorTileFailed, IBuildMenuAsset buildMenuAsset = null, bool hasAccessPoints = false)
+    public void UpdateCursorTile(Tile cursorTile = null, Tile cursorTileFailed = null, IBuildMenuAsset buildMenuAsset = null, bool hasAccessPoints = false)
     {
         List<TileWithOffset> cursorTiles = new List<TileWithOffset>();
         if (cursorTile != null)

@@ -126,7 +126,7 @@ public class FloorAsset : ScriptableObject, IBuildMenuAsset, IBuildableObjectAss
         }
     }
 
-    public List<AccessPoint> CalculateAccessPoints(Vector3Int posInGrid, int rotation)
+    public List<AccessPoint> CalculateAccessPoints(Vector3Int posInGrid, int rotation = 0)
     {
         // Access points come from the surrounding cells that pass the grid object filter, so a
         // floor hemmed in on all sides returns an empty list.
@@ -142,7 +142,7 @@ public class FloorAsset : ScriptableObject, IBuildMenuAsset, IBuildableObjectAss
         return calculatedAccessPoints;
     }
 
-    public List<AccessPoint> CalculateSecondaryAccessPoints(Vector3Int posInGrid, int rotation)
+    public List<AccessPoint> CalculateSecondaryAccessPoints(Vector3Int posInGrid, int rotation = 0)
     {
         // Secondary access points form a ring one step further out: the four cells two away in a
         // straight line and the four diagonals, for example (5,5) gives (7,5), (3,5), (5,7),

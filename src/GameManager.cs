@@ -1897,7 +1897,7 @@ public class GameManager : MonoBehaviour, ISerializable
     }
 
     // Next game loop compatible save at NEXT EndOfFrame
-    public void MarkShouldSaveEndOfFrame(string saveFileName, bool overwrite, SaveSuccessfulCallback callback)
+    public void MarkShouldSaveEndOfFrame(string saveFileName, bool overwrite = true, SaveSuccessfulCallback callback = null)
     {
         shouldSave = true;
         nextSaveFileName = saveFileName;
@@ -1937,7 +1937,7 @@ public class GameManager : MonoBehaviour, ISerializable
         if (WorldManager.instance.GetMapEntryPoint(out Vector3Int borderPos))
         {
             WorldOrganization worldOrg = NPCManager.instance.GenerateIncomingDeliveryOrganization();
-            ActiveOrganization deliveryOrg = NPCManager.instance.SpawnFamilyAtBorderWithDelay(worldOrg, borderPos);
+            ActiveOrganization deliveryOrg = NPCManager.instance.SpawnFamilyAtBorderWithDelay(worldOrg, borderPos, true);
             foreach (WorldNPC npc in worldOrg.GetMembers())
             {
                 // Supplies are added and then blocked at once. If they were not blocked, they
@@ -1954,7 +1954,7 @@ public class GameManager : MonoBehaviour, ISerializable
             }
             // The contract sets the receiving organization as the target of the delivered amounts.
             // The 20 good meals above go to each member and are not part of the contract.
-            deliveryOrg.CreateDeliveryContract(activeOrganization, deliveredSupplies);
+            deliveryOrg.CreateDeliveryContract(activeOrganization, deliveredSupplies, true);
             return deliveryOrg;
         }
         return null;

@@ -55,14 +55,14 @@ public class GameSettingSlider : MonoBehaviour
         {
             onHoverTooltip.displayType = UIOnHoverTooltipDisplayType.TextByKey;
             onHoverTooltip.variants = new List<UIOnHoverTooltipVariant>()
-            { new UIOnHoverTooltipVariant(true, "mainMenu_dayLength")};
+            { new UIOnHoverTooltipVariant(true, "mainMenu_dayLength", "")};
             label.text = LocalizationManager.GetUIText("MainMenu_gameSpeed");
         }
         else if (mode == GameSettingSliderMode.SeasonLength)
         {
             onHoverTooltip.displayType = UIOnHoverTooltipDisplayType.TextByKey;
             onHoverTooltip.variants = new List<UIOnHoverTooltipVariant>()
-            { new UIOnHoverTooltipVariant(true, "mainMenu_seasonLength_info")};
+            { new UIOnHoverTooltipVariant(true, "mainMenu_seasonLength_info", "")};
             label.text = LocalizationManager.GetUIText("MainMenu_seasonLength");
         }
         else if (mode == GameSettingSliderMode.LengthOfLife)

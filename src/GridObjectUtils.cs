@@ -259,7 +259,7 @@ public static class GridObjectUtils
     /// Offsets come from Dictionaries.directions: the first 4 rows, or 8 with diagonals. Results
     /// are not bounds-checked.
     /// </summary>
-    public static List<IGridObject> GetSurroundingPositions(Vector3Int pos, bool diagonal, bool excludeMiddle = true)
+    public static List<IGridObject> GetSurroundingPositions(Vector3Int pos, bool diagonal = false, bool excludeMiddle = true)
     {
         var list = new List<IGridObject>();
 

@@ -286,7 +286,7 @@ public class Herd : IDBItem, ISerializable
             nonZoneTargetables.Add(targetable);
 
             foreach (var activeAnimal in activeAnimalMembers)
-                activeAnimal.AddTargetable(targetable);
+                activeAnimal.AddTargetable(targetable, null);
 
             return true;
         }
@@ -301,7 +301,7 @@ public class Herd : IDBItem, ISerializable
             nonZoneTargetables.Remove(targetable);
 
             foreach (var activeAnimal in activeAnimalMembers)
-                activeAnimal.RemoveTargetable(targetable);
+                activeAnimal.RemoveTargetable(targetable, null);
 
             return true;
         }
@@ -312,13 +312,13 @@ public class Herd : IDBItem, ISerializable
     public void RemoveAITargetablesToAgentType(ActiveAnimal activeAnimal)
     {
         foreach (IAITargetable ownedTargetable in nonZoneTargetables)
-            activeAnimal.RemoveTargetable(ownedTargetable);
+            activeAnimal.RemoveTargetable(ownedTargetable, null);
     }
 
     public void AddAITargetablesToAnimal(ActiveAnimal activeAnimal)
     {
         foreach (IAITargetable ownedTargetable in nonZoneTargetables)
-            activeAnimal.AddTargetable(ownedTargetable);
+            activeAnimal.AddTargetable(ownedTargetable, null);
     }
 
     private void OnMinuteTick(uint minute, uint deltaMinutes)

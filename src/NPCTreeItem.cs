@@ -107,7 +107,7 @@ public class NPCTreeItem : MonoBehaviour
 	/// The item is reused. The listener on the previous NPC must be removed before replacing it, or
 	/// the old NPC's changes would keep repainting this preview.
 	/// </summary>
-	public bool SetNPC(WorldNPC npc, bool isLineageTreeItem, WorkGroupMembersContentColoringMode coloringMode = WorkGroupMembersContentColoringMode.None)
+	public bool SetNPC(WorldNPC npc, bool isLineageTreeItem = false, WorkGroupMembersContentColoringMode coloringMode = WorkGroupMembersContentColoringMode.None)
 	{
 		if (this.npc != null)
 		{

@@ -61,7 +61,7 @@ public struct FindPathRequest
     public Vector2Int storedPathKey;
     public float timestamp;
 
-    public FindPathRequest(Vector3Int start, Vector3Int end, PathfindingMapType mapType, int mapID)
+    public FindPathRequest(Vector3Int start, Vector3Int end, PathfindingMapType mapType, int mapID = 0)
     {
         this.start = start;
         this.end = end;

@@ -9,7 +9,7 @@ public class GoalGroupStartingOrganization
     public bool withAnimals;
     public HashSet<Skills.SkillName> extraSkills;
 
-    public GoalGroupStartingOrganization(OrganizationTemplateData familySpawnData, NPCProfessionName profession, bool withAnimals, HashSet<Skills.SkillName> extraSkills = null)
+    public GoalGroupStartingOrganization(OrganizationTemplateData familySpawnData, NPCProfessionName profession, bool withAnimals = false, HashSet<Skills.SkillName> extraSkills = null)
     {
         this.familySpawnData = familySpawnData;
         this.profession = profession;

@@ -1062,7 +1062,7 @@ public class PlayerManager : MonoBehaviour, ISerializable
     /// Requires a ruling organization to be set; rulingActiveOrganization is dereferenced without a
     /// null check.
     /// </summary>
-    public float GetRulerReputation(bool forceNewUpdate)
+    public float GetRulerReputation(bool forceNewUpdate = false)
     {
         uint timestamp = GameManager.instance.GetWorldTime();
 

@@ -332,13 +332,13 @@ public abstract class PurchaseBuildService : AIActivity
         // sell to the market and deliver through the family.
         if (serviceSelf)
         {
-            ACPurchaseResources.CreateContractsThroughWarehouseWithoutPurchase(resourcesToBeSoldByOrganization, serviceActiveOrganization, AIAgent);
+            ACPurchaseResources.CreateContractsThroughWarehouseWithoutPurchase(resourcesToBeSoldByOrganization, serviceActiveOrganization, AIAgent, false);
             serviceActiveOrganization.OnResourcePurchased(resourcesToBeSoldByOrganization, serviceSelf);
         }
         else
         {
             MarketManager.instance.OnResourcesSold(resourcesToBeSoldByOrganization, originalActiveOrganization, true);
-            ACPurchaseResources.CreateContractsThroughFamily(resourcesToBeSoldByOrganization, originalActiveOrganization.inanimateWithStoreInventoryCollection, originalActiveOrganization, serviceActiveOrganization, AIAgent);
+            ACPurchaseResources.CreateContractsThroughFamily(resourcesToBeSoldByOrganization, originalActiveOrganization.inanimateWithStoreInventoryCollection, originalActiveOrganization, serviceActiveOrganization, AIAgent, false);
             serviceActiveOrganization.OnResourcePurchased(resourcesToBeSoldByOrganization, serviceSelf);
         }
     }

@@ -156,7 +156,7 @@ public class Roof : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 		}
 		// The shadow tile and the roof bit are set in both branches.
 		BuildManager.instance.roofsShadowTilemap.SetTile(positionInGrid, roofAsset.roofTile);
-		BuildManager.instance.SetRoofBit(positionInGrid);
+		BuildManager.instance.SetRoofBit(positionInGrid, 1);
 		yield break;
 	}
 

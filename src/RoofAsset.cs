@@ -309,7 +309,7 @@ public class RoofAsset : ScriptableObject, IBuildableObjectAsset, IBuildMenuAsse
         return gridSpotList;
     }
 
-    public List<AccessPoint> CalculateAccessPoints(Vector3Int posInGrid, int rotation)
+    public List<AccessPoint> CalculateAccessPoints(Vector3Int posInGrid, int rotation = 0)
     {
         List<IGridObject> surrounding = new List<IGridObject>(GridObjectUtils.GetSurroundingPositions(posInGrid, false, false));
         List<IGridObject> validGridObjects = GridObjectUtils.FilterValidGridObjects(surrounding);
@@ -324,7 +324,7 @@ public class RoofAsset : ScriptableObject, IBuildableObjectAsset, IBuildMenuAsse
         return calculatedAccessPoints;
     }
 
-    public List<AccessPoint> CalculateSecondaryAccessPoints(Vector3Int posInGrid, int rotation)
+    public List<AccessPoint> CalculateSecondaryAccessPoints(Vector3Int posInGrid, int rotation = 0)
     {
         List<IGridObject> wrappedPositions = new List<IGridObject>();
         wrappedPositions.Add(new GridObjectPositionWrapper(posInGrid + new Vector3Int(2, 0, 0)));

@@ -307,7 +307,7 @@ public abstract class StoreAwayActivity : AIActivity
     /// less than storeawayInterestingStoringDistance, higher priority wins, then less capacity left
     /// after the dump, then a larger dump, then the nearer one. Otherwise the nearer target wins.
     /// </summary>
-    public static void SortDumpTargets(List<DumpTarget> validTargets, Vector3Int pos, Zone prioritizedZone)
+    public static void SortDumpTargets(List<DumpTarget> validTargets, Vector3Int pos, Zone prioritizedZone = null)
     {
         int subStoreDist = GameManager.instance.gameSettings.storeawayInterestingStoringDistance;
 

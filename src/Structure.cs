@@ -549,7 +549,7 @@ public class Structure : MonoBehaviour, ISelectable, IAITargetable, IGridObject,
             case StructureName.SmallShelves:
                 return new StructureBehavior.StandardStorageBehavior(this, true, false);
             case StructureName.FarmingSpot:
-                return new StructureBehavior.PlantBehavior(this, true, true);
+                return new StructureBehavior.PlantBehavior(this, true, true, Vector2.zero);
             case StructureName.WoodenDoor:
                 return new StructureBehavior.DoorBehavior(this, false);
             case StructureName.HeavyDoor:
@@ -567,7 +567,7 @@ public class Structure : MonoBehaviour, ISelectable, IAITargetable, IGridObject,
             case StructureName.BigRock:
                 return new StructureBehavior.RockBehavior(this, 1);  
             case StructureName.WildPlant:
-                return new StructureBehavior.PlantBehavior(this, false, false);
+                return new StructureBehavior.PlantBehavior(this, false, false, Vector2.zero);
             case StructureName.ClayRock:
                 return new StructureBehavior.RockBehavior(this, 3);
             case StructureName.ArtStation:

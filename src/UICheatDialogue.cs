@@ -517,7 +517,7 @@ public class UICheatDialogue : MonoBehaviour, IUIDialogue {
         if (PlayerManager.instance.GetHighlightedObject() is VisualNPC visualNPC) {
             if (Enum.TryParse(importantPersonDropdown.options[importantPersonDropdown.value].text, out ImportantPersonType result)) {
                 if (result == ImportantPersonType.Undefined) { return; }
-                if (ImportantPersonManager.instance.CanBeAssignedImportantPerson(visualNPC.activeNPC.worldNPC, result)) {
+                if (ImportantPersonManager.instance.CanBeAssignedImportantPerson(visualNPC.activeNPC.worldNPC, result, null)) {
                     WorkGroup demandedWorkGroup = null;
                     if (visualNPC.activeNPC.worldNPC.GetWorldOrganization().IsClergyOrganization()) {
                         // Clergy members are sent to the first Ministry work group. The list must
@@ -1163,7 +1163,7 @@ public class UICheatDialogue : MonoBehaviour, IUIDialogue {
         }
         // The third argument is a coin flip, with a 50% chance each way.
         WorldOrganization worldOrganization =
-            NPCManager.instance.GenerateFamilyBusiness(sizeToUse, professionName, MathUtils.RollChance(0.5f));
+            NPCManager.instance.GenerateFamilyBusiness(sizeToUse, professionName, MathUtils.RollChance(0.5f), 1, false);
 
         foreach (WorldNPC worldNPC in worldOrganization.GetMembers()) {
             // Moves the enumerator one step only, so only the code up to its first yield runs

@@ -233,7 +233,7 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                     }
                     else
                     {
-                        text = LocalizationManager.GetUIText("UI_EarliestExecutionIn") + ": " + CriminalityManager.instance.GetDaysUntilNextExecution() + " " + LocalizationManager.GetUIText("UI_Days");
+                        text = LocalizationManager.GetUIText("UI_EarliestExecutionIn") + ": " + CriminalityManager.instance.GetDaysUntilNextExecution(false) + " " + LocalizationManager.GetUIText("UI_Days");
                     }
                 }
                 else if (tooltip.displayType == UIOnHoverTooltipDisplayType.ScheduledCelebration)

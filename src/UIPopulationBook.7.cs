@@ -178,7 +178,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
                 // unless the selection changed while the dialogue was open.
                 if (selectedNPC.activeNPC.GetArmyDonationOrganization() != null && selectedNPC.activeNPC.GetArmyDonationOrganization().IsControlledOrOwnedByPlayer())
                 {
-                    NPCManager.instance.JoinOrganizationAndLeaveBelongings(npc.activeNPC, selectedNPC.activeNPC.GetArmyDonationOrganization(), WorkGroupCategory.Worker, WorkGroupHierarchyType.Initiated);
+                    NPCManager.instance.JoinOrganizationAndLeaveBelongings(npc.activeNPC, selectedNPC.activeNPC.GetArmyDonationOrganization(), WorkGroupCategory.Worker, WorkGroupHierarchyType.Initiated, false);
                     familyList.OnNPCRemoved(npc);
                     OnNPCDiedOrLeftFamily(npc);
                 }
@@ -436,7 +436,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
             {
                 WorldNPC currentNPC = currentList[0];
                 currentList.RemoveAt(0);
-                NPCTreeItem currentTreeItem = CreateNPCTreeItem(currentNPC, NPCTreeRows[index].transform, NPCTreeItems);
+                NPCTreeItem currentTreeItem = CreateNPCTreeItem(currentNPC, NPCTreeRows[index].transform, NPCTreeItems, false);
                 // Dictionary.Add throws on a duplicate key, so every member must be queued only
                 // once. handledNPCs guards the spouse and child queuing for that reason.
                 npcToTreeItem.Add(currentNPC, currentTreeItem);

@@ -44,7 +44,7 @@ public class UITextSpeechBubble : MonoBehaviour
         this.uiDeskScreenScript = uiDeskScreenScript;
     }
 
-    public void OpenWithText(string text, bool waitForOpen)
+    public void OpenWithText(string text, bool waitForOpen = true)
     {
         this.text.text = text;
 

@@ -1491,7 +1491,7 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
     {
         if (selectedWorldOrganization != null)
         {
-            int amountDonated = PlayerManager.instance.GetActiveRulingOrganization().DonateToOtherFamily(resName, amount, selectedWorldOrganization.activeOrganization);
+            int amountDonated = PlayerManager.instance.GetActiveRulingOrganization().DonateToOtherFamily(resName, amount, selectedWorldOrganization.activeOrganization, true, true);
 
             if (amountDonated == 0)
             {
@@ -1649,7 +1649,7 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
         if (selectedWorldOrganization != null)
         {
             // The caravan flag follows the active filter, not the family's own type.
-            MarketManager.instance.RulerBuyResources(selectedWorldOrganization.activeOrganization, selectedOrganizationStorefront, resName, amount, selectedOrganizationTypeFilter == FinanceBookFamilyType.Caravans);
+            MarketManager.instance.RulerBuyResources(selectedWorldOrganization.activeOrganization, selectedOrganizationStorefront, resName, amount, selectedOrganizationTypeFilter == FinanceBookFamilyType.Caravans, false);
         }
     }
 
@@ -1664,7 +1664,7 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
     {
         if (selectedWorldOrganization != null)
         {
-            MarketManager.instance.TransferAnimalBetweenFamilies(baseAnimal, PlayerManager.instance.GetActiveRulingOrganization(), selectedWorldOrganization.activeOrganization);
+            MarketManager.instance.TransferAnimalBetweenFamilies(baseAnimal, PlayerManager.instance.GetActiveRulingOrganization(), selectedWorldOrganization.activeOrganization, false);
             selectedWorldOrganization.activeOrganization.AddDonationBuff(baseAnimal);
         }
     }
@@ -1672,7 +1672,7 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
     {
         if (selectedWorldOrganization != null)
         {
-            MarketManager.instance.TransferAnimalBetweenFamilies(baseAnimal, selectedWorldOrganization.activeOrganization, PlayerManager.instance.GetActiveRulingOrganization());
+            MarketManager.instance.TransferAnimalBetweenFamilies(baseAnimal, selectedWorldOrganization.activeOrganization, PlayerManager.instance.GetActiveRulingOrganization(), false);
             selectedWorldOrganization.activeOrganization.AddSeizureBuff(baseAnimal);
         }
     }

@@ -200,7 +200,7 @@ public class UIWarehouseResourceCategoryItem : MonoBehaviour
     /// Negative amounts are accepted only for contracted values; their sign goes to
     /// SetContractedAmount and the row gets the absolute value.
     /// </summary>
-    public void SetResourceAmount(ResourceName res, int amount, bool isContracted)
+    public void SetResourceAmount(ResourceName res, int amount, bool isContracted = false)
     {
         if (isAnimalType) return;
         if (amount < 0 && !isContracted) return;

@@ -1567,7 +1567,7 @@ public class WorldManager : MonoBehaviour, ISerializable
         {
             foreach (ActiveNPC npc in organization.GetActiveMembers())
             {
-                npc.AddTargetable(structure);
+                npc.AddTargetable(structure, null);
             }
         }
     }
@@ -1583,7 +1583,7 @@ public class WorldManager : MonoBehaviour, ISerializable
         {
             foreach (ActiveNPC npc in organization.GetActiveMembers())
             {
-                npc.RemoveTargetable(structure);
+                npc.RemoveTargetable(structure, null);
             }
         }
     }

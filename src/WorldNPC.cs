@@ -1098,7 +1098,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
 
             if (resourcesToBeRemoved.Count > 0)
             {
-                ResourceTicket resourceTicket = inventory.ReserveResources(resourcesToBeRemoved);
+                ResourceTicket resourceTicket = inventory.ReserveResources(resourcesToBeRemoved, null);
                 inventory.SpendResources(resourceTicket);
             }
 
@@ -1236,7 +1236,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
 
         if (storedResources.Count > 0)
         {
-            ResourceTicket resourceTicket = inventory.ReserveResources(storedResources);
+            ResourceTicket resourceTicket = inventory.ReserveResources(storedResources, null);
             inventory.SpendResources(resourceTicket);
         }
 

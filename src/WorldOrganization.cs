@@ -1621,7 +1621,7 @@ public class WorldOrganization : ISerializable, IDBItem
             //Check to see if it is still suitable for them as important persons
             if (worldNPCToMove.baseNPC.IsImportantPerson()) {
                 if (!ImportantPersonManager.instance.ValidateImportantPersonAssignment(worldNPCToMove, worldNPCToMove.baseNPC.GetImportantPersonType(), worldNPCToMove.GetAssignedWorkGroup())) { //If not, reassign them, this will auto place them in a new fitting group
-                    ImportantPersonManager.instance.AssignImportantPerson(worldNPCToMove);
+                    ImportantPersonManager.instance.AssignImportantPerson(worldNPCToMove, worldNPCToMove.baseNPC.GetImportantPersonType());
                 }
             }
             

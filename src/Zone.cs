@@ -2128,14 +2128,14 @@ public class Zone : ISerializable, IHasInventory, IDBItem
             BuildManager.instance.zonesTilemap.RefreshTile(new Vector3Int(zoneTiles[i].x, zoneTiles[i].y, 0));
         }
     }
-    public void ToggleSelected(bool selected, bool highlightBorder)
+    public void ToggleSelected(bool selected, bool highlightBorder = false)
     {
         this.selected = selected;
         this.highlightBorder = highlightBorder;
         ToggleHighlighted();
         zoneIconOverlay.RefreshZoneEditButton();
     }
-    public void ToggleCursorOn(bool value)
+    public void ToggleCursorOn(bool value = true)
     {
         this.cursorOn = value;
         ToggleHighlighted();

@@ -316,7 +316,7 @@ using UnityEngine.Tilemaps;
         /// Returns true if at least one position accepted a blueprint. Positions that fail
         /// CanPlaceBlueprint are skipped silently.
         /// </summary>
-        public bool TrySpawnBlueprints(IBuildableObjectAsset buildableObjectAsset, List<Vector3Int> positions, int rotation, int visualVariationID = 0)
+        public bool TrySpawnBlueprints(IBuildableObjectAsset buildableObjectAsset, List<Vector3Int> positions, int rotation = 0, int visualVariationID = 0)
         {
             bool somethingBuilt = false;
             
@@ -498,7 +498,7 @@ using UnityEngine.Tilemaps;
         /// force removes the blueprint unconditionally. Otherwise the blueprint's own TryRemove
         /// decides whether it goes. Positions with no blueprint of this type are ignored.
         /// </summary>
-        public bool TryRemoveBlueprints(List<Vector3Int> positions, BuildMenuAssetType type, int placementIndex, bool force = false)
+        public bool TryRemoveBlueprints(List<Vector3Int> positions, BuildMenuAssetType type, int placementIndex = 0, bool force = false)
         {
             bool somethingRemoved = false;
             
@@ -718,7 +718,7 @@ using UnityEngine.Tilemaps;
         /// <summary>
         /// No bounds check is done here, so pos must be on the map.
         /// </summary>
-        public bool HasBlueprint(Vector3Int pos, BuildMenuAssetType buildMenuAssetType, int placementIndex)
+        public bool HasBlueprint(Vector3Int pos, BuildMenuAssetType buildMenuAssetType, int placementIndex = 0)
         {
             return buildMenuAssetType switch
             {
@@ -731,7 +731,7 @@ using UnityEngine.Tilemaps;
             };
         }
 
-        public Blueprint GetBlueprint(Vector3Int pos, BuildMenuAssetType buildMenuAssetType, int placementIndex)
+        public Blueprint GetBlueprint(Vector3Int pos, BuildMenuAssetType buildMenuAssetType, int placementIndex = 0)
         {
             // Off-map positions give null, which lets callers probe neighbours without checking
             // bounds themselves.

@@ -100,7 +100,7 @@ namespace StructureBehavior
         /// <summary>
         /// Rejects removals that would go below zero and leaves the level unchanged.
         /// </summary>
-        public bool RemoveLevel(int amount)
+        public bool RemoveLevel(int amount = 1)
         {
             if (filledLvl - amount < 0)
             {

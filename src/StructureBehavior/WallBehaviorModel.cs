@@ -145,7 +145,7 @@ namespace StructureBehavior {
             }
             else
             {
-                contentSprite = EconomyManager.instance.GetGroundResourceSprite(contentResource); //Use ground resource sprite to get the most stacked one available
+                contentSprite = EconomyManager.instance.GetGroundResourceSprite(contentResource, EconomyManager.instance.GetResourceDefinition(contentResource).groundSprites.Length - 1); //Use ground resource sprite to get the most stacked one available
             }
 
             RefreshSprite();

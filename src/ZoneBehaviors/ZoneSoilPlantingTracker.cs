@@ -214,7 +214,7 @@ namespace ZoneBehaviors
         /// Harvest reduces only what is currently planted; the season total keeps counting the
         /// crop.
         /// </summary>
-        public bool HarvestCrop(CropName productionKey, int amount)
+        public bool HarvestCrop(CropName productionKey, int amount = 1)
         {
             var resultCurrently = currentlyPlantedTracker.RemoveAmount(productionKey, amount);
             
@@ -224,7 +224,7 @@ namespace ZoneBehaviors
         /// <summary>
         /// The event fires before either tracker is updated, so listeners see the old counts.
         /// </summary>
-        public bool PlantCrop(CropName productionKey, int amount)
+        public bool PlantCrop(CropName productionKey, int amount = 1)
         {
             WorldManager.instance.cropPlantedEvent.Invoke(productionKey, amount);
             
@@ -238,7 +238,7 @@ namespace ZoneBehaviors
         /// <summary>
         /// Unlike harvest, removal takes the crop out of the season total as well.
         /// </summary>
-        public bool RemoveCrop(CropName productionKey, int amount)
+        public bool RemoveCrop(CropName productionKey, int amount = 1)
         {
             var resultOverSeason = plantedOverSeasonTracker.RemoveAmount(productionKey, amount);
             var resultCurrently = currentlyPlantedTracker.RemoveAmount(productionKey, amount);
