@@ -218,13 +218,6 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
     /// </summary>
     private int demesnePaymentReceived;
 
-    public enum CriminalActState
-    {
-        Idle,
-        Arrested,
-        Imprisoned,
-    }
-
     //Demesne
     /// <summary>
     /// Is the NPC inclined for opposition rather than supporting player demesne?

@@ -218,6 +218,9 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         public float combinedModifier;
 
         public float finalPrice;
+
+        public float currentMaxAmount;
+        public float soldAmount;
     }
 
     public List<FamilyStockData> familyStockData;

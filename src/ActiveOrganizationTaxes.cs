@@ -46,12 +46,6 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         Leaving,
     }
 
-    public struct FamilyStockData
-    {
-        public float currentMaxAmount;
-        public float soldAmount;
-    }
-
     /// <summary>
     /// Runs each day tick. On the tax pay day both owed-tax lists are dropped, so nothing owed
     /// carries into the next collection. On day 4 the pending tax return to collect is reset to

@@ -1403,7 +1403,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 
 // Zone Events
 
-public class ZoneTenureEvent : UnityEvent<ZoneEventData>
+public class ZoneTenureEvent : UnityEvent<Zone, ActiveOrganization>
 {
 	
 }

@@ -3,8 +3,6 @@ using TMPro;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;
 
-public delegate void OnMoneyValueConfirmed(int newMoneyValue);
-
 /// <summary>
 /// Shows an unsigned copper total split into gold, silver and copper, with optional inline editing
 /// of the three parts.

@@ -5,6 +5,22 @@ using ZoneBehaviors;
 
 namespace StructureBehavior
 {
+    [System.Serializable]
+    public class StoreBehaviorSaveData : ISerializableItem
+    {
+        public int occupierID;
+        public int owniningFamilyID;
+        public bool hasRemainingInventoryFromYesterday;
+
+        public bool isCaravanStore;
+        /// <summary>
+        /// Stored as an int because the enum is cast for JSON.
+        /// </summary>
+        public int lastStorefrontOccupierType;
+
+        public bool hasBeenOpenedByPrivate;
+    }
+
     /// <summary>
     /// Storefront behaviour: tracks the agent running the store, the organization owning its stock,
     /// and whether unsold goods were left after market close.
