@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using ActivityEvents;
 using Debuffs;
-using Inventory;
+using static Inventory;
 using UnityEngine;
 
 /// <summary>

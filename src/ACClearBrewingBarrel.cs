@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Inventory;
+using static Inventory;
 using UnityEngine;
 using StructureBehavior;
 using BehaviourGizmoEntries;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static Debuffs;
+using Debuffs;
 using static GameManager;
 using static IAIResourceFlowTarget;
 

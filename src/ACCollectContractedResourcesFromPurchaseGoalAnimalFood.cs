@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static Debuffs;
+using Debuffs;
 using static GameManager;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static Debuffs;
+using Debuffs;
 
 /// <summary>
 /// Picks up a finished delivery from a loading site, moves its goods into the agent's inventory and

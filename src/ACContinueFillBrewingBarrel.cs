@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Unity.Collections.LowLevel.Unsafe;
 using UnityEngine;
-using static StructureBehavior;
+using StructureBehavior;
 
 /// <summary>
 /// GOAP activity that tops up a brewing station that already holds content; empty stations are left

@@ -1,8 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static Debuffs;
-using static StructureBehavior;
+using Debuffs;
+using StructureBehavior;
 
 /// <summary>
 /// Moves stock left over from the previous day out of stores owned by the agent's own organization

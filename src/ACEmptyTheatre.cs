@@ -1,8 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Rendering.Universal;
-using static Debuffs;
-using static StructureBehavior;
+using Debuffs;
+using StructureBehavior;
 
 /// <summary>
 /// Planner activity that carries the free, unreserved stock left on a stage to the agent, outside

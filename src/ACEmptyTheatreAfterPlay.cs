@@ -1,8 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Rendering.Universal;
-using static Debuffs;
-using static StructureBehavior;
+using Debuffs;
+using StructureBehavior;
 
 /// <summary>
 /// Follows a performance (it requires NPC_playAtTheatre) and empties the stage the agent is

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static StructureBehavior;
+using StructureBehavior;
 
 /// <summary>
 /// Unloads market-tradeable goods and money from the NPC into the organization's caravan storage;

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static StructureBehavior;
+using StructureBehavior;
 
 /// <summary>
 /// Fills an empty cooling casket with water using the LoadCoolingCasket recipe.

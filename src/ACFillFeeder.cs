@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using Unity.Collections.LowLevel.Unsafe;
 using UnityEngine.InputSystem.EnhancedTouch;
 using UnityEngine.Video;
-using static Debuffs;
+using Debuffs;
 using static GOAPPlanner;
-using static StructureBehavior;
+using StructureBehavior;
 using static StructureBehavior.FeederBehavior;
 using Resource = Resource;
 

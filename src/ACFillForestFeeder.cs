@@ -6,9 +6,9 @@ using Unity.Collections.LowLevel.Unsafe;
 using UnityEngine;
 using UnityEngine.InputSystem.EnhancedTouch;
 using UnityEngine.Video;
-using static Debuffs;
+using Debuffs;
 using static GOAPPlanner;
-using static StructureBehavior;
+using StructureBehavior;
 using static StructureBehavior.FeederBehavior;
 using Resource = Resource;
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static StructureBehavior;
+using StructureBehavior;
 
 /// <summary>
 /// Fills a mashing tub of the configured structure type with the given content, consuming the

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static Debuffs;
+using Debuffs;
 
 /// <summary>
 /// Base class for learning a skill. Partial progress survives interruptions as a fraction stored on

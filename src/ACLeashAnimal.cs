@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using static GOAPPlanner;
-using static ZoneBehaviors;
+using ZoneBehaviors;
 
 /// <summary>
 /// Cooperative base for leashing: a villager and an animal meet, and on success a wild carnivore

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using static GOAPPlanner;
-using static ZoneBehaviors;
+using ZoneBehaviors;
 
 /// <summary>
 /// Leashes an animal that needs relocation, picked from the goal's animal zone or else from the

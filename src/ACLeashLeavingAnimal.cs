@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using static GOAPPlanner;
-using static ZoneBehaviors;
+using ZoneBehaviors;
 
 /// <summary>
 /// Leashes family or zone animals that the relocation rules say must be led off the map.

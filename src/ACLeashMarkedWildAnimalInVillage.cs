@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using static GOAPPlanner;
-using static ZoneBehaviors;
+using ZoneBehaviors;
 
 /// <summary>
 /// Leashes wild animals marked for relocation; military villagers handle carnivores anywhere in an

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using static GOAPPlanner;
-using static ZoneBehaviors;
+using ZoneBehaviors;
 
 /// <summary>
 /// Shared base for leaving the map: it has no execution time, no profession requirement and no

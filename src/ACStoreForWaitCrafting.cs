@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Inventory;
+using static Inventory;
 
 /// <summary>
 /// Stores the first cost resource of a recipe in a matching workshop structure. The structure then

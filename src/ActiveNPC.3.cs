@@ -10,7 +10,7 @@ using BeautyNeedDefinition = Needs.BeautyNeedDefinition;
 using EatNeedNPCDefinition = Needs.EatNeedNPCDefinition;
 using ProcreateNeedNPCDefinition = Needs.ProcreateNeedNPCDefinition;
 using DebuffManager = Debuffs.DebuffManager;
-using static StructureBehavior;
+using StructureBehavior;
 
 public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIResourceFlowTarget, INotificationTarget, IDBItem, ISerializable, IResourceReserver, IAIDraggable
 {

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Debuffs;
-using Inventory;
+using static Inventory;
 using Pixelplacement;
 using Start_Screen;
 using UnityEngine;

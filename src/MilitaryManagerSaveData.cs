@@ -1,5 +1,5 @@
 using Debuffs;
-using Inventory;
+using static Inventory;
 using Pixelplacement;
 using Start_Screen;
 using UnityEngine;

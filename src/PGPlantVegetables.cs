@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 using UnityEngine.Events;
 
-using static ZoneBehaviors;
+using ZoneBehaviors;
 
 /// <summary>
 /// Goal that gets completed when the player plants the N amounts of Vegetables that is set on the constructor.

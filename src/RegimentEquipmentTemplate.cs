@@ -1,4 +1,4 @@
-using Inventory;
+using static Inventory;
 using System.Collections;
 using System.Collections.Generic;
 using Start_Screen;

@@ -11,7 +11,7 @@ using PixelCrushers;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using UnityEngine.Rendering.Universal;
-using Inventory;
+using static Inventory;
 using HyperScene;
 using RomanceEssence;
 using ScriptableTileMap.DecorativeElement;

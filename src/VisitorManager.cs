@@ -1,8 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static Debuffs;
-using static StructureBehavior;
+using Debuffs;
+using StructureBehavior;
 using static WorldManager;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static Debuffs;
+using Debuffs;
 using static TileBehaviors;
 using static WorldManager;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using static Skills;
+using Skills;
 
 [CreateAssetMenu(fileName = "WorkGroupDefinition", menuName = "Definitions/Work Group")]
 public class WorkGroupDefinition : ScriptableObject

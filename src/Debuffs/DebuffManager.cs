@@ -1,4 +1,4 @@
-using Inventory;
+using static Inventory;
 using UnityEngine;
 using UnityEngine.Events;
 using Timespan = System.TimeSpan;

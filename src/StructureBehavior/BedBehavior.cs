@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using StructureZoneBehavior;
 using ZoneBehaviors;
-using WorkGroup;
+using static WorkGroup;
 
 namespace StructureBehavior
 {
