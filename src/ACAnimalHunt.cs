@@ -1,4 +1,3 @@
-using ECS;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

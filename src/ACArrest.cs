@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 
-using ECS;
 
 /// <summary>
 /// Cooperative arrest. The initiator is the NPC marked for arrest, who pairs with a military guard

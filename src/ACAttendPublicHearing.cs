@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using ECS;
 
 /// <summary>
 /// Base for public hearing attendance. Presenters and council members each choose chairs, then sit

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Debuffs;
-using GameResources;
 using StructureBehavior;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using ActivityEvents;
 using Debuffs;
 using static Inventory;
 using UnityEngine;

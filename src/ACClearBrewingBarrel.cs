@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using static Inventory;
 using UnityEngine;
 using StructureBehavior;
-using BehaviourGizmoEntries;
 
 /// <summary>
 /// Empties a barrel from a brewing station, with the StructureName given at construction deciding

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using PlayerManagement;
 
 /// <summary>
 /// Drops an agent's reserved contract goods as a trash pile on the client organization's zone or

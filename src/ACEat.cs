@@ -1,5 +1,4 @@
 using Logger;
-using Settings;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

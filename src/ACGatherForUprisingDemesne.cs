@@ -1,6 +1,3 @@
-using PathCreation;
-using Pathfinding;
-using ProjectDawnHistories.AI;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

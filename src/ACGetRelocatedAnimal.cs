@@ -1,8 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Pathfinding;
-using PathCreation;
-using ProjectDawnHistories.AI;
 using UnityEngine;
 using static BuffsController;
 

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using Pathfinding;
-using PathCreation;
-using ProjectDawnHistories.AI;
 using UnityEngine;
 using static BuffsController;
 

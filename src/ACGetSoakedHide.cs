@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Timespawn.EditorSettingsObjects;
 
 /// <summary>
 /// Takes a soaked hide out of a tanning pit; needs the tanning profession and uses the

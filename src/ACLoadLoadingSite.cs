@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Timespawn.EditorSettingsObjects;
 
 /// <summary>
 /// Planner activity that carries the agent's spare goods to a loading site; resources flow from the

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Timespawn.EditorSettingsObjects;
 
 /// <summary>
 /// Makes rope at a rope walk from inputs taken from the structure; the product goes to the agent.

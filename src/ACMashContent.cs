@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Timespawn.EditorSettingsObjects;
 
 /// <summary>
 /// Mashes a tub of one structure type once it is filled with the given content; the state effect

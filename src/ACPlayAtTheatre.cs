@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static AICalendarStateManager;
 using static GOAPPlanner;
 
 /// <summary>

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using BuildingInspector;
 using Debuffs;
-using StructureBehaviors;
 using UnityEngine;
 using ZoneBehaviors;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using AIGoalData;
 /// <summary>
 /// Plans and carries out buying goods at a store structure; the goods come from the player
 /// warehouse or from a family's inventory, and whatever is not handed over at once is booked as

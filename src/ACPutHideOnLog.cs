@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Timespawn.EditorSettingsObjects;
 
 /// <summary>
 /// Puts a hide on a tanning log that has room; needs the tanning profession and uses the

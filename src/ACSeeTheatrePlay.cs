@@ -1,4 +1,3 @@
-using AI.GOAP;
 using Needs;
 using System.Collections;
 using System.Collections.Generic;

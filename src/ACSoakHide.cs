@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Timespawn.EditorSettingsObjects;
 
 /// <summary>
 /// Loads a hide into a tanning pit that is not full; needs the tanning profession and uses the

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Timespawn.EditorSettingsObjects;
 
 /// <summary>
 /// Collects a dried hide from a tanning log; needs the tanning profession and uses the

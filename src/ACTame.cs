@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Animals;
 
 /// <summary>
 /// Cooperative taming. An NPC starts it with a free-herd animal of the given kind, which joins as

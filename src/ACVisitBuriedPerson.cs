@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Debuffs;
-using Pathfinding;
-using SaveAndSerialization;
 using UnityEngine;
 
 /// <summary>

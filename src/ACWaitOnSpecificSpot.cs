@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Pathfinding;
 
 /// <summary>
 /// For simulating a group of NPCs being together on a specific spot for a moment.

@@ -5,7 +5,6 @@ using System.Linq;
 using Debuffs;
 using Logger;
 using Needs;
-using PlayerManagement;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,3 @@
-using BuildingConstruction;
-using Characters;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using Characters;
-using DateAndTime;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProjectDawnUtils;
 
 /// <summary>
 /// Returns the amount of a resource contracted between two organizations.

@@ -1,4 +1,3 @@
-using MapAreaObjectAssets;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
 using Achievements;
-using Systems.Economies.Intangibles;
-using Systems.Events;
 using UnityEngine;
 
 public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIResourceFlowTarget, INotificationTarget, IDBItem, ISerializable, IResourceReserver, IAIDraggable

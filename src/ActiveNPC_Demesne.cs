@@ -1,4 +1,3 @@
-using Systems.Economies.Intangibles;
 using UnityEngine;
 
 public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIResourceFlowTarget, INotificationTarget, IDBItem, ISerializable, IResourceReserver, IAIDraggable

@@ -1,4 +1,3 @@
-using Systems.Economies.Intangibles;
 using System.Collections.Generic;
 using UnityEngine;
 

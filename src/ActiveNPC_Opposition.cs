@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Systems.Economies.Intangibles;
 
 public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIResourceFlowTarget, INotificationTarget, IDBItem, ISerializable, IResourceReserver, IAIDraggable
 {

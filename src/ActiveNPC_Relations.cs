@@ -1,7 +1,4 @@
-using Logs;
-using Systems.Dynasties.Scripts;
 using UnityEngine;
-using Systems.Economies.Scripts;
 
 public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIResourceFlowTarget, INotificationTarget, IDBItem, ISerializable, IResourceReserver, IAIDraggable
 {

@@ -1,4 +1,3 @@
-using Systems.Economies.Scripts;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.Rendering;

@@ -5,7 +5,6 @@ using Logger;
 
 using OdinSerializer;
 
-using Pathfinding;
 
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using OdinSerializer;
-using Pathfinding;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Panther.Utilities;
 using UnityEngine.Events;
 using OdinSerializer;
 

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ZoneBehaviors;
-using Singletons;
-using static Assignments.GTransportZoneResource;
-using Zones;
 using Logger;
 
 public partial class ActiveOrganization : ISerializable, IHasInventory, IResourceReserver, IDBItem, INotificationTarget, Debuffs.IDebuffModuleOwner<Debuffs.FamilyDebuffType>

@@ -1,18 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Buildings;
 using Debuffs;
-using Misc;
-using NPCs;
-using NPCs.Animals;
 using OdinSerializer;
-using QuestManagement;
-using QuestManagement.QuestEvents;
-using TimeSystem;
 using UnityEngine;
-using Weather;
-using Weather.Fog;
 using ZoneBehaviors;
 
 public partial class ActiveOrganization : ISerializable, IHasInventory, IResourceReserver, IDBItem, INotificationTarget, Debuffs.IDebuffModuleOwner<FamilyDebuffType>

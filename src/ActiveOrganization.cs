@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using DestinyObjectNames;
 using Debuffs;
 using OdinSerializer;
-using ProjectDawn.LocalAvoidance;
 using StructureBehavior;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,4 @@
-using Inworld;
 using UnityEngine;
-using Polyglot;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using ProjectDawnUtils;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,4 @@
 using UnityEngine;
-using Inworld;
-using Polyglot;
-using Pathfinding;
 
 /// <summary>
 /// Kid is zero, so a default value means a young animal.

@@ -1,7 +1,4 @@
 using UnityEngine;
-using Inworld;
-using Polyglot;
-using Pathfinding;
 
 /// <summary>
 /// Grouped in blocks of four in the order front, right, left, back, so action plus direction index

@@ -1,7 +1,4 @@
 using UnityEngine;
-using Inworld;
-using Pathfinding;
-using Polyglot;
 
 /// <summary>
 /// Farm animals take 1 to 5 and wild or pet animals 6 upward; Undefined is zero.

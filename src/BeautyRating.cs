@@ -1,6 +1,4 @@
 using UnityEngine;
-using Pathfinding;
-using ProjectDawnUtils;
 
 /// <summary>
 /// Values are signed weights; negative ratings lower beauty, and the steps double from Average

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using InventorySystem;
 using Logger;
-using Pathfinding;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using UnityEngine.Rendering;

@@ -1,7 +1,6 @@
 using Sirenix.OdinInspector;
 using System;
 using UnityEngine;
-using NetworkingServices.Warehouse;
 
 /// <summary>
 /// Bit flags, so one value can hold several asset kinds, e.g. Floor | Wall is 3; no zero member

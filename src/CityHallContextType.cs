@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProjectDawnUtils;
 using Sirenix.OdinInspector;
 
 /// <summary>

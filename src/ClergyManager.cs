@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Achievements;
-using Audio;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Inworld;
-using Polyglot;
 
 /// <summary>
 /// Higher values draw above lower ones; blueprint layers sit just above their built counterparts,

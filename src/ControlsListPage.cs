@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.InputSystem;
-using Polyglot;
-using Icons;
 
 /// <summary>
 /// Values set the page order in the controls list.

@@ -1,4 +1,3 @@
-using Polyglot;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using System;

@@ -1,5 +1,3 @@
-using Inworld;
-using Polyglot;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

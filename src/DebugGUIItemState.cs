@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using TheraBytes.BetterUi;
 using TMPro;
 using Sirenix.OdinInspector;
 

@@ -3,7 +3,6 @@ using UnityEngine.Tilemaps;
 using System.Collections.Generic;
 using UnityEngine.Serialization;
 using static LocalizationManager;
-using static UISounds;
 
 [CreateAssetMenu(fileName = "Decoration", menuName = "Build Objects/Decoration", order = 6)]
 public class DecorationAsset : ScriptableObject, IBuildableObjectAsset, IBuildMenuAsset {

@@ -1,4 +1,3 @@
-using Assets.Scripts.Managers.Authored;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

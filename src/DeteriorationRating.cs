@@ -1,6 +1,3 @@
-using Inworld;
-using Pathfinding;
-using Polyglot;
 using UnityEngine;
 
 

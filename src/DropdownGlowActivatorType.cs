@@ -1,4 +1,3 @@
-using Polyglot;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,4 @@
 using UnityEngine;
-using ProjectDawnUtils;
-using Polyglot;
 
 /// <summary>
 /// None is 28, the last value, not zero, so a default-initialised field holds Bow rather than no

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Characters;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

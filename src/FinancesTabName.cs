@@ -1,6 +1,4 @@
-using Polyglot;
 using Sirenix.OdinInspector;
-using TheraBytes.BetterUi;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using ProjectL.Main.World.Resources;
-using ProjectL.Main.Zones;
 
 /// <summary>
 /// Completes a meal started under GPrepareMeals. It shares that goal's reservation list, so agents

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ProjectL.Main.World.Resources;
-using ProjectL.Main.Zones;
 
 /// <summary>
 /// Planting goal for one crop in one zone. Priority rises while the crop's share of the zone is

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ProjectL.Main.World.Resources;
-using ProjectL.Main.Zones;
 
 /// <summary>
 /// Work-group version of GPlantCrops. The priority rules are the same, but this class reports them

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProjectL.Main.World.Resources;
 
 
 /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ProjectL.Main.World.Resources;
-using ProjectL.Main.Zones;
 
 /// <summary>
 /// Planting goal for one tree type in one zone, steered toward the zone's target ratio for that

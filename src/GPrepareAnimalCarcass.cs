@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using ProjectL.Main.World.Resources;
-using ProjectL.Main.Zones;
 
 /// <summary>
 /// Carcass preparation shares its reserver list with a GButcherAnimal goal. Reserving either goal

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProjectL.Main.World.Resources;
 
 /// <summary>
 /// Prepares one brewing structure. The goal state includes the structure name, so each station type

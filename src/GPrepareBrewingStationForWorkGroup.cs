@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProjectL.Main.World.Resources;
 
 /// <summary>
 /// Work-group version of GPrepareBrewingStation. It has the same name, state and fixed priority,

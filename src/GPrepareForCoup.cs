@@ -1,6 +1,4 @@
 using UnityEngine;
-using ProjectL.Main.World.Resources;
-using ProjectL.Logic.OngoingEvents;
 
 /// <summary>
 /// Emergency-layer goal that sends an NPC to gather for a coup while OppositionManager says it

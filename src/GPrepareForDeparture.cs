@@ -1,6 +1,4 @@
 using UnityEngine;
-using ProjectL.Main.World.Resources;
-using ProjectL.Logic.OngoingEvents;
 
 /// <summary>
 /// Emergency-layer goal that holds an NPC on a specific spot while its assigned work group prepares

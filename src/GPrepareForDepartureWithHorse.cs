@@ -1,6 +1,4 @@
 using UnityEngine;
-using ProjectL.Main.World.Resources;
-using ProjectL.Logic.OngoingEvents;
 
 /// <summary>
 /// Cooperative departure goal for a rider and a horse. The animal's goal state is to stay mounted,

@@ -1,6 +1,4 @@
 using UnityEngine;
-using ProjectL.Main.World.Resources;
-using ProjectL.Logic.OngoingEvents;
 
 /// <summary>
 /// Emergency-layer goal for gathering before an uprising. It applies only during the prepare window

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ProjectL.Main.World.Resources;
 
 /// <summary>
 /// Number of meals wanted at each quality.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProjectL.Main.World.Resources;
 
 /// <summary>
 /// Emergency-layer goal that moves an NPC to an execution once CriminalityManager says to start

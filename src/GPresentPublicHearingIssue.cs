@@ -1,5 +1,4 @@
 using UnityEngine;
-using ProjectL.Main.World.Resources;
 
 /// <summary>
 /// Emergency-layer goal for an NPC to present an unresolved issue at a public hearing.

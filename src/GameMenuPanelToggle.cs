@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using Inner;
 using UnityEngine.EventSystems;
 
 /// <summary>

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using TheraBytes.BetterUi;
-using Polyglot;
 using UnityEngine.InputSystem;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Polyglot;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;

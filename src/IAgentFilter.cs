@@ -1,8 +1,6 @@
-using ProjectDawnUtils;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
-using Polyglot;
 
 /// <summary>
 /// Filters are ordered in the UI by their order ID.

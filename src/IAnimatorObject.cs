@@ -1,8 +1,4 @@
 using UnityEngine;
-using Polyglot;
-using Inworld;
-using ProjectDawnUtils;
-using Pathfinding;
 
 public interface IAnimatorObject
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Characters.Animal;
 using Debuffs;
 using UnityEngine;
 using UnityEngine.Events;

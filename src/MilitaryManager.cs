@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Debuffs;
 using static Inventory;
-using Pixelplacement;
-using Start_Screen;
 using UnityEngine;
 using UnityEngine.Events;
 using Random = UnityEngine.Random;

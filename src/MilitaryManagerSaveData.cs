@@ -1,7 +1,5 @@
 using Debuffs;
 using static Inventory;
-using Pixelplacement;
-using Start_Screen;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

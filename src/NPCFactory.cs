@@ -3,11 +3,9 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using LPCPaperdoll;
 using Unity.Collections;
 using Unity.Jobs;
 using Unity.Mathematics;
-using static NPC;
 
 /// <summary>
 /// Builds the town's people and households: surnames, family templates, births, ageing, save

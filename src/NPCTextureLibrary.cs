@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
 using Cysharp.Text;

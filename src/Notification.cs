@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Start_Screen;
 using UnityEngine;
 using UnityEngine.Assertions.Must;
 using static UnityEngine.GraphicsBuffer;

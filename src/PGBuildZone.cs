@@ -1,4 +1,3 @@
-using AlraTec.Localization;
 using System;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using AlraTec.Localization;
 
 /// <summary>
 /// General class that represents the goal of donating X amount of anything.

@@ -1,4 +1,3 @@
-using AlraTec.Localization;
 
 /// <summary>
 /// Goal of donating a given amount of money (gold, silver and copper coins, counted in copper),

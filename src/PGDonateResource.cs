@@ -1,4 +1,3 @@
-using AlraTec.Localization;
 
 /// <summary>
 /// Goal of donating a given amount of a resource, optionally to a family with a

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
-using AlraTec.Localization;
 
 /// <summary>
 /// Goal that gets completed when the player achives having N amount of characters enlisted 

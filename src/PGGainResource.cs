@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using AlraTec.Localization;
 
 /// <summary>
 /// Goal that gets completed when the player produces a certain amount of a resource.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using AlraTec.Localization;
 using System.Collections.Generic;
 
 

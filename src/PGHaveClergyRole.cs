@@ -1,5 +1,4 @@
 using System;
-using AlraTec.Localization;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,6 +1,5 @@
 using System;
 
-using AlraTec.Localization;
 
 /// <summary>
 /// Player goal that indicates the player must make some person from a given workGroup into a particular important person (i.e reeve, knight, forester, etc). 

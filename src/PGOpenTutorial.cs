@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using AlraTec.Localization;
 
 /// <summary>
 /// Goal that gets completed when the player opens the tutorial screen and closes it again.

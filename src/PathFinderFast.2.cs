@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Pathfinding;
 using Unity.Collections;
 using Unity.Jobs;
 using Unity.Jobs.LowLevel.Unsafe;

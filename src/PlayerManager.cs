@@ -1,4 +1,3 @@
-using Pathfinding;
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -9,7 +8,6 @@ using UnityEngine.EventSystems;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
-using Systems.Serialization.References;
 using Debuffs;
 
 public class PlayerManager : MonoBehaviour, ISerializable

@@ -1,7 +1,6 @@
 using static Inventory;
 using System.Collections;
 using System.Collections.Generic;
-using Start_Screen;
 
 /// <summary>
 /// Equipment is stored as two parallel arrays, so index i of each array describes the same slot.

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using NotifierNames;
-using PlayerResourceName;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using I2.Loc;
-using Pixelplacement;
 using UnityEngine;
 using TMPro;
 using UnityEngine.EventSystems;

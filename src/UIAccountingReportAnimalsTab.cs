@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Logic;
-using Logic.Animal;
 
 public class UIAccountingReportAnimalsTab : MonoBehaviour, IUITab
 {

@@ -1,5 +1,3 @@
-using Interiors.Blueprints;
-using Logic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Logic;
 
 /// <summary>
 /// One row of the zone overview. Shows a zone's tenure type, landlord and clergy fee or share, and

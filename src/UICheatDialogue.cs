@@ -7,15 +7,10 @@ using System;
 using System.Globalization;
 using Debuffs;
 using Needs;
-using PixelCrushers;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using UnityEngine.Rendering.Universal;
 using static Inventory;
-using HyperScene;
-using RomanceEssence;
-using ScriptableTileMap.DecorativeElement;
-using Rendering;
 
 public class UICheatDialogue : MonoBehaviour, IUIDialogue {
     public UIScrollDialogue UIScrollDialogueScript;

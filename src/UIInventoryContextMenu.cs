@@ -4,7 +4,6 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using System.Globalization;
-using LevelDesign;
 
 /// <summary>
 /// Context menu for anything with an inventory: stock, weight against capacity, what a storefront's

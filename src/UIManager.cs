@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UnityEngine.Rendering.Universal;
 using TMPro;
 using UnityEngine.InputSystem;
-using WorldMapStrategyKit;
 using Debuffs;
 using UnityEngine.Video;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using Life;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using BoardManagement;
 using OdinSerializer;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.Serialization;
 using TMPro;
 using System.Linq;
-using Logic;
 public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
 {
     #region Attributes

@@ -1,5 +1,4 @@
 using System.Collections;
-using Eldabex.VisualAnimation.Playback;
 using UnityEngine;
 
 public static class VisualUtils

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using static Temperature;
 
 [CreateAssetMenu(fileName = "WeatherEffect", menuName = "Definitions/WeatherEffect")]
 public class WeatherEffect : ScriptableObject

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Debuffs;
-using static TileBehaviors;
 using static WorldManager;
 
 [System.Serializable]

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static NPC;
 
 /// <summary>
 /// Creates world-level NPCs: inventory, professions inherited from parents, family professions and

@@ -1,4 +1,3 @@
-using TheShop;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Notifications;
 
 
 namespace Debuffs

@@ -1,12 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Audio;
-using Data.Blueprints;
-using Pathfinding;
-using Structs;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 

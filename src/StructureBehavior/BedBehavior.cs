@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using StructureZoneBehavior;
 using ZoneBehaviors;
 using static WorkGroup;
 

@@ -1,4 +1,3 @@
-using StructureZoneBehavior;
 using System;
 
 namespace StructureBehavior

@@ -1,5 +1,4 @@
 using System.Collections;
-using Unification;
 using UnityEngine;
 
 namespace StructureBehavior

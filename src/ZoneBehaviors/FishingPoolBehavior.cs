@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pathfinding;
 using System.Collections.Generic;
 
 namespace ZoneBehaviors

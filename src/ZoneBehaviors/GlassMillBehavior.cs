@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pathfinding;
 using Logger;
 
 namespace ZoneBehaviors

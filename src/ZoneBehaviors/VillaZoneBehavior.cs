@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Pathfinding;
 using UnityEngine;
 
 namespace ZoneBehaviors
