@@ -1,7 +1,5 @@
 using Debuffs;
-using Inventory;
-using Pixelplacement;
-using Start_Screen;
+using static Inventory;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
