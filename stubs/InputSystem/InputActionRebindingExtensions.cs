@@ -12,6 +12,7 @@
 // loading finds each binding by its id.
 using System;
 using System.Collections.Generic;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using UnityEngine.InputSystem.Layouts;
 
@@ -19,6 +20,9 @@ namespace UnityEngine.InputSystem
 {
     public static class InputActionRebindingExtensions
     {
+        // Paths such as "<Keyboard>/p" are written as they are, not with their angle brackets escaped.
+        static readonly JsonSerializerOptions s_JsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
         sealed class BindingOverrideJson
         {
             public string action { get; set; }
@@ -106,7 +110,7 @@ namespace UnityEngine.InputSystem
             var list = new BindingOverrideListJson();
             foreach (InputAction action in actions)
                 AddOverrides(action, list);
-            return JsonSerializer.Serialize(list);
+            return JsonSerializer.Serialize(list, s_JsonOptions);
         }
 
         /// <summary>The overrides of the action's bindings as JSON (see the top of this file).</summary>
@@ -116,7 +120,7 @@ namespace UnityEngine.InputSystem
                 throw new ArgumentNullException(nameof(action));
             var list = new BindingOverrideListJson();
             AddOverrides(action, list);
-            return JsonSerializer.Serialize(list);
+            return JsonSerializer.Serialize(list, s_JsonOptions);
         }
 
         /// <summary>
