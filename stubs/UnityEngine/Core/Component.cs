@@ -6,6 +6,7 @@ namespace UnityEngine
 {
     public class Component : Object
     {
+        [NonSerialized]
         internal GameObject owner;
 
         public GameObject gameObject => owner;
@@ -34,12 +35,16 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => owner.GetComponentsInParent<T>(includeInactive);
+
+        public void SendMessage(string methodName, SendMessageOptions options) => owner.SendMessage(methodName, options);
     }
 
     public class Behaviour : Component
     {
         bool isEnabled = true;
 
+        /// <summary>Enabling or disabling a MonoBehaviour on an active GameObject calls OnEnable/OnDisable
+        /// (and Awake first, if it has not run); its coroutines go on, as in Unity.</summary>
         public bool enabled
         {
             get => isEnabled;
@@ -48,13 +53,15 @@ namespace UnityEngine
                 if (isEnabled == value)
                     return;
                 isEnabled = value;
+                if (this is MonoBehaviour behaviour)
+                    GameObjectLifecycle.Sync(behaviour);
                 OnEnabledChanged();
             }
         }
 
         public bool isActiveAndEnabled => isEnabled && owner != null && owner.activeInHierarchy;
 
-        /// <summary>Called when <see cref="enabled"/> changes; the lifecycle hooks in here.</summary>
+        /// <summary>Called when <see cref="enabled"/> changes, after OnEnable/OnDisable.</summary>
         internal virtual void OnEnabledChanged() { }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.GameObject (Unity is not on this machine): a named holder of
-// components with a Transform, an active flag and a tag.
+// components with a Transform, an active flag and a tag. AddComponent, SetActive and the like call the
+// Awake/OnEnable/OnDisable messages through GameObjectLifecycle.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +11,9 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         bool activeSelfFlag = true;
+
+        /// <summary>Set by Object.DontDestroyOnLoad: the object survives scene loads.</summary>
+        internal bool keptOnLoad;
 
         public GameObject() : this("New Game Object") { }
 
@@ -44,10 +48,12 @@ namespace UnityEngine
         {
             if (activeSelfFlag == value)
                 return;
-            bool wasActive = activeInHierarchy;
             activeSelfFlag = value;
-            GameObjectLifecycle.ActiveChanged(this, wasActive);
+            GameObjectLifecycle.Sync(this);
         }
+
+        /// <summary>Sets the active flag without calling any message (used while cloning).</summary>
+        internal void SetActiveFlag(bool value) => activeSelfFlag = value;
 
         internal void AttachComponent(Component component)
         {
@@ -58,6 +64,7 @@ namespace UnityEngine
                 {
                     t.CopyHierarchyFrom(transform);
                     components.Remove(transform);
+                    transform.isDestroyed = true;
                 }
                 transform = t;
                 components.Insert(0, t);
@@ -68,11 +75,21 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
+        /// <summary>Adds a component of the type, first adding the components that its [RequireComponent]
+        /// attributes name and that are missing; Awake and OnEnable run at once if the GameObject is active.</summary>
         public Component AddComponent(Type type)
         {
+            foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type requiredType in new[] { required.m_Type0, required.m_Type1, required.m_Type2 })
+                    if (requiredType != null && GetComponent(requiredType) == null)
+                        AddComponent(requiredType);
+            }
             var component = (Component)Activator.CreateInstance(type, true);
             AttachComponent(component);
-            GameObjectLifecycle.ComponentAdded(component);
+            GameObjectLifecycle.ComponentCreated(component);
+            if (component is MonoBehaviour behaviour)
+                GameObjectLifecycle.Sync(behaviour);
             return component;
         }
 
@@ -120,14 +137,32 @@ namespace UnityEngine
             return found.ToArray();
         }
 
+        /// <summary>Calls the named method, with no argument, on every MonoBehaviour of this GameObject.</summary>
+        public void SendMessage(string methodName, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (MonoBehaviour behaviour in GetComponents<MonoBehaviour>())
+            {
+                if (GameObjectLifecycle.HasMessage(behaviour, methodName))
+                {
+                    received = true;
+                    GameObjectLifecycle.Send(behaviour, methodName);
+                }
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver on " + name);
+        }
+
         public static GameObject Find(string name)
             => GameObjectLifecycle.AllGameObjects().FirstOrDefault(go => go.activeInHierarchy && go.name == name);
 
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-
         public static GameObject[] FindGameObjectsWithTag(string tag)
             => GameObjectLifecycle.AllGameObjects().Where(go => go.activeInHierarchy && go.tag == tag).ToArray();
+    }
+
+    public enum SendMessageOptions
+    {
+        RequireReceiver = 0,
+        DontRequireReceiver = 1
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Transform and RectTransform (Unity is not on this machine):
-// a real parent/child hierarchy with local and world position, rotation and scale.
+// a real parent/child hierarchy with local and world position, rotation and scale. Changing the parent
+// calls OnEnable/OnDisable (and Awake) where the GameObject's place in the active hierarchy changes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,10 +9,17 @@ namespace UnityEngine
 {
     public class Transform : Component, IEnumerable
     {
+        [NonSerialized]
         internal readonly List<Transform> children = new List<Transform>();
+        [NonSerialized]
         Transform parentTransform;
+        Vector3 localPositionValue;
 
-        public Vector3 localPosition { get; set; }
+        public virtual Vector3 localPosition
+        {
+            get => localPositionValue;
+            set => localPositionValue = value;
+        }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
@@ -66,6 +74,7 @@ namespace UnityEngine
         {
             if (newParent == parentTransform)
                 return;
+            bool wasActive = gameObject.activeInHierarchy;
             Vector3 worldPosition = position;
             Quaternion worldRotation = rotation;
             Vector3 worldScale = lossyScale;
@@ -80,6 +89,16 @@ namespace UnityEngine
                 localScale = new Vector3(parentScale.x == 0 ? 0 : worldScale.x / parentScale.x,
                     parentScale.y == 0 ? 0 : worldScale.y / parentScale.y, parentScale.z == 0 ? 0 : worldScale.z / parentScale.z);
             }
+            if (gameObject.activeInHierarchy != wasActive)
+                GameObjectLifecycle.Sync(gameObject);
+        }
+
+        /// <summary>Puts this (unparented) transform last under parent, keeping its local values and
+        /// calling no message (used while cloning).</summary>
+        internal void AttachTo(Transform parent)
+        {
+            parentTransform = parent;
+            parent.children.Add(this);
         }
 
         public Transform GetChild(int index) => children[index];
@@ -124,10 +143,10 @@ namespace UnityEngine
         /// <summary>Takes over the place of the Transform that this one replaces on its GameObject.</summary>
         internal void CopyHierarchyFrom(Transform old)
         {
+            parentTransform = old.parentTransform;
             localPosition = old.localPosition;
             localRotation = old.localRotation;
             localScale = old.localScale;
-            parentTransform = old.parentTransform;
             if (parentTransform != null)
                 parentTransform.children[parentTransform.children.IndexOf(old)] = this;
             children.AddRange(old.children);
@@ -137,14 +156,125 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>A Transform with a rectangle placed by anchors (fractions of the parent's rectangle), a pivot,
+    /// a size delta and an anchored position (the pivot's offset from the anchors' reference point).
+    /// localPosition follows from these and the parent's rectangle; a root rectangle is sizeDelta large.</summary>
     public class RectTransform : Transform
     {
-        public Vector2 anchoredPosition { get; set; }
-        public Vector2 sizeDelta { get; set; }
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        Vector2 anchorMinValue = new Vector2(0.5f, 0.5f);
+        Vector2 anchorMaxValue = new Vector2(0.5f, 0.5f);
+        Vector2 anchoredPositionValue;
+        Vector2 sizeDeltaValue = new Vector2(100f, 100f);
+        Vector2 pivotValue = new Vector2(0.5f, 0.5f);
+        float localZ;
 
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+        public Vector2 anchorMin
+        {
+            get => anchorMinValue;
+            set => anchorMinValue = value;
+        }
+
+        public Vector2 anchorMax
+        {
+            get => anchorMaxValue;
+            set => anchorMaxValue = value;
+        }
+
+        public Vector2 anchoredPosition
+        {
+            get => anchoredPositionValue;
+            set => anchoredPositionValue = value;
+        }
+
+        public Vector2 sizeDelta
+        {
+            get => sizeDeltaValue;
+            set => sizeDeltaValue = value;
+        }
+
+        public Vector2 pivot
+        {
+            get => pivotValue;
+            set => pivotValue = value;
+        }
+
+        Rect ParentRect => parent is RectTransform rectParent ? rectParent.rect : new Rect(0f, 0f, 0f, 0f);
+
+        /// <summary>The point in the parent's space from which anchoredPosition is measured.</summary>
+        Vector2 AnchorReference
+        {
+            get
+            {
+                Rect parentRect = ParentRect;
+                float fx = anchorMinValue.x + (anchorMaxValue.x - anchorMinValue.x) * pivotValue.x;
+                float fy = anchorMinValue.y + (anchorMaxValue.y - anchorMinValue.y) * pivotValue.y;
+                return new Vector2(parentRect.x + parentRect.width * fx, parentRect.y + parentRect.height * fy);
+            }
+        }
+
+        public override Vector3 localPosition
+        {
+            get
+            {
+                Vector2 reference = AnchorReference;
+                return new Vector3(reference.x + anchoredPositionValue.x, reference.y + anchoredPositionValue.y, localZ);
+            }
+            set
+            {
+                Vector2 reference = AnchorReference;
+                anchoredPositionValue = new Vector2(value.x - reference.x, value.y - reference.y);
+                localZ = value.z;
+            }
+        }
+
+        /// <summary>The rectangle in this transform's own space: its size is the anchors' share of the parent's
+        /// rectangle plus sizeDelta, and the pivot sits at the origin.</summary>
+        public Rect rect
+        {
+            get
+            {
+                Rect parentRect = ParentRect;
+                float width = parentRect.width * (anchorMaxValue.x - anchorMinValue.x) + sizeDeltaValue.x;
+                float height = parentRect.height * (anchorMaxValue.y - anchorMinValue.y) + sizeDeltaValue.y;
+                return new Rect(-pivotValue.x * width, -pivotValue.y * height, width, height);
+            }
+        }
+
+        /// <summary>The lower left corner's offset from the lower left anchor.</summary>
+        public Vector2 offsetMin
+        {
+            get => new Vector2(anchoredPositionValue.x - sizeDeltaValue.x * pivotValue.x, anchoredPositionValue.y - sizeDeltaValue.y * pivotValue.y);
+            set
+            {
+                Vector2 current = offsetMin;
+                float dx = value.x - current.x, dy = value.y - current.y;
+                sizeDeltaValue = new Vector2(sizeDeltaValue.x - dx, sizeDeltaValue.y - dy);
+                anchoredPositionValue = new Vector2(anchoredPositionValue.x + dx * (1f - pivotValue.x), anchoredPositionValue.y + dy * (1f - pivotValue.y));
+            }
+        }
+
+        /// <summary>The upper right corner's offset from the upper right anchor.</summary>
+        public Vector2 offsetMax
+        {
+            get => new Vector2(anchoredPositionValue.x + sizeDeltaValue.x * (1f - pivotValue.x), anchoredPositionValue.y + sizeDeltaValue.y * (1f - pivotValue.y));
+            set
+            {
+                Vector2 current = offsetMax;
+                float dx = value.x - current.x, dy = value.y - current.y;
+                sizeDeltaValue = new Vector2(sizeDeltaValue.x + dx, sizeDeltaValue.y + dy);
+                anchoredPositionValue = new Vector2(anchoredPositionValue.x + dx * pivotValue.x, anchoredPositionValue.y + dy * pivotValue.y);
+            }
+        }
+
+        /// <summary>Fills the array with the rectangle's corners in world space: lower left, upper left,
+        /// upper right, lower right.</summary>
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            Rect r = rect;
+            fourCornersArray[0] = TransformPoint(new Vector3(r.x, r.y, 0f));
+            fourCornersArray[1] = TransformPoint(new Vector3(r.x, r.y + r.height, 0f));
+            fourCornersArray[2] = TransformPoint(new Vector3(r.x + r.width, r.y + r.height, 0f));
+            fourCornersArray[3] = TransformPoint(new Vector3(r.x + r.width, r.y, 0f));
+        }
     }
 }

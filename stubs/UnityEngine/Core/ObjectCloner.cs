@@ -1,0 +1,274 @@
+// Part of the Unity stand-in (Unity is not on this machine): Object.Instantiate.
+// A GameObject is cloned with its children and components. The field values are copied the way Unity's
+// serializer copies a prefab:
+// - fields of the game's classes: public or [SerializeField]/[SerializeReference] instance fields that are
+//   not readonly nor [NonSerialized], whose type Unity can serialize (primitives, enums, strings,
+//   UnityEngine.Object references, the engine's value types and classes, [Serializable] classes and
+//   structs, arrays and List<T> of these); other fields keep what the constructor gave them;
+// - fields of the engine's own classes (this stand-in): every instance field not marked [NonSerialized];
+// - a UnityEngine.Object reference to an object inside the cloned hierarchy points to its clone, any
+//   other reference stays as it is; other class values are copied deeply (up to 10 levels, as Unity),
+//   a value reached twice is copied once.
+// Instantiating a component clones its GameObject and returns the matching component of the clone;
+// instantiating any other Object (a ScriptableObject) copies its fields the same way.
+// The clone is named "<name>(Clone)"; once it is built and placed, Awake/OnEnable run on it if it is
+// active in the hierarchy.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+    internal static class ObjectCloner
+    {
+        const int MaxDepth = 10;
+        static readonly Assembly engineAssembly = typeof(Object).Assembly;
+        static readonly Assembly coreLibrary = typeof(object).Assembly;
+        static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
+        static readonly Dictionary<Type, bool> serializableCache = new Dictionary<Type, bool>();
+
+        sealed class Context
+        {
+            /// <summary>Original engine objects of the cloned hierarchy and their clones.</summary>
+            public readonly Dictionary<Object, Object> clones = new Dictionary<Object, Object>();
+
+            /// <summary>Other reference values already copied in this Instantiate.</summary>
+            public readonly Dictionary<object, object> copies = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+        }
+
+        internal static Object Instantiate(Object original, Transform parent, bool worldSpace, (Vector3 position, Quaternion rotation)? placement)
+        {
+            if (!Object.IsAlive(original))
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            GameObject sourceRoot = original as GameObject ?? (original as Component)?.gameObject;
+            if (sourceRoot == null)
+                return CloneAsset(original);
+
+            var context = new Context();
+            GameObject cloneRoot;
+            GameObjectLifecycle.suspended++;
+            try
+            {
+                cloneRoot = CreateHierarchy(sourceRoot, context);
+                foreach (KeyValuePair<Object, Object> pair in context.clones)
+                    if (!(pair.Key is GameObject))
+                        CopyFields(pair.Key, pair.Value, context, 0);
+                cloneRoot.name = sourceRoot.name + "(Clone)";
+
+                Transform source = sourceRoot.transform, clone = cloneRoot.transform;
+                if (placement.HasValue)
+                {
+                    clone.SetParent(parent, false);
+                    clone.position = placement.Value.position;
+                    clone.rotation = placement.Value.rotation;
+                }
+                else if (worldSpace && parent != null)
+                {
+                    clone.SetParent(parent, false);
+                    clone.position = source.position;
+                    clone.rotation = source.rotation;
+                }
+                else
+                    clone.SetParent(parent, false);
+            }
+            finally
+            {
+                GameObjectLifecycle.suspended--;
+            }
+            GameObjectLifecycle.Sync(cloneRoot);
+            return original is Component ? context.clones[original] : cloneRoot;
+        }
+
+        /// <summary>Builds the GameObjects and components of the clone, without field values yet.</summary>
+        static GameObject CreateHierarchy(GameObject source, Context context)
+        {
+            var clone = new GameObject(source.name);
+            context.clones[source] = clone;
+            clone.tag = source.tag;
+            clone.layer = source.layer;
+            clone.SetActiveFlag(source.activeSelf);
+            foreach (Component component in source.components)
+            {
+                if (!Object.IsAlive(component))
+                    continue;
+                Component copy;
+                if (component is Transform)
+                {
+                    if (component.GetType() != typeof(Transform))
+                        clone.AttachComponent((Component)CreateInstance(component.GetType()));
+                    copy = clone.transform;
+                }
+                else
+                {
+                    copy = (Component)CreateInstance(component.GetType());
+                    clone.AttachComponent(copy);
+                    GameObjectLifecycle.ComponentCreated(copy);
+                }
+                context.clones[component] = copy;
+            }
+            foreach (Transform child in source.transform.children)
+            {
+                GameObject childClone = CreateHierarchy(child.gameObject, context);
+                childClone.transform.AttachTo(clone.transform);
+            }
+            return clone;
+        }
+
+        static Object CloneAsset(Object original)
+        {
+            var context = new Context();
+            var clone = (Object)CreateInstance(original.GetType());
+            context.clones[original] = clone;
+            CopyFields(original, clone, context, 0);
+            clone.name = original.name + "(Clone)";
+            return clone;
+        }
+
+        static object CreateInstance(Type type)
+        {
+            if (type.IsValueType)
+                return Activator.CreateInstance(type);
+            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                return Activator.CreateInstance(type, true);
+            return RuntimeHelpers.GetUninitializedObject(type);
+        }
+
+        // ---- which fields ----
+
+        /// <summary>The fields of a type that Unity's serializer would write, base classes included.</summary>
+        static FieldInfo[] SerializedFields(Type type)
+        {
+            if (fieldCache.TryGetValue(type, out FieldInfo[] cached))
+                return cached;
+            var fields = new List<FieldInfo>();
+            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (IsSerialized(field))
+                        fields.Add(field);
+            }
+            cached = fields.ToArray();
+            fieldCache[type] = cached;
+            return cached;
+        }
+
+        static bool IsSerialized(FieldInfo field)
+        {
+            if (field.IsLiteral || field.IsNotSerialized || typeof(Delegate).IsAssignableFrom(field.FieldType))
+                return false;
+            if (field.DeclaringType.Assembly == engineAssembly)
+                return true;
+            if (field.IsInitOnly)
+                return false;
+            if (field.IsDefined(typeof(SerializeReference), false))
+                return true;
+            if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false))
+                return false;
+            return IsSerializableType(field.FieldType, true);
+        }
+
+        static bool IsSerializableType(Type type, bool allowCollection)
+        {
+            if (serializableCache.TryGetValue(type, out bool known) && allowCollection)
+                return known;
+            bool result;
+            if (type.IsPrimitive || type.IsEnum || type == typeof(string))
+                result = true;
+            else if (typeof(Object).IsAssignableFrom(type))
+                result = true;
+            else if (typeof(Delegate).IsAssignableFrom(type) || type.IsPointer || type.IsInterface || type.IsAbstract)
+                result = false;
+            else if (type.IsArray)
+                result = allowCollection && type.GetArrayRank() == 1 && IsSerializableType(type.GetElementType(), false);
+            else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                result = allowCollection && IsSerializableType(type.GetGenericArguments()[0], false);
+            else if (type.Assembly == engineAssembly)
+                result = true;
+            else if (type.Assembly == coreLibrary || (type.Namespace != null && type.Namespace.StartsWith("System")))
+                result = false;
+            else
+                result = type.IsSerializable;
+            if (allowCollection)
+                serializableCache[type] = result;
+            return result;
+        }
+
+        // ---- copying ----
+
+        static void CopyFields(object source, object target, Context context, int depth)
+        {
+            foreach (FieldInfo field in SerializedFields(source.GetType()))
+                field.SetValue(target, CloneValue(field.GetValue(source), context, depth));
+        }
+
+        static object CloneValue(object value, Context context, int depth)
+        {
+            switch (value)
+            {
+                case null:
+                    return null;
+                case Object engineObject:
+                    return context.clones.TryGetValue(engineObject, out Object clone) ? clone : engineObject;
+                case string _:
+                    return value;
+            }
+            Type type = value.GetType();
+            if (type.IsPrimitive || type.IsEnum || typeof(Delegate).IsAssignableFrom(type))
+                return value;
+            if (type.IsValueType && type.Assembly == engineAssembly && !HasReferenceFields(type))
+                return value;
+            if (depth >= MaxDepth)
+                return type.IsValueType ? Activator.CreateInstance(type) : null;
+            if (!type.IsValueType && context.copies.TryGetValue(value, out object copied))
+                return copied;
+
+            if (value is Array array)
+            {
+                Array arrayCopy = Array.CreateInstance(type.GetElementType(), array.Length);
+                context.copies[value] = arrayCopy;
+                for (int i = 0; i < array.Length; i++)
+                    arrayCopy.SetValue(CloneValue(array.GetValue(i), context, depth + 1), i);
+                return arrayCopy;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (IList)value;
+                var listCopy = (IList)Activator.CreateInstance(type, list.Count);
+                context.copies[value] = listCopy;
+                foreach (object item in list)
+                    listCopy.Add(CloneValue(item, context, depth + 1));
+                return listCopy;
+            }
+            if (type.Assembly == coreLibrary && !type.IsValueType)
+                return value;
+
+            object copy = CreateInstance(type);
+            if (!type.IsValueType)
+                context.copies[value] = copy;
+            CopyFields(value, copy, context, depth + 1);
+            return copy;
+        }
+
+        static readonly Dictionary<Type, bool> referenceFieldCache = new Dictionary<Type, bool>();
+
+        static bool HasReferenceFields(Type type)
+        {
+            if (referenceFieldCache.TryGetValue(type, out bool has))
+                return has;
+            has = false;
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                Type fieldType = field.FieldType;
+                if (!fieldType.IsValueType || (!fieldType.IsPrimitive && !fieldType.IsEnum && HasReferenceFields(fieldType)))
+                {
+                    has = true;
+                    break;
+                }
+            }
+            referenceFieldCache[type] = has;
+            return has;
+        }
+    }
+}
