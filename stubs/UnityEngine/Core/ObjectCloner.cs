@@ -1,11 +1,8 @@
 // Part of the Unity stand-in (Unity is not on this machine): Object.Instantiate.
 // A GameObject is cloned with its children and components. The field values are copied the way Unity's
 // serializer copies a prefab:
-// - fields of the game's classes: public or [SerializeField]/[SerializeReference] instance fields that are
-//   not readonly nor [NonSerialized], whose type Unity can serialize (primitives, enums, strings,
-//   UnityEngine.Object references, the engine's value types and classes, [Serializable] classes and
-//   structs, arrays and List<T> of these); other fields keep what the constructor gave them;
-// - fields of the engine's own classes (this stand-in): every instance field not marked [NonSerialized];
+// - the fields that Unity's serializer writes (see SerializationRules); other fields keep what the
+//   constructor gave them;
 // - a UnityEngine.Object reference to an object inside the cloned hierarchy points to its clone, any
 //   other reference stays as it is; other class values are copied deeply (up to 10 levels, as Unity),
 //   a value reached twice is copied once.
@@ -26,8 +23,6 @@ namespace UnityEngine
         const int MaxDepth = 10;
         static readonly Assembly engineAssembly = typeof(Object).Assembly;
         static readonly Assembly coreLibrary = typeof(object).Assembly;
-        static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
-        static readonly Dictionary<Type, bool> serializableCache = new Dictionary<Type, bool>();
 
         sealed class Context
         {
@@ -135,71 +130,11 @@ namespace UnityEngine
             return RuntimeHelpers.GetUninitializedObject(type);
         }
 
-        // ---- which fields ----
-
-        /// <summary>The fields of a type that Unity's serializer would write, base classes included.</summary>
-        static FieldInfo[] SerializedFields(Type type)
-        {
-            if (fieldCache.TryGetValue(type, out FieldInfo[] cached))
-                return cached;
-            var fields = new List<FieldInfo>();
-            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
-            {
-                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (IsSerialized(field))
-                        fields.Add(field);
-            }
-            cached = fields.ToArray();
-            fieldCache[type] = cached;
-            return cached;
-        }
-
-        static bool IsSerialized(FieldInfo field)
-        {
-            if (field.IsLiteral || field.IsNotSerialized || typeof(Delegate).IsAssignableFrom(field.FieldType))
-                return false;
-            if (field.DeclaringType.Assembly == engineAssembly)
-                return true;
-            if (field.IsInitOnly)
-                return false;
-            if (field.IsDefined(typeof(SerializeReference), false))
-                return true;
-            if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false))
-                return false;
-            return IsSerializableType(field.FieldType, true);
-        }
-
-        static bool IsSerializableType(Type type, bool allowCollection)
-        {
-            if (serializableCache.TryGetValue(type, out bool known) && allowCollection)
-                return known;
-            bool result;
-            if (type.IsPrimitive || type.IsEnum || type == typeof(string))
-                result = true;
-            else if (typeof(Object).IsAssignableFrom(type))
-                result = true;
-            else if (typeof(Delegate).IsAssignableFrom(type) || type.IsPointer || type.IsInterface || type.IsAbstract)
-                result = false;
-            else if (type.IsArray)
-                result = allowCollection && type.GetArrayRank() == 1 && IsSerializableType(type.GetElementType(), false);
-            else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-                result = allowCollection && IsSerializableType(type.GetGenericArguments()[0], false);
-            else if (type.Assembly == engineAssembly)
-                result = true;
-            else if (type.Assembly == coreLibrary || (type.Namespace != null && type.Namespace.StartsWith("System")))
-                result = false;
-            else
-                result = type.IsSerializable;
-            if (allowCollection)
-                serializableCache[type] = result;
-            return result;
-        }
-
         // ---- copying ----
 
         static void CopyFields(object source, object target, Context context, int depth)
         {
-            foreach (FieldInfo field in SerializedFields(source.GetType()))
+            foreach (FieldInfo field in SerializationRules.SerializedFields(source.GetType()))
                 field.SetValue(target, CloneValue(field.GetValue(source), context, depth));
         }
 
