@@ -27,6 +27,40 @@ namespace UnityEngine
 
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
+        /// <summary>The rotation whose z axis points along forward and whose y axis is as close to upwards as it can be.</summary>
+        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+        {
+            Vector3 z = forward.normalized;
+            if (z == Vector3.zero)
+                return identity;
+            Vector3 xAxis = Vector3.Cross(upwards, z).normalized;
+            if (xAxis == Vector3.zero)
+                xAxis = Vector3.Cross(Math.Abs(z.y) < 0.9f ? Vector3.up : Vector3.right, z).normalized;
+            Vector3 y = Vector3.Cross(z, xAxis);
+            // Rotation matrix with columns x, y, z to a quaternion (Shepperd's method).
+            float m00 = xAxis.x, m01 = y.x, m02 = z.x;
+            float m10 = xAxis.y, m11 = y.y, m12 = z.y;
+            float m20 = xAxis.z, m21 = y.z, m22 = z.z;
+            float trace = m00 + m11 + m22;
+            if (trace > 0f)
+            {
+                float s = (float)Math.Sqrt(trace + 1f) * 2f;
+                return new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s);
+            }
+            if (m00 > m11 && m00 > m22)
+            {
+                float s = (float)Math.Sqrt(1f + m00 - m11 - m22) * 2f;
+                return new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
+            }
+            if (m11 > m22)
+            {
+                float s = (float)Math.Sqrt(1f + m11 - m00 - m22) * 2f;
+                return new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s);
+            }
+            float s2 = (float)Math.Sqrt(1f + m22 - m00 - m11) * 2f;
+            return new Quaternion((m02 + m20) / s2, (m12 + m21) / s2, 0.25f * s2, (m10 - m01) / s2);
+        }
+
         public Vector3 eulerAngles
         {
             get

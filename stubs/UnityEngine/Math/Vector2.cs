@@ -21,7 +21,47 @@ namespace UnityEngine
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => (float)Math.Sqrt(sqrMagnitude);
 
+        public Vector2 normalized
+        {
+            get
+            {
+                float m = magnitude;
+                return m > 1e-5f ? this / m : zero;
+            }
+        }
+
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
+        public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
+
+        public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
+        }
+
+        /// <summary>Critically damped spring towards target, per axis, with the overall speed capped at maxSpeed.</summary>
+        public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+        {
+            smoothTime = Math.Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime;
+            float x = omega * deltaTime;
+            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            Vector2 change = current - target;
+            Vector2 originalTo = target;
+            float maxChange = maxSpeed * smoothTime;
+            if (change.sqrMagnitude > maxChange * maxChange)
+                change = change / change.magnitude * maxChange;
+            target = current - change;
+            Vector2 temp = (currentVelocity + omega * change) * deltaTime;
+            currentVelocity = (currentVelocity - omega * temp) * exp;
+            Vector2 output = target + (change + temp) * exp;
+            if (Dot(originalTo - current, output - originalTo) > 0f)
+            {
+                output = originalTo;
+                currentVelocity = (output - originalTo) / deltaTime;
+            }
+            return output;
+        }
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
