@@ -204,7 +204,7 @@ namespace OdinSerializer
                 output.Write7BitEncodedInt(type.IsSZArray ? 0 : type.GetArrayRank());
                 WriteType(type.GetElementType());
             }
-            else if (type.IsGenericType)
+            else if (type.IsConstructedGenericType)
             {
                 output.Write((byte)TypeTag.Generic);
                 WriteType(type.GetGenericTypeDefinition());

@@ -77,6 +77,7 @@ namespace OdinSerializer
         private static TypeModel Create(Type type)
         {
             TypeModel model = new TypeModel { Type = type };
+            model.hasParameterlessConstructor = !type.IsValueType && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
             if (type.IsPrimitive || type == typeof(decimal))
             {
                 model.Kind = TypeKind.Primitive;
@@ -103,13 +104,13 @@ namespace OdinSerializer
                 model.Kind = TypeKind.Array;
                 model.ItemType = type.GetElementType();
             }
-            else if (typeof(IDictionary).IsAssignableFrom(type) && FindGenericInterface(type, typeof(IDictionary<,>)) is Type dictionary)
+            else if (typeof(IDictionary).IsAssignableFrom(type) && model.hasParameterlessConstructor && FindGenericInterface(type, typeof(IDictionary<,>)) is Type dictionary)
             {
                 model.Kind = TypeKind.Dictionary;
                 model.ItemType = dictionary.GetGenericArguments()[0];
                 model.ValueType = dictionary.GetGenericArguments()[1];
             }
-            else if (FindGenericInterface(type, typeof(ICollection<>)) is Type collection && type.GetConstructor(Type.EmptyTypes) != null)
+            else if (FindGenericInterface(type, typeof(ICollection<>)) is Type collection && model.hasParameterlessConstructor)
             {
                 model.Kind = TypeKind.Collection;
                 model.ItemType = collection.GetGenericArguments()[0];
@@ -121,7 +122,6 @@ namespace OdinSerializer
             else
             {
                 model.Kind = TypeKind.Fields;
-                model.hasParameterlessConstructor = !type.IsValueType && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
                 FindFields(model);
             }
             return model;
