@@ -1,9 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using Inventory;
+using static Inventory;
 using UnityEngine;
 using StructureBehavior;
-using BehaviourGizmoEntries;
 
 /// <summary>
 /// Empties a barrel from a brewing station, with the StructureName given at construction deciding

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using DestinyObjectNames;
 using Debuffs;
 using OdinSerializer;
-using ProjectDawn.LocalAvoidance;
 using StructureBehavior;
 using UnityEngine;
 using UnityEngine.Events;
@@ -218,6 +216,9 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         public float combinedModifier;
 
         public float finalPrice;
+
+        public float currentMaxAmount;
+        public float soldAmount;
     }
 
     public List<FamilyStockData> familyStockData;

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Debuffs;
-using Inventory;
-using Pixelplacement;
-using Start_Screen;
+using static Inventory;
 using UnityEngine;
 using UnityEngine.Events;
 using Random = UnityEngine.Random;
