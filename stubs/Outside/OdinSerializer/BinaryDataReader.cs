@@ -152,6 +152,17 @@ namespace OdinSerializer
             {
                 return array;
             }
+            if (model.IsPrimitiveArray)
+            {
+                int byteLength = Buffer.ByteLength(array);
+                byte[] block = input.ReadBytes(byteLength);
+                if (block.Length != byteLength)
+                {
+                    throw new EndOfStreamException();
+                }
+                Buffer.BlockCopy(block, 0, array, 0, byteLength);
+                return array;
+            }
             // Items come in the order foreach walks an array: the last index changes fastest.
             int[] index = new int[rank];
             for (int n = 0; n < array.Length; n++)

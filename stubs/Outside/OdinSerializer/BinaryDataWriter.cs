@@ -10,10 +10,10 @@
 //   encoded id of an object written before, so shared references and cycles come back as one
 //   object); or Object: the object's own type (so a subclass or an ISerializableItem implementation
 //   comes back as itself) followed by its contents. Each Object tag takes the next id.
-// - Contents: a string as length-prefixed UTF-8; an array as its lengths then its items; a
-//   dictionary as its count then key/value pairs; a list, set or other ICollection<T> as its count
-//   then its items; any other object as its field count then, per field, the field's name and
-//   value.
+// - Contents: a string as length-prefixed UTF-8; an array as its lengths then its items (an array
+//   of bool, char or numbers as one block of its bytes); a dictionary as its count then key/value
+//   pairs; a list, set or other ICollection<T> as its count then its items; any other object as
+//   its field count then, per field, the field's name and value.
 // - Types and field names are written out once and later by index.
 // - UnityEngine.Object references and delegates are written as Null (see TypeModel).
 using System;
@@ -127,6 +127,15 @@ namespace OdinSerializer
                     for (int dimension = 0; dimension < array.Rank; dimension++)
                     {
                         output.Write7BitEncodedInt(array.GetLength(dimension));
+                    }
+                    if (model.IsPrimitiveArray)
+                    {
+                        // The game's map layers are int, float and bool arrays of many thousand
+                        // entries: they are written as their bytes in one block.
+                        byte[] block = new byte[Buffer.ByteLength(array)];
+                        Buffer.BlockCopy(array, 0, block, 0, block.Length);
+                        output.Write(block);
+                        break;
                     }
                     foreach (object item in array)
                     {

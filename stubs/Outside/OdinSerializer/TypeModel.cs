@@ -38,6 +38,8 @@ namespace OdinSerializer
         public IFormatter Formatter;
         /// <summary>Element type of an array or collection; key type of a dictionary.</summary>
         public Type ItemType;
+        /// <summary>An array of bool, char or numbers, written as one block of bytes (little-endian).</summary>
+        public bool IsPrimitiveArray;
         /// <summary>Value type of a dictionary.</summary>
         public Type ValueType;
         /// <summary>ICollection&lt;T&gt;.Add of a collection that is no IList.</summary>
@@ -103,6 +105,7 @@ namespace OdinSerializer
             {
                 model.Kind = TypeKind.Array;
                 model.ItemType = type.GetElementType();
+                model.IsPrimitiveArray = model.ItemType.IsPrimitive && model.ItemType != typeof(IntPtr) && model.ItemType != typeof(UIntPtr);
             }
             else if (typeof(IDictionary).IsAssignableFrom(type) && model.hasParameterlessConstructor && FindGenericInterface(type, typeof(IDictionary<,>)) is Type dictionary)
             {
