@@ -8,7 +8,7 @@ using OdinSerializer;
 
 using UnityEngine;
 
-using static Utils.Constants;
+using static Constants;
 
 
 public partial class ActiveOrganization : ISerializable, IHasInventory, IResourceReserver, IDBItem, INotificationTarget, Debuffs.IDebuffModuleOwner<Debuffs.FamilyDebuffType> {

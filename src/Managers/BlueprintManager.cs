@@ -5,8 +5,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 
-namespace Managers
-{
     /// <summary>
     /// Keeps the planned (blueprint) layer of the map. Each kind of buildable has a placed tilemap
     /// and an in-progress tilemap, and removal marks sit on separate tilemaps above both. The
@@ -814,4 +812,3 @@ namespace Managers
             }
         }
     }
-}
