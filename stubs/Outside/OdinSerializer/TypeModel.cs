@@ -80,7 +80,11 @@ namespace OdinSerializer
         {
             TypeModel model = new TypeModel { Type = type };
             model.hasParameterlessConstructor = !type.IsValueType && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
-            if (type.IsPrimitive || type == typeof(decimal))
+            if (IsWrittenAsNull(type))
+            {
+                model.Kind = TypeKind.WrittenAsNull;
+            }
+            else if (type.IsPrimitive || type == typeof(decimal))
             {
                 model.Kind = TypeKind.Primitive;
             }
@@ -92,10 +96,6 @@ namespace OdinSerializer
             {
                 model.Kind = TypeKind.Enum;
                 model.ItemType = Enum.GetUnderlyingType(type);
-            }
-            else if (IsWrittenAsNull(type))
-            {
-                model.Kind = TypeKind.WrittenAsNull;
             }
             else if ((model.Formatter = FormatterLocator.Get(type)) != null)
             {
@@ -151,8 +151,8 @@ namespace OdinSerializer
         /// <summary>
         /// The fields written for a class or struct, base class first, as Unity and Odin pick them:
         /// public fields and [SerializeField] fields that are neither static, readonly, const nor
-        /// [NonSerialized]. Properties are not written. Types of .NET itself that get here (Tuple,
-        /// KeyValuePair, ValueTuple, DateTime...) have every instance field written.
+        /// [NonSerialized]. Properties and pointer fields are not written. Types of .NET itself that
+        /// get here (Tuple, KeyValuePair, ValueTuple, DateTime...) have every instance field written.
         /// </summary>
         private static void FindFields(TypeModel model)
         {
@@ -169,7 +169,7 @@ namespace OdinSerializer
                 IEnumerable<FieldInfo> fields = t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).OrderBy(f => f.MetadataToken);
                 foreach (FieldInfo field in fields)
                 {
-                    if (!allFields && (field.IsNotSerialized || !(field.IsPublic && !field.IsInitOnly || HasAttribute(field, "UnityEngine.SerializeField") || HasAttribute(field, "UnityEngine.SerializeFieldAttribute"))))
+                    if (field.FieldType.IsPointer || !allFields && (field.IsNotSerialized || !(field.IsPublic && !field.IsInitOnly || HasAttribute(field, "UnityEngine.SerializeField") || HasAttribute(field, "UnityEngine.SerializeFieldAttribute"))))
                     {
                         continue;
                     }
