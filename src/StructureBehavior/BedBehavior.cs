@@ -2,9 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using StructureZoneBehavior;
 using ZoneBehaviors;
-using WorkGroup;
+using static WorkGroup;
 
 namespace StructureBehavior
 {
