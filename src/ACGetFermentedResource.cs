@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class ACGetFermentedResource : AIActivity
 {
-    private ResourceName brewingBarrelContent = ResourceName.None;
+    private ResourceName brewingBarrelContent = ResourceName.Undefined;
 
     public override ResourceConsumeOption ActivityResourceConsumeOption => ResourceConsumeOption.Condition;
     public override ResourceFlowTargetType ConsumptionResourceFlowTargetType => ResourceFlowTargetType.Agent;

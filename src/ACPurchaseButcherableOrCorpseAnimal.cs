@@ -66,7 +66,7 @@ public class ACPurchaseButcherableOrCorpseAnimal : ACPurchaseAnimal
 
         List<PurchaseOption> purchaseOptions = new List<PurchaseOption>();
         foreach (AnimalName animalName in System.Enum.GetValues(typeof(AnimalName))) {
-            if(animalName != AnimalName.None){
+            if(animalName != AnimalName.Undefined){
                 int actualPrice = MarketManager.instance.GetButcherableMarketPrice(animalName);
                 int caravanPrice = MarketManager.instance.GetCaravanButcherablePurchasingPrice(animalName);
                 int localPrice = MarketManager.instance.GetLocalButcherableWarehousePrice(animalName);

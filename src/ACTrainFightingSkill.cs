@@ -32,7 +32,7 @@ public class ACTrainFightingSkill : AIActivity
             return Skills.SkillName.FistFighting;
         }
 
-        if(equipment.GetAssociatedSkill() != Skills.SkillName.INVALID)
+        if(equipment.GetAssociatedSkill() != Skills.SkillName.Undefined)
         {    
             return equipment.GetAssociatedSkill();
         }

@@ -876,7 +876,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                     ActiveOrganization dealerActiveOrg = dealerNPC.GetActiveOrganization();
                     // A criminal knocked out by an NPC is arrested. Otherwise, a fight between
                     // different families is resolved, and death is passed in as the outcome.
-                    if (criminalActState != CriminalActState.NotCriminal && AIAgent.isFainted) {
+                    if (criminalActState != CriminalActState.None && AIAgent.isFainted) {
                         CriminalityManager.instance.MarkNPCForArresting(this, dealer.AIAgentType as ActiveNPC);
                     } else if (activeOrg != dealerActiveOrg) {
                         activeOrg.OnFightResolutionBetweenFamilies(dealerActiveOrg, AIAgent.GetCurrentHealth() == 0);

@@ -151,7 +151,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             // (10) than teaching (7).
             if (organizationType == OrganizationType.Clergy) {
                 AIAgent.AddActivity(new ACLearnSkillWithChair(AIAgent, null, null, Skills.SkillName.Literacy, 10 * libraryOpenedHours * 60 * 60, 5, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.Manuscript, 1) }), true, true));
-                AIAgent.AddActivity(new ACLearnSkillWithStructure(AIAgent, null, null, Skills.SkillName.Writing, 10 * libraryOpenedHours * 60 * 60, 5, StructureName.BookShelf, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.PaperStack, 4) })));
+                AIAgent.AddActivity(new ACLearnSkillWithStructure(AIAgent, null, null, Skills.SkillName.Writing, 10 * libraryOpenedHours * 60 * 60, 5, StructureName.Bookcase, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.PaperStack, 4) })));
             }
             // Heavier labour, ovens, brewing, love potions, grooming and arguing are limited to
             // adults and the old; the young and any other age group are left out.

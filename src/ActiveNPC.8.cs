@@ -361,7 +361,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             EquipmentSlot eqSlotKey = keys[i];
             if(equipments[eqSlotKey] != null && equipments[eqSlotKey].IsWeapon()) {
                 if(Random.Range(0f, 1f) < equipments[eqSlotKey].equipmentDefinition.chanceToTriggerSoundOnUse
-                    && equipments[eqSlotKey].equipmentDefinition.onUseSound != SFXName.None) {
+                    && equipments[eqSlotKey].equipmentDefinition.onUseSound != SFXName.Undefined) {
                     sfxName = equipments[eqSlotKey].equipmentDefinition.onUseSound;
                 }
                 if(equipments[eqSlotKey].Use(durabilityLossPercentage)) {
@@ -389,7 +389,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             if (equipments[eqSlotKey] != null && equipments[eqSlotKey].IsArmor()) {
                 if (eqSlotKey == EquipmentSlot.Body) { useBodySFX = true; }
                 if (Random.Range(0f, 1f) < equipments[eqSlotKey].equipmentDefinition.chanceToTriggerSoundOnUse
-                    && equipments[eqSlotKey].equipmentDefinition.onUseSound != SFXName.None) {
+                    && equipments[eqSlotKey].equipmentDefinition.onUseSound != SFXName.Undefined) {
                     sfxName = equipments[eqSlotKey].equipmentDefinition.onUseSound;
                 }
                 if (equipments[eqSlotKey].Use(durabilityLossPercentage)) {
@@ -399,7 +399,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         }
         // Reads the body slot only when useBodySFX is true, which means the key exists; the slot
         // may have broken and gone null in the loop above, hence the null check.
-        if(sfxName == SFXName.DamageDeflected_Skin && useBodySFX && equipments[EquipmentSlot.Body] != null && equipments[EquipmentSlot.Body].equipmentDefinition.onUseSound != SFXName.None) {
+        if(sfxName == SFXName.DamageDeflected_Skin && useBodySFX && equipments[EquipmentSlot.Body] != null && equipments[EquipmentSlot.Body].equipmentDefinition.onUseSound != SFXName.Undefined) {
             sfxName = equipments[EquipmentSlot.Body].equipmentDefinition.onUseSound;
         }
         if (damageIsDeflected) {

@@ -276,7 +276,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         uint worldTime = GameManager.instance.GetWorldTime();
         // TimestampIsDeltaTimeAgo returning false means the crime happened inside the window.
         // CriminalActName.None means no crime has been recorded.
-        return lastFamilyTargetedCriminalAct != CriminalActName.None
+        return lastFamilyTargetedCriminalAct != CriminalActName.Undefined
             && WorldTime.TimestampIsDeltaTimeAgo(worldTime, lastFamilyTargetCriminalActTimestamp, timeToConsiderInSeconds) == false;
     }
 

@@ -319,7 +319,7 @@ public partial class ActiveOrganization {
 		var ingredientsWeightMapRaw = new Dictionary<CookingIngredient, int>();
 		var ingredientsWeightMapSetRaw = new Dictionary<CookingIngredient, List<ResourceCostTuple>>();
 		foreach(CookingIngredient ing in Enum.GetValues(typeof(CookingIngredient))) {
-			if(ing != CookingIngredient.None) {
+			if(ing != CookingIngredient.Undefined) {
 				ingredientsWeightMapRaw.Add(ing, 0);
 				ingredientsWeightMapSetRaw.Add(ing, new List<ResourceCostTuple>());
 			}
@@ -366,7 +366,7 @@ public partial class ActiveOrganization {
 				// buy.
 				var excellentIngredients = totalMealsToFind * NPCManager.instance.npcData.weightPerMeal / 2;
 				foreach(CookingIngredient ing in Enum.GetValues(typeof(CookingIngredient))) {
-					if(ing != CookingIngredient.None) {
+					if(ing != CookingIngredient.Undefined) {
 						var reservedWeight = Mathf.Min(ingredientsWeightMapRaw[ing], excellentIngredients);
 						var remainingAmount = excellentIngredients - reservedWeight;
 						if(remainingAmount > 0) {

@@ -17,9 +17,9 @@ public class ActiveOrganizationDB : ObjectDB<ActiveOrganization, OrganizationSav
 
         foreach (var organization in this.GetAllItems())
         {
-            if (owner == OrganizationOwner.None || organization.GetOrganizationOwner() == owner)
+            if (owner == OrganizationOwner.Undefined || organization.GetOrganizationOwner() == owner)
             {
-                if (type == OrganizationType.None || organization.GetOrganizationType() == type)
+                if (type == OrganizationType.Undefined || organization.GetOrganizationType() == type)
                 {
                     result.Add(organization);
                 }
@@ -38,7 +38,7 @@ public class ActiveOrganizationDB : ObjectDB<ActiveOrganization, OrganizationSav
 
         foreach (var organization in this.GetAllItems())
         {
-            if (owner == OrganizationOwner.None || organization.GetOrganizationOwner() == owner)
+            if (owner == OrganizationOwner.Undefined || organization.GetOrganizationOwner() == owner)
             {
                 result.Add(organization);
             }

@@ -66,7 +66,7 @@ public class AnimalAsset : ScriptableObject
     public int eatWeightPerDay;
     public List<ResourceDefinition> feederFillConsumptionSO = new();
     [MReadOnly] public List<ResourceName> feederFillConsumption = new();
-    public CropName eatingCrops = CropName.None;
+    public CropName eatingCrops = CropName.Undefined;
     public TreeName eatingFruitsFromTrees;
     public bool eatWorms;
     public int eatWeightPerWorm;
@@ -250,7 +250,7 @@ public class AnimalAsset : ScriptableObject
         
         // Each sound name is built as "<AnimalName>_Random" and so on. Enum.Parse throws if a
         // matching SFXName member is missing.
-        if (animalName != AnimalName.None)
+        if (animalName != AnimalName.Undefined)
         {
             randomSound = (SFXName)System.Enum.Parse(typeof(SFXName), animalName.ToString() + "_Random");
             dyingSound = (SFXName)System.Enum.Parse(typeof(SFXName), animalName.ToString() + "_Death");

@@ -54,7 +54,7 @@ public class AnimalManager : MonoBehaviour, ISerializable
 
         foreach (AnimalName animalName in Enum.GetValues(typeof(AnimalName)))
         {
-            if (animalName != AnimalName.None)
+            if (animalName != AnimalName.Undefined)
             {
                 randomAnimalNames.Add(animalName);
             }
@@ -364,7 +364,7 @@ public class AnimalManager : MonoBehaviour, ISerializable
         List<AnimalAsset> tmp = new List<AnimalAsset>();
         foreach (KeyValuePair<AnimalName, AnimalAsset> animalAsset in animalFactory.GetAnimalAssets())
         {
-            if (animalAsset.Value.animalName == AnimalName.None)
+            if (animalAsset.Value.animalName == AnimalName.Undefined)
             {
                 continue;
             }
@@ -491,7 +491,7 @@ public class AnimalManager : MonoBehaviour, ISerializable
         List<AnimalName> animalNames = new List<AnimalName>();
         foreach (KeyValuePair<AnimalName, AnimalAsset> animalAsset in animalFactory.GetAnimalAssets())
         {
-            if (animalAsset.Key == AnimalName.None)
+            if (animalAsset.Key == AnimalName.Undefined)
             {
                 continue;
             }
@@ -521,7 +521,7 @@ public class AnimalManager : MonoBehaviour, ISerializable
                     // A species is skipped when its spawn data sets temporaryIngore or when
                     // GetSpawnOneHerdPerMinutes is 0, which also keeps the division below from
                     // hitting zero.
-                    if (animalData.spawnData[animalName.GetHashCode()].temporaryIngore || animalName == AnimalName.None || animalData.spawnData[animalName.GetHashCode()].GetSpawnOneHerdPerMinutes() == 0)
+                    if (animalData.spawnData[animalName.GetHashCode()].temporaryIngore || animalName == AnimalName.Undefined || animalData.spawnData[animalName.GetHashCode()].GetSpawnOneHerdPerMinutes() == 0)
                     {
                         continue;
                     }

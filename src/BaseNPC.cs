@@ -490,7 +490,7 @@ public class BaseNPC : ISerializable, IMortalObject, IDBItem
     public string GetFullNameWithTitle()
     {
         //Ruler custom title is more important than his actual ImportantPerson type fantasy title. so we return the custom one.
-        if (importantPersonType == ImportantPersonType.None)
+        if (importantPersonType == ImportantPersonType.Undefined)
         {
             return GetFullName();
         }
@@ -526,7 +526,7 @@ public class BaseNPC : ISerializable, IMortalObject, IDBItem
 
     public bool IsImportantPerson()
     {
-        return importantPersonType != ImportantPersonType.None;
+        return importantPersonType != ImportantPersonType.Undefined;
     }
 
     public bool IsImportantPersonWithPrivileges()

@@ -418,7 +418,7 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
         Tile tile = buildableObjectAsset.GetTileFromRotationForBuilding(rotation, visualVariationID, activeOrgBuildable);
 
         BlueprintManager.instance.PaintTilemapVisual(buildableObjectAsset.GetBuildMenuAssetType(), tile, posInGrid + offset,
-            isInProgress ? TilemapPainType.Progress : TilemapPainType.Normal, placementIndex);
+            isInProgress ? TilemapPainType.ProgressedBlueprint : TilemapPainType.PlacedBlueprint, placementIndex);
     }
 
     public bool HasExecutedAfterLoadingFinished()

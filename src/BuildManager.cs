@@ -422,13 +422,13 @@ public class BuildManager : MonoBehaviour, ISerializable
 
         foreach (StructureSubCategoryName subCat in System.Enum.GetValues(typeof(StructureSubCategoryName)))
         {
-            if (subCat != StructureSubCategoryName.None)
+            if (subCat != StructureSubCategoryName.Undefined)
                 structureAssetSubCategoryLibrary.Add(subCat, new List<StructureAsset>());
         }
 
         foreach (KeyValuePair<StructureName,StructureAsset> pair in structureAssetLibrary)
         {
-            if (pair.Value.subCategoryName != StructureSubCategoryName.None)
+            if (pair.Value.subCategoryName != StructureSubCategoryName.Undefined)
             {
                 structureAssetSubCategoryLibrary[pair.Value.subCategoryName].Add(pair.Value);
             }
@@ -679,7 +679,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 
     public List<StructureAsset> GetStructureAssetsOfSubCategory(StructureSubCategoryName category)
     {
-	    if (category == StructureSubCategoryName.None)
+	    if (category == StructureSubCategoryName.Undefined)
 		    return null;
 	    return structureAssetSubCategoryLibrary[category];
     }

@@ -26,7 +26,7 @@ public class FloorTile : Tile
     /// </summary>
     public UnityEngine.Sprite[] dynamicSprites;
 
-    public TerrainTypeName terrainType = TerrainTypeName.None;
+    public TerrainTypeName terrainType = TerrainTypeName.Undefined;
 
     public TerrainTypeName interactWithTerrainMask;
 

@@ -16,7 +16,7 @@ public class GCoolDownFromFleeing : AIGoal
 	{
 		// Both conditions must hold: the combat state is Nothing, and the cool-down from fleeing
 		// is still active.
-		if (aiAgent.GetCombatState() == AIAgent.CombatState.Nothing
+		if (aiAgent.GetCombatState() == AIAgent.CombatState.None
 			&& aiAgent.IsCoolingDownFromFleeing())
 		{
 			return AIGoalPriorities.basePriorities["GCoolDownFromFleeing"];

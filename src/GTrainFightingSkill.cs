@@ -27,7 +27,7 @@ public class GTrainFightingSkill : AIGoal
         if (activeNPC != null)
         {
             Equipment equipment = activeNPC.equipments[EquipmentSlot.RightHand];
-            if (((equipment == null || equipment.GetAssociatedSkill() == Skills.SkillName.None) && activeNPC.worldNPC.aquiredSkills.Contains(Skills.SkillName.FistFighting)) || (equipment != null && activeNPC.worldNPC.aquiredSkills.Contains(equipment.GetAssociatedSkill())))
+            if (((equipment == null || equipment.GetAssociatedSkill() == Skills.SkillName.Undefined) && activeNPC.worldNPC.aquiredSkills.Contains(Skills.SkillName.FistFighting)) || (equipment != null && activeNPC.worldNPC.aquiredSkills.Contains(equipment.GetAssociatedSkill())))
             {
                 num = MilitaryManager.instance.militaryData.trainFightingSkillEndHourIfKnown;
             }

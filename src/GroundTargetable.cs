@@ -194,20 +194,20 @@ public class GroundTargetable : IAITargetable
 
     bool CanHarvestSand()
     {
-        return (WorldManager.instance.mapData[positionInGrid.x, positionInGrid.y].terrainType & TerrainTypeName.Sand) != TerrainTypeName.None && this.sandAmount > 0;
+        return (WorldManager.instance.mapData[positionInGrid.x, positionInGrid.y].terrainType & TerrainTypeName.Sand) != TerrainTypeName.Undefined && this.sandAmount > 0;
     }
 
     bool CanHarvestClay()
     {
         // Grass counts as a clay source; harvesting it turns the tile into Clay terrain.
-        return (WorldManager.instance.mapData[positionInGrid.x, positionInGrid.y].terrainType & (TerrainTypeName.Clay | TerrainTypeName.Grass)) != TerrainTypeName.None && this.clayAmount > 0;
+        return (WorldManager.instance.mapData[positionInGrid.x, positionInGrid.y].terrainType & (TerrainTypeName.Clay | TerrainTypeName.Grass)) != TerrainTypeName.Undefined && this.clayAmount > 0;
     }
 
     bool CanHarvestClayEventually()
     {
         // Sand also counts, because an emptied sand tile is terraformed into clay and can then be
         // dug for clay.
-        return (WorldManager.instance.mapData[positionInGrid.x, positionInGrid.y].terrainType & (TerrainTypeName.Clay | TerrainTypeName.Sand | TerrainTypeName.Grass)) != TerrainTypeName.None && this.clayAmount > 0;
+        return (WorldManager.instance.mapData[positionInGrid.x, positionInGrid.y].terrainType & (TerrainTypeName.Clay | TerrainTypeName.Sand | TerrainTypeName.Grass)) != TerrainTypeName.Undefined && this.clayAmount > 0;
     }
 
     public bool CanHarvest(ResourceName resourceName)
@@ -260,7 +260,7 @@ public class GroundTargetable : IAITargetable
         {
             WorldGenerator.Terraform(TerrainTypeName.Bedrock, positionInGrid);
         }
-        else if ((mapData.terrainType & TerrainTypeName.Clay) == TerrainTypeName.None)
+        else if ((mapData.terrainType & TerrainTypeName.Clay) == TerrainTypeName.Undefined)
         {
             WorldGenerator.Terraform(TerrainTypeName.Clay, positionInGrid);
         }

@@ -24,7 +24,7 @@ public class InputActionPerformedData
         this.actionType = actionType;
         this.finished = false;
         // Slots: Vector2 uses 4 (+x, -x, +y, -y), Float uses 2 (+, -), Single uses 1 (triggered).
-        if (actionType == InputActionValueType.Vector2Action)
+        if (actionType == InputActionValueType.VectorAction)
         {
             this.directionsPerformed = new bool[4];
         }
@@ -73,7 +73,7 @@ public class InputActionPerformedData
     {
         while (true)
         {
-            if (actionType == InputActionValueType.Vector2Action)
+            if (actionType == InputActionValueType.VectorAction)
             {
                 Vector2 dir = action.ReadValue<Vector2>();
                 // Diagonal input can mark an x and a y direction in the same frame.

@@ -277,9 +277,9 @@ public class LoadingManager : MonoBehaviour
 
         // An unknown locale value, or None, falls back to English before LocalizationManager is
         // initialized in Start.
-        if (!Enum.IsDefined(typeof(LanguageID), configData.locale) || configData.locale == (int)LanguageID.None)
+        if (!Enum.IsDefined(typeof(LanguageID), configData.locale) || configData.locale == (int)LanguageID.Undefined)
         {
-            configData.locale = (int)LanguageID.English;
+            configData.locale = (int)LanguageID.en_US;
         }
 
         // Get settings templates
@@ -768,7 +768,7 @@ public class LoadingManager : MonoBehaviour
             Directory.CreateDirectory(Path.GetDirectoryName(configPath));
         }
         var configData = new ConfigData();
-        configData.locale = (int)LanguageID.English;
+        configData.locale = (int)LanguageID.en_US;
         configData.configVersion = currentVersion;
         // These are the default values
         configData.musicVolume = 1;

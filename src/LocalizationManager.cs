@@ -214,7 +214,7 @@ public static class LocalizationManager
         foreach (LanguageID languageID in Enum.GetValues(typeof(LanguageID)))
         {
             // None is a placeholder, not a real language, so it gets no icon.
-            if (languageID == LanguageID.None)
+            if (languageID == LanguageID.Undefined)
             {
                 continue;
             }

@@ -265,7 +265,7 @@ public class MilitaryManager : MonoBehaviour, ISerializable {
     public void OnAssassinationPerformed() {
         assassinatedOppositionGroupType = OppositionManager.instance.IsInOpposition(assassinationTarget)
             ? OppositionManager.instance.GetBelongingOppositionGroupType(assassinationTarget)
-            : OppositionGroupTypes.None;
+            : OppositionGroupTypes.Undefined;
         assassinatedOppositionGroupLevel = OppositionManager.instance.GetMemberInvolvementLevel(assassinationTarget);
         assassinationTargetedOrganization = assassinationTarget.GetActiveOrganization();
         assassinationTarget = null;

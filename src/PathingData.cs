@@ -32,7 +32,7 @@ public class PathingData : ScriptableObject {
             // Here the list index is read as the terrain type, which assumes entries are in enum
             // order; the worst-speed search reads terrainName instead.
             TerrainTypeName terrainType = (TerrainTypeName)i;
-            if (terrainType != TerrainTypeName.Mountain && terrainType != TerrainTypeName.Water && terrainType != TerrainTypeName.None) {
+            if (terrainType != TerrainTypeName.Mountain && terrainType != TerrainTypeName.Water && terrainType != TerrainTypeName.Undefined) {
                 bestSpeed = Mathf.Max(this.npcTerrainPathingData[i].pathingSpeed, bestSpeed);
             }
         }
@@ -50,7 +50,7 @@ public class PathingData : ScriptableObject {
         float worstSpeed = 1f;
         for (int i = 0; i < this.npcTerrainPathingData.Count; i++) {
             TerrainTypeName terrainType = (TerrainTypeName)this.npcTerrainPathingData[i].terrainName;
-            if (terrainType != TerrainTypeName.Mountain && terrainType != TerrainTypeName.Water && terrainType != TerrainTypeName.None) {
+            if (terrainType != TerrainTypeName.Mountain && terrainType != TerrainTypeName.Water && terrainType != TerrainTypeName.Undefined) {
                 worstSpeed = Mathf.Min(this.npcTerrainPathingData[i].pathingSpeed, worstSpeed);
             }
         }

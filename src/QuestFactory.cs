@@ -40,7 +40,7 @@ public class QuestFactory{
     }
 
     private IQuestType CreateQuestType(QuestTypeName type){
-        if(type == QuestTypeName.Delivery){
+        if(type == QuestTypeName.ResourceDelivery){
             return new QuestTypeDelivery();
         }
         return null;

@@ -270,7 +270,7 @@ public class Resource : ISerializable
 
     public bool IsIngredient()
     {
-        return resourceDefinition.cookingIngredient != CookingIngredient.None;
+        return resourceDefinition.cookingIngredient != CookingIngredient.Undefined;
     }
 
     public bool IsIngredientOfType(CookingIngredient type)

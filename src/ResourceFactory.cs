@@ -80,7 +80,7 @@ public class ResourceFactory{
             
             luxuryTierSets[resourceDefinitions[i].luxuryTier].Add(resourceDefinitions[i].resourceName);
             
-            if(resourceDefinitions[i].cookingIngredient != CookingIngredient.NONE){
+            if(resourceDefinitions[i].cookingIngredient != CookingIngredient.Undefined){
                 cookingIngredientToResourceLib[resourceDefinitions[i].cookingIngredient].Add(resourceDefinitions[i].resourceName);
                 cookingIngredients.Add(resourceDefinitions[i].resourceName);
             }
@@ -163,7 +163,7 @@ public class ResourceFactory{
         return resourceDefinitionLib[name].primarySeasons;
     }
     public bool IsResourceIngredient(ResourceName name){
-        return resourceDefinitionLib[name].cookingIngredient != CookingIngredient.NONE;
+        return resourceDefinitionLib[name].cookingIngredient != CookingIngredient.Undefined;
     }
     public CookingIngredient GetResourceIngredient(ResourceName resourceName){
         return resourceDefinitionLib[resourceName].cookingIngredient;

@@ -184,7 +184,7 @@ public abstract class StoreAwayActivity : AIActivity
         int freeCapacity = inventoryView.GetFreeCapacity();
         bool result = false;
 
-        storagePriority = (int)StoragePriority.Average;
+        storagePriority = (int)StoragePriority.Normal;
         // Starts with the full free capacity. Only the general branch lowers it, so ground storage
         // always reports its capacity as if nothing were dumped.
         remainingAfterDumpWeight = freeCapacity;

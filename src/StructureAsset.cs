@@ -182,7 +182,7 @@ public class StructureAsset : ScriptableObject, IBuildableObjectAsset, IBuildMen
 
         // create inventory
         Inventory inventory = null;
-        if (inventoryType != InventoryType.noInventory) inventory = EconomyManager.instance.CreateInventory(inventoryType, newStructure);
+        if (inventoryType != InventoryType.None) inventory = EconomyManager.instance.CreateInventory(inventoryType, newStructure);
 
         int sortOrderPriority = GetSortOrder(rotation);
         
@@ -757,7 +757,7 @@ public class StructureAsset : ScriptableObject, IBuildableObjectAsset, IBuildMen
 
         structureGameObject.transform.position = saveData.worldPosition;
 
-        var inventory = inventoryType != InventoryType.noInventory ? EconomyManager.instance.CreateInventory(inventoryType, newStructure) : null;
+        var inventory = inventoryType != InventoryType.None ? EconomyManager.instance.CreateInventory(inventoryType, newStructure) : null;
 
         var sortOrderPriority = GetSortOrder(saveData.rotation);
         

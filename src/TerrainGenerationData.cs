@@ -131,7 +131,7 @@ public class TerrainGenerationData : UnityEngine.ScriptableObject
             // lengthens the year used below.
             foreach (SeasonName seasonToCount in System.Enum.GetValues(typeof(SeasonName)))
             {
-                if (seasonToCount != SeasonName.None)
+                if (seasonToCount != SeasonName.Undefined)
                 {
                     seasonCount += 1;
                 }

@@ -21,7 +21,7 @@ public class UIAccountingReportAnimalsTab : MonoBehaviour, IUITab
     public void Init() {
         animalItems = new Dictionary<AnimalName, UIAccountingReportAnimalPriorityItem>();
         foreach (AnimalName animal in System.Enum.GetValues(typeof(AnimalName))) {
-            if(animal == AnimalName.None) continue;
+            if(animal == AnimalName.Undefined) continue;
             GameObject newItem = Instantiate(priorityPrefab, priorityPrefab.transform.parent);
             UIAccountingReportAnimalPriorityItem item = newItem.GetComponent<UIAccountingReportAnimalPriorityItem>();
             item.Init(animal);

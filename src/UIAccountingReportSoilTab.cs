@@ -32,7 +32,7 @@ public class UIAccountingReportSoilTab : MonoBehaviour, IUITab
         // Every crop but None gets a row, cloned beside the prefab under the prefab's own parent.
         foreach(CropName crop in Enum.GetValues(typeof(CropName)))
         {
-            if(crop != CropName.None)
+            if(crop != CropName.Undefined)
             {
                 UIAccountingReportSoilPriorityItem item = GameObject.Instantiate(priorityPrefab, priorityPrefab.transform.parent).GetComponent<UIAccountingReportSoilPriorityItem>();
 

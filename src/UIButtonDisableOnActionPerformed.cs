@@ -44,7 +44,7 @@ public class UIButtonDisableOnActionPerformed : MonoBehaviour
     public void OnActionPerformed(InputAction.CallbackContext context)
     {
         bool switchToDisabled = false;
-        if (actionType == InputActionValueType.Vector2Action)
+        if (actionType == InputActionValueType.VectorAction)
         {
             Vector2 value = action.ReadValue<Vector2>();
             // Directions: 0 is positive x, 1 is negative x, 2 is positive y, 3 is negative y;

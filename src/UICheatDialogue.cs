@@ -502,7 +502,7 @@ public class UICheatDialogue : MonoBehaviour, IUIDialogue {
     void AddAllSkillsClick() {
         if (PlayerManager.instance.GetHighlightedObject() is VisualNPC visualNPC) {
             foreach (Skills.SkillName skill in Enum.GetValues(typeof(Skills.SkillName))) {
-                if (skill == Skills.SkillName.Invalid) { continue; }
+                if (skill == Skills.SkillName.Undefined) { continue; }
                 visualNPC.activeNPC.worldNPC.AddSkill(skill);
             }
         }

@@ -235,7 +235,7 @@ public class UICombatSimulator : MonoBehaviour, IUIDialogue
         // animals
         foreach (AnimalName a in Enum.GetValues(typeof(AnimalName)))
         {
-            if (a != AnimalName.None)
+            if (a != AnimalName.Undefined)
             {
                 AnimalAsset am = AnimalManager.instance.GetAnimalAsset(a);
                 if (am != null)
@@ -251,7 +251,7 @@ public class UICombatSimulator : MonoBehaviour, IUIDialogue
         }
         foreach (AnimalName a in Enum.GetValues(typeof(AnimalName)))
         {
-            if (a != AnimalName.None)
+            if (a != AnimalName.Undefined)
             {
                 AnimalAsset am = AnimalManager.instance.GetAnimalAsset(a);
                 if (am != null)

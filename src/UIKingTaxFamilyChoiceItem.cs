@@ -140,7 +140,7 @@ public class UIKingTaxFamilyChoiceItem : MonoBehaviour
             else
             {
                 // The button is usable only when current favor points cover the price.
-                acceptButton.interactable = favorPoints >= familyOption.price && (!GameManager.instance.IsGameOver() || GameManager.instance.GetGameOverTrigger() != GameOverTrigger.BaseReputation);
+                acceptButton.interactable = favorPoints >= familyOption.price && (!GameManager.instance.IsGameOver() || GameManager.instance.GetGameOverTrigger() != GameOverTrigger.RoyalRelationship);
             }
         }
         else

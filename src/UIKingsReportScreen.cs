@@ -169,7 +169,7 @@ public class UIKingsReportScreen : MonoBehaviour, IUIDialogue
             favorPointsNow.text = $"{LocalizationManager.GetUIText("UI_king_favorPoints")} {RoyaltyManager.instance.favorPoints}";
             
             // Render the speech bubble based on how well we satisfied the king's needs
-            if (GameManager.instance.IsGameOver() && GameManager.instance.GetGameOverTrigger() == GameOverTrigger.BaseReputation)
+            if (GameManager.instance.IsGameOver() && GameManager.instance.GetGameOverTrigger() == GameOverTrigger.RoyalRelationship)
             {
                 speechBubble.OpenWithText(LocalizationManager.GetUIText("UI_king_speech_report_failedGame"));
             }
@@ -377,7 +377,7 @@ public class UIKingsReportScreen : MonoBehaviour, IUIDialogue
         nextTaxes.interactable = true;
         // The screen moves forward to the newest goals unless this is already the last report or
         // the game ended through base reputation; in those cases the bubble just closes.
-        if (reportIndex < allData.Count-1 && (!GameManager.instance.IsGameOver() || GameManager.instance.GetGameOverTrigger() != GameOverTrigger.BaseReputation))
+        if (reportIndex < allData.Count-1 && (!GameManager.instance.IsGameOver() || GameManager.instance.GetGameOverTrigger() != GameOverTrigger.RoyalRelationship))
         {
             reportIndex += 1;
             speechBubble.OpenWithText(LocalizationManager.GetUIText("UI_king_speech_goals"), false);

@@ -171,7 +171,7 @@ public class UIMainMenuSettings : MonoBehaviour, IUIDialogue {
             languageOptionValues = new List<LanguageID>();
             int value = 0;
             foreach (object enumeration in Enum.GetValues(typeof(LanguageID))) {
-                if ((LanguageID)enumeration == LanguageID.Invalid) {
+                if ((LanguageID)enumeration == LanguageID.Undefined) {
                     continue;
                 }
                 dropDownOptions.Add(new TMP_Dropdown.OptionData(LocalizationManager.GetDisplayName((LanguageID)enumeration),
@@ -449,7 +449,7 @@ public class UIMainMenuSettings : MonoBehaviour, IUIDialogue {
         List<TMP_Dropdown.OptionData> displayLangOptions = languageDropdown.options;
         int value = 0;
         foreach (object enumeration in Enum.GetValues(typeof(LanguageID))) {
-            if ((LanguageID)enumeration == LanguageID.Invalid) {
+            if ((LanguageID)enumeration == LanguageID.Undefined) {
                 continue;
             }
             displayLangOptions[value].text = LocalizationManager.GetDisplayName((LanguageID)enumeration);

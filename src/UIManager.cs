@@ -582,7 +582,7 @@ public class UIManager : MonoBehaviour {
 	//Will instantiate the exact same ui within the cache (if cached)
 	public IUIDialogue InstantiateUIDialogue (UIDialogueName uiDialogueName, bool asOverlay = false) {
 		//Return quit
-		if (uiDialogueName == UIDialogueName.None)
+		if (uiDialogueName == UIDialogueName.Undefined)
 			return null;
 
 		//Hide game UI when going from none to at least one ui window

@@ -199,7 +199,7 @@ public class UINotificationScrollItem : MonoBehaviour {
 		} else if (notification.contextTypeName == NotificationContextTypeName.CriminalAct) {
 			CriminalActNotificationContextData asd = notification.contextData as CriminalActNotificationContextData;
 			notificationDescription += LocalizationManager.GetNotificationDescription(linkedNotification.notificationDefinition.notificationName);
-			if (asd.criminalAct != CriminalActName.None) {
+			if (asd.criminalAct != CriminalActName.Undefined) {
 				notificationDescription += "\r\n \r\n" + LocalizationManager.GetUIText("CommittedCriminalAct") + ":\r\n" + LocalizationManager.GetDisplayName(asd.criminalAct);
 			}
 		} else if (notification.contextTypeName == NotificationContextTypeName.Regiment) {

@@ -102,7 +102,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
         }
 
 		/// Override the desired subtype to select in case the subtype is invalid/unavailable
-		if (subTypeToSelect == UIPopulationBookSubTypeType.None ||
+		if (subTypeToSelect == UIPopulationBookSubTypeType.Undefined ||
 			(subTypeToSelect == UIPopulationBookSubTypeType.FamilyTree && !(subTypesAllowed)) ||
 			(subTypeToSelect == UIPopulationBookSubTypeType.IntelligenceReports && !(isFamilyBusinessOwner)) ||
 			(subTypeToSelect == UIPopulationBookSubTypeType.Equipment && !(canModifyNPCPreferences)) ||
@@ -674,7 +674,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
 		// decide whether that NPC has an active NPC. Loops that validate other NPCs therefore
 		// still depend on the page's current selection here.
 		bool isCurrentNPCPrisoner = this.selectedNPC.HasActiveNPC() && selectedNPC.activeNPC.IsInJail();
-		if (action == PopulationBookPersonAction.ProposeToNPC)
+		if (action == PopulationBookPersonAction.ProposeMarriage)
 		{
 			interactableBtn = isNoble;
 			availableBtn = isGroupUIModifiable &&

@@ -209,7 +209,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
         if (selectedNPC != null)
         {
             WorkGroup currentGroup = selectedNPC.GetAssignedWorkGroup();
-            if (selectedNPC.baseNPC.GetImportantPersonType() != ImportantPersonType.None)
+            if (selectedNPC.baseNPC.GetImportantPersonType() != ImportantPersonType.Undefined)
             {
                 ImportantPersonManager.instance.AssignImportantPerson(selectedNPC, ImportantPersonType.Undefined, null, true);
 

@@ -203,7 +203,7 @@ public class UITutorialScreen : MonoBehaviour, IUIDialogue
 
             animation = UITutorialScreenSideTabAnimation.Opening;
             // None marks that no chapter is open yet, so there is nothing to close.
-            if (activeChapterName != TutorialChapters.None)
+            if (activeChapterName != TutorialChapters.Undefined)
             {
                 chapters[activeChapterName].chapterScript.Close();
             }

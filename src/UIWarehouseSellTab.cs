@@ -702,7 +702,7 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
         // With no subtype chosen, or butchers chosen for a resource, the local market toggle is
         // selected instead, and nothing else refreshes here. ItemSelected is expected to come back
         // through SetRightPageSubType.
-        if(selectedSubType == MarketActionDataType.None || (selectedSubType == MarketActionDataType.LocalButchers && activeAnimal == null))
+        if(selectedSubType == MarketActionDataType.Undefined || (selectedSubType == MarketActionDataType.LocalButchers && activeAnimal == null))
         {
             localMarketSubTypeToggle.ItemSelected();
             return;

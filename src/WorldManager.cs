@@ -972,7 +972,7 @@ public class WorldManager : MonoBehaviour, ISerializable
                 // registration code increments through the indexer.
                 foreach (CropName crop in cropTypeNames)
                 {
-                    if (crop != CropName.NONE)
+                    if (crop != CropName.Undefined)
                     {
                         mapData[i, j].cropWithSeedInRange.Add(crop, 0);
                     }
@@ -980,7 +980,7 @@ public class WorldManager : MonoBehaviour, ISerializable
 
                 foreach (TreeName tree in treeTypeNames)
                 {
-                    if (tree != TreeName.NONE)
+                    if (tree != TreeName.Undefined)
                     {
                         mapData[i, j].treeWithSeedInRange.Add(tree, 0);
                     }
@@ -1287,7 +1287,7 @@ public class WorldManager : MonoBehaviour, ISerializable
                 
                 foreach (CropName crop in cropTypeNames)
                 {
-                    if (crop != CropName.NONE)
+                    if (crop != CropName.Undefined)
                     {
                         mapData[i, j].cropWithSeedInRange.Add(crop, 0);
                     }
@@ -1295,7 +1295,7 @@ public class WorldManager : MonoBehaviour, ISerializable
 
                 foreach (TreeName tree in treeTypeNames)
                 {
-                    if (tree != TreeName.NONE)
+                    if (tree != TreeName.Undefined)
                     {
                         mapData[i, j].treeWithSeedInRange.Add(tree, 0);
                     }

@@ -410,7 +410,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
 
     public void AddSkillProgressValue(Skills.SkillName skillName, float progress)
     {
-        if (HasSkill(skillName) == false && skillName != Skills.SkillName.NONE)
+        if (HasSkill(skillName) == false && skillName != Skills.SkillName.Undefined)
         {
             if (skillsInProgress.ContainsKey(skillName) == false)
             {

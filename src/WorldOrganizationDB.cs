@@ -20,9 +20,9 @@ public class WorldOrganizationDB : ObjectDB<WorldOrganization, WorldOrganization
         {
             if (organization.activeOrganization != null || !onlyActive)
             {
-                if (owner == OrganizationOwner.None || organization.GetOrganizationOwner() == owner)
+                if (owner == OrganizationOwner.Undefined || organization.GetOrganizationOwner() == owner)
                 {
-                    if (type == OrganizationType.None || organization.GetOrganizationType() == type)
+                    if (type == OrganizationType.Undefined || organization.GetOrganizationType() == type)
                     {
                         result.Add(organization);
                     }
@@ -69,7 +69,7 @@ public class WorldOrganizationDB : ObjectDB<WorldOrganization, WorldOrganization
 
         foreach (var organization in GetAllItems())
         {
-            if (owner == OrganizationOwner.None || organization.GetOrganizationOwner() == owner)
+            if (owner == OrganizationOwner.Undefined || organization.GetOrganizationOwner() == owner)
             {
                 result.Add(organization);
             }

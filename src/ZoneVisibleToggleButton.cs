@@ -24,7 +24,7 @@ public class ZoneVisibleToggleButton : MonoBehaviour
         if (!value)
         {
             GlowSequenceID currentGlowSequence = TutorialSequenceManager.instance.GetActiveGlowSequence();
-            if (currentGlowSequence != GlowSequenceID.None && TutorialSequenceManager.instance.DoesSequenceContainElement(currentGlowSequence, GlowElementID.ZoneVisibility) && !TutorialSequenceManager.instance.IsGlowElementActive(GlowElementID.BuildObject))
+            if (currentGlowSequence != GlowSequenceID.Undefined && TutorialSequenceManager.instance.DoesSequenceContainElement(currentGlowSequence, GlowElementID.ZoneVisibility) && !TutorialSequenceManager.instance.IsGlowElementActive(GlowElementID.BuildObject))
             {
                 TutorialSequenceManager.instance.SetGlowElement(GlowElementID.ZoneVisibility, currentGlowSequence, false);
             }

@@ -452,7 +452,7 @@ using UnityEngine.Tilemaps;
                 // template's own zone tile list.
                 List<Vector3Int> zonePositions = new List<Vector3Int>(buildableTemplateAsset.GetZoneTilesPositions());
                 
-                if (zoneName != ZoneName.None && zonePositions.Count > 0)
+                if (zoneName != ZoneName.Undefined && zonePositions.Count > 0)
                 {
                     // Clearing the selection first means that a non-null selection after
                     // InstantiateFromList is the zone just created for this copy.

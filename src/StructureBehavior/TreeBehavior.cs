@@ -659,7 +659,7 @@ namespace StructureBehavior
             if (treeAsset == null)
                 return false;
 
-            return (treeAsset.fruitsInSeason != SeasonName.None &&
+            return (treeAsset.fruitsInSeason != SeasonName.Undefined &&
                 treeAsset.fruitHarvestRecipe.production[0].first.resourceName == resource);
         }
 
@@ -670,7 +670,7 @@ namespace StructureBehavior
                 return null;
             }
 
-            if (treeAsset.fruitsInSeason == SeasonName.None)
+            if (treeAsset.fruitsInSeason == SeasonName.Undefined)
             {
                 return null;
             }
