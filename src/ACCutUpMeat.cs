@@ -102,7 +102,7 @@ public class ACCutUpMeat : AIActivity
                 var production = AnimalManager.instance.GetResourceProductionFromButchery(name);
                 List<ResourceCostTuple> finalProduction = new List<ResourceCostTuple>();
                 float percentage = 1f;
-                if (age == AnimalAgeGroup.Baby)
+                if (age == AnimalAgeGroup.Kid)
                 {
                     percentage = AnimalManager.instance.animalData.childButcheryProductionPercentage;
                 }

@@ -40,7 +40,7 @@ public class ACEquipAnimal : AICooperativeActivity
         var animals = family.GetActiveFamilyAnimals();
         foreach (var animal in animals)
         {
-            if (animal.baseAnimal.animalAgeGroup == AnimalAgeGroup.Neonate)
+            if (animal.baseAnimal.animalAgeGroup == AnimalAgeGroup.Kid)
             {
                 continue;
             }

@@ -143,8 +143,8 @@ public abstract class ACNPCSleep : AIActivity
             AIAgent.DecreaseNeed(Needs.AgentNeedName.Comfort, minutes/sleepingMultiplier * (1f/(float)(AIAgent.needs[Needs.AgentNeedName.Comfort].GetNeedDefinition() as Needs.AgentNeedWithRegenDefinition).moodBufferRegenTime.durationMinutes));
 
             BeautyRating bedComfort = bed.GetStructure().GetStructureAsset().beautyRating;
-            // Artisan classes outside the clergy also get the debuff in a bed below Fine beauty.
-            if (npc1.IsArtisanClassOutsideClergy() && (int) bedComfort < (int) BeautyRating.Fine ) {
+            // Artisan classes outside the clergy also get the debuff in a bed below Average beauty.
+            if (npc1.IsArtisanClassOutsideClergy() && (int) bedComfort < (int) BeautyRating.Average ) {
                 var debuff = Debuffs.DebuffManager.instance.CreateDebuff(Debuffs.AgentDebuffType.BadBed);
                 AIAgent.GetDebuffModule().AddDebuff(debuff);
 

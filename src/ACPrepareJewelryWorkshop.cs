@@ -29,7 +29,7 @@ public class ACPrepareJewelryWorkshop : AIActivity
         this.weight = weight;
         requiredProfession = professionName;
         // A None profession means no profession is required.
-        requiresProfession = requiredProfession != NPCProfessionName.None;
+        requiresProfession = requiredProfession != NPCProfessionName.Undefined;
     }
 
     protected override bool ValidateTargetable(IAITargetable targetable)

@@ -21,7 +21,7 @@ public class ACSealFullBrewingBarrel : AIActivity
         AddStateEffect("NPC_finishBrewing" + brewingBarrelContent.ToString(), true);
         this.weight = weight;
         this.requiredProfession = requiredProfession;
-        this.requiresProfession = requiredProfession != NPCProfessionName.None;
+        this.requiresProfession = requiredProfession != NPCProfessionName.Undefined;
         baseExecutionTime = 1800f;
 
         this.brewingBarrelContent = brewingBarrelContent;

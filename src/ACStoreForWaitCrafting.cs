@@ -42,8 +42,8 @@ public class ACStoreForWaitCrafting : AIActivity
 
         weight = 2;
         this.requiredProfession = requiredProfession;
-        // NPCProfessionName.None means any agent may perform the activity.
-        requiresProfession = (requiredProfession == NPCProfessionName.None) ? false : true;
+        // NPCProfessionName.Undefined means any agent may perform the activity.
+        requiresProfession = (requiredProfession == NPCProfessionName.Undefined) ? false : true;
         this.structureName = structureName;
     }
     #endregion Constructors

@@ -1314,13 +1314,13 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 	}
 
 	/// <summary>
-	/// With None, the current goal always gets its bonus. With TimeBased, it gets the bonus only
+	/// With Always, the current goal always gets its bonus. With TimeBased, it gets the bonus only
 	/// while the goal was reserved less than 7200 world-time units ago. Any other usage value never
 	/// gets it.
 	/// </summary>
 	public bool AllowedCurrentGoalBonus(AIGoal aiGoal)
 	{
-		return aiGoal.currentGoalBonusUsage == CurrentGoalBonusUsage.None ||
+		return aiGoal.currentGoalBonusUsage == CurrentGoalBonusUsage.Always ||
 		       aiGoal.currentGoalBonusUsage == CurrentGoalBonusUsage.TimeBased &&
 		       !WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), reservedGoalTimestamp, 7200);
 	}
@@ -2013,9 +2013,9 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 						AIAgentType.RotateToPositionIdle(posInGrid, CATarget.GetRotateToPosInGrid());
 					}
 					
-					// Consumption is timed by the activity: Immediate spends before execution, End
+					// Consumption is timed by the activity: Start spends before execution, End
 					// spends after it, and Condition spends only after a successful execution.
-					if (CAExecutionCostTicket != null && CAPlanStep.activity.ActivityResourceConsumeOption == AIActivity.ResourceConsumeOption.Immediate)
+					if (CAExecutionCostTicket != null && CAPlanStep.activity.ActivityResourceConsumeOption == AIActivity.ResourceConsumeOption.Start)
 					{
 						SpendResourcesWithAnimation(CATarget);
 					}
@@ -3526,7 +3526,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 				var amountOfHoursPassed = isSleepingWithoutBed ? 3f : 1f;
 				anySicknessPresent |= debuffWithHealthCondition.healthConditionDebuffDefinition.healthConditionType == HealthConditionType.Sickness;
 
-				if (GameManager.instance.gameMode != GameMode.PlayingWithoutDeath && debuffWithHealthCondition.TryDeath(maxHP, amountOfHoursPassed, timestamp))
+				if (GameManager.instance.gameMode != GameMode.Tutorial && debuffWithHealthCondition.TryDeath(maxHP, amountOfHoursPassed, timestamp))
 				{
 					// 666 is chosen to exceed any HP, so a failed death roll always ends in
 					// shutdown. The loop then stops for this debuff type.

@@ -440,11 +440,11 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                 selectedActiveOrganization = activeOrganization;
             }
 
-            // While committing or fleeing a crime, doors are lockpicked or destroyed depending on
-            // the act. The caller's pattern is otherwise kept, except for prisoners.
+            // While committing or fleeing a crime, all doors are lockpicked or only family doors are used,
+            // depending on the act. The caller's pattern is otherwise kept, except for prisoners.
             if (IsCurrentGoalCommitOrFleeCrime() && currentCriminalAct != null)
             {
-                selectedPathfindingPattern = currentCriminalAct.lockpickingAllowed ? PathfindingPattern.CriminalLockDoors : PathfindingPattern.CriminalDestroyDoors;
+                selectedPathfindingPattern = currentCriminalAct.lockpickingAllowed ? PathfindingPattern.CriminalPassAllDoors : PathfindingPattern.CriminalPassFamilyDoors;
                 guardAwarenessIntensity = currentCriminalAct.guardAwarenessIntensity;
             }
             else if (isPrisoner)

@@ -494,8 +494,8 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 
 	private void OnHourTickCriminal(uint hours, uint hoursPassed)
 	{
-		// Observe mode never starts crimes.
-		if (GameManager.instance.gameMode == GameMode.Observe)
+		// The tutorial never starts crimes.
+		if (GameManager.instance.gameMode == GameMode.Tutorial)
 		{
 			return;
 		}

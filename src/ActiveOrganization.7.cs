@@ -16,7 +16,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         {
             if (NPCManager.instance.HasSpawningMembersLeft(this) == false)
             {
-                if (caravanFamilyState == ActiveOrganization.CaravanFamilyState.Stocking || caravanFamilyState == ActiveOrganization.CaravanFamilyState.Selling)
+                if (caravanFamilyState == ActiveOrganization.CaravanFamilyState.Arrival || caravanFamilyState == ActiveOrganization.CaravanFamilyState.Selling)
                 {
                     caravanDaysStayed += (int)deltaDays;
                     // Two meals per family member. An empty family needs zero, so the food
@@ -91,7 +91,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
             return;
         }
 
-        if (caravanFamilyState == ActiveOrganization.CaravanFamilyState.Stocking)
+        if (caravanFamilyState == ActiveOrganization.CaravanFamilyState.Arrival)
         {
             // Selling starts only when NPCs hold no market-tradeable item with a positive amount
             // and no member is still spawning. Otherwise a late arrival's stock would be missed.
@@ -292,7 +292,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
     /// </summary>
     public void OnCaravanStructureZoneRemoved(Structure structure)
     {
-        if (caravanFamilyState == CaravanFamilyState.Stocking || caravanFamilyState == CaravanFamilyState.Selling)
+        if (caravanFamilyState == CaravanFamilyState.Arrival || caravanFamilyState == CaravanFamilyState.Selling)
         {
             if (structure.GetStructureBehavior() is StructureBehavior.StoreBehavior)
             {
@@ -327,7 +327,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
     /// </summary>
     public void CaravanMarketUpdate()
     {
-        if (caravanFamilyState != CaravanFamilyState.Stocking && caravanFamilyState != CaravanFamilyState.Selling)
+        if (caravanFamilyState != CaravanFamilyState.Arrival && caravanFamilyState != CaravanFamilyState.Selling)
             return;
 
         Dictionary<ResourceName, int> resourceAmountsInFamilyStorage = new Dictionary<ResourceName, int>();

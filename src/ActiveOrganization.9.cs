@@ -311,7 +311,7 @@ public partial class ActiveOrganization {
 		var reqMeals = GPrepareMeals.GetRequiredMeals(this, IsInnFamily());
 		var totalMealsToFind = reqMeals.GetTotalMealsToFind();
 		//While the cooking goal is active, always plan for a minimum of meals
-		if(GameManager.instance.gameMode == GameMode.ClassBased && GameManager.instance.activeGoalGroup != null && GameManager.instance.activeGoalGroup.groupName == GoalGroupName.CookingFood) {
+		if(GameManager.instance.gameMode == GameMode.Tutorial && GameManager.instance.activeGoalGroup != null && GameManager.instance.activeGoalGroup.groupName == GoalGroupName.CookingFood) {
 			// Raises the target to at least 10 but never lowers a larger one.
 			totalMealsToFind = Mathf.Max(totalMealsToFind, 10);
 		}

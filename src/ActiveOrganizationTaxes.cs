@@ -397,7 +397,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
 
     /// <summary>
     /// Takes a reservation of goods from one producing zone off this season's taxes. This applies
-    /// only to zones under eminent domain or stewardry. The taxed share is removed from the
+    /// only to zones under socage or stewardry. The taxed share is removed from the
     /// trackers of the producing zone first, then from the nearest zones.
     /// </summary>
     public void RemoveResourcesFromCurrentSeasonTaxesByZone(Dictionary<ResourceName, int> reservedResources, Vector3Int pos, Zone produceZone)
@@ -406,9 +406,9 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
             return;
 
         ZoneTenure tenure = produceZone.GetZoneTenure();
-        if (tenure == null || (tenure.GetTenureType() != ZoneTenure.TenureType.eminentDomain && tenure.GetTenureType() != ZoneTenure.TenureType.stewardry))
+        if (tenure == null || (tenure.GetTenureType() != ZoneTenure.TenureType.socage && tenure.GetTenureType() != ZoneTenure.TenureType.stewardry))
         {
-            //we are not taxing this zone if the tenure is not eminent domain or steward ship.
+            //we are not taxing this zone if the tenure is not socage or stewardry.
             //other tenure types have their own taxes separate to the land tax.
             return;
         }

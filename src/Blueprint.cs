@@ -565,7 +565,7 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
                 }
 
                 //Tutorial specific code for structures of certain inventory types
-                if (structureAsset.inventoryType == InventoryType.Regular || structureAsset.inventoryType == InventoryType.Store ||
+                if (structureAsset.inventoryType == InventoryType.Regal || structureAsset.inventoryType == InventoryType.Store ||
                     structureAsset.inventoryType == InventoryType.WorkStation)
                 {
                     NotificationManager.instance.TriggerTutorialTip(TutorialTipTrigger.StructureBP);

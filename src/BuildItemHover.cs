@@ -152,7 +152,7 @@ public class BuildItemHover : MonoBehaviour, IUIHoverItem
         // deterioration or insulation sprites; a rating not listed keeps the previous sprite.
         if (beautyRating == BeautyRating.Ugly) { beautyRatingImage.sprite = beautyRatingIcons[0]; }
 		else if (beautyRating == BeautyRating.Poor) { beautyRatingImage.sprite = beautyRatingIcons[1]; }
-		else if (beautyRating == BeautyRating.Normal) { beautyRatingImage.sprite = beautyRatingIcons[2]; }
+		else if (beautyRating == BeautyRating.Neutral) { beautyRatingImage.sprite = beautyRatingIcons[2]; }
 		else if (beautyRating == BeautyRating.Average) { beautyRatingImage.sprite = beautyRatingIcons[3]; }
 		else if (beautyRating == BeautyRating.Pretty) { beautyRatingImage.sprite = beautyRatingIcons[4]; }
 		else if (beautyRating == BeautyRating.Beautiful) { beautyRatingImage.sprite = beautyRatingIcons[5]; }

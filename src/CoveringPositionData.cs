@@ -8,11 +8,11 @@ public class CoveringPositionData
 {
     public Vector3Int position;
     /// <summary>
-    /// Both fields default to All, so a position with no settings allows every terrain and floor
+    /// Both fields default to every value, so a position with no settings allows every terrain and floor
     /// type.
     /// </summary>
-    public TerrainTypeName canBuildOnTerrainNames = TerrainTypeName.All;
-    public FloorType canBuildOnFloorTypes = FloorType.All;
+    public TerrainTypeName canBuildOnTerrainNames = TerrainTypeName.Bedrock | TerrainTypeName.Water | TerrainTypeName.Clay | TerrainTypeName.Sand | TerrainTypeName.Grass | TerrainTypeName.Forest | TerrainTypeName.Mountain;
+    public FloorType canBuildOnFloorTypes = FloorType.Indoor | FloorType.Outdoor | FloorType.Bridge;
 
     public CoveringPositionData(Vector3Int newPos, FloorType canBuildOnFloorTypes, TerrainTypeName canBuildOnTerrainNames)
     {

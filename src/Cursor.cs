@@ -30,7 +30,7 @@ public class Cursor : MonoBehaviour
 
 
 
-    CursorModes cursorMode = CursorModes.Off;
+    CursorModes cursorMode = CursorModes.Idle;
     /// <summary>
     /// Subscribes to Select; OnDestroy removes the same handlers. If this is called twice without
     /// OnDestroy in between, each handler is subscribed twice.
@@ -341,7 +341,7 @@ public class Cursor : MonoBehaviour
             }
 
             //modes that rely on the cursorPosList
-            if (cursorMode != CursorModes.Off
+            if (cursorMode != CursorModes.Idle
                 )
             {
                 // This runs every frame, not only when the cell changes, so placement validity
@@ -635,10 +635,10 @@ public class Cursor : MonoBehaviour
             }
 
             // The preview stays only when coming from single-object mode into a mode other than
-            // centered rectangle, Off or room highlight. This keeps the placed preview visible
+            // centered rectangle, Idle or room highlight. This keeps the placed preview visible
             // while a drag begins.
             if (newMode == CursorModes.DrawRectangleCentered ||
-               newMode == CursorModes.Off ||
+               newMode == CursorModes.Idle ||
                newMode == CursorModes.IdleHighlightRoom ||
                cursorMode != CursorModes.DrawSingleObject)
             {

@@ -271,7 +271,7 @@ public class GPrepareMeals : AIGoal
 
     public static bool IsTutorialCookingGoalActive()
     {
-		return GameManager.instance.gameMode == GameMode.Story && GameManager.instance.activeGoalGroup != null && GameManager.instance.activeGoalGroup.groupName == GoalGroupName.CookingFood;
+		return GameManager.instance.gameMode == GameMode.Tutorial && GameManager.instance.activeGoalGroup != null && GameManager.instance.activeGoalGroup.groupName == GoalGroupName.CookingFood;
     }
 
 	public static bool RulerHasCooks(ActiveOrganization activeOrganization)

@@ -148,7 +148,7 @@ public class GameManager : MonoBehaviour, ISerializable
         // Store data for Goal Groups, to avoid pointers. Must also serialize whether certain goals are already completed
         // and what the elapsed time of a goal when it has been completed.
         // Only relevant for campaign
-        if(gameMode == GameMode.Campaign)
+        if(gameMode == GameMode.Tutorial)
         {            
             // These three arrays are parallel. Entry k of each belongs to the same group, in the
             // dictionary's enumeration order. BindSaveData reads them by the same index.
@@ -242,7 +242,7 @@ public class GameManager : MonoBehaviour, ISerializable
 
         // The goal library is rebuilt from code before BindSaveData writes the saved completion
         // state into it. BindSaveData indexes goalGroupLibrary, so this must run first.
-        if (gameMode == GameMode.Campaign)
+        if (gameMode == GameMode.Tutorial)
         {
             SetupGoals();
         }
@@ -342,7 +342,7 @@ public class GameManager : MonoBehaviour, ISerializable
 
         yield return 0;
 
-        if (gameMode == GameMode.Campaign)
+        if (gameMode == GameMode.Tutorial)
         {
             // Handle goal info
             for (int i = 0; i < saveDataT.goalGroupNames.Length; i += 1)
@@ -428,7 +428,7 @@ public class GameManager : MonoBehaviour, ISerializable
         // game does not start at second 0. The value from Awake is overwritten here.
         worldTimeInSeconds = WorldTime.GetYearLengthInSeconds() * WorldTime.startingYearsPassed + WorldTime.startingSecondsPassed;
 
-        if (gameMode == GameMode.Campaign)
+        if (gameMode == GameMode.Tutorial)
         {
             SetupGoals();
             // In campaign mode the king taxes toggle is always hidden, matching
@@ -679,7 +679,7 @@ public class GameManager : MonoBehaviour, ISerializable
         {
             Debug.Log("Here");
         }
-        if (gameMode != GameMode.Campaign) { return true; }
+        if (gameMode != GameMode.Tutorial) { return true; }
 
         if(chapterName != GoalGroupChapterName.Undefined)
         {
@@ -1421,7 +1421,7 @@ public class GameManager : MonoBehaviour, ISerializable
             startingOrganizationData:
                 new GoalGroupStartingOrganization(
                     organizationTemplate,
-                    NPCProfessionName.Bishop,
+                    NPCProfessionName.Teology,
                     regimentSpawned:false, new HashSet<Skills.SkillName> { Skills.SkillName.Reading, Skills.SkillName.Writing, Skills.SkillName.Consecration}),
             tutorialTipTriggers: new List<TutorialTipTrigger> { });
         goalGroupLibrary.Add(group.groupName, group);
@@ -1963,7 +1963,7 @@ public class GameManager : MonoBehaviour, ISerializable
     public void OnHourTick(uint hours, uint hoursAdded)
     {
         // Emergency supplies run only in campaign mode and stop after game over.
-        if (gameMode != GameMode.Campaign || isGameOver) { return; }
+        if (gameMode != GameMode.Tutorial || isGameOver) { return; }
         IInventoryView inventory = PlayerManager.instance.GetActiveRulingOrganization().GetInventory();
 
         foreach (ResourceCostTuple emergencySupply in gameSettings.emergencySupplies)
@@ -2089,7 +2089,7 @@ public class GameManager : MonoBehaviour, ISerializable
     /// </summary>
     public void ValidateKingTaxesToggleVisibility()
     {
-        UIManager.instance.ToggleKingTaxesToggleVisibility(gameMode != GameMode.Campaign && (
+        UIManager.instance.ToggleKingTaxesToggleVisibility(gameMode != GameMode.Tutorial && (
             IsGameModuleActive(GameModuleName.RoyaltyResources) || IsGameModuleActive(GameModuleName.RoyaltySoldiers)));
     }
 

@@ -24,7 +24,7 @@ public class GameMenuPanelToggle : MonoBehaviour {
     
     public void Init() {
         //if tutorial
-        if (GameManager.instance.gameMode == GameMode.Conquest && !activeInTutorial) {
+        if (GameManager.instance.gameMode == GameMode.Tutorial && !activeInTutorial) {
             this.gameObject.SetActive(false);
 
         }

@@ -383,7 +383,7 @@ public class LoadingManager : MonoBehaviour
         else
         {
             {
-                configData.lastGameConfigData.gameMode = mode == LoadGameModes.LoadStandard ? GameMode.Standard : GameMode.Expansion;
+                configData.lastGameConfigData.gameMode = mode == LoadGameModes.LoadStandard ? GameMode.Standard : GameMode.Tutorial;
             }
 
             GenerateNewGameData(configData.lastGameConfigData);
@@ -1507,7 +1507,7 @@ public class LoadingManager : MonoBehaviour
         // Validate data of head and repair possible faults
         ValidateAndRepairRulingFamilyNPCData(organizationTemplateData.organizationHeadData, true);
         // Check if age group is applicable for this NPC
-        if (!Enum.IsDefined(typeof(NPCAgeGroup), organizationTemplateData.organizationHeadData.ageGroupID) || organizationTemplateData.organizationHeadData.ageGroupID == (int)NPCAgeGroup.Teen)
+        if (!Enum.IsDefined(typeof(NPCAgeGroup), organizationTemplateData.organizationHeadData.ageGroupID) || organizationTemplateData.organizationHeadData.ageGroupID == (int)NPCAgeGroup.Young)
         {
             organizationTemplateData.organizationHeadData.ageGroupID = (int)NPCAgeGroup.Adult;
         }
@@ -1515,7 +1515,7 @@ public class LoadingManager : MonoBehaviour
         {
             ValidateAndRepairRulingFamilyNPCData(organizationTemplateData.organizationHeadPartnerData, true);
             // Check if age group is applicable for this NPC
-            if (!Enum.IsDefined(typeof(NPCAgeGroup), organizationTemplateData.organizationHeadPartnerData.ageGroupID) || organizationTemplateData.organizationHeadPartnerData.ageGroupID == (int)NPCAgeGroup.Teen)
+            if (!Enum.IsDefined(typeof(NPCAgeGroup), organizationTemplateData.organizationHeadPartnerData.ageGroupID) || organizationTemplateData.organizationHeadPartnerData.ageGroupID == (int)NPCAgeGroup.Young)
             {
                 organizationTemplateData.organizationHeadPartnerData.ageGroupID = (int)NPCAgeGroup.Adult;
             }
@@ -1549,17 +1549,17 @@ public class LoadingManager : MonoBehaviour
             // Validate data of a child and repair possible faults
             ValidateAndRepairRulingFamilyNPCData(childData, true);
             // Check if age group is applicable for this NPC, if not, set it to Teen
-            if (!Enum.IsDefined(typeof(NPCAgeGroup), childData.ageGroupID) || childData.ageGroupID == (int)NPCAgeGroup.Child)
+            if (!Enum.IsDefined(typeof(NPCAgeGroup), childData.ageGroupID) || childData.ageGroupID == (int)NPCAgeGroup.Young)
             {
-                childData.ageGroupID = (int)NPCAgeGroup.Teen;
+                childData.ageGroupID = (int)NPCAgeGroup.Young;
             }
             if (childPartnerData != null)
             {
                 ValidateAndRepairRulingFamilyNPCData(childPartnerData, true);
                 // Check if age group is applicable for this NPC
-                if (!Enum.IsDefined(typeof(NPCAgeGroup), childPartnerData.ageGroupID) || childPartnerData.ageGroupID == (int)NPCAgeGroup.Child)
+                if (!Enum.IsDefined(typeof(NPCAgeGroup), childPartnerData.ageGroupID) || childPartnerData.ageGroupID == (int)NPCAgeGroup.Young)
                 {
-                    childPartnerData.ageGroupID = (int)NPCAgeGroup.Teen;
+                    childPartnerData.ageGroupID = (int)NPCAgeGroup.Young;
                 }
 
                 // Align couple sex preferences with each other
@@ -1589,8 +1589,8 @@ public class LoadingManager : MonoBehaviour
 
             // Validate data of a grand child and repair possible faults
             ValidateAndRepairRulingFamilyNPCData(grandChildData, true);
-            // Grandchildren are always set to Teen, whatever was stored.
-            grandChildData.ageGroupID = (int)NPCAgeGroup.Teen;
+            // Grandchildren are always set to Young, whatever was stored.
+            grandChildData.ageGroupID = (int)NPCAgeGroup.Young;
         }
 
         // The starting profession level is reset to 1 on every successful validation.

@@ -37,12 +37,12 @@ public class MarketActionDataTypeToggle : MonoBehaviour
 
     public void SetActiveIndicator(WarehouseMarketAction mode)
     {
-        // The dot is hidden for NoSelection; otherwise red means Buy and green means Sell.
-        dotIndicator.gameObject.SetActive(mode != WarehouseMarketAction.NoSelection);
+        // The dot is hidden for Ignore; otherwise red means Buy and green means Sell.
+        dotIndicator.gameObject.SetActive(mode != WarehouseMarketAction.Ignore);
 
         switch (mode)
         {
-            case WarehouseMarketAction.NoSelection:
+            case WarehouseMarketAction.Ignore:
                 break;
             case WarehouseMarketAction.Buy:
                 dotIndicator.color = Color.red;

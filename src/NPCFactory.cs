@@ -519,7 +519,7 @@ public class NPCFactory
             SkinToneDefinition skinToneDefinition = MathUtils.RollChance(0.5f) ? parentOne.skinTone : parentTwo.skinTone;
             skinToneIndex = baseNpcSubFactory.GetIndexOfSkinTone(skinToneDefinition);
         }
-        DefaultEquipmentSet equipmentSet = organizationTypeClassification.socialClassType == SocialClassType.Noble ? DefaultEquipmentSet.Noble : DefaultEquipmentSet.Simple;
+        DefaultEquipmentSet equipmentSet = organizationTypeClassification.socialClassType == SocialClassType.Noble ? DefaultEquipmentSet.Noble : DefaultEquipmentSet.Peasant;
         firstChildData.RandomizeDefaultValues(NPCAgeGroup.Young, UnityEngine.Random.Range(0, 2) == 0 ? Gender.Male : Gender.Female, false, false, organizationTypeClassification.socialClassType == SocialClassType.Noble, organizationTypeClassification.defaultEquipmentSet, skinToneIndex);
 
         for (int i = 0; i < numberOfKids; i++)

@@ -547,7 +547,7 @@ public class NPCProfessionFactory
         // with older profession values can still load.
         NPCProfessionName professionName = VersionPatchUtilities.LoadNPCProfessionNameValue(saveData.professionType); // for patching
 
-        if(professionName == NPCProfessionName.Unemployed) {
+        if(professionName == NPCProfessionName.Undefined) {
             return null;
         }
 

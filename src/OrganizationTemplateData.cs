@@ -195,7 +195,7 @@ public class OrganizationTemplateData
                 // Choose a random skin tone either from the father or the mother
                 skinToneToUseForChildren = Random.Range(0, 2) == 0 ? organizationHeadData.skinToneIndex : organizationHeadPartnerData.skinToneIndex;
 
-                childData.RandomizeDefaultValues(grandchildrenByChild.Count > 0 ? NPCAgeGroup.Young : NPCAgeGroup.Child, (Gender)Random.Range(0, 2), false, false, hasNobleOrigin, equipmentSet, skinToneToUseForChildren);
+                childData.RandomizeDefaultValues(grandchildrenByChild.Count > 0 ? NPCAgeGroup.Young : NPCAgeGroup.Young, (Gender)Random.Range(0, 2), false, false, hasNobleOrigin, equipmentSet, skinToneToUseForChildren);
                 childrenData.Add(childData);
 
                 if (childHasPartner[i])
@@ -217,7 +217,7 @@ public class OrganizationTemplateData
                     NPCTemplateData childPartnerData = new NPCTemplateData();
 
                     childPartnerData.RandomizeDefaultValues(
-                        grandchildrenByChild.Count > 0 ? NPCAgeGroup.Young : NPCAgeGroup.Child, childPartnerGender, childData.sexID == (int)Gender.Male,
+                        grandchildrenByChild.Count > 0 ? NPCAgeGroup.Young : NPCAgeGroup.Young, childPartnerGender, childData.sexID == (int)Gender.Male,
                         childData.sexID == (int)Gender.Female, hasNobleOrigin, equipmentSet
                     );
 

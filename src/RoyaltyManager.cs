@@ -883,7 +883,7 @@ public class RoyaltyManager : MonoBehaviour, ISerializable
 
 	private void OnHourTick(uint hour, uint deltaHours)
 	{
-		if(GameManager.instance.gameMode == GameMode.None || LoadingManager.instance.IsInMainMenu() || GameManager.instance.IsGameOver())
+		if(GameManager.instance.gameMode == GameMode.Tutorial || LoadingManager.instance.IsInMainMenu() || GameManager.instance.IsGameOver())
 		{
 			return;
 		}

@@ -1863,7 +1863,7 @@ public class Structure : MonoBehaviour, ISelectable, IAITargetable, IGridObject,
                 return position.canBuildOnFloorTypes;
             }
         }
-        // A position the structure does not cover returns FloorType.Empty.
-        return FloorType.Empty;
+        // A position the structure does not cover returns no floor type.
+        return (FloorType)0;
     }
 }

@@ -963,7 +963,7 @@ public class StructureAsset : ScriptableObject, IBuildableObjectAsset, IBuildMen
             }
         }
 
-        return FloorType.None;
+        return (FloorType)0;
     }
 
     #endregion

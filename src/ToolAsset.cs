@@ -162,7 +162,7 @@ public class ToolAsset : ScriptableObject, IBuildMenuAsset
                 // removalToolMode picks the action: Physical marks built objects for removal,
                 // Blueprints cancels unbuilt blueprints, and Commands withdraws earlier removal
                 // marks. removalToolMask picks which layers each action touches.
-                if (PlayerManager.instance.removalToolMode == RemovalToolMode.Physical) {
+                if (PlayerManager.instance.removalToolMode == RemovalToolMode.Constructions) {
                     if ((PlayerManager.instance.removalToolMask & RemovalLayer.Structures) != 0) {
                         // Structures and the Trees, Herbs, Clay and Rock layers all pass
                         // BuildableObjectType.Structure. They differ only in the set given in the

@@ -17,7 +17,7 @@ public class UIControlsList : MonoBehaviour
         // Read in Start, so PlayerManager.instance must already exist by then.
         MainInputActions mainActions = PlayerManager.instance.mainInputActions;
         
-        if (pageType == ControlsListPage.Global)
+        if (pageType == ControlsListPage.StandardControls)
         {
             InstantiateDisplay(mainActions.Global.MoveCamera);
             InstantiateDisplay(mainActions.Global.MoveCameraSlow);

@@ -48,7 +48,7 @@ public class UIMarketListItem : MonoBehaviour {
     /// </summary>
     public void Init(CookingIngredient category, int weight) {
         resourceIcon.sprite = EconomyManager.instance.GetCookingIngredientIcon(category);
-        if (category == CookingIngredient.Any) {
+        if (category == CookingIngredient.Undefined) {
             resourceNameLabel.text = LocalizationManager.GetUIText("AnyIngredientLabel");
         } else {
             resourceNameLabel.text = LocalizationManager.GetUIText("AnyPrefix") + LocalizationManager.GetDisplayName(category);

@@ -303,7 +303,7 @@ public class UIOnHoverTooltip : MonoBehaviour, IPointerEnterHandler, IPointerExi
 
         // Text tooltips with no variants and a prefab not named "TooltipHover" are switched to
         // CustomPrefab automatically.
-        if (this.displayType == UIOnHoverTooltipDisplayType.Text || this.displayType == UIOnHoverTooltipDisplayType.TextByValue)
+        if (this.displayType == UIOnHoverTooltipDisplayType.TextByKey || this.displayType == UIOnHoverTooltipDisplayType.TextByValue)
         {
             if(this.variants.Count == 0 && this.hoverItem != null && !this.hoverItem.name.Contains("TooltipHover"))
             {

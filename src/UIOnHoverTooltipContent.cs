@@ -67,7 +67,7 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
             string text = "";
             try
             {
-                if (tooltip.displayType == UIOnHoverTooltipDisplayType.Text)
+                if (tooltip.displayType == UIOnHoverTooltipDisplayType.TextByKey)
                 {
                     text = LocalizationManager.GetUIText(tooltip.variants[0].key);
                 }

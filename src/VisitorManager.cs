@@ -287,8 +287,8 @@ public class VisitorManager : MonoBehaviour, ISerializable
                 // spawn is skipped but the timer still rerolls.
                 if (GetFreeAmountOfInnBeds() >= 3 && instance.GetFreeAmountOfInnBedsLastNight() >= 3)
                 {
-                    // The UnsafeTourism debuff blocks spawns only outside Normal mode.
-                    if (GameManager.instance.gameMode == GameMode.Normal || !PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.UnsafeTourism))
+                    // The UnsafeTourism debuff blocks spawns only outside the tutorial.
+                    if (GameManager.instance.gameMode == GameMode.Tutorial || !PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.UnsafeTourism))
                     {
                         SpawnVisitingFamily(false);
                     }
@@ -303,7 +303,7 @@ public class VisitorManager : MonoBehaviour, ISerializable
             {
                 if (GetFreeAmountOfInnBeds() >= 3 && instance.GetFreeAmountOfInnBedsLastNight() >= 3)
                 {
-                    if (GameManager.instance.gameMode == GameMode.Normal || !PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.UnsafeTourism))
+                    if (GameManager.instance.gameMode == GameMode.Tutorial || !PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.UnsafeTourism))
                     {
                         SpawnVisitingFamily(true);
                     }

@@ -371,7 +371,7 @@ public class Wall : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 	/// </summary>
 	void UpdateDeteriorationVisual()
 	{
-		if (damageLevel == DamageLevel.Full)
+		if (damageLevel == DamageLevel.High)
 		{
 			BuildManager.instance.wallsDeteriorationTilemap.SetTile(positionInGrid, null);
 		}
@@ -797,7 +797,7 @@ public class Wall : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 	{
 		// A Blueprint mark cannot be cleared by the Player. Clearing a wall that is not marked
 		// returns false.
-		if(isMarkedToBeRemoved == false || (this.removeStructureInitiatorName == RemoveStructureInitiatorName.Blueprint && removeStructureInitiatorName == RemoveStructureInitiatorName.Player))
+		if(isMarkedToBeRemoved == false || (this.removeStructureInitiatorName == RemoveStructureInitiatorName.Blueprint && removeStructureInitiatorName == RemoveStructureInitiatorName.Selected))
         {
 			return false;
         }

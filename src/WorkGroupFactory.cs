@@ -231,11 +231,11 @@ public class WorkGroupFactory
     }
 
     /// <summary>
-    /// Assignment mode uses the tutorial start list; every other mode uses the standard one.
+    /// The tutorial uses the tutorial start list; every other mode uses the standard one.
     /// </summary>
     public List<WorkGroupDefinition> GetWorkGroupsForStart(OrganizationType organizationType)
     {
-        if (GameManager.instance.gameMode == GameMode.Assignment)
+        if (GameManager.instance.gameMode == GameMode.Tutorial)
             return tutorialStartGeneratedWorkGroupByOrganizationTypeDict[organizationType];
         else
             return standardStartGeneratedWorkGroupByOrganizationTypeDict[organizationType];

@@ -334,7 +334,7 @@ public class WorldAnimal : ISerializable, IDBItem, IInventoryOwner, IHasInventor
     /// </summary>
     public bool CanBeMounted()
     {
-        return this.baseAnimal.animalAgeGroup != AnimalAgeGroup.Young
+        return this.baseAnimal.animalAgeGroup != AnimalAgeGroup.Kid
             && this.baseAnimal.equipments[EquipmentSlot.Body] != null 
             && this.baseAnimal.equipments[EquipmentSlot.Feet] != null;
     }

@@ -113,7 +113,7 @@ public class WorldNPCSubFactory
         for (int i = 0; i < organizationTypeClassification.familyProfessions.Count; i++)
         {
             NPCProfessionName professionName = organizationTypeClassification.familyProfessions[i];
-            if (professionName != NPCProfessionName.None && !worldNPC.professions.ContainsKey(professionName))
+            if (professionName != NPCProfessionName.Undefined && !worldNPC.professions.ContainsKey(professionName))
             {
                 // The int Range excludes its upper bound, so the level falls in [professionLvl,
                 // min(professionLvl+2, max) - 1]. For example, level 1 with a max of 10 gives 1 or

@@ -584,8 +584,8 @@ public class WorldOrganization : ISerializable, IDBItem
 
         //Wealth
         this.wealthClass = (WealthClass)castedSaveData.wealthClass;
-        // Undefined is mapped to Poor so that every loaded organization has a usable wealth class.
-        if (this.wealthClass == WealthClass.Undefined) {
+        // A class of 0 (none) is mapped to Poor so that every loaded organization has a usable wealth class.
+        if (this.wealthClass == (WealthClass)0) {
             this.wealthClass = WealthClass.Poor;
         }
         this.totalLastDayFamilyWealth = castedSaveData.totalLastDayFamilyWealth;
@@ -1891,7 +1891,7 @@ public class WorldOrganization : ISerializable, IDBItem
         }
         
         //Reputation
-        if (GameManager.instance.gameMode != GameMode.Debug) {
+        if (GameManager.instance.gameMode != GameMode.Tutorial) {
             // The daily loss is always negative, whatever the sign of the configured value.
             this.organizationRelationships[PlayerManager.instance.GetWorldRulingOrganization()].ChangeValue(-1f * Mathf.Abs(NPCManager.instance.npcData.dailyReputaitonLoss));    
         }

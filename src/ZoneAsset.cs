@@ -30,11 +30,11 @@ public class ZoneAsset : ScriptableObject, IBuildMenuAsset
     public bool isArmyMeetupZone;
 
     [ConditionalField("isPlayerRestrictedZone", false, true)]
-    public WorkGroupCategory demesneWorkGroupCategoryWalkMask = WorkGroupCategory.all;
+    public WorkGroupCategory demesneWorkGroupCategoryWalkMask = WorkGroupCategory.Ruler | WorkGroupCategory.Worker | WorkGroupCategory.Clergy | WorkGroupCategory.Military | WorkGroupCategory.Servant | WorkGroupCategory.Noble;
     [ConditionalField("isPlayerRestrictedZone", false, true)]
     public WorkGroupCategory demesneWorkGroupCategoryChairPrimaryMask;
     [ConditionalField("isPlayerRestrictedZone", false, true)]
-    public WorkGroupCategory demesneWorkGroupCategoryChairSecondaryMask = WorkGroupCategory.all;
+    public WorkGroupCategory demesneWorkGroupCategoryChairSecondaryMask = WorkGroupCategory.Ruler | WorkGroupCategory.Worker | WorkGroupCategory.Clergy | WorkGroupCategory.Military | WorkGroupCategory.Servant | WorkGroupCategory.Noble;
 
     public bool isClergyRestrictedZone;
 
@@ -74,7 +74,7 @@ public class ZoneAsset : ScriptableObject, IBuildMenuAsset
         // so the walk mask is forced back to all.
         if (isPlayerRestrictedZone && CanEnterFreely())
         {
-            demesneWorkGroupCategoryWalkMask = WorkGroupCategory.all;
+            demesneWorkGroupCategoryWalkMask = WorkGroupCategory.Ruler | WorkGroupCategory.Worker | WorkGroupCategory.Clergy | WorkGroupCategory.Military | WorkGroupCategory.Servant | WorkGroupCategory.Noble;
         }
 
         //Chair secondary cannot have the same bits from chair primary

@@ -60,7 +60,7 @@ namespace Debuffs
                 float sicknessTime = 0f;
                 //Calculating all of the hours where the NPC is sick or healthy, calculating how much they spread and then working backwards from there
                 
-                if (durationType == DurationType.Normal)
+                if (durationType == DurationType.Specified)
                 {
                     sicknessTime = duration.durationMinutes;
                 }
