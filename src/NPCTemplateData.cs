@@ -84,31 +84,31 @@ public class NPCTemplateData
         // object already held.
         if(equipmentSet == DefaultEquipmentSet.Peasant)
         {
-            headEquipmentID = MathUtils.RollChance(0.2f) ? (int)EquipmentName.Hat : (int)EquipmentName.ToolSpecializedDefault;
-            bodyEquipmentID = (int)EquipmentName.BurlapTunica;
-            lefthandEquipmentID = (int)EquipmentName.ToolSpecializedDefault;
-            righthandEquipmentID = (int)EquipmentName.ToolSpecializedDefault;
+            headEquipmentID = MathUtils.RollChance(0.2f) ? (int)EquipmentName.Cape : (int)EquipmentName.None;
+            bodyEquipmentID = (int)EquipmentName.Clothes;
+            lefthandEquipmentID = (int)EquipmentName.None;
+            righthandEquipmentID = (int)EquipmentName.None;
         }
         else if (equipmentSet == DefaultEquipmentSet.Noble)
         {
-            headEquipmentID = MathUtils.RollChance(0.2f) ? (int)EquipmentName.Hat : (int)EquipmentName.ToolSpecializedDefault;
-            bodyEquipmentID = (int)EquipmentName.TunicWithPoleynSleeves;
-            lefthandEquipmentID = (int)EquipmentName.ToolSpecializedDefault;
-            righthandEquipmentID = (int)EquipmentName.ToolSpecializedDefault;
+            headEquipmentID = MathUtils.RollChance(0.2f) ? (int)EquipmentName.Cape : (int)EquipmentName.None;
+            bodyEquipmentID = (int)EquipmentName.FineClothes;
+            lefthandEquipmentID = (int)EquipmentName.None;
+            righthandEquipmentID = (int)EquipmentName.None;
         }
         else if (equipmentSet == DefaultEquipmentSet.Monk)
         {
-            headEquipmentID = (int)EquipmentName.Hat;
-            bodyEquipmentID = (int)EquipmentName.Shirt;
-            lefthandEquipmentID = (int)EquipmentName.ToolSpecializedDefault;
-            righthandEquipmentID =  (int)EquipmentName.ToolSpecializedDefault;
+            headEquipmentID = (int)EquipmentName.Cape;
+            bodyEquipmentID = (int)EquipmentName.Robe;
+            lefthandEquipmentID = (int)EquipmentName.None;
+            righthandEquipmentID =  (int)EquipmentName.None;
         }
         else if (equipmentSet == DefaultEquipmentSet.Soldier)
         {
-            headEquipmentID = (int)EquipmentName.Bascinet;
-            bodyEquipmentID = (int)EquipmentName.Padding;
-            lefthandEquipmentID = (int)EquipmentName.Gauntlet;
-            righthandEquipmentID = (int)EquipmentName.Club;
+            headEquipmentID = (int)EquipmentName.Helmet;
+            bodyEquipmentID = (int)EquipmentName.LeatherArmor;
+            lefthandEquipmentID = (int)EquipmentName.LeatherShield;
+            righthandEquipmentID = (int)EquipmentName.Warhammer;
         }
 
         bodyEquipmentStyleIndex = 0;

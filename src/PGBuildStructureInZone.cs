@@ -91,23 +91,23 @@ public class PGBuildStructureInZone : PlayerGoal
         // Manually assign the tutorial sequence to guide the player
         if (BuildManager.instance.storageSubAssetLibrary.ContainsKey(allowedStructures[0]))
         {
-            tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildStorageInZone, GlowSequenceID.Undefined, zoneName, mainStructure, ResourceName.Undefined, ResourceType.Undefined, AnimalName.Undefined, WallName.Undefined, CropName.Undefined, RoofName.Undefined, ToolName.Undefined, NPCProfessionName.Undefined, WorkGroupName.Undefined, SocialClassType.Undefined, OrganizationType.Undefined, EquipmentSlot.Undefined, EquipmentName.None, ImportantPersonType.Undefined);
+            tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildStorageStructure, GlowSequenceID.Undefined, zoneName, mainStructure, ResourceName.Undefined, ResourceType.Undefined, AnimalName.Undefined, WallName.Undefined, CropName.Undefined, RoofName.Undefined, ToolName.Undefined, NPCProfessionName.Undefined, WorkGroupName.Undefined, SocialClassType.Undefined, OrganizationType.Undefined, EquipmentSlot.Undefined, EquipmentName.None, ImportantPersonType.Undefined);
         }
         else if (BuildManager.instance.furnitureSubAssetLibrary.ContainsKey(allowedStructures[0]))
         {
-            tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildFurnitureInZone, GlowSequenceID.Undefined, zoneName, mainStructure, ResourceName.Undefined, ResourceType.Undefined, AnimalName.Undefined, WallName.Undefined, CropName.Undefined, RoofName.Undefined, ToolName.Undefined, NPCProfessionName.Undefined, WorkGroupName.Undefined, SocialClassType.Undefined, OrganizationType.Undefined, EquipmentSlot.Undefined, EquipmentName.None, ImportantPersonType.Undefined);
+            tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildFurnitureStructure, GlowSequenceID.Undefined, zoneName, mainStructure, ResourceName.Undefined, ResourceType.Undefined, AnimalName.Undefined, WallName.Undefined, CropName.Undefined, RoofName.Undefined, ToolName.Undefined, NPCProfessionName.Undefined, WorkGroupName.Undefined, SocialClassType.Undefined, OrganizationType.Undefined, EquipmentSlot.Undefined, EquipmentName.None, ImportantPersonType.Undefined);
         }
         else if (BuildManager.instance.doorSubAssetLibrary.ContainsKey(allowedStructures[0]))
         {
-            tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildDoorInZone, GlowSequenceID.Undefined, zoneName, mainStructure, ResourceName.Undefined, ResourceType.Undefined, AnimalName.Undefined, WallName.Undefined, CropName.Undefined, RoofName.Undefined, ToolName.Undefined, NPCProfessionName.Undefined, WorkGroupName.Undefined, SocialClassType.Undefined, OrganizationType.Undefined, EquipmentSlot.Undefined, EquipmentName.None, ImportantPersonType.Undefined);
+            tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildWallOrDoor, GlowSequenceID.Undefined, zoneName, mainStructure, ResourceName.Undefined, ResourceType.Undefined, AnimalName.Undefined, WallName.Undefined, CropName.Undefined, RoofName.Undefined, ToolName.Undefined, NPCProfessionName.Undefined, WorkGroupName.Undefined, SocialClassType.Undefined, OrganizationType.Undefined, EquipmentSlot.Undefined, EquipmentName.None, ImportantPersonType.Undefined);
         }
         else if (BuildManager.instance.structuresInDecorationsSubLibrary.ContainsKey(allowedStructures[0]))
         {
-            tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildDecorationInZone, GlowSequenceID.Undefined, zoneName, mainStructure, ResourceName.Undefined, ResourceType.Undefined, AnimalName.Undefined, WallName.Undefined, CropName.Undefined, RoofName.Undefined, ToolName.Undefined, NPCProfessionName.Undefined, WorkGroupName.Undefined, SocialClassType.Undefined, OrganizationType.Undefined, EquipmentSlot.Undefined, EquipmentName.None, ImportantPersonType.Undefined);
+            tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildDecoration, GlowSequenceID.Undefined, zoneName, mainStructure, ResourceName.Undefined, ResourceType.Undefined, AnimalName.Undefined, WallName.Undefined, CropName.Undefined, RoofName.Undefined, ToolName.Undefined, NPCProfessionName.Undefined, WorkGroupName.Undefined, SocialClassType.Undefined, OrganizationType.Undefined, EquipmentSlot.Undefined, EquipmentName.None, ImportantPersonType.Undefined);
         }
         else
         {
-            tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildStructureInZone, GlowSequenceID.Undefined, zoneName, mainStructure, ResourceName.Undefined, ResourceType.Undefined, AnimalName.Undefined, WallName.Undefined, CropName.Undefined, RoofName.Undefined, ToolName.Undefined, NPCProfessionName.Undefined, WorkGroupName.Undefined, SocialClassType.Undefined, OrganizationType.Undefined, EquipmentSlot.Undefined, EquipmentName.None, ImportantPersonType.Undefined);
+            tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildProductionStructure, GlowSequenceID.Undefined, zoneName, mainStructure, ResourceName.Undefined, ResourceType.Undefined, AnimalName.Undefined, WallName.Undefined, CropName.Undefined, RoofName.Undefined, ToolName.Undefined, NPCProfessionName.Undefined, WorkGroupName.Undefined, SocialClassType.Undefined, OrganizationType.Undefined, EquipmentSlot.Undefined, EquipmentName.None, ImportantPersonType.Undefined);
         }
 
         UpdateUIText();

@@ -37,8 +37,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
                 new Dictionary<GlowElementID, GlowElementID>()
                     ));
 
-        glowSequenceLib.Add(GlowSequenceID.GrantCoins, new GlowSequenceData(GlowSequenceID.GrantCoins, false, GlowElementID.WarehouseBook,
-            GlowSequenceType.Warehouse,
+        glowSequenceLib.Add(GlowSequenceID.DonateResources, new GlowSequenceData(GlowSequenceID.DonateResources, false, GlowElementID.WarehouseBook,
+            GlowSequenceType.WarehouseBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.WarehouseBook, GlowElementID.WarehouseResourceItemAmountInput },
                      {GlowElementID.FinanceGrantTab, GlowElementID.WarehouseResourceItemAmountInput },
@@ -54,8 +54,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
             ));
 
         // Seize Coins
-        glowSequenceLib.Add(GlowSequenceID.TaxCoins, new GlowSequenceData(GlowSequenceID.TaxCoins, false, GlowElementID.WarehouseBook,
-            GlowSequenceType.Warehouse,
+        glowSequenceLib.Add(GlowSequenceID.SeizeResources, new GlowSequenceData(GlowSequenceID.SeizeResources, false, GlowElementID.WarehouseBook,
+            GlowSequenceType.WarehouseBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.WarehouseBook, GlowElementID.WarehouseResourceItemAmountInput },
                      {GlowElementID.FinanceSeizeTab, GlowElementID.WarehouseResourceItemAmountInput },
@@ -71,8 +71,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         // Sell Items
-        glowSequenceLib.Add(GlowSequenceID.SellItem, new GlowSequenceData(GlowSequenceID.SellItem, false, GlowElementID.WarehouseBook,
-            GlowSequenceType.Warehouse,
+        glowSequenceLib.Add(GlowSequenceID.SellForFree, new GlowSequenceData(GlowSequenceID.SellForFree, false, GlowElementID.WarehouseBook,
+            GlowSequenceType.WarehouseBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.WarehouseBook, GlowElementID.WarehouseTradeItem },
                     {GlowElementID.FinanceTradeTab, GlowElementID.WarehouseTradeItem },
@@ -86,8 +86,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
             ));
 
         // Buy Items
-        glowSequenceLib.Add(GlowSequenceID.BuyItem, new GlowSequenceData(GlowSequenceID.BuyItem, false, GlowElementID.WarehouseBook,
-            GlowSequenceType.Warehouse,
+        glowSequenceLib.Add(GlowSequenceID.SellOnMarket, new GlowSequenceData(GlowSequenceID.SellOnMarket, false, GlowElementID.WarehouseBook,
+            GlowSequenceType.WarehouseBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.WarehouseBook, GlowElementID.WarehouseTradeItem },
                     {GlowElementID.FinanceTradeTab, GlowElementID.WarehouseTradeItem },
@@ -115,7 +115,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         // Set Zone Priority
-        glowSequenceLib.Add(GlowSequenceID.SetZonePriority, new GlowSequenceData(GlowSequenceID.SetZonePriority, true, GlowElementID.ZoneVisibility,
+        glowSequenceLib.Add(GlowSequenceID.AdjustPriority, new GlowSequenceData(GlowSequenceID.AdjustPriority, true, GlowElementID.ZoneVisibility,
             GlowSequenceType.HUD,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.ZoneVisibility, GlowElementID.ZoneHighlight },
@@ -127,8 +127,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         // Zone Soil
-        glowSequenceLib.Add(GlowSequenceID.ZoneSoil, new GlowSequenceData(GlowSequenceID.ZoneSoil, true, GlowElementID.ZoneVisibility,
-            GlowSequenceType.Farming,
+        glowSequenceLib.Add(GlowSequenceID.AdjustPlanting, new GlowSequenceData(GlowSequenceID.AdjustPlanting, true, GlowElementID.ZoneVisibility,
+            GlowSequenceType.HUD,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.ZoneVisibility, GlowElementID.ZoneHighlight },
                     {GlowElementID.ZoneHighlight, GlowElementID.ZoneSoilManagementButton },
@@ -139,8 +139,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         // Zone Animals
-        glowSequenceLib.Add(GlowSequenceID.ZoneAnimals, new GlowSequenceData(GlowSequenceID.ZoneAnimals, true, GlowElementID.ZoneVisibility,
-            GlowSequenceType.Farming,
+        glowSequenceLib.Add(GlowSequenceID.AdjustAnimalLimits, new GlowSequenceData(GlowSequenceID.AdjustAnimalLimits, true, GlowElementID.ZoneVisibility,
+            GlowSequenceType.HUD,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.ZoneVisibility, GlowElementID.ZoneHighlight },
                     {GlowElementID.ZoneHighlight, GlowElementID.ZoneAnimalManagementButton },
@@ -152,7 +152,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
 
         //we need a generic one that starts from beginning so useful for buildzone
         glowSequenceLib.Add(GlowSequenceID.BuildZone, new GlowSequenceData(GlowSequenceID.BuildZone, true, GlowElementID.ZoneBuildMenu,
-            GlowSequenceType.Build,
+            GlowSequenceType.BuildMenu,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.ZoneBuildMenu, GlowElementID.BuildMenuAssetZone },
                     {GlowElementID.ZoneCategoryTabEssentials, GlowElementID.BuildMenuAssetZone },
@@ -164,7 +164,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
             ));
 
         glowSequenceLib.Add(GlowSequenceID.BuildProductionStructure, new GlowSequenceData(GlowSequenceID.BuildProductionStructure, true, GlowElementID.ProductionBuildMenu,
-            GlowSequenceType.Build,
+            GlowSequenceType.BuildMenu,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.ProductionBuildMenu, GlowElementID.BuildMenuAsset },
                     {GlowElementID.ProductionCategoryTabEssentials, GlowElementID.BuildMenuAsset },
@@ -180,7 +180,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         // reads the ID back from the data rather than using the dictionary key will see the
         // production sequence.
         glowSequenceLib.Add(GlowSequenceID.BuildStorageStructure, new GlowSequenceData(GlowSequenceID.BuildProductionStructure, true, GlowElementID.StoragesBuildMenu,
-            GlowSequenceType.Build,
+            GlowSequenceType.BuildMenu,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.StoragesBuildMenu, GlowElementID.BuildMenuAsset },
                     {GlowElementID.BuildMenuAsset, GlowElementID.BuildObject },
@@ -188,7 +188,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         glowSequenceLib.Add(GlowSequenceID.BuildFurnitureStructure, new GlowSequenceData(GlowSequenceID.BuildFurnitureStructure, true, GlowElementID.FurnitureBuildMenu,
-            GlowSequenceType.Build,
+            GlowSequenceType.BuildMenu,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.FurnitureBuildMenu, GlowElementID.BuildMenuAsset },
                     {GlowElementID.BuildMenuAsset, GlowElementID.BuildObject },
@@ -196,7 +196,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         glowSequenceLib.Add(GlowSequenceID.BuildWallOrDoor, new GlowSequenceData(GlowSequenceID.BuildWallOrDoor, true, GlowElementID.WallBuildMenu,
-           GlowSequenceType.Build,
+           GlowSequenceType.BuildMenu,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.WallBuildMenu, GlowElementID.BuildMenuAsset },
                     {GlowElementID.BuildMenuAsset, GlowElementID.BuildObject },
@@ -204,7 +204,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         glowSequenceLib.Add(GlowSequenceID.BuildDecoration, new GlowSequenceData(GlowSequenceID.BuildDecoration, true, GlowElementID.DecorationBuildMenu,
-           GlowSequenceType.Build,
+           GlowSequenceType.BuildMenu,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.DecorationBuildMenu, GlowElementID.BuildMenuAsset },
                     {GlowElementID.BuildMenuAsset, GlowElementID.BuildObject },
@@ -212,7 +212,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         glowSequenceLib.Add(GlowSequenceID.BuildQuickbuildStructure, new GlowSequenceData(GlowSequenceID.BuildQuickbuildStructure, true, GlowElementID.ZoneVisibility,
-            GlowSequenceType.Build,
+            GlowSequenceType.BuildMenu,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.ZoneVisibility, GlowElementID.ZoneHighlight },
                     {GlowElementID.ZoneHighlight, GlowElementID.QuickBuildItem },
@@ -221,7 +221,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         glowSequenceLib.Add(GlowSequenceID.BuildRoof, new GlowSequenceData(GlowSequenceID.BuildRoof, true, GlowElementID.RoofBuildMenu,
-             GlowSequenceType.Build,
+             GlowSequenceType.BuildMenu,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.RoofBuildMenu, GlowElementID.BuildMenuAsset },
                     {GlowElementID.BuildMenuAsset, GlowElementID.BuildObject },
@@ -229,8 +229,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
 
-        glowSequenceLib.Add(GlowSequenceID.ZoneCrop, new GlowSequenceData(GlowSequenceID.ZoneCrop, true, GlowElementID.ZoneVisibility,
-            GlowSequenceType.Farming,
+        glowSequenceLib.Add(GlowSequenceID.AdjustSoilPercentage, new GlowSequenceData(GlowSequenceID.AdjustSoilPercentage, true, GlowElementID.ZoneVisibility,
+            GlowSequenceType.HUD,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.ZoneVisibility, GlowElementID.ZoneHighlight },
                     {GlowElementID.ZoneHighlight, GlowElementID.ZoneSoilManagementButton },
@@ -246,15 +246,15 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         glowSequenceLib.Add(GlowSequenceID.HighlightZone, new GlowSequenceData(GlowSequenceID.HighlightZone, false, GlowElementID.ZoneHighlight,
                 GlowSequenceType.HUD, new Dictionary<GlowElementID, GlowElementID>()));
 
-        glowSequenceLib.Add(GlowSequenceID.DestroyObject, new GlowSequenceData(GlowSequenceID.DestroyObject, false, GlowElementID.ProductionBuildMenu,
-            GlowSequenceType.Build,
+        glowSequenceLib.Add(GlowSequenceID.MarkStructureForRemoval, new GlowSequenceData(GlowSequenceID.MarkStructureForRemoval, false, GlowElementID.ProductionBuildMenu,
+            GlowSequenceType.BuildMenu,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.ProductionBuildMenu, GlowElementID.RemoveStructureTool },
                            }
         ));
 
-        glowSequenceLib.Add(GlowSequenceID.BuyItemHelp, new GlowSequenceData(GlowSequenceID.BuyItemHelp, false, GlowElementID.WarehouseBook,
-        GlowSequenceType.Warehouse,
+        glowSequenceLib.Add(GlowSequenceID.BuyResources, new GlowSequenceData(GlowSequenceID.BuyResources, false, GlowElementID.WarehouseBook,
+        GlowSequenceType.WarehouseBook,
             new Dictionary<GlowElementID, GlowElementID>{
                 {GlowElementID.WarehouseBook, GlowElementID.WarehouseResourceItemAmountInput },
                     {GlowElementID.FinanceBuyTab, GlowElementID.WarehouseResourceItemAmountInput },
@@ -265,7 +265,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         glowSequenceLib.Add(GlowSequenceID.EnlistServant, new GlowSequenceData(GlowSequenceID.EnlistServant, false, GlowElementID.PopulationBookButton,
-            GlowSequenceType.RulingUI,
+            GlowSequenceType.PopulationBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.PopulationBookButton, GlowElementID.RulingActionEnlistServant},
                     {GlowElementID.PopulationBookPeasantsTab, GlowElementID.RulingActionEnlistServant },
@@ -276,7 +276,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         glowSequenceLib.Add(GlowSequenceID.EnlistClergy, new GlowSequenceData(GlowSequenceID.EnlistClergy, false, GlowElementID.PopulationBookButton,
-            GlowSequenceType.RulingUI,
+            GlowSequenceType.PopulationBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.PopulationBookButton, GlowElementID.RulingActionEnlistClergy},
                     {GlowElementID.PopulationBookPeasantsTab, GlowElementID.RulingActionEnlistClergy },
@@ -287,7 +287,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         glowSequenceLib.Add(GlowSequenceID.EnlistMilitary, new GlowSequenceData(GlowSequenceID.EnlistMilitary, false, GlowElementID.PopulationBookButton,
-            GlowSequenceType.RulingUI,
+            GlowSequenceType.PopulationBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.PopulationBookButton, GlowElementID.RulingActionEnlistMilitary},
                     {GlowElementID.PopulationBookPeasantsTab, GlowElementID.RulingActionEnlistMilitary },
@@ -298,7 +298,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         glowSequenceLib.Add(GlowSequenceID.MakeImportantPerson, new GlowSequenceData(GlowSequenceID.MakeImportantPerson, false, GlowElementID.PopulationBookButton,
-            GlowSequenceType.RulingUI,
+            GlowSequenceType.PopulationBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.PopulationBookButton, GlowElementID.PopulationBookDemesneTab},
                     {GlowElementID.PopulationBookDemesneTab, GlowElementID.RulingActionMakeImportantPerson },
@@ -309,8 +309,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
                 }
         ));
 
-        glowSequenceLib.Add(GlowSequenceID.MakeImportantClergy, new GlowSequenceData(GlowSequenceID.MakeImportantClergy, false, GlowElementID.PopulationBookButton,
-            GlowSequenceType.RulingUI,
+        glowSequenceLib.Add(GlowSequenceID.MakeImportantPersonClergy, new GlowSequenceData(GlowSequenceID.MakeImportantPersonClergy, false, GlowElementID.PopulationBookButton,
+            GlowSequenceType.PopulationBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.PopulationBookButton, GlowElementID.PopulationBookClergyTab},
                     {GlowElementID.PopulationBookClergyTab, GlowElementID.RulingActionMakeImportantPerson },
@@ -320,8 +320,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
                 }
         ));
 
-        glowSequenceLib.Add(GlowSequenceID.MakeGeneralRegiment, new GlowSequenceData(GlowSequenceID.MakeGeneralRegiment, false, GlowElementID.PopulationBookButton,
-            GlowSequenceType.RulingUI,
+        glowSequenceLib.Add(GlowSequenceID.PromoteGeneral, new GlowSequenceData(GlowSequenceID.PromoteGeneral, false, GlowElementID.PopulationBookButton,
+            GlowSequenceType.PopulationBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.PopulationBookButton, GlowElementID.RulingActionPromoteGeneral},
                     {GlowElementID.PopulationBookDemesneTab, GlowElementID.RulingActionPromoteGeneral},
@@ -337,8 +337,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
                 }
         ));
 
-        glowSequenceLib.Add(GlowSequenceID.EquipInfantry, new GlowSequenceData(GlowSequenceID.EquipInfantry, false, GlowElementID.PopulationBookButton,
-            GlowSequenceType.RulingUI,
+        glowSequenceLib.Add(GlowSequenceID.ChangeEquipment, new GlowSequenceData(GlowSequenceID.ChangeEquipment, false, GlowElementID.PopulationBookButton,
+            GlowSequenceType.PopulationBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.PopulationBookButton, GlowElementID.OpenEditEquipment},
                     {GlowElementID.PopulationBookDemesneTab, GlowElementID.OpenEditEquipment},
@@ -353,7 +353,7 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
         ));
 
         glowSequenceLib.Add(GlowSequenceID.SendRegimentToWar, new GlowSequenceData(GlowSequenceID.SendRegimentToWar, false, GlowElementID.PopulationBookButton,
-            GlowSequenceType.RulingUI,
+            GlowSequenceType.PopulationBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.PopulationBookButton, GlowElementID.SendRegimentToWarButton},
                     {GlowElementID.PopulationBookDemesneTab, GlowElementID.SendRegimentToWarButton},
@@ -366,8 +366,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
                 }
         ));
 
-        glowSequenceLib.Add(GlowSequenceID.EquipArcher, new GlowSequenceData(GlowSequenceID.EquipArcher, false, GlowElementID.PopulationBookButton,
-            GlowSequenceType.RulingUI,
+        glowSequenceLib.Add(GlowSequenceID.MarkRegimentAsCavalry, new GlowSequenceData(GlowSequenceID.MarkRegimentAsCavalry, false, GlowElementID.PopulationBookButton,
+            GlowSequenceType.PopulationBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.PopulationBookButton, GlowElementID.OpenEditEquipment},
                     {GlowElementID.PopulationBookDemesneTab, GlowElementID.OpenEditEquipment},
@@ -380,8 +380,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
                 }
         ));
 
-        glowSequenceLib.Add(GlowSequenceID.IncreaseGroupLimit, new GlowSequenceData(GlowSequenceID.IncreaseGroupLimit, false, GlowElementID.PopulationBookButton,
-            GlowSequenceType.RulingUI,
+        glowSequenceLib.Add(GlowSequenceID.UpdateMilitaryRegimentLimitations, new GlowSequenceData(GlowSequenceID.UpdateMilitaryRegimentLimitations, false, GlowElementID.PopulationBookButton,
+            GlowSequenceType.PopulationBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.PopulationBookButton, GlowElementID.IncreaseGroupLimitationButton},
                     {GlowElementID.PopulationBookDemesneTab, GlowElementID.IncreaseGroupLimitationButton},
@@ -392,8 +392,8 @@ public class TutorialSequenceManager : MonoBehaviour, ISerializable
                 }
         ));
 
-        glowSequenceLib.Add(GlowSequenceID.IncreaseReligiousOrder, new GlowSequenceData(GlowSequenceID.IncreaseReligiousOrder, false, GlowElementID.PopulationBookButton,
-            GlowSequenceType.RulingUI,
+        glowSequenceLib.Add(GlowSequenceID.UpdateSingularWorkGroupLimitations, new GlowSequenceData(GlowSequenceID.UpdateSingularWorkGroupLimitations, false, GlowElementID.PopulationBookButton,
+            GlowSequenceType.PopulationBook,
                 new Dictionary<GlowElementID, GlowElementID>{
                     {GlowElementID.PopulationBookButton, GlowElementID.IncreaseGroupLimitationButton},
                     {GlowElementID.PopulationBookDemesneTab, GlowElementID.IncreaseGroupLimitationButton},
