@@ -194,7 +194,7 @@ public class ACNPCHaveSex : AICooperativeActivity
                             // way; with 24 hours a day and 9 days that is 204 to 228 hours.
                             npc.hoursTillBirth = (uint)((GameData.hoursInADay * NPCManager.instance.npcData.pregnancyDaysLength) + UnityEngine.Random.Range(-GameData.hoursInADay / 2, GameData.hoursInADay / 2));
                             npc.nextChildFather = partner.baseNPC;
-                            NotificationManager.instance.TriggerNotification(NotificationName.BecomePregnantPlayer, NotificationContextTypeName.General, null, new List<INotificationTarget>() { npc });
+                            NotificationManager.instance.TriggerNotification(NotificationName.VillagerPregnant, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { npc });
                         }
                         else
                             partnerRelationship.pregnancyAttemptsCounter++;
@@ -207,7 +207,7 @@ public class ACNPCHaveSex : AICooperativeActivity
                     {
                         npc.isAdopting = true;
                         npc.hoursTillAdoption = (uint)((GameData.hoursInADay * NPCManager.instance.npcData.adoptionDaysLength) + UnityEngine.Random.Range(-GameData.hoursInADay / 2, GameData.hoursInADay / 2));
-                        NotificationManager.instance.TriggerNotification(NotificationName.AdoptPlayer, NotificationContextTypeName.General, null, new List<INotificationTarget>() { npc });
+                        NotificationManager.instance.TriggerNotification(NotificationName.AdoptionRequested, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { npc });
                     }
                     else
                         partnerRelationship.pregnancyAttemptsCounter++;

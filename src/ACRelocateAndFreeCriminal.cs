@@ -63,7 +63,7 @@ public class ACRelocateAndFreeCriminal : AIActivity
 
         this.executedSuccessfuly = true;
         CriminalityManager.instance.FreeFromJail(prisonerNpc);
-        NotificationManager.instance.TriggerNotification(NotificationName.NPC_ESCAPED_PRISON, NotificationContextTypeName.NONE, null, new List<INotificationTarget>() { prisonerNpc });
+        NotificationManager.instance.TriggerNotification(NotificationName.CriminalFreed, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { prisonerNpc });
     }
 
     public override bool IsReservingAccessPoints(IAITargetable target) {

@@ -4824,7 +4824,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 
 					if (fightingNPC != null)
 					{
-						NotificationManager.instance.TriggerNotification(NotificationName.AgentAttackedInsideGeneric, NotificationContextTypeName.Default, null,
+						NotificationManager.instance.TriggerNotification(NotificationName.VillagersFighting, NotificationContextTypeName.Default, null,
 							new List<INotificationTarget> {activeNPC, fightingNPC});
 					}
 				}

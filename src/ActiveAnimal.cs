@@ -783,7 +783,7 @@ public class ActiveAnimal : IAIAgentType, IAITargetable, IGridObject, IAIResourc
                 {
                     DeathNotificationContextData notificationContextData = new DeathNotificationContextData();
                     notificationContextData.lastDamageType = lastDamageType;
-                    NotificationManager.instance.TriggerNotification(NotificationName.HumanOrganizationMemberDeath, NotificationContextTypeName.Death, notificationContextData, new List<INotificationTarget>() { corpse });
+                    NotificationManager.instance.TriggerNotification(NotificationName.AnimalDied, NotificationContextTypeName.DeathType, notificationContextData, new List<INotificationTarget>() { corpse });
                 }
             }
 
@@ -1677,7 +1677,7 @@ public class ActiveAnimal : IAIAgentType, IAITargetable, IGridObject, IAIResourc
         {
             visualAnimal.speechBubble.OpenForATime(1200f, successTamingSprite);
             NotificationManager.instance.TriggerTutorialTip(TutorialTipTrigger.AnimalRestrictions);
-            NotificationManager.instance.TriggerNotification(NotificationName.AnimalTamed, NotificationContextTypeName.Taming, null, new List<INotificationTarget>() { this });
+            NotificationManager.instance.TriggerNotification(NotificationName.AnimalTamed, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { this });
             // herd is used without a null check, so taming assumes the animal still belongs to a
             // herd.
             herd.RemoveAnimal(worldAnimal);

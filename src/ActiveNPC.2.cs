@@ -60,7 +60,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             {
                 DeathNotificationContextData deathNotificationContextData = new DeathNotificationContextData();
                 deathNotificationContextData.lastDamageType = damageType;
-                NotificationManager.instance.TriggerNotification(NotificationName.DeathParticipantNotification, NotificationContextTypeName.DeathParticipant, deathNotificationContextData, new List<INotificationTarget> { corpse });
+                NotificationManager.instance.TriggerNotification(NotificationName.VillagerDied, NotificationContextTypeName.DeathType, deathNotificationContextData, new List<INotificationTarget> { corpse });
             }
 
             if (activeOrganization != null)
@@ -251,7 +251,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         // Only the caravan's head announces the arrival, so one caravan raises one notification.
         if (activeOrganization != null && activeOrganization.GetOrganizationType() == OrganizationType.Caravan && activeOrganization.GetHeadOfOrganization() == worldNPC)
         {
-            NotificationManager.instance.TriggerNotification(NotificationName.HeadOfCaravanSpawnedNotification, NotificationContextTypeName.HeadOfCaravanSpawned, null, new List<INotificationTarget> {this});
+            NotificationManager.instance.TriggerNotification(NotificationName.CaravanArrived, NotificationContextTypeName.Default, null, new List<INotificationTarget> {this});
         }
         CalculateBaseMoodAndHappiness();
         // A returning traveller is brought down to between 5% and 20% of max health. The floor is

@@ -804,7 +804,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                 TargetNotificationContextData dat = new TargetNotificationContextData();
                 dat.SetTargetable(target);
 
-                NotificationManager.instance.TriggerNotification(NotificationName.ConstructionNotReachable, NotificationContextTypeName.TargetableTarget, dat, new List<INotificationTarget> { this });
+                NotificationManager.instance.TriggerNotification(NotificationName.TargetInaccessible, NotificationContextTypeName.Targetable, dat, new List<INotificationTarget> { this });
                 NotificationManager.instance.TriggerTutorialTip(TutorialTipTrigger.StructureBlocked);
             }
         }

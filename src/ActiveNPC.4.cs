@@ -159,7 +159,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                 if (MathUtils.RollChance(ClergyManager.instance.clergyData.GetJoinClergyChancePerDay()))
                 {
                     ClergyManager.instance.JoinClergy(this);
-                    NotificationManager.instance.TriggerNotification(NotificationName.NOTIFICATION_JOIN_CLERGY, NotificationContextTypeName.NONE, null, new List<INotificationTarget>() { this });
+                    NotificationManager.instance.TriggerNotification(NotificationName.VillagerJoinedClergy, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { this });
                 }
             }
         }

@@ -678,7 +678,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 		{
 			CriminalActNotificationContextData criminalActNotificationContextData = new CriminalActNotificationContextData();
 			criminalActNotificationContextData.criminalAct = ((currentCriminalAct == null) ? CriminalActName.Undefined : currentCriminalAct.criminalActName);
-			NotificationManager.instance.TriggerNotification(NotificationName.CriminalReturning, NotificationContextTypeName.Default, criminalActNotificationContextData, new List<INotificationTarget> { this });
+			NotificationManager.instance.TriggerNotification(NotificationName.CriminalActOccured, NotificationContextTypeName.Default, criminalActNotificationContextData, new List<INotificationTarget> { this });
 		}
 		if (currentCriminalAct != null && currentCriminalAct.stingerOnSuccess != 0)
 		{

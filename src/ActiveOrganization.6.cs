@@ -87,8 +87,8 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
             float relationshipWithPlayerArtisanFamily = worldOrganization.GetFamilyRelationshipNormalized(rulingOrg);
             if (rulingOrg != null && relationshipWithPlayerArtisanFamily <= 0.0001f) {
                 NotificationManager.instance.TriggerNotification(
-                    NotificationName.NobleFamilyDecideToLeaveTarget,
-                    NotificationContextTypeName.Character,
+                    NotificationName.ArtisanFamilyLeftVillage,
+                    NotificationContextTypeName.Default,
                     null,
                     new List<INotificationTarget> {this}
                 );

@@ -317,7 +317,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         }
         ChangeCaravanState(CaravanFamilyState.Collecting);
         // Trigger notification that the family should return home, because the caravan store was lost
-        NotificationManager.instance.TriggerNotification(NotificationName.CaravanStructureLost, NotificationContextTypeName.ActiveOrganizationNotificationContextData, null, new List<INotificationTarget>() { structure });
+        NotificationManager.instance.TriggerNotification(NotificationName.CaravanMarketChange, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { structure });
     }
 
     /// <summary>
@@ -431,7 +431,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         activeOrganizationNotificationContextData.SetActiveOrganization(this);
 
         // Trigger notification
-        NotificationManager.instance.TriggerNotification(NotificationName.OrganizationIntelligenceReportGenerated, NotificationContextTypeName.ActiveOrganizationNotificationContextData, activeOrganizationNotificationContextData, new List<INotificationTarget>() { this });
+        NotificationManager.instance.TriggerNotification(NotificationName.CollectIntelligenceFinished, NotificationContextTypeName.ActiveOrganization, activeOrganizationNotificationContextData, new List<INotificationTarget>() { this });
         Achievements.AchievementConnectionManager.instance.ChangeIntStat(Achievements.StatAPIName.IntelligenceReportGathered, 1);
     }
 

@@ -587,7 +587,7 @@ public class BaseNPC : ISerializable, IMortalObject, IDBItem
         // targets activeNPC, which may be null for an NPC that is not active.
         if(triggerNotification && workGroupHierarchyType == WorkGroupHierarchyType.Initiated)
         {
-            NotificationManager.instance.TriggerNotification(NotificationName.InitiatedIntoChurch, NotificationContextTypeName.None, targets: new List<INotificationTarget> {activeNPC });
+            NotificationManager.instance.TriggerNotification(NotificationName.MonkInitiated, NotificationContextTypeName.Default, targets: new List<INotificationTarget> {activeNPC });
         }
     }
 

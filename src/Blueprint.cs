@@ -1166,7 +1166,7 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
                 if (WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), lastNoBuildNotificationTimestamp,
                         GameManager.instance.gameSettings.notificationRefreshTime))
                 {
-                    NotificationManager.instance.TriggerNotification(NotificationName.RedWarning, NotificationContextTypeName.Default, transformBoxes: new List<INotificationTarget>() { this });
+                    NotificationManager.instance.TriggerNotification(NotificationName.BuildingAccessBlocked, NotificationContextTypeName.Default, targets: new List<INotificationTarget>() { this });
                     NotificationManager.instance.TriggerTutorialTip(TutorialTipTrigger.StructureBlocked); //Tutorial code
                     lastNoBuildNotificationTimestamp = GameManager.instance.GetWorldTime();
                 }

@@ -340,7 +340,7 @@ public class CaravanManager : MonoBehaviour, ISerializable
             {
                 if (!PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.UnsafeMarketplace))
                 {
-                    NotificationManager.instance.TriggerNotification(NotificationName.OrganizationNetworkDeathUnsafeCaravan, NotificationContextTypeName.General, null, new List<INotificationTarget> { npc });
+                    NotificationManager.instance.TriggerNotification(NotificationName.UnsafeMarketplace, NotificationContextTypeName.Default, null, new List<INotificationTarget> { npc });
                 }
 
                 PlayerManager.instance.settlementDebuffModule.AddDebuff(DebuffManager.instance.CreateDebuff<SettlementDebuffType>(SettlementDebuffType.UnsafeMarketplace));

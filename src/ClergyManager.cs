@@ -415,13 +415,13 @@ public class ClergyManager : MonoBehaviour, ISerializable
             // the two announces the service.
             if (hasMinisterNow && churchZones.Count > 0)
             {
-                NotificationManager.instance.TriggerNotification(NotificationName.ServiceStarted, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { clergyActiveOrganization.GetActiveBishop(), ImportantPersonManager.instance.GetActiveImportantPerson(ImportantPersonType.Minister) });
+                NotificationManager.instance.TriggerNotification(NotificationName.SundayService, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { clergyActiveOrganization.GetActiveBishop(), ImportantPersonManager.instance.GetActiveImportantPerson(ImportantPersonType.Minister) });
                 playedChurchBell = true;
 
             }
             else if (hasBishopNow && chapelZones.Count > 0)
             {
-                NotificationManager.instance.TriggerNotification(NotificationName.ServiceStarted, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { clergyActiveOrganization.GetActiveBishop() });
+                NotificationManager.instance.TriggerNotification(NotificationName.SundayService, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { clergyActiveOrganization.GetActiveBishop() });
                 playedChurchBell = true;
 
             }

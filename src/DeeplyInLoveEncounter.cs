@@ -50,7 +50,7 @@ public class DeeplyInLoveEncounter : PublicHearingEncounterDefinition
         // Both organizations are captured before marrying, which may move members between them.
         ActiveOrganization.GetMarried(initialActiveNPC, encounteredActiveNPC, initialOrganization, encounteredOrganization, resolveEncounterViaCityHall:true);
 
-        NotificationManager.instance.TriggerNotification(NotificationName.NewCitizen_marriage, NotificationContextTypeName.ActiveNPC, null, new List<INotificationTarget>() { initialActiveNPC, encounteredActiveNPC});
+        NotificationManager.instance.TriggerNotification(NotificationName.VillagersMarried, NotificationContextTypeName.ActiveNPC, null, new List<INotificationTarget>() { initialActiveNPC, encounteredActiveNPC});
     }
 
     protected override void OnNeglectEncounter(ActiveNPC activeNpc, ActiveOrganization activeOrganization, PublicHearingEncounterContextData context)

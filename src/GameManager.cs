@@ -2025,7 +2025,7 @@ public class GameManager : MonoBehaviour, ISerializable
                 ResourceNotificationContextData resData = new ResourceNotificationContextData();
                 resData.resource = resource;
 
-                NotificationManager.instance.TriggerNotification(NotificationName.ResourceSupplyEmergency, NotificationContextTypeName.Resource, resData, new List<INotificationTarget> { deliveryOrg });
+                NotificationManager.instance.TriggerNotification(NotificationName.EmergencySupply, NotificationContextTypeName.Resource, resData, new List<INotificationTarget> { deliveryOrg });
             }
         }
     }

@@ -889,7 +889,7 @@ public class NPCManager : MonoBehaviour, ISerializable {
 
 			WorldOrganizationNotificationContextData worldOrganizationNotificationContextData = new WorldOrganizationNotificationContextData();
 			worldOrganizationNotificationContextData.SetWorldOrganization(child.GetWorldOrganization());
-			NotificationManager.instance.TriggerNotification(NotificationName.HierarchyChange, NotificationContextTypeName.WorldOrganization, worldOrganizationNotificationContextData, new List<INotificationTarget>() { spawnedNPC });
+			NotificationManager.instance.TriggerNotification(NotificationName.VillagerBorn, NotificationContextTypeName.WorldOrganization, worldOrganizationNotificationContextData, new List<INotificationTarget>() { spawnedNPC });
 		}
 
 		instance.OnNPCBorn.Invoke(parentWoman.GetWorldOrganization());
@@ -1156,7 +1156,7 @@ public class NPCManager : MonoBehaviour, ISerializable {
 
 			WorldOrganizationNotificationContextData worldOrganizationNotificationContextData = new WorldOrganizationNotificationContextData();
 			worldOrganizationNotificationContextData.SetWorldOrganization(kid.GetWorldOrganization());
-			NotificationManager.instance.TriggerNotification(NotificationName.Adoption, NotificationContextTypeName.WorldOrganization, worldOrganizationNotificationContextData, new List<INotificationTarget>() { kid });
+			NotificationManager.instance.TriggerNotification(NotificationName.ChildAdopted, NotificationContextTypeName.WorldOrganization, worldOrganizationNotificationContextData, new List<INotificationTarget>() { kid });
 
 		}
 	}

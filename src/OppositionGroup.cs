@@ -530,7 +530,7 @@ public class OppositionGroup : ISerializable
                                     }
                                 case OppositionStage.Dangerous:
                                     {
-                                        NotificationManager.instance.TriggerNotification(NotificationName.LeaderOfResistance, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { GetRandomLowestLevelMember() });
+                                        NotificationManager.instance.TriggerNotification(NotificationName.ResistanceDangerous, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { GetRandomLowestLevelMember() });
                                         break;
                                     }
                             }
@@ -547,7 +547,7 @@ public class OppositionGroup : ISerializable
                                     }
                                 case OppositionStage.Dangerous:
                                     {
-                                        NotificationManager.instance.TriggerNotification(NotificationName.LeaderOfCoup, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { GetRandomLowestLevelMember() });
+                                        NotificationManager.instance.TriggerNotification(NotificationName.CoupDangerous, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { GetRandomLowestLevelMember() });
                                         break;
                                     }
                             }

@@ -119,7 +119,7 @@ public class UIMarriageRequest : MonoBehaviour, IUIDialogue
 		ActiveOrganization partnerBFamily = partnerB.GetActiveOrganization();
 
 		ActiveOrganization.GetMarried(partnerA, partnerB, partnerAFamily, partnerBFamily, true);
-		NotificationManager.instance.TriggerNotification(NotificationName.RomanceAccepted, NotificationContextTypeName.Default, null, new List<INotificationTarget>(){ partnerA, partnerB });
+		NotificationManager.instance.TriggerNotification(NotificationName.VillagersMarried, NotificationContextTypeName.Default, null, new List<INotificationTarget>(){ partnerA, partnerB });
 
         // Must be set before CloseUIDialogue, since Close refuses to close without it.
         buttonWasClicked = true;

@@ -162,7 +162,7 @@ public class UINotificationScrollItem : MonoBehaviour {
 		//Description
 		string notificationDescription = "";
 
-		if (notification.contextTypeName == NotificationContextTypeName.None) {
+		if (notification.contextTypeName == NotificationContextTypeName.Default) {
 			notificationDescription += LocalizationManager.GetNotificationDescription(linkedNotification.notificationDefinition.notificationName);
 		} else if (notification.contextTypeName == NotificationContextTypeName.DeathType) {
 			DeathNotificationContextData asd = notification.contextData as DeathNotificationContextData;

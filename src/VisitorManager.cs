@@ -400,7 +400,7 @@ public class VisitorManager : MonoBehaviour, ISerializable
                     //You need to signal that a tourist died on our settlement, were you at fault?
                     if (!PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.UnsafeTourism))
                     {
-                        NotificationManager.instance.TriggerNotification(NotificationName.TouristDeath, NotificationContextTypeName.None, null, new List<INotificationTarget>() { npc });
+                        NotificationManager.instance.TriggerNotification(NotificationName.UnsafeTourism, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { npc });
                     }
 
                     PlayerManager.instance.settlementDebuffModule.AddDebuff(DebuffManager.instance.CreateDebuff<SettlementDebuffType>(SettlementDebuffType.UnsafeTourism));

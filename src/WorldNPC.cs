@@ -1160,7 +1160,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
             if (isForRoyalFamily)
             {
                 RoyaltyManager.instance.GetCurrentYearKingTaxData().ReceiveResources(holdingDelivery.deliveredResources);
-                NotificationManager.instance.TriggerNotification(NotificationName.ROYAL_DELIVERY_COMPLETED, NotificationContextTypeName.None, deliveryContextData, new List<INotificationTarget>() { this });
+                NotificationManager.instance.TriggerNotification(NotificationName.RoyalDeliveryQuestCompleted, NotificationContextTypeName.ResourceDeliveryRoyals, deliveryContextData, new List<INotificationTarget>() { this });
             }
             else
             {
@@ -1183,7 +1183,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
                     }
                 }
 
-                NotificationManager.instance.TriggerNotification(NotificationName.DELIVERY_COMPLETED, NotificationContextTypeName.None, deliveryContextData, new List<INotificationTarget>() { this });
+                NotificationManager.instance.TriggerNotification(NotificationName.FamilyDeliveryQuestCompleted, NotificationContextTypeName.ResourceDeliveryFamily, deliveryContextData, new List<INotificationTarget>() { this });
             }
         }
 

@@ -2007,7 +2007,7 @@ public class WorldOrganization : ISerializable, IDBItem
             foreach (var item in resources) {
                 notificationData.deliveredResources.Add(item.Key, item.Value);
             }
-            NotificationManager.instance.TriggerNotification(NotificationName.NobleFamilyDonatedResources, NotificationContextTypeName.Default, notificationData, new List<INotificationTarget>(){recepient});
+            NotificationManager.instance.TriggerNotification(NotificationName.NobleSentDonation, NotificationContextTypeName.Default, notificationData, new List<INotificationTarget>(){recepient});
         }
     }
     #endregion
