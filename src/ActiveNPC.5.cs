@@ -122,48 +122,48 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         int priorityIncrement = 15;
         if (IsOppositeMealQualityEater()) {
             // Inverted order: NormalMeal 18, SimpleMeal 19, GoodMeal 20, ExcellentMeal 21, with
-            // the two better meals restricted by hungerBeforeSocializingOnly.
-            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.NormalMeal, 3 + priorityIncrement, hungerOnly: true, hungerBeforeSocializingOnly: false));
-            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.SimpleMeal, 4 + priorityIncrement, hungerOnly: true, hungerBeforeSocializingOnly: false));
-            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.GoodMeal, 5 + priorityIncrement, hungerOnly: true, hungerBeforeSocializingOnly: true));
-            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.ExcellentMeal, 6 + priorityIncrement, hungerOnly: true, hungerBeforeSocializingOnly: true));
+            // the two better meals restricted by satisfiesNobles.
+            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.NormalMeal, 3 + priorityIncrement, isPatientResource: true, satisfiesNobles: false));
+            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.SimpleMeal, 4 + priorityIncrement, isPatientResource: true, satisfiesNobles: false));
+            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.GoodMeal, 5 + priorityIncrement, isPatientResource: true, satisfiesNobles: true));
+            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.ExcellentMeal, 6 + priorityIncrement, isPatientResource: true, satisfiesNobles: true));
         }
         else {
             // Normal order: ExcellentMeal 18, GoodMeal 19, NormalMeal 20, SimpleMeal 21; the same
-            // two better meals keep hungerBeforeSocializingOnly whichever branch runs, only their
+            // two better meals keep satisfiesNobles whichever branch runs, only their
             // priority number moves.
-            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.ExcellentMeal, 3 + priorityIncrement, hungerOnly: true, hungerBeforeSocializingOnly: true));
-            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.GoodMeal, 4 + priorityIncrement, hungerOnly: true, hungerBeforeSocializingOnly: true));
-            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.NormalMeal, 5 + priorityIncrement, hungerOnly: true, hungerBeforeSocializingOnly: false));
-            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.SimpleMeal, 6 + priorityIncrement, hungerOnly: true, hungerBeforeSocializingOnly: false));
+            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.ExcellentMeal, 3 + priorityIncrement, isPatientResource: true, satisfiesNobles: true));
+            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.GoodMeal, 4 + priorityIncrement, isPatientResource: true, satisfiesNobles: true));
+            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.NormalMeal, 5 + priorityIncrement, isPatientResource: true, satisfiesNobles: false));
+            AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.SimpleMeal, 6 + priorityIncrement, isPatientResource: true, satisfiesNobles: false));
         }
         // Offset of 50 (15 + 35) keeps raw foods behind every meal: the best raw food gets 57
         // against 21 for the worst meal, provided meal bases stay below 42 more than raw bases.
         int priorityIncrementForNonMeals = priorityIncrement + 35;
-        // Raw foods use hungerOnly false, unlike meals; ties such as Cheese, Melon, Pumpkin, Fish
+        // Raw foods use isPatientResource false, unlike meals; ties such as Cheese, Melon, Pumpkin, Fish
         // and Meat all at 58 share one priority value.
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Sausage, 7 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Cheese, 8 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Melon, 8 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Pumpkin, 8 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Fish, 8 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Meat, 8 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Potato, 9 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.RiceGrain, 9 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Apples, 9 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Pears, 9 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Corn, 9 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Bread, 9 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Grapes, 10 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Blueberries, 10 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Parsnip, 11 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Cabbage, 11 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Carrot, 11 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Mushrooms, 11 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Honey, 11 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Milk, 11 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Butter, 11 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
-        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Egg, 11 + priorityIncrementForNonMeals, hungerOnly: false, hungerBeforeSocializingOnly: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Sausage, 7 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Cheese, 8 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Melon, 8 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Pumpkin, 8 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Fish, 8 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Meat, 8 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Potato, 9 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.RiceGrain, 9 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Apples, 9 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Pears, 9 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Corn, 9 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Bread, 9 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Grapes, 10 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Blueberries, 10 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Parsnip, 11 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Cabbage, 11 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Carrot, 11 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Mushrooms, 11 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Honey, 11 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Milk, 11 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Butter, 11 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
+        AIAgent.AddActivity(new ACEat(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Eating), null), null, ResourceName.Egg, 11 + priorityIncrementForNonMeals, isPatientResource: false, satisfiesNobles: false));
 
         AIAgent.AddActivity(new ACNPCSleepOnGround(AIAgent, null, null));
         AIAgent.AddActivity(new ACNPCSleepInPrisonBed(AIAgent, null, null));

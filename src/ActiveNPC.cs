@@ -100,27 +100,23 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
     private const int collectPurchasedMealWeight = 2;
 
     /// <summary>
-    /// This list is public and ordered. mealOpposite holds the same meals with each adjacent pair
-    /// swapped.
+    /// This list is public and ordered, best meal first. mealOpposite holds the same meals in the
+    /// order the opposite meal quality eaters eat them.
     /// </summary>
     public static readonly List<ResourceName> mealNormal = new List<ResourceName>()
     {
-        ResourceName.Skewer,
-        ResourceName.FarmersBreakfast,
-        ResourceName.VeggieMedly,
-        ResourceName.FishSpecial,
-        ResourceName.CrabMeat,
-        ResourceName.OystersOnTheHalfShell
+        ResourceName.ExcellentMeal,
+        ResourceName.GoodMeal,
+        ResourceName.NormalMeal,
+        ResourceName.SimpleMeal
     };
 
     private static readonly List<ResourceName> mealOpposite = new List<ResourceName>()
     {
-        ResourceName.FarmersBreakfast,
-        ResourceName.Skewer,
-        ResourceName.FishSpecial,
-        ResourceName.VeggieMedly,
-        ResourceName.OystersOnTheHalfShell,
-        ResourceName.CrabMeat
+        ResourceName.NormalMeal,
+        ResourceName.SimpleMeal,
+        ResourceName.GoodMeal,
+        ResourceName.ExcellentMeal
     };
 
     /// <summary>
@@ -128,18 +124,11 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
     /// </summary>
     private static readonly List<ResourceName> nonMealResourcesPrioritized = new List<ResourceName>()
     {
-        ResourceName.Oyster, 
-        ResourceName.Eel,
         ResourceName.Fish,
         ResourceName.Carrot,
         ResourceName.Cabbage,
         ResourceName.Potato,
         ResourceName.Pumpkin,
-        ResourceName.DragonFruit,
-        ResourceName.Beet,
-        ResourceName.WinterMelon,
-        ResourceName.Freshwater,
-        ResourceName.Saltwater,
         ResourceName.Leather,
         ResourceName.Wheat,
         ResourceName.Milk,
@@ -147,9 +136,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         ResourceName.Clay,
         ResourceName.Stone,
         ResourceName.Meat,
-        ResourceName.IronOre,
-        ResourceName.TreeSeed,
-        ResourceName.BushSeed
+        ResourceName.IronOre
     };
 
     //Criminal
