@@ -853,10 +853,10 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             //Run hit-taking sound
             if(baseNPC.gender == Gender.Female)
             {
-                AIAgent.audioPlayer.PlaySFX(new SFXData(SFXName.HittingBodyHardBluntWoman, 0f, 0f, false));
+                AIAgent.audioPlayer.PlaySFX(new SFXData(SFXName.FemaleAgent_OnHit, 0f, 0f, false));
             } else
             {
-                AIAgent.audioPlayer.PlaySFX(new SFXData(SFXName.HittingBodyHardBlunt, 0f, 0f, false));
+                AIAgent.audioPlayer.PlaySFX(new SFXData(SFXName.MaleAgent_OnHit, 0f, 0f, false));
             }
             
             // Faint and death state is captured before the damage so that only the hit that causes

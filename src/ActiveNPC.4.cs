@@ -19,7 +19,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
     {
         if (Random.Range(0, 10) == 0)
         {
-            AIAgent.audioPlayer.PlaySFX(new SFXData(baseNPC.gender == Gender.Female ? SFXName.AgentAttack_Female : SFXName.AgentAttack_Male));
+            AIAgent.audioPlayer.PlaySFX(new SFXData(baseNPC.gender == Gender.Female ? SFXName.FemaleAgent_OnAttack : SFXName.MaleAgent_OnAttack));
         }
     }
 
@@ -27,7 +27,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
     {
         if (Random.Range(0, 10) == 0)
         {
-            AIAgent.audioPlayer.PlaySFX(new SFXData(baseNPC.gender == Gender.Female ? SFXName.AgentShieldDeflectsHit_Female : SFXName.AgentShieldDeflectsHit_Male));
+            AIAgent.audioPlayer.PlaySFX(new SFXData(baseNPC.gender == Gender.Female ? SFXName.FemaleAgent_OnAttackDeflected : SFXName.MaleAgent_OnAttackDeflected));
         }
     }
 

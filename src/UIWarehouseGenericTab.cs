@@ -1160,7 +1160,7 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
         foreach (KeyValuePair<ResourceType, UIWarehouseResourceCategoryItem> keyValuePair in categoryItemsOrganization)
         {
             keyValuePair.Value.ToggleVisibility(true);
-            keyValuePair.Value.SetResourceMode(isInProgress ? WarehouseResourceMode.EditDeliveryInProgress : WarehouseResourceMode.EditDelivery);
+            keyValuePair.Value.SetResourceMode(isInProgress ? WarehouseResourceMode.Nothing : WarehouseResourceMode.Remove);
 
             if (keyValuePair.Key == ResourceType.Money)
             {

@@ -254,7 +254,7 @@ public static class VersionPatchUtilities
         }
         else if (LoadingManager.instance.IsLoadedVersionBefore(0, 20, 4))
         {
-            return (GameModuleName)activeGameModules | GameModuleName.BaseHousing | GameModuleName.BaseHousingWithoutRentStuff;
+            return (GameModuleName)activeGameModules;
         }
         else
         {
@@ -266,8 +266,8 @@ public static class VersionPatchUtilities
     {
         if (LoadingManager.instance.IsLoadedVersionBefore(0, 20, 0))
         {
-            // Before 0.20.0, stored values at or above FullWage shift down by one.
-            if (warehousePricingType >= (int)WarehousePricingType.FullWage)
+            // Before 0.20.0, stored values from the slot Caravans holds now shift down by one.
+            if (warehousePricingType >= (int)WarehousePricingType.Caravans)
             {
                 return (WarehousePricingType)(warehousePricingType - 1); 
             }
