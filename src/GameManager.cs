@@ -921,7 +921,7 @@ public class GameManager : MonoBehaviour, ISerializable
         };
         group = new PlayerGoalsGroup(GoalGroupName.OpenZones, GoalGroupChapterName.Intro, playerGoals, goalsListItemPrefab,
             goalsListTransform, null, new List<TutorialTipTrigger> { }, 5,
-            glowSequenceLinkedTutorial: new TutorialSequenceLinkedData(glowSequenceID: GlowSequenceID.OpenZones));
+            sequenceOnStart: new TutorialSequenceLinkedData(mainSequence: GlowSequenceID.OpenZones));
         goalGroupLibrary.Add(group.groupName, group);
         orderedGoalGroupCollection.Add(group);
         chapterGoalsLibrary[group.chapterName].Add(group);
@@ -932,7 +932,7 @@ public class GameManager : MonoBehaviour, ISerializable
         };
         group = new PlayerGoalsGroup(GoalGroupName.CloseZones, GoalGroupChapterName.Intro, playerGoals, goalsListItemPrefab,
             goalsListTransform, null, new List<TutorialTipTrigger> { TutorialTipTrigger.Warehouse }, 6,
-            glowSequenceLinkedTutorial: new TutorialSequenceLinkedData(glowSequenceID: GlowSequenceID.HighlightZone, glowSequenceZone: ZoneName.Warehouse));
+            sequenceOnStart: new TutorialSequenceLinkedData(mainSequence: GlowSequenceID.HighlightZone, linkedZone: ZoneName.Warehouse));
         goalGroupLibrary.Add(group.groupName, group);
         orderedGoalGroupCollection.Add(group);
         chapterGoalsLibrary[group.chapterName].Add(group);
@@ -943,7 +943,7 @@ public class GameManager : MonoBehaviour, ISerializable
         };
         group = new PlayerGoalsGroup(GoalGroupName.OpenKnowledgeBook, GoalGroupChapterName.Intro, playerGoals, goalsListItemPrefab,
             goalsListTransform, null, new List<TutorialTipTrigger> { }, 7,
-            glowSequenceLinkedTutorial: new TutorialSequenceLinkedData(glowSequenceID: GlowSequenceID.OpenKnowledgeBook));
+            sequenceOnStart: new TutorialSequenceLinkedData(mainSequence: GlowSequenceID.OpenKnowledgeBook));
         goalGroupLibrary.Add(group.groupName, group);
         orderedGoalGroupCollection.Add(group);
         chapterGoalsLibrary[group.chapterName].Add(group);
@@ -974,7 +974,7 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal>
         {
-            new PGEnlistDemesneCategory(servantCount:1, clergyCount:0, WorkGroupCategory.Servant)
+            new PGEnlistDemesneCategory(amount:1, expectedStartingAmount:0, WorkGroupCategory.Servant)
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.EnlistFirstServant, GoalGroupChapterName.Housing, playerGoals,
@@ -985,11 +985,11 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal>
         {
-            new PGBuildStructureInZone(ZoneName.Warehouse, numberToBuild: 1, structureName: StructureName.Storefront),
+            new PGBuildStructureInZone(ZoneName.Warehouse, 1, false, StructureName.Storefront),
 
-            new PGSellResourceFromWarehouse(ResourceName.Wood, amount: 100, waitForTutorialCondition: true),
-            new PGSellResourceFromWarehouse(ResourceName.WoodPlank, amount: 200, waitForTutorialCondition: true),
-            new PGSellResourceFromWarehouse(ResourceName.Straw, amount: 500, waitForTutorialCondition: true)
+            new PGSellResourceFromWarehouse(ResourceName.Wood, amount: 100, forFree: true),
+            new PGSellResourceFromWarehouse(ResourceName.WoodPlank, amount: 200, forFree: true),
+            new PGSellResourceFromWarehouse(ResourceName.Straw, amount: 500, forFree: true)
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.SetupWarehouse, GoalGroupChapterName.Housing, playerGoals,
@@ -1000,9 +1000,9 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal>
         {
-            new PGDonateResource(amount: 150, resourceName: ResourceName.NormalMeal, professionName: NPCProfessionName.Fishing),
-            new PGDonateResource(amount:250, resourceName:ResourceName.NormalMeal, professionName:NPCProfessionName.Farming),
-            new PGDonateResource(amount: 250, resourceName: ResourceName.NormalMeal, professionName:NPCProfessionName.Foraging)
+            new PGDonateResource(amount: 150, resourceName: ResourceName.NormalMeal, toProfession: NPCProfessionName.Fishing),
+            new PGDonateResource(amount:250, resourceName:ResourceName.NormalMeal, toProfession:NPCProfessionName.Farming),
+            new PGDonateResource(amount: 250, resourceName: ResourceName.NormalMeal, toProfession:NPCProfessionName.Foraging)
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.DonateResources, GoalGroupChapterName.Housing, playerGoals,
@@ -1014,9 +1014,9 @@ public class GameManager : MonoBehaviour, ISerializable
         // Not just simple huts, simple beds!
         playerGoals = new List<PlayerGoal>
         {
-            new PGBuildStructureInZone(ZoneName.Household, numberToBuild:3, mustBeFullyConstructed:true, StructureName.StrawBed, StructureSubCategoryName.Bed),
+            new PGBuildStructureInZone(ZoneName.Household, 3, true, StructureName.StrawBed, StructureSubCategoryName.Bed),
             new PGBuildWallInZone(WallName.HayWall, ZoneName.Household, amountToBuild:50, false),
-            new PGBuildStructureInZone(ZoneName.Household, numberToBuild:3, mustBeFullyConstructed:true, StructureName.WoodenDoor, StructureSubCategoryName.Door)
+            new PGBuildStructureInZone(ZoneName.Household, 3, true, StructureName.WoodenDoor, StructureSubCategoryName.Door)
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.BuildHouseholds, GoalGroupChapterName.Housing, playerGoals,
@@ -1028,7 +1028,7 @@ public class GameManager : MonoBehaviour, ISerializable
         // RESOURCE CHAPTERS -------------------------------------------------
         playerGoals = new List<PlayerGoal>
         {
-            new PGBuildStructureInZone(ZoneName.Farmland, 80, false, StructureName.FarmingSpot, updateTutorial:false),
+            new PGBuildStructureInZone(ZoneName.Farmland, 80, false, StructureName.FarmingSpot),
             new PGAdjustSoilPercentage(0.0f),
             new PGPlantVegetables(20)
         };
@@ -1043,13 +1043,11 @@ public class GameManager : MonoBehaviour, ISerializable
         {
             new PGSellResourceFromWarehouse(ResourceName.Yarn, amount: 50, false),
             new PGSellResourceFromWarehouse(ResourceName.WoodRod, amount: 50, false),
-            new PGBuildStructureInZone(ZoneName.FishingPool, numberToBuild: 3, structureName: StructureName.FishingRod,
-                updateTutorial:false),
-            new PGBuildStructureInZone(ZoneName.FishingPool, numberToBuild: 3, structureName: StructureName.FishingNet,
-                updateTutorial:false),
+            new PGBuildStructureInZone(ZoneName.FishingPool, 3, false, StructureName.FishingRod),
+            new PGBuildStructureInZone(ZoneName.FishingPool, 3, false, StructureName.FishingNet),
             new PGGainResource(ResourceName.Fish, amount:15, tutorialSequence:
-                    new TutorialSequenceLinkedData(glowSequenceID: GlowSequenceID.BuildProductionStructure, glowSequenceZone: ZoneName.FishingPool,
-                        glowSequenceStructure: StructureName.FishingNet), identifierString:"PGCatch")
+                    new TutorialSequenceLinkedData(mainSequence: GlowSequenceID.BuildProductionStructure, linkedZone: ZoneName.FishingPool,
+                        linkedStructure: StructureName.FishingNet), customVerb:"PGCatch")
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.SetupFishingPool, GoalGroupChapterName.ResourceProduction, playerGoals,
@@ -1060,14 +1058,13 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal>
         {
-            new PGBuildStructureInZone(ZoneName.RoyalForest, numberToBuild: 3, structureName: StructureName.SawHorse,
-                updateTutorial:false),
+            new PGBuildStructureInZone(ZoneName.RoyalForest, 3, false, StructureName.SawHorse),
             new PGGainResource(ResourceName.Wood, amount: 20, tutorialSequence:
-                    new TutorialSequenceLinkedData(glowSequenceID: GlowSequenceID.AdjustPriority, glowSequenceZone: ZoneName.RoyalForest,
-                        glowSequenceResource: ResourceName.Wood)),
+                    new TutorialSequenceLinkedData(mainSequence: GlowSequenceID.AdjustPriority, linkedZone: ZoneName.RoyalForest,
+                        linkedResource: ResourceName.Wood)),
             new PGGainResource(ResourceName.WoodPlank, amount: 20, tutorialSequence:
-                    new TutorialSequenceLinkedData(glowSequenceID: GlowSequenceID.AdjustPriority, glowSequenceZone: ZoneName.RoyalForest,
-                        glowSequenceResource: ResourceName.WoodPlank))
+                    new TutorialSequenceLinkedData(mainSequence: GlowSequenceID.AdjustPriority, linkedZone: ZoneName.RoyalForest,
+                        linkedResource: ResourceName.WoodPlank))
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.SetupRoyalForest, GoalGroupChapterName.ResourceProduction, playerGoals,
@@ -1080,10 +1077,10 @@ public class GameManager : MonoBehaviour, ISerializable
         // WEALTH CHAPTERS -------------------------------------------------
         playerGoals = new List<PlayerGoal>
         {
-            new PGEnlistDemesneCategory(servantCount:3, clergyCount:1, WorkGroupCategory.Servant),
+            new PGEnlistDemesneCategory(amount:3, expectedStartingAmount:1, WorkGroupCategory.Servant),
             new PGBuildZone(ZoneName.Cottage),
-            new PGBuildStructureInZone(ZoneName.Cottage, numberToBuild: 4, mustBeFullyConstructed: false, StructureName.StrawBed, StructureSubCategoryName.Bed),
-            new PGBuildStructureInZone(ZoneName.Cottage, numberToBuild: 1, mustBeFullyConstructed: false, StructureName.WoodenDoor, StructureSubCategoryName.Door),
+            new PGBuildStructureInZone(ZoneName.Cottage, 4, false, StructureName.StrawBed, StructureSubCategoryName.Bed),
+            new PGBuildStructureInZone(ZoneName.Cottage, 1, false, StructureName.WoodenDoor, StructureSubCategoryName.Door),
             new PGBuildWallInZone(WallName.HayWall, ZoneName.Cottage, amountToBuild: 20, false),
         };
 
@@ -1093,7 +1090,7 @@ public class GameManager : MonoBehaviour, ISerializable
         organizationTemplate.RandomizeDefaultValues(true, 1, new List<bool>{false}, new List<int>{0});
         group = new PlayerGoalsGroup(GoalGroupName.BuildCottage, GoalGroupChapterName.Manor, playerGoals,
             goalsListItemPrefab, goalsListTransform,
-            startingOrganizationData:
+            organizationSpawnOnStart:
                 new GoalGroupStartingOrganization(organizationTemplate, NPCProfessionName.Foraging),
             new List<TutorialTipTrigger> { });
         goalGroupLibrary.Add(group.groupName, group);
@@ -1102,16 +1099,16 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal> {
             new PGAssignLandToFamilyWithProfession(ZoneName.Carpentry, NPCProfessionName.Carpenting),
-            new PGBuildStructureInZone(ZoneName.Carpentry, numberToBuild: 1, structureName: StructureName.Storefront, updateTutorial:false),
-            new PGBuildStructureInZone(ZoneName.Carpentry, numberToBuild: 1, structureName: StructureName.BuildersDesk, updateTutorial:false),
-            new PGBuildStructureInZone(ZoneName.Carpentry, numberToBuild: 10, structureName: StructureName.GroundStorage, updateTutorial:false),
+            new PGBuildStructureInZone(ZoneName.Carpentry, 1, false, StructureName.Storefront),
+            new PGBuildStructureInZone(ZoneName.Carpentry, 1, false, StructureName.BuildersDesk),
+            new PGBuildStructureInZone(ZoneName.Carpentry, 10, false, StructureName.GroundStorage),
         };
 
         organizationTemplate = new OrganizationTemplateData();
         organizationTemplate.RandomizeDefaultValues(true, 2, new List<bool> { true, false }, new List<int> { 1, 0 });
         group = new PlayerGoalsGroup(GoalGroupName.BuildCarpenters, GoalGroupChapterName.Manor, playerGoals,
             goalsListItemPrefab, goalsListTransform,
-            startingOrganizationData:
+            organizationSpawnOnStart:
                 new GoalGroupStartingOrganization(organizationTemplate, NPCProfessionName.Carpenting), 
             new List<TutorialTipTrigger> { });
         goalGroupLibrary.Add(group.groupName, group);
@@ -1120,9 +1117,9 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal>
         {
-            new PGBuildStructureInZone(ZoneName.Manor, numberToBuild: 2, mustBeFullyConstructed: false, StructureName.ExpensiveBed, StructureSubCategoryName.Bed),
+            new PGBuildStructureInZone(ZoneName.Manor, 2, false, StructureName.ExpensiveBed, StructureSubCategoryName.Bed),
             new PGBuildWallInZone(WallName.WoodenWall, ZoneName.Manor, amountToBuild: 25, false),
-            new PGBuildStructureInZone(ZoneName.Manor, numberToBuild: 1, mustBeFullyConstructed: false, StructureName.HeavyDoor, StructureSubCategoryName.Door)
+            new PGBuildStructureInZone(ZoneName.Manor, 1, false, StructureName.HeavyDoor, StructureSubCategoryName.Door)
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.BuildManor, GoalGroupChapterName.Manor, playerGoals,
@@ -1140,7 +1137,7 @@ public class GameManager : MonoBehaviour, ISerializable
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.BuildStorage, GoalGroupChapterName.ResourceTrading, playerGoals,
-            goalsListItemPrefab, goalsListTransform, null, new List<TutorialTipTrigger> { }, glowSequenceLinkedTutorial: null);
+            goalsListItemPrefab, goalsListTransform, null, new List<TutorialTipTrigger> { }, sequenceOnStart: null);
         goalGroupLibrary.Add(group.groupName, group);
         orderedGoalGroupCollection.Add(group);
         chapterGoalsLibrary[group.chapterName].Add(group);
@@ -1148,12 +1145,12 @@ public class GameManager : MonoBehaviour, ISerializable
         playerGoals = new List<PlayerGoal>
         {
             new PGBuildZone(ZoneName.Marketplace),
-            new PGBuildStructureInZone(ZoneName.Marketplace, numberToBuild: 2, structureName: StructureName.Storefront),
-            new PGBuildStructureInZone(ZoneName.RoyalForest, numberToBuild: 1, structureName: StructureName.Storefront)
+            new PGBuildStructureInZone(ZoneName.Marketplace, 2, false, StructureName.Storefront),
+            new PGBuildStructureInZone(ZoneName.RoyalForest, 1, false, StructureName.Storefront)
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.BuildMarketplace, GoalGroupChapterName.ResourceTrading, playerGoals,
-            goalsListItemPrefab, goalsListTransform, null, new List<TutorialTipTrigger> { }, glowSequenceLinkedTutorial: null);
+            goalsListItemPrefab, goalsListTransform, null, new List<TutorialTipTrigger> { }, sequenceOnStart: null);
         goalGroupLibrary.Add(group.groupName, group);
         orderedGoalGroupCollection.Add(group);
         chapterGoalsLibrary[group.chapterName].Add(group);
@@ -1161,10 +1158,10 @@ public class GameManager : MonoBehaviour, ISerializable
         // Temperature CHAPTERS -------------------------------------------
         playerGoals = new List<PlayerGoal>
         {
-            new PGBuildStructureInZone(ZoneName.Household, 3, mustBeFullyConstructed:true, StructureName.WoodenBlock),
-            new PGBuildStructureInZone(ZoneName.Household, 3, mustBeFullyConstructed: true, StructureName.GroundDepository),
-            new PGBuildStructureInZone(ZoneName.Cottage, numberToBuild: 1, structureName: StructureName.WoodenBlock),
-            new PGBuildStructureInZone(ZoneName.Cottage, numberToBuild: 2, structureName: StructureName.GroundDepository),
+            new PGBuildStructureInZone(ZoneName.Household, 3, true, StructureName.WoodenBlock),
+            new PGBuildStructureInZone(ZoneName.Household, 3, true, StructureName.GroundDepository),
+            new PGBuildStructureInZone(ZoneName.Cottage, 1, false, StructureName.WoodenBlock),
+            new PGBuildStructureInZone(ZoneName.Cottage, 2, false, StructureName.GroundDepository),
             new PGGainResource(ResourceName.Firewood, 40, null, TutorialChapters.Resources)
         };
 
@@ -1176,10 +1173,10 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal>
         {
-            new PGSellResourceFromWarehouse(ResourceName.Stone, amount: 10, waitForTutorialCondition: true),
-            new PGBuildStructureInZone(ZoneName.Household, 3, mustBeFullyConstructed: true, structureName: StructureName.Campfire),
-            new PGBuildStructureInZone(ZoneName.Manor, 1, false, structureName: StructureName.Campfire),
-            new PGBuildStructureInZone(ZoneName.Cottage, 1, false, structureName: StructureName.Campfire),
+            new PGSellResourceFromWarehouse(ResourceName.Stone, amount: 10, forFree: true),
+            new PGBuildStructureInZone(ZoneName.Household, 3, true, StructureName.Campfire),
+            new PGBuildStructureInZone(ZoneName.Manor, 1, false, StructureName.Campfire),
+            new PGBuildStructureInZone(ZoneName.Cottage, 1, false, StructureName.Campfire),
             new PGBuildRoofInZone(roofName: RoofName.StrawRoof, ZoneName.Household, 25, false),
             new PGBuildRoofInZone(roofName: RoofName.StrawRoof, ZoneName.Cottage, 25, false),
             new PGBuildRoofInZone(roofName: RoofName.WoodenPlanksRoof, ZoneName.Manor, 25, false)
@@ -1208,8 +1205,8 @@ public class GameManager : MonoBehaviour, ISerializable
         // Food Variety CHAPTERS -------------------------------------------
         playerGoals = new List<PlayerGoal>
         {
-            new PGBuildStructureInZone(ZoneName.Farmland, numberToBuild:  2, structureName: StructureName.OutdoorFeeder),
-            new PGBuildStructureInZone(ZoneName.RoyalForest, numberToBuild:  1, structureName: StructureName.OutdoorFeeder),
+            new PGBuildStructureInZone(ZoneName.Farmland, 2, false, StructureName.OutdoorFeeder),
+            new PGBuildStructureInZone(ZoneName.RoyalForest, 1, false, StructureName.OutdoorFeeder),
             new PGSetAnimalLimitations(1, ZoneName.Farmland, AnimalName.Cow),
             new PGSetAnimalLimitations(3, ZoneName.Farmland, AnimalName.Sheep),
             new PGSetAnimalLimitations(3, ZoneName.RoyalForest, AnimalName.Pig),
@@ -1235,7 +1232,7 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal>
         {
-            new PGSeize(amount:10, resourceName:ResourceName.WoodPlank, professionName:NPCProfessionName.Foraging)
+            new PGSeize(amount:10, resourceName:ResourceName.WoodPlank, fromProfession:NPCProfessionName.Foraging)
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.SeizeResources, GoalGroupChapterName.FoodProduction, playerGoals,
@@ -1245,7 +1242,7 @@ public class GameManager : MonoBehaviour, ISerializable
         chapterGoalsLibrary[group.chapterName].Add(group);
 
         playerGoals = new List<PlayerGoal> {
-            new PGBuildStructureInZone(ZoneName.Cottage, 4, mustBeFullyConstructed:false, StructureName.StrawBed, StructureSubCategoryName.Bed),
+            new PGBuildStructureInZone(ZoneName.Cottage, 4, false, StructureName.StrawBed, StructureSubCategoryName.Bed),
             new PGSetLimitationsOnUniqueWorkGroup(amountToSet:1, OrganizationType.Demesne, WorkGroupName.Cooks),
             new PGBuildZone(ZoneName.Kitchen),
             new PGBuildStructureInZone(ZoneName.Kitchen, 1, false, StructureName.CookingTable),
@@ -1275,10 +1272,10 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal>
         {
-            new PGBuildStructureInZone(ZoneName.Household, 3, mustBeFullyConstructed:true, StructureName.CookingTable),
-            new PGBuildStructureInZone(ZoneName.Household, 3, mustBeFullyConstructed: true, StructureName.SmallBarrel),
-            new PGBuildStructureInZone(ZoneName.Household, 3, mustBeFullyConstructed: true, StructureName.Cauldron),
-            new PGBuildStructureInZone(ZoneName.Household, 3, mustBeFullyConstructed: true, StructureName.SmallShelves),
+            new PGBuildStructureInZone(ZoneName.Household, 3, true, StructureName.CookingTable),
+            new PGBuildStructureInZone(ZoneName.Household, 3, true, StructureName.SmallBarrel),
+            new PGBuildStructureInZone(ZoneName.Household, 3, true, StructureName.Cauldron),
+            new PGBuildStructureInZone(ZoneName.Household, 3, true, StructureName.SmallShelves),
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.FacilitiesForCooking, GoalGroupChapterName.FoodProduction, playerGoals,
@@ -1302,24 +1299,24 @@ public class GameManager : MonoBehaviour, ISerializable
         playerGoals = new List<PlayerGoal>
         {
             new PGAssignLandToUniqueFamilies(ZoneName.Inn, 1),
-            new PGBuildStructureInZone(ZoneName.Inn, numberToBuild: 1, structureName: StructureName.Bar),
-            new PGBuildStructureInZone(ZoneName.Inn, numberToBuild: 2, structureName: StructureName.Cauldron),
-            new PGBuildStructureInZone(ZoneName.Inn, numberToBuild: 2, structureName: StructureName.CookingTable),
-            new PGBuildStructureInZone(ZoneName.Inn, numberToBuild: 1, structureName: StructureName.Well),
-            new PGBuildStructureInZone(ZoneName.Inn, numberToBuild: 1, structureName: StructureName.WoodenBlock),
+            new PGBuildStructureInZone(ZoneName.Inn, 1, false, StructureName.Bar),
+            new PGBuildStructureInZone(ZoneName.Inn, 2, false, StructureName.Cauldron),
+            new PGBuildStructureInZone(ZoneName.Inn, 2, false, StructureName.CookingTable),
+            new PGBuildStructureInZone(ZoneName.Inn, 1, false, StructureName.Well),
+            new PGBuildStructureInZone(ZoneName.Inn, 1, false, StructureName.WoodenBlock),
 
-            new PGBuildStructureInZone(ZoneName.Inn, numberToBuild: 4, mustBeFullyConstructed:false, StructureName.WoodenTable, StructureSubCategoryName.Table),
-            new PGBuildStructureInZone(ZoneName.Inn, numberToBuild: 12, mustBeFullyConstructed: false, StructureName.WoodenChair, StructureSubCategoryName.Chair),
-            new PGBuildStructureInZone(ZoneName.Inn, numberToBuild: 1, structureName: StructureName.Regal),
-            new PGBuildStructureInZone(ZoneName.Inn, numberToBuild: 1, structureName: StructureName.Campfire),
-            new PGBuildStructureInZone(ZoneName.Inn, numberToBuild: 10, mustBeFullyConstructed: false, StructureName.StrawBed, StructureSubCategoryName.Bed)
+            new PGBuildStructureInZone(ZoneName.Inn, 4, false, StructureName.WoodenTable, StructureSubCategoryName.Table),
+            new PGBuildStructureInZone(ZoneName.Inn, 12, false, StructureName.WoodenChair, StructureSubCategoryName.Chair),
+            new PGBuildStructureInZone(ZoneName.Inn, 1, false, StructureName.Regal),
+            new PGBuildStructureInZone(ZoneName.Inn, 1, false, StructureName.Campfire),
+            new PGBuildStructureInZone(ZoneName.Inn, 10, false, StructureName.StrawBed, StructureSubCategoryName.Bed)
         };
 
         organizationTemplate = new OrganizationTemplateData();
         organizationTemplate.RandomizeDefaultValues(true, 2, new List<bool> { true, false }, new List<int> { 0, 0});
         group = new PlayerGoalsGroup(GoalGroupName.BuildInn, GoalGroupChapterName.AttractingMorePeasants, playerGoals,
             goalsListItemPrefab, goalsListTransform,
-            startingOrganizationData: new GoalGroupStartingOrganization(organizationTemplate, NPCProfessionName.Farming),
+            organizationSpawnOnStart: new GoalGroupStartingOrganization(organizationTemplate, NPCProfessionName.Farming),
             new List<TutorialTipTrigger> { });
         goalGroupLibrary.Add(group.groupName, group);
         orderedGoalGroupCollection.Add(group);
@@ -1328,16 +1325,16 @@ public class GameManager : MonoBehaviour, ISerializable
         playerGoals = new List<PlayerGoal>
         {
             new PGAssignLandToFamilyWithProfession(ZoneName.BuildersGuild, NPCProfessionName.Architecture),
-            new PGBuildStructureInZone(ZoneName.BuildersGuild, numberToBuild: 1, structureName: StructureName.Storefront),
-            new PGBuildStructureInZone(ZoneName.BuildersGuild, numberToBuild: 1, structureName: StructureName.BuildersDesk),
-            new PGBuildStructureInZone(ZoneName.BuildersGuild, numberToBuild: 10, structureName: StructureName.GroundStorage),
+            new PGBuildStructureInZone(ZoneName.BuildersGuild, 1, false, StructureName.Storefront),
+            new PGBuildStructureInZone(ZoneName.BuildersGuild, 1, false, StructureName.BuildersDesk),
+            new PGBuildStructureInZone(ZoneName.BuildersGuild, 10, false, StructureName.GroundStorage),
         };
 
         organizationTemplate = new OrganizationTemplateData();
         organizationTemplate.RandomizeDefaultValues(true, 2, new List<bool> { true, true }, new List<int> { 0, 0 });
         group = new PlayerGoalsGroup(GoalGroupName.BuildBuildersGuild, GoalGroupChapterName.Clergy, playerGoals,
             goalsListItemPrefab, goalsListTransform,
-            startingOrganizationData: new GoalGroupStartingOrganization(organizationTemplate, NPCProfessionName.Architecture), new List<TutorialTipTrigger> { });
+            organizationSpawnOnStart: new GoalGroupStartingOrganization(organizationTemplate, NPCProfessionName.Architecture), new List<TutorialTipTrigger> { });
         goalGroupLibrary.Add(group.groupName, group);
         orderedGoalGroupCollection.Add(group);
         chapterGoalsLibrary[group.chapterName].Add(group);
@@ -1345,9 +1342,9 @@ public class GameManager : MonoBehaviour, ISerializable
         // Clergy CHAPTERS -------------------------------------------
         playerGoals = new List<PlayerGoal>
         {
-            new PGEnlistDemesneCategory(servantCount: 2, clergyCount: 0, WorkGroupCategory.Clergy),
-            new PGDonateMoney(amount:3, monthCount:5, 0, NPCProfessionName.Undefined, OrganizationType.Clergy),
-            new PGDonateResource(amount:100, resourceName: ResourceName.NormalMeal, professionName: NPCProfessionName.Undefined, OrganizationType.Clergy),
+            new PGEnlistDemesneCategory(amount: 2, expectedStartingAmount: 0, WorkGroupCategory.Clergy),
+            new PGDonateMoney(goldAmount:3, silverAmount:5, 0, NPCProfessionName.Undefined, OrganizationType.Clergy),
+            new PGDonateResource(amount:100, resourceName: ResourceName.NormalMeal, toProfession: NPCProfessionName.Undefined, OrganizationType.Clergy),
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.ClergyInitiation, GoalGroupChapterName.Clergy, playerGoals,
@@ -1381,8 +1378,8 @@ public class GameManager : MonoBehaviour, ISerializable
             new PGBuildStructureInZone(ZoneName.Library, 2, false, StructureName.WritingTable),
             new PGBuildStructureInZone(ZoneName.Library, 1, false, StructureName.Bookcase),
             new PGBuildStructureInZone(ZoneName.Library, 1, false, StructureName.Chest),
-            new PGDonateResource(amount:10, resourceName:ResourceName.Manuscript, professionName: NPCProfessionName.Undefined, OrganizationType.Clergy),
-            new PGDonateResource(amount: 20, resourceName: ResourceName.PaperStack, professionName: NPCProfessionName.Undefined, OrganizationType.Clergy)
+            new PGDonateResource(amount:10, resourceName:ResourceName.Manuscript, toProfession: NPCProfessionName.Undefined, OrganizationType.Clergy),
+            new PGDonateResource(amount: 20, resourceName: ResourceName.PaperStack, toProfession: NPCProfessionName.Undefined, OrganizationType.Clergy)
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.BuildLibrary, GoalGroupChapterName.Clergy, playerGoals,
@@ -1408,8 +1405,8 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal>
         {
-            new PGEnlistDemesneCategory(servantCount: 4, clergyCount: 2, WorkGroupCategory.Clergy),
-            new PGBuildStructureInZone(ZoneName.Quarters, numberToBuild:6, mustBeFullyConstructed:false, structureName: StructureName.StrawBed, StructureSubCategoryName.Bed),
+            new PGEnlistDemesneCategory(amount: 4, expectedStartingAmount: 2, WorkGroupCategory.Clergy),
+            new PGBuildStructureInZone(ZoneName.Quarters, 6, false, StructureName.StrawBed, StructureSubCategoryName.Bed),
             new PGMakePersonImportant(WorkGroupName.Monks, ImportantPersonType.Bishop),
             new PGMakePersonImportant(WorkGroupName.Monks, ImportantPersonType.Minister)
         };
@@ -1418,11 +1415,11 @@ public class GameManager : MonoBehaviour, ISerializable
         organizationTemplate.RandomizeDefaultValues(true, 2, new List<bool> { false, false }, new List<int> { 0, 0 });
         group = new PlayerGoalsGroup(GoalGroupName.EnlistBishop, GoalGroupChapterName.Clergy, playerGoals,
             goalsListItemPrefab, goalsListTransform,
-            startingOrganizationData:
+            organizationSpawnOnStart:
                 new GoalGroupStartingOrganization(
                     organizationTemplate,
                     NPCProfessionName.Teology,
-                    regimentSpawned:false, new HashSet<Skills.SkillName> { Skills.SkillName.Reading, Skills.SkillName.Writing, Skills.SkillName.Consecration}),
+                    withAnimals:false, new HashSet<Skills.SkillName> { Skills.SkillName.Reading, Skills.SkillName.Writing, Skills.SkillName.Consecration}),
             tutorialTipTriggers: new List<TutorialTipTrigger> { });
         goalGroupLibrary.Add(group.groupName, group);
         orderedGoalGroupCollection.Add(group);
@@ -1447,7 +1444,7 @@ public class GameManager : MonoBehaviour, ISerializable
         {
             new PGSetLimitationsOnUniqueWorkGroup(amountToSet:1, OrganizationType.Clergy, WorkGroupName.Morticians),
             new PGBuildZone(ZoneName.Graveyard),
-            new PGBuildStructureInZone(ZoneName.Graveyard, 5, mustBeFullyConstructed:false, StructureName.WoodenGrave)
+            new PGBuildStructureInZone(ZoneName.Graveyard, 5, false, StructureName.WoodenGrave)
         };
 
         group = new PlayerGoalsGroup(GoalGroupName.BuildGraveyard, GoalGroupChapterName.Clergy, playerGoals,
@@ -1475,15 +1472,15 @@ public class GameManager : MonoBehaviour, ISerializable
         {
             new PGBuildZone(ZoneName.Theatre),
             new PGAssignLandToFamilyWithProfession(ZoneName.Theatre, NPCProfessionName.Acting),
-            new PGBuildStructureInZone(ZoneName.Theatre, numberToBuild: 1, structureName: StructureName.TheatreStage),
-            new PGBuildStructureInZone(ZoneName.Theatre, numberToBuild: 4, mustBeFullyConstructed: false, StructureName.GoodWoodenBench, StructureSubCategoryName.Bench)
+            new PGBuildStructureInZone(ZoneName.Theatre, 1, false, StructureName.TheatreStage),
+            new PGBuildStructureInZone(ZoneName.Theatre, 4, false, StructureName.GoodWoodenBench, StructureSubCategoryName.Bench)
         };
 
         organizationTemplate = new OrganizationTemplateData();
         organizationTemplate.RandomizeDefaultValues(true, 2, new List<bool> { true, true }, new List<int> { 0, 0 });
         group = new PlayerGoalsGroup(GoalGroupName.WelcomeArtisans, GoalGroupChapterName.Council, playerGoals,
             goalsListItemPrefab, goalsListTransform,
-            startingOrganizationData : new GoalGroupStartingOrganization(organizationTemplate, NPCProfessionName.Acting, false), 
+            organizationSpawnOnStart : new GoalGroupStartingOrganization(organizationTemplate, NPCProfessionName.Acting, false), 
             new List<TutorialTipTrigger> { });
         goalGroupLibrary.Add(group.groupName, group);
         orderedGoalGroupCollection.Add(group);
@@ -1492,10 +1489,10 @@ public class GameManager : MonoBehaviour, ISerializable
         playerGoals = new List<PlayerGoal>
         {
             new PGBuildZone(ZoneName.CityHall),
-            new PGBuildStructureInZone(ZoneName.CityHall, numberToBuild: 1, structureName: StructureName.SimpleThrone),
-            new PGBuildStructureInZone(ZoneName.CityHall, numberToBuild: 6, structureName: StructureName.SimpleCouncillorChair),
-            new PGBuildStructureInZone(ZoneName.CityHall, numberToBuild: 1, structureName: StructureName.SpeakingTable),
-            new PGBuildStructureInZone(ZoneName.CityHall, numberToBuild: 4, structureName: StructureName.StoneBench),
+            new PGBuildStructureInZone(ZoneName.CityHall, 1, false, StructureName.SimpleThrone),
+            new PGBuildStructureInZone(ZoneName.CityHall, 6, false, StructureName.SimpleCouncillorChair),
+            new PGBuildStructureInZone(ZoneName.CityHall, 1, false, StructureName.SpeakingTable),
+            new PGBuildStructureInZone(ZoneName.CityHall, 4, false, StructureName.StoneBench),
             new PGBuildWallInZone(WallName.StoneWall, ZoneName.CityHall, amountToBuild: 30, false),
             new PGBuildRoofInZone(RoofName.WoodenPlanksRoof, ZoneName.CityHall, 30, false)
         };
@@ -1522,9 +1519,9 @@ public class GameManager : MonoBehaviour, ISerializable
         //Military CHAPTERS --------------------------------------------------
         playerGoals = new List<PlayerGoal>
         {
-            new PGEnlistDemesneCategory(servantCount: 6, clergyCount: 0, WorkGroupCategory.Military),
+            new PGEnlistDemesneCategory(amount: 6, expectedStartingAmount: 0, WorkGroupCategory.Military),
             new PGBuildZone(ZoneName.Barracks),
-            new PGBuildStructureInZone(ZoneName.Barracks, 6, mustBeFullyConstructed:false, StructureName.StrawBed, StructureSubCategoryName.Bed),
+            new PGBuildStructureInZone(ZoneName.Barracks, 6, false, StructureName.StrawBed, StructureSubCategoryName.Bed),
             new PGBuildWallInZone(WallName.WoodenWall, ZoneName.Barracks, amountToBuild:50, false),
             new PGBuildRoofInZone(RoofName.WoodenPlanksRoof, ZoneName.Barracks, 50, false),
         };
@@ -1533,7 +1530,7 @@ public class GameManager : MonoBehaviour, ISerializable
         organizationTemplate.RandomizeDefaultValues(true, 3, new List<bool> { true, false, false }, new List<int> { 0, 0, 0 });
         group = new PlayerGoalsGroup(GoalGroupName.BuildBarracks, GoalGroupChapterName.Military, playerGoals,
             goalsListItemPrefab, goalsListTransform,
-            startingOrganizationData:
+            organizationSpawnOnStart:
                 new GoalGroupStartingOrganization(
                     organizationTemplate,
                     NPCProfessionName.Foraging),
@@ -1557,7 +1554,7 @@ public class GameManager : MonoBehaviour, ISerializable
         playerGoals = new List<PlayerGoal>
         {
             new PGSetLimitationsOnUniqueWorkGroup(amountToSet:2, OrganizationType.Demesne, WorkGroupName.Soldiers),
-            new PGBuildStructureInZone(ZoneName.Barracks, 2, mustBeFullyConstructed:false, StructureName.TrainingDummy),
+            new PGBuildStructureInZone(ZoneName.Barracks, 2, false, StructureName.TrainingDummy),
             new PGSetEquipmentOnRegiment(WorkGroupName.Soldiers, EquipmentSlot.RightHand, EquipmentName.Sword)
         };
 
@@ -1569,11 +1566,11 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal>
         {
-            new PGEnlistDemesneCategory(servantCount: 1, clergyCount: 4, WorkGroupCategory.Servant),
-            new PGBuildStructureInZone(ZoneName.Cottage, 5, mustBeFullyConstructed: false, StructureName.StrawBed, StructureSubCategoryName.Bed),
+            new PGEnlistDemesneCategory(amount: 1, expectedStartingAmount: 4, WorkGroupCategory.Servant),
+            new PGBuildStructureInZone(ZoneName.Cottage, 5, false, StructureName.StrawBed, StructureSubCategoryName.Bed),
             new PGSetLimitationsOnUniqueWorkGroup(amountToSet:1, OrganizationType.Demesne, WorkGroupName.Stablehands),
             new PGBuildZone(ZoneName.Stables),
-            new PGBuildStructureInZone(ZoneName.Stables, numberToBuild:2, structureName: StructureName.OutdoorFeeder),
+            new PGBuildStructureInZone(ZoneName.Stables, 2, false, StructureName.OutdoorFeeder),
             new PGSetAnimalLimitations(4, ZoneName.Stables, AnimalName.Horse),
             new PGBuildWallInZone(WallName.WoodenWall, ZoneName.Stables, amountToBuild: 30, false),
             new PGBuildRoofInZone(RoofName.WoodenPlanksRoof, ZoneName.Stables, 30, false),
@@ -1591,7 +1588,7 @@ public class GameManager : MonoBehaviour, ISerializable
         playerGoals = new List<PlayerGoal>()
         {
             new PGSetLimitationsOnUniqueWorkGroup(amountToSet: 2, OrganizationType.Demesne, WorkGroupName.DayGuard),
-            new PGBuildStructureInZone(ZoneName.Manor, numberToBuild: 2, structureName: StructureName.GuardPost) 
+            new PGBuildStructureInZone(ZoneName.Manor, 2, false, StructureName.GuardPost) 
         };
         group = new PlayerGoalsGroup(GoalGroupName.SetupSafety, GoalGroupChapterName.Criminality, playerGoals,
             goalsListItemPrefab, goalsListTransform, null, new List<TutorialTipTrigger> { });
@@ -1601,8 +1598,8 @@ public class GameManager : MonoBehaviour, ISerializable
 
         playerGoals = new List<PlayerGoal>()
         {
-            new PGEnlistDemesneCategory(servantCount: 4, clergyCount: 6, WorkGroupCategory.Military),
-            new PGBuildStructureInZone(ZoneName.Barracks, 9, mustBeFullyConstructed: false, StructureName.StrawBed, StructureSubCategoryName.Bed),
+            new PGEnlistDemesneCategory(amount: 4, expectedStartingAmount: 6, WorkGroupCategory.Military),
+            new PGBuildStructureInZone(ZoneName.Barracks, 9, false, StructureName.StrawBed, StructureSubCategoryName.Bed),
             new PGSetLimitationsOnUniqueWorkGroup(amountToSet: 2, OrganizationType.Demesne, WorkGroupName.NightGuard)
         };
 
@@ -1610,7 +1607,7 @@ public class GameManager : MonoBehaviour, ISerializable
         organizationTemplate.RandomizeDefaultValues(true, 2, new List<bool> { false, false }, new List<int> { 0, 0 });
         group = new PlayerGoalsGroup(GoalGroupName.SetupSafetyNight, GoalGroupChapterName.Criminality, playerGoals,
             goalsListItemPrefab, goalsListTransform,
-            startingOrganizationData:
+            organizationSpawnOnStart:
                 new GoalGroupStartingOrganization(
                     organizationTemplate,
                     NPCProfessionName.Fishing),

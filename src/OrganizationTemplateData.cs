@@ -141,7 +141,7 @@ public class OrganizationTemplateData
     /// indexing below throws. A non-empty grandchildrenByChild moves every generation up one age
     /// group.
     /// </summary>
-    public void RandomizeDefaultValues(bool withPartner, int childrenAmount, List<bool> childHasPartner, List<int> grandchildrenByChild, bool hasNobleOrigin)
+    public void RandomizeDefaultValues(bool withPartner, int childrenAmount, List<bool> childHasPartner, List<int> grandchildrenByChild, bool hasNobleOrigin = false)
     {
         if(NPCManager.instance != null)
             surname = NPCManager.instance.npcFactory.GenerateNPCLastName(hasNobleOrigin);

@@ -19,6 +19,19 @@ public class PGBuildRoofInZone : PlayerGoal
     /// </summary>
     Dictionary<Zone, int> affectedZones;
 
+    public PGBuildRoofInZone(RoofName roofName, ZoneName zoneName, int amountToBuild, bool detectOnBlueprint) : base(null,
+        LocalizationManager.GetUIText("PGBuild") + " " + LocalizationManager.GetDisplayName(roofName) + " " + LocalizationManager.GetUIText("PGWithin") + " "
+        + LocalizationManager.GetDisplayNameGenitive(zoneName), null)
+    {
+        this.zoneName = zoneName;
+        this.target = amountToBuild;
+        this.detectOnBlueprint = detectOnBlueprint;
+        isCounterType = true;
+        affectedZones = new Dictionary<Zone, int>();
+        tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildRoof, linkedZone: zoneName, linkedRoof: roofName);
+        UpdateUIText();
+    }
+
     public override void ActivateGoal()
     {
         if (detectOnBlueprint)

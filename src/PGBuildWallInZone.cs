@@ -19,6 +19,19 @@ public class PGBuildWallInZone : PlayerGoal
     /// </summary>
     Dictionary<Zone, int> affectedZones;
 
+    public PGBuildWallInZone(WallName wallName, ZoneName zoneName, int amountToBuild, bool detectOnBlueprint) : base(null,
+        LocalizationManager.GetUIText("PGBuild") + " " + LocalizationManager.GetDisplayName(wallName) + " " + LocalizationManager.GetUIText("PGWithin") + " "
+        + LocalizationManager.GetDisplayNameGenitive(zoneName), null)
+    {
+        this.zoneName = zoneName;
+        this.target = amountToBuild;
+        this.detectOnBlueprint = detectOnBlueprint;
+        isCounterType = true;
+        affectedZones = new Dictionary<Zone, int>();
+        tutorialSequenceLinkedData = new TutorialSequenceLinkedData(GlowSequenceID.BuildWallOrDoor, linkedZone: zoneName, linkedWall: wallName);
+        UpdateUIText();
+    }
+
     public override void ActivateGoal()
     {
         if (detectOnBlueprint)

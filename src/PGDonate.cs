@@ -30,6 +30,22 @@ public class PGDonate : PlayerGoal
     private OrganizationType organizationType;
 
     /// <summary>
+    /// resourceName is the resource counted; displayedResource is the one the tutorial points at in
+    /// the warehouse (for money, the largest coin type given).
+    /// </summary>
+    public PGDonate(int amount, ResourceName resourceName, ResourceName displayedResource, string labelText, NPCProfessionName toProfession, OrganizationType toOrganization)
+        : base(null, labelText, new TutorialSequenceLinkedData(GlowSequenceID.DonateResources, linkedResource: displayedResource, linkedProfession: toProfession, linkedOrganizationType: toOrganization))
+    {
+        this.resourceName = resourceName;
+        this.toProfession = toProfession;
+        this.organizationType = toOrganization;
+        this.counter = 0;
+        this.target = amount;
+        this.isCounterType = true;
+        UpdateUIText();
+    }
+
+    /// <summary>
     /// The listener is added before counting past donations, so the count and the event feed the
     /// same counter.
     /// </summary>

@@ -12,6 +12,17 @@ public class PGSetLimitationsOnUniqueWorkGroup : PlayerGoal
     private WorkGroupName workGroup;
     private OrganizationType organizationType;
 
+    public PGSetLimitationsOnUniqueWorkGroup(int amountToSet, OrganizationType organizationType, WorkGroupName workGroup) : base(null,
+        LocalizationManager.GetUIText("PGSetLimitationsOnUniqueWorkGroup") + " " + LocalizationManager.GetDisplayName(workGroup) + " " + LocalizationManager.GetUIText("PGTo") + " " + amountToSet.ToString(),
+        new TutorialSequenceLinkedData(GlowSequenceID.UpdateSingularWorkGroupLimitations, linkedWorkGroup: workGroup, linkedOrganizationType: organizationType))
+    {
+        this.desiredAmount = amountToSet;
+        this.organizationType = organizationType;
+        this.workGroup = workGroup;
+        this.isCounterType = false;
+        UpdateUIText();
+    }
+
     public override void ActivateGoal()
     {
         NPCManager.instance.onWorkGroupChanged.AddListener(OnWorkGroupChanged);
