@@ -109,7 +109,7 @@ public class ACAnimalCarnivoreEat : AIActivity
             }
         }
         if (closestCorpse != null)
-            return new GOAPPlanner.GOAPEdge(this, AIAgent, executionTarget: closestCorpse, stateEffects: stateEffects, statePreconditions: statePreconditions, current: node, weight: weight);
+            return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, nonConsumptionExecutionTarget: closestCorpse, effects: stateEffects, preconditions: statePreconditions, parentNode: node, weight: weight);
 #pragma warning restore CS0618 // Type or member is obsolete
 
         return null;

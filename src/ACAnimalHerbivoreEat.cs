@@ -160,31 +160,31 @@ public class ACAnimalHerbivoreEat : AIActivity
             IAITargetable targetable;
             if (GetContextForEatingFromForestFeeder(animalAsset, pos, out targetable))
             {
-                return new GOAPPlanner.GOAPEdge(this, targetable, stateEffects: stateEffects, statePreconditions: statePreconditions, current: node, weight: weight);
+                return new GOAPPlanner.GOAPEdge(this, targetable, null, null, effects: stateEffects, preconditions: statePreconditions, parentNode: node, weight: weight);
             }
         }
 
         if (animal.assignedFeeder != null && animal.assignedFeeder.HaveFood())
         {
-            return new GOAPPlanner.GOAPEdge(this, animal.assignedFeeder.GetStructure(), stateEffects: stateEffects, statePreconditions: statePreconditions, current: node, weight: weight);
+            return new GOAPPlanner.GOAPEdge(this, animal.assignedFeeder.GetStructure(), null, null, effects: stateEffects, preconditions: statePreconditions, parentNode: node, weight: weight);
         }
 
         if (animalAsset.eatWorms)
         {
             if (GetContextForEatingWorm())
-                return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: stateEffects, statePreconditions: statePreconditions, current: node, weight: weight);
+                return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: stateEffects, preconditions: statePreconditions, parentNode: node, weight: weight);
         }
 
         if (animalAsset.eatingFruitsFromTrees != 0)
         {
             if (GetContextForEatingFromFruits(animalAsset.eatingFruitsFromTrees, pos))
-                return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: stateEffects, statePreconditions: statePreconditions, current: node, weight: weight);
+                return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: stateEffects, preconditions: statePreconditions, parentNode: node, weight: weight);
         }
 
         if (animalAsset.eatingCrops != 0)
         {
             if (GetContextForEatingCrops(animalAsset.eatingCrops, pos))
-                return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: stateEffects, statePreconditions: statePreconditions, current: node, weight: weight);
+                return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: stateEffects, preconditions: statePreconditions, parentNode: node, weight: weight);
         }
 
         return null;

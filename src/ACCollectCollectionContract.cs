@@ -131,7 +131,7 @@ public class ACCollectCollectionContract : CollectActivity
                 // The edge target is the organization's collection built with false, while the
                 // free amounts were read from the collection built with true.
                 return new GOAPPlanner.GOAPEdge(this, source.Key.GetOrganizationInanimateCollection(false), resources, resources, stateEffects, statePreconditions, node, this.weight,
-                consumeOrigin: source.Key);
+                activeOrganizationTarget: source.Key);
             }
         }
         return null;

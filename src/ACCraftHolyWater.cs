@@ -74,8 +74,8 @@ public class ACCraftHolyWater : AIActivity
                                     stateEffects,
                                     statePreconditions,
                                     node,
-                                    cost: weight,
-                                    targetable: tGoal);
+                                    weight: weight,
+                                    nonConsumptionExecutionTarget: tGoal);
     }
 
     /// <summary>

@@ -55,7 +55,7 @@ public class ACCraftWithAnvil : AIActivity
                                     stateEffects,
                                     statePreconditions,
                                     node,
-                                    cost: weight);
+                                    weight: weight);
     }
     public override List<ResourceCostTuple> GetExecutionCost(IAITargetable target)
     {

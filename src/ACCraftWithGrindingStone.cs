@@ -54,7 +54,7 @@ public class ACCraftWithGrindingStone : AIActivity
                                     stateEffects,
                                     statePreconditions,
                                     node,
-                                    cost: weight);
+                                    weight: weight);
     }
     public override List<ResourceCostTuple> GetExecutionCost(IAITargetable target)
     {

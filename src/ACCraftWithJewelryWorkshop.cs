@@ -104,7 +104,7 @@ public class ACCraftWithJewelryWorkshop : AIActivity
                                     stateEffects,
                                     statePreconditions,
                                     node,
-                                    cost: weight);
+                                    weight: weight);
         }
         // then begin the first step
         tGoal = TryGetBestTargetByInventory(beginChainProcessList, ref localConsumption, node);
@@ -118,7 +118,7 @@ public class ACCraftWithJewelryWorkshop : AIActivity
                                         stateEffects,
                                         chainPreperationPrecondition,
                                         node,
-                                        cost: weight);
+                                        weight: weight);
         }
 
         return null;

@@ -65,7 +65,7 @@ public class ACCraftWithStatueCraftingStation : AIActivity
                                         stateEffects,
                                         statePreconditions,
                                         node,
-                                        cost: weight);
+                                        weight: weight);
         }
 
         List<ResourceCostTuple> localConsumption = DeepCopyConsumption();
@@ -83,7 +83,7 @@ public class ACCraftWithStatueCraftingStation : AIActivity
                                     stateEffects,
                                     statePreconditions,
                                     node,
-                                    cost: weight);
+                                    weight: weight);
         
     }
 

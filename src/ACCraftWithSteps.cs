@@ -87,7 +87,7 @@ public class ACCraftWithSteps : AIActivity
                                             stateEffects,
                                             statePreconditions,
                                             node,
-                                            cost: weight);
+                                            weight: weight);
                 }
             }
         }
@@ -106,7 +106,7 @@ public class ACCraftWithSteps : AIActivity
                                         stateEffects,
                                         statePreconditions,
                                         node,
-                                        cost: weight);
+                                        weight: weight);
             }            
         }
         return null;

@@ -64,7 +64,7 @@ public class ACCraftWithWoodBlock : AIActivity
                                         stateEffects,
                                         statePreconditions,
                                         node,
-                                        cost: weight);
+                                        weight: weight);
         }
 
         List<ResourceCostTuple> localConsumption = DeepCopyConsumption();
@@ -82,7 +82,7 @@ public class ACCraftWithWoodBlock : AIActivity
                                     stateEffects,
                                     statePreconditions,
                                     node,
-                                    cost: weight);
+                                    weight: weight);
     }
 
     public override List<ResourceCostTuple> GetExecutionCost(IAITargetable target)

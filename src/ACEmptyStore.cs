@@ -112,12 +112,12 @@ public class ACEmptyStore : AIActivity
             {
                 return new GOAPPlanner.GOAPEdge(
                 activity: this,
-                targetable: storeTargetable,
-                consumptionCost: resourceCostTuples,
-                productionCost: resourceCostTuples,
-                stateEffects: stateEffects,
-                statePreconditions: statePreconditions,
-                headNode: node,
+                consumptionTarget: storeTargetable,
+                consumption: resourceCostTuples,
+                production: resourceCostTuples,
+                effects: stateEffects,
+                preconditions: statePreconditions,
+                parentNode: node,
                 weight: weight);
             }
         }

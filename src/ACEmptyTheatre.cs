@@ -76,12 +76,12 @@ public class ACEmptyTheatre : AIActivity
             {
                 return new GOAPPlanner.GOAPEdge(
                     activity: this,
-                    targetable: targetable,
-                    consumptionCost: resourcesToRemove,
-                    productionCost: resourcesToRemove,
-                    stateEffects: stateEffects,
-                    statePreconditions: statePreconditions,
-                    headNode: node,
+                    consumptionTarget: targetable,
+                    consumption: resourcesToRemove,
+                    production: resourcesToRemove,
+                    effects: stateEffects,
+                    preconditions: statePreconditions,
+                    parentNode: node,
                     weight: weight);
             }
         }

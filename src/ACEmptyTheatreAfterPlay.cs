@@ -43,12 +43,12 @@ public class ACEmptyTheatreAfterPlay : AIActivity
     {
         return new GOAPPlanner.GOAPEdge(
             activity: this,
-            targetable: AIAgent,
-            consumptionCost: null,
-            productionCost: null,
-            stateEffects: stateEffects,
-            statePreconditions: statePreconditions,
-            headNode: node,
+            consumptionTarget: AIAgent,
+            consumption: null,
+            production: null,
+            effects: stateEffects,
+            preconditions: statePreconditions,
+            parentNode: node,
             weight: weight);
     }
 

@@ -136,12 +136,12 @@ public class ACEquip : AIActivity
                 ResourceName equipmentRes = EconomyManager.instance.GetConnectedResource(priority.equipmentName);
                 return new GOAPPlanner.GOAPEdge(
                     activity: this,
-                    targetable: AIAgent,
-                    consumptionCost: new List<ResourceCostTuple>() { new ResourceCostTuple(equipmentRes, 1) },
-                    productionCost: null,
-                    stateEffects: stateEffects,
-                    statePreconditions: statePreconditions,
-                    headNode: node,
+                    consumptionTarget: AIAgent,
+                    consumption: new List<ResourceCostTuple>() { new ResourceCostTuple(equipmentRes, 1) },
+                    production: null,
+                    effects: stateEffects,
+                    preconditions: statePreconditions,
+                    parentNode: node,
                     weight: weight);
             }
         }

@@ -63,14 +63,14 @@ public class ACEquipAnimal : AICooperativeActivity
                     ResourceName equipmentRes = EconomyManager.instance.GetConnectedResource(priority.equipmentName);
                     return new GOAPPlanner.GOAPEdge(
                         activity: this,
-                        targetable: AIAgent,
-                        consumptionCost: new List<ResourceCostTuple>() { new ResourceCostTuple(equipmentRes, 1) },
-                        productionCost: null,
-                        stateEffects: stateEffects,
-                        statePreconditions: statePreconditions,
-                        headNode: node,
+                        consumptionTarget: AIAgent,
+                        consumption: new List<ResourceCostTuple>() { new ResourceCostTuple(equipmentRes, 1) },
+                        production: null,
+                        effects: stateEffects,
+                        preconditions: statePreconditions,
+                        parentNode: node,
                         weight: weight,
-                        partner: animal.AIAgent);
+                        cooperativePartner: animal.AIAgent);
                 }
             }
         }
@@ -88,12 +88,12 @@ public class ACEquipAnimal : AICooperativeActivity
 
         return new GOAPPlanner.GOAPEdge(
             activity: this,
-            targetable: AIAgent,
-            consumptionCost: null,
-            productionCost: null,
-            stateEffects: stateEffects,
-            statePreconditions: statePreconditions,
-            headNode: node,
+            consumptionTarget: AIAgent,
+            consumption: null,
+            production: null,
+            effects: stateEffects,
+            preconditions: statePreconditions,
+            parentNode: node,
             weight: weight);
     }
     public override void FindPartnerAsInitiator(out AIAgent finalAgent, out float finalPriority)

@@ -27,34 +27,26 @@ public class ACGetRelocatedFaintedNPC : ACGetRelocatedNPC {
         // the bed.
         if (activeNPC.GetBed() != null && !activeNPC.IsInOwnBed()) {
             return new GOAPPlanner.GOAPEdge(activity: this,
-                    requester: AIAgent,
+                    consumptionTarget: AIAgent,
                     consumption: null,
                     production: null,
-                    productionEffects: stateEffects,
+                    effects: stateEffects,
                     preconditions: statePreconditions,
                     parentNode: node,
-                    weight: weight,
-                    consumptionTarget: null,
-                    productionTarget: null,
-                    productionToSet: null,
-                    plannedTicket: null);
+                    weight: weight);
         } else if (activeNPC.ShouldRestToHeal() && !activeNPC.ShouldRestToHealAndBeTendedAtHome()) {
             // The first free hospital bed is enough to show that a relocation is possible.
             var hospitalBeds = ClergyManager.instance.GetHospitalBeds();
             foreach (Structure hospitalBed in hospitalBeds) {
                 if (!hospitalBed.IsOrHasPlannedReservers(AIAgent)) {
                     return new GOAPPlanner.GOAPEdge(activity: this,
-                    requester: AIAgent,
+                    consumptionTarget: AIAgent,
                     consumption: null,
                     production: null,
-                    productionEffects: stateEffects,
+                    effects: stateEffects,
                     preconditions: statePreconditions,
                     parentNode: node,
-                    weight: weight,
-                    consumptionTarget: null,
-                    productionTarget: null,
-                    productionToSet: null,
-                    plannedTicket: null);
+                    weight: weight);
                     //must go to a hospital
                 }
             }

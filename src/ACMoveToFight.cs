@@ -36,8 +36,8 @@ public class ACMoveToFight : AIActivity
         if (AIAgent.GetFightingTarget() == null) {
             return null;
         }
-        return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: this.stateEffects,
-            nodePrecondition: node, statePreconditions: this.statePreconditions, weight: weight);
+        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: this.stateEffects,
+            parentNode: node, preconditions: this.statePreconditions, weight: weight);
     }
 
     protected override List<IAITargetable> TryGetValidTargets(

@@ -35,8 +35,8 @@ public class ACMoveToRuler : AIActivity
         if (ImportantPersonManager.instance.GetActiveImportantPerson(ImportantPersonType.Ruler) == null) {
             return null;
         }
-        return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: this.stateEffects,
-            nodePrecondition: node, statePreconditions: this.statePreconditions, weight: weight);
+        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: this.stateEffects,
+            parentNode: node, preconditions: this.statePreconditions, weight: weight);
     }
 
     protected override List<IAITargetable> TryGetValidTargets(

@@ -33,8 +33,8 @@ public class ACNPCSleepInHospitalBed : ACNPCSleep
             return null;
         }
 
-        return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: this.stateEffects,
-            nodePrecondition: node, statePreconditions: this.statePreconditions, weight: weight, activityExecutionTarget: targetable);
+        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: this.stateEffects,
+            parentNode: node, preconditions: this.statePreconditions, weight: weight, nonConsumptionExecutionTarget: targetable);
     }
 
     protected override List<IAITargetable> TryGetValidTargets(Dictionary<ResourceName, int> targetProduction)

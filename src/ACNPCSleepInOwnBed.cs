@@ -24,8 +24,8 @@ public class ACNPCSleepInOwnBed : ACNPCSleep
             return null;
         }
 
-        return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: this.stateEffects,
-            nodePrecondition: node, statePreconditions: this.statePreconditions, weight: weight);
+        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: this.stateEffects,
+            parentNode: node, preconditions: this.statePreconditions, weight: weight);
     }
 
     public override List<ResourceCostTuple> GetExecutionCost(IAITargetable target)

@@ -27,12 +27,12 @@ public class ACNPCSleepInRentedBed : ACNPCSleep
         var npc = (ActiveNPC) AIAgent.AIAgentType;
         // Already rented: only the normal preconditions apply.
         if (npc.HasInnBed()) {
-            return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: this.stateEffects,
-            nodePrecondition: node, statePreconditions: this.statePreconditions, weight: weight);
+            return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: this.stateEffects,
+            parentNode: node, preconditions: this.statePreconditions, weight: weight);
         }
         
-        return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: this.stateEffects,
-            nodePrecondition: node, statePreconditions: this.purchaseBedPrecondition, weight: weight);
+        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: this.stateEffects,
+            parentNode: node, preconditions: this.purchaseBedPrecondition, weight: weight);
     }
 
     public override List<ResourceCostTuple> GetExecutionCost(IAITargetable target)

@@ -20,8 +20,8 @@ public class ACNPCSleepOnGround : ACNPCSleep
 
     protected override GOAPPlanner.GOAPEdge TryCalculateContext(GOAPPlanner.GOAPNode node)
     {
-        return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: this.stateEffects,
-            nodePrecondition: node, statePreconditions: this.statePreconditions, weight: weight);
+        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: this.stateEffects,
+            parentNode: node, preconditions: this.statePreconditions, weight: weight);
     }
 
     public override List<ResourceCostTuple> GetExecutionCost(IAITargetable target)

@@ -36,8 +36,8 @@ public class ACObserveArt : AIActivity
             // One usable piece is enough to offer the edge; the full list is built in
             // TryGetValidTargets.
             if (npc.IsArtInteresting(ig) && ig.GetCurrentAndPlannedReservers().Count < ig.GetMaxReservers()) {
-                return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: this.stateEffects,
-                    nodePrecondition: node, statePreconditions: this.statePreconditions, weight: weight);
+                return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: this.stateEffects,
+                    parentNode: node, preconditions: this.statePreconditions, weight: weight);
             }
         }
         

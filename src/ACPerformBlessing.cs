@@ -56,7 +56,7 @@ public class ACPerformBlessing : AICooperativeActivity
             // The edge is created only when the minister has an active NPC and accepts this goal
             // at its cooperative priority; the nearest valid altar becomes the target.
             if (minister.HasActiveNPC() && minister.activeNPC.AIAgent.TestCooperativePriority(node.GetGoal(), this, out float priority, AIAgent))
-                return new GOAPPlanner.GOAPEdge(this, sortedTargets[0], null, null, stateEffects, statePreconditions, node, weight, partner: minister.activeNPC.AIAgent);
+                return new GOAPPlanner.GOAPEdge(this, sortedTargets[0], null, null, stateEffects, statePreconditions, node, weight, cooperativePartner: minister.activeNPC.AIAgent);
         }
         return null;
     }

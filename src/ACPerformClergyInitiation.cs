@@ -47,7 +47,7 @@ public class ACPerformClergyInitiation : AICooperativeActivity
         // The agent targets itself, because the location is chosen later through
         // GetValidTargetsInCooperation.
         if (priorPerson.AIAgent.TestCooperativePriority(node.GetGoal(), this, out float priority, AIAgent))
-            return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, stateEffects, statePreconditions, node, weight, partner: priorPerson.AIAgent);
+            return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, stateEffects, statePreconditions, node, weight, cooperativePartner: priorPerson.AIAgent);
 
         return null;
     }

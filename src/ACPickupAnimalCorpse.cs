@@ -62,10 +62,10 @@ public class ACPickupAnimalCorpse : AIActivity
                             continue;
                         // The agent itself is the target, and the corpse is passed as the
                         // execution target.
-                        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, stateEffects, statePreconditions, node, weight, executionTarget: corpse);
+                        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, stateEffects, statePreconditions, node, weight, nonConsumptionExecutionTarget: corpse);
                     }
                     else if (corpse.GetKnackery().GetStructure().GetOwningZone() == null || corpse.GetKnackery().GetStructure().GetOwningZone().GetZoneTenure() == null || corpse.GetKnackery().GetStructure().GetOwningZone().GetZoneTenure().GetOwner() != organization)
-                        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, stateEffects, statePreconditions, node, weight, executionTarget: corpse);
+                        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, stateEffects, statePreconditions, node, weight, nonConsumptionExecutionTarget: corpse);
                 }
             }
             return null;
@@ -75,7 +75,7 @@ public class ACPickupAnimalCorpse : AIActivity
             foreach (Corpse corpse in allCorpses)
             {
                 if (corpse.CanReserve() && !corpse.IsOrHasPlannedReservers(AIAgent))
-                    return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, stateEffects, statePreconditions, node, weight, executionTarget: corpse);
+                    return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, stateEffects, statePreconditions, node, weight, nonConsumptionExecutionTarget: corpse);
             }
             return null;
         }

@@ -98,7 +98,7 @@ public class ACPickupFaintedNPC : ACPickupNPC
         foreach (ActiveNPC member in representedNPC.GetActiveOrganization().GetActiveMembers())
         {
             if (member != representedNPC && member.AIAgent.TestCooperativePriority(node.GetGoal(), this, out _, AIAgent))
-                return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, stateEffects, statePreconditions, node, weight, partner: member.AIAgent);
+                return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, stateEffects, statePreconditions, node, weight, cooperativePartner: member.AIAgent);
         }
 
         return null;

@@ -152,17 +152,13 @@ public class ACPurchaseResources : AIActivity
             List<Tuple<string, bool>> statePreconditions = new List<Tuple<string, bool>>(this.statePreconditions);
 
             return new GOAPPlanner.GOAPEdge(activity: this,
-                                   requester: AIAgent,
+                                   consumptionTarget: AIAgent,
                                    consumption: consumptionList,
                                    production: null,
-                                   productionEffects: stateEffects,
+                                   effects: stateEffects,
                                    preconditions: statePreconditions,
                                    parentNode: node,
-                                   weight: weight,
-                                   consumptionTarget: null,
-                                   productionTarget: null,
-                                   productionToSet: null,
-                                   plannedTicket: null);
+                                   weight: weight);
 
         } else {
             return null;

@@ -70,17 +70,13 @@ public class ACRelocateFaintedNPC : AIActivity {
 
         if (consumptionTarget != null) {
             return new GOAPPlanner.GOAPEdge(activity: this,
-                    requester: AIAgent,
+                    consumptionTarget: AIAgent,
                     consumption: null,
                     production: null,
-                    productionEffects: stateEffects,
+                    effects: stateEffects,
                     preconditions: statePreconditions,
                     parentNode: node,
-                    weight: weight,
-                    consumptionTarget: consumptionTarget,
-                    productionTarget: null,
-                    productionToSet: null,
-                    plannedTicket: null);
+                    weight: weight);
         }
 
         return null;

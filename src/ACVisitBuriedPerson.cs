@@ -39,8 +39,8 @@ public class ACVisitBuriedPerson : AIActivity
         }
         // No matching grave means no edge, so the planner cannot pick this activity.
         if (validTargets.Count == 0) { return null; }
-        return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: stateEffects
-            , statePreconditions: statePreconditions, node: node, weight: weight);
+        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: stateEffects
+            , preconditions: statePreconditions, parentNode: node, weight: weight);
     }
 
     protected override List<IAITargetable> TryGetValidTargets(Dictionary<ResourceName, int> targetProduction) {

@@ -29,8 +29,8 @@ public class ACWaitOnSpecificSpot : AIActivity {
         if (node.GetGoal() is GPrepareForDepartureWithHorse or GWaitOnReturnalWithHorse) { // if the NPC has to wait on departure or returnal and needs to wait on specific spot
             preconditions.Add(mountUpPrecondition);
         }
-        return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: stateEffects
-            , statePreconditions: preconditions, node: node, weight: weight);
+        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: stateEffects
+            , preconditions: preconditions, parentNode: node, weight: weight);
     }
     
     protected override List<IAITargetable> TryGetValidTargets(Dictionary<ResourceName, int> targetProduction) {

@@ -24,13 +24,13 @@ public class ACWalkToBed : ACFleeCrimeScene {
 
         // The agent's own bed wins over an inn bed; without either there is no edge.
         if (agent.GetBed() != null) {
-            return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: stateEffects
-                , statePreconditions: statePreconditions, node: node, weight: weight,
-                targetStructure: agent.GetBed().GetStructure());
+            return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: stateEffects
+                , preconditions: statePreconditions, parentNode: node, weight: weight,
+                nonConsumptionExecutionTarget: agent.GetBed().GetStructure());
         } else if (agent.HasInnBed()) {
-            return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: stateEffects
-                , statePreconditions: statePreconditions, node: node, weight: weight,
-                targetStructure: agent.GetInnBed().GetStructure());
+            return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: stateEffects
+                , preconditions: statePreconditions, parentNode: node, weight: weight,
+                nonConsumptionExecutionTarget: agent.GetInnBed().GetStructure());
         } else {
             return null;
         }

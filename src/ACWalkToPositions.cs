@@ -23,8 +23,8 @@ public class ACWalkToRandomNearbyHerdPosition : ACWalkToRandomPosition
         if (activeAnimal.GetHerd() == null && !activeAnimal.IsWithinHerdPositionArea()) {
             return null;
         }
-        return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: stateEffects
-            , statePreconditions: statePreconditions, node: node, weight: weight);
+        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: stateEffects
+            , preconditions: statePreconditions, parentNode: node, weight: weight);
     }
     
     protected override List<IAITargetable> TryGetValidTargets(Dictionary<ResourceName, int> targetProduction) {

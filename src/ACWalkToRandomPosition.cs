@@ -22,8 +22,8 @@ public abstract class ACWalkToRandomPosition : AIActivity
 
     protected override GOAPPlanner.GOAPEdge TryCalculateContext(GOAPPlanner.GOAPNode node) {
        
-        return new GOAPPlanner.GOAPEdge(this, AIAgent, stateEffects: stateEffects
-            , statePreconditions: statePreconditions, node: node, weight: weight);
+        return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, effects: stateEffects
+            , preconditions: statePreconditions, parentNode: node, weight: weight);
     }
 
     /// <summary>
