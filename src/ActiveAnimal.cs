@@ -1053,15 +1053,15 @@ public class ActiveAnimal : IAIAgentType, IAITargetable, IGridObject, IAIResourc
         {
             case AnimalName.Cow:
                 AIAgent.AddActivity(new ACMilkCow(AIAgent, null, null));
-                AIAgent.AddActivity(new ACTame(AIAgent,animalName, null));
+                AIAgent.AddActivity(new ACTame(AIAgent, null, null, animalName));
                 break;
             case AnimalName.Sheep:
                 AIAgent.AddActivity(new ACShearSheep(AIAgent, null, null));
-                AIAgent.AddActivity(new ACTame(AIAgent,animalName, null));
+                AIAgent.AddActivity(new ACTame(AIAgent, null, null, animalName));
                 break;
             case AnimalName.Horse:
                 AIAgent.AddActivity(new ACEquipAnimal(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.EquipEquipment), null), null));
-                AIAgent.AddActivity(new ACTame(AIAgent, animalName, null));
+                AIAgent.AddActivity(new ACTame(AIAgent, null, null, animalName));
                 AIAgent.AddActivity(new ACRemainMounted(AIAgent, null, null));
                 AIAgent.AddActivity(new ACMount(AIAgent, null, null));
                 AIAgent.AddActivity(new ACGroom(AIAgent, null, null));
@@ -1070,7 +1070,7 @@ public class ActiveAnimal : IAIAgentType, IAITargetable, IGridObject, IAIResourc
             case AnimalName.Pig:
             case AnimalName.Dog:
             case AnimalName.Cat:
-                AIAgent.AddActivity(new ACTame(AIAgent, animalName, null));
+                AIAgent.AddActivity(new ACTame(AIAgent, null, null, animalName));
                 break;
         }
         AIAgent.AddActivity(new ACAnimalSleep(AIAgent, null, null));

@@ -158,10 +158,10 @@ public class NPCProfessionFactory
                 professionActivities.Add(new ACCraftWithAnvil(npc.AIAgent, new ActivitySFXData(null, SFXDefinitions.SmithingSFX), new List<EquipmentName>{EquipmentName.Tool}, EconomyManager.instance.productionRecipesLibrary["SmiteHorseshoe"]));
 
                 // Cooling activities
-                professionActivities.Add(new ACCool(npc.AIAgent, new ActivitySFXData(new SFXData(SFXName.SwordCooling)), null, EconomyManager.instance.productionRecipesLibrary["CoolSteelRod"]));
-                professionActivities.Add(new ACCool(npc.AIAgent, new ActivitySFXData(new SFXData(SFXName.SwordCooling)), null, EconomyManager.instance.productionRecipesLibrary["CoolSteelIngot"]));
-                professionActivities.Add(new ACCool(npc.AIAgent, new ActivitySFXData(new SFXData(SFXName.SwordCooling)), null, EconomyManager.instance.productionRecipesLibrary["MakeSteelPlate"]));
-                professionActivities.Add(new ACCool(npc.AIAgent, new ActivitySFXData(new SFXData(SFXName.SwordCooling)), null, EconomyManager.instance.productionRecipesLibrary["MakeHorseshoe"]));
+                professionActivities.Add(new ACCool(npc.AIAgent, new ActivitySFXData(new SFXData(SFXName.SwordCooling)), null, EconomyManager.instance.productionRecipesLibrary["CoolSteelRod"], 2));
+                professionActivities.Add(new ACCool(npc.AIAgent, new ActivitySFXData(new SFXData(SFXName.SwordCooling)), null, EconomyManager.instance.productionRecipesLibrary["CoolSteelIngot"], 2));
+                professionActivities.Add(new ACCool(npc.AIAgent, new ActivitySFXData(new SFXData(SFXName.SwordCooling)), null, EconomyManager.instance.productionRecipesLibrary["MakeSteelPlate"], 2));
+                professionActivities.Add(new ACCool(npc.AIAgent, new ActivitySFXData(new SFXData(SFXName.SwordCooling)), null, EconomyManager.instance.productionRecipesLibrary["MakeHorseshoe"], 2));
 
                 // Item Grinding
                 professionActivities.Add(new ACCraftWithGrindingStone(npc.AIAgent, null, new List<EquipmentName>{EquipmentName.Tool}, EconomyManager.instance.productionRecipesLibrary["MakeSword"]));
