@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class ACAnimalHaveSex : AICooperativeActivity
 {
-    public ACAnimalHaveSex(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment, GameData.animationDefaultTitle)
+    public ACAnimalHaveSex(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment, "")
     {
         AddStateEffect("Animal_IJustHadSex", true, true);
         weight = 4;

@@ -10,8 +10,8 @@ public class ACAnimalHunt : AIActivity
 {
     public ACAnimalHunt(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments)
     {
-        AddStateEffect("Agent_isHungry", _supportsSpecialTarget: false, _activityCanBeRetargeted: true);
-		AddStateEffect("Agent_isHungryPatient", _supportsSpecialTarget: false, _activityCanBeRetargeted: true);
+        AddStateEffect("Agent_isHungry", value: false, isDecoy: true);
+		AddStateEffect("Agent_isHungryPatient", value: false, isDecoy: true);
         weight = 20;
         requiresProfession = false;
         baseExecutionTime = 2000f;
@@ -254,7 +254,7 @@ public class ACAnimalHunt : AIActivity
             penalisedTimestamp = GameManager.instance.GetWorldTime();
             // The prey goes to the fighting system. The returned target is only the agent's own
             // cell, so no movement is planned here.
-            this.AIAgent.SetFightingTarget(target, _processAtSameTime: true);
+            this.AIAgent.SetFightingTarget(target, wantsTargetDead: true);
             Vector3Int targetCell = this.AIAgent.GetPosInGrid();
             List<IAITargetable> tgs = new List<IAITargetable>();
             tgs.Add(WorldManager.instance.mapData[targetCell.x, targetCell.y].locationTargetable);

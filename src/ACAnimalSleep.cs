@@ -12,7 +12,7 @@ public class ACAnimalSleep : AIActivity
 
     public ACAnimalSleep(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment)
     {
-        AddStateEffect("Animal_isTired", _supportsSpecialTarget: false, _activityCanBeRetargeted: true);
+        AddStateEffect("Animal_isTired", value: false, isDecoy: true);
         weight = 4;
     }
     public override string GetActivityGerund()
@@ -149,8 +149,8 @@ public class ACAnimalSleep : AIActivity
 
         // Sleep and comfort needs are paused while asleep and turned back on after waking, so
         // every exit after this point must restore them.
-        this.AIAgent.ToggleNeed(Needs.AgentNeedName.Sleep, active: false);
-        this.AIAgent.ToggleNeed(Needs.AgentNeedName.Comfort, active: false);
+        this.AIAgent.ToggleNeed(Needs.AgentNeedName.Sleep, val: false);
+        this.AIAgent.ToggleNeed(Needs.AgentNeedName.Comfort, val: false);
 
         if (targetTime <= 0)
         {
@@ -173,7 +173,7 @@ public class ACAnimalSleep : AIActivity
             }
         }
 
-        yield return ExecuteForTime(targetTime, false, wakeOnHungerThreshold: null, useAnimationRatio: true);
+        yield return ExecuteForTime(targetTime, false, executingSFXOverride: null, showBar: true);
         if (!executionInterrupted)
         {
             executedSuccessfuly = true;
@@ -202,8 +202,8 @@ public class ACAnimalSleep : AIActivity
         }
         activeAnimal.ToggleShadows(true);
         activeAnimal.ChangeToIdle();
-        this.AIAgent.ToggleNeed(Needs.AgentNeedName.Sleep, active: true);
-        this.AIAgent.ToggleNeed(Needs.AgentNeedName.Comfort, active: true);
+        this.AIAgent.ToggleNeed(Needs.AgentNeedName.Sleep, val: true);
+        this.AIAgent.ToggleNeed(Needs.AgentNeedName.Comfort, val: true);
 
         // Clearing targetTime makes the next sleep recompute its duration.
         targetTime = 0;

@@ -15,7 +15,7 @@ public class ACArrest : AICooperativeActivity
         weight = 4;
         baseExecutionTime = 15 * 60;
         requiresProfession = false;
-        AddStateEffect("NPC_arrestCriminal", _supportsSpecialTarget: true, _activityCanBeRetargeted: true);
+        AddStateEffect("NPC_arrestCriminal", value: true, isDecoy: true);
     }
 
     public override string GetActivityGerund()

@@ -9,7 +9,7 @@ public class ACAttendExecution : AIActivity
 {
     public ACAttendExecution(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments)
     {
-        AddStateEffect("NPC_attendExecution", _supportsSpecialTarget: true, _activityCanBeRetargeted: true);
+        AddStateEffect("NPC_attendExecution", value: true, isDecoy: true);
     }
 
     protected override bool ValidateTargetable(IAITargetable targetable)

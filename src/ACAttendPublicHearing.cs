@@ -9,7 +9,7 @@ public abstract class ACAttendPublicHearing : AIActivity
 {
     public ACAttendPublicHearing(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments)
     {
-        AddStateEffect("NPC_attendPublicHearing", _supportsSpecialTarget: true, _activityCanBeRetargeted: true);
+        AddStateEffect("NPC_attendPublicHearing", value: true, isDecoy: true);
         weight = 5;
     }
 

@@ -13,7 +13,7 @@ public class ACBuryNPC : AIActivity
 
         this.weight = 3;
         requiresProfession = false;
-        baseExecutionTime = 10.0f * GameplayDataSettings.Time.SECONDS_IN_MINUTE;
+        baseExecutionTime = 10.0f * Constants.TimeInSeconds.oneMinute;
     }
     protected override bool ValidateTargetable(IAITargetable targetable)
     {

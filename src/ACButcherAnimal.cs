@@ -13,7 +13,7 @@ public class ACButcherAnimal : AICooperativeActivity
 {
         public ACButcherAnimal(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment, "")
         {
-                AddStateEffect(WorldState.AnimalButchered, true);
+                AddStateEffect("AnimalButchered", true);
                 weight = 4;
                 requiresProfession = true;
                 requiredProfession = NPCProfessionName.Butchering;

@@ -17,7 +17,7 @@ public class ACCarryAllInventory : AIActivity
 
         public ACCarryAllInventory(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments, "")
         {
-                AddStateEffect(WorldState.NPC_carryAllInventory, true);
+                AddStateEffect("NPC_carryAllInventory", true);
                 weight = 4;
                 requiresProfession = false;
         }

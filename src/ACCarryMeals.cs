@@ -21,7 +21,7 @@ public class ACCarryMeals : AIActivity
         public ACCarryMeals(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment, List<ResourceName> mealPriorityList) : base(aiAgent, sfxData, bonusEquipment, "")
         {
                 this.mealPriorityList = mealPriorityList;
-                AddStateEffect(WorldState.NPC_carryMeals, true);
+                AddStateEffect("NPC_carryMeals", true);
                 weight = 4;
                 
                 // The NPC data value replaces the field's default of 3.

@@ -16,7 +16,7 @@ public class ACCarryMoney : AIActivity
 
         public ACCarryMoney(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment, "")
         {
-                AddStateEffect(WorldState.NPC_carryMoney, true);
+                AddStateEffect("NPC_carryMoney", true);
                 weight = 4;
         }
 

@@ -13,7 +13,7 @@ public class ACCollectContractedResourcesByGoal : ACCollectContractedResourcesWi
     public ACCollectContractedResourcesByGoal(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment) : base(
         aiAgent, sfxData, bonusEquipment, "")
     {
-        AddStateEffect(nameof(NPC_collectContractedResources), effectValue: true);
+        AddStateEffect(nameof(NPC_collectContractedResources), value: true);
 
         // All purchase and collect activities here share this weight as their edge cost.
         weight = 1000;
@@ -140,7 +140,7 @@ public class ACCollectContractedResourcesFromPurchaseGoal : ACCollectContractedR
         aiAgent, sfxData, bonusEquipments, resourceType.ToString())
     {
         this.resourceType = resourceType;
-        AddStateEffect(nameof(NPC_purchaseResource) + resourceType.ToString(), effectValue: true);
+        AddStateEffect(nameof(NPC_purchaseResource) + resourceType.ToString(), value: true);
         weight = 1000;
 
         requiresProfession = false;
@@ -479,7 +479,7 @@ public class ACCollectContractedResourcesFromPurchaseGoalEquipment : ACCollectCo
         List<EquipmentName> bonusEquipment) : base(
         aiAgent, sfxData, bonusEquipment, "")
     {
-        AddStateEffect(nameof(NPC_purchaseResource) + ResourceType.Equipment.ToString(), effectValue: true);
+        AddStateEffect(nameof(NPC_purchaseResource) + ResourceType.Equipment.ToString(), value: true);
         weight = 1000;
 
         requiresProfession = false;
@@ -795,7 +795,7 @@ public class ACCollectContractedResourcesFromPurchaseGoalFood : ACCollectContrac
         List<EquipmentName> bonusEquipment) : base(
         aiAgent, sfxData, bonusEquipment, "")
     {
-        AddStateEffect(nameof(NPC_purchaseResource) + ResourceType.Food.ToString(), effectValue: true);
+        AddStateEffect(nameof(NPC_purchaseResource) + ResourceType.Food.ToString(), value: true);
         weight = 1000;
 
         requiresProfession = false;

@@ -16,7 +16,7 @@ public class ACCoolDown : AIActivity
 	{
 		// Declares that this activity clears NPC_hasBadTemperature, which lets the planner pick it
 		// to satisfy that goal.
-		AddStateEffect("NPC_hasBadTemperature", value: false, isTrue: true);
+		AddStateEffect("NPC_hasBadTemperature", value: false, isDecoy: true);
 		weight = 4;
 	}
 
@@ -91,7 +91,7 @@ public class ACCoolDown : AIActivity
 		ActiveNPC npc = AIAgent.AIAgentType as ActiveNPC;
 		// Outside temperature is disabled so the loop below is the only thing changing body
 		// temperature; it is switched back on at the end.
-		npc.ToggleUseOutsideTemperature(status: false);
+		npc.ToggleUseOutsideTemperature(val: false);
 		Needs.StableTemperatureAgentNeedDefinition temperatureDefinition = AIAgent.needs[Needs.AgentNeedName.StableTemperature].GetNeedDefinition() as Needs.StableTemperatureAgentNeedDefinition;
 		// The estimate for the progress bar is 60 × (excess temperature) × recovery minutes. For
 		// example, an excess of 2 with 5 minutes gives 600.
@@ -119,7 +119,7 @@ public class ACCoolDown : AIActivity
 			AIAgent.progressBar.End();
 		}
 		ResetTimePassed();
-		npc.ToggleUseOutsideTemperature(status: true);
+		npc.ToggleUseOutsideTemperature(val: true);
 		// Success is reported even after an interruption or a spot that warmed up.
 		executedSuccessfuly = true;
 	}

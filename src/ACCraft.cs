@@ -180,7 +180,7 @@ public class ACCraft : AIActivity
 	{
 		StructureBehavior.InteractiveStructureBehavior structureBehavior = (((Structure)activityExecutionTarget).GetStructureBehavior() as StructureBehavior.InteractiveStructureBehavior);
 		// The active state is switched off on every path at the end, including interruption.
-		structureBehavior.ToggleActiveState(isBeingDelivered: true);
+		structureBehavior.ToggleActiveState(val: true);
 		float time = CalculateTargetTime(baseExecutionTime);
 		if (storeTimeInTarget)
 		{
@@ -220,7 +220,7 @@ public class ACCraft : AIActivity
 		{
 			executedSuccessfuly = false;
 		}
-		structureBehavior.ToggleActiveState(isBeingDelivered: false);
+		structureBehavior.ToggleActiveState(val: false);
 	}
 
 	public override bool IsReservingAccessPoints(IAITargetable target)

@@ -153,7 +153,7 @@ public class ACCraftFromAgent : AIActivity
 	{
 		StructureBehavior.InteractiveStructureBehavior structureBehavior = (((Structure)activityExecutionTarget).GetStructureBehavior() as StructureBehavior.InteractiveStructureBehavior);
 		_ = (ActiveNPC)AIAgent.AIAgentType;
-		structureBehavior.ToggleActiveState(isBeingDelivered: true);
+		structureBehavior.ToggleActiveState(val: true);
 		float time = CalculateTargetTime(baseExecutionTime);
 		if (storeTimeInTarget)
 		{
@@ -179,7 +179,7 @@ public class ACCraftFromAgent : AIActivity
 		{
 			executedSuccessfuly = false;
 		}
-		structureBehavior.ToggleActiveState(isBeingDelivered: false);
+		structureBehavior.ToggleActiveState(val: false);
 	}
 
 	public override bool IsReservingAccessPoints(IAITargetable target)

@@ -144,7 +144,7 @@ public class ACCraftHolyWater : AIActivity
             }
         }
         float time = CalculateTargetTime(baseExecutionTime);
-        yield return ExecuteForTime(time, true, onBeforeComplete: null, autoUpdateTargetPos: true);
+        yield return ExecuteForTime(time, true, executingSFXOverride: null, showBar: true);
         if (!IsExecutionInterrupted())
         {            
             if (transaction != null)

@@ -81,7 +81,7 @@ public class ACCraftWithAnvil : AIActivity
 
         float time = CalculateTargetTime(baseExecutionTime);
 
-        yield return ExecuteForTime(time, lookAtExecutionTarget: false, onBeforeComplete: null, autoUpdateTargetPos: true);
+        yield return ExecuteForTime(time, storeTimeInTarget: false, executingSFXOverride: null, showBar: true);
         // StopWorking runs whether or not the work was interrupted, so the anvil animation never
         // stays on.
         structureBehavior.StopWorking();

@@ -82,7 +82,7 @@ public class ACCraftWithGrindingStone : AIActivity
 
         float time = CalculateTargetTime(baseExecutionTime);
 
-        yield return ExecuteForTime(time, lookAtExecutionTarget: false, onBeforeComplete: null, autoUpdateTargetPos: true);
+        yield return ExecuteForTime(time, storeTimeInTarget: false, executingSFXOverride: null, showBar: true);
         if (!IsExecutionInterrupted())
         {
             // The return value of ProcessProduction is ignored. Success below depends only on the

@@ -173,7 +173,7 @@ public class ACCraftWithJewelryWorkshop : AIActivity
             yield break;
         }        
 
-        yield return ExecuteForTime(time, lookAtExecutionTarget: true, onBeforeComplete: null, autoUpdateTargetPos: true);
+        yield return ExecuteForTime(time, storeTimeInTarget: true, executingSFXOverride: null, showBar: true);
 
         if (!IsExecutionInterrupted())
         {

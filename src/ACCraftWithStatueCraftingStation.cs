@@ -137,7 +137,7 @@ public class ACCraftWithStatueCraftingStation : AIActivity
 
         float time = CalculateTargetTime(baseExecutionTime);
 
-        yield return ExecuteForTime(time, lookAtExecutionTarget: true, onBeforeComplete: null, autoUpdateTargetPos: true);
+        yield return ExecuteForTime(time, storeTimeInTarget: true, executingSFXOverride: null, showBar: true);
 
         if (!executionInterrupted)
         {

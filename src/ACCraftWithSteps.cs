@@ -162,7 +162,7 @@ public class ACCraftWithSteps : AIActivity
                     
         float time = CalculateTargetTime(baseExecutionTime);        
 
-        yield return ExecuteForTime(time, lookAtExecutionTarget: true, onBeforeComplete: null, autoUpdateTargetPos: true);
+        yield return ExecuteForTime(time, storeTimeInTarget: true, executingSFXOverride: null, showBar: true);
         if (!executionInterrupted)
         {
             // The structure is cleared before production is processed, so it is empty even if

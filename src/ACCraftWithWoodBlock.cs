@@ -115,7 +115,7 @@ public class ACCraftWithWoodBlock : AIActivity
 
         float time = CalculateTargetTime(baseExecutionTime);
 
-        yield return ExecuteForTime(time, lookAtExecutionTarget: false, onBeforeComplete: null, autoUpdateTargetPos: true);
+        yield return ExecuteForTime(time, storeTimeInTarget: false, executingSFXOverride: null, showBar: true);
 
         if (!executionInterrupted)
         {

@@ -16,7 +16,7 @@ public class ACEmptyStore : AIActivity
     public override ResourceConsumeOption ActivityResourceConsumeOption => ResourceConsumeOption.Condition;
     public ACEmptyStore(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment, "", ActivityLaborCategory.None)
     {
-        AddStateEffect(NPCStateData.NPC_emptyStore, true);
+        AddStateEffect("NPC_emptyStore", true);
 
         weight = 4;
 

@@ -19,7 +19,7 @@ public class ACEmptyTheatre : AIActivity
     /// </summary>
     public ACEmptyTheatre(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments, "", ActivityLaborCategory.None)
     {
-        AddStateEffect(NPCStateData.NPC_emptyTheatre, true);
+        AddStateEffect("NPC_emptyTheatre", true);
 
         weight = 4;
 

@@ -16,8 +16,8 @@ public class ACEmptyTheatreAfterPlay : AIActivity
     public override ResourceConsumeOption ActivityResourceConsumeOption => ResourceConsumeOption.Condition;
     public ACEmptyTheatreAfterPlay(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments, "", ActivityLaborCategory.None)
     {
-        AddStateEffect(NPCStateData.NPC_emptyTheatreAfterPlay, true);
-        AddStatePrecondition(NPCStateData.NPC_playAtTheatre, true);
+        AddStateEffect("NPC_emptyTheatreAfterPlay", true);
+        AddStatePrecondition("NPC_playAtTheatre", true);
 
         weight = 4;
 

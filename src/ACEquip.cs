@@ -14,7 +14,7 @@ public class ACEquip : AIActivity
     public override ResourceFlowTargetType ConsumptionResourceFlowTargetType { get { return ResourceFlowTargetType.Agent; } }
     public ACEquip(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments, "", Debuffs.ActivityLaborCategory.None)
     {
-        AddStateEffect(NPCStateData.NPC_equip, true);
+        AddStateEffect("NPC_equip", true);
 
         weight = 4;
         requiresProfession = false;

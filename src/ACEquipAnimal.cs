@@ -11,7 +11,7 @@ public class ACEquipAnimal : AICooperativeActivity
     public ACEquipAnimal(AIAgent agent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment)
         : base(agent, sfxData, bonusEquipment, "")
     {
-        AddStateEffect(NPCStateData.Agent_equipAnimal, true);
+        AddStateEffect("Agent_equipAnimal", true);
 
         weight = 4;
 

@@ -64,7 +64,7 @@ public class ACFinishMeal : AIActivity
         // Base time is multiplied by the carried amount. For example, a base of 2 seconds with 3
         // carried gives 6 seconds before CalculateTargetTime adjusts it.
         float targetTime = this.CalculateTargetTime(this.baseExecutionTime * npc.carriedCookedResourceAmount);
-        yield return base.ExecuteForTime(targetTime, isSlotsDependant: false, null, checkCondition: true);
+        yield return base.ExecuteForTime(targetTime, storeTimeInTarget: false, null, showBar: true);
 
         if (!this.IsExecutionInterrupted()) {
             var reward = new List<ResourceCostTuple> { new ResourceCostTuple(npc.carriedCookedResource, npc.carriedCookedResourceAmount) };

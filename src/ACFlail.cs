@@ -111,7 +111,7 @@ public class ACFlail : AIActivity
         this.npc = this.AIAgent.AIAgentType as ActiveNPC;
         this.spotBehavior = (this.activityExecutionTarget as Structure).GetStructureBehavior() as FlailingSpotBehavior;
         float targetTime = this.CalculateTargetTime(this.baseExecutionTime);
-        yield return base.ExecuteForTime(targetTime, isSlotsDependant: true, null, checkCondition: true);
+        yield return base.ExecuteForTime(targetTime, storeTimeInTarget: true, null, showBar: true);
         // Success is set before production is processed, and the result of ProcessProduction is
         // not checked.
         if (!this.executionInterrupted) {

@@ -63,7 +63,7 @@ public class ACFollowMachinima : AIActivity
         MachinimaBehavior behavior = (this.activityExecutionTarget as Structure).GetStructureBehavior() as MachinimaBehavior;
         ActiveNPC agent = this.AIAgent.AIAgentType as ActiveNPC;
         if (this.activityExecutionTarget is Structure) {
-            this.AIAgent.OccupyTargetable(this.activityExecutionTarget, p_skipWalk: false);
+            this.AIAgent.OccupyTargetable(this.activityExecutionTarget, noShadows: false);
         }
 
         // Polled once per frame. The activity ends when it is interrupted or when the scene stops

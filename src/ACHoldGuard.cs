@@ -11,7 +11,7 @@ public class ACHoldGuard : AIActivity
     public override bool ActivityIsNotDifficultyScalable { get { return true; } }
 
     public ACHoldGuard(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments)
-        : base(aiAgent, sfxData, bonusEquipments, GameData.animationDefaultTitle)
+        : base(aiAgent, sfxData, bonusEquipments, "")
     {
         AddStateEffect("NPC_holdGuard", true, true);
         weight = 5;

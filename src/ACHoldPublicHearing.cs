@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class ACHoldPublicHearing : AIActivity
 {
-    public ACHoldPublicHearing(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments, GameData.animationDefaultTitle)
+    public ACHoldPublicHearing(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments, "")
     {
         AddStateEffect("NPC_holdPublicHearing", true, true);
         weight = 5;

@@ -11,7 +11,7 @@ public class ACHoldSundayService : AIActivity
 {
     public ACHoldSundayService(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments)
     {
-        AddStateEffect(ActivityExecuteEffectName.NPC_holdSundayService.ToString(), true);
+        AddStateEffect("NPC_holdSundayService", true);
         weight = 5;
     }
 

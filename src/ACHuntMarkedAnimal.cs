@@ -10,7 +10,7 @@ public class ACHuntMarkedAnimal : AIActivity
 {
     public ACHuntMarkedAnimal(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments)
     {
-        AddStateEffect(ActivityExecuteEffectName.NPC_huntMarkedAnimal.ToString(), true);
+        AddStateEffect("NPC_huntMarkedAnimal", true);
         weight = 12;
         baseExecutionTime = 1800;
     }

@@ -10,7 +10,7 @@ public class ACHuntTrappedAnimal : AIActivity
 {
     public ACHuntTrappedAnimal(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments)
     {
-        AddStateEffect(ActivityExecuteEffectName.NPC_huntAnimal.ToString(), true);
+        AddStateEffect("NPC_huntAnimal", true);
         weight = 4;
     }
 

@@ -13,7 +13,7 @@ public class ACHuntWildAnimal : AIActivity
 
     public ACHuntWildAnimal(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments)
     {
-        AddStateEffect(ActivityExecuteEffectName.NPC_huntAnimal.ToString(), true);
+        AddStateEffect("NPC_huntAnimal", true);
         weight = 12;
         baseExecutionTime = 1800;
     }

@@ -18,7 +18,7 @@ public class ACLayEgg : AIActivity
         baseExecutionTime = 500f;
         requiresProfession = false;
 
-        AddStateEffect(AgentStatePostCondition.Agent_eggLaid.ToString(), true);
+        AddStateEffect("Agent_eggLaid", true);
 
         weight = 2;
     }

@@ -15,7 +15,7 @@ public abstract class ACLearnSkill : AIActivity
 
     public ACLearnSkill(AIAgent agent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment, Skills.SkillName skillName, float baseExecutionTime, int weight, ActivityTransaction transaction, bool fakeConsumption = false, bool useBookVisual = false, NPCProfessionName requiredProfession = NPCProfessionName.Undefined) : base(agent, sfxData, bonusEquipment, skillName.ToString())
     {
-        AddStateEffect(ActivityExecuteEffectName.NPC_learnSkill + skillName.ToString(), true);
+        AddStateEffect("NPC_learnSkill" + skillName.ToString(), true);
         this.transaction = transaction;
         ProcessTransaction(transaction);
         this.requiresProfession = requiredProfession != NPCProfessionName.Undefined;

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class ACNPCHaveSex : AICooperativeActivity
 {
-    public ACNPCHaveSex(AIAgent aiAgent, ActivitySFXData sfxData,  List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment, GameData.animationDefaultTitle)
+    public ACNPCHaveSex(AIAgent aiAgent, ActivitySFXData sfxData,  List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment, "")
     {
         // The effect is what the planner looks for when choosing this activity, so renaming it
         // breaks goals that expect it.
@@ -192,7 +192,7 @@ public class ACNPCHaveSex : AICooperativeActivity
                             npc.isPregnant = true;
                             // Pregnancy lasts the configured days plus up to half a day either
                             // way; with 24 hours a day and 9 days that is 204 to 228 hours.
-                            npc.hoursTillBirth = (uint)((GameData.hoursInADay * NPCManager.instance.npcData.pregnancyDaysLength) + UnityEngine.Random.Range(-GameData.hoursInADay / 2, GameData.hoursInADay / 2));
+                            npc.hoursTillBirth = (uint)((WorldTime.hoursInDay * NPCManager.instance.npcData.pregnancyDaysLength) + UnityEngine.Random.Range(-WorldTime.hoursInDay / 2, WorldTime.hoursInDay / 2));
                             npc.nextChildFather = partner.baseNPC;
                             NotificationManager.instance.TriggerNotification(NotificationName.VillagerPregnant, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { npc });
                         }
@@ -206,7 +206,7 @@ public class ACNPCHaveSex : AICooperativeActivity
                     if (MathUtils.RollChance(GetPregnancyChance(partnerRelationship.pregnancyAttemptsCounter, numOfChildren)))
                     {
                         npc.isAdopting = true;
-                        npc.hoursTillAdoption = (uint)((GameData.hoursInADay * NPCManager.instance.npcData.adoptionDaysLength) + UnityEngine.Random.Range(-GameData.hoursInADay / 2, GameData.hoursInADay / 2));
+                        npc.hoursTillAdoption = (uint)((WorldTime.hoursInDay * NPCManager.instance.npcData.adoptionDaysLength) + UnityEngine.Random.Range(-WorldTime.hoursInDay / 2, WorldTime.hoursInDay / 2));
                         NotificationManager.instance.TriggerNotification(NotificationName.AdoptionRequested, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { npc });
                     }
                     else

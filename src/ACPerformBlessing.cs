@@ -14,7 +14,7 @@ public class ACPerformBlessing : AICooperativeActivity
 
     public ACPerformBlessing(AIAgent agent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment, ProductionRecipe recipe) : base(agent, sfxData, bonusEquipment, "")
     {
-        AddStateEffect(nameof(DevDatabase.AgentStateEffect.NPC_performBlessing), true);
+        AddStateEffect("NPC_performBlessing", true);
         ProcessRecipe(recipe);
 
         weight = 4;

@@ -14,7 +14,7 @@ public class ACPerformClergyInitiation : AICooperativeActivity
 
     public ACPerformClergyInitiation(AIAgent agent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment, float baseExecutionTime, int weight) : base(agent, sfxData, bonusEquipment, "")
     {
-        AddStateEffect(nameof(DevDatabase.AgentStateEffect.NPC_performedClergyInitiation), true);
+        AddStateEffect("NPC_performedClergyInitiation", true);
         this.baseExecutionTime = baseExecutionTime;
         this.weight = weight;
     }

@@ -74,7 +74,7 @@ public class ACPickupFaintedNPC : ACPickupNPC
 {
     public ACPickupFaintedNPC(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment)
     {
-        AddStateEffect(nameof(DevDatabase.AgentStateEffect.NPC_faintedPickedUp));
+        AddStateEffect("NPC_faintedPickedUp");
     }
 
     public override string GetActivityGerund()

@@ -309,7 +309,7 @@ public class ACPlantCrop : AIActivity
         float minTime = baseExecutionTime;
 
         float timeToExe = CalculateTargetTime(minTime);
-        yield return ExecuteForTime(timeToExe, true, repeatStepOnInterruption: true);
+        yield return ExecuteForTime(timeToExe, true, showBar: true);
 
         if (!IsExecutionInterrupted())
         {

@@ -86,7 +86,7 @@ public class ACPlantDecorativePlant : AIActivity
         
         // Fixed duration; unlike crop planting it does not go through CalculateTargetTime.
         float timeToExe = 1000;
-        yield return ExecuteForTime(timeToExe, true, repeatStepOnInterruption: true);
+        yield return ExecuteForTime(timeToExe, true, showBar: true);
 
         // The pot is planted only if the timed step ran without interruption.
         if (!executionInterrupted)

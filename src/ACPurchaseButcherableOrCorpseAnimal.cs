@@ -51,7 +51,7 @@ public class ACPurchaseButcherableOrCorpseAnimal : ACPurchaseAnimal
         bool hasValidCorpseFacility = false;
         // Corpses are only considered if some owned zone, including the default one, has a
         // knackery able to store a corpse.
-        foreach(Zone zone in buyingOrganization.GetOwnedZones(includeDefaultZone:true)){
+        foreach(Zone zone in buyingOrganization.GetOwnedZones(filterAssignedVilla: true)){
             foreach(StructureBehavior.KnackeryBehavior other in zone.knackeryBehaviors){
                 if(other.CanStoreCorpse()){
                     hasValidCorpseFacility = true;

@@ -56,7 +56,7 @@ public class ACPurchaseResources : AIActivity
         GOAPPlanner.ResourceFlowItem goldPulled;
         // Coins the plan so far already pulls from the organization's collection (stores excluded)
         // count as spent.
-        if (planSoFar.TryGetValue(activeOrganization.GetOrganizationInanimateCollection(includeStores: false), out resourcesPulled) && resourcesPulled.TryGetValue(ResourceName.Money, out goldPulled)) {
+        if (planSoFar.TryGetValue(activeOrganization.GetOrganizationInanimateCollection(supplementGuestInventory: false), out resourcesPulled) && resourcesPulled.TryGetValue(ResourceName.Money, out goldPulled)) {
             fromTarget = goldPulled.GetMaximumDemand();
         }
 
@@ -79,7 +79,7 @@ public class ACPurchaseResources : AIActivity
         }
 
         // Example: organization 100, agent 20, planned pull 30, taxed 5 gives 85.
-        return activeOrganization.GetOrganizationInanimateCollection(includeStores: false).GetInventory().GetFreeResourceAmount(ResourceName.Money) 
+        return activeOrganization.GetOrganizationInanimateCollection(supplementGuestInventory: false).GetInventory().GetFreeResourceAmount(ResourceName.Money) 
             + fromAgent - fromTarget - taxedFromAgent; //do not have to subtract bank amount
     }
     /// <summary>
@@ -94,7 +94,7 @@ public class ACPurchaseResources : AIActivity
             allowedTaxedResources.TryGetValue(ResourceName.Money, out taxedFromAgent);
         }
 
-        return activeOrganization.GetOrganizationInanimateCollection(includeStores: false).GetInventory().GetFreeResourceAmount(ResourceName.Money) 
+        return activeOrganization.GetOrganizationInanimateCollection(supplementGuestInventory: false).GetInventory().GetFreeResourceAmount(ResourceName.Money) 
             + fromAgent - taxedFromAgent; //do not have to subtract bank amount
     }
     /// <summary>
@@ -467,7 +467,7 @@ public class ACPurchaseResources : AIActivity
         float targetExecutionTime = CalculateTargetTime(baseExecutionTime);
 
         //executing for time doesn't take into account of the purchase this agent will do multiple times. eg 2 wood 2 potatoes
-        yield return ExecuteForTime(targetExecutionTime, showTime: false, startingSpeedMultiplier: null, overwriteAnimationState: true); //time for purchase
+        yield return ExecuteForTime(targetExecutionTime, storeTimeInTarget: false, executingSFXOverride: null, showBar: true); //time for purchase
         if (!IsExecutionInterrupted()) {
             ActiveOrganization organization = storeBehavior.GetOwningOrganization();
             if (organization == null) {

@@ -15,7 +15,7 @@ public class ACRepairFishingNet : AIActivity
         public ACRepairFishingNet(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment, "")
         {
                 ProcessRecipe(EconomyManager.instance.productionRecipesLibrary["RepairFishingNet"]);
-                AddStateEffect(WorldState.NPC_repairFishingNet, true);
+                AddStateEffect("NPC_repairFishingNet", true);
                 weight = 3;
                 requiresProfession = true;
                 requiredProfession = NPCProfessionName.Fishing;

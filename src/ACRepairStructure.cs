@@ -17,7 +17,7 @@ public class ACRepairStructure : AIActivity
     /// </summary>
     public ACRepairStructure(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments, "", Debuffs.ActivityLaborCategory.None)
     {
-        AddStateEffect(nameof(NPCStateName.NPC_repairStructure), true);
+        AddStateEffect("NPC_repairStructure", true);
         this.weight = 4;
         requiresProfession = false;
     }

@@ -7,7 +7,7 @@ public class ACRestToHeal : AIActivity
 {
     public ACRestToHeal(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments, "", Debuffs.ActivityLaborCategory.None)
     {
-        AddStateEffect(nameof(NPCStateName.Agent_restToHeal), true);
+        AddStateEffect("Agent_restToHeal", true);
         weight = 4;
     }
 

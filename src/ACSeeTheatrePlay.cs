@@ -223,7 +223,7 @@ public class ACSeeTheatrePlay : AIActivity
 
         // Need ticks are suppressed while watching; the needs are adjusted once at the end
         // instead.
-        yield return ExecuteForTime(targetTime, false, preventNeedTicks: true);
+        yield return ExecuteForTime(targetTime, false, showBar: true);
 
         if (!executionInterrupted)
         {

@@ -160,12 +160,12 @@ public class ACStoreAwayUnusedInventory : StoreAwayActivity
 
         // Zone tiles are appended after the storages, so they are used only when no storage fits
         // earlier in the list.
-        if (organization.GetOwnedZones(walkableOnly: false).Count != 0)
+        if (organization.GetOwnedZones(filterAssignedVilla: false).Count != 0)
         {
             Zone validLocation = null;
             int distSqr = int.MaxValue;
 
-            foreach (Zone zone in organization.GetOwnedZones(walkableOnly: false))
+            foreach (Zone zone in organization.GetOwnedZones(filterAssignedVilla: false))
             {
                 ZoneBehavior zoneBehavior = zone.GetZoneBehaviour();
                 int currDistSqr = (pos - zone.zonePivot).sqrMagnitude;

@@ -39,7 +39,7 @@ public class ACSupplyMineshaft : AIActivity
         // scarcest input. Example: 7 free of an input that needs 2 per batch gives 3 batches.
         int maxAmountForTransactions = int.MaxValue;
 
-        IInventoryView view = AIAgent.AIAgentType.GetActiveOrganization().GetOrganizationInanimateCollection(includeNotAccessible: true).GetInventory();
+        IInventoryView view = AIAgent.AIAgentType.GetActiveOrganization().GetOrganizationInanimateCollection(supplementGuestInventory: true).GetInventory();
 
         foreach (var resourceTransaction in transaction.consumption)
         {

@@ -10,7 +10,7 @@ public class ACTurnHeatSourceOn : ManageHeatSourceActivity
        // A weight passed in replaces the base value of 4.
        this.weight = weight;
         ProcessRecipe(recipe);
-        AddStateEffect("NPC_hasLitFire", true, bidirectionalEffect: true);
+        AddStateEffect("NPC_hasLitFire", true, isDecoy: true);
     }
 
     protected override GOAPPlanner.GOAPEdge TryCalculateContext(GOAPPlanner.GOAPNode node)

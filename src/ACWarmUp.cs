@@ -20,7 +20,7 @@ public class ACWarmUp : AIActivity
 	{
 		// Bidirectional, so the planner can use this activity both to reach and to clear a
 		// bad-temperature state.
-		AddStateEffect("NPC_hasBadTemperature", false, bidirectionalEffect: true);
+		AddStateEffect("NPC_hasBadTemperature", false, isDecoy: true);
 		weight = 4;
 
 		// Copied after base construction so it starts from the base preconditions; the inherited

@@ -334,12 +334,12 @@ public abstract class AIActivity : ISerializable
         AddStateEffect("NPC_produce" + resourceName, true, true);
     }
 
-    protected void AddStatePrecondition(string state, bool value)
+    protected void AddStatePrecondition(string state, bool value = true)
     {
         statePreconditions.Add(new Tuple<string, bool>(state, value));
     }
 
-    protected void AddStatePrecondition(ResourceName resourceName, bool value)
+    protected void AddStatePrecondition(ResourceName resourceName, bool value = true)
     {
         AddStatePrecondition("NPC_has" + resourceName, value);
     }

@@ -1810,7 +1810,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 						}
 						else
 						{
-							if (CAPlanStep.activity.ConsumptionResourceFlowTargetType == UseResourceFlowTargetType.Agent)
+							if (CAPlanStep.activity.ConsumptionResourceFlowTargetType == ResourceFlowTargetType.Agent)
 							{
 								CAExecutionCostTicket = ((Inventory) GetInventory()).ReserveResources(cost, AIAgentType);
 							}
@@ -2467,7 +2467,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 	{
 		isConsumingResourceTicket = true;
 		
-		if (CAPlanStep.activity.ConsumptionResourceFlowTargetType == UseResourceFlowTargetType.Agent)
+		if (CAPlanStep.activity.ConsumptionResourceFlowTargetType == ResourceFlowTargetType.Agent)
 		{
 			ActiveNPC activeNPC = AIAgentType as ActiveNPC;
 			if (activeNPC != null && currentGoal.IsZoneGoal() && !(CAPlanStep.activity is ACStoreAwayUnusedInventory))
@@ -3790,7 +3790,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 
 		Inventory inventory = null;
 
-		if (CAPlanStep.activity.ProductionResourceFlowTargetType == UseResourceFlowTargetType.Agent)
+		if (CAPlanStep.activity.ProductionResourceFlowTargetType == ResourceFlowTargetType.Agent)
 		{
 			inventory = (Inventory) GetInventory();
 			needsIncreaseExecution = true;
@@ -3802,7 +3802,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 
 		bool success = inventory.AddResources(resources);
 
-		if (!success && CAPlanStep.activity.ProductionResourceFlowTargetType == UseResourceFlowTargetType.Agent)
+		if (!success && CAPlanStep.activity.ProductionResourceFlowTargetType == ResourceFlowTargetType.Agent)
 		{
 			int totalWeight = 0;
 
@@ -4025,7 +4025,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 
 		Inventory inventory = null;
 
-		if (CAPlanStep.activity.ProductionResourceFlowTargetType == UseResourceFlowTargetType.Agent)
+		if (CAPlanStep.activity.ProductionResourceFlowTargetType == ResourceFlowTargetType.Agent)
 		{
 			inventory = (Inventory) GetInventory();
 			needsIncreaseExecution = true;

@@ -118,8 +118,8 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             AIAgent.AddActivity(new ACHarvestRocks(AIAgent, new ActivitySFXData(null, SFXDefinitions.MiningSFX, new SFXData(SFXName.MountainCollapse)), new List<EquipmentName> { EquipmentName.Tool }, StructureName.SmallRock));
             // The first harvest entry groups four crops under one label, mushroom among them; the
             // next line adds mushroom again on its own.
-            AIAgent.AddActivity(new ACHarvestCrops(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Harvest)), new List<EquipmentName> { EquipmentName.Tool }, "Flowers", new List<CropName> { CropName.Lavender, CropName.Dandellion, CropName.Echinacea, CropName.Mushroom }, true));
-            AIAgent.AddActivity(new ACHarvestCrops(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Harvest)), new List<EquipmentName> { EquipmentName.Tool }, CropName.Mushroom, true));
+            AIAgent.AddActivity(new ACHarvestCrops(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Harvest)), new List<EquipmentName> { EquipmentName.Tool }, "Flowers", new List<CropName> { CropName.Lavender, CropName.Dandellion, CropName.Echinacea, CropName.Mushroom }, true, false));
+            AIAgent.AddActivity(new ACHarvestCrops(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Harvest)), new List<EquipmentName> { EquipmentName.Tool }, CropName.Mushroom, true, false));
             AIAgent.AddActivity(new ACHarvestFruitsFromTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Food)), null, ResourceName.Blueberries));
             AIAgent.AddActivity(new ACHarvestFruitsFromTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Food)), null, ResourceName.Apples));
             AIAgent.AddActivity(new ACHarvestFruitsFromTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Food)), null, ResourceName.Acorns));

@@ -297,7 +297,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 		{
 			// One false state for every uncountable resource, named "NPC_has" plus the resource
 			// name. States are cleared first so reinitialising does not leave stale keys.
-			AIAgent.AddState("NPC_has" + uncountableResource.ToString(), boolState: false);
+			AIAgent.AddState("NPC_has" + uncountableResource.ToString(), value: false);
 		}
 	}
 

@@ -97,7 +97,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 
 		// Three in-game hours after a crime against the family, the criminal still counts as
 		// acting against that organization, even if the current activity is unrelated.
-		if (activeOrganization.GetLastCrimeAgainstFamilyCriminal() == baseNPC && activeOrganization.HadCrimeAgainstFamilyWithinTime(GameDateTimeConverter.secondsInHour * 3))
+		if (activeOrganization.GetLastCrimeAgainstFamilyCriminal() == baseNPC && activeOrganization.HadCrimeAgainstFamilyWithinTime(3u * 60u * 60u))
 		{
 			return true;
 		}

@@ -35,7 +35,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 	/// MinuteTick
 	private void OppositionEventInteractionOnMinuteTick(uint minutes, uint minutesPassed)
 	{
-		if (AIAgent.combatState == AgentCombatState.Neutral && !AIAgent.isFainted)
+		if (AIAgent.combatState == AIAgent.CombatState.None && !AIAgent.isFainted)
 		{
 			// This condition mixes && and ||. A resistance uprising needs offence, or defence by a
 			// non-ruling member. A coup takes either side.

@@ -470,7 +470,7 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
         {
             case BuildableObjectType.Floor:
                 //The second grid of this blueprint is intended as a removal of blueprints of the same type
-                BlueprintManager.instance.TryRemoveBlueprints(gridspots, BuildMenuAssetType.Floor, refundResources: true);
+                BlueprintManager.instance.TryRemoveBlueprints(gridspots, BuildMenuAssetType.Floor, force: true);
                 break;
 
             case BuildableObjectType.Structure:
@@ -478,8 +478,8 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
 
                 //The second grid of this blueprint is intended as a removal of blueprints of the same type
                 //We remove structures & walls grouped, since they cannot overlap
-                BlueprintManager.instance.TryRemoveBlueprints(gridspots, BuildMenuAssetType.Wall, refundResources: true);
-                BlueprintManager.instance.TryRemoveBlueprints(gridspots, BuildMenuAssetType.Structure, refundResources: true);
+                BlueprintManager.instance.TryRemoveBlueprints(gridspots, BuildMenuAssetType.Wall, force: true);
+                BlueprintManager.instance.TryRemoveBlueprints(gridspots, BuildMenuAssetType.Structure, force: true);
                 break;
 
             case BuildableObjectType.Decoration:
@@ -494,7 +494,7 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
 
             case BuildableObjectType.Roof:
                 //The second grid of this blueprint is intended as a removal of blueprints of the same type
-                BlueprintManager.instance.TryRemoveBlueprints(gridspots, BuildMenuAssetType.Roof, refundResources: true);
+                BlueprintManager.instance.TryRemoveBlueprints(gridspots, BuildMenuAssetType.Roof, force: true);
                 break;
             default:
                 throw new ArgumentOutOfRangeException();
@@ -542,12 +542,12 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
                 // build at once.
                 if (((FloorAsset)buildableObjectAsset).floorName != FloorName.GrassField)
                 {
-                    BuildManager.instance.TryMarkObjectsForRemoval(MapDataType.Floor, gridspots, RemoveStructureInitiatorName.Blueprint);
+                    BuildManager.instance.TryMarkObjectsForRemoval((int)BuildableObjectType.Floor, gridspots, RemoveStructureInitiatorName.Blueprint);
                 }
                 break;
             case BuildableObjectType.Structure:
 
-                BuildManager.instance.TryMarkObjectsForRemoval(MapDataType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint);
+                BuildManager.instance.TryMarkObjectsForRemoval((int)BuildableObjectType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint);
                 
                 StructureAsset structureAsset = buildableObjectAsset as StructureAsset;
 
@@ -576,18 +576,18 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
                 }
                 break;
             case BuildableObjectType.Wall:
-                BuildManager.instance.TryMarkObjectsForRemoval(MapDataType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint);
+                BuildManager.instance.TryMarkObjectsForRemoval((int)BuildableObjectType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint);
                 break;
             case BuildableObjectType.Decoration:
-                BuildManager.instance.TryMarkObjectsForRemoval(MapDataType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
+                BuildManager.instance.TryMarkObjectsForRemoval((int)BuildableObjectType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
 
                 if (doubleSided)
                 {
-                    BuildManager.instance.TryMarkObjectsForRemoval(MapDataType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, oppositePlacementIndex);
+                    BuildManager.instance.TryMarkObjectsForRemoval((int)BuildableObjectType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, oppositePlacementIndex);
                 }
                 break;
             case BuildableObjectType.Roof:
-                BuildManager.instance.TryMarkObjectsForRemoval(MapDataType.Roof, gridspots, RemoveStructureInitiatorName.Blueprint);
+                BuildManager.instance.TryMarkObjectsForRemoval((int)BuildableObjectType.Roof, gridspots, RemoveStructureInitiatorName.Blueprint);
                 NotificationManager.instance.TriggerTutorialTip(TutorialTipTrigger.RoofBP);
 
                 break;
@@ -770,14 +770,14 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
             if (buildableObjectAsset.GetBuildableObjectType() == BuildableObjectType.Structure)
             {
                 //When removing a structure blueprint, remove all decorations on it that only have this blueprint as dependency
-                for (int decorationIndex = 0; decorationIndex < (int)DecorationPlacementType.Total; decorationIndex++)
+                for (int decorationIndex = 0; decorationIndex < WorldManager.instance.mapData[posInGrid.x, posInGrid.y].decorationBlueprint.Length; decorationIndex++)
                 {
                     BlueprintManager.instance.TryRemoveBlueprints(gridspots, BuildMenuAssetType.Decoration, decorationIndex, true);
                 }
             }
             else if (buildableObjectAsset.GetBuildableObjectType() == BuildableObjectType.Wall)
             {
-                for (int decorationIndex = 0; decorationIndex < (int)DecorationPlacementType.Total; decorationIndex++)
+                for (int decorationIndex = 0; decorationIndex < WorldManager.instance.mapData[posInGrid.x, posInGrid.y].decorationBlueprint.Length; decorationIndex++)
                 {
                     BlueprintManager.instance.TryRemoveBlueprints(gridspots, BuildMenuAssetType.Decoration, decorationIndex, true);
                 }
@@ -813,10 +813,10 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
         switch (buildableObjectType)
         {
             case BuildableObjectType.Floor:
-                BuildManager.instance.TryRemoveMarkedObjectsForRemoval(MapDataType.Floor, gridspots, RemoveStructureInitiatorName.Blueprint);
+                BuildManager.instance.TryRemoveMarkedObjectsForRemoval((int)BuildableObjectType.Floor, gridspots, RemoveStructureInitiatorName.Blueprint);
                 break;
             case BuildableObjectType.Structure:
-                BuildManager.instance.TryRemoveMarkedObjectsForRemoval(MapDataType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint);
+                BuildManager.instance.TryRemoveMarkedObjectsForRemoval((int)BuildableObjectType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint);
                 if ((buildableObjectAsset as StructureAsset).clearPrimaryAccessPoints)
                 {
                     List<Vector3Int> accessPosInGrids = new List<Vector3Int>();
@@ -830,17 +830,17 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
                 }
                 break;
             case BuildableObjectType.Wall:
-                BuildManager.instance.TryRemoveMarkedObjectsForRemoval(MapDataType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint);
+                BuildManager.instance.TryRemoveMarkedObjectsForRemoval((int)BuildableObjectType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint);
                 break;
             case BuildableObjectType.Decoration:
-                BuildManager.instance.TryRemoveMarkedObjectsForRemoval(MapDataType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
+                BuildManager.instance.TryRemoveMarkedObjectsForRemoval((int)BuildableObjectType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
                 if (doubleSided)
                 {
-                    BuildManager.instance.TryRemoveMarkedObjectsForRemoval(MapDataType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, oppositePlacementIndex);
+                    BuildManager.instance.TryRemoveMarkedObjectsForRemoval((int)BuildableObjectType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, oppositePlacementIndex);
                 }
                 break;
             case BuildableObjectType.Roof:
-                BuildManager.instance.TryRemoveMarkedObjectsForRemoval(MapDataType.Roof, gridspots, RemoveStructureInitiatorName.Blueprint);
+                BuildManager.instance.TryRemoveMarkedObjectsForRemoval((int)BuildableObjectType.Roof, gridspots, RemoveStructureInitiatorName.Blueprint);
                 break;
             default:
                 throw new ArgumentOutOfRangeException();
@@ -1332,23 +1332,23 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
                     return true;
                 }
 
-                return !BuildManager.instance.HasMarkedObjectsForRemoval(MapDataType.Floor, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
+                return !BuildManager.instance.HasMarkedObjectsForRemoval((int)BuildableObjectType.Floor, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
 
             case BuildableObjectType.Structure:
-                return !BuildManager.instance.HasMarkedObjectsForRemoval(MapDataType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
+                return !BuildManager.instance.HasMarkedObjectsForRemoval((int)BuildableObjectType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
 
             case BuildableObjectType.Wall:
-                return !BuildManager.instance.HasMarkedObjectsForRemoval(MapDataType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
+                return !BuildManager.instance.HasMarkedObjectsForRemoval((int)BuildableObjectType.Wall, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
 
             case BuildableObjectType.Decoration:
-                bool can = !BuildManager.instance.HasMarkedObjectsForRemoval(MapDataType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
+                bool can = !BuildManager.instance.HasMarkedObjectsForRemoval((int)BuildableObjectType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
                 if (doubleSided)
                 {
-                    can &= !BuildManager.instance.HasMarkedObjectsForRemoval(MapDataType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, oppositePlacementIndex);
+                    can &= !BuildManager.instance.HasMarkedObjectsForRemoval((int)BuildableObjectType.Decoration, gridspots, RemoveStructureInitiatorName.Blueprint, oppositePlacementIndex);
                 }
                 return can;
             case BuildableObjectType.Roof:
-                return !BuildManager.instance.HasMarkedObjectsForRemoval(MapDataType.Roof, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
+                return !BuildManager.instance.HasMarkedObjectsForRemoval((int)BuildableObjectType.Roof, gridspots, RemoveStructureInitiatorName.Blueprint, placementIndex);
             default:
                 throw new ArgumentOutOfRangeException();
         }

@@ -724,26 +724,26 @@ public class BuildManager : MonoBehaviour, ISerializable
     /// <param name="positions"> The tilemap positions to remove. </param>
     /// <param name="removeStructureInitiatorName"> The initiator of the removal action. </param>
     /// <param name="placementIndex"> The cell placement index of the object to remove on tilemap. </param>
-    public bool TryMarkObjectsForRemoval(int buildObjectTypeMask, List<Vector3Int> positions, RemoveStructureInitiatorName removeStructureInitiatorName, int placementIndex)
+    public bool TryMarkObjectsForRemoval(int buildObjectTypeMask, List<Vector3Int> positions, RemoveStructureInitiatorName removeStructureInitiatorName, int placementIndex = 0)
     {
 	    bool success = false;
 
 	    if (removeStructureInitiatorName == RemoveStructureInitiatorName.Blueprint)
 		    success |= TryMarkObjectsForRemovalSpecialStructures(buildObjectTypeMask, positions, removeStructureInitiatorName, placementIndex);
 	    
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Floor) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Floor) != 0)
 		    success |= TryMarkObjectsOfTypeForRemoval(BuildableObjectType.Floor, positions, removeStructureInitiatorName, placementIndex);
 	    
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Structure) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Structure) != 0)
 		    success |= TryMarkObjectsOfTypeForRemoval(BuildableObjectType.Structure, positions, removeStructureInitiatorName, placementIndex);
 	    
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Wall) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Wall) != 0)
 		    success |= TryMarkObjectsOfTypeForRemoval(BuildableObjectType.Wall, positions, removeStructureInitiatorName, placementIndex);
 
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Decoration) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Decoration) != 0)
 		    success |= TryMarkObjectsOfTypeForRemoval(BuildableObjectType.Decoration, positions, removeStructureInitiatorName, placementIndex);
 	    
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Roof) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Roof) != 0)
 		    success |= TryMarkObjectsOfTypeForRemoval(BuildableObjectType.Roof, positions, removeStructureInitiatorName, placementIndex);
 
 	    return success;
@@ -852,7 +852,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 	    bool success = false;
 
 	    // Floors can be built on top of these structures, but never on trees, need to mark founded structures for removal.
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Floor) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Floor) != 0)
 	    {
 		    for (int i = 0; i < positions.Count; i++)
 		    {
@@ -868,7 +868,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 	    }
 	    
 	    // Wall can be built on top of decoration structures, need to mark founded structures for removal.
-	    else if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Wall) != 0)
+	    else if ((buildObjectTypeMask & (int) BuildableObjectType.Wall) != 0)
 	    {
 		    foreach (Vector3Int pos in positions)
 		    {
@@ -901,7 +901,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 	    }
 	    
 	    // Is placing a tree over some tree spots.
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Roof) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Roof) != 0)
 	    {
 		    for (int i = 0; i < positions.Count; i++)
 		    {
@@ -946,26 +946,26 @@ public class BuildManager : MonoBehaviour, ISerializable
     /// <param name="positions"> The tilemap positions to remove. </param>
     /// <param name="removeStructureInitiatorName"> The initiator of the removal action. </param>
     /// <param name="placementIndex"> The cell placement index of the object to remove on tilemap. </param>
-    public bool TryRemoveMarkedObjectsForRemoval(int buildObjectTypeMask, List<Vector3Int> positions, RemoveStructureInitiatorName removeStructureInitiatorName, int placementIndex)
+    public bool TryRemoveMarkedObjectsForRemoval(int buildObjectTypeMask, List<Vector3Int> positions, RemoveStructureInitiatorName removeStructureInitiatorName, int placementIndex = 0)
     {
 	    bool success = false;
 	    
 	    if (removeStructureInitiatorName == RemoveStructureInitiatorName.Blueprint)
 		    success |= TryRemoveMarkedObjectsForRemovalSpecialStructures(buildObjectTypeMask, positions, removeStructureInitiatorName, placementIndex);
 	    
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Floor) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Floor) != 0)
 		    success |= TryRemoveMarkedObjectsOfTypeForRemoval(BuildableObjectType.Floor, positions, removeStructureInitiatorName, placementIndex);
 	    
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Structure) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Structure) != 0)
 		    success |= TryRemoveMarkedObjectsOfTypeForRemoval(BuildableObjectType.Structure, positions, removeStructureInitiatorName, placementIndex);
 	    
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Wall) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Wall) != 0)
 		    success |= TryRemoveMarkedObjectsOfTypeForRemoval(BuildableObjectType.Wall, positions, removeStructureInitiatorName, placementIndex);
 
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Decoration) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Decoration) != 0)
 		    success |= TryRemoveMarkedObjectsOfTypeForRemoval(BuildableObjectType.Decoration, positions, removeStructureInitiatorName, placementIndex);
 	    
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Roof) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Roof) != 0)
 		    success |= TryRemoveMarkedObjectsOfTypeForRemoval(BuildableObjectType.Roof, positions, removeStructureInitiatorName, placementIndex);
 
 	    return success;
@@ -1003,7 +1003,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 	    bool success = false;
 
 	    // Floors can be built on top of these structures, but never on trees, need to mark founded structures for removal.
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Floor) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Floor) != 0)
 	    {
 		    for (int i = 0; i < positions.Count; i++)
 		    {
@@ -1019,7 +1019,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 	    }
 	    
 	    // Wall can be built on top of decoration structures, need to mark founded structures for removal.
-	    else if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Wall) != 0)
+	    else if ((buildObjectTypeMask & (int) BuildableObjectType.Wall) != 0)
 	    {
 		    foreach (Vector3Int pos in positions)
 		    {
@@ -1052,7 +1052,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 	    }
 	    
 	    // Is placing a tree over some tree spots.
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Roof) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Roof) != 0)
 	    {
 		    for (int i = 0; i < positions.Count; i++)
 		    {
@@ -1160,7 +1160,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 	    bool found = false;
 	    
 	    // Floors can be built on top of these structures, but never on trees, need to mark founded structures for removal.
-	    if ((buildObjectTypeMask & (int) BuildableObjectTypeFlag.Floor) != 0)
+	    if ((buildObjectTypeMask & (int) BuildableObjectType.Floor) != 0)
 	    {
 		    for (int i = 0; i < positions.Count; i++)
 		    {
@@ -1177,7 +1177,7 @@ public class BuildManager : MonoBehaviour, ISerializable
 	    }
 	    
 	    // Is placing a tree over some tree spots.
-	    if (!found && (buildObjectTypeMask & (int) BuildableObjectTypeFlag.Roof) != 0)
+	    if (!found && (buildObjectTypeMask & (int) BuildableObjectType.Roof) != 0)
 	    {
 		    for (int i = 0; i < positions.Count; i++)
 		    {

@@ -900,7 +900,7 @@ public class CriminalityManager : MonoBehaviour, ISerializable
         }
 
         // Only civilians can surrender; everyone else, or a failed roll, makes the spotter attack.
-        if (criminal.AIAgent.combatState == CombatState.Civilian && MathUtils.RollChance(criminalityData.onCaughtInCriminalActSurrenderChance))
+        if (criminal.AIAgent.combatState == AIAgent.CombatState.None && MathUtils.RollChance(criminalityData.onCaughtInCriminalActSurrenderChance))
         {
             MarkNPCForArresting(criminal, spotter);
         }

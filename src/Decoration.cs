@@ -582,7 +582,7 @@ public class Decoration :
   }
 
   public int GetWealthValue() {
-    return Utils.CalculatePrice(decorationAsset.GetResourceCost());
+    return Utils.CalculatePrice(decorationAsset.GetResourceCost(), decorationAsset.salvageRatio);
   }
 
   public void MarkInaccessible() {

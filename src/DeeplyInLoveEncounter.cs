@@ -48,7 +48,7 @@ public class DeeplyInLoveEncounter : PublicHearingEncounterDefinition
         ActiveOrganization initialOrganization = initialActiveNPC.GetActiveOrganization();
         ActiveOrganization encounteredOrganization = encounteredActiveNPC.GetActiveOrganization();
         // Both organizations are captured before marrying, which may move members between them.
-        ActiveOrganization.GetMarried(initialActiveNPC, encounteredActiveNPC, initialOrganization, encounteredOrganization, resolveEncounterViaCityHall:true);
+        ActiveOrganization.GetMarried(initialActiveNPC, encounteredActiveNPC, initialOrganization, encounteredOrganization, inheritResources: true);
 
         NotificationManager.instance.TriggerNotification(NotificationName.VillagersMarried, NotificationContextTypeName.ActiveNPC, null, new List<INotificationTarget>() { initialActiveNPC, encounteredActiveNPC});
     }

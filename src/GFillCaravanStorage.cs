@@ -26,12 +26,12 @@ public class GFillCaravanStorage : AIGoal
         // Assumes the agent is an ActiveNPC with an active organisation; an animal agent would
         // fail on the cast result.
         if ((aiAgent.AIAgentType as ActiveNPC).GetActiveOrganization().caravanFamilyState ==
-            OrganizationState.Active)
+            ActiveOrganization.CaravanFamilyState.Arrival)
         {
             return AIGoalPriorities.basePriorities["GFillCaravanStorage"];
         }
 
-        // Inactive caravan family: -1 keeps the goal out of selection.
+        // Outside the arrival: -1 keeps the goal out of selection.
         return -1;
     }
 

@@ -25,12 +25,12 @@ public class GFillCaravanStore : AIGoal
         // Assumes an ActiveNPC with an active organisation; the cast yields null for any other
         // agent type.
         if ((aiAgent.AIAgentType as ActiveNPC).GetActiveOrganization().caravanFamilyState ==
-            OrganizationState.Active)
+            ActiveOrganization.CaravanFamilyState.Arrival)
         {
             return AIGoalPriorities.basePriorities["GFillCaravanStore"];
         }
 
-        // Returns -1 unless the caravan family is active.
+        // Returns -1 unless the caravan family is arriving.
         return -1;
     }
 

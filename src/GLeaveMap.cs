@@ -10,7 +10,7 @@ public class GLeaveMap : AIGoal {
     public override bool CanBeMountedWhileExecuting => true;
     public GLeaveMap(ActiveOrganization activeOrganization = null) : base(null, activeOrganization) {
         goalName = "GLeaveMap";
-        AddGoalState(AIActionStateTag.Agent_leaveVillage, true);
+        AddGoalState("Agent_leaveVillage", true);
 
         speechBubbleIcon = NPCManager.instance.GetSpeechBubbleIcon(SpeechBubbleIconName.LeaveVillage);
         priorityLayer = AIGoalPriorityLayer.Standard;

@@ -1,7 +1,7 @@
 public class GLeaveMapByCoup : AIGoal {
     public GLeaveMapByCoup() : base(null, null) {
         goalName = "GLeaveMap";
-        AddGoalState(AIActionStateTag.Agent_leaveVillageByCoup, true);
+        AddGoalState("Agent_leaveVillageByCoup", true);
 
         speechBubbleIcon = NPCManager.instance.GetSpeechBubbleIcon(SpeechBubbleIconName.LeaveVillage);
         priorityLayer = AIGoalPriorityLayer.Emergency;

@@ -1,7 +1,7 @@
 public class GLeaveMapForDelivery : AIGoal {
     public GLeaveMapForDelivery() : base(null, null) {
         goalName = "GLeaveMapForDelivery";
-        AddGoalState(AIActionStateTag.Agent_leaveVillageForDelivery, true);
+        AddGoalState("Agent_leaveVillageForDelivery", true);
         speechBubbleIcon = NPCManager.instance.GetSpeechBubbleIcon(SpeechBubbleIconName.DeliveringDelivery);
         priorityLayer = AIGoalPriorityLayer.Emergency;
     }

@@ -2,7 +2,7 @@ public class GLeaveMapForWar : AIGoal {
     public override bool CanBeMountedWhileExecuting => true;
     public GLeaveMapForWar() : base(null, null) {
         goalName = "GLeaveMapForWar";
-        AddGoalState(AIActionStateTag.Agent_leaveVillageForWar, true);
+        AddGoalState("Agent_leaveVillageForWar", true);
         speechBubbleIcon = EconomyManager.instance.GetResourceIcon(ResourceName.Sword);
         priorityLayer = AIGoalPriorityLayer.Emergency;
     }

@@ -7,10 +7,10 @@ public class GLeaveMapForWarWithHorse : AICooperativeGoal {
     public GLeaveMapForWarWithHorse(IAIAgentType aiAgentType) : base(null, null) {
         goalName = "GLeaveMapForWarWithHorse";
         if (aiAgentType is ActiveAnimal) {
-            AddGoalState(AIActionStateTag.Animal_remainMounted, true);
+            AddGoalState("Animal_remainMounted", true);
         }
         else {
-            AddGoalState(AIActionStateTag.Agent_leaveVillageForWar, true);
+            AddGoalState("Agent_leaveVillageForWar", true);
         }
 
         speechBubbleIcon = EconomyManager.instance.GetResourceIcon(ResourceName.Sword);

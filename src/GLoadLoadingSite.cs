@@ -7,7 +7,7 @@ public class GLoadLoadingSite : AIGoal {
 
     public GLoadLoadingSite() : base(null, null) {
         goalName = "GLoadLoadingSite";
-        AddGoalState(AIActionStateTag.NPC_loadLoadingSite, true);
+        AddGoalState("NPC_loadLoadingSite", true);
         speechBubbleIcon = NPCManager.instance.GetSpeechBubbleIcon(SpeechBubbleIconName.DeliveringDelivery);
         priorityLayer = AIGoalPriorityLayer.Standard;
     }

@@ -1,7 +1,7 @@
 public class GLoseBoredom : AIGoal {
     public GLoseBoredom() : base(null, null) {
         goalName = "G_LoseBoredom";
-        AddGoalState(AIActionStateTag.NPC_isBored, false);
+        AddGoalState("NPC_isBored", false);
 
         speechBubbleIcon = null;
         priorityLayer = AIGoalPriorityLayer.NiceToHave;

@@ -4,7 +4,7 @@
 public class GLoseBoredomAtPublicCelebration : AIGoal {
     public GLoseBoredomAtPublicCelebration() : base(null, null) {
         goalName = "GLoseBoredomAtPublicCelebration";
-        AddGoalState(AIActionStateTag.NPC_isBoredPublicCelebration, false);
+        AddGoalState("NPC_isBoredPublicCelebration", false);
 
         speechBubbleIcon = null;
         priorityLayer = AIGoalPriorityLayer.Important;

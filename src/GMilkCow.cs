@@ -15,7 +15,7 @@ public class GMilkCow : AICooperativeGoal {
         speechBubbleIcon = EconomyManager.instance.GetResourceIcon(ResourceName.Milk);
         priorityLayer = AIGoalPriorityLayer.Standard;
 
-        AddGoalState(AIActionStateTag.NPC_MilkedCow, true);
+        AddGoalState("NPC_MilkedCow", true);
     }
 
     public override void BeginExecution() { }

@@ -7,7 +7,7 @@ public class GMineFromMineshaft : AIGoal {
     /// </summary>
     public GMineFromMineshaft(Zone zone, bool timeBasedBonus) : base(zone, null) {
         goalName = "GMineFromMineshaft";
-        AddGoalState(AIActionStateTag.NPC_mineFromMineshaft, true);
+        AddGoalState("NPC_mineFromMineshaft", true);
 
         speechBubbleIcon = NPCManager.instance.GetSpeechBubbleIcon(SpeechBubbleIconName.MineMountain);
         priorityLayer = AIGoalPriorityLayer.Standard;

@@ -6,7 +6,7 @@ public class GMineFromMineshaftPrioritized : AIGoal {
     /// </summary>
     public GMineFromMineshaftPrioritized(Zone zone, bool timeBasedBonus) : base(zone, null) {
         goalName = "GMineFromMineshaftPrioritized";
-        AddGoalState(AIActionStateTag.NPC_mineFromMineshaft, true);
+        AddGoalState("NPC_mineFromMineshaft", true);
 
         speechBubbleIcon = NPCManager.instance.GetSpeechBubbleIcon(SpeechBubbleIconName.MineMountain);
         priorityLayer = AIGoalPriorityLayer.Standard;

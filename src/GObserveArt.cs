@@ -1,7 +1,7 @@
 public class GObserveArt : AIGoal {
     public GObserveArt() : base(null, null) {
         goalName = "GObserveArt";
-        AddGoalState(AIActionStateTag.NPC_observedArt, true);
+        AddGoalState("NPC_observedArt", true);
 
         speechBubbleIcon = EconomyManager.instance.GetResourceIcon(ResourceName.Art);
         priorityLayer = AIGoalPriorityLayer.Standard;

@@ -4,7 +4,7 @@ public abstract class GOccupyBar : AIGoal {
     /// </summary>
     public override CurrentGoalBonusUsage currentGoalBonusUsage { get; } = CurrentGoalBonusUsage.TimeBased;
     public GOccupyBar(Zone parent) : base(parent, null) {
-        AddGoalState(AIActionStateTag.NPC_occupyBar, true);
+        AddGoalState("NPC_occupyBar", true);
 
         speechBubbleIcon = NPCManager.instance.GetSpeechBubbleIcon(SpeechBubbleIconName.HandleInn);
     }

@@ -10,7 +10,7 @@ public class GOccupyStore : AIGoal {
 
     public GOccupyStore(ActiveOrganization activeOrganization) : base(null, activeOrganization) {
         goalName = "GOccupyStore";
-        AddGoalState(AIActionStateTag.NPC_emptiedOccupiedStore, true);
+        AddGoalState("NPC_emptiedOccupiedStore", true);
 
         speechBubbleIcon = NPCManager.instance.GetSpeechBubbleIcon(SpeechBubbleIconName.Trading);
         priorityLayer = AIGoalPriorityLayer.Standard;

@@ -11,7 +11,7 @@ public class GOccupyStoreCaravan : AIGoal {
 
     public GOccupyStoreCaravan(ActiveOrganization activeOrganization) : base(null, activeOrganization) {
         goalName = "GOccupyStoreCaravan";
-        AddGoalState(AIActionStateTag.NPC_occupyStore, true);
+        AddGoalState("NPC_occupyStore", true);
 
         speechBubbleIcon = NPCManager.instance.GetSpeechBubbleIcon(SpeechBubbleIconName.Trading);
         priorityLayer = AIGoalPriorityLayer.Standard;

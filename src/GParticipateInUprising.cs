@@ -1,7 +1,7 @@
 public class GParticipateInUprising : AIGoal {
     public GParticipateInUprising() : base(null, null) {
         goalName = "GParticipateInUprising";
-        AddGoalState(AIActionStateTag.NPC_participateInUprising, true);
+        AddGoalState("NPC_participateInUprising", true);
 
         speechBubbleIcon = EconomyManager.instance.GetResourceIcon(ResourceName.Sword);
         priorityLayer = AIGoalPriorityLayer.Emergency;

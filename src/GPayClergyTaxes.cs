@@ -16,7 +16,7 @@ public class GPayClergyTaxes : AIGoal {
 
     public GPayClergyTaxes(ActiveOrganization activeOrganization) : base(null, activeOrganization) {
         goalName = "GPayClergyTaxes";
-        AddGoalState(AIActionStateTag.NPC_paidClergyTaxes, true);
+        AddGoalState("NPC_paidClergyTaxes", true);
 
         speechBubbleIcon = EconomyManager.instance.GetResourceIcon(ResourceName.Money);
         priorityLayer = AIGoalPriorityLayer.Important;

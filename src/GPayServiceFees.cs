@@ -11,7 +11,7 @@ public class GPayServiceFees : AIGoal {
 
     public GPayServiceFees(ActiveOrganization activeOrganization) : base(null, activeOrganization) {
         goalName = "GPayServiceFees";
-        AddGoalState(AIActionStateTag.NPC_paidServiceFees, true);
+        AddGoalState("NPC_paidServiceFees", true);
 
         speechBubbleIcon = EconomyManager.instance.GetResourceIcon(ResourceName.Money);
         priorityLayer = AIGoalPriorityLayer.Important;

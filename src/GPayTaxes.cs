@@ -17,7 +17,7 @@ public class GPayTaxes : AIGoal {
 
     public GPayTaxes(ActiveOrganization activeOrganization) : base(null, activeOrganization) {
         goalName = "GPayTaxes";
-        AddGoalState(AIActionStateTag.NPC_paidTaxes, true);
+        AddGoalState("NPC_paidTaxes", true);
 
         speechBubbleIcon = EconomyManager.instance.GetResourceIcon(ResourceName.Money);
         priorityLayer = AIGoalPriorityLayer.Important;

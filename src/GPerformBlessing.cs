@@ -1,7 +1,7 @@
 public class GPerformBlessing : AICooperativeGoal {
     public GPerformBlessing() : base(null, null) {
         goalName = "GPerformBlessing";
-        AddGoalState(AIActionStateTag.NPC_performBlessing, true);
+        AddGoalState("NPC_performBlessing", true);
 
         speechBubbleIcon = NPCManager.instance.GetSpeechBubbleIcon(SpeechBubbleIconName.Bored);
         priorityLayer = AIGoalPriorityLayer.Standard;

@@ -8,7 +8,7 @@ public class GPerformClergyInitiation : AICooperativeGoal {
         priorityLayer = AIGoalPriorityLayer.Emergency;
 
         goalName = "GPerformClergyInitiation";
-        AddGoalState(AIActionStateTag.NPC_performedClergyInitiation, true);
+        AddGoalState("NPC_performedClergyInitiation", true);
     }
 
     public override void BeginExecution() { }

@@ -1,7 +1,7 @@
 public class GPerformExecution : AIGoal {
     public GPerformExecution() : base(null, null) {
         goalName = "GPerformExecution";
-        AddGoalState(AIActionStateTag.NPC_executeCriminal, true);
+        AddGoalState("NPC_executeCriminal", true);
 
         speechBubbleIcon = EconomyManager.instance.GetResourceIcon(ResourceName.Sword);
         priorityLayer = AIGoalPriorityLayer.Emergency;

@@ -3,7 +3,7 @@ using UnityEngine;
 public class GPlanOpposition : AIGoal {
     public GPlanOpposition() : base(null, null) {
         goalName = "GPlanOpposition";
-        AddGoalState(AIActionStateTag.NPC_planOpposition, true);
+        AddGoalState("NPC_planOpposition", true);
 
         speechBubbleIcon = NPCManager.instance.GetSpeechBubbleIcon(SpeechBubbleIconName.Bored);
         priorityLayer = AIGoalPriorityLayer.Standard;

@@ -4,7 +4,7 @@
 /// </summary>
 public class GStayCloseToNPC : AIGoal
 {
-    public GStayCloseToNPC() : base(zone: null, organization: null)
+    public GStayCloseToNPC() : base(zone: null, activeOrganization: null)
     {
         goalName = "GStayCloseToNPC";
         AddGoalState("NPC_stayCloseToNPC", true, true);

@@ -3,7 +3,7 @@
 /// </summary>
 public class GTendByDoctor : AICooperativeGoal
 {
-    public GTendByDoctor() : base(zone: null, organization: null)
+    public GTendByDoctor() : base(zone: null, activeOrganization: null)
     {
         goalName = "GTendByDoctor";
         AddGoalState("Agent_tendByDoctor", true, true);

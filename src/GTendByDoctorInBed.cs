@@ -3,7 +3,7 @@
 /// </summary>
 public class GTendByDoctorInBed : AICooperativeGoal
 {
-    public GTendByDoctorInBed() : base(zone: null, organization: null)
+    public GTendByDoctorInBed() : base(zone: null, activeOrganization: null)
     {
         goalName = "GTendByDoctorInBed";
         AddGoalState("Agent_tendByDoctorInBed", true, true);

@@ -6,7 +6,7 @@ public class GTrainFightingSkill : AIGoal
 {
     public override CurrentGoalBonusUsage currentGoalBonusUsage => CurrentGoalBonusUsage.TimeBased;
 
-    public GTrainFightingSkill() : base(zone: null, organization: null)
+    public GTrainFightingSkill() : base(zone: null, activeOrganization: null)
     {
         goalName = "GTrainFightingSkill";
         AddGoalState("NPC_trainFightingSkill", true, true);

@@ -5,7 +5,7 @@ public class GTrainHorseRidingSkill : AICooperativeGoal
 {
     public override bool CanBeMountedWhileExecuting => true;
 
-    public GTrainHorseRidingSkill(IAIAgentType aiAgentType) : base(zone: null, organization: null)
+    public GTrainHorseRidingSkill(IAIAgentType aiAgentType) : base(zone: null, activeOrganization: null)
     {
         goalName = "GTrainHorseRidingSkill";
         if (aiAgentType is ActiveAnimal)

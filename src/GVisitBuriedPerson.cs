@@ -3,7 +3,7 @@
 /// </summary>
 public class GVisitBuriedPerson : AIGoal
 {
-    public GVisitBuriedPerson() : base(zone: null, organization: null)
+    public GVisitBuriedPerson() : base(zone: null, activeOrganization: null)
     {
         goalName = "GVisitBuriedPerson";
         AddGoalState("NPC_visitBuriedPerson", true, true);

@@ -3,7 +3,7 @@
 /// </summary>
 public class GWaitOnReturnal : AIGoal
 {
-    public GWaitOnReturnal() : base(zone: null, organization: null)
+    public GWaitOnReturnal() : base(zone: null, activeOrganization: null)
     {
         goalName = "GWaitOnReturnal";
         AddGoalState("NPC_waitOnSpecificSpot", true, true);

@@ -5,7 +5,7 @@ public class GWaitOnReturnalWithHorse : AICooperativeGoal
 {
     public override bool CanBeMountedWhileExecuting => true;
 
-    public GWaitOnReturnalWithHorse(IAIAgentType aiAgentType) : base(zone: null, organization: null)
+    public GWaitOnReturnalWithHorse(IAIAgentType aiAgentType) : base(zone: null, activeOrganization: null)
     {
         goalName = "GWaitOnReturnalWithHorse";
         if (aiAgentType is ActiveAnimal)

@@ -1615,7 +1615,7 @@ public class LoadingManager : MonoBehaviour
         familyMember.lefthandEquipmentID = 28;
         familyMember.righthandEquipmentID = 28;
         if (familyMember.headEquipmentID != 15) familyMember.headEquipmentID = 28;
-        familyMember.bodyEquipmentID = hasNobleOrigin ? (int)EquipmentID.BodyGentryTX : (int)EquipmentID.BodyAdventurerTX;
+        familyMember.bodyEquipmentID = hasNobleOrigin ? (int)EquipmentName.FineClothes : (int)EquipmentName.Clothes;
 
         var sex = familyMember.sexID;
         if (sex < 0 || sex > 1) familyMember.sexID = 0;

@@ -16,7 +16,7 @@ public abstract class ManageHeatSourceActivity : AIActivity
         base(aiAgent, sfxData, bonusEquipments, nameSuffix, Debuffs.ActivityLaborCategory.None)
     {
         // Both subclasses share this effect, so either satisfies a heat-management goal.
-        AddStateEffect("NPC_managedHeatSource", true, bidirectionalEffect: true);
+        AddStateEffect("NPC_managedHeatSource", true, isDecoy: true);
         weight = 4;
         baseExecutionTime = 500;
     }

@@ -66,7 +66,7 @@ public class NoPlaceAmongUsEncounter : PublicHearingEncounterDefinition
 
     protected override void OnResolveEncounter(ActiveNPC activeNpc, ActiveOrganization activeOrganization, PublicHearingEncounterContextData context)
     {
-        NPCManager.instance.ExpelFamily(context.worldOrganization[0].activeOrganization, isPlayerAction: true);
+        NPCManager.instance.ExpelFamily(context.worldOrganization[0].activeOrganization, withDebuffs: true);
     }
 
     protected override void OnNeglectEncounter(ActiveNPC activeNpc, ActiveOrganization activeOrganization, PublicHearingEncounterContextData context)

@@ -366,7 +366,7 @@ public class NotificationManager : MonoBehaviour, ISerializable
     {
         for (int i = 0; i < notificationUIItems.Count; i++)
         {
-            if (notificationUIItems[i].uiType == NotificationUIType.TutorialTip)
+            if (notificationUIItems[i].uiType == UINotificationScrollItem.UINotificationScrollType.TutorialTip)
             {
                 RemoveUINotificationItem(notificationUIItems[i]);
                 // Removing shrinks the list, so the index steps back to look at the item that

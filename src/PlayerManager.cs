@@ -344,7 +344,7 @@ public class PlayerManager : MonoBehaviour, ISerializable
                 saveData.dailySalary = 0;
                 saveData.socagePercentage = 0;
                 saveData.dailyFee = 0;
-                saveData.tenureType = ZoneTenureType.Player;
+                saveData.tenureType = (int)ZoneTenure.TenureType.stewardry;
                 saveData.reassignable = false;
                 saveData.ownerFamilyID = rulingActiveOrganization.GetNumID();
                 saveData.exemptTaxation = true;

@@ -35,7 +35,7 @@ public class RejoiceTogetherEncounter : PublicHearingEncounterDefinition
         bool hasNobleZone = false;
         // Needs a fully owned public area that is valid for celebrations and at least one
         // innkeeper family, plus a Master of Affairs.
-        foreach (Zone zone in PlayerManager.instance.rulingActiveOrganization.GetOwnedZones(isFullyOwner:true))
+        foreach (Zone zone in PlayerManager.instance.rulingActiveOrganization.GetOwnedZones(filterAssignedVilla: true))
         {
             if (zone.GetZoneAsset().zoneName == ZoneName.PublicArea)
             {

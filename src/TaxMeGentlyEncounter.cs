@@ -56,7 +56,7 @@ public class TaxMeGentlyEncounter : PublicHearingEncounterDefinition
         // Clergy shares count towards the burden only while the clergy tax can be paid.
         bool obtainClergy = ClergyManager.instance.CanPayClergyTax();
 
-        foreach (Zone zone in activeOrganization.GetOwnedZones(isFullyOwner:true))
+        foreach (Zone zone in activeOrganization.GetOwnedZones(filterAssignedVilla: true))
         {
             ZoneTenure zoneTenure = zone.GetZoneTenure();
 
@@ -114,7 +114,7 @@ public class TaxMeGentlyEncounter : PublicHearingEncounterDefinition
 
         TaxMeGentlyEncounter.Context seasonContext = TaxMeGentlyEncounter.Context.SocageLand;
 
-        List<Zone> ownedZones = new List<Zone>(activeOrganization.GetOwnedZones(isFullyOwner: true));
+        List<Zone> ownedZones = new List<Zone>(activeOrganization.GetOwnedZones(filterAssignedVilla: true));
         // Shuffled so the first qualifying zone, which ends the loop, is a random one rather than
         // always the same.
         Utils.RandomizeList(ownedZones);

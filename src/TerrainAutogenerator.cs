@@ -28,7 +28,7 @@ public class TerrainAutogenerator: ISerializable
     {
         targetDensityByTerrainType.Add(
           vegetationSpreadChance.terrainName,
-          vegetationSpreadChance.vegetationMaxFilledAreaPercentage
+          (float)vegetationSpreadChance.vegetationMaxFilledAreaPercentage
         );
     }
 

@@ -258,7 +258,7 @@ public class TerrainGenerationData : UnityEngine.ScriptableObject
         for (; currentFill < goal; currentFill++)
         {
             double densityProgress = (float)currentFill / (float)vegetationSpreadArea;
-            double densityChance = worldManager.GetDensityChance(densityProgress, maximumDensity);
+            double densityChance = worldManager.GetDensityChance((float)densityProgress, maximumDensity);
             
             // Chance that any of unrandomized tile will get randomized
             double anyTileGetRandomized = 1 -

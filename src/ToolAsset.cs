@@ -216,7 +216,7 @@ public class ToolAsset : ScriptableObject, IBuildMenuAsset
                         if (useCreativeMode) {
                             // includeStructures is false because the Structures layer has its own
                             // mask bit and removal call just above.
-                            WallAsset.RemoveFromList(posList, includeStructures: false);
+                            WallAsset.RemoveFromList(posList, withMountains: false);
                         }
                     }
                     if ((PlayerManager.instance.removalToolMask & RemovalLayer.Floors) != 0) {
@@ -228,7 +228,7 @@ public class ToolAsset : ScriptableObject, IBuildMenuAsset
                     if ((PlayerManager.instance.removalToolMask & RemovalLayer.Roofs) != 0) {
                         didRemoveAnything |= BlueprintManager.instance.TryRemoveBlueprints(posList, BuildMenuAssetType.Roof, 0, false);
                         if (useCreativeMode) {
-                            RoofAsset.RemoveFromList(posList, includeStructures: false);
+                            RoofAsset.RemoveFromList(posList, withMountains: false);
                         }
                     }
                     if ((PlayerManager.instance.removalToolMask & RemovalLayer.Decorations) != 0) {

@@ -957,19 +957,19 @@ public class UICheatDialogue : MonoBehaviour, IUIDialogue {
 
     public void OnCombatSimulatorClick() {
         // The dialog is created closed, then set up, then opened, so Init runs before it is shown.
-        UICombatSimulator uiCombatSimulator = UIManager.instance.InstantiateUIDialogue(UIDialogueName.CombatSimulator, open: false) as UICombatSimulator;
+        UICombatSimulator uiCombatSimulator = UIManager.instance.InstantiateUIDialogue(UIDialogueName.CombatSimulator, asOverlay: false) as UICombatSimulator;
         uiCombatSimulator.Init();
         uiCombatSimulator.Open();
     }
 
     public void OnPriceListButtonClick() {
-        UIPriceList uiPriceList = UIManager.instance.InstantiateUIDialogue(UIDialogueName.PriceList, open: false) as UIPriceList;
+        UIPriceList uiPriceList = UIManager.instance.InstantiateUIDialogue(UIDialogueName.PriceList, asOverlay: false) as UIPriceList;
         uiPriceList.Init();
         uiPriceList.Open();
     }
 
     public void OnProfessionStackClick() {
-        UIProfessionStack uiProfessionStack = UIManager.instance.InstantiateUIDialogue(UIDialogueName.ProfessionStack, open: false) as UIProfessionStack;
+        UIProfessionStack uiProfessionStack = UIManager.instance.InstantiateUIDialogue(UIDialogueName.ProfessionStack, asOverlay: false) as UIProfessionStack;
         uiProfessionStack.Init();
         uiProfessionStack.Open();
     }
@@ -1168,7 +1168,7 @@ public class UICheatDialogue : MonoBehaviour, IUIDialogue {
 
         SoundManager.instance.sfxSoundGroup.PlayClip(SFXName.Notify_Announcement);
         UIAcceptNewFamily uiClan =
-            UIManager.instance.InstantiateUIDialogue(UIDialogueName.AcceptNewFamily, open: false) as UIAcceptNewFamily;
+            UIManager.instance.InstantiateUIDialogue(UIDialogueName.AcceptNewFamily, asOverlay: false) as UIAcceptNewFamily;
         uiClan.Init(worldOrganization);
         uiClan.Open();
     }

@@ -208,7 +208,7 @@ public class UINewGameDifficultyTab : MonoBehaviour, IUITab
 
     public void Open()
     {
-        this.newGameScript.SetActiveTab(tab:  this, pageType:  NewGamePageType.DifficultySettings);
+        this.newGameScript.SetActiveTab(newTab:  this, tabName:  NewGamePageType.DifficultySettings);
         this.gameObject.SetActive(value:  true);
     }
 
@@ -308,7 +308,7 @@ public class UINewGameDifficultyTab : MonoBehaviour, IUITab
     {
         if (this.difficultySettingsImportTemplatesDropdown.value < this.difficultySettingsImportTemplatesDropdown.options.Count - 1)
         {
-            LoadingManager.instance.importSettingsTemplates.RemoveDifficultyTemplate(templateIndex:  this.difficultySettingsImportTemplatesDropdown.value);
+            LoadingManager.instance.importSettingsTemplates.RemoveDifficultyTemplate(index:  this.difficultySettingsImportTemplatesDropdown.value);
             // Removes the entry from both the stored list and the dropdown so their indices stay
             // aligned, then falls back to the placeholder.
             this.difficultySettingsImportTemplatesDropdown.options.RemoveAt(this.difficultySettingsImportTemplatesDropdown.value);
@@ -351,7 +351,7 @@ public class UINewGameDifficultyTab : MonoBehaviour, IUITab
             // Each option gets a uniform value in 0..1, written straight to the config even in
             // single-page mode.
             float randomValue = UnityEngine.Random.Range(0f, 1f);
-            LoadingManager.instance.lastGameConfig.SetDifficultyOptionValue(option:  entry.Key, optionValue:  randomValue);
+            LoadingManager.instance.lastGameConfig.SetDifficultyOptionValue(optionName:  entry.Key, value:  randomValue);
             entry.Value.RefreshValueWithoutNotify();
         }
         this.UpdateDifficultyOptionsImportCode();
@@ -378,7 +378,7 @@ public class UINewGameDifficultyTab : MonoBehaviour, IUITab
             }
             else
             {
-                LoadingManager.instance.lastGameConfig.SetDifficultyOptionValue(option:  entry.Key, optionValue:  optionValue);
+                LoadingManager.instance.lastGameConfig.SetDifficultyOptionValue(optionName:  entry.Key, value:  optionValue);
             }
             entry.Value.RefreshValueWithoutNotify();
         }

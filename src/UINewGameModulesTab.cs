@@ -129,7 +129,7 @@ public class UINewGameModulesTab : MonoBehaviour, IUITab
 
     public void Open()
     {
-        this.newGameScript.SetActiveTab(tab:  this, pageType:  NewGamePageType.GameModuleSettings);
+        this.newGameScript.SetActiveTab(newTab:  this, tabName:  NewGamePageType.GameModuleSettings);
         this.gameObject.SetActive(value:  true);
     }
 
@@ -206,7 +206,7 @@ public class UINewGameModulesTab : MonoBehaviour, IUITab
 
         if (this.newGameScript.singlePageMode)
         {
-            GameManager.instance.UpdateGameModuleMask(gameModuleMask:  mask);
+            GameManager.instance.UpdateGameModuleMask(moduleNameMask:  mask);
             // In a running game, profession groups depend on the active modules and are rebuilt
             // after each change.
             NPCManager.instance.UpdateProfessionsGroups();

@@ -225,7 +225,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
         sentencingSubTypeContent.gameObject.SetActive(true);
 
         //Crime Act Label
-        if (selectedNPC.activeNPC.GetLastPrisonedCriminalAct() == CriminalAct.Unknown)
+        if (selectedNPC.activeNPC.GetLastPrisonedCriminalAct() == CriminalActName.Undefined)
         {
             imprisonedForLabel.text = LocalizationManager.GetUIText("UI_ThrownToPrisonByForce");
         }

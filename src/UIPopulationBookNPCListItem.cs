@@ -79,7 +79,7 @@ public class UIPopulationBookNPCListItem : MonoBehaviour
     {
         // Families without a profession show no icon, not a stale sprite from a pooled earlier
         // use.
-        FamilyListItemImage.sprite = worldOrganization.GetFamilyProfession() != Profession.None ? NPCManager.instance.GetProfessionIcon(worldOrganization.GetFamilyProfession()) : null;
+        FamilyListItemImage.sprite = worldOrganization.GetFamilyProfession() != NPCProfessionName.Undefined ? NPCManager.instance.GetProfessionIcon(worldOrganization.GetFamilyProfession()) : null;
         FamilyListItemText.text = worldOrganization.GetOrganizationName();
         this.worldOrganization = worldOrganization;
         activeWorkGroup = null;

@@ -1845,7 +1845,7 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
             int sellValue = 0;
             int purchaseValue = 0;
 
-            if (keyValuePair2.Value.baseAnimal.gender == AnimalGender.Male)
+            if (keyValuePair2.Value.baseAnimal.gender == Gender.Male)
             {
                 if (animalPurchaseMaleList.ContainsKey(keyValuePair2.Key.animalName))
                 {

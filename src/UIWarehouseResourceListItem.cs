@@ -362,7 +362,7 @@ public class UIWarehouseResourceListItem : MonoBehaviour
 		{
 			if (TutorialSequenceManager.instance.IsGlowElementActive(GlowElementID.WarehouseResourceItemActionButton))
 			{
-				TutorialSequenceManager.instance.SetGlowElement(GlowElementID.WarehouseResourceItemAmountInput, TutorialSequenceManager.instance.GetActiveGlowSequence(), enabled: false);
+				TutorialSequenceManager.instance.SetGlowElement(GlowElementID.WarehouseResourceItemAmountInput, TutorialSequenceManager.instance.GetActiveGlowSequence(), withNotification: false);
 			}
 			amountInput.Select();
 			return;

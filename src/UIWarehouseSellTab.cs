@@ -650,7 +650,7 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
             ResourceName warehouseGoal = TutorialSequenceManager.instance.GetTutorialSequenceData().LinkedResource;
             if(activeResource == null || activeResource.resourceName != warehouseGoal)
             {
-                TutorialSequenceManager.instance.SetGlowElement(GlowElementID.WarehouseTradeItem, TutorialSequenceManager.instance.GetActiveGlowSequence(), isPersistent: false);
+                TutorialSequenceManager.instance.SetGlowElement(GlowElementID.WarehouseTradeItem, TutorialSequenceManager.instance.GetActiveGlowSequence(), withNotification: false);
 
                 foreach (UIWarehouseResourceCategoryOptionsItem categoryItem in categoryOptionItems)
                 {
@@ -666,15 +666,15 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
             }
             else if(editedData.type != MarketActionDataType.LocalMarket)
             {
-                TutorialSequenceManager.instance.SetGlowElement(GlowElementID.WarehouseTradeLocalMarket, TutorialSequenceManager.instance.GetActiveGlowSequence(), isPersistent: false);
+                TutorialSequenceManager.instance.SetGlowElement(GlowElementID.WarehouseTradeLocalMarket, TutorialSequenceManager.instance.GetActiveGlowSequence(), withNotification: false);
             }
             else if(editedData.marketAction != WarehouseMarketAction.Sell)
             {
-                TutorialSequenceManager.instance.SetGlowElement(GlowElementID.WarehouseTradeSellAction, TutorialSequenceManager.instance.GetActiveGlowSequence(), isPersistent: false);
+                TutorialSequenceManager.instance.SetGlowElement(GlowElementID.WarehouseTradeSellAction, TutorialSequenceManager.instance.GetActiveGlowSequence(), withNotification: false);
             }
             else if(editedData.sellMarketMode != WarehouseMarketMode.Specific)
             {
-                TutorialSequenceManager.instance.SetGlowElement(GlowElementID.WarehouseTradeSellSpecificMode, TutorialSequenceManager.instance.GetActiveGlowSequence(), isPersistent: false);
+                TutorialSequenceManager.instance.SetGlowElement(GlowElementID.WarehouseTradeSellSpecificMode, TutorialSequenceManager.instance.GetActiveGlowSequence(), withNotification: false);
             }
         }
 

@@ -120,7 +120,7 @@ public class VisualNPC : MonoBehaviour, ISelectable
 
             if (organizationType == OrganizationType.FamilyBusiness)
             {
-                if (activeOrganization.GetFamilyProfession() != FamilyProfession.None)
+                if (activeOrganization.GetFamilyProfession() != NPCProfessionName.Undefined)
                 {
                     UIDetailText += "\r\n" + LocalizationManager.GetUIText("UI_NPCTooltip_profession") + ": " + LocalizationManager.GetDisplayName(activeOrganization.GetFamilyProfession());
                 }

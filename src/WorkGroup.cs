@@ -660,7 +660,7 @@ public class WorkGroup : IDBItem, ISerializable, IAgentFilter
             // Leaves when everyone waits at the meetup point, or after one day even if some have
             // not arrived.
             if (!npcsNotReady ||
-                WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), worldInteractPositionSetTimestmap, GameManager.DAY_IN_MINUTES * 60))
+                WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), worldInteractPositionSetTimestmap, WorldTime.GetDayLengthInSeconds()))
             {
                 //Regiment will leave without the members who didn't make it.
                 List<WorldNPC> revokedMembers = new List<WorldNPC>();
@@ -723,7 +723,7 @@ public class WorkGroup : IDBItem, ISerializable, IAgentFilter
                 workGroupState = WorkGroupState.Left;
 
                 //Roll for return timestamp
-                Vector2Int minMaxDuration = MilitaryManager.instance.militaryData.warTimeRandomMinMaxHours * GameManager.HOUR_IN_MINUTES * GameManager.MINUTE_IN_SECONDS;
+                Vector2Int minMaxDuration = MilitaryManager.instance.militaryData.warTimeRandomMinMaxHours * WorldTime.ConvertFromHours(1);
                 returnTimestamp = GameManager.instance.GetWorldTime() + (uint)UnityEngine.Random.Range(minMaxDuration.x, minMaxDuration.y);
                 //Roll all dies
                 if (MathUtils.RollChance(MilitaryManager.instance.militaryData.warAllDieChance - marshalWarAllDieSurvivalBonus))
@@ -860,7 +860,7 @@ public class WorkGroup : IDBItem, ISerializable, IAgentFilter
             // Same one-day timeout as the departure: the group ends its cycle even if some members
             // never take their wait spot.
             if (allInPlace ||
-                WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), worldInteractPositionSetTimestmap, GameManager.DAY_IN_MINUTES * 60))
+                WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), worldInteractPositionSetTimestmap, WorldTime.GetDayLengthInSeconds()))
             {
                 workGroupState = WorkGroupState.Default;
                 worldOrganization.RedistributeMembersIntoWorkGroups();

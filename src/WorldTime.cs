@@ -31,6 +31,27 @@ public static class WorldTime
     /// </summary>
     public static uint startEveningInSeconds = 68400;
     public static uint endEveningInSeconds = 25200;
+    public const int hoursInDay = 24;
+    /// <summary>
+    /// World time counts seconds, so one minute is 60 ticks.
+    /// </summary>
+    public const int ticksPerMinute = 60;
+    public static int SecondsPerDay => (int)GetDayLengthInSeconds();
+
+    /// <summary>
+    /// Days of the season on which the taxes are gathered (the season's record is closed) and on
+    /// which what is still owed is settled.
+    /// </summary>
+    public enum DayName
+    {
+        taxGatherDay = 0,
+        taxPayDay = 2
+    }
+
+    public static int ConvertFromHours(int hours)
+    {
+        return hours * 60 * 60;
+    }
 
     public static void UpdateDaysInSeason(uint daysInSeason)
     {

@@ -756,7 +756,7 @@ public class Zone : ISerializable, IHasInventory, IDBItem
                 AddIAITargetable(WorldManager.instance.mapData[tile.x, tile.y].roofBlueprint);
             }
 
-            for (int z = 0; z < (int)Zcoord.Count; z++)
+            for (int z = 0; z < WorldManager.instance.mapData[tile.x, tile.y].decoration.Length; z++)
             {
                 if (WorldManager.instance.mapData[tile.x, tile.y].decoration[z] != null)
                 {
@@ -1912,7 +1912,7 @@ public class Zone : ISerializable, IHasInventory, IDBItem
                     AddIAITargetable(WorldManager.instance.mapData[tilesToAdd[i].x, tilesToAdd[i].y].roofBlueprint);
                 }
 
-                for (int j = 0; j < (int)Zcoord.Count; j++)
+                for (int j = 0; j < WorldManager.instance.mapData[tilesToAdd[i].x, tilesToAdd[i].y].decoration.Length; j++)
                 {
                     if (WorldManager.instance.mapData[tilesToAdd[i].x, tilesToAdd[i].y].decoration[j] != null)
                     {
@@ -2260,7 +2260,7 @@ public class Zone : ISerializable, IHasInventory, IDBItem
             RemoveIAITargetable(WorldManager.instance.mapData[zoneTile.x, zoneTile.y].roofBlueprint);
         }
 
-        for (int i = 0; i < (int)Zcoord.Count; i++)
+        for (int i = 0; i < WorldManager.instance.mapData[zoneTile.x, zoneTile.y].decoration.Length; i++)
         {
             if (WorldManager.instance.mapData[zoneTile.x, zoneTile.y].decoration[i] != null)
             {

@@ -145,7 +145,7 @@ public class ZoneAsset : ScriptableObject, IBuildMenuAsset
         // CookingIngredient resource.
         return resourceConsumption.Contains(resource)
                || extraStoragePrioritizedResources.Contains(resource)
-               || resource.cookingIngredient != ResourceCookingIngredient.None && resourceConsumption.Contains(EconomyManager.instance.GetResourceDefinition(ResourceName.CookingIngredient));
+               || resource.cookingIngredient != CookingIngredient.Undefined && resourceConsumption.Contains(EconomyManager.instance.GetResourceDefinition(ResourceName.CookingIngredient));
     }
 
     #endregion

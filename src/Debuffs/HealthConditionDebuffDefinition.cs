@@ -74,8 +74,8 @@ namespace Debuffs
                 sicknessTime /= 60f;
 
                 float healthyInteractionsPerHour =
-                    healthConditionSpreadData.averageInteractionsPerDayHealthy / HelperFunctions.HoursInDay;
-                float sickInteractionsPerHour = healthConditionSpreadData.averageInteractionsPerDaySick / HelperFunctions.HoursInDay;
+                    healthConditionSpreadData.averageInteractionsPerDayHealthy / WorldTime.hoursInDay;
+                float sickInteractionsPerHour = healthConditionSpreadData.averageInteractionsPerDaySick / WorldTime.hoursInDay;
                
                 // Interactions during incubation happen at the healthy rate, and only the hours
                 // after incubation count at the sick rate.
@@ -140,7 +140,7 @@ namespace Debuffs
                     // E.g. once every 10 days at a reference settlement of 20 gives 1 / (10 * 24 *
                     // 20) per hour, assuming HoursInDay is 24. A zero interval is handled above so
                     // that this never divides by zero.
-                    probabilityPerHour = 1 / (applyOnceEveryXDaysPerSettlementSizeReference * HelperFunctions.HoursInDay * referenceSettlementSize);
+                    probabilityPerHour = 1 / (applyOnceEveryXDaysPerSettlementSizeReference * WorldTime.hoursInDay * referenceSettlementSize);
                 }
                 
             }

@@ -71,7 +71,7 @@ namespace StructureBehavior
 
                 SpriteRenderer spriteRenderer = topPartGO.AddComponent<SpriteRenderer>();
                 spriteRenderer.sortingLayerName = "Content";
-                spriteRenderer.sortingOrder = (int)Sorting_Order.Interactable;
+                spriteRenderer.sortingOrder = (int)ContentLayerOrder.ObjectsAndNPC;
                 spriteRenderer.material = BuildManager.instance.GetStructureMaterial();
 
                 topPartAnimator = topPartGO.AddComponent<SpritesheetAnimator>();
@@ -96,7 +96,7 @@ namespace StructureBehavior
                     }
                 }
 
-                topPartAnimator.SetAnimationClips(topPartAnimations, (int)Sorting_Order.Interactable);
+                topPartAnimator.SetAnimationClips(topPartAnimations, (int)ContentLayerOrder.ObjectsAndNPC);
                 topPartAnimator.SetState("R" + parent.GetRotation() + "S1");
             }
             // Subscribed for the chair's whole life so reservation timers keep counting. OnDestroy

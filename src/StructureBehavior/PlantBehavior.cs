@@ -121,14 +121,14 @@ namespace StructureBehavior
             newObj.transform.parent = structureParent.GetGraphicsTransform();
             newObj.transform.localPosition = plantOffset;
             cropSpriteRenderer = newObj.AddComponent<SpriteRenderer>();
-            cropSpriteRenderer.sortingLayerName = SortingLayerData.Layer.Content.ToString();
+            cropSpriteRenderer.sortingLayerName = "Content";
 
             GameObject newObj1 = new GameObject("Crop Shadow");
             newObj1.transform.parent = parent.GetGraphicsTransform();
             newObj1.transform.localPosition = plantOffset;
             cropShadowSpriteRenderer = newObj1.AddComponent<SpriteRenderer>();
-            cropShadowSpriteRenderer.sortingLayerName = SortingLayerData.Layer.Content.ToString();
-            cropShadowSpriteRenderer.sortingOrder = (int)SortingLayerData.Order.Structure_firstFloorShadow;
+            cropShadowSpriteRenderer.sortingLayerName = "Content";
+            cropShadowSpriteRenderer.sortingOrder = (int)ContentLayerOrder.ObjectsAndNPCShadows;
             cropShadowSpriteRenderer.material = BuildManager.instance.GetStructureMaterial();
 
             plantedInSoil = plantInSoil;
@@ -289,11 +289,11 @@ namespace StructureBehavior
             //SortingLayer for being able to be picked under or above player
             if (growthLvl <= cropAsset.groundSortingLayerLvl)
             {
-                cropSpriteRenderer.sortingOrder = (int)SortingLayerData.Order.Structure_behindPlayer;
+                cropSpriteRenderer.sortingOrder = (int)ContentLayerOrder.GroundCrop;
             }
             else
             {
-                cropSpriteRenderer.sortingOrder = (int)SortingLayerData.Order.Structure_onPlayer;
+                cropSpriteRenderer.sortingOrder = (int)ContentLayerOrder.ObjectsAndNPC;
             }
 
             //Update Viewable

@@ -40,11 +40,11 @@ namespace StructureBehavior
             railingSpriteRenderer = newObj.AddComponent<SpriteRenderer>();
             railingAnimator = newObj.AddComponent<SpritesheetAnimator>();
 
-            railingSpriteRenderer.sortingLayerName = SortingLayerData.Layer.Content.ToString();
-            railingSpriteRenderer.sortingOrder = (int)SortingLayerData.Order.Structure_onPlayer;
+            railingSpriteRenderer.sortingLayerName = "Content";
+            railingSpriteRenderer.sortingOrder = (int)ContentLayerOrder.ObjectsAndNPC;
             railingSpriteRenderer.material = BuildManager.instance.GetStructureMaterial();
 
-            railingAnimator.SetAnimationClips(parent.GetSpritesheetAnimator().GetAnimationClips(), (int)PersonAnimationStates.FPS);
+            railingAnimator.SetAnimationClips(parent.GetSpritesheetAnimator().GetAnimationClips(), (int)ContentLayerOrder.ObjectsAndNPC);
         }
 
         public ISerializableItem Serialize()
