@@ -122,7 +122,7 @@ public class ACCollectContractedMealFromBar : ACCollectContractedResources
             executedSuccessfuly = AIAgent.ProcessTransaction(purchaseTransaction);
             if(executedSuccessfuly)
             {
-                Inventory.Inventory inv = (Inventory.Inventory)AIAgent.GetInventory();
+                Inventory inv = (Inventory)AIAgent.GetInventory();
                 foreach(var purchase in purchaseTransaction)
                 {
                     // Bought units are blocked in the agent's inventory after a successful

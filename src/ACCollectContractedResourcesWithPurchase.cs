@@ -335,7 +335,7 @@ public abstract class ACCollectContractedResourcesWithPurchase : ACCollectContra
             // be empty.
             if (SellingResource(seller, remainingCaravanGroundToBuyList[0].first, allResourceFlows))
             {
-                var remainingSellDict = seller.remainingSellDict;
+                var sellerRemainingSellDict = seller.remainingSellDict;
                 var inanimateWithStoreInventoryCollection = seller.inanimateWithStoreInventoryCollection;
                 var iView = inanimateWithStoreInventoryCollection.GetInventory();
                 allResourceFlows.TryGetValue(inanimateWithStoreInventoryCollection, out var inventoryResourceFlow);
@@ -346,7 +346,7 @@ public abstract class ACCollectContractedResourcesWithPurchase : ACCollectContra
                     {
                         planned = item.goalProduction;
                     }
-                    remainingSellDict.TryGetValue(resource.first, out var remainingToSell);
+                    sellerRemainingSellDict.TryGetValue(resource.first, out var remainingToSell);
                     // Can be negative when the plan already takes more than is free, which lowers
                     // that seller's total.
                     var canSell = Mathf.Min(resource.second, Mathf.Min(iView.GetFreeResourceAmount(resource.first), remainingToSell) - planned);
@@ -420,7 +420,7 @@ public abstract class ACCollectContractedResourcesWithPurchase : ACCollectContra
             var currentCanSell = 0;
             if (SellingResource(seller, remainingGroundToBuyList[0].first, allResourceFlows))
             {
-                var remainingSellDict = seller.remainingSellDict;
+                var sellerRemainingSellDict = seller.remainingSellDict;
                 var inanimateWithStoreInventoryCollection = seller.inanimateWithStoreInventoryCollection;
                 var iView = inanimateWithStoreInventoryCollection.GetInventory();
                 allResourceFlows.TryGetValue(inanimateWithStoreInventoryCollection, out var inventoryResourceFlow);
@@ -431,7 +431,7 @@ public abstract class ACCollectContractedResourcesWithPurchase : ACCollectContra
                     {
                         planned = item.goalProduction;
                     }
-                    remainingSellDict.TryGetValue(resource.first, out var remainingToSell);
+                    sellerRemainingSellDict.TryGetValue(resource.first, out var remainingToSell);
                     var canSell = Mathf.Min(resource.second, Mathf.Min(iView.GetFreeResourceAmount(resource.first), remainingToSell) - planned);
                     currentCanSell += canSell;
                 }

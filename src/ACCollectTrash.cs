@@ -278,7 +278,7 @@ public class ACCollectTrash : AIActivity
         }
 
         List<IAITargetable> result = new List<IAITargetable>();
-        result.Add(AIAgent.CAPlanStep.consumeTarget);
+        result.Add((IAITargetable)AIAgent.CAPlanStep.consumeTarget);
         return result;
     }
 

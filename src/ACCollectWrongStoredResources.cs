@@ -103,7 +103,7 @@ public class ACCollectWrongStoredResources : AIActivity
         }
 
         List<IAITargetable> result = new List<IAITargetable>();
-        result.Add(AIAgent.CAPlanStep.consumeTarget);
+        result.Add((IAITargetable)AIAgent.CAPlanStep.consumeTarget);
         return result;
     }
 

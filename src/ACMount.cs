@@ -83,7 +83,7 @@ public class ACMount : AICooperativeActivity
         if (activeNPC.worldNPC.IsMounting() == false) {
             // If mounting, prioritize continuing ride, else find new riding partners
             foreach (KeyValuePair<AnimalName, List<ActiveAnimal>> family in activeNPC.GetActiveOrganization().GetFamilyActiveAnimalsDict()) {
-                IReadOnlyAnimalAsset animalAsset = AnimalManager.instance.GetAnimalAsset(family.Key);
+                AnimalAsset animalAsset = AnimalManager.instance.GetAnimalAsset(family.Key);
                 if (animalAsset.isMountable )   {
                     // Horses already being mounted keep the search going; the first accepting
                     // horse that is not being mounted ends it. Otherwise the last accepting one

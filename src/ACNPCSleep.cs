@@ -57,7 +57,7 @@ public abstract class ACNPCSleep : AIActivity
             AIAgent.ToggleNeed(Needs.AgentNeedName.Comfort, false);
 
             if (bed.HasBedCover()) {
-                NPC npc = AIAgent.AIAgentType as NPC;
+                ActiveNPC npc = AIAgent.AIAgentType as ActiveNPC;
                 npc.SetNPCVisualState(NPCVisualState.Naked);
             }
         }
@@ -67,7 +67,7 @@ public abstract class ACNPCSleep : AIActivity
             NotificationManager.instance.TriggerTutorialTip(TutorialTipTrigger.VillagerSleepsOnGround);
         }
         ActiveNPC npc1 = AIAgent.AIAgentType as ActiveNPC;
-        NeedDefinition tiredNeedDef = AIAgent.needs[Needs.AgentNeedName.Sleep].GetNeedDefinition();
+        Needs.AgentNeedDefinition tiredNeedDef = AIAgent.needs[Needs.AgentNeedName.Sleep].GetNeedDefinition();
         Needs.SleepNeedAgentDefinition sleepNeedDef = tiredNeedDef as Needs.SleepNeedAgentDefinition;
         // Fraction of the sleep need restored per minute, e.g. a 480-minute regen time gives
         // 1/480.

@@ -37,10 +37,10 @@ public class ACPourIntoMashingTubBarrel : AIActivity
         this.filledContentResource = filledContentResource;
         this.structureName = structureName;
 
-        checkpoints = new List<System.Tuple<float, CheckpointAction>>();
+        checkpoints = new List<Tuple<float, CheckpointAction>>();
         // The checkpoint at 0.5 calls PartialPour, which depends on activeMashingTub. That field
         // is set only at the start of ExecuteActivitySteps.
-        checkpoints.Add(new System.Tuple<float, CheckpointAction>(0.5f, PartialPour));
+        checkpoints.Add(new Tuple<float, CheckpointAction>(0.5f, PartialPour));
     }
 
     protected override bool ValidateTargetable(IAITargetable targetable)

@@ -280,7 +280,7 @@ public class ACPurchaseResources : AIActivity
 
         validPlayerInventories = AIActivity.SortTargetsByDistance(validPlayerInventories, AIAgent.GetPosInGrid());
 
-        List<ResourceName> resourceBlacklist = MarketManager.instance.outOfStockNotified;
+        Dictionary<ResourceName, bool> resourceBlacklist = MarketManager.instance.outOfStockNotified;
         foreach (var target in validPlayerInventories) {
             Inventory targetInventory = target.GetInventory() as Inventory;
             List<ResourceCostTuple> contractResources = new List<ResourceCostTuple>();
@@ -340,7 +340,7 @@ public class ACPurchaseResources : AIActivity
 
         validPlayerInventories = AIActivity.SortTargetsByDistance(validPlayerInventories, AIAgent.GetPosInGrid());
 
-        List<ResourceName> resourceBlacklist = MarketManager.instance.outOfStockNotified;
+        Dictionary<ResourceName, bool> resourceBlacklist = MarketManager.instance.outOfStockNotified;
         foreach (var target in validPlayerInventories) {
             Inventory targetInventory = target.GetInventory() as Inventory;
             List<ResourceCostTuple> contractResources = new List<ResourceCostTuple>();

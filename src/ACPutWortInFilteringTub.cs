@@ -60,7 +60,7 @@ public class ACPutWortInFilteringTub : AIActivity
         // Copied so the extra precondition stays on this edge only and the shared
         // statePreconditions list is left unchanged.
         var newPreconditions = this.DeepCopyPreconditions();
-        newPreconditions.Add(new System.Tuple<string, bool>("NPC_prepareFilteringTub", true));
+        newPreconditions.Add(new Tuple<string, bool>("NPC_prepareFilteringTub", true));
         return new GOAPPlanner.GOAPEdge(this, this.AIAgent, null, null, stateEffects, newPreconditions, node, weight);
     }
 

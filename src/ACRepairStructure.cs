@@ -35,7 +35,7 @@ public class ACRepairStructure : AIActivity
             if (targetable is Structure targetStructure)
             {
                 if (targetStructure.GetOwningZone() is Zone owningZone &&
-                    owningZone.GetZoneTenure() is Tenure zoneTenure &&
+                    owningZone.GetZoneTenure() is ZoneTenure zoneTenure &&
                     zoneTenure.GetOwner() != AIAgent.AIAgentType.GetActiveOrganization())
                 {
                     return false;
@@ -45,7 +45,7 @@ public class ACRepairStructure : AIActivity
             else if (targetable is Decoration targetDecoration)
             {
                 if (targetDecoration.GetOwningZone() is Zone owningZone &&
-                    owningZone.GetZoneTenure() is Tenure zoneTenure &&
+                    owningZone.GetZoneTenure() is ZoneTenure zoneTenure &&
                     zoneTenure.GetOwner() != AIAgent.AIAgentType.GetActiveOrganization())
                 {
                     return false;

@@ -1151,10 +1151,10 @@ public class ActiveAnimal : IAIAgentType, IAITargetable, IGridObject, IAIResourc
         AIAgent.AddGoal(new GAnimalProcreate());
         AIAgent.AddGoal(new GButcherAnimal());
 
-        AIAgent.AddGoal(new GRelocateAnimal());
-        AIAgent.AddGoal(new GRelocateAnimalLeaving());
-        AIAgent.AddGoal(new GRelocateAnimalPrioritized());
-        AIAgent.AddGoal(new GRelocateWildAnimal());
+        AIAgent.AddGoal(new GRelocateAnimal(null));
+        AIAgent.AddGoal(new GRelocateAnimalLeaving(null));
+        AIAgent.AddGoal(new GRelocateAnimalPrioritized(null));
+        AIAgent.AddGoal(new GRelocateWildAnimal(null));
 
         //Combat
         AIAgent.AddGoal(new GRemainFainted());

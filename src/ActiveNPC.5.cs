@@ -202,7 +202,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         AIAgent.AddActivity(new ACCollectTrash(AIAgent, null, null));
         AIAgent.AddActivity(new ACLoadLoadingSite(AIAgent, null, null));
         AIAgent.AddActivity(new ACCollectDeliveryFromLoadingSite(AIAgent, null, null));
-        AIAgent.AddActivity(new ACLeaveVillagerForDelivery(AIAgent, null));
+        AIAgent.AddActivity(new ACLeaveVillagerForDelivery(AIAgent, null, null));
         AIAgent.AddActivity(new ACEmptyLoadingSite(AIAgent, null, null));
         AIAgent.AddActivity(new ACCollectTrash(AIAgent, null, null));
         AIAgent.AddActivity(new ACRelocateResourceByPriority(AIAgent, null, null));

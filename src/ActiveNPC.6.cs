@@ -145,12 +145,12 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             int libraryOpenedHours = ClergyManager.instance.GetLibraryOpenedHours();
             // Teaching is open to every settlement member. Literacy costs one manuscript; writing
             // costs four paper stacks.
-            AIAgent.AddActivity(new ACTransferSkillOnNPC(AIAgent, null, null, Skills.SkillName.Literacy, 7 * libraryOpenedHours * 60 * 60, 5, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.Manuscript, 1) }), true));
+            AIAgent.AddActivity(new ACTransferSkillOnNPC(AIAgent, null, null, Skills.SkillName.Reading, 7 * libraryOpenedHours * 60 * 60, 5, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.Manuscript, 1) }), true));
             AIAgent.AddActivity(new ACTransferSkillOnStructure(AIAgent, null, null, Skills.SkillName.Writing, 7 * libraryOpenedHours * 60 * 60, 5, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.PaperStack, 4) })));
             // Only clergy can learn these skills themselves, and learning uses a longer factor
             // (10) than teaching (7).
             if (organizationType == OrganizationType.Clergy) {
-                AIAgent.AddActivity(new ACLearnSkillWithChair(AIAgent, null, null, Skills.SkillName.Literacy, 10 * libraryOpenedHours * 60 * 60, 5, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.Manuscript, 1) }), true, true));
+                AIAgent.AddActivity(new ACLearnSkillWithChair(AIAgent, null, null, Skills.SkillName.Reading, 10 * libraryOpenedHours * 60 * 60, 5, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.Manuscript, 1) }), true, true));
                 AIAgent.AddActivity(new ACLearnSkillWithStructure(AIAgent, null, null, Skills.SkillName.Writing, 10 * libraryOpenedHours * 60 * 60, 5, StructureName.Bookcase, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.PaperStack, 4) })));
             }
             // Heavier labour, ovens, brewing, love potions, grooming and arguing are limited to
@@ -174,25 +174,25 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                 AIAgent.AddActivity(new ACPrepareBrewingBarrel(AIAgent, null, new List<EquipmentName> { EquipmentName.Tool }, EconomyManager.instance.productionRecipesLibrary["PrepareBrewingBarrel"], NPCProfessionName.Undefined, StructureName.BrewingStation, 5));
                 AIAgent.AddActivity(new ACConsumeLovePotion(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Drinking)), null));
                 AIAgent.AddActivity(new ACGroom(AIAgent, null, null));
-                AIAgent.AddActivity(new ACClearBrewingBarrel(AIAgent, null, null));
+                AIAgent.AddActivity(new ACClearBrewingBarrel(AIAgent, null, null, 1800f, StructureName.BrewingStation, 4));
                 AIAgent.AddActivity(new ACGoToArgue(AIAgent, null, null));
             }
             // Clergy get their own tree-planting variant further down instead of this one, and
             // they never get dating. Non-clergy of any age except young can go on dates.
             if (organizationType != OrganizationType.Clergy) {
-                AIAgent.AddActivity(new ACPlantTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant)), null));
+                AIAgent.AddActivity(new ACPlantTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant)), null, TreeName.Undefined));
                 if (ageGroup != NPCAgeGroup.Young) AIAgent.AddActivity(new ACGoOnDate(AIAgent, null, null));
             }
             if (organizationType == OrganizationType.Clergy) {
                 AIAgent.AddActivity(new ACHoldSundayService(AIAgent, null, null));
-                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent, null, null));
+                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent, null, null, 1800f, 5));
                 AIAgent.AddActivity(new ACCraftHolyWater(AIAgent, null, null, EconomyManager.instance.productionRecipesLibrary["MakeHolyWater"]));
-                AIAgent.AddActivity(new ACPlantTreeClergy(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant)), null));
+                AIAgent.AddActivity(new ACPlantTreeClergy(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant)), null, TreeName.Undefined));
             }
             // The demesne shares clergy initiation with the clergy and alone gets execution and
             // the coup exit.
             if (organizationType == OrganizationType.Demesne) {
-                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent, null, null));
+                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent, null, null, 1800f, 5));
                 AIAgent.AddActivity(new ACPerformExecution(AIAgent, null, null));
                 AIAgent.AddActivity(new ACLeaveVillageByCoup(AIAgent, null, null));
             }

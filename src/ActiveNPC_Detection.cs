@@ -6,7 +6,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 	private void DetectCriminalByGuardOnMinuteTick(uint minute, uint deltaMinutes)
 	{
 		// Agents whose current goal is at this priority layer or above do no crime detection.
-		if (AIAgent.currentGoal != null && AIAgent.currentGoal.GetPriorityLayer() >= 1000000000L)
+		if (AIAgent.currentGoal != null && AIAgent.currentGoal.GetPriorityLayer() >= AIGoalPriorityLayer.Emergency)
 		{
 			return;
 		}
@@ -66,7 +66,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 
 	private void DetectCriminalByNonGuardOnMinuteTick(uint minute, uint deltaMinutes)
 	{
-		if (AIAgent.currentGoal != null && AIAgent.currentGoal.GetPriorityLayer() >= 1000000000L)
+		if (AIAgent.currentGoal != null && AIAgent.currentGoal.GetPriorityLayer() >= AIGoalPriorityLayer.Emergency)
 		{
 			return;
 		}

@@ -218,7 +218,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         {
             CalculateAnimalSellAndPurchaseList();
         }
-        OnCaravanStateChanged(this);
+        OnCaravanStateChanged.Invoke(this);
     }
 
     /// <summary>

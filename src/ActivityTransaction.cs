@@ -6,7 +6,7 @@ public class ActivityTransaction
     public List<ResourceCostTuple> consumption;
     public List<ResourceCostTuple> production;
 
-    public ActivityTransaction(List<ResourceCostTuple> consumption, List<ResourceCostTuple> production)
+    public ActivityTransaction(List<ResourceCostTuple> consumption, List<ResourceCostTuple> production = null)
     {
         // A null list is replaced by an empty one, so consumption and production are never null.
         if (consumption == null)

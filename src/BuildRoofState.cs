@@ -296,8 +296,8 @@ public class BuildRoofState : StateMachineState<PlayerManagerState, PlayerManage
             // An empty position list skips the spawn and its effect.
             if (cursorScript.GetCursorPosList().Count > 0)
             {
-                IBuildableObjectAsset buildableObject = PlayerManager.instance.GetBuildSelection();
-                bool hasSpawnedSome = BlueprintManager.instance.TrySpawnBlueprints(PlayerManager.instance.GetBuildSelection(), cursorScript.GetCursorPosList(), 0, 0);
+                IBuildableObjectAsset buildableObject = PlayerManager.instance.GetBuildSelection() as IBuildableObjectAsset;
+                bool hasSpawnedSome = BlueprintManager.instance.TrySpawnBlueprints(PlayerManager.instance.GetBuildSelection() as IBuildableObjectAsset, cursorScript.GetCursorPosList(), 0, 0);
                 BlueprintManager.instance.HandleBlueprintPlaceEffect(hasSpawnedSome, buildableObject.GetResourceCost(), buildableObject);
             }
         }
@@ -318,8 +318,8 @@ public class BuildRoofState : StateMachineState<PlayerManagerState, PlayerManage
             {
                 if (cursorScript.GetCursorPosList().Count > 0)
                 {
-                    IBuildableObjectAsset buildableObject = PlayerManager.instance.GetBuildSelection();
-                    bool hasSpawnedSome = BlueprintManager.instance.TrySpawnBlueprints(PlayerManager.instance.GetBuildSelection(), cursorScript.GetCursorPosList(), 0, 0);
+                    IBuildableObjectAsset buildableObject = PlayerManager.instance.GetBuildSelection() as IBuildableObjectAsset;
+                    bool hasSpawnedSome = BlueprintManager.instance.TrySpawnBlueprints(PlayerManager.instance.GetBuildSelection() as IBuildableObjectAsset, cursorScript.GetCursorPosList(), 0, 0);
                     BlueprintManager.instance.HandleBlueprintPlaceEffect(hasSpawnedSome, buildableObject.GetResourceCost(), buildableObject);
                 }
             }

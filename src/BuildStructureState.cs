@@ -370,10 +370,10 @@ public class BuildStructureState : StateMachineState<PlayerManagerState, PlayerM
         {
             if (cursorScript.GetCursorPosList().Count > 0)
             {
-                IBuildableObjectAsset buildableObject = PlayerManager.instance.GetBuildSelection();
+                IBuildableObjectAsset buildableObject = PlayerManager.instance.GetBuildSelection() as IBuildableObjectAsset;
                 // The current rotation and visual variation of the preview are passed on, so
                 // spawned blueprints match what the cursor shows.
-                bool hasSpawnedSome = BlueprintManager.instance.TrySpawnBlueprints(PlayerManager.instance.GetBuildSelection(), cursorScript.GetCursorPosList(), buildObjectPrefab.GetRotation(), buildObjectPrefab.GetVisualVariationID());
+                bool hasSpawnedSome = BlueprintManager.instance.TrySpawnBlueprints(PlayerManager.instance.GetBuildSelection() as IBuildableObjectAsset, cursorScript.GetCursorPosList(), buildObjectPrefab.GetRotation(), buildObjectPrefab.GetVisualVariationID());
                 BlueprintManager.instance.HandleBlueprintPlaceEffect(hasSpawnedSome, buildableObject.GetResourceCost(), buildableObject);
             }
         }
@@ -393,8 +393,8 @@ public class BuildStructureState : StateMachineState<PlayerManagerState, PlayerM
             {
                 if (cursorScript.GetCursorPosList().Count > 0)
                 {
-                    IBuildableObjectAsset buildableObject = PlayerManager.instance.GetBuildSelection();
-                    bool hasSpawnedSome = BlueprintManager.instance.TrySpawnBlueprints(PlayerManager.instance.GetBuildSelection(), cursorScript.GetCursorPosList(), buildObjectPrefab.GetRotation(), buildObjectPrefab.GetVisualVariationID());
+                    IBuildableObjectAsset buildableObject = PlayerManager.instance.GetBuildSelection() as IBuildableObjectAsset;
+                    bool hasSpawnedSome = BlueprintManager.instance.TrySpawnBlueprints(PlayerManager.instance.GetBuildSelection() as IBuildableObjectAsset, cursorScript.GetCursorPosList(), buildObjectPrefab.GetRotation(), buildObjectPrefab.GetVisualVariationID());
                     BlueprintManager.instance.HandleBlueprintPlaceEffect(hasSpawnedSome, buildableObject.GetResourceCost(), buildableObject);
                 }
             }

@@ -18,7 +18,7 @@ public class GProduceHolyWater : GWorkGroupGoal
 
     protected override float CalculatePriorityByWorkGroup(AIAgent aiAgent)
     {
-        int dayOfSeason = WorldTime.GetDayOfSeasonIndex(GameManager.instance.GetWorldTime());
+        int dayOfSeason = (int)WorldTime.GetDayOfSeasonIndex(GameManager.instance.GetWorldTime());
 
         // The service day check alone decides the priority.
         if (ClergyManager.instance.IsSundayServiceDay())

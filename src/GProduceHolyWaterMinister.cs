@@ -20,7 +20,7 @@ public class GProduceHolyWaterMinister : AIGoal
 
     public override float CalculatePriority(AIAgent aiAgent)
     {
-        int dayOfSeason = WorldTime.GetDayOfSeasonIndex(GameManager.instance.GetWorldTime());
+        int dayOfSeason = (int)WorldTime.GetDayOfSeasonIndex(GameManager.instance.GetWorldTime());
         ActiveNPC activeNPC = aiAgent.AIAgentType as ActiveNPC;
         List<WorkGroup> workGroups;
         // The Monks group must be present with at least one entry. Only the first group's member

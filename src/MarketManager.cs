@@ -780,7 +780,7 @@ public class MarketManager : MonoBehaviour, ISerializable
         animalFeederFoodOrderedByWeightPrice = new List<ResourceName>();
         foreach (AnimalName animalName in Enum.GetValues(typeof(AnimalName)))
         {
-            ResourceName[] feederResources = AnimalManager.instance.GetAnimalFeederResources(animalName);
+            List<ResourceName> feederResources = AnimalManager.instance.GetAnimalFeederResources(animalName);
             foreach (ResourceName feederResource in feederResources)
             {
                 if (!animalFeederFoodOrderedByWeightPrice.Contains(feederResource))

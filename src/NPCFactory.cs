@@ -425,7 +425,7 @@ public class NPCFactory
         // the order InitializeRelationshipWithFamilyMembers runs after.
         owningOrganization.AddMember(partnerWorldNPC, true);
 
-        NPCRelationship firstToSecondNPCRelationship = NPCManager.instance.CreatePersonalRelationship(nobleMemberToBePartnerOf, partnerWorldNPC);
+        PersonalRelationship firstToSecondNPCRelationship = NPCManager.instance.CreatePersonalRelationship(nobleMemberToBePartnerOf, partnerWorldNPC);
         firstToSecondNPCRelationship.SetMarried();
 
         partnerWorldNPC.InitializeRelationshipWithFamilyMembers();

@@ -67,7 +67,7 @@ public class NotificationManager : MonoBehaviour, ISerializable
         instance = this;
         notificationUIItems = new List<UINotificationScrollItem>();
 
-        notificationDefinitions = new Dictionary<NotificationName, NotificationDefinition>();
+        this.notificationDefinitions = new Dictionary<NotificationName, NotificationDefinition>();
         NotificationDefinition[] notificationDefinitions = Resources.LoadAll<NotificationDefinition>("ScriptableObjects/NotificationDefinitions/");
         foreach(NotificationDefinition notificationDefinition in notificationDefinitions)
         {
@@ -490,11 +490,11 @@ public class NotificationManager : MonoBehaviour, ISerializable
             RemoveNotification(notificationToMergeWith);
         }
 
-        Notification notification = new Notification(notificationDef, targets, contextType, contextData, hasMerged);
+        Notification newNotification = new Notification(notificationDef, targets, contextType, contextData, hasMerged);
 
-        CreateInGameNotificationUIItem(notification);
+        CreateInGameNotificationUIItem(newNotification);
 
-        activeNotifications.Add(notification);
+        activeNotifications.Add(newNotification);
 
         SoundManager.instance.sfxSoundGroup.PlayClip(SFXName.Notify_Message);
     }

@@ -8,6 +8,15 @@ public class SpritesheetAnimation : ScriptableObject
     public Sprite[] keyFrames;
     public bool loopAnimation = true;
     public int framesPerSecond = 4;
+
+    /// <summary>
+    /// Sprite sets of an animated light source (lamp, candle): off, lighting up, burning and going
+    /// out.
+    /// </summary>
+    public const int IDLE = 0;
+    public const int STARTING = 1;
+    public const int LOOP = 2;
+    public const int STOPING_FAST = 3;
 }
 
 public class OnSpriteChanged : UnityEvent<int>

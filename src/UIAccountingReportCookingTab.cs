@@ -148,7 +148,7 @@ public class UIAccountingReportCookingTab : MonoBehaviour, IUITab {
 
         hasInn.gameObject.SetActive(activeOrganization.HasInn());
 
-        List<uint> activeMembers = activeOrganization.GetActiveMembers();
+        List<ActiveNPC> activeMembers = activeOrganization.GetActiveMembers();
         orgSize.text = LocalizationManager.GetUIText("OrganizationSizeLabel") + ": " + activeMembers.Count;
 
 

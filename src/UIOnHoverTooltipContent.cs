@@ -203,10 +203,10 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                     if (component5.displayedDebuff != null)
                     {
                         text = component5.displayedDebuff.GetDisplayName();
-                        // Only a non-stacking, violent settlement debuff shows a countdown, read
+                        // Only a non-stacking settlement debuff whose duration is set by code shows a countdown, read
                         // from the first entry of its type in the settlement debuff dictionary; a
                         // missing key or empty list throws.
-                        if (component5.displayedDebuff.debuffContext == Debuffs.DebuffContext.Settlement && !component5.displayedDebuff.stacking && component5.displayedDebuff.durationType == Debuffs.DebuffDurationType.Violent)
+                        if (component5.displayedDebuff.debuffContext == Debuffs.DebuffContext.Settlement && !component5.displayedDebuff.stacking && component5.displayedDebuff.durationType == Debuffs.DebuffDefinition.DurationType.SetByCode)
                         {
                             // Time left is in seconds; dividing by 60, 60 and 24 gives days, so
                             // 129600 seconds shows as 1.5.

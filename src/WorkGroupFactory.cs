@@ -66,7 +66,7 @@ public class WorkGroupFactory
         // unique across the folder.
         foreach (var groupDef in allWorkGroupPurposeDefinitions)
         {
-            var professions = Utils.ToEnumList<NPCProfessionName>(groupDef.associatedProfessions);
+            var professions = Utils.ToEnumList(groupDef.associatedProfessions);
 
             workGroupDefinitionLib.Add(groupDef.workGroupName, groupDef);
             workGroupProfessionListLib.Add(groupDef.workGroupName, professions);

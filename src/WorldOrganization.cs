@@ -265,7 +265,7 @@ public class WorldOrganization : ISerializable, IDBItem
                 if (ownedZone.GetZoneAsset().zoneUsesTools) {
                     if (ownedZone.GetZoneAsset().GetRequiredProfessions().Count > 0) {
                         
-                        List<NPCProfessionName> requiredProfessions = ownedZone.requiredProfessionsSet;
+                        HashSet<NPCProfessionName> requiredProfessions = ownedZone.requiredProfessionsSet;
                         
                         foreach (var requiredProfession in requiredProfessions) {
                             if (professionsInWorkGroup.Contains(requiredProfession)) {

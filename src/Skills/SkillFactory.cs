@@ -53,18 +53,18 @@ namespace Skills
                     break;
                 case SkillName.Cooking:
                     activities.Add(new ACStoreCookingIngredientInCauldronByFamily(npc.AIAgent, new ActivitySFXData(null,
-                        SFXDefinitions.CookingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }));
+                        SFXDefinitions.CookingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }, 3));
                     activities.Add(new ACCookIngredientInCauldron(npc.AIAgent, new ActivitySFXData(null,
-                        SFXDefinitions.CookingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }));
+                        SFXDefinitions.CookingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }, 2));
                     activities.Add(new ACFinishMeal(npc.AIAgent, new ActivitySFXData(null,
-                        SFXDefinitions.CookingSFX, null, null), null));
+                        SFXDefinitions.CookingSFX, null, null), null, 1));
                     // Recipes are looked up by string key, so a missing recipe name throws when a
                     // cook's activities are built.
                     activities.Add(new ACCraft(npc.AIAgent, new ActivitySFXData(null, new SFXData(SFXName.ChurningButter,
                         0.0f, 0.0f, true), null, null), null, EconomyManager.instance.productionRecipesLibrary["MakeButter"],
-                        structure: StructureName.Churn));
+                        NPCProfessionName.Undefined, StructureName.Churn, 2));
                     activities.Add(new ACCraft(npc.AIAgent, new ActivitySFXData(null, SFXDefinitions.BashingSFX, null, null), null,
-                        EconomyManager.instance.productionRecipesLibrary["MakeCheese"], structure: StructureName.CookingTable));
+                        EconomyManager.instance.productionRecipesLibrary["MakeCheese"], NPCProfessionName.Undefined, StructureName.CookingTable, 2));
 
                     activities.Add(new ACUseCauldron(npc.AIAgent, null, null, ResourceName.WaterCasket, EconomyManager.instance.productionRecipesLibrary["CookWater"]));
                     activities.Add(new ACUseCauldron(npc.AIAgent, null, null, ResourceName.Hops, EconomyManager.instance.productionRecipesLibrary["CookHops"]));
@@ -79,20 +79,20 @@ namespace Skills
                         activities.Add(new ACRemoveStructureClergy(npc.AIAgent, new ActivitySFXData(null,
                             SFXDefinitions.BuildingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }));
                         activities.Add(new ACBuildBlueprintClergy(npc.AIAgent, new ActivitySFXData(null,
-                            SFXDefinitions.BuildingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }));
+                            SFXDefinitions.BuildingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }, BuildableTierName.Default));
                     }
                     else
                     {
                         activities.Add(new ACRemoveStructure(npc.AIAgent, new ActivitySFXData(null,
                             SFXDefinitions.BuildingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }));
                         activities.Add(new ACBuildBlueprint(npc.AIAgent, new ActivitySFXData(null,
-                            SFXDefinitions.BuildingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }));
+                            SFXDefinitions.BuildingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }, BuildableTierName.Default));
                     }
 
                     activities.Add(new ACRemoveUnownedStructure(npc.AIAgent, new ActivitySFXData(null,
                         SFXDefinitions.BuildingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }));
                     activities.Add(new ACBuildUnownedBlueprint(npc.AIAgent, new ActivitySFXData(null,
-                        SFXDefinitions.BuildingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }));
+                        SFXDefinitions.BuildingSFX, null, null), new List<EquipmentName> { EquipmentName.Tool }, BuildableTierName.Default));
                     break;
                 case SkillName.Reading:
                     // 10800 seconds equals three hours.

@@ -500,7 +500,7 @@ namespace StructureBehavior
 
 			//First, try to complete unfinished couples
 			for (int i = 0; i < members.Count; i++) {
-				Partner partner = members[i].GetPartner();
+				WorldNPC partner = members[i].GetPartner();
 				ActiveNPC partnerNPC = null;
 				if (partner != null) {
 					partnerNPC = partner.activeNPC;

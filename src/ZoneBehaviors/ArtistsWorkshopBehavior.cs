@@ -16,11 +16,11 @@ namespace ZoneBehaviors
             this.parent = parent;
             goals = new List<AIGoal>
             {
-                new GProducePrioritisedResource(parent, ResourceName.Art, isArtistic: true),
-                new GProducePrioritisedResource(parent, ResourceName.StoneStatue, isArtistic: true),
-                new GProducePrioritisedResource(parent, ResourceName.BronzeStatue, isArtistic: true),
-                new GProducePrioritisedResource(parent, ResourceName.SilverStatue, isArtistic: true),
-                new GProducePrioritisedResource(parent, ResourceName.GoldenStatue, isArtistic: true)
+                new GProducePrioritisedResource(parent, ResourceName.Art, timeBasedBonus: true),
+                new GProducePrioritisedResource(parent, ResourceName.StoneStatue, timeBasedBonus: true),
+                new GProducePrioritisedResource(parent, ResourceName.BronzeStatue, timeBasedBonus: true),
+                new GProducePrioritisedResource(parent, ResourceName.SilverStatue, timeBasedBonus: true),
+                new GProducePrioritisedResource(parent, ResourceName.GoldenStatue, timeBasedBonus: true)
             };
 
             resourceProductionZone = new ZoneResourceProductionTracker(parent.GetZoneAsset().resourceProduction, parent);

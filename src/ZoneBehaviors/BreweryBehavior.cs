@@ -62,8 +62,8 @@ namespace ZoneBehaviors
         {
             BreweryBehaviorSaveData saveData = new BreweryBehaviorSaveData();
 
-            saveData.resourceSaveData = resourceProductionZone.Serialize();
-            saveData.soilSaveData = soilPlantingZone.Serialize();
+            saveData.resourceSaveData = (ZoneResourceProductionTrackerSaveData)resourceProductionZone.Serialize();
+            saveData.soilSaveData = (CropZoneProductionTrackerSaveData)soilPlantingZone.Serialize();
 
             saveData.soilTargetStructureIDs = new List<int>(trellisTargets.Count);
             for (int i = 0; i < trellisTargets.Count; i++)

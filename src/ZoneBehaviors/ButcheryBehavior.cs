@@ -56,8 +56,8 @@ namespace ZoneBehaviors
         protected override string SerializeSpecific()
         {
             ButcheryBehaviorSaveData saveData = new ButcheryBehaviorSaveData();
-            saveData.animalZoneSaveData = animalZone.Serialize();
-            saveData.resourceProductionZoneSaveData = resourceProductionZone.Serialize();
+            saveData.animalZoneSaveData = (AnimalZoneSaveData)animalZone.Serialize();
+            saveData.resourceProductionZoneSaveData = (ZoneResourceProductionTrackerSaveData)resourceProductionZone.Serialize();
             saveData.processedStandardAnimalUnitsLastDay = processedStandardAnimalUnitsLastDay;
 
             return JsonUtility.ToJson(saveData);

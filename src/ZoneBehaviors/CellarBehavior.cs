@@ -40,9 +40,9 @@ namespace ZoneBehaviors
             // Production targets start from the zone asset's defaults. Load and bind may overwrite
             // them afterwards.
             resourceProductionZone = new ZoneResourceProductionTracker(parent.GetZoneAsset().resourceProduction, parent);
-            // Grape is the only crop, with weight 1. Crop fallback is disabled, so the zone never
-            // switches to another crop.
-            soilPlantingZone = new ZoneSoilPlantingTracker(new Dictionary<CropName, int> { { CropName.Grape, 1 } }, treatmentImportance: 1.0f, enableCropFallback: false, parent);
+            // Grape is the only crop, with weight 1, so the zone never switches to another crop; the
+            // ignore-soil percentage is left unused.
+            soilPlantingZone = new ZoneSoilPlantingTracker(new Dictionary<CropName, int> { { CropName.Grape, 1 } }, ignoreSoilPercentage: 1.0f, useIgnoreSoilPercentage: false, parent);
             trellisTargets = new List<Structure>();
         }
 

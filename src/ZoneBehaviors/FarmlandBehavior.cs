@@ -107,10 +107,10 @@ namespace ZoneBehaviors
         {
             FarmlandBehaviorSaveData saveData = new FarmlandBehaviorSaveData();
 
-            saveData.animalZoneSaveData = animalZone.Serialize();
-            saveData.resourceSaveData = resourceProductionZone.Serialize();
-            saveData.soilSaveData = soilPlantingZone.Serialize();
-            saveData.treeSaveData = treePlantingZone.Serialize();
+            saveData.animalZoneSaveData = (AnimalZoneSaveData)animalZone.Serialize();
+            saveData.resourceSaveData = (ZoneResourceProductionTrackerSaveData)resourceProductionZone.Serialize();
+            saveData.soilSaveData = (CropZoneProductionTrackerSaveData)soilPlantingZone.Serialize();
+            saveData.treeSaveData = (ZoneProductionTrackerSaveData)treePlantingZone.Serialize();
 
             saveData.soilTargetStructureIDs = new List<int>(soilTargets.Count);
             for (int i = 0; i < soilTargets.Count; i++)

@@ -35,7 +35,7 @@ namespace ZoneBehaviors
 
         protected override string SerializeSpecific()
         {
-            ZoneResourceProductionTrackerSaveData saveData = resourceProductionZone.Serialize();
+            ZoneResourceProductionTrackerSaveData saveData = (ZoneResourceProductionTrackerSaveData)resourceProductionZone.Serialize();
             return JsonUtility.ToJson(saveData);
         }
 

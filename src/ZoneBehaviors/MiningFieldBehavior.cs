@@ -39,7 +39,7 @@ namespace ZoneBehaviors
 
         protected override string SerializeSpecific()
         {
-            ZoneResourceProductionTrackerSaveData saveData = resourceProductionZone.Serialize();
+            ZoneResourceProductionTrackerSaveData saveData = (ZoneResourceProductionTrackerSaveData)resourceProductionZone.Serialize();
             // Only the tracker state is saved. The goal list is rebuilt by the constructor and
             // never written out.
             return JsonUtility.ToJson(saveData);

@@ -29,7 +29,7 @@ namespace ZoneBehaviors
 
         protected override string SerializeSpecific()
         {
-            ZoneResourceProductionTrackerSaveData saveData = resourceProductionZone.Serialize();
+            ZoneResourceProductionTrackerSaveData saveData = (ZoneResourceProductionTrackerSaveData)resourceProductionZone.Serialize();
             // Saves tracker state only. The goals are recreated by the constructor when the game
             // loads.
             return JsonUtility.ToJson(saveData);

@@ -33,7 +33,7 @@ namespace ZoneBehaviors
 
         protected override string SerializeSpecific()
         {
-            ZoneResourceProductionTrackerSaveData saveData = resourceProductionZone.Serialize();
+            ZoneResourceProductionTrackerSaveData saveData = (ZoneResourceProductionTrackerSaveData)resourceProductionZone.Serialize();
             // Goals are not saved. Only the tracker's amounts and priorities go into the JSON.
             return JsonUtility.ToJson(saveData);
         }

@@ -31,7 +31,7 @@ namespace ZoneBehaviors
 
         protected override string SerializeSpecific()
         {
-            ZoneResourceProductionTrackerSaveData saveData = resourceProductionZone.Serialize();
+            ZoneResourceProductionTrackerSaveData saveData = (ZoneResourceProductionTrackerSaveData)resourceProductionZone.Serialize();
             // Saves the tracker only. The goal list comes from the constructor.
             return JsonUtility.ToJson(saveData);
         }
