@@ -210,7 +210,7 @@ public class ACPickupCriminalToLockUp: ACPickupCriminal
         {
             // The criminal's whole inventory goes to the ruling organization at the criminal's
             // tile before lock-up.
-            criminal.GetInventory().DropFullInventory(PlayerManager.instance.rulingActiveOrganization, criminal.GetPosInGrid(), false);
+            ((Inventory)criminal.GetInventory()).DropFullInventory(PlayerManager.instance.rulingActiveOrganization, criminal.GetPosInGrid(), false);
         }
     }
 

@@ -113,7 +113,7 @@ public class ACPlantCrop : AIActivity
             Blueprint blueprint = WorldManager.instance.mapData[pos.x, pos.y].structureBlueprint;
             if(WorldManager.instance.mapData[pos.x, pos.y].zone == zone)
             {
-                if ((structure != null && structure.GetStructureAsset().structureName == structureName) || blueprint != null && blueprint.GetBuildableObjectAsset().structureName == structureName)
+                if ((structure != null && structure.GetStructureAsset().structureName == structureName) || blueprint != null && ((StructureAsset)blueprint.GetBuildableObjectAsset()).structureName == structureName)
                 {
                     return true;
                 }

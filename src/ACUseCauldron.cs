@@ -57,7 +57,7 @@ public class ACUseCauldron : AIActivity
 		List<IAITargetable> cauldrons = new List<IAITargetable>();
 		for (int i = 0; i < stash.Count; i++)
 		{
-			if (((StructureBehavior.CauldronBehavior)((Structure)stash[i]).GetStructureBehavior()).GetState() == StructureBehavior.CauldronBehavior.CauldronState.Emtpy)
+			if (((StructureBehavior.CauldronBehavior)((Structure)stash[i]).GetStructureBehavior()).GetState() == StructureBehavior.CauldronState.Empty)
 			{
 				cauldrons.Add(stash[i]);
 			}
@@ -86,7 +86,7 @@ public class ACUseCauldron : AIActivity
 	    List<IAITargetable> cauldrons = new List<IAITargetable>();
 	    for (int i = 0; i < stash.Count; i++)
 	    {
-		    if (((StructureBehavior.CauldronBehavior)((Structure)stash[i]).GetStructureBehavior()).GetState() == StructureBehavior.CauldronBehavior.CauldronState.Emtpy)
+		    if (((StructureBehavior.CauldronBehavior)((Structure)stash[i]).GetStructureBehavior()).GetState() == StructureBehavior.CauldronState.Empty)
 		    {
 			    cauldrons.Add(stash[i]);
 		    }

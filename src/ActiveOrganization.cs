@@ -591,7 +591,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
             // resources.
             foreach(ResourceType resourceType in System.Enum.GetValues(typeof(ResourceType)))
             {
-                if(resourceType != ResourceType.None)
+                if(resourceType != ResourceType.Undefined)
                 {
                     familyGoals.Add(new GPurchaseResources(this, resourceType));
                 }

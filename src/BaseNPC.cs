@@ -554,6 +554,14 @@ public class BaseNPC : ISerializable, IMortalObject, IDBItem
         return socialClassType == SocialClassType.Noble;
     }
 
+    /// <summary>
+    /// Whether this NPC is attracted to people of the given gender.
+    /// </summary>
+    public bool GetLikes(Gender gender)
+    {
+        return gender == Gender.Male ? likeMale : likeFemale;
+    }
+
     public bool IsNonRulingNoble()
     {
         return socialClassType == SocialClassType.Noble && !IsRuler();

@@ -469,17 +469,17 @@ public class CameraManager : MonoBehaviour, ISerializable
     {
         if (value)
         {
-            Cursor.lockState = CursorLockMode.Confined;
+            UnityEngine.Cursor.lockState = CursorLockMode.Confined;
         }
         else
         {
-            Cursor.lockState = CursorLockMode.None;
+            UnityEngine.Cursor.lockState = CursorLockMode.None;
         }
     }
 
     public bool GetMouseIsLockedToWindow()
     {
-        return Cursor.lockState == CursorLockMode.Confined;
+        return UnityEngine.Cursor.lockState == CursorLockMode.Confined;
     }
 
     public void OnTakeScreenshot()

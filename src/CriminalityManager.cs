@@ -851,7 +851,7 @@ public class CriminalityManager : MonoBehaviour, ISerializable
             // might be emptied otherwise.
             List<AIAgent> npcOpponents = new List<AIAgent>(npc.AIAgent.GetFightersFocusedUs());
             npc.AIAgent.RemoveNPCFightingTargetsAndUsTargets();
-            npc.GetInventory().DropFullInventory(PlayerManager.instance.rulingActiveOrganization, npc.GetPosInGrid());
+            ((Inventory)npc.GetInventory()).DropFullInventory(PlayerManager.instance.rulingActiveOrganization, npc.GetPosInGrid());
             npcsMarkedForArresting.Add(npc);
             // A spotter from the demesne military takes priority; otherwise the closest
             // demesne-military opponent among those fighting the NPC is chosen.

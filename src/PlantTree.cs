@@ -119,7 +119,7 @@ public abstract class PlantTree : AIActivity
             if (z == zone)
             {
                 if ((s != null && s.GetStructureAsset().structureName == StructureName.TreeSpot) ||
-                    (b != null && b.GetBuildableObjectAsset().structureName == StructureName.TreeSpot))
+                    (b != null && ((StructureAsset)b.GetBuildableObjectAsset()).structureName == StructureName.TreeSpot))
                 {
                     return true;
                 }

@@ -67,8 +67,8 @@ public class ResourceCollectionNotificationContextData : INotificationContextDat
         if (dataToCompareTo == null) {
             return false;
         }
-        // Data with type None never merges, even with other None data.
-        bool isTypeTheSame = this.resourceType != ResourceType.None && this.resourceType == dataToCompareTo.resourceType;
+        // Data with an Undefined type never merges, even with other Undefined data.
+        bool isTypeTheSame = this.resourceType != ResourceType.Undefined && this.resourceType == dataToCompareTo.resourceType;
         return isTypeTheSame;
     }
 }

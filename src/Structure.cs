@@ -1156,7 +1156,7 @@ public class Structure : MonoBehaviour, ISelectable, IAITargetable, IGridObject,
 
                 loadingSiteContextMenu.Init(GetPosInGrid() + new Vector3(structureCollider.offset.x + 0.5f, structureCollider.offset.y + 1.0f), this, loadingSiteBehavior);
                 loadingSiteContextMenu.Open();
-            } else if (structureAsset.inventoryType != StructureAsset.InventoryTypeName.NoInventory) {
+            } else if (structureAsset.inventoryType != InventoryType.None) {
                 activeContextMenu = UIManager.instance.InstantiateContextMenu(UIDialogueName.StructureContextMenu);
                 UIInventoryContextMenu itemMenu = activeContextMenu as UIInventoryContextMenu;
                 // The store is null for non-store behaviours, and the menu receives it as is.

@@ -1113,7 +1113,7 @@ public class UICheatDialogue : MonoBehaviour, IUIDialogue {
                         // AddResourcesToMax returns the part that did not fit, and that leftover
                         // is what goes to the next storage. Once nothing is left, the loop stops
                         // early.
-                        resourcesToAdd = structure.GetInventory().AddResourcesToMax(resourcesToAdd);
+                        resourcesToAdd = ((Inventory)structure.GetInventory()).AddResourcesToMax(resourcesToAdd);
                         if (resourcesToAdd.Count == 0) { break; }
                     }
                 }

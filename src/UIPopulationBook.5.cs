@@ -135,7 +135,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue {
 
 		RefreshSelectedEquipmentForSlotItemInfo(null);
 
-		for (int i = 0; i < modifyEquipmentSlotToggles.Length; i++) {
+		for (int i = 0; i < modifyEquipmentSlotToggles.Count; i++) {
 			if (modifyEquipmentSlotToggles[i].toggle.isOn) {
 				// The check avoids firing an off-callback for toggles that are already off.
 				modifyEquipmentSlotToggles[i].toggle.isOn = false;
@@ -152,7 +152,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue {
 				// glow.
 				keyValuePair.Value.elementGlow.ToggleActivated(glowingEquipmentName != EquipmentName.None && keyValuePair.Key == glowingEquipmentName);
 			}
-			for (int i = 0; i < modifyEquipmentSlotToggles.Length; i++) {
+			for (int i = 0; i < modifyEquipmentSlotToggles.Count; i++) {
 				modifyEquipmentSlotToggles[i].elementGlow.ToggleActivated(glowingEquipmentSlot != EquipmentSlot.Undefined && modifyEquipmentSlotToggles[i].usedForSlot == glowingEquipmentSlot);
 			}
 		}
@@ -288,7 +288,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue {
 	/// so the item list is not hidden under a slot that is still open.
 	/// </summary>
 	public void OnChangeEquipmentSlotOff() {
-		for (int i = 0; i < modifyEquipmentSlotToggles.Length; i++) {
+		for (int i = 0; i < modifyEquipmentSlotToggles.Count; i++) {
 			if (modifyEquipmentSlotToggles[i].toggle.isOn) {
 				return;
 			}

@@ -104,7 +104,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
             if(oppositionInvolvementFound == true)
             {
                 highestDiscoveredOppositionLevelLabel.text = LocalizationManager.GetUIText("UI_HighestOppositionInvolvementDiscovered") + ": " + 
-                    LocalizationManager.GetDisplayName(organizationIntelligenceReport.highestOppositionInvolvementLevel);
+                    LocalizationManager.GetDisplayName((OppositionLevelName)organizationIntelligenceReport.highestOppositionInvolvementLevel);
 
                 //Create npc items into the opposition list
                 foreach (BaseNPC oppositionNPC in organizationIntelligenceReport.oppositionInvolvedNPCs)

@@ -863,7 +863,7 @@ public static class Utils
     /// Fisher-Yates shuffle: each slot swaps with a random slot at or after it. Random.Range with
     /// ints excludes the upper bound, so every position is reachable.
     /// </summary>
-    public static void RandomizeList<T>(List<T> list)
+    public static void RandomizeList<T>(this List<T> list)
     {
         for(int i = 0; i < list.Count - 1; i++)
         {

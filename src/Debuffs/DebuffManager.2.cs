@@ -674,7 +674,7 @@ namespace Debuffs
             {
                 // The interaction-cell query only narrows the candidates. The radius check below
                 // decides who can actually catch the condition.
-                List<ActiveNPC> npcs = NPCManager.instance.GetNPCsInAreaForInteraction(spreader.AIAgentType.GetInteractionCellID());
+                List<ActiveNPC> npcs = NPCManager.instance.GetNPCsInAreaForInteraction(((ActiveNPC)spreader.AIAgentType).GetInteractionCellID());
                 Vector3Int pos = spreader.AIAgentType.GetPosInGrid();
                 foreach (ActiveNPC npc in npcs)
                 {
