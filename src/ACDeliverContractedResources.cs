@@ -83,6 +83,58 @@ public abstract class ACDeliverContractedResources : AIActivity
         }
     }
 
+    /// <summary>
+    /// The first contract (in dictionary order) of the wanted kind that the family and the agent
+    /// can serve gives the edge: the agent must hold the goods (consumption) and hands them to the
+    /// client (production), as much as the agent can carry.
+    /// </summary>
+    protected GOAPPlanner.GOAPEdge CreateEdgeForContracts(GOAPPlanner.GOAPNode node, bool toStorages)
+    {
+        ActiveNPC npc = AIAgent.AIAgentType as ActiveNPC;
+        ActiveOrganization organization = npc.GetActiveOrganization();
+        IInventoryView familyInventory = organization.GetOrganizationInanimateCollection(false).GetInventory();
+        IInventoryView npcInventory = npc.GetInventory();
+        bool usesPrivateMoney = npc.UsesPrivateMoney();
+
+        foreach (KeyValuePair<ActiveOrganization, DeliveryContract> contract in new Dictionary<ActiveOrganization, DeliveryContract>(organization.deliveryContracts))
+        {
+            if (contract.Value.isDeliverdToStorages != toStorages)
+            {
+                continue;
+            }
+            GetFreeResourcesForContract(usesPrivateMoney, contract.Value, familyInventory, npcInventory, out List<ResourceCostTuple> consumption, out List<ResourceCostTuple> production);
+
+            // Carry limit: production is cut to what fits into the agent's capacity beside what it
+            // keeps blocked, in the contract's order; consumption keeps its blocked part on top.
+            int remainingCapacity = npcInventory.GetUnblockedCapacity();
+            List<ResourceCostTuple> carriedConsumption = new List<ResourceCostTuple>();
+            List<ResourceCostTuple> carriedProduction = new List<ResourceCostTuple>();
+            for (int i = 0; i < production.Count; i++)
+            {
+                int amount = production[i].second;
+                int resourceWeight = EconomyManager.instance.GetResourceWeight(production[i].first);
+                if (resourceWeight != 0)
+                {
+                    amount = Mathf.Min(amount, remainingCapacity / resourceWeight);
+                }
+                if (amount <= 0)
+                {
+                    continue;
+                }
+                remainingCapacity -= amount * resourceWeight;
+                carriedProduction.Add(new ResourceCostTuple(production[i].first, amount));
+                carriedConsumption.Add(new ResourceCostTuple(consumption[i].first, consumption[i].second - production[i].second + amount));
+            }
+
+            if (carriedProduction.Count > 0)
+            {
+                return new GOAPPlanner.GOAPEdge(this, AIAgent, carriedConsumption, carriedProduction, stateEffects, statePreconditions, node, weight,
+                    activeOrganizationTarget: contract.Key);
+            }
+        }
+        return null;
+    }
+
     protected override List<IAITargetable> TryGetValidTargets(Dictionary<ResourceName, int> targetProduction)
     {
         ActivityPlanStep step = null;

@@ -77,6 +77,9 @@ public partial class ActiveOrganization
         {
             TakeFromMarketDict(remainingSellDict, sale.Key, sale.Value);
             TakeFromMarketDict(remainingCurrentDaySellDict, sale.Key, sale.Value);
+            FamilyStockData stock = familyStockData[(int)sale.Key];
+            stock.soldAmount += sale.Value;
+            familyStockData[(int)sale.Key] = stock;
             if (costMoney)
             {
                 currentSeasonFinanceData.OnResourceSold(sale.Key, MarketManager.instance.GetMarketPrice(sale.Key) * sale.Value);
@@ -118,6 +121,7 @@ public partial class ActiveOrganization
         {
             OnAnimalCorpseSellDictChanged.Invoke();
         }
+        corpseStockData.soldAmount += 1;
         OnCaravanSoldAny();
     }
 
@@ -142,6 +146,44 @@ public partial class ActiveOrganization
             offered.Add(corpse);
             OnAnimalCorpseSellDictChanged.Invoke();
         }
+    }
+    #endregion
+
+    #region Stock
+    /// <summary>
+    /// Once a day the amount the family puts out for sale of each good follows what it sold of it:
+    /// a share sold above the desired band raises it, a share below lowers it (never to zero, so a
+    /// good keeps being offered), and the count of sold goods starts again.
+    /// </summary>
+    private void UpdateFamilyStock(MarketData marketData)
+    {
+        for (int i = 0; i < familyStockData.Count; i++)
+        {
+            familyStockData[i] = GetUpdatedStock(familyStockData[i], marketData);
+        }
+        corpseStockData = GetUpdatedStock(corpseStockData, marketData);
+    }
+
+    private static FamilyStockData GetUpdatedStock(FamilyStockData stock, MarketData marketData)
+    {
+        if (stock.currentMaxAmount > 0f)
+        {
+            float soldPercentage = stock.soldAmount / stock.currentMaxAmount;
+            if (soldPercentage > marketData.familyDesiredSoldStockPercentage.y)
+            {
+                float multiplier = marketData.familySellStockIncreaseRatePerPercentage * 100 *
+                                   Mathf.Min(soldPercentage - marketData.familyDesiredSoldStockPercentage.y, marketData.familySellStockIncreaseMaxRate);
+                stock.currentMaxAmount += stock.currentMaxAmount * multiplier;
+            }
+            else if (soldPercentage < marketData.familyDesiredSoldStockPercentage.x)
+            {
+                float multiplier = marketData.familySellStockDecreasesRatePerPercentage * 100 *
+                                   Mathf.Min(marketData.familyDesiredSoldStockPercentage.x - soldPercentage, marketData.familySellStockDecreaseMaxRate);
+                stock.currentMaxAmount = Mathf.Max(0.5001f, stock.currentMaxAmount - stock.currentMaxAmount * multiplier);
+            }
+        }
+        stock.soldAmount = 0f;
+        return stock;
     }
     #endregion
 
