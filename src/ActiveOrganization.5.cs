@@ -1,6 +1,5 @@
 using Debuffs;
 using OdinSerializer;
-using OdinSerializer.Utilities;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

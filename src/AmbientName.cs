@@ -1,5 +1,4 @@
 using UnityEngine;
-using Sirenix.OdinInspector;
 
 /// <summary>
 /// Undefined is zero and stands for no ambient sound playing.

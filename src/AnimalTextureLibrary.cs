@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Cysharp.Text;
 
 /// <summary>
 /// Owns the texture generated for each animal and destroys it once the animal has been

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Sirenix.OdinInspector;
 
 /// <summary>
 /// Undefined is zero so a default value carries no context.

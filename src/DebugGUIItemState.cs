@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Sirenix.OdinInspector;
 
 /// <summary>
 /// Open is zero, so a new item starts neither passed nor failed.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Sirenix.OdinInspector;
 using UnityEngine.Experimental.Rendering.Universal;
 
 /// <summary>

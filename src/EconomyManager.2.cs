@@ -1,4 +1,3 @@
-using OdinSerializer.Utilities;
 using ProjectDawn.Collections;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using Sirenix.OdinInspector;
-using Newtonsoft.Json;
 using UnityEngine.Tilemaps;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using Debuffs;
 using Logger;
-using LZForSVG;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using OdinSerializer.Utilities;
 using Debuffs;
 
 [Serializable]

@@ -7,8 +7,6 @@ using System;
 using System.Globalization;
 using Debuffs;
 using Needs;
-using Sirenix.OdinInspector;
-using Sirenix.Utilities;
 using UnityEngine.Rendering.Universal;
 using static Inventory;
 
