@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using Achievements;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class AchievementsTests
+    {
+        static (List<AchievementData>, List<StatData>, IntStatData) Definitions()
+        {
+            var statDefinition = ScriptableObject.CreateInstance<StatDefinition>();
+            statDefinition.statAPIName = StatAPIName.VersionMajor;
+            statDefinition.statType = StatDefinition.StatType.Int;
+            var stat = new IntStatData(statDefinition);
+
+            var achievementDefinition = ScriptableObject.CreateInstance<AchievementDefinition>();
+            achievementDefinition.achievementAPIName = "TEST_ACHIEVEMENT";
+            achievementDefinition.progressStatAPIName = StatAPIName.VersionMajor;
+            achievementDefinition.targetValue = 3;
+            var achievement = new AchievementData(achievementDefinition);
+            achievement.BindStats(stat);
+            return (new List<AchievementData> { achievement }, new List<StatData> { stat }, stat);
+        }
+
+        [Fact]
+        public void UnlockedAchievementAndStatsAreStoredAndLoadedBack()
+        {
+            var (achievements, stats, stat) = Definitions();
+            var module = new OfflineStatsAndAchievementsModule(achievements, stats);
+            stat.value = 2;
+            module.TryUnlockAchievementsAndStoreStats();
+            Assert.False(achievements[0].m_bAchieved);
+
+            stat.value = 3;
+            module.TryUnlockAchievementsAndStoreStats();
+            Assert.True(achievements[0].m_bAchieved);
+
+            var (loadedAchievements, loadedStats, loadedStat) = Definitions();
+            new OfflineStatsAndAchievementsModule(loadedAchievements, loadedStats);
+            Assert.True(loadedAchievements[0].m_bAchieved);
+            Assert.Equal(3, loadedStat.value);
+        }
+    }
+}
