@@ -1,0 +1,142 @@
+// Stand-in for TextMeshPro's TMPro.TMP_Dropdown (the package is not on this machine): a list of
+// options of which one is chosen. Setting value clamps it to the options and raises onValueChanged
+// (SetValueWithoutNotify does not); the caption shows the chosen option. Show opens the list, a copy
+// of the template; Hide closes it.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public class TMP_Dropdown : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class OptionData
+        {
+            public OptionData()
+            {
+            }
+
+            public OptionData(string text)
+            {
+                this.text = text;
+            }
+
+            public OptionData(string text, Sprite image)
+            {
+                this.text = text;
+                this.image = image;
+            }
+
+            public string text { get; set; }
+
+            public Sprite image { get; set; }
+        }
+
+        [Serializable]
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
+
+        List<OptionData> m_Options = new List<OptionData>();
+        int m_Value;
+        GameObject m_Dropdown;
+
+        public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
+
+        /// <summary>The text that shows the chosen option.</summary>
+        public TMP_Text captionText { get; set; }
+
+        /// <summary>The image that shows the chosen option's sprite.</summary>
+        public Image captionImage { get; set; }
+
+        /// <summary>The hidden object that the shown list is copied from.</summary>
+        public RectTransform template { get; set; }
+
+        public List<OptionData> options
+        {
+            get => m_Options;
+            set
+            {
+                m_Options = value ?? new List<OptionData>();
+                RefreshShownValue();
+            }
+        }
+
+        /// <summary>The index of the chosen option.</summary>
+        public int value
+        {
+            get => m_Value;
+            set => SetValue(value, true);
+        }
+
+        public void SetValueWithoutNotify(int input) => SetValue(input, false);
+
+        void SetValue(int input, bool sendCallback)
+        {
+            if (input == m_Value || m_Options.Count == 0)
+                return;
+            m_Value = Math.Max(0, Math.Min(input, m_Options.Count - 1));
+            RefreshShownValue();
+            if (sendCallback)
+                onValueChanged.Invoke(m_Value);
+        }
+
+        /// <summary>Shows the chosen option's text and sprite in the caption.</summary>
+        public void RefreshShownValue()
+        {
+            OptionData shown = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value] : null;
+            if (captionText != null)
+                captionText.text = shown?.text ?? "";
+            if (captionImage != null)
+            {
+                captionImage.sprite = shown?.image;
+                captionImage.enabled = captionImage.sprite != null;
+            }
+        }
+
+        public void AddOptions(List<OptionData> options)
+        {
+            m_Options.AddRange(options);
+            RefreshShownValue();
+        }
+
+        public void AddOptions(List<string> options)
+        {
+            foreach (string option in options)
+                m_Options.Add(new OptionData(option));
+            RefreshShownValue();
+        }
+
+        public void ClearOptions()
+        {
+            m_Options.Clear();
+            m_Value = 0;
+            RefreshShownValue();
+        }
+
+        /// <summary>Opens the list: a copy of the template, placed under the dropdown.</summary>
+        public void Show()
+        {
+            if (!IsActive() || !IsInteractable() || m_Dropdown != null || template == null)
+                return;
+            m_Dropdown = Instantiate(template.gameObject);
+            m_Dropdown.name = "Dropdown List";
+            m_Dropdown.transform.SetParent(transform, false);
+            m_Dropdown.SetActive(true);
+        }
+
+        public void Hide()
+        {
+            if (m_Dropdown == null)
+                return;
+            Destroy(m_Dropdown);
+            m_Dropdown = null;
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData) => Show();
+    }
+}
