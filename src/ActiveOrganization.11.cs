@@ -5,11 +5,10 @@ using Logger;
 
 using OdinSerializer;
 
-using Pathfinding;
 
 using UnityEngine;
 
-using static Utils.Constants;
+using static Constants;
 
 
 public partial class ActiveOrganization : ISerializable, IHasInventory, IResourceReserver, IDBItem, INotificationTarget, Debuffs.IDebuffModuleOwner<Debuffs.FamilyDebuffType> {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using InventorySystem;
 using Logger;
-using Pathfinding;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using UnityEngine.Rendering;
@@ -1080,7 +1078,7 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
     {
         if (hasBeenBuilt)
         {
-            Logger.Logger.LogAllError("Blueprint was tried to be built twice");
+            Logger.LogAllError("Blueprint was tried to be built twice");
             return;
         }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
-using static Debuffs;
-using static TileBehaviors;
+using Debuffs;
 using static WorldManager;
 
 [System.Serializable]

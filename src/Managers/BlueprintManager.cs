@@ -1,17 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Audio;
-using Data.Blueprints;
-using Pathfinding;
-using Structs;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 
-namespace Managers
-{
     /// <summary>
     /// Keeps the planned (blueprint) layer of the map. Each kind of buildable has a placed tilemap
     /// and an in-progress tilemap, and removal marks sit on separate tilemaps above both. The
@@ -819,4 +812,3 @@ namespace Managers
             }
         }
     }
-}
