@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.Canvas and RenderMode (Unity is not on this machine): the root of
 // a UI, with its sorting, render mode and camera kept as state. ForceUpdateCanvases lays out every
 // enabled canvas at once.
-using System.Collections.Generic;
 using UnityEngine.UI;
 
 namespace UnityEngine
@@ -15,8 +14,6 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
-        static readonly List<Canvas> enabledCanvases = new List<Canvas>();
-
         public RenderMode renderMode { get; set; }
 
         /// <summary>The camera that a screen-space camera or world-space canvas is seen through.</summary>
@@ -30,18 +27,10 @@ namespace UnityEngine
 
         public static void ForceUpdateCanvases()
         {
-            enabledCanvases.RemoveAll(c => c == null);
-            foreach (Canvas canvas in enabledCanvases.ToArray())
-                if (canvas.transform is RectTransform root)
-                    LayoutRebuilder.ForceRebuildLayoutImmediate(root);
+            foreach (GameObject gameObject in GameObjectLifecycle.AllGameObjects())
+                foreach (Canvas canvas in gameObject.GetComponents<Canvas>())
+                    if (canvas.isActiveAndEnabled && canvas.transform is RectTransform root)
+                        LayoutRebuilder.ForceRebuildLayoutImmediate(root);
         }
-
-        void OnEnable()
-        {
-            if (!enabledCanvases.Contains(this))
-                enabledCanvases.Add(this);
-        }
-
-        void OnDisable() => enabledCanvases.Remove(this);
     }
 }

@@ -4,6 +4,7 @@ namespace UnityEngine
 {
     public sealed class CanvasRenderer : Component
     {
+        [System.NonSerialized]
         float alpha = 1f;
 
         public float GetAlpha() => alpha;

@@ -9,7 +9,9 @@ namespace UnityEngine.EventSystems
     {
         static readonly List<EventSystem> eventSystems = new List<EventSystem>();
 
+        [System.NonSerialized]
         GameObject selected;
+        [System.NonSerialized]
         PointerEventData pointer;
 
         public static EventSystem current

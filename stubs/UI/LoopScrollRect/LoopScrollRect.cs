@@ -10,6 +10,7 @@ namespace UnityEngine.UI
 {
     public class LoopScrollRect : UIBehaviour
     {
+        [System.NonSerialized]
         readonly List<Transform> cells = new List<Transform>();
 
         /// <summary>The number of items to show.</summary>

@@ -43,6 +43,7 @@ namespace TMPro
 
         List<OptionData> m_Options = new List<OptionData>();
         int m_Value;
+        [NonSerialized]
         GameObject m_Dropdown;
 
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();

@@ -23,6 +23,7 @@ namespace TMPro
         }
 
         string m_Text = "";
+        [NonSerialized]
         bool m_Focused;
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();

@@ -7,6 +7,7 @@ namespace UnityEngine.UI
 {
     public class Dropdown : Selectable, IPointerClickHandler
     {
+        [System.NonSerialized]
         GameObject m_Dropdown;
 
         /// <summary>The hidden object that the shown list is copied from.</summary>

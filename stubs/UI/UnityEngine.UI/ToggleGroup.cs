@@ -8,6 +8,7 @@ namespace UnityEngine.UI
 {
     public class ToggleGroup : UIBehaviour
     {
+        [System.NonSerialized]
         readonly List<Toggle> toggles = new List<Toggle>();
 
         /// <summary>Whether all the toggles of the group may be off at once.</summary>
