@@ -12,7 +12,7 @@ namespace UnityEngine.EventSystems
         [System.NonSerialized]
         GameObject selected;
         [System.NonSerialized]
-        PointerEventData pointer;
+        GameObject pointerOver;
 
         public static EventSystem current
         {
@@ -47,13 +47,15 @@ namespace UnityEngine.EventSystems
         }
 
         /// <summary>True while the pointer is over a UI object (one that received a pointer-enter).</summary>
-        public bool IsPointerOverGameObject()
-        {
-            GameObject over = pointer?.pointerEnter;
-            return over != null && over.activeInHierarchy;
-        }
+        public bool IsPointerOverGameObject() => pointerOver != null && pointerOver.activeInHierarchy;
 
-        internal void PointerMoved(PointerEventData eventData) => pointer = eventData;
+        internal void PointerEntered(GameObject target) => pointerOver = target;
+
+        internal void PointerExited(GameObject target)
+        {
+            if (pointerOver == target)
+                pointerOver = null;
+        }
 
         protected override void OnEnable()
         {

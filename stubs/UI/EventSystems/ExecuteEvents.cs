@@ -34,12 +34,13 @@ namespace UnityEngine.EventSystems
                 if (typeof(T) == typeof(IPointerEnterHandler))
                 {
                     pointer.pointerEnter = target;
-                    pointer.eventSystem?.PointerMoved(pointer);
+                    pointer.eventSystem?.PointerEntered(target);
                 }
-                else if (typeof(T) == typeof(IPointerExitHandler) && pointer.pointerEnter == target)
+                else if (typeof(T) == typeof(IPointerExitHandler))
                 {
-                    pointer.pointerEnter = null;
-                    pointer.eventSystem?.PointerMoved(pointer);
+                    if (pointer.pointerEnter == target)
+                        pointer.pointerEnter = null;
+                    pointer.eventSystem?.PointerExited(target);
                 }
             }
             T[] handlers = target.GetComponents<T>()
