@@ -19,21 +19,11 @@ namespace UnityEngine
             set { if (owner != null) owner.name = value; else base.name = value; }
         }
 
-        public string tag
-        {
-            get => owner.tag;
-            set => owner.tag = value;
-        }
-
-        public bool CompareTag(string tag) => owner.CompareTag(tag);
-
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => owner.GetComponentsInParent<T>(includeInactive);
 
         public void SendMessage(string methodName, SendMessageOptions options) => owner.SendMessage(methodName, options);

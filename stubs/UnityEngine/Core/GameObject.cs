@@ -15,19 +15,11 @@ namespace UnityEngine
         /// <summary>Set by Object.DontDestroyOnLoad: the object survives scene loads.</summary>
         internal bool keptOnLoad;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
             AttachComponent(new Transform());
             GameObjectLifecycle.Created(this);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-                AddComponent(type);
         }
 
         public Transform transform { get; internal set; }
@@ -41,8 +33,6 @@ namespace UnityEngine
         public bool activeSelf => activeSelfFlag;
 
         public bool activeInHierarchy => activeSelfFlag && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public void SetActive(bool value)
         {
@@ -97,19 +87,7 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && IsAlive(c));
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>() => components.Where(c => c is T && IsAlive(c)).Cast<T>().ToArray();
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
 
         IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
@@ -125,8 +103,6 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
             => SelfAndDescendants(includeInactive).SelectMany(go => go.GetComponents<T>()).ToArray();
-
-        public T GetComponentInParent<T>() => GetComponentsInParent<T>().FirstOrDefault();
 
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {

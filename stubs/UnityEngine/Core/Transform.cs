@@ -29,8 +29,6 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
-        public Transform root => parentTransform == null ? this : parentTransform.root;
-
         public int childCount => children.Count;
 
         public Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
@@ -117,26 +115,6 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public Transform Find(string path)
-        {
-            Transform current = this;
-            foreach (string part in path.Split('/'))
-            {
-                current = current.children.Find(c => c.name == part);
-                if (current == null)
-                    return null;
-            }
-            return current;
-        }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t.parentTransform)
-                if (t == other)
-                    return true;
-            return false;
-        }
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
