@@ -30,10 +30,7 @@ namespace UnityEngine
         /// <summary>Destroys asked for during a frame, done at the end of the frame's current phase.</summary>
         static readonly List<Object> pendingDestroys = new List<Object>();
 
-        /// <summary>Destroys asked for with a delay, done once Time.time reaches their time.</summary>
-        static readonly List<(Object target, float time)> timedDestroys = new List<(Object, float)>();
-
-        /// <summary>Above zero while a scene is being built: Awake and OnEnable wait.</summary>
+        /// <summary>Above zero while a scene is being built or a clone made: Awake and OnEnable wait.</summary>
         internal static int suspended;
 
         internal static void Created(GameObject gameObject) => gameObjects.Add(gameObject);
@@ -96,7 +93,7 @@ namespace UnityEngine
         /// enabled state: Awake and OnEnable for those that became active, OnDisable for those that left.</summary>
         internal static void Sync(GameObject root)
         {
-            if (suspended > 0 || !Object.IsAlive(root))
+            if (!Object.IsAlive(root))
                 return;
             foreach (GameObject gameObject in SelfAndDescendants(root))
             {
@@ -108,10 +105,10 @@ namespace UnityEngine
 
         internal static void Sync(MonoBehaviour behaviour)
         {
-            if (suspended > 0 || !Object.IsAlive(behaviour))
+            if (!Object.IsAlive(behaviour))
                 return;
             GameObject gameObject = behaviour.gameObject;
-            if (gameObject.activeInHierarchy)
+            if (gameObject.activeInHierarchy && suspended == 0)
             {
                 if (!behaviour.awoken)
                 {
@@ -124,7 +121,7 @@ namespace UnityEngine
                     Send(behaviour, "OnEnable");
                 }
             }
-            else
+            if (!gameObject.activeInHierarchy)
                 behaviour.StopCoroutinesOnDeactivation();
             if (behaviour.enableCalled && (!behaviour.enabled || !gameObject.activeInHierarchy))
             {
@@ -152,14 +149,12 @@ namespace UnityEngine
         // ---- destruction ----
 
         /// <summary>Object.Destroy: during a frame the object goes at the end of the frame's current phase,
-        /// outside the frame loop at once; with a delay, once Time.time has advanced by it.</summary>
-        internal static void Destroy(Object target, float delay)
+        /// outside the frame loop at once.</summary>
+        internal static void Destroy(Object target)
         {
             if (!Object.IsAlive(target))
                 return;
-            if (delay > 0f)
-                timedDestroys.Add((target, Time.time + delay));
-            else if (PlayerLoopDriver.inFrame)
+            if (PlayerLoopDriver.inFrame)
             {
                 if (!pendingDestroys.Contains(target))
                     pendingDestroys.Add(target);
@@ -171,14 +166,6 @@ namespace UnityEngine
         /// <summary>Carries out the destroys that are due.</summary>
         internal static void FlushDestroys()
         {
-            for (int i = timedDestroys.Count - 1; i >= 0; i--)
-            {
-                if (timedDestroys[i].time <= Time.time)
-                {
-                    pendingDestroys.Add(timedDestroys[i].target);
-                    timedDestroys.RemoveAt(i);
-                }
-            }
             while (pendingDestroys.Count > 0)
             {
                 Object[] due = pendingDestroys.ToArray();
@@ -305,7 +292,6 @@ namespace UnityEngine
                 if (Object.IsAlive(gameObject) && gameObject.transform.parent == null && !gameObject.keptOnLoad)
                     DestroyNow(gameObject);
             }
-            timedDestroys.RemoveAll(entry => !Object.IsAlive(entry.target));
         }
     }
 }

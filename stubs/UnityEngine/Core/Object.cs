@@ -3,7 +3,7 @@
 // Destroy: called during a frame of the frame loop (PlayerLoopDriver.RunFrame), the object goes at the
 // end of the frame's current phase (after the Updates, after the coroutines, ...), so it still compares
 // unequal to null until then, as in Unity; called outside the frame loop (program start, tests) it goes
-// at once. Destroy(obj, t) waits until Time.time has advanced by t.
+// at once.
 // Instantiate copies as Unity's serializer does (see ObjectCloner) and then runs Awake/OnEnable on the
 // clone if it is active in the hierarchy.
 using System;
@@ -71,9 +71,7 @@ namespace UnityEngine
 
         // ---- Destroy ----
 
-        public static void Destroy(Object obj) => GameObjectLifecycle.Destroy(obj, 0f);
-
-        public static void Destroy(Object obj, float t) => GameObjectLifecycle.Destroy(obj, t);
+        public static void Destroy(Object obj) => GameObjectLifecycle.Destroy(obj);
 
         /// <summary>Keeps a root GameObject (or the GameObject of a component) through scene loads.</summary>
         public static void DontDestroyOnLoad(Object target)

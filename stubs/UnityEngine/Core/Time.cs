@@ -25,8 +25,8 @@ namespace UnityEngine
 
         public static float realtimeSinceStartup => (float)sinceStartup.Elapsed.TotalSeconds;
 
-        /// <summary>The fixed step length, as in Unity's default time settings.</summary>
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        /// <summary>The fixed step length of Unity's default time settings (src scales speeds by it).</summary>
+        public static float fixedDeltaTime => 0.02f;
 
         public static float timeScale
         {
