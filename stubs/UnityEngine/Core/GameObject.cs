@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.GameObject (Unity is not on this machine): a named holder of
 // components with a Transform, an active flag and a tag. AddComponent, SetActive and the like call the
-// Awake/OnEnable/OnDisable messages through GameObjectLifecycle.
+// Awake/OnEnable/OnDisable messages through GameObjectLifecycle. AddComponent fills the new component's
+// null serialized fields as Unity's serializer does (SerializationRules.InitializeNullFields).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,6 +77,7 @@ namespace UnityEngine
                         AddComponent(requiredType);
             }
             var component = (Component)Activator.CreateInstance(type, true);
+            SerializationRules.InitializeNullFields(component);
             AttachComponent(component);
             GameObjectLifecycle.ComponentCreated(component);
             if (component is MonoBehaviour behaviour)

@@ -58,7 +58,13 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
+        /// <summary>A new instance whose serialized fields are filled as Unity's serializer fills them.</summary>
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var instance = (ScriptableObject)Activator.CreateInstance(type, true);
+            SerializationRules.InitializeNullFields(instance);
+            return instance;
+        }
 
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
     }

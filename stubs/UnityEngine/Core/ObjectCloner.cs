@@ -136,6 +136,8 @@ namespace UnityEngine
         {
             foreach (FieldInfo field in SerializationRules.SerializedFields(source.GetType()))
                 field.SetValue(target, CloneValue(field.GetValue(source), context, depth));
+            if (target is MonoBehaviour || target is ScriptableObject)
+                SerializationRules.InitializeNullFields(target);
         }
 
         static object CloneValue(object value, Context context, int depth)

@@ -7,10 +7,15 @@
 //   interfaces, abstract classes (except under [SerializeReference]) nor .NET collections such as Dictionary;
 // - fields of the engine's own classes (this stand-in): every instance field not marked [NonSerialized]
 //   and not a delegate.
+// InitializeNullFields gives a new MonoBehaviour or ScriptableObject what Unity's serializer gives it on
+// creation: the game's serialized fields never hold null, except UnityEngine.Object references (a null
+// string becomes "", an array an empty array, a List or a [Serializable] class a new instance, whose
+// fields are filled the same way, down to Unity's depth limit of 10).
 #pragma warning disable SYSLIB0050 // Unity's serializer follows [Serializable] and [NonSerialized], as .NET Framework's did.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -77,6 +82,35 @@ namespace UnityEngine
             if (allowCollection)
                 serializableCache[type] = result;
             return result;
+        }
+
+        internal static void InitializeNullFields(object target) => InitializeNullFields(target, 0);
+
+        static void InitializeNullFields(object target, int depth)
+        {
+            foreach (FieldInfo field in SerializedFields(target.GetType()))
+            {
+                if (field.DeclaringType.Assembly == engineAssembly || field.IsDefined(typeof(SerializeReference), false))
+                    continue;
+                Type type = field.FieldType;
+                if (type.IsValueType || typeof(Object).IsAssignableFrom(type) || field.GetValue(target) != null)
+                    continue;
+                object value;
+                if (type == typeof(string))
+                    value = "";
+                else if (type.IsArray)
+                    value = Array.CreateInstance(type.GetElementType(), 0);
+                else if (depth >= 10)
+                    continue;
+                else
+                {
+                    value = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                        ? Activator.CreateInstance(type, true)
+                        : RuntimeHelpers.GetUninitializedObject(type);
+                    InitializeNullFields(value, depth + 1);
+                }
+                field.SetValue(target, value);
+            }
         }
     }
 }
