@@ -27,7 +27,7 @@ namespace UnityEngine
         public static Action<string> SceneBuilder;
 
         /// <summary>True while RunFrame runs: Object.Destroy then waits for the end of the phase.</summary>
-        public static bool inFrame { get; private set; }
+        internal static bool inFrame { get; private set; }
 
         /// <summary>Runs one frame of the given real length in seconds.</summary>
         public static void RunFrame(float deltaSeconds)
