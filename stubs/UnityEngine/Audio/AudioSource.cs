@@ -2,6 +2,7 @@
 // this machine): nothing is heard. A source keeps its settings and its play state: it is playing
 // from Play until Stop, and a clip of known length that does not loop ends after that many
 // seconds of real time, as audio plays on regardless of the game's time scale.
+using System;
 using System.Diagnostics;
 
 namespace UnityEngine
@@ -28,7 +29,10 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         float sourceVolume = 1f;
+        // The play state is not part of a copy (Instantiate), as in Unity.
+        [NonSerialized]
         bool playing;
+        [NonSerialized]
         long playStart;
 
         public AudioClip clip { get; set; }

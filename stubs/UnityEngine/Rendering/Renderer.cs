@@ -5,6 +5,9 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material assignedMaterial;
+
+        // A copy of this renderer (Instantiate) makes its own instance of the material again.
+        [System.NonSerialized]
         bool materialIsInstance;
 
         /// <summary>
