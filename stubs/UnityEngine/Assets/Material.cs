@@ -13,6 +13,9 @@ namespace UnityEngine
         static readonly int colorId = Shader.PropertyToID("_Color");
         static readonly int mainTexId = Shader.PropertyToID("_MainTex");
 
+        /// <summary>An empty material, as an asset loader or Instantiate makes one before filling it.</summary>
+        internal Material() { }
+
         public Material(Material source)
         {
             name = source.name;

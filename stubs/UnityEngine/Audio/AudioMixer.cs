@@ -15,6 +15,8 @@ namespace UnityEngine.Audio
         /// A mixer with the groups of its asset, each given by its path from the master group
         /// ("Master/BaseMusic/ControlMusic"), parents before children.
         /// </summary>
+        internal AudioMixer() { }
+
         public AudioMixer(params string[] groupPaths)
         {
             foreach (string path in groupPaths)
