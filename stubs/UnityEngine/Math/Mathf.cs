@@ -105,9 +105,16 @@ namespace UnityEngine
             return value - lower < upper - value ? lower : upper;
         }
 
+        /// <summary>SmoothDamp over this frame's Time.deltaTime, with no speed limit.</summary>
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
+            => SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
+
         /// <summary>Critically damped spring towards target, as Unity's SmoothDamp (Game Programming Gems 4).</summary>
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
+            // A frame of no time (a paused game) leaves the value and its velocity as they are.
+            if (deltaTime <= 0f)
+                return current;
             smoothTime = Math.Max(0.0001f, smoothTime);
             float omega = 2f / smoothTime;
             float x = omega * deltaTime;

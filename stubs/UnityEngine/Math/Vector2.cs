@@ -42,6 +42,9 @@ namespace UnityEngine
         /// <summary>Critically damped spring towards target, per axis, with the overall speed capped at maxSpeed.</summary>
         public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
+            // A frame of no time (a paused game) leaves the value and its velocity as they are.
+            if (deltaTime <= 0f)
+                return current;
             smoothTime = Math.Max(0.0001f, smoothTime);
             float omega = 2f / smoothTime;
             float x = omega * deltaTime;
