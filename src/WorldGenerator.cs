@@ -545,7 +545,7 @@ public class WorldGenerator : MonoBehaviour
                 Vector3Int pos = new Vector3Int(i, j, 0);
                 WorldManager.MapData cell = worldManager.mapData[i, j];
                 TerrainTypeName terrainType = (TerrainTypeName)terrain[i, j];
-                // Cells no layer defined are clay, as in loaded worlds.
+                // Cells that no layer defined are clay, as in loaded worlds.
                 if (terrainType == TerrainTypeName.Undefined)
                 {
                     terrainType = TerrainTypeName.Clay;
