@@ -16,7 +16,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         {
             if (NPCManager.instance.HasSpawningMembersLeft(this) == false)
             {
-                if (caravanFamilyState == ActiveOrganization.CaravanFamilyState.Stocking || caravanFamilyState == ActiveOrganization.CaravanFamilyState.Selling)
+                if (caravanFamilyState == ActiveOrganization.CaravanFamilyState.Arrival || caravanFamilyState == ActiveOrganization.CaravanFamilyState.Selling)
                 {
                     caravanDaysStayed += (int)deltaDays;
                     // Two meals per family member. An empty family needs zero, so the food
@@ -91,7 +91,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
             return;
         }
 
-        if (caravanFamilyState == ActiveOrganization.CaravanFamilyState.Stocking)
+        if (caravanFamilyState == ActiveOrganization.CaravanFamilyState.Arrival)
         {
             // Selling starts only when NPCs hold no market-tradeable item with a positive amount
             // and no member is still spawning. Otherwise a late arrival's stock would be missed.
@@ -292,7 +292,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
     /// </summary>
     public void OnCaravanStructureZoneRemoved(Structure structure)
     {
-        if (caravanFamilyState == CaravanFamilyState.Stocking || caravanFamilyState == CaravanFamilyState.Selling)
+        if (caravanFamilyState == CaravanFamilyState.Arrival || caravanFamilyState == CaravanFamilyState.Selling)
         {
             if (structure.GetStructureBehavior() is StructureBehavior.StoreBehavior)
             {
@@ -317,7 +317,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         }
         ChangeCaravanState(CaravanFamilyState.Collecting);
         // Trigger notification that the family should return home, because the caravan store was lost
-        NotificationManager.instance.TriggerNotification(NotificationName.CaravanStructureLost, NotificationContextTypeName.ActiveOrganizationNotificationContextData, null, new List<INotificationTarget>() { structure });
+        NotificationManager.instance.TriggerNotification(NotificationName.CaravanMarketChange, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { structure });
     }
 
     /// <summary>
@@ -327,7 +327,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
     /// </summary>
     public void CaravanMarketUpdate()
     {
-        if (caravanFamilyState != CaravanFamilyState.Stocking && caravanFamilyState != CaravanFamilyState.Selling)
+        if (caravanFamilyState != CaravanFamilyState.Arrival && caravanFamilyState != CaravanFamilyState.Selling)
             return;
 
         Dictionary<ResourceName, int> resourceAmountsInFamilyStorage = new Dictionary<ResourceName, int>();
@@ -431,7 +431,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         activeOrganizationNotificationContextData.SetActiveOrganization(this);
 
         // Trigger notification
-        NotificationManager.instance.TriggerNotification(NotificationName.OrganizationIntelligenceReportGenerated, NotificationContextTypeName.ActiveOrganizationNotificationContextData, activeOrganizationNotificationContextData, new List<INotificationTarget>() { this });
+        NotificationManager.instance.TriggerNotification(NotificationName.CollectIntelligenceFinished, NotificationContextTypeName.ActiveOrganization, activeOrganizationNotificationContextData, new List<INotificationTarget>() { this });
         Achievements.AchievementConnectionManager.instance.ChangeIntStat(Achievements.StatAPIName.IntelligenceReportGathered, 1);
     }
 

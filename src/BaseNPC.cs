@@ -490,7 +490,7 @@ public class BaseNPC : ISerializable, IMortalObject, IDBItem
     public string GetFullNameWithTitle()
     {
         //Ruler custom title is more important than his actual ImportantPerson type fantasy title. so we return the custom one.
-        if (importantPersonType == ImportantPersonType.None)
+        if (importantPersonType == ImportantPersonType.Undefined)
         {
             return GetFullName();
         }
@@ -526,7 +526,7 @@ public class BaseNPC : ISerializable, IMortalObject, IDBItem
 
     public bool IsImportantPerson()
     {
-        return importantPersonType != ImportantPersonType.None;
+        return importantPersonType != ImportantPersonType.Undefined;
     }
 
     public bool IsImportantPersonWithPrivileges()
@@ -587,7 +587,7 @@ public class BaseNPC : ISerializable, IMortalObject, IDBItem
         // targets activeNPC, which may be null for an NPC that is not active.
         if(triggerNotification && workGroupHierarchyType == WorkGroupHierarchyType.Initiated)
         {
-            NotificationManager.instance.TriggerNotification(NotificationName.InitiatedIntoChurch, NotificationContextTypeName.None, targets: new List<INotificationTarget> {activeNPC });
+            NotificationManager.instance.TriggerNotification(NotificationName.MonkInitiated, NotificationContextTypeName.Default, targets: new List<INotificationTarget> {activeNPC });
         }
     }
 

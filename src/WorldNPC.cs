@@ -410,7 +410,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
 
     public void AddSkillProgressValue(Skills.SkillName skillName, float progress)
     {
-        if (HasSkill(skillName) == false && skillName != Skills.SkillName.NONE)
+        if (HasSkill(skillName) == false && skillName != Skills.SkillName.Undefined)
         {
             if (skillsInProgress.ContainsKey(skillName) == false)
             {
@@ -1098,7 +1098,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
 
             if (resourcesToBeRemoved.Count > 0)
             {
-                ResourceTicket resourceTicket = inventory.ReserveResources(resourcesToBeRemoved);
+                ResourceTicket resourceTicket = inventory.ReserveResources(resourcesToBeRemoved, null);
                 inventory.SpendResources(resourceTicket);
             }
 
@@ -1160,7 +1160,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
             if (isForRoyalFamily)
             {
                 RoyaltyManager.instance.GetCurrentYearKingTaxData().ReceiveResources(holdingDelivery.deliveredResources);
-                NotificationManager.instance.TriggerNotification(NotificationName.ROYAL_DELIVERY_COMPLETED, NotificationContextTypeName.None, deliveryContextData, new List<INotificationTarget>() { this });
+                NotificationManager.instance.TriggerNotification(NotificationName.RoyalDeliveryQuestCompleted, NotificationContextTypeName.ResourceDeliveryRoyals, deliveryContextData, new List<INotificationTarget>() { this });
             }
             else
             {
@@ -1183,7 +1183,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
                     }
                 }
 
-                NotificationManager.instance.TriggerNotification(NotificationName.DELIVERY_COMPLETED, NotificationContextTypeName.None, deliveryContextData, new List<INotificationTarget>() { this });
+                NotificationManager.instance.TriggerNotification(NotificationName.FamilyDeliveryQuestCompleted, NotificationContextTypeName.ResourceDeliveryFamily, deliveryContextData, new List<INotificationTarget>() { this });
             }
         }
 
@@ -1236,7 +1236,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
 
         if (storedResources.Count > 0)
         {
-            ResourceTicket resourceTicket = inventory.ReserveResources(storedResources);
+            ResourceTicket resourceTicket = inventory.ReserveResources(storedResources, null);
             inventory.SpendResources(resourceTicket);
         }
 
