@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine.UIElements;
 using Debug = UnityEngine.Debug;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 /// <summary>
 /// Lower-case names; closed is zero so a new dropdown starts closed.

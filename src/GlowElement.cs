@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 /// <summary>
 /// Values are explicit and sparse in meaning, so tutorial data referring to them by number stays

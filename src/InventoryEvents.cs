@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Each subclass fixes one payload type, so raisers and listeners share a single named event type.
