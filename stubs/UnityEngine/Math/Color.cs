@@ -83,9 +83,9 @@ namespace UnityEngine
             H = h < 0f ? h + 1f : h;
         }
 
-        public bool Equals(Color other) => this == other;
-        public override bool Equals(object other) => other is Color c && this == c;
-        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
+        public bool Equals(Color other) => r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
+        public override bool Equals(object other) => other is Color c && Equals(c);
+        public override int GetHashCode() => r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1);
         public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 }

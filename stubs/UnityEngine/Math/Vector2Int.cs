@@ -24,7 +24,9 @@ namespace UnityEngine
 
         public bool Equals(Vector2Int other) => this == other;
         public override bool Equals(object other) => other is Vector2Int v && this == v;
-        public override int GetHashCode() => HashCode.Combine(x, y);
+        // The same on every run (unlike HashCode.Combine), so hashed collections of cells are
+        // enumerated in the same order each time.
+        public override int GetHashCode() => unchecked(x * 73856093 ^ y * 19349663);
         public override string ToString() => $"({x}, {y})";
     }
 }

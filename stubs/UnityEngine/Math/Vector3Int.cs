@@ -37,7 +37,9 @@ namespace UnityEngine
 
         public bool Equals(Vector3Int other) => this == other;
         public override bool Equals(object other) => other is Vector3Int v && this == v;
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        // The same on every run (unlike HashCode.Combine), so hashed collections of cells are
+        // enumerated in the same order each time.
+        public override int GetHashCode() => unchecked(x * 73856093 ^ y * 19349663 ^ z * 83492791);
         public override string ToString() => $"({x}, {y}, {z})";
     }
 }
