@@ -804,7 +804,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                 TargetNotificationContextData dat = new TargetNotificationContextData();
                 dat.SetTargetable(target);
 
-                NotificationManager.instance.TriggerNotification(NotificationName.ConstructionNotReachable, NotificationContextTypeName.TargetableTarget, dat, new List<INotificationTarget> { this });
+                NotificationManager.instance.TriggerNotification(NotificationName.TargetInaccessible, NotificationContextTypeName.Targetable, dat, new List<INotificationTarget> { this });
                 NotificationManager.instance.TriggerTutorialTip(TutorialTipTrigger.StructureBlocked);
             }
         }
@@ -853,10 +853,10 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             //Run hit-taking sound
             if(baseNPC.gender == Gender.Female)
             {
-                AIAgent.audioPlayer.PlaySFX(new SFXData(SFXName.HittingBodyHardBluntWoman, 0f, 0f, false));
+                AIAgent.audioPlayer.PlaySFX(new SFXData(SFXName.FemaleAgent_OnHit, 0f, 0f, false));
             } else
             {
-                AIAgent.audioPlayer.PlaySFX(new SFXData(SFXName.HittingBodyHardBlunt, 0f, 0f, false));
+                AIAgent.audioPlayer.PlaySFX(new SFXData(SFXName.MaleAgent_OnHit, 0f, 0f, false));
             }
             
             // Faint and death state is captured before the damage so that only the hit that causes
@@ -876,7 +876,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                     ActiveOrganization dealerActiveOrg = dealerNPC.GetActiveOrganization();
                     // A criminal knocked out by an NPC is arrested. Otherwise, a fight between
                     // different families is resolved, and death is passed in as the outcome.
-                    if (criminalActState != CriminalActState.NotCriminal && AIAgent.isFainted) {
+                    if (criminalActState != CriminalActState.None && AIAgent.isFainted) {
                         CriminalityManager.instance.MarkNPCForArresting(this, dealer.AIAgentType as ActiveNPC);
                     } else if (activeOrg != dealerActiveOrg) {
                         activeOrg.OnFightResolutionBetweenFamilies(dealerActiveOrg, AIAgent.GetCurrentHealth() == 0);

@@ -207,7 +207,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
             }
 
             nonZoneTargetables.Add(targetable);
-            AddAITargetableToFamily(targetable);
+            AddAITargetableToFamily(targetable, null);
 
             return true;
         }
@@ -269,7 +269,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
             }
 
             nonZoneTargetables.Remove(targetable);
-            RemoveAITargetableFromFamily(targetable);
+            RemoveAITargetableFromFamily(targetable, null);
 
             return true;
         }

@@ -311,7 +311,7 @@ public partial class ActiveOrganization {
 		var reqMeals = GPrepareMeals.GetRequiredMeals(this, IsInnFamily());
 		var totalMealsToFind = reqMeals.GetTotalMealsToFind();
 		//While the cooking goal is active, always plan for a minimum of meals
-		if(GameManager.instance.gameMode == GameMode.ClassBased && GameManager.instance.activeGoalGroup != null && GameManager.instance.activeGoalGroup.groupName == GoalGroupName.CookingFood) {
+		if(GameManager.instance.gameMode == GameMode.Tutorial && GameManager.instance.activeGoalGroup != null && GameManager.instance.activeGoalGroup.groupName == GoalGroupName.CookingFood) {
 			// Raises the target to at least 10 but never lowers a larger one.
 			totalMealsToFind = Mathf.Max(totalMealsToFind, 10);
 		}
@@ -319,7 +319,7 @@ public partial class ActiveOrganization {
 		var ingredientsWeightMapRaw = new Dictionary<CookingIngredient, int>();
 		var ingredientsWeightMapSetRaw = new Dictionary<CookingIngredient, List<ResourceCostTuple>>();
 		foreach(CookingIngredient ing in Enum.GetValues(typeof(CookingIngredient))) {
-			if(ing != CookingIngredient.None) {
+			if(ing != CookingIngredient.Undefined) {
 				ingredientsWeightMapRaw.Add(ing, 0);
 				ingredientsWeightMapSetRaw.Add(ing, new List<ResourceCostTuple>());
 			}
@@ -366,7 +366,7 @@ public partial class ActiveOrganization {
 				// buy.
 				var excellentIngredients = totalMealsToFind * NPCManager.instance.npcData.weightPerMeal / 2;
 				foreach(CookingIngredient ing in Enum.GetValues(typeof(CookingIngredient))) {
-					if(ing != CookingIngredient.None) {
+					if(ing != CookingIngredient.Undefined) {
 						var reservedWeight = Mathf.Min(ingredientsWeightMapRaw[ing], excellentIngredients);
 						var remainingAmount = excellentIngredients - reservedWeight;
 						if(remainingAmount > 0) {

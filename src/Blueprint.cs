@@ -418,7 +418,7 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
         Tile tile = buildableObjectAsset.GetTileFromRotationForBuilding(rotation, visualVariationID, activeOrgBuildable);
 
         BlueprintManager.instance.PaintTilemapVisual(buildableObjectAsset.GetBuildMenuAssetType(), tile, posInGrid + offset,
-            isInProgress ? TilemapPainType.Progress : TilemapPainType.Normal, placementIndex);
+            isInProgress ? TilemapPainType.ProgressedBlueprint : TilemapPainType.PlacedBlueprint, placementIndex);
     }
 
     public bool HasExecutedAfterLoadingFinished()
@@ -565,7 +565,7 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
                 }
 
                 //Tutorial specific code for structures of certain inventory types
-                if (structureAsset.inventoryType == InventoryType.Regular || structureAsset.inventoryType == InventoryType.Store ||
+                if (structureAsset.inventoryType == InventoryType.Regal || structureAsset.inventoryType == InventoryType.Store ||
                     structureAsset.inventoryType == InventoryType.WorkStation)
                 {
                     NotificationManager.instance.TriggerTutorialTip(TutorialTipTrigger.StructureBP);
@@ -1166,7 +1166,7 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
                 if (WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), lastNoBuildNotificationTimestamp,
                         GameManager.instance.gameSettings.notificationRefreshTime))
                 {
-                    NotificationManager.instance.TriggerNotification(NotificationName.RedWarning, NotificationContextTypeName.Default, transformBoxes: new List<INotificationTarget>() { this });
+                    NotificationManager.instance.TriggerNotification(NotificationName.BuildingAccessBlocked, NotificationContextTypeName.Default, targets: new List<INotificationTarget>() { this });
                     NotificationManager.instance.TriggerTutorialTip(TutorialTipTrigger.StructureBlocked); //Tutorial code
                     lastNoBuildNotificationTimestamp = GameManager.instance.GetWorldTime();
                 }

@@ -276,9 +276,9 @@ public class LoadingManager : MonoBehaviour
 
         // An unknown locale value, or None, falls back to English before LocalizationManager is
         // initialized in Start.
-        if (!Enum.IsDefined(typeof(LanguageID), configData.locale) || configData.locale == (int)LanguageID.None)
+        if (!Enum.IsDefined(typeof(LanguageID), configData.locale) || configData.locale == (int)LanguageID.Undefined)
         {
-            configData.locale = (int)LanguageID.English;
+            configData.locale = (int)LanguageID.en_US;
         }
 
         // Get settings templates
@@ -382,7 +382,7 @@ public class LoadingManager : MonoBehaviour
         else
         {
             {
-                configData.lastGameConfigData.gameMode = mode == LoadGameModes.LoadStandard ? GameMode.Standard : GameMode.Expansion;
+                configData.lastGameConfigData.gameMode = mode == LoadGameModes.LoadStandard ? GameMode.Standard : GameMode.Tutorial;
             }
 
             GenerateNewGameData(configData.lastGameConfigData);
@@ -767,7 +767,7 @@ public class LoadingManager : MonoBehaviour
             Directory.CreateDirectory(Path.GetDirectoryName(configPath));
         }
         var configData = new ConfigData();
-        configData.locale = (int)LanguageID.English;
+        configData.locale = (int)LanguageID.en_US;
         configData.configVersion = currentVersion;
         // These are the default values
         configData.musicVolume = 1;
@@ -1506,7 +1506,7 @@ public class LoadingManager : MonoBehaviour
         // Validate data of head and repair possible faults
         ValidateAndRepairRulingFamilyNPCData(organizationTemplateData.organizationHeadData, true);
         // Check if age group is applicable for this NPC
-        if (!Enum.IsDefined(typeof(NPCAgeGroup), organizationTemplateData.organizationHeadData.ageGroupID) || organizationTemplateData.organizationHeadData.ageGroupID == (int)NPCAgeGroup.Teen)
+        if (!Enum.IsDefined(typeof(NPCAgeGroup), organizationTemplateData.organizationHeadData.ageGroupID) || organizationTemplateData.organizationHeadData.ageGroupID == (int)NPCAgeGroup.Young)
         {
             organizationTemplateData.organizationHeadData.ageGroupID = (int)NPCAgeGroup.Adult;
         }
@@ -1514,7 +1514,7 @@ public class LoadingManager : MonoBehaviour
         {
             ValidateAndRepairRulingFamilyNPCData(organizationTemplateData.organizationHeadPartnerData, true);
             // Check if age group is applicable for this NPC
-            if (!Enum.IsDefined(typeof(NPCAgeGroup), organizationTemplateData.organizationHeadPartnerData.ageGroupID) || organizationTemplateData.organizationHeadPartnerData.ageGroupID == (int)NPCAgeGroup.Teen)
+            if (!Enum.IsDefined(typeof(NPCAgeGroup), organizationTemplateData.organizationHeadPartnerData.ageGroupID) || organizationTemplateData.organizationHeadPartnerData.ageGroupID == (int)NPCAgeGroup.Young)
             {
                 organizationTemplateData.organizationHeadPartnerData.ageGroupID = (int)NPCAgeGroup.Adult;
             }
@@ -1548,17 +1548,17 @@ public class LoadingManager : MonoBehaviour
             // Validate data of a child and repair possible faults
             ValidateAndRepairRulingFamilyNPCData(childData, true);
             // Check if age group is applicable for this NPC, if not, set it to Teen
-            if (!Enum.IsDefined(typeof(NPCAgeGroup), childData.ageGroupID) || childData.ageGroupID == (int)NPCAgeGroup.Child)
+            if (!Enum.IsDefined(typeof(NPCAgeGroup), childData.ageGroupID) || childData.ageGroupID == (int)NPCAgeGroup.Young)
             {
-                childData.ageGroupID = (int)NPCAgeGroup.Teen;
+                childData.ageGroupID = (int)NPCAgeGroup.Young;
             }
             if (childPartnerData != null)
             {
                 ValidateAndRepairRulingFamilyNPCData(childPartnerData, true);
                 // Check if age group is applicable for this NPC
-                if (!Enum.IsDefined(typeof(NPCAgeGroup), childPartnerData.ageGroupID) || childPartnerData.ageGroupID == (int)NPCAgeGroup.Child)
+                if (!Enum.IsDefined(typeof(NPCAgeGroup), childPartnerData.ageGroupID) || childPartnerData.ageGroupID == (int)NPCAgeGroup.Young)
                 {
-                    childPartnerData.ageGroupID = (int)NPCAgeGroup.Teen;
+                    childPartnerData.ageGroupID = (int)NPCAgeGroup.Young;
                 }
 
                 // Align couple sex preferences with each other
@@ -1588,8 +1588,8 @@ public class LoadingManager : MonoBehaviour
 
             // Validate data of a grand child and repair possible faults
             ValidateAndRepairRulingFamilyNPCData(grandChildData, true);
-            // Grandchildren are always set to Teen, whatever was stored.
-            grandChildData.ageGroupID = (int)NPCAgeGroup.Teen;
+            // Grandchildren are always set to Young, whatever was stored.
+            grandChildData.ageGroupID = (int)NPCAgeGroup.Young;
         }
 
         // The starting profession level is reset to 1 on every successful validation.

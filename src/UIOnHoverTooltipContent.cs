@@ -67,7 +67,7 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
             string text = "";
             try
             {
-                if (tooltip.displayType == UIOnHoverTooltipDisplayType.Text)
+                if (tooltip.displayType == UIOnHoverTooltipDisplayType.TextByKey)
                 {
                     text = LocalizationManager.GetUIText(tooltip.variants[0].key);
                 }
@@ -232,7 +232,7 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                     }
                     else
                     {
-                        text = LocalizationManager.GetUIText("UI_EarliestExecutionIn") + ": " + CriminalityManager.instance.GetDaysUntilNextExecution() + " " + LocalizationManager.GetUIText("UI_Days");
+                        text = LocalizationManager.GetUIText("UI_EarliestExecutionIn") + ": " + CriminalityManager.instance.GetDaysUntilNextExecution(false) + " " + LocalizationManager.GetUIText("UI_Days");
                     }
                 }
                 else if (tooltip.displayType == UIOnHoverTooltipDisplayType.ScheduledCelebration)

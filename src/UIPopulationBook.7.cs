@@ -178,7 +178,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
                 // unless the selection changed while the dialogue was open.
                 if (selectedNPC.activeNPC.GetArmyDonationOrganization() != null && selectedNPC.activeNPC.GetArmyDonationOrganization().IsControlledOrOwnedByPlayer())
                 {
-                    NPCManager.instance.JoinOrganizationAndLeaveBelongings(npc.activeNPC, selectedNPC.activeNPC.GetArmyDonationOrganization(), WorkGroupCategory.Worker, WorkGroupHierarchyType.Initiated);
+                    NPCManager.instance.JoinOrganizationAndLeaveBelongings(npc.activeNPC, selectedNPC.activeNPC.GetArmyDonationOrganization(), WorkGroupCategory.Worker, WorkGroupHierarchyType.Initiated, false);
                     familyList.OnNPCRemoved(npc);
                     OnNPCDiedOrLeftFamily(npc);
                 }
@@ -209,7 +209,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
         if (selectedNPC != null)
         {
             WorkGroup currentGroup = selectedNPC.GetAssignedWorkGroup();
-            if (selectedNPC.baseNPC.GetImportantPersonType() != ImportantPersonType.None)
+            if (selectedNPC.baseNPC.GetImportantPersonType() != ImportantPersonType.Undefined)
             {
                 ImportantPersonManager.instance.AssignImportantPerson(selectedNPC, ImportantPersonType.Undefined, null, true);
 
@@ -436,7 +436,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
             {
                 WorldNPC currentNPC = currentList[0];
                 currentList.RemoveAt(0);
-                NPCTreeItem currentTreeItem = CreateNPCTreeItem(currentNPC, NPCTreeRows[index].transform, NPCTreeItems);
+                NPCTreeItem currentTreeItem = CreateNPCTreeItem(currentNPC, NPCTreeRows[index].transform, NPCTreeItems, false);
                 // Dictionary.Add throws on a duplicate key, so every member must be queued only
                 // once. handledNPCs guards the spouse and child queuing for that reason.
                 npcToTreeItem.Add(currentNPC, currentTreeItem);

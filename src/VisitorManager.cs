@@ -287,8 +287,8 @@ public class VisitorManager : MonoBehaviour, ISerializable
                 // spawn is skipped but the timer still rerolls.
                 if (GetFreeAmountOfInnBeds() >= 3 && instance.GetFreeAmountOfInnBedsLastNight() >= 3)
                 {
-                    // The UnsafeTourism debuff blocks spawns only outside Normal mode.
-                    if (GameManager.instance.gameMode == GameMode.Normal || !PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.UnsafeTourism))
+                    // The UnsafeTourism debuff blocks spawns only outside the tutorial.
+                    if (GameManager.instance.gameMode == GameMode.Tutorial || !PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.UnsafeTourism))
                     {
                         SpawnVisitingFamily(false);
                     }
@@ -303,7 +303,7 @@ public class VisitorManager : MonoBehaviour, ISerializable
             {
                 if (GetFreeAmountOfInnBeds() >= 3 && instance.GetFreeAmountOfInnBedsLastNight() >= 3)
                 {
-                    if (GameManager.instance.gameMode == GameMode.Normal || !PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.UnsafeTourism))
+                    if (GameManager.instance.gameMode == GameMode.Tutorial || !PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.UnsafeTourism))
                     {
                         SpawnVisitingFamily(true);
                     }
@@ -400,7 +400,7 @@ public class VisitorManager : MonoBehaviour, ISerializable
                     //You need to signal that a tourist died on our settlement, were you at fault?
                     if (!PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.UnsafeTourism))
                     {
-                        NotificationManager.instance.TriggerNotification(NotificationName.TouristDeath, NotificationContextTypeName.None, null, new List<INotificationTarget>() { npc });
+                        NotificationManager.instance.TriggerNotification(NotificationName.UnsafeTourism, NotificationContextTypeName.Default, null, new List<INotificationTarget>() { npc });
                     }
 
                     PlayerManager.instance.settlementDebuffModule.AddDebuff(DebuffManager.instance.CreateDebuff<SettlementDebuffType>(SettlementDebuffType.UnsafeTourism));

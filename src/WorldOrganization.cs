@@ -584,8 +584,8 @@ public class WorldOrganization : ISerializable, IDBItem
 
         //Wealth
         this.wealthClass = (WealthClass)castedSaveData.wealthClass;
-        // Undefined is mapped to Poor so that every loaded organization has a usable wealth class.
-        if (this.wealthClass == WealthClass.Undefined) {
+        // A class of 0 (none) is mapped to Poor so that every loaded organization has a usable wealth class.
+        if (this.wealthClass == (WealthClass)0) {
             this.wealthClass = WealthClass.Poor;
         }
         this.totalLastDayFamilyWealth = castedSaveData.totalLastDayFamilyWealth;
@@ -1621,7 +1621,7 @@ public class WorldOrganization : ISerializable, IDBItem
             //Check to see if it is still suitable for them as important persons
             if (worldNPCToMove.baseNPC.IsImportantPerson()) {
                 if (!ImportantPersonManager.instance.ValidateImportantPersonAssignment(worldNPCToMove, worldNPCToMove.baseNPC.GetImportantPersonType(), worldNPCToMove.GetAssignedWorkGroup())) { //If not, reassign them, this will auto place them in a new fitting group
-                    ImportantPersonManager.instance.AssignImportantPerson(worldNPCToMove);
+                    ImportantPersonManager.instance.AssignImportantPerson(worldNPCToMove, worldNPCToMove.baseNPC.GetImportantPersonType());
                 }
             }
             
@@ -1891,7 +1891,7 @@ public class WorldOrganization : ISerializable, IDBItem
         }
         
         //Reputation
-        if (GameManager.instance.gameMode != GameMode.Debug) {
+        if (GameManager.instance.gameMode != GameMode.Tutorial) {
             // The daily loss is always negative, whatever the sign of the configured value.
             this.organizationRelationships[PlayerManager.instance.GetWorldRulingOrganization()].ChangeValue(-1f * Mathf.Abs(NPCManager.instance.npcData.dailyReputaitonLoss));    
         }
@@ -2007,7 +2007,7 @@ public class WorldOrganization : ISerializable, IDBItem
             foreach (var item in resources) {
                 notificationData.deliveredResources.Add(item.Key, item.Value);
             }
-            NotificationManager.instance.TriggerNotification(NotificationName.NobleFamilyDonatedResources, NotificationContextTypeName.Default, notificationData, new List<INotificationTarget>(){recepient});
+            NotificationManager.instance.TriggerNotification(NotificationName.NobleSentDonation, NotificationContextTypeName.Default, notificationData, new List<INotificationTarget>(){recepient});
         }
     }
     #endregion

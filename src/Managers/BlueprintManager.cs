@@ -311,7 +311,7 @@ using UnityEngine.Tilemaps;
         /// Returns true if at least one position accepted a blueprint. Positions that fail
         /// CanPlaceBlueprint are skipped silently.
         /// </summary>
-        public bool TrySpawnBlueprints(IBuildableObjectAsset buildableObjectAsset, List<Vector3Int> positions, int rotation, int visualVariationID = 0)
+        public bool TrySpawnBlueprints(IBuildableObjectAsset buildableObjectAsset, List<Vector3Int> positions, int rotation = 0, int visualVariationID = 0)
         {
             bool somethingBuilt = false;
             
@@ -452,7 +452,7 @@ using UnityEngine.Tilemaps;
                 // template's own zone tile list.
                 List<Vector3Int> zonePositions = new List<Vector3Int>(buildableTemplateAsset.GetZoneTilesPositions());
                 
-                if (zoneName != ZoneName.None && zonePositions.Count > 0)
+                if (zoneName != ZoneName.Undefined && zonePositions.Count > 0)
                 {
                     // Clearing the selection first means that a non-null selection after
                     // InstantiateFromList is the zone just created for this copy.
@@ -493,7 +493,7 @@ using UnityEngine.Tilemaps;
         /// force removes the blueprint unconditionally. Otherwise the blueprint's own TryRemove
         /// decides whether it goes. Positions with no blueprint of this type are ignored.
         /// </summary>
-        public bool TryRemoveBlueprints(List<Vector3Int> positions, BuildMenuAssetType type, int placementIndex, bool force = false)
+        public bool TryRemoveBlueprints(List<Vector3Int> positions, BuildMenuAssetType type, int placementIndex = 0, bool force = false)
         {
             bool somethingRemoved = false;
             
@@ -713,7 +713,7 @@ using UnityEngine.Tilemaps;
         /// <summary>
         /// No bounds check is done here, so pos must be on the map.
         /// </summary>
-        public bool HasBlueprint(Vector3Int pos, BuildMenuAssetType buildMenuAssetType, int placementIndex)
+        public bool HasBlueprint(Vector3Int pos, BuildMenuAssetType buildMenuAssetType, int placementIndex = 0)
         {
             return buildMenuAssetType switch
             {
@@ -726,7 +726,7 @@ using UnityEngine.Tilemaps;
             };
         }
 
-        public Blueprint GetBlueprint(Vector3Int pos, BuildMenuAssetType buildMenuAssetType, int placementIndex)
+        public Blueprint GetBlueprint(Vector3Int pos, BuildMenuAssetType buildMenuAssetType, int placementIndex = 0)
         {
             // Off-map positions give null, which lets callers probe neighbours without checking
             // bounds themselves.
