@@ -8,10 +8,6 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        // TODO(core): read Screen.width/height once the Screen stand-in exists.
-        const int ScreenWidth = 1920;
-        const int ScreenHeight = 1080;
-
         /// <summary>The first enabled camera whose GameObject is tagged MainCamera, as in Unity.</summary>
         public static Camera main
             => GameObject.FindGameObjectsWithTag("MainCamera")
@@ -27,9 +23,9 @@ namespace UnityEngine
         /// <summary>Where the camera renders to; null renders to the screen.</summary>
         public RenderTexture targetTexture { get; set; }
 
-        public int pixelWidth => targetTexture != null ? targetTexture.width : ScreenWidth;
+        public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
 
-        public int pixelHeight => targetTexture != null ? targetTexture.height : ScreenHeight;
+        public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
 
         public float aspect => pixelHeight == 0 ? 0f : (float)pixelWidth / pixelHeight;
 
