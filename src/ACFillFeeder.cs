@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Unity.Collections.LowLevel.Unsafe;
 using UnityEngine.InputSystem.EnhancedTouch;
 using UnityEngine.Video;
 using Debuffs;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Experimental.Rendering.Universal;
 
 /// <summary>
 /// Torch is zero and becomes the default for any unset field.

@@ -12,12 +12,15 @@ namespace UnityEngine.Tilemaps
 
         public TileFlags flags { get; set; } = TileFlags.LockColor;
 
+        public Matrix4x4 transform { get; set; } = Matrix4x4.identity;
+
         public override void GetTileData(Vector3Int position, ITilemap tilemap, ref TileData tileData)
         {
             tileData.sprite = sprite;
             tileData.color = color;
             tileData.gameObject = gameObject;
             tileData.flags = flags;
+            tileData.transform = transform;
         }
     }
 }

@@ -8,5 +8,6 @@ namespace UnityEngine.Tilemaps
         public Color color { get; set; }
         public GameObject gameObject { get; set; }
         public TileFlags flags { get; set; }
+        public Matrix4x4 transform { get; set; }
     }
 }

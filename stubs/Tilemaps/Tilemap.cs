@@ -157,7 +157,8 @@ namespace UnityEngine.Tilemaps
                     TileData tileData = new TileData
                     {
                         color = Color.white,
-                        flags = TileFlags.None
+                        flags = TileFlags.None,
+                        transform = Matrix4x4.identity
                     };
                     cell.tile.GetTileData(position, View, ref tileData);
                     if (!cell.hasTileData || (tileData.flags & TileFlags.LockColor) != 0)
