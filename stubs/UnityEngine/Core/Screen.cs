@@ -1,6 +1,7 @@
-// Stand-in for Unity's UnityEngine.Screen, DisplayInfo and RefreshRate (Unity is not on this machine).
-// There is no window here: one display of 1920x1080 at 60 Hz and 96 dpi is reported, the game's window
-// fills it, and SetResolution and MoveMainWindowTo only change the values reported afterwards.
+// Stand-in for Unity's UnityEngine.Screen, Display, DisplayInfo and RefreshRate (Unity is not on this
+// machine). There is no window here: one display of 1920x1080 at 60 Hz and 96 dpi is reported, the game's
+// window fills it, and SetResolution and MoveMainWindowTo only change the values reported afterwards.
+// The display layout never changes, so Display.onDisplaysUpdated is never raised.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -54,6 +55,13 @@ namespace UnityEngine
         /// <summary>There is only one display, so the window stays on it; the operation is done at once.</summary>
         public static AsyncOperation MoveMainWindowTo(ref DisplayInfo display, Vector2Int position)
             => new AsyncOperation { isDone = true };
+    }
+
+    public class Display
+    {
+        public delegate void DisplaysUpdatedDelegate();
+
+        public static event DisplaysUpdatedDelegate onDisplaysUpdated;
     }
 
     public struct DisplayInfo
