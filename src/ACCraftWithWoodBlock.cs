@@ -64,7 +64,7 @@ public class ACCraftWithWoodBlock : AIActivity
                                         stateEffects,
                                         statePreconditions,
                                         node,
-                                        cost: weight);
+                                        weight: weight);
         }
 
         List<ResourceCostTuple> localConsumption = DeepCopyConsumption();
@@ -82,7 +82,7 @@ public class ACCraftWithWoodBlock : AIActivity
                                     stateEffects,
                                     statePreconditions,
                                     node,
-                                    cost: weight);
+                                    weight: weight);
     }
 
     public override List<ResourceCostTuple> GetExecutionCost(IAITargetable target)
@@ -115,7 +115,7 @@ public class ACCraftWithWoodBlock : AIActivity
 
         float time = CalculateTargetTime(baseExecutionTime);
 
-        yield return ExecuteForTime(time, lookAtExecutionTarget: false, onBeforeComplete: null, autoUpdateTargetPos: true);
+        yield return ExecuteForTime(time, storeTimeInTarget: false, executingSFXOverride: null, showBar: true);
 
         if (!executionInterrupted)
         {

@@ -16,7 +16,7 @@ public class ACEmptyStore : AIActivity
     public override ResourceConsumeOption ActivityResourceConsumeOption => ResourceConsumeOption.Condition;
     public ACEmptyStore(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment) : base(aiAgent, sfxData, bonusEquipment, "", ActivityLaborCategory.None)
     {
-        AddStateEffect(NPCStateData.NPC_emptyStore, true);
+        AddStateEffect("NPC_emptyStore", true);
 
         weight = 4;
 
@@ -112,12 +112,12 @@ public class ACEmptyStore : AIActivity
             {
                 return new GOAPPlanner.GOAPEdge(
                 activity: this,
-                targetable: storeTargetable,
-                consumptionCost: resourceCostTuples,
-                productionCost: resourceCostTuples,
-                stateEffects: stateEffects,
-                statePreconditions: statePreconditions,
-                headNode: node,
+                consumptionTarget: storeTargetable,
+                consumption: resourceCostTuples,
+                production: resourceCostTuples,
+                effects: stateEffects,
+                preconditions: statePreconditions,
+                parentNode: node,
                 weight: weight);
             }
         }

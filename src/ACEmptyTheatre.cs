@@ -19,7 +19,7 @@ public class ACEmptyTheatre : AIActivity
     /// </summary>
     public ACEmptyTheatre(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments, "", ActivityLaborCategory.None)
     {
-        AddStateEffect(NPCStateData.NPC_emptyTheatre, true);
+        AddStateEffect("NPC_emptyTheatre", true);
 
         weight = 4;
 
@@ -76,12 +76,12 @@ public class ACEmptyTheatre : AIActivity
             {
                 return new GOAPPlanner.GOAPEdge(
                     activity: this,
-                    targetable: targetable,
-                    consumptionCost: resourcesToRemove,
-                    productionCost: resourcesToRemove,
-                    stateEffects: stateEffects,
-                    statePreconditions: statePreconditions,
-                    headNode: node,
+                    consumptionTarget: targetable,
+                    consumption: resourcesToRemove,
+                    production: resourcesToRemove,
+                    effects: stateEffects,
+                    preconditions: statePreconditions,
+                    parentNode: node,
                     weight: weight);
             }
         }

@@ -56,7 +56,7 @@ public class ACPurchaseResources : AIActivity
         GOAPPlanner.ResourceFlowItem goldPulled;
         // Coins the plan so far already pulls from the organization's collection (stores excluded)
         // count as spent.
-        if (planSoFar.TryGetValue(activeOrganization.GetOrganizationInanimateCollection(includeStores: false), out resourcesPulled) && resourcesPulled.TryGetValue(ResourceName.Money, out goldPulled)) {
+        if (planSoFar.TryGetValue(activeOrganization.GetOrganizationInanimateCollection(supplementGuestInventory: false), out resourcesPulled) && resourcesPulled.TryGetValue(ResourceName.Money, out goldPulled)) {
             fromTarget = goldPulled.GetMaximumDemand();
         }
 
@@ -79,7 +79,7 @@ public class ACPurchaseResources : AIActivity
         }
 
         // Example: organization 100, agent 20, planned pull 30, taxed 5 gives 85.
-        return activeOrganization.GetOrganizationInanimateCollection(includeStores: false).GetInventory().GetFreeResourceAmount(ResourceName.Money) 
+        return activeOrganization.GetOrganizationInanimateCollection(supplementGuestInventory: false).GetInventory().GetFreeResourceAmount(ResourceName.Money) 
             + fromAgent - fromTarget - taxedFromAgent; //do not have to subtract bank amount
     }
     /// <summary>
@@ -94,7 +94,7 @@ public class ACPurchaseResources : AIActivity
             allowedTaxedResources.TryGetValue(ResourceName.Money, out taxedFromAgent);
         }
 
-        return activeOrganization.GetOrganizationInanimateCollection(includeStores: false).GetInventory().GetFreeResourceAmount(ResourceName.Money) 
+        return activeOrganization.GetOrganizationInanimateCollection(supplementGuestInventory: false).GetInventory().GetFreeResourceAmount(ResourceName.Money) 
             + fromAgent - taxedFromAgent; //do not have to subtract bank amount
     }
     /// <summary>
@@ -152,17 +152,13 @@ public class ACPurchaseResources : AIActivity
             List<Tuple<string, bool>> statePreconditions = new List<Tuple<string, bool>>(this.statePreconditions);
 
             return new GOAPPlanner.GOAPEdge(activity: this,
-                                   requester: AIAgent,
+                                   consumptionTarget: AIAgent,
                                    consumption: consumptionList,
                                    production: null,
-                                   productionEffects: stateEffects,
+                                   effects: stateEffects,
                                    preconditions: statePreconditions,
                                    parentNode: node,
-                                   weight: weight,
-                                   consumptionTarget: null,
-                                   productionTarget: null,
-                                   productionToSet: null,
-                                   plannedTicket: null);
+                                   weight: weight);
 
         } else {
             return null;
@@ -284,7 +280,7 @@ public class ACPurchaseResources : AIActivity
 
         validPlayerInventories = AIActivity.SortTargetsByDistance(validPlayerInventories, AIAgent.GetPosInGrid());
 
-        List<ResourceName> resourceBlacklist = MarketManager.instance.outOfStockNotified;
+        Dictionary<ResourceName, bool> resourceBlacklist = MarketManager.instance.outOfStockNotified;
         foreach (var target in validPlayerInventories) {
             Inventory targetInventory = target.GetInventory() as Inventory;
             List<ResourceCostTuple> contractResources = new List<ResourceCostTuple>();
@@ -344,7 +340,7 @@ public class ACPurchaseResources : AIActivity
 
         validPlayerInventories = AIActivity.SortTargetsByDistance(validPlayerInventories, AIAgent.GetPosInGrid());
 
-        List<ResourceName> resourceBlacklist = MarketManager.instance.outOfStockNotified;
+        Dictionary<ResourceName, bool> resourceBlacklist = MarketManager.instance.outOfStockNotified;
         foreach (var target in validPlayerInventories) {
             Inventory targetInventory = target.GetInventory() as Inventory;
             List<ResourceCostTuple> contractResources = new List<ResourceCostTuple>();
@@ -471,7 +467,7 @@ public class ACPurchaseResources : AIActivity
         float targetExecutionTime = CalculateTargetTime(baseExecutionTime);
 
         //executing for time doesn't take into account of the purchase this agent will do multiple times. eg 2 wood 2 potatoes
-        yield return ExecuteForTime(targetExecutionTime, showTime: false, startingSpeedMultiplier: null, overwriteAnimationState: true); //time for purchase
+        yield return ExecuteForTime(targetExecutionTime, storeTimeInTarget: false, executingSFXOverride: null, showBar: true); //time for purchase
         if (!IsExecutionInterrupted()) {
             ActiveOrganization organization = storeBehavior.GetOwningOrganization();
             if (organization == null) {

@@ -118,8 +118,8 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             AIAgent.AddActivity(new ACHarvestRocks(AIAgent, new ActivitySFXData(null, SFXDefinitions.MiningSFX, new SFXData(SFXName.MountainCollapse)), new List<EquipmentName> { EquipmentName.Tool }, StructureName.SmallRock));
             // The first harvest entry groups four crops under one label, mushroom among them; the
             // next line adds mushroom again on its own.
-            AIAgent.AddActivity(new ACHarvestCrops(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Harvest)), new List<EquipmentName> { EquipmentName.Tool }, "Flowers", new List<CropName> { CropName.Lavender, CropName.Dandellion, CropName.Echinacea, CropName.Mushroom }, true));
-            AIAgent.AddActivity(new ACHarvestCrops(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Harvest)), new List<EquipmentName> { EquipmentName.Tool }, CropName.Mushroom, true));
+            AIAgent.AddActivity(new ACHarvestCrops(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Harvest)), new List<EquipmentName> { EquipmentName.Tool }, "Flowers", new List<CropName> { CropName.Lavender, CropName.Dandellion, CropName.Echinacea, CropName.Mushroom }, true, false));
+            AIAgent.AddActivity(new ACHarvestCrops(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Harvest)), new List<EquipmentName> { EquipmentName.Tool }, CropName.Mushroom, true, false));
             AIAgent.AddActivity(new ACHarvestFruitsFromTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Food)), null, ResourceName.Blueberries));
             AIAgent.AddActivity(new ACHarvestFruitsFromTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Food)), null, ResourceName.Apples));
             AIAgent.AddActivity(new ACHarvestFruitsFromTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Food)), null, ResourceName.Acorns));
@@ -145,12 +145,12 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
             int libraryOpenedHours = ClergyManager.instance.GetLibraryOpenedHours();
             // Teaching is open to every settlement member. Literacy costs one manuscript; writing
             // costs four paper stacks.
-            AIAgent.AddActivity(new ACTransferSkillOnNPC(AIAgent, null, null, Skills.SkillName.Literacy, 7 * libraryOpenedHours * 60 * 60, 5, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.Manuscript, 1) }), true));
+            AIAgent.AddActivity(new ACTransferSkillOnNPC(AIAgent, null, null, Skills.SkillName.Reading, 7 * libraryOpenedHours * 60 * 60, 5, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.Manuscript, 1) }), true));
             AIAgent.AddActivity(new ACTransferSkillOnStructure(AIAgent, null, null, Skills.SkillName.Writing, 7 * libraryOpenedHours * 60 * 60, 5, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.PaperStack, 4) })));
             // Only clergy can learn these skills themselves, and learning uses a longer factor
             // (10) than teaching (7).
             if (organizationType == OrganizationType.Clergy) {
-                AIAgent.AddActivity(new ACLearnSkillWithChair(AIAgent, null, null, Skills.SkillName.Literacy, 10 * libraryOpenedHours * 60 * 60, 5, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.Manuscript, 1) }), true, true));
+                AIAgent.AddActivity(new ACLearnSkillWithChair(AIAgent, null, null, Skills.SkillName.Reading, 10 * libraryOpenedHours * 60 * 60, 5, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.Manuscript, 1) }), true, true));
                 AIAgent.AddActivity(new ACLearnSkillWithStructure(AIAgent, null, null, Skills.SkillName.Writing, 10 * libraryOpenedHours * 60 * 60, 5, StructureName.Bookcase, new ActivityTransaction(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.PaperStack, 4) })));
             }
             // Heavier labour, ovens, brewing, love potions, grooming and arguing are limited to
@@ -161,38 +161,38 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                 AIAgent.AddActivity(new ACHarvestRocks(AIAgent, new ActivitySFXData(null, SFXDefinitions.MiningSFX, new SFXData(SFXName.MountainCollapse)), new List<EquipmentName> { EquipmentName.Tool }, StructureName.BigRock));
                 // The oven context and the structure name must match the collect entries below:
                 // the blast furnace pairs with Household, and the brick oven pairs with Furnace.
-                AIAgent.AddActivity(new ACUseOven(AIAgent, null, null, EconomyManager.instance.productionRecipesLibrary["BurnFirewood"], EconomyManager.instance.productionRecipesLibrary["BlastFurnaceBurningCoal"], ResourceName.Coal, OvenContext.Household, GenericActivityGerund.Burning, structureName: StructureName.BlastFurnace));
+                AIAgent.AddActivity(new ACUseOven(AIAgent, null, null, EconomyManager.instance.productionRecipesLibrary["BurnFirewood"], EconomyManager.instance.productionRecipesLibrary["BlastFurnaceBurningCoal"], ResourceName.Coal, OvenContext.Household, GenericActivityGerund.Burning, structureToUse: StructureName.BlastFurnace));
                 AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectCoal"], OvenContext.Household, StructureName.BlastFurnace));
                 AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectBrick"], OvenContext.Furnace, StructureName.Oven));
-                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectBread"], OvenContext.Bakery));
-                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectApplePie"], OvenContext.Bakery));
-                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectPearPie"], OvenContext.Bakery));
-                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectCarrotPie"], OvenContext.Bakery));
-                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectMeatPie"], OvenContext.Bakery));
-                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectPumpkinPie"], OvenContext.Bakery));
-                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectBlueberryPie"], OvenContext.Bakery));
+                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectBread"], OvenContext.Bakery, StructureName.Oven));
+                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectApplePie"], OvenContext.Bakery, StructureName.Oven));
+                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectPearPie"], OvenContext.Bakery, StructureName.Oven));
+                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectCarrotPie"], OvenContext.Bakery, StructureName.Oven));
+                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectMeatPie"], OvenContext.Bakery, StructureName.Oven));
+                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectPumpkinPie"], OvenContext.Bakery, StructureName.Oven));
+                AIAgent.AddActivity(new ACTakeFinishedProductFromOven(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Pickup_Material)), null, EconomyManager.instance.productionRecipesLibrary["CollectBlueberryPie"], OvenContext.Bakery, StructureName.Oven));
                 AIAgent.AddActivity(new ACPrepareBrewingBarrel(AIAgent, null, new List<EquipmentName> { EquipmentName.Tool }, EconomyManager.instance.productionRecipesLibrary["PrepareBrewingBarrel"], NPCProfessionName.Undefined, StructureName.BrewingStation, 5));
                 AIAgent.AddActivity(new ACConsumeLovePotion(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Drinking)), null));
                 AIAgent.AddActivity(new ACGroom(AIAgent, null, null));
-                AIAgent.AddActivity(new ACClearBrewingBarrel(AIAgent, null, null));
+                AIAgent.AddActivity(new ACClearBrewingBarrel(AIAgent, null, null, 1800f, StructureName.BrewingStation, 4));
                 AIAgent.AddActivity(new ACGoToArgue(AIAgent, null, null));
             }
             // Clergy get their own tree-planting variant further down instead of this one, and
             // they never get dating. Non-clergy of any age except young can go on dates.
             if (organizationType != OrganizationType.Clergy) {
-                AIAgent.AddActivity(new ACPlantTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant)), null));
+                AIAgent.AddActivity(new ACPlantTree(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant)), null, TreeName.Undefined));
                 if (ageGroup != NPCAgeGroup.Young) AIAgent.AddActivity(new ACGoOnDate(AIAgent, null, null));
             }
             if (organizationType == OrganizationType.Clergy) {
                 AIAgent.AddActivity(new ACHoldSundayService(AIAgent, null, null));
-                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent, null, null));
+                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent, null, null, 1800f, 5));
                 AIAgent.AddActivity(new ACCraftHolyWater(AIAgent, null, null, EconomyManager.instance.productionRecipesLibrary["MakeHolyWater"]));
-                AIAgent.AddActivity(new ACPlantTreeClergy(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant)), null));
+                AIAgent.AddActivity(new ACPlantTreeClergy(AIAgent, new ActivitySFXData(null, null, new SFXData(SFXName.Crop_Plant)), null, TreeName.Undefined));
             }
             // The demesne shares clergy initiation with the clergy and alone gets execution and
             // the coup exit.
             if (organizationType == OrganizationType.Demesne) {
-                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent, null, null));
+                AIAgent.AddActivity(new ACPerformClergyInitiation(AIAgent, null, null, 1800f, 5));
                 AIAgent.AddActivity(new ACPerformExecution(AIAgent, null, null));
                 AIAgent.AddActivity(new ACLeaveVillageByCoup(AIAgent, null, null));
             }

@@ -104,7 +104,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
             if(oppositionInvolvementFound == true)
             {
                 highestDiscoveredOppositionLevelLabel.text = LocalizationManager.GetUIText("UI_HighestOppositionInvolvementDiscovered") + ": " + 
-                    LocalizationManager.GetDisplayName(organizationIntelligenceReport.highestOppositionInvolvementLevel);
+                    LocalizationManager.GetDisplayName((OppositionLevelName)organizationIntelligenceReport.highestOppositionInvolvementLevel);
 
                 //Create npc items into the opposition list
                 foreach (BaseNPC oppositionNPC in organizationIntelligenceReport.oppositionInvolvedNPCs)
@@ -225,7 +225,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
         sentencingSubTypeContent.gameObject.SetActive(true);
 
         //Crime Act Label
-        if (selectedNPC.activeNPC.GetLastPrisonedCriminalAct() == CriminalAct.Unknown)
+        if (selectedNPC.activeNPC.GetLastPrisonedCriminalAct() == CriminalActName.Undefined)
         {
             imprisonedForLabel.text = LocalizationManager.GetUIText("UI_ThrownToPrisonByForce");
         }
