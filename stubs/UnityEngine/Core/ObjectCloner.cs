@@ -3,6 +3,8 @@
 // serializer copies a prefab:
 // - the fields that Unity's serializer writes (see SerializationRules); other fields keep what the
 //   constructor gave them;
+// - .NET values (DateTime, tuples, ...) are copied as they are, Dictionary and HashSet (which the engine's
+//   own classes here hold) item by item, other .NET objects are shared;
 // - a UnityEngine.Object reference to an object inside the cloned hierarchy points to its clone, any
 //   other reference stays as it is; other class values are copied deeply (up to 10 levels, as Unity),
 //   a value reached twice is copied once.
@@ -154,7 +156,7 @@ namespace UnityEngine
             Type type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || typeof(Delegate).IsAssignableFrom(type))
                 return value;
-            if (type.IsValueType && type.Assembly == engineAssembly && !HasReferenceFields(type))
+            if (type.IsValueType && (type.Assembly == coreLibrary || (type.Assembly == engineAssembly && !HasReferenceFields(type))))
                 return value;
             if (depth >= MaxDepth)
                 return type.IsValueType ? Activator.CreateInstance(type) : null;
@@ -178,6 +180,24 @@ namespace UnityEngine
                     listCopy.Add(CloneValue(item, context, depth + 1));
                 return listCopy;
             }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            {
+                var dictionaryCopy = (IDictionary)Activator.CreateInstance(type, type.GetProperty("Comparer").GetValue(value));
+                context.copies[value] = dictionaryCopy;
+                foreach (DictionaryEntry entry in (IDictionary)value)
+                    dictionaryCopy[CloneValue(entry.Key, context, depth + 1)] = CloneValue(entry.Value, context, depth + 1);
+                return dictionaryCopy;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(HashSet<>))
+            {
+                object setCopy = Activator.CreateInstance(type, type.GetProperty("Comparer").GetValue(value));
+                context.copies[value] = setCopy;
+                MethodInfo add = type.GetMethod("Add");
+                foreach (object item in (IEnumerable)value)
+                    add.Invoke(setCopy, new[] { CloneValue(item, context, depth + 1) });
+                return setCopy;
+            }
+            // Other .NET objects are kept as they are.
             if (type.Assembly == coreLibrary && !type.IsValueType)
                 return value;
 
