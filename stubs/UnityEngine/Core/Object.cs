@@ -7,16 +7,15 @@
 // Instantiate copies as Unity's serializer does (see ObjectCloner) and then runs Awake/OnEnable on the
 // clone if it is active in the hierarchy.
 using System;
-using System.Collections.Generic;
-using System.Linq;
+using System.Threading;
 
 namespace UnityEngine
 {
     public class Object
     {
-        static int nextInstanceID = 1;
+        static int lastInstanceID;
         [NonSerialized]
-        readonly int instanceID = nextInstanceID++;
+        readonly int instanceID = Interlocked.Increment(ref lastInstanceID);
         [NonSerialized]
         string objectName = "";
 
