@@ -74,8 +74,8 @@ public class ACCraftHolyWater : AIActivity
                                     stateEffects,
                                     statePreconditions,
                                     node,
-                                    cost: weight,
-                                    targetable: tGoal);
+                                    weight: weight,
+                                    nonConsumptionExecutionTarget: tGoal);
     }
 
     /// <summary>
@@ -144,7 +144,7 @@ public class ACCraftHolyWater : AIActivity
             }
         }
         float time = CalculateTargetTime(baseExecutionTime);
-        yield return ExecuteForTime(time, true, onBeforeComplete: null, autoUpdateTargetPos: true);
+        yield return ExecuteForTime(time, true, executingSFXOverride: null, showBar: true);
         if (!IsExecutionInterrupted())
         {            
             if (transaction != null)

@@ -65,7 +65,7 @@ public class ACCraftWithStatueCraftingStation : AIActivity
                                         stateEffects,
                                         statePreconditions,
                                         node,
-                                        cost: weight);
+                                        weight: weight);
         }
 
         List<ResourceCostTuple> localConsumption = DeepCopyConsumption();
@@ -83,7 +83,7 @@ public class ACCraftWithStatueCraftingStation : AIActivity
                                     stateEffects,
                                     statePreconditions,
                                     node,
-                                    cost: weight);
+                                    weight: weight);
         
     }
 
@@ -137,7 +137,7 @@ public class ACCraftWithStatueCraftingStation : AIActivity
 
         float time = CalculateTargetTime(baseExecutionTime);
 
-        yield return ExecuteForTime(time, lookAtExecutionTarget: true, onBeforeComplete: null, autoUpdateTargetPos: true);
+        yield return ExecuteForTime(time, storeTimeInTarget: true, executingSFXOverride: null, showBar: true);
 
         if (!executionInterrupted)
         {

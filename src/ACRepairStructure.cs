@@ -17,7 +17,7 @@ public class ACRepairStructure : AIActivity
     /// </summary>
     public ACRepairStructure(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipments) : base(aiAgent, sfxData, bonusEquipments, "", Debuffs.ActivityLaborCategory.None)
     {
-        AddStateEffect(nameof(NPCStateName.NPC_repairStructure), true);
+        AddStateEffect("NPC_repairStructure", true);
         this.weight = 4;
         requiresProfession = false;
     }
@@ -35,7 +35,7 @@ public class ACRepairStructure : AIActivity
             if (targetable is Structure targetStructure)
             {
                 if (targetStructure.GetOwningZone() is Zone owningZone &&
-                    owningZone.GetZoneTenure() is Tenure zoneTenure &&
+                    owningZone.GetZoneTenure() is ZoneTenure zoneTenure &&
                     zoneTenure.GetOwner() != AIAgent.AIAgentType.GetActiveOrganization())
                 {
                     return false;
@@ -45,7 +45,7 @@ public class ACRepairStructure : AIActivity
             else if (targetable is Decoration targetDecoration)
             {
                 if (targetDecoration.GetOwningZone() is Zone owningZone &&
-                    owningZone.GetZoneTenure() is Tenure zoneTenure &&
+                    owningZone.GetZoneTenure() is ZoneTenure zoneTenure &&
                     zoneTenure.GetOwner() != AIAgent.AIAgentType.GetActiveOrganization())
                 {
                     return false;
