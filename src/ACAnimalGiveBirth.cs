@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static BuffsController;
 
 /// <summary>
 /// An animal always gives birth where it stands. Nothing checks fertilisation here, so other logic

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Logger;
+using static Logger;
 using Unity.Mathematics;
 using UnityEngine;
 

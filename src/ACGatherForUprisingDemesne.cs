@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static BuffsController;
 
 /// <summary>
 /// Activity for NPCs who defend the ruling organization during an uprising: they go to its largest

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static BuffsController;
 
 /// <summary>
 /// Base for an animal being led by a partner agent. The animal stays on its own tile while the

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static BuffsController;
 
 /// <summary>
 /// Variant for marked wild animals, with separate state flags so its plans don't mix with

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static BuffsController;
 
 /// <summary>
 /// NPC version of the dragged relocation. Subclasses add the state effects and preconditions; this

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static BuffsController;
 
 /// <summary>
 /// A pregnant NPC gives birth in the nearest bed, or where it stands if no bed can be used.

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Debuffs;
-using Logger;
+using static Logger;
 using Needs;
 using UnityEngine;
 

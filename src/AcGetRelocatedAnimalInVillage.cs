@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using static BuffsController;
 
 /// <summary>
 /// Relocation inside the village. It needs the animal leashed and marks it as relocated.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ZoneBehaviors;
-using Logger;
+using static Logger;
 
 public partial class ActiveOrganization : ISerializable, IHasInventory, IResourceReserver, IDBItem, INotificationTarget, Debuffs.IDebuffModuleOwner<Debuffs.FamilyDebuffType>
 {

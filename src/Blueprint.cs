@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Logger;
+using static Logger;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using UnityEngine.Rendering;

@@ -1,4 +1,4 @@
-using Logger;
+using static Logger;
 
 /// <summary>
 /// Grave cleaning done through a clergy work group. The scoring is delegated to the GWorkGroupGoal

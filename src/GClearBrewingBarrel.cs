@@ -1,4 +1,4 @@
-using Logger;
+using static Logger;
 
 /// <summary>
 /// Clears a brewing barrel in the given zone at a flat base priority.

@@ -1,4 +1,4 @@
-using Logger;
+using static Logger;
 
 /// <summary>
 /// Work-group variant of barrel clearing. It shares the NPC_clearBrewing state with

@@ -1,4 +1,4 @@
-using Logger;
+using static Logger;
 using System.Collections.Generic;
 using UnityEngine;
 

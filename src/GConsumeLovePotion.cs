@@ -1,4 +1,4 @@
-using Logger;
+using static Logger;
 
 /// <summary>
 /// Consumes a love potion. The goal state name is built from the resource name.

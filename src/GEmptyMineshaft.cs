@@ -1,4 +1,4 @@
-using Logger;
+using static Logger;
 using UnityEngine;
 
 /// <summary>

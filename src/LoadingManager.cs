@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Debuffs;
-using Logger;
+using static Logger;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions.Must;
 using static UnityEngine.GraphicsBuffer;
 
 [System.Serializable]

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Logger;
+using static Logger;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Logger;
+using static Logger;
 
 [Serializable]
 public class ResourceSaveData : ISerializableItem

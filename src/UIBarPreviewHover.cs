@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using UnityEngine.Pool;
 
 /// <summary>
 /// On hover, previews the bar reduced by difference. Example: 0.8 with difference 0.3 previews 0.5.

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Logger;
+using static Logger;
 using System;
 
 /// <summary>

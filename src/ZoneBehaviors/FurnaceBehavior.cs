@@ -1,5 +1,5 @@
 using UnityEngine;
-using Logger;
+using static Logger;
 
 namespace ZoneBehaviors
 {

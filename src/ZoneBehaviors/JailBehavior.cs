@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Logger;
+using static Logger;
 
 namespace ZoneBehaviors {
     /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine.Events;
-using Logger;
+using static Logger;
 
 namespace ZoneBehaviors {
     /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Logger;
+using static Logger;
 
 namespace ZoneBehaviors
 {
