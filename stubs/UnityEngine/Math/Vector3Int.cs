@@ -28,6 +28,8 @@ namespace UnityEngine
         public static Vector3Int operator -(Vector3Int a, Vector3Int b) => new Vector3Int(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3Int operator -(Vector3Int a) => new Vector3Int(-a.x, -a.y, -a.z);
         public static Vector3Int operator *(Vector3Int a, int d) => new Vector3Int(a.x * d, a.y * d, a.z * d);
+        /// <summary>Integer division of each component, rounding toward zero.</summary>
+        public static Vector3Int operator /(Vector3Int a, int d) => new Vector3Int(a.x / d, a.y / d, a.z / d);
         public static bool operator ==(Vector3Int a, Vector3Int b) => a.x == b.x && a.y == b.y && a.z == b.z;
         public static bool operator !=(Vector3Int a, Vector3Int b) => !(a == b);
 
@@ -35,7 +37,9 @@ namespace UnityEngine
 
         public bool Equals(Vector3Int other) => this == other;
         public override bool Equals(object other) => other is Vector3Int v && this == v;
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        // The same on every run (unlike HashCode.Combine), so hashed collections of cells are
+        // enumerated in the same order each time.
+        public override int GetHashCode() => unchecked(x * 73856093 ^ y * 19349663 ^ z * 83492791);
         public override string ToString() => $"({x}, {y}, {z})";
     }
 }
