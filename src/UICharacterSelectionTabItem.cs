@@ -33,7 +33,8 @@ public class UICharacterSelectionTabItem : MonoBehaviour, IUITabItem
 
     public void Init()
     {
-        characterSelectionTab = GetComponentInParent<UICharacterSelectionScreen>();
+        UICharacterSelectionScreen[] screens = GetComponentsInParent<UICharacterSelectionScreen>(true);
+        characterSelectionTab = screens.Length > 0 ? screens[0] : null;
     }
 
     public void SetNPC(NPCTemplateData npcData, int level, int index, bool isPartner)
