@@ -82,9 +82,8 @@ public class PathFinderFast : MonoBehaviour
         mGridY = (ushort)Math.Pow(2, Math.Ceiling(Math.Log(worldSize.y, 2)));
 
         mGridXMinus1 = (ushort) (mGridX - 1);
-        // The index is y shifted by log2 of the Y size plus x, so it stays unique only while the X
-        // size is no larger than the Y size.
-        mGridYLog2 = (ushort) Math.Log(mGridY, 2);
+        // The index is y shifted by log2 of the X size plus x, so each row holds the whole width.
+        mGridYLog2 = (ushort) Math.Log(mGridX, 2);
         // After the rounding above this check can only fail for sizes that are not positive.
         if (Math.Log(mGridX, 2) != (int)Math.Log(mGridX, 2) || Math.Log(mGridY, 2) != (int)Math.Log(mGridY, 2))
         {
@@ -459,7 +458,7 @@ public class PathFinderFast : MonoBehaviour
     /// <returns>PathKey</returns>
     public Vector2Int GetPathKey(Vector3Int start, Vector3Int end)
     {
-        // Same packing as the grid index, e.g. with a Y size of 128 (log 7) the cell (3, 2) gives
+        // Same packing as the grid index, e.g. with an X size of 128 (log 7) the cell (3, 2) gives
         // 2*128+3 = 259.
         int startKey =  (start.y << mGridYLog2) + start.x;
         int endKey = (end.y << mGridYLog2) + end.x;

@@ -28,6 +28,8 @@ namespace Game.Tests
                 g.gameSettings.wallSupportCellRange = 1;
                 g.gameMode = NoScenario;
             });
+            // The clock stays still: no ticks run while the tests run frames.
+            gameManager.enabled = false;
 
             LoadingManager.instance = Inert<LoadingManager>();
             CriminalityManager.instance = Inert<CriminalityManager>();
@@ -147,6 +149,18 @@ namespace Game.Tests
             config.waterLevel = config.sandLevel = 0f;
             config.grassLevel = config.forestLevel = 1f;
             WorldManager.instance.InitNewGameData(config);
+        }
+
+        /// <summary>A wall asset that costs nothing to build.</summary>
+        public static WallAsset Wall(WallName name = WallName.WoodenWall)
+        {
+            var wall = ScriptableObject.CreateInstance<WallAsset>();
+            wall.wallName = name;
+            wall.maxHP = 100;
+            wall.wallTile = ScriptableObject.CreateInstance<WallTile>();
+            wall.wallTile.sprites = new Sprite[1];
+            wall.wallTile.behavior = WallTileBehavior.Single;
+            return wall;
         }
 
         WorldGenerator.SeasonalTerrainTile Seasonal(TerrainTypeName terrain)
