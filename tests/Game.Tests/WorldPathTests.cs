@@ -39,7 +39,7 @@ namespace Game.Tests
             using var scene = new WorldScene();
             WorldScene.NewGrassWorld(40, 20);
             // A wall across the map from the bottom edge up to y = 14 leaves a way round at the top.
-            WallAsset wall = WorldScene.Wall();
+            WallAsset wall = scene.Wall();
             for (int y = 0; y < 15; y++)
                 wall.CreateInstanceOf(new Vector3Int(30, y, 0));
 
@@ -67,7 +67,7 @@ namespace Game.Tests
             AssertWalk(back, end, start);
 
             // Walls around the end: the stored path is dropped and no new one is found.
-            WallAsset wall = WorldScene.Wall();
+            WallAsset wall = scene.Wall();
             foreach (Vector3Int side in new[] { Vector3Int.left, Vector3Int.right, Vector3Int.up, Vector3Int.down })
                 wall.CreateInstanceOf(end + side);
             PlayerLoopDriver.RunFrame(0.02f);

@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.Tilemaps;
+using UnityEngine.UI;
 
 namespace Game.Tests
 {
@@ -18,6 +24,7 @@ namespace Game.Tests
         readonly HashSet<GameObject> before = new HashSet<GameObject>(GameObjectsAlive());
         public readonly Grid grid;
         public readonly WorldGenerator generator;
+        public readonly ResourceDefinition wood;
         public readonly Dictionary<TerrainTypeName, Tile> terrainTiles = new Dictionary<TerrainTypeName, Tile>();
 
         public WorldScene()
@@ -60,6 +67,9 @@ namespace Game.Tests
 
             grid = Live<Grid>(null);
             Live<BuildManager>(b => b.plantMaterial = NewMaterial());
+            var tier = ScriptableObject.CreateInstance<BuildableTierDefinition>();
+            tier.buildableTierName = BuildableTierName.Default;
+            BuildManager.instance.GetBuildableTierDefinitions()[BuildableTierName.Default] = tier;
             foreach (MountainType mountainType in Enum.GetValues(typeof(MountainType)))
             {
                 var mountain = ScriptableObject.CreateInstance<WallAsset>();
@@ -77,6 +87,12 @@ namespace Game.Tests
             bridge.floorTile = ScriptableObject.CreateInstance<FloorTile>();
             bridge.floorTile.dynamicSprites = new Sprite[1];
             BuildManager.instance.floorAssetLibrary[FloorName.WoodenBridge] = bridge;
+
+            Live<BlueprintManager>(b =>
+            {
+                b.worldGrid = grid;
+                b.baseEraseTile = ScriptableObject.CreateInstance<Tile>();
+            });
 
             generator = Live<WorldGenerator>(g =>
             {
@@ -112,10 +128,127 @@ namespace Game.Tests
                 w.pathingData.npcFloorPathingData.pathingSpeed = 2f;
                 w.pathingData.npcFloorPathingData.pathingFinalFactor = 0.5f;
             });
+            // Every resource is known; inventories hold wood, which the test walls cost.
+            var resources = new List<ResourceDefinition>();
+            foreach (ResourceName name in Enum.GetValues(typeof(ResourceName)))
+            {
+                var resource = ScriptableObject.CreateInstance<ResourceDefinition>();
+                resource.resourceName = name;
+                resource.weightPerUnit = 1;
+                resources.Add(resource);
+            }
+            wood = resources.Find(r => r.resourceName == ResourceName.Wood);
+            var inventories = new List<InventoryDefinition>();
+            foreach (InventoryType type in Enum.GetValues(typeof(InventoryType)))
+            {
+                var inventory = ScriptableObject.CreateInstance<InventoryDefinition>();
+                inventory.inventoryType = type;
+                inventory.allowedResources.Add(wood);
+                inventory.maxCapacity = 1000;
+                inventories.Add(inventory);
+            }
+            EconomyManager.instance = Inert<EconomyManager>();
+            EconomyManager.instance.resourceFactory = new ResourceFactory(null, resources.ToArray(), inventories.ToArray(), null);
+            EconomyManager.instance.resourceTicketDB = new ResourceTicketDB();
+
             var template = ScriptableObject.CreateInstance<MountainTypeFilterTemplate>();
             template.baseMountain = MountainType.StoneMountain;
             WorldManager.instance.mountainTypeFilterTemplates[MountainTypeFilterTemplateName.Standard] = template;
         }
+
+        /// <summary>
+        /// The player's side of the game scene: the input actions bound to the player manager and
+        /// its states, the grid cursor under a camera that sees the map, and the interface pieces
+        /// the build states talk to. The state machine runs as AfterLoadingFinished starts it.
+        /// </summary>
+        public PlayerManager Player()
+        {
+            var camera = Live<Camera>(c => c.orthographicSize = 40f);
+            camera.gameObject.tag = "MainCamera";
+            Vector2Int size = WorldManager.instance.GetWorldSize();
+            camera.transform.position = new Vector3(size.x / 2f, size.y / 2f, -10f);
+            Live<EventSystem>(null);
+
+            var languages = new List<LanguageData> { new LanguageData { languageID = LanguageID.en_US, textAsset = new TextAsset("{\"data\":[{\"languageID\":\"en_US\",\"library\":[{\"libraryName\":\"UI\",\"items\":[]}]}]}") } };
+            LocalizationManager.Init(LanguageID.en_US, languages);
+
+            SoundManager.instance = Inert<SoundManager>();
+            var mixer = new AudioMixer("Master/GlobalSFX");
+            SoundManager.instance.sfxSoundGroup = new SoundGroup<SFXName>("Audio/SFX", 1, new MixerGroupController("GlobalSFX", mixer.FindMatchingGroups("GlobalSFX")[0]), SFXName.Undefined);
+            TutorialSequenceManager.instance = Inert<TutorialSequenceManager>();
+            NotificationManager.instance = Inert<NotificationManager>();
+
+            // Interface pieces that are never shown sit under an inactive parent.
+            var hidden = new GameObject("Hidden interface");
+            hidden.SetActive(false);
+            UIManager ui = Inert<UIManager>();
+            UIManager.instance = ui;
+            var tooltipObject = new GameObject("Cursor tooltip");
+            tooltipObject.transform.SetParent(hidden.transform);
+            var tooltip = tooltipObject.AddComponent<CursorTooltip>();
+            tooltip.textLabel = new GameObject("Text").AddComponent<TextMeshProUGUI>();
+            tooltip.sizeLabel = new GameObject("Size").AddComponent<TextMeshProUGUI>();
+            tooltip.content = new GameObject("Content").AddComponent<RectTransform>();
+            tooltip.content.SetParent(hidden.transform);
+            var costItem = new GameObject("Cost");
+            costItem.transform.SetParent(hidden.transform);
+            tooltip.resourceListItem = costItem.AddComponent<UIResourceTupleItem>();
+            tooltip.resourceListItem.text = new GameObject("Amount").AddComponent<TextMeshProUGUI>();
+            tooltip.resourceListItem.icon = new GameObject("Icon").AddComponent<Image>();
+            Set(ui, "cursorTooltip", tooltip);
+            Set(ui, "gameMenuPanel", Inert<GameMenuPanel>());
+            Set(ui, "zoneVisibleToggle", Inert<Toggle>());
+            Set(ui, "openUIDialogues", new List<IUIDialogue>());
+            ui.onZoneviewDisplayOn = new UnityEngine.Events.UnityEvent();
+            ui.onZoneviewDisplayOff = new UnityEngine.Events.UnityEvent();
+
+            var cursor = Live<Cursor>(c =>
+            {
+                var tilemap = new GameObject("Cursor tilemap").AddComponent<Tilemap>();
+                tilemap.gameObject.AddComponent<TilemapRenderer>();
+                Set(c, "cursorTilemapPrefab", tilemap);
+                Set(c, "accessPointTilemap", new GameObject("Access point tilemap").AddComponent<Tilemap>());
+            });
+            PlayerManager player = Live<PlayerManager>(p => p.cursorScript = cursor);
+            player.BindInputActions(new MainInputActions());
+            player.ToggleGlobalMap(true);
+            // The cursor as the game idle state leaves it.
+            cursor.UpdateCursorTile();
+            player.StartCoroutine(player.stateMachine.RunState());
+            return player;
+        }
+
+        /// <summary>Points the mouse at the centre of a cell.</summary>
+        public static void PointAt(Vector3Int cell)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(WorldManager.instance.worldGrid.GetCellCenterLocal(cell));
+            PlayerManager.instance.mainInputActions.Global.MousePosition.Trigger(new Vector2(screen.x, screen.y));
+        }
+
+        /// <summary>One frame of the game; input given before it counts as this frame's.</summary>
+        public static void Frame()
+        {
+            PlayerLoopDriver.RunFrame(0.02f);
+            InputSystem.Update();
+        }
+
+        /// <summary>Presses Place over one cell, drags to another and lets go there, a frame apart.</summary>
+        public static void Drag(Vector3Int from, Vector3Int to)
+        {
+            InputAction place = PlayerManager.instance.mainInputActions.Building.Place;
+            PointAt(from);
+            Frame();
+            place.Trigger(1f);
+            Frame();
+            PointAt(to);
+            Frame();
+            place.Trigger(0f);
+            Frame();
+        }
+
+        /// <summary>Sets a field as the scene file does, serialized private fields included.</summary>
+        public static void Set(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 
         /// <summary>The settings of a new game on a map of the given size, as the new game screens leave them.</summary>
         public static NewGameConfig Config(int seed, int columns, int rows)
@@ -151,10 +284,11 @@ namespace Game.Tests
             WorldManager.instance.InitNewGameData(config);
         }
 
-        /// <summary>A wall asset that costs nothing to build.</summary>
-        public static WallAsset Wall(WallName name = WallName.WoodenWall)
+        /// <summary>A wall asset that costs one wood.</summary>
+        public WallAsset Wall(WallName name = WallName.WoodenWall)
         {
             var wall = ScriptableObject.CreateInstance<WallAsset>();
+            wall.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
             wall.wallName = name;
             wall.maxHP = 100;
             wall.wallTile = ScriptableObject.CreateInstance<WallTile>();
