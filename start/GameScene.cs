@@ -1,0 +1,208 @@
+// The scene builder: scenes are not files here, so this builds in plain code the objects of the game's
+// one scene, "Main_Game" (the scene LoadingManager loads; it is also the first scene: its
+// LoadingManager starts in the menu mode and streams the main-menu save). It builds the GameObjects
+// that the game looks up by name, tag or singleton, each with its component, and wires the inspector
+// references that their Awake/Start and the boot path read to plain placeholders. Asset references
+// (materials, data assets, art) get placeholders through WithAssets.
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.EventSystems;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.Tilemaps;
+using UnityEngine.UI;
+using static Start.SceneKit;
+
+namespace Start
+{
+    public static class GameScene
+    {
+        public const string FirstScene = "Main_Game";
+
+        public static void Build(string sceneName)
+        {
+            if (sceneName != FirstScene)
+            {
+                Debug.LogError("Unknown scene: " + sceneName);
+                return;
+            }
+
+            // Cameras, the world grid and the event system.
+            Camera mainCamera = Add<Camera>("Main Camera", "MainCamera");
+            Camera worldUICamera = Add<Camera>("World UI Camera");
+            Camera uiCamera = Add<Camera>("UI Camera");
+            Camera screenshotCamera = Add<Camera>("Screenshot Camera");
+            screenshotCamera.enabled = false;
+            Grid worldGrid = Add<Grid>("Grid");
+            Add<EventSystem>("EventSystem");
+
+            // Managers whose Awake others read come first: Economy (inventories of PlayerManager),
+            // Debuff, Criminality, Demesne and NPC (WorldManager).
+            EconomyManager economyManager = Add<EconomyManager>("Economy Manager");
+            Set(economyManager, "draggedResourcePrefab", Prefab("Dragged Resource"));
+            Set(economyManager, "cartPrefab", Prefab("Cart"));
+            Set(economyManager, "trashpilePrefab", Prefab("Trashpile"));
+
+            SoundManager soundManager = Add<SoundManager>("Sound Manager");
+            soundManager.audioMixer = new AudioMixer(
+                "Master",
+                "Master/BaseAllSFX", "Master/BaseAllSFX/ControlAllSFX", "Master/BaseAllSFX/ControlAllSFX/UserAllSFX",
+                "Master/BaseAllSFX/ControlAllSFX/UserAllSFX/BaseGlobalSFX", "Master/BaseAllSFX/ControlAllSFX/UserAllSFX/BaseGlobalSFX/GlobalSFX",
+                "Master/BaseAllSFX/ControlAllSFX/UserAllSFX/BaseSpatialSFX", "Master/BaseAllSFX/ControlAllSFX/UserAllSFX/BaseSpatialSFX/SpatialSFX",
+                "Master/BaseAmbient", "Master/BaseAmbient/ControlAmbient", "Master/BaseAmbient/ControlAmbient/DynamicAmbient",
+                "Master/BaseMusic", "Master/BaseMusic/ControlMusic", "Master/BaseMusic/ControlMusic/UserMusic");
+
+            CameraManager cameraManager = Add<CameraManager>("Camera Manager");
+            cameraManager.worldUICamera = worldUICamera;
+            cameraManager.UICamera = uiCamera;
+            cameraManager.ScreenshotCamera = screenshotCamera;
+            Volume volume = Child<Volume>(cameraManager, "Global Volume");
+            volume.profile = Data<VolumeProfile>();
+            volume.profile.components.Add(Data<DepthOfField>());
+            Set(cameraManager, "volume", volume);
+
+            PlayerManager playerManager = Add<PlayerManager>("Player Manager").WithAssets();
+            Set(playerManager, "cursorScript", BuildCursor(worldGrid));
+
+            GameManager gameManager = Add<GameManager>("Game Manager").WithAssets();
+            gameManager.goalsListItemPrefab = Prefab("Goals List Item");
+            gameManager.nightShader = Child<Transform>(gameManager, "Night Shader").gameObject;
+
+            Add<Debuffs.DebuffManager>("Debuff Manager").WithAssets();
+            Add<CriminalityManager>("Criminality Manager").WithAssets();
+            Add<DemesneManager>("Demesne Manager").WithAssets();
+            NPCManager npcManager = Add<NPCManager>("NPC Manager").WithAssets();
+            npcManager.NPCprefab = Prefab("NPC");
+            npcManager.arrowPrefab = Prefab("Arrow");
+
+            BuildManager buildManager = Add<BuildManager>("Build Manager").WithAssets();
+            buildManager.structurePrefab = Prefab("Structure");
+            buildManager.decorationPrefab = Prefab("Decoration");
+            buildManager.zoneUIIconPrefab = Prefab("Zone UI Icon");
+
+            WorldManager worldManager = Add<WorldManager>("World Manager").WithAssets();
+            worldManager.worldGrid = worldGrid;
+            worldManager.worldGenerator = Child<WorldGenerator>(worldManager, "World Generator").WithAssets();
+            worldManager.pathFinderScript = Child<PathFinderFast>(worldManager, "Path Finder");
+
+            UIManager uiManager = BuildUI(mainCamera);
+
+            CorpseManager corpseManager = Add<CorpseManager>("Corpse Manager").WithAssets();
+            corpseManager.worldObjectBasePrefab = Prefab("Corpse");
+            AnimalManager animalManager = Add<AnimalManager>("Animal Manager").WithAssets();
+            animalManager.animalPrefab = Prefab("Animal");
+            BlueprintManager blueprintManager = Add<BlueprintManager>("Blueprint Manager").WithAssets();
+            blueprintManager.worldGrid = worldGrid;
+            Add<NotificationManager>("Notification Manager").WithAssets();
+            Add<TutorialSequenceManager>("TutorialSequence Manager").WithAssets();
+            Add<MarketManager>("Market Manager").WithAssets();
+            Add<AIManager>("AI Manager").WithAssets();
+            Add<RoyaltyManager>("Royalty Manager").WithAssets();
+            Add<VisitorManager>("Visitor Manager").WithAssets();
+            Add<CaravanManager>("Caravan Manager").WithAssets();
+            Add<WeatherManager>("Weather Manager").WithAssets();
+            Add<BeautyManager>("Beauty Manager").WithAssets();
+            Add<ClergyManager>("Clergy Manager").WithAssets();
+            Add<TheatreManager>("Theatre Manager").WithAssets();
+            Add<VegetationManager>("Vegetation Manager").WithAssets();
+            Add<MilitaryManager>("Military Manager").WithAssets();
+            Add<ImportantPersonManager>("ImportantPerson Manager").WithAssets();
+            Add<PublicHearingManager>("Public Hearing Manager").WithAssets();
+            Add<PublicCelebrationManager>("Public Celebration Manager").WithAssets();
+            Add<OppositionManager>("Opposition Manager").WithAssets();
+            Add<Achievements.AchievementTrackerManager>("Achievement Tracker Manager");
+            Add<FontManger>("Font Manager");
+            Add<Achievements.AchievementConnectionManager>("Achievement Connection Manager");
+            Add<BuildingTemplatesManager>("Building Templates Manager");
+
+            BuildLoadingManager();
+        }
+
+        /// <summary>The player's cursor with the tilemap prefab it copies for each kind of buildable.</summary>
+        static Cursor BuildCursor(Grid worldGrid)
+        {
+            Cursor cursor = Add<Cursor>("Cursor").WithAssets();
+            Tilemap cursorTilemap = Child<Tilemap>(worldGrid, "Cursor Tilemap");
+            cursorTilemap.gameObject.AddComponent<TilemapRenderer>();
+            cursorTilemap.gameObject.SetActive(false);
+            Set(cursor, "cursorTilemapPrefab", cursorTilemap);
+            return cursor;
+        }
+
+        /// <summary>The splash screen and the LoadingManager, tagged so that a second one sees the first.</summary>
+        static void BuildLoadingManager()
+        {
+            LoadingManager loadingManager = Add<LoadingManager>("Loading Manager", "LoadingManager").WithAssets();
+            Canvas splashCanvas = UIChild<Canvas>(loadingManager, "Splash Screen Canvas");
+            Set(loadingManager, "splashScreenCanvas", splashCanvas);
+            Set(loadingManager, "splashScreenScaler", splashCanvas.gameObject.AddComponent<CanvasScaler>());
+            RectTransform splash = UIChild(splashCanvas, "Loading Splash Screen");
+            Set(loadingManager, "loadingSplashScreenGO", splash.gameObject);
+            Set(loadingManager, "splashScreenDim", UIChild<Image>(splash, "Dim"));
+            LoadingProgressBar progressBar = UIChild<LoadingProgressBar>(splash, "Progress Bar");
+            progressBar.loadingText = UIChild<TextMeshProUGUI>(progressBar, "Loading Text");
+            progressBar.progressLabel = UIChild<TextMeshProUGUI>(progressBar, "Progress Label");
+            progressBar.loadingBarImage = UIChild<Image>(progressBar, "Bar");
+            progressBar.loadingBar = (RectTransform)progressBar.loadingBarImage.transform;
+            loadingManager.loadingProgressBar = progressBar;
+            Set(loadingManager, "languageData", new List<LanguageData>
+            {
+                new LanguageData { languageID = LanguageID.en_US, textAsset = Resources.Load<TextAsset>("Localization/en_US") }
+            });
+        }
+
+        /// <summary>The UIManager with the canvases, parents and HUD pieces its lifecycle and the boot path use.</summary>
+        static UIManager BuildUI(Camera mainCamera)
+        {
+            UIManager uiManager = Add<UIManager>("UI Manager").WithAssets();
+            Canvas cameraCanvas = UIChild<Canvas>(uiManager, "Camera UI Canvas");
+            Set(uiManager, "cameraUICanvas", cameraCanvas);
+            Set(uiManager, "cameraUICanvasScaler", cameraCanvas.gameObject.AddComponent<CanvasScaler>());
+            Canvas overlayCanvas = UIChild<Canvas>(uiManager, "Overlay UI Canvas");
+            Set(uiManager, "overlayUICanvas", overlayCanvas);
+            Set(uiManager, "overlayUICanvasScaler", overlayCanvas.gameObject.AddComponent<CanvasScaler>());
+            Set(uiManager, "openedDialoguesTransform", UIChild(cameraCanvas, "Opened Dialogues"));
+            Set(uiManager, "uiOverlayTransform", UIChild(overlayCanvas, "Overlay Dialogues"));
+            Set(uiManager, "uiWorldSpaceTransform", UIChild(uiManager, "World Space UI"));
+            Set(uiManager, "goalsListTransform", UIChild(cameraCanvas, "Goals List"));
+            Set(uiManager, "delayedEncounterParent", UIChild(cameraCanvas, "Delayed Encounters"));
+            Set(uiManager, "userReportingScript", Child<UserReportingScript>(uiManager, "User Reporting"));
+            Set(uiManager, "showcaseLabelObject", UIChild(cameraCanvas, "Showcase Label").gameObject);
+            Set(uiManager, "cancelGuidingSequenceButton", UIChild<Button>(cameraCanvas, "Cancel Guiding Sequence"));
+            Set(uiManager, "underlayHUD", UIChild(cameraCanvas, "Underlay HUD").gameObject);
+            Set(uiManager, "overlayHUD", UIChild(overlayCanvas, "Overlay HUD").gameObject);
+
+            // The main menu (the same menu serves as the pause menu in a game) and its button.
+            UIMainMenu mainMenu = UIChild<UIMainMenu>(overlayCanvas, "Main Menu").WithControls();
+            UIMainMenuMainButtons mainButtons = UIChild<UIMainMenuMainButtons>(mainMenu, "Main Buttons").WithControls();
+            mainButtons.mainMenu = mainMenu;
+            mainMenu.mainButtons = mainButtons;
+            mainMenu.gameObject.SetActive(false);
+            Set(uiManager, "mainMenuScript", mainMenu);
+            MainMenuToggle mainMenuButton = UIChild<MainMenuToggle>(cameraCanvas, "Main Menu Button").WithControls();
+            mainMenuButton.mainMenuScript = mainMenu;
+            Set(uiManager, "mainMenuButton", mainMenuButton);
+
+            // The HUD pieces that the managers' lifecycle and the boot path call.
+            GameMenuPanel gameMenuPanel = UIChild<GameMenuPanel>(cameraCanvas, "Game Menu Panel").WithControls();
+            gameMenuPanel.rectTransform = (RectTransform)gameMenuPanel.transform;
+            gameMenuPanel.canvasScaler = cameraCanvas.GetComponent<CanvasScaler>();
+            Set(uiManager, "gameMenuPanel", gameMenuPanel);
+            Set(uiManager, "uiClock", UIChild<UIClock>(cameraCanvas, "Clock").WithControls());
+            // Shown when something is selected; its Awake reads the texts, which exist once LoadingManager started.
+            RectTransform selectedItem = UIChild(cameraCanvas, "Selected Item");
+            selectedItem.gameObject.SetActive(false);
+            Set(uiManager, "selectedItemDetailText", UIChild<SelectedItemText>(selectedItem, "Selected Item Text").WithControls().WithAssets());
+            uiManager.statusMonitorParentTop = UIChild(cameraCanvas, "Status Monitor Top");
+            uiManager.statusMonitorContentTop = UIChild(uiManager.statusMonitorParentTop, "Content");
+            uiManager.statusMonitorParent = UIChild(cameraCanvas, "Status Monitor");
+            uiManager.statusMonitorContent = UIChild(uiManager.statusMonitorParent, "Content");
+
+            // The HUD's other parents, backgrounds and toggles: empty placeholders.
+            uiManager.WithControls();
+            return uiManager;
+        }
+    }
+}
