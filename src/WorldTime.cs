@@ -94,9 +94,9 @@ public static class WorldTime
     // use: for displaying the remaining minutes of ongoing season count
     public static uint GetMinutesToEndOfSeason(uint worldTimeInSeconds)
     {
-        // Despite the name, the value is in seconds. The >= 0 check below can never fail on a
-        // uint, but the modulo keeps the subtraction from going below zero anyway.
-        uint remainingMinutes = GetSeasonLengthInSeconds() - GetSecondsOfSeason(worldTimeInSeconds);
+        // The >= 0 check below can never fail on a uint, but the modulo keeps the subtraction from
+        // going below zero anyway.
+        uint remainingMinutes = GetSeasonLengthInMinutes() - GetMinutesOfSeason(worldTimeInSeconds);
         return remainingMinutes >= 0 ? remainingMinutes : 0;
     }
 
@@ -476,10 +476,11 @@ public static class WorldTime
     public static bool HourWasPassed(uint hour, uint deltaHour, uint hourThreshold)
     {
         // Adding 24 to both values means that subtracting deltaHour cannot go below zero when
-        // deltaHour is 24 or less, which lets the check handle the wrap at midnight.
+        // deltaHour is 24 or less. When the frame began the day before, the threshold may also
+        // have been passed before midnight, which the last comparison checks.
         hour += 24;
         hourThreshold += 24;
 
-        return hour - deltaHour < hourThreshold && !(hour < hourThreshold);
+        return hour - deltaHour < hourThreshold && !(hour < hourThreshold) || hour - deltaHour < hourThreshold - 24;
     }
 }
