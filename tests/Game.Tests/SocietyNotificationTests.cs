@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game singletons")]
+    public class SocietyNotificationTests
+    {
+        const string Text = @"{""data"":[{""languageID"":""en_US"",""library"":[
+            {""libraryName"":""UI"",""items"":[]},
+            {""libraryName"":""TutorialTipTitle"",""items"":[{""key"":""TaxPaymentDay"",""val"":""Taxes are due""}]},
+            {""libraryName"":""TutorialTipDescription"",""items"":[]},
+            {""libraryName"":""NotificationNameTitle"",""items"":[{""key"":""CaravanArrived_0"",""val"":""A caravan arrived""},{""key"":""VillagerDied_10"",""val"":""A villager died of sickness""},{""key"":""VillagerDied_2"",""val"":""A villager starved""}]},
+            {""libraryName"":""NotificationNameDescription"",""items"":[{""key"":""CaravanArrived_0"",""val"":""Traders wait at the market.""}]}]}]}";
+
+        static NotificationManager Notifications(SocietyTestScene scene)
+        {
+            LocalizationManager.Init(LanguageID.en_US, new List<LanguageData> { new LanguageData { languageID = LanguageID.en_US, textAsset = new TextAsset(Text) } });
+            scene.Loading();
+            scene.Game();
+            scene.UI();
+            GameObject prefab = scene.Prefab<UINotificationScrollItem>();
+            NotificationManager manager = scene.Add<NotificationManager>(m => SocietyTestScene.Set(m, "notificationUIPrefab", prefab));
+            // The definitions are assets under Resources in the game; here they are made in code.
+            var definitions = SocietyTestScene.Get<Dictionary<NotificationName, NotificationDefinition>>(manager, "notificationDefinitions");
+            foreach (NotificationName name in new[] { NotificationName.CaravanArrived, NotificationName.VillagerDied })
+            {
+                var definition = ScriptableObject.CreateInstance<NotificationDefinition>();
+                definition.name = name.ToString();
+                definition.stacksByContext = name == NotificationName.VillagerDied;
+                definition.OnValidate();
+                definitions.Add(name, definition);
+            }
+            return manager;
+        }
+
+        static List<string> Titles(NotificationManager manager) => manager.notificationUIContent.GetComponentsInChildren<UINotificationScrollItem>()
+            .Select(item => SocietyTestScene.Get<TMP_Text>(item, "labelField").text).ToList();
+
+        [Fact]
+        public void NotificationIsPostedWithItsTextAndClearedByTheClearAllButton()
+        {
+            using var scene = new SocietyTestScene();
+            NotificationManager manager = Notifications(scene);
+
+            manager.TriggerNotification(NotificationName.CaravanArrived);
+
+            UINotificationScrollItem item = manager.notificationUIContent.GetComponentInChildren<UINotificationScrollItem>();
+            Assert.Equal("A caravan arrived", SocietyTestScene.Get<TMP_Text>(item, "labelField").text);
+            Assert.Equal("Traders wait at the market.", SocietyTestScene.Get<TMP_Text>(item, "contentTextField").text);
+            Assert.Single(((NotificationManagerSaveData)manager.Serialize()).inGameNotificationSaveData);
+
+            scene.Add<ClearAllNotificationsButton>().OnButtonClick();
+
+            Assert.Empty(Titles(manager));
+            Assert.Empty(((NotificationManagerSaveData)manager.Serialize()).inGameNotificationSaveData);
+        }
+
+        [Fact]
+        public void DeathsOfOneCauseStackIntoOneNotificationAndTipsShowOnce()
+        {
+            using var scene = new SocietyTestScene();
+            NotificationManager manager = Notifications(scene);
+            var sickness = new DeathNotificationContextData { lastDamageType = AIAgentDamageType.Sickness };
+
+            manager.TriggerNotification(NotificationName.VillagerDied, contextData: sickness);
+            manager.TriggerNotification(NotificationName.VillagerDied, contextData: new DeathNotificationContextData { lastDamageType = AIAgentDamageType.Sickness });
+            manager.TriggerNotification(NotificationName.VillagerDied, contextData: new DeathNotificationContextData { lastDamageType = AIAgentDamageType.Hunger });
+            Assert.Equal(new[] { "A villager died of sickness", "A villager starved" }, Titles(manager).OrderBy(t => t));
+
+            // A tutorial tip is shown once however often it is raised.
+            manager.TriggerTutorialTip(TutorialTipTrigger.TaxPaymentDay);
+            manager.TriggerTutorialTip(TutorialTipTrigger.TaxPaymentDay);
+            Assert.Single(Titles(manager), t => t == "Taxes are due");
+
+            // No notification is shown in the main menu.
+            SocietyTestScene.Set(LoadingManager.instance, "isInMainMenu", true);
+            manager.TriggerNotification(NotificationName.CaravanArrived);
+            Assert.Equal(3, Titles(manager).Count);
+        }
+    }
+}
