@@ -29,6 +29,9 @@ namespace UnityEngine
     {
         Keyframe[] curveKeys;
 
+        /// <summary>A curve without keys, as a new curve field in the inspector.</summary>
+        public AnimationCurve() : this(new Keyframe[0]) { }
+
         public AnimationCurve(params Keyframe[] keys)
         {
             this.keys = keys;
