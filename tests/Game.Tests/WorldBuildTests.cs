@@ -56,5 +56,85 @@ namespace Game.Tests
             Assert.Equal(9, BlueprintManager.instance.blueprintDB.GetAllItems().Count);
             Assert.Single(BuildManager.instance.wallDB.GetAllItems());
         }
+    
+
+        [Fact]
+        public void FloorDraggedWithTheFloorToolCoversTheRectangleAndDeleteModeTakesACellBack()
+        {
+            using var scene = new WorldScene();
+            WorldScene.NewGrassWorld(32, 32);
+            PlayerManager player = scene.Player();
+            FloorAsset floorAsset = scene.Floor();
+
+            player.SetBuildSelection(floorAsset);
+            WorldScene.Drag(new Vector3Int(2, 2, 0), new Vector3Int(4, 3, 0));
+            Assert.Equal(6, BlueprintManager.instance.blueprintDB.GetAllItems().Count);
+            Assert.NotNull(Cell(3, 3).floorBlueprint);
+
+            // Holding delete, a click takes the blueprint under the cursor away.
+            player.mainInputActions.Building.DeleteMode.Trigger(1f);
+            WorldScene.Drag(new Vector3Int(3, 3, 0), new Vector3Int(3, 3, 0));
+            player.mainInputActions.Building.DeleteMode.Trigger(0f);
+            Assert.Null(Cell(3, 3).floorBlueprint);
+            Assert.Equal(5, BlueprintManager.instance.blueprintDB.GetAllItems().Count);
+
+            Construct(Cell(2, 2).floorBlueprint);
+            Assert.Equal(floorAsset, Cell(2, 2).floor.GetFloorAsset());
+            Assert.Equal(WorldManager.instance.pathingData.npcFloorPathingData.pathingFinalFactor, Cell(2, 2).GetNPCFriction());
+            Assert.Equal(floorAsset.floorTile, BuildManager.instance.floorsTilemap.GetTile(new Vector3Int(2, 2, 0)));
+        }
+    
+
+        [Fact]
+        public void DirtPathBuiltOnGrassTurnsTheCellToClayWithClayTilesAndFriction()
+        {
+            using var scene = new WorldScene();
+            WorldScene.NewGrassWorld(32, 32);
+            PlayerManager player = scene.Player();
+            var changed = new List<Vector3Int>();
+            WorldManager.instance.terrainChangedEvent.AddListener((pos, from, to) => changed.Add(pos));
+
+            player.SetBuildSelection(scene.Floor(FloorName.DirtPath));
+            WorldScene.Drag(new Vector3Int(6, 6, 0), new Vector3Int(6, 6, 0));
+            Construct(Cell(6, 6).floorBlueprint);
+
+            var pos = new Vector3Int(6, 6, 0);
+            Assert.Equal(TerrainTypeName.Clay, Cell(6, 6).terrainType);
+            Assert.Null(Cell(6, 6).floor);
+            Assert.Equal(new[] { pos }, changed);
+            Assert.Equal(0.8f, Cell(6, 6).GetNPCFriction());
+            WorldManager world = WorldManager.instance;
+            foreach (SeasonName season in Utils.GetSeasons())
+            {
+                Assert.Equal(scene.terrainTiles[TerrainTypeName.Clay], world.clayTilemap[season].GetTile(pos));
+                Assert.Null(world.grassTilemap[season].GetTile(pos));
+                Assert.Equal(scene.terrainTiles[TerrainTypeName.Grass], world.grassTilemap[season].GetTile(pos + Vector3Int.right));
+            }
+        }
+
+        [Fact]
+        public void FloorsAreRefusedWhereTheirTerrainOrAnEqualFloorForbidsThem()
+        {
+            using var scene = new WorldScene();
+            WorldScene.NewGrassWorld(32, 32);
+            scene.Player();
+            BlueprintManager blueprints = BlueprintManager.instance;
+            FloorAsset oak = scene.Floor();
+            FloorAsset dirtPath = scene.Floor(FloorName.DirtPath);
+            FloorAsset bridge = scene.Floor(FloorName.WoodenBridge);
+            bridge.floorType = FloorType.Bridge;
+            WorldGenerator.Terraform(TerrainTypeName.Water, new Vector3Int(1, 1, 0));
+            WorldGenerator.Terraform(TerrainTypeName.Clay, new Vector3Int(2, 1, 0));
+
+            Assert.False(blueprints.TrySpawnBlueprints(oak, new List<Vector3Int> { new Vector3Int(1, 1, 0) }));
+            Assert.True(blueprints.TrySpawnBlueprints(bridge, new List<Vector3Int> { new Vector3Int(1, 1, 0) }));
+            Assert.False(blueprints.TrySpawnBlueprints(bridge, new List<Vector3Int> { new Vector3Int(3, 1, 0) }));
+            Assert.False(blueprints.TrySpawnBlueprints(dirtPath, new List<Vector3Int> { new Vector3Int(2, 1, 0) }));
+            Assert.True(blueprints.TrySpawnBlueprints(oak, new List<Vector3Int> { new Vector3Int(3, 1, 0) }));
+            Assert.False(blueprints.TrySpawnBlueprints(oak, new List<Vector3Int> { new Vector3Int(3, 1, 0) }));
+            // Another floor replaces a planned one.
+            Assert.True(blueprints.TrySpawnBlueprints(scene.Floor(FloorName.BirchWood), new List<Vector3Int> { new Vector3Int(3, 1, 0) }));
+            Assert.Equal(2, blueprints.blueprintDB.GetAllItems().Count);
+        }
     }
 }

@@ -120,7 +120,8 @@ namespace Game.Tests
                 w.pathingData = ScriptableObject.CreateInstance<PathingData>();
                 foreach (TerrainTypeName terrain in new[] { TerrainTypeName.Clay, TerrainTypeName.Sand, TerrainTypeName.Grass, TerrainTypeName.Forest, TerrainTypeName.Bedrock })
                 {
-                    w.pathingData.npcTerrainPathingData.Add(new PathingData.TerrainPathingData { terrainName = terrain, pathingSpeed = 1f, pathingFinalFactor = 1f });
+                    float friction = terrain == TerrainTypeName.Clay ? 0.8f : 1f;
+                    w.pathingData.npcTerrainPathingData.Add(new PathingData.TerrainPathingData { terrainName = terrain, pathingSpeed = 1f, pathingFinalFactor = friction });
                     w.pathingData.animalTerrainPathingData.Add(new PathingData.TerrainPathingData { terrainName = terrain, pathingSpeed = 1f, pathingFinalFactor = 1f });
                 }
                 foreach (GuardAwarenessIntensity intensity in Enum.GetValues(typeof(GuardAwarenessIntensity)))
@@ -295,6 +296,18 @@ namespace Game.Tests
             wall.wallTile.sprites = new Sprite[1];
             wall.wallTile.behavior = WallTileBehavior.Single;
             return wall;
+        }
+
+        /// <summary>A floor asset that costs one wood.</summary>
+        public FloorAsset Floor(FloorName name = FloorName.OakWood)
+        {
+            var floor = ScriptableObject.CreateInstance<FloorAsset>();
+            floor.floorName = name;
+            floor.floorType = FloorType.Indoor;
+            floor.floorTile = ScriptableObject.CreateInstance<FloorTile>();
+            floor.floorTile.dynamicSprites = new Sprite[1];
+            floor.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
+            return floor;
         }
 
         WorldGenerator.SeasonalTerrainTile Seasonal(TerrainTypeName terrain)
