@@ -170,7 +170,10 @@ namespace Game.Tests
             camera.transform.position = new Vector3(size.x / 2f, size.y / 2f, -10f);
             Live<EventSystem>(null);
 
-            var languages = new List<LanguageData> { new LanguageData { languageID = LanguageID.en_US, textAsset = new TextAsset("{\"data\":[{\"languageID\":\"en_US\",\"library\":[{\"libraryName\":\"UI\",\"items\":[]}]}]}") } };
+            // Texts of the libraries the build tools show; with no entries each shows its key.
+            string libraries = string.Join(",", Array.ConvertAll(new[] { "UI", "ZoneName", "Walls", "Floors", "StructureName", "Decorations", "Tools", "ResourceName" },
+                library => "{\"libraryName\":\"" + library + "\",\"items\":[]}"));
+            var languages = new List<LanguageData> { new LanguageData { languageID = LanguageID.en_US, textAsset = new TextAsset("{\"data\":[{\"languageID\":\"en_US\",\"library\":[" + libraries + "]}]}") } };
             LocalizationManager.Init(LanguageID.en_US, languages);
 
             SoundManager.instance = Inert<SoundManager>();
@@ -200,6 +203,24 @@ namespace Game.Tests
             Set(ui, "gameMenuPanel", Inert<GameMenuPanel>());
             Set(ui, "zoneVisibleToggle", Inert<Toggle>());
             Set(ui, "openUIDialogues", new List<IUIDialogue>());
+            UIMainMenu mainMenu = Inert<UIMainMenu>();
+            mainMenu.gameObject.SetActive(false);
+            Set(ui, "mainMenuScript", mainMenu);
+            Set(ui, "gameOverHUD", Child(hidden, "Game over"));
+            Set(ui, "gameOverLabelMain", Child(hidden, "Game over main").AddComponent<TextMeshProUGUI>());
+            Set(ui, "gameOverLabelReason", Child(hidden, "Game over reason").AddComponent<TextMeshProUGUI>());
+
+            // The label a zone shows over its cells, as the build manager's prefab.
+            GameObject zoneIcon = Child(hidden, "Zone icon");
+            zoneIcon.AddComponent<Canvas>();
+            var overlay = zoneIcon.AddComponent<ZoneIconOverlay>();
+            overlay.canvas = zoneIcon.GetComponent<Canvas>();
+            overlay.zoneIconUI = Child(zoneIcon, "Icon").AddComponent<Image>();
+            overlay.zoneName = Child(zoneIcon, "Name").AddComponent<TextMeshProUGUI>();
+            overlay.owner = Child(zoneIcon, "Owner");
+            overlay.infoParentGO = Child(zoneIcon, "Family");
+            overlay.zoneEditButton = Child(zoneIcon, "Edit").AddComponent<Button>();
+            BuildManager.instance.zoneUIIconPrefab = zoneIcon;
             ui.onZoneviewDisplayOn = new UnityEngine.Events.UnityEvent();
             ui.onZoneviewDisplayOff = new UnityEngine.Events.UnityEvent();
 
@@ -217,6 +238,22 @@ namespace Game.Tests
             cursor.UpdateCursorTile();
             player.StartCoroutine(player.stateMachine.RunState());
             return player;
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child;
+        }
+
+        /// <summary>A zone of the kind.</summary>
+        public static ZoneAsset Zone(ZoneName name)
+        {
+            var zone = ScriptableObject.CreateInstance<ZoneAsset>();
+            zone.zoneName = name;
+            zone.zoneTile = ScriptableObject.CreateInstance<ZoneTile>();
+            return zone;
         }
 
         /// <summary>Points the mouse at the centre of a cell.</summary>
