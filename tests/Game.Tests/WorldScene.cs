@@ -114,6 +114,8 @@ namespace Game.Tests
                 w.worldGenerator = generator;
                 w.pathFinderScript = Live<PathFinderFast>(null);
                 w.worldData = ScriptableObject.CreateInstance<WorldData>();
+                w.undergroundMiningRichnessMaterial = NewMaterial();
+                Set(w, "terrainMaterial", NewMaterial());
                 w.terrainGenerationData = ScriptableObject.CreateInstance<TerrainGenerationData>();
                 w.terrainGenerationData.forestNonTreeVegetationDensity = 0f;
                 w.terrainGenerationData.plainsNonTreeVegetationDensity = 0f;
@@ -155,19 +157,17 @@ namespace Game.Tests
             var template = ScriptableObject.CreateInstance<MountainTypeFilterTemplate>();
             template.baseMountain = MountainType.StoneMountain;
             WorldManager.instance.mountainTypeFilterTemplates[MountainTypeFilterTemplateName.Standard] = template;
+            Interface();
         }
 
         /// <summary>
-        /// The player's side of the game scene: the input actions bound to the player manager and
-        /// its states, the grid cursor under a camera that sees the map, and the interface pieces
-        /// the build states talk to. The state machine runs as AfterLoadingFinished starts it.
+        /// The interface pieces of the game scene that the world and the build tools talk to: the
+        /// camera, the event system, texts, sounds, tutorial and notification holders, and the
+        /// parts of the interface manager the tools show.
         /// </summary>
-        public PlayerManager Player()
+        void Interface()
         {
-            var camera = Live<Camera>(c => c.orthographicSize = 40f);
-            camera.gameObject.tag = "MainCamera";
-            Vector2Int size = WorldManager.instance.GetWorldSize();
-            camera.transform.position = new Vector3(size.x / 2f, size.y / 2f, -10f);
+            Live<Camera>(c => c.orthographicSize = 40f).gameObject.tag = "MainCamera";
             Live<EventSystem>(null);
 
             // Texts of the libraries the build tools show; with no entries each shows its key.
@@ -224,6 +224,27 @@ namespace Game.Tests
             ui.onZoneviewDisplayOn = new UnityEngine.Events.UnityEvent();
             ui.onZoneviewDisplayOff = new UnityEngine.Events.UnityEvent();
 
+            // The roof view button and the weather drawn over roofs that it switches.
+            var roofButton = Inert<RoofVisibleToggleButton>();
+            roofButton.zoneVisibleButton = roofButton.gameObject.AddComponent<Button>();
+            roofButton.zoneVisibleButton.image = roofButton.gameObject.AddComponent<Image>();
+            BuildManager.instance.roofVisibleToggleButton = roofButton;
+            WeatherManager.instance = Inert<WeatherManager>();
+            var weatherRenderer = Inert<SpriteRenderer>();
+            weatherRenderer.material = NewMaterial();
+            Set(WeatherManager.instance, "weatherEffectRenderer", weatherRenderer);
+
+        }
+
+        /// <summary>
+        /// The player's side of the game scene: the input actions bound to the player manager and
+        /// its states and the grid cursor, with the camera over the map. The state machine runs as
+        /// the player manager's AfterLoadingFinished starts it.
+        /// </summary>
+        public PlayerManager Player()
+        {
+            Vector2Int size = WorldManager.instance.GetWorldSize();
+            Camera.main.transform.position = new Vector3(size.x / 2f, size.y / 2f, -10f);
             var cursor = Live<Cursor>(c =>
             {
                 var tilemap = new GameObject("Cursor tilemap").AddComponent<Tilemap>();
@@ -245,6 +266,16 @@ namespace Game.Tests
             var child = new GameObject(name);
             child.transform.SetParent(parent.transform);
             return child;
+        }
+
+        /// <summary>A tool of the build menu's tools.</summary>
+        public static ToolAsset Tool(ToolName name)
+        {
+            var tool = ScriptableObject.CreateInstance<ToolAsset>();
+            tool.toolName = name;
+            tool.floorTile = ScriptableObject.CreateInstance<FloorTile>();
+            tool.floorTile.dynamicSprites = new Sprite[1];
+            return tool;
         }
 
         /// <summary>A zone of the kind.</summary>
@@ -320,6 +351,15 @@ namespace Game.Tests
             config.waterLevel = config.sandLevel = 0f;
             config.grassLevel = config.forestLevel = 1f;
             WorldManager.instance.InitNewGameData(config);
+            BuildManager.instance.InitNewGameData();
+            AfterLoadingFinished();
+        }
+
+        /// <summary>The world area's managers finish loading, in the loading manager's order.</summary>
+        public static void AfterLoadingFinished()
+        {
+            foreach (System.Collections.IEnumerator steps in new[] { WorldManager.instance.AfterLoadingFinished(), BlueprintManager.instance.AfterLoadingFinished(), BuildManager.instance.AfterLoadingFinished() })
+                while (steps.MoveNext()) { }
         }
 
         /// <summary>A wall asset that costs one wood.</summary>
