@@ -136,5 +136,40 @@ namespace Game.Tests
             Assert.True(blueprints.TrySpawnBlueprints(scene.Floor(FloorName.BirchWood), new List<Vector3Int> { new Vector3Int(3, 1, 0) }));
             Assert.Equal(2, blueprints.blueprintDB.GetAllItems().Count);
         }
+    
+
+        [Fact]
+        public void StructurePlacedWithTheStructureToolIsBuiltWithItsBehaviourOnItsCells()
+        {
+            using var scene = new WorldScene();
+            WorldScene.NewGrassWorld(32, 32);
+            PlayerManager player = scene.Player();
+            StructureAsset table = scene.Structure(StructureName.WoodenTable, 2, 1);
+
+            player.SetBuildSelection(table);
+            WorldScene.Drag(new Vector3Int(10, 10, 0), new Vector3Int(10, 10, 0));
+            Blueprint blueprint = Cell(10, 10).structureBlueprint;
+            Assert.NotNull(blueprint);
+            Assert.Same(blueprint, Cell(11, 10).structureBlueprint);
+            Assert.Null(Cell(10, 11).structureBlueprint);
+
+            Construct(blueprint);
+            Structure structure = Cell(10, 10).structure;
+            Assert.NotNull(structure);
+            Assert.Same(structure, Cell(11, 10).structure);
+            Assert.IsType<StructureBehavior.TableBehavior>(structure.GetStructureBehavior());
+            Assert.False(Cell(11, 10).IsNPCWalkable());
+            Assert.Single(BuildManager.instance.structureDB.GetAllItems());
+
+            // Turned a quarter to the left it stands upward from the cell it is placed on.
+            table.isRotatable = true;
+            player.mainInputActions.Building.RotateLeft.Trigger(1f);
+            player.mainInputActions.Building.RotateLeft.Trigger(0f);
+            WorldScene.Drag(new Vector3Int(20, 20, 0), new Vector3Int(20, 20, 0));
+            Blueprint turned = Cell(20, 20).structureBlueprint;
+            Assert.Equal(90, turned.GetRotation());
+            Assert.Same(turned, Cell(20, 21).structureBlueprint);
+            Assert.Null(Cell(21, 20).structureBlueprint);
+        }
     }
 }

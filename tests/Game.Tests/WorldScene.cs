@@ -177,9 +177,12 @@ namespace Game.Tests
             LocalizationManager.Init(LanguageID.en_US, languages);
 
             SoundManager.instance = Inert<SoundManager>();
-            var mixer = new AudioMixer("Master/GlobalSFX");
+            var mixer = new AudioMixer("Master/GlobalSFX", "Master/SpatialSFX");
             SoundManager.instance.sfxSoundGroup = new SoundGroup<SFXName>("Audio/SFX", 1, new MixerGroupController("GlobalSFX", mixer.FindMatchingGroups("GlobalSFX")[0]), SFXName.Undefined);
+            SoundManager.instance.spatialSFXMixerGroup = new MixerGroupController("SpatialSFX", mixer.FindMatchingGroups("SpatialSFX")[0]);
             TutorialSequenceManager.instance = Inert<TutorialSequenceManager>();
+            CorpseManager.instance = Inert<CorpseManager>();
+            CorpseManager.instance.CorpseDB = new CorpseDB();
             NotificationManager.instance = Inert<NotificationManager>();
 
             // Interface pieces that are never shown sit under an inactive parent.
@@ -221,6 +224,15 @@ namespace Game.Tests
             overlay.infoParentGO = Child(zoneIcon, "Family");
             overlay.zoneEditButton = Child(zoneIcon, "Edit").AddComponent<Button>();
             BuildManager.instance.zoneUIIconPrefab = zoneIcon;
+            BuildManager.instance.structurePrefab = StructurePrefab(hidden);
+
+            // The selectable area of a structure or decoration blueprint.
+            GameObject blueprintCollider = Child(hidden, "Blueprint collider");
+            blueprintCollider.AddComponent<BoxCollider2D>();
+            blueprintCollider.AddComponent<BlueprintSelectableProxy>();
+            GameObject blueprintHighlight = Child(blueprintCollider, "Highlight");
+            Set(blueprintHighlight.AddComponent<SelectionHighlight>(), "spriteRenderer", blueprintHighlight.AddComponent<SpriteRenderer>());
+            Set(ui, "selectionHighlightColliderPrefab", blueprintCollider);
             ui.onZoneviewDisplayOn = new UnityEngine.Events.UnityEvent();
             ui.onZoneviewDisplayOff = new UnityEngine.Events.UnityEvent();
 
@@ -259,6 +271,51 @@ namespace Game.Tests
             cursor.UpdateCursorTile();
             player.StartCoroutine(player.stateMachine.RunState());
             return player;
+        }
+
+        /// <summary>
+        /// The build manager's structure prefab: the structure with its graphics, shadow and
+        /// effects animators, selection highlight, collider, light and sound player.
+        /// </summary>
+        static GameObject StructurePrefab(GameObject hidden)
+        {
+            GameObject prefab = Child(hidden, "Structure");
+            prefab.AddComponent<BoxCollider2D>();
+            Structure structure = prefab.AddComponent<Structure>();
+            GameObject graphics = Child(prefab, "Graphics");
+            var renderer = graphics.AddComponent<SpriteRenderer>();
+            Set(structure, "graphicsGO", graphics);
+            Set(structure, "spriteRednerer", renderer);
+            Set(structure, "spritesheetAnimator", graphics.AddComponent<SpritesheetAnimator>());
+            Set(structure, "shadowSpriteAnimator", Child(prefab, "Shadow").AddComponent<SpritesheetAnimator>());
+            Set(structure, "effectsSpriteAnimator", Child(prefab, "Effects").AddComponent<SpritesheetAnimator>());
+            GameObject highlight = Child(prefab, "Highlight");
+            highlight.AddComponent<SpriteRenderer>();
+            Set(structure, "selectionHighlight", highlight.AddComponent<SelectionHighlight>());
+            Set(highlight.GetComponent<SelectionHighlight>(), "spriteRenderer", highlight.GetComponent<SpriteRenderer>());
+            Set(structure, "structureCollider", prefab.GetComponent<BoxCollider2D>());
+            Set(structure, "lightComponent", Child(prefab, "Light").AddComponent<UnityEngine.Rendering.Universal.Light2D>());
+            structure.audioPlayer = Child(prefab, "Sound").AddComponent<AudioPlayer>();
+            return prefab;
+        }
+
+        /// <summary>
+        /// A structure asset covering width x height cells from its pivot at the lower left, drawn
+        /// with one sprite in every rotation, that costs one wood.
+        /// </summary>
+        public StructureAsset Structure(StructureName name, int width = 1, int height = 1)
+        {
+            var asset = ScriptableObject.CreateInstance<StructureAsset>();
+            asset.structureName = name;
+            for (int x = 0; x < width; x++)
+                for (int y = 0; y < height; y++)
+                    asset.coveringPositions.Add(new CoveringPositionData(new Vector3Int(x, y, 0), FloorType.Indoor | FloorType.Outdoor | FloorType.Bridge, TerrainTypeName.Clay | TerrainTypeName.Sand | TerrainTypeName.Grass | TerrainTypeName.Forest | TerrainTypeName.Bedrock));
+            var frame = ScriptableObject.CreateInstance<SpritesheetAnimation>();
+            frame.keyFrames = new[] { Sprite.Create(new Texture2D(32 * width, 32 * height), new Rect(0, 0, 32 * width, 32 * height), Vector2.zero, 32) };
+            var rotations = new SpriteAnimationByRotation { animationR0 = frame, animationR90 = frame, animationR180 = frame, animationR270 = frame };
+            asset.animations = new[] { new SpriteAnimationByVariationRotation { spriteAnimationByVariationRotations = new List<SpriteAnimationByRotation> { rotations } } };
+            asset.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
+            return asset;
         }
 
         static GameObject Child(GameObject parent, string name)
