@@ -171,5 +171,41 @@ namespace Game.Tests
             Assert.Same(turned, Cell(20, 21).structureBlueprint);
             Assert.Null(Cell(21, 20).structureBlueprint);
         }
+    
+
+        [Fact]
+        public void RoofDraggedOverWallsIsPlannedWhereWallsHoldItAndItsOnlyWallCannotBeRemoved()
+        {
+            using var scene = new WorldScene();
+            WorldScene.NewGrassWorld(32, 32);
+            PlayerManager player = scene.Player();
+            WallAsset wall = scene.Wall();
+            for (int x = 5; x <= 9; x++)
+                wall.CreateInstanceOf(new Vector3Int(x, 5, 0));
+            wall.CreateInstanceOf(new Vector3Int(20, 20, 0));
+            RoofAsset roofAsset = scene.Roof();
+
+            // Walls hold a roof one cell around them: rows 4 to 6, not row 7.
+            player.SetBuildSelection(roofAsset);
+            WorldScene.Drag(new Vector3Int(5, 5, 0), new Vector3Int(9, 7, 0));
+            Assert.Equal(10, BlueprintManager.instance.blueprintDB.GetAllItems().Count);
+            Assert.NotNull(Cell(9, 6).roofBlueprint);
+            Assert.Null(Cell(7, 7).roofBlueprint);
+
+            Construct(Cell(7, 6).roofBlueprint);
+            Assert.Equal(roofAsset, Cell(7, 6).roof.GetRoofAsset());
+            Assert.NotNull(BuildManager.instance.roofsTilemap.GetTile(new Vector3Int(7, 6, 0)));
+
+            // A roof on the lone wall: that wall may not be taken away, the walls of the row may.
+            WorldScene.Drag(new Vector3Int(20, 21, 0), new Vector3Int(20, 21, 0));
+            Construct(Cell(20, 21).roofBlueprint);
+            player.removalToolMask = RemovalLayer.Walls;
+            player.removalToolMode = RemovalToolMode.Constructions;
+            player.SetBuildSelection(WorldScene.Tool(ToolName.RemovalTool));
+            WorldScene.Drag(new Vector3Int(20, 20, 0), new Vector3Int(20, 20, 0));
+            WorldScene.Drag(new Vector3Int(7, 5, 0), new Vector3Int(7, 5, 0));
+            Assert.False(Cell(20, 20).wall.IsMarkedForRemoval());
+            Assert.True(Cell(7, 5).wall.IsMarkedForRemoval());
+        }
     }
 }

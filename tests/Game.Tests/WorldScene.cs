@@ -171,7 +171,7 @@ namespace Game.Tests
             Live<EventSystem>(null);
 
             // Texts of the libraries the build tools show; with no entries each shows its key.
-            string libraries = string.Join(",", Array.ConvertAll(new[] { "UI", "ZoneName", "Walls", "Floors", "StructureName", "Decorations", "Tools", "ResourceName" },
+            string libraries = string.Join(",", Array.ConvertAll(new[] { "UI", "ZoneName", "Walls", "Floors", "StructureName", "Decorations", "Tools", "ResourceName", "Roofs" },
                 library => "{\"libraryName\":\"" + library + "\",\"items\":[]}"));
             var languages = new List<LanguageData> { new LanguageData { languageID = LanguageID.en_US, textAsset = new TextAsset("{\"data\":[{\"languageID\":\"en_US\",\"library\":[" + libraries + "]}]}") } };
             LocalizationManager.Init(LanguageID.en_US, languages);
@@ -241,6 +241,7 @@ namespace Game.Tests
             roofButton.zoneVisibleButton = roofButton.gameObject.AddComponent<Button>();
             roofButton.zoneVisibleButton.image = roofButton.gameObject.AddComponent<Image>();
             BuildManager.instance.roofVisibleToggleButton = roofButton;
+            Set(ui, "roofVisibleToggle", roofButton);
             WeatherManager.instance = Inert<WeatherManager>();
             var weatherRenderer = Inert<SpriteRenderer>();
             weatherRenderer.material = NewMaterial();
@@ -430,6 +431,17 @@ namespace Game.Tests
             wall.wallTile.sprites = new Sprite[1];
             wall.wallTile.behavior = WallTileBehavior.Single;
             return wall;
+        }
+
+        /// <summary>A roof asset that costs one wood.</summary>
+        public RoofAsset Roof(RoofName name = RoofName.StrawRoof)
+        {
+            var roof = ScriptableObject.CreateInstance<RoofAsset>();
+            roof.roofName = name;
+            roof.roofTile = ScriptableObject.CreateInstance<RoofTile>();
+            roof.roofTile.dynamicSprites = new Sprite[48];
+            roof.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
+            return roof;
         }
 
         /// <summary>A floor asset that costs one wood.</summary>
