@@ -37,13 +37,11 @@ public static class GridUtils
         {
             for (int y = minIterY; y <= maxIterY; y++)
             {
-                if (x <= minXForRemoval || x >= maxXForRemoval)
+                // Only cells strictly inside the inner square are left out.
+                if (x <= minXForRemoval || x >= maxXForRemoval || y <= minYForRemoval || y >= maxYForRemoval)
                 {
-                    if (y <= minYForRemoval || y >= maxYForRemoval)
-                    {
-                        Vector2Int pos = new Vector2Int(x, y);
-                        processCell(pos);
-                    }
+                    Vector2Int pos = new Vector2Int(x, y);
+                    processCell(pos);
                 }
             }
         }
