@@ -880,12 +880,12 @@ public class UINewGameWorldEditorTab : MonoBehaviour, IUITab
                 // the water colour. Bridge positions are matched with z = 0.
                 if (terrainTypeName == TerrainTypeName.Water && toBeSpawnedBridgePositions.Contains(new Vector3Int(i, j, 0)))
 				{
-                    pixels[i + j * dimensions.y] = bridgeColor;
+                    pixels[i + j * dimensions.x] = bridgeColor;
                     continue;
                 }
 
                 // Throws if the generator returns a terrain type that has no preview colour.
-                pixels[i + j * dimensions.y] = colors[terrainTypeName];
+                pixels[i + j * dimensions.x] = colors[terrainTypeName];
 			}
 		}
 

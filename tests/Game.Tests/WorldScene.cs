@@ -106,6 +106,9 @@ namespace Game.Tests
                 g.waterTiles = Seasonal(TerrainTypeName.Water);
                 g.grassTiles = Seasonal(TerrainTypeName.Grass);
                 g.forestTiles = Seasonal(TerrainTypeName.Forest);
+                foreach (TerrainTypeName terrain in new[] { TerrainTypeName.Clay, TerrainTypeName.Water, TerrainTypeName.Sand, TerrainTypeName.Grass, TerrainTypeName.Forest, TerrainTypeName.Mountain })
+                    g.previewColors.Add(new WorldGenerator.TerrainPreviewColor { terrainTypeName = terrain, color = new Color((int)terrain / 255f, 0f, 0f) });
+                g.bridgeColor = Color.white;
             });
 
             Live<WorldManager>(w =>
@@ -171,7 +174,7 @@ namespace Game.Tests
             Live<EventSystem>(null);
 
             // Texts of the libraries the build tools show; with no entries each shows its key.
-            string libraries = string.Join(",", Array.ConvertAll(new[] { "UI", "ZoneName", "Walls", "Floors", "StructureName", "Decorations", "Tools", "ResourceName", "Roofs" },
+            string libraries = string.Join(",", Array.ConvertAll(new[] { "UI", "ZoneName", "Walls", "Floors", "StructureName", "Decorations", "Tools", "ResourceName", "Roofs", "TerrainType", "MapTypeName", "MountainTypePresetName", "ClimatePresetName" },
                 library => "{\"libraryName\":\"" + library + "\",\"items\":[]}"));
             var languages = new List<LanguageData> { new LanguageData { languageID = LanguageID.en_US, textAsset = new TextAsset("{\"data\":[{\"languageID\":\"en_US\",\"library\":[" + libraries + "]}]}") } };
             LocalizationManager.Init(LanguageID.en_US, languages);
@@ -317,6 +320,36 @@ namespace Game.Tests
             asset.animations = new[] { new SpriteAnimationByVariationRotation { spriteAnimationByVariationRotations = new List<SpriteAnimationByRotation> { rotations } } };
             asset.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
             return asset;
+        }
+
+        /// <summary>
+        /// Gives every empty control field of an interface component (public or serialized) a
+        /// control of its type on a child object; the controls of the listed game widgets get
+        /// their own controls in turn.
+        /// </summary>
+        public static void Controls(Component component, params Type[] widgets)
+        {
+            for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || field.GetValue(component) as UnityEngine.Object != null)
+                        continue;
+                    GameObject child = Child(component.gameObject, field.Name);
+                    if (field.FieldType == typeof(GameObject))
+                    {
+                        field.SetValue(component, child);
+                    }
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && (field.FieldType.Assembly == typeof(GameObject).Assembly || Array.IndexOf(widgets, field.FieldType) >= 0))
+                    {
+                        Type controlType = field.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : field.FieldType == typeof(Transform) ? typeof(RectTransform) : field.FieldType;
+                        Component control = child.AddComponent(controlType);
+                        field.SetValue(component, control);
+                        if (Array.IndexOf(widgets, field.FieldType) >= 0)
+                            Controls(control, widgets);
+                    }
+                }
+            }
         }
 
         static GameObject Child(GameObject parent, string name)
