@@ -207,5 +207,36 @@ namespace Game.Tests
             Assert.False(Cell(20, 20).wall.IsMarkedForRemoval());
             Assert.True(Cell(7, 5).wall.IsMarkedForRemoval());
         }
+    
+
+        [Fact]
+        public void PaintingHungOnAWallIsBuiltOnTheSideItFacesAndNoWallMayGoUpInFrontOfIt()
+        {
+            using var scene = new WorldScene();
+            WorldScene.NewGrassWorld(32, 32);
+            PlayerManager player = scene.Player();
+            WallAsset wall = scene.Wall();
+            wall.CreateInstanceOf(new Vector3Int(10, 10, 0));
+            DecorationAsset painting = scene.WallDecoration();
+
+            // Unturned, it faces down: it takes the wall's first side.
+            player.SetBuildSelection(painting);
+            WorldScene.Drag(new Vector3Int(10, 10, 0), new Vector3Int(10, 10, 0));
+            Blueprint blueprint = Cell(10, 10).decorationBlueprint[1];
+            Assert.NotNull(blueprint);
+            Construct(blueprint);
+            Decoration decoration = Cell(10, 10).decoration[1];
+            Assert.Equal(painting, decoration.GetDecorationAsset());
+            Assert.Null(Cell(10, 10).decorationBlueprint[1]);
+            Assert.Single(BuildManager.instance.decorationDB.GetAllItems());
+
+            // A painting is not hung where there is no wall.
+            Assert.False(BlueprintManager.instance.TrySpawnBlueprints(painting, new List<Vector3Int> { new Vector3Int(12, 10, 0) }));
+
+            // A wall planned in front of the painting cannot be built, one behind it can.
+            BlueprintManager.instance.TrySpawnBlueprints(wall, new List<Vector3Int> { new Vector3Int(10, 9, 0), new Vector3Int(10, 11, 0) });
+            Assert.False(Cell(10, 9).wallBlueprint.ConstructionIsAllowed());
+            Assert.True(Cell(10, 11).wallBlueprint.ConstructionIsAllowed());
+        }
     }
 }

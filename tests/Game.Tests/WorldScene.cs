@@ -184,6 +184,9 @@ namespace Game.Tests
             SoundManager.instance.sfxSoundGroup = new SoundGroup<SFXName>("Audio/SFX", 1, new MixerGroupController("GlobalSFX", mixer.FindMatchingGroups("GlobalSFX")[0]), SFXName.Undefined);
             SoundManager.instance.spatialSFXMixerGroup = new MixerGroupController("SpatialSFX", mixer.FindMatchingGroups("SpatialSFX")[0]);
             TutorialSequenceManager.instance = Inert<TutorialSequenceManager>();
+            // Stats are counted (a decoration built is one); they are not stored while no frame runs it.
+            if (Achievements.AchievementConnectionManager.instance == null)
+                Live<Achievements.AchievementConnectionManager>(null).enabled = false;
             CorpseManager.instance = Inert<CorpseManager>();
             CorpseManager.instance.CorpseDB = new CorpseDB();
             NotificationManager.instance = Inert<NotificationManager>();
@@ -227,7 +230,8 @@ namespace Game.Tests
             overlay.infoParentGO = Child(zoneIcon, "Family");
             overlay.zoneEditButton = Child(zoneIcon, "Edit").AddComponent<Button>();
             BuildManager.instance.zoneUIIconPrefab = zoneIcon;
-            BuildManager.instance.structurePrefab = StructurePrefab(hidden);
+            BuildManager.instance.structurePrefab = BuildablePrefab<Structure>(hidden, "structureCollider");
+            BuildManager.instance.decorationPrefab = BuildablePrefab<Decoration>(hidden, "decorationCollider");
 
             // The selectable area of a structure or decoration blueprint.
             GameObject blueprintCollider = Child(hidden, "Blueprint collider");
@@ -278,29 +282,47 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The build manager's structure prefab: the structure with its graphics, shadow and
-        /// effects animators, selection highlight, collider, light and sound player.
+        /// The build manager's structure or decoration prefab: the object with its graphics,
+        /// shadow and effects animators, selection highlight, collider, light and sound player.
         /// </summary>
-        static GameObject StructurePrefab(GameObject hidden)
+        static GameObject BuildablePrefab<T>(GameObject hidden, string collider) where T : MonoBehaviour
         {
-            GameObject prefab = Child(hidden, "Structure");
-            prefab.AddComponent<BoxCollider2D>();
-            Structure structure = prefab.AddComponent<Structure>();
+            GameObject prefab = Child(hidden, typeof(T).Name);
+            T buildable = prefab.AddComponent<T>();
+            Set(buildable, collider, prefab.AddComponent<BoxCollider2D>());
             GameObject graphics = Child(prefab, "Graphics");
-            var renderer = graphics.AddComponent<SpriteRenderer>();
-            Set(structure, "graphicsGO", graphics);
-            Set(structure, "spriteRednerer", renderer);
-            Set(structure, "spritesheetAnimator", graphics.AddComponent<SpritesheetAnimator>());
-            Set(structure, "shadowSpriteAnimator", Child(prefab, "Shadow").AddComponent<SpritesheetAnimator>());
-            Set(structure, "effectsSpriteAnimator", Child(prefab, "Effects").AddComponent<SpritesheetAnimator>());
+            Set(buildable, "spriteRednerer", graphics.AddComponent<SpriteRenderer>());
+            Set(buildable, "spritesheetAnimator", graphics.AddComponent<SpritesheetAnimator>());
+            if (buildable is Structure)
+                Set(buildable, "graphicsGO", graphics);
+            Set(buildable, "shadowSpriteAnimator", Child(prefab, "Shadow").AddComponent<SpritesheetAnimator>());
+            Set(buildable, "effectsSpriteAnimator", Child(prefab, "Effects").AddComponent<SpritesheetAnimator>());
             GameObject highlight = Child(prefab, "Highlight");
-            highlight.AddComponent<SpriteRenderer>();
-            Set(structure, "selectionHighlight", highlight.AddComponent<SelectionHighlight>());
-            Set(highlight.GetComponent<SelectionHighlight>(), "spriteRenderer", highlight.GetComponent<SpriteRenderer>());
-            Set(structure, "structureCollider", prefab.GetComponent<BoxCollider2D>());
-            Set(structure, "lightComponent", Child(prefab, "Light").AddComponent<UnityEngine.Rendering.Universal.Light2D>());
-            structure.audioPlayer = Child(prefab, "Sound").AddComponent<AudioPlayer>();
+            Set(buildable, "selectionHighlight", highlight.AddComponent<SelectionHighlight>());
+            Set(highlight.GetComponent<SelectionHighlight>(), "spriteRenderer", highlight.AddComponent<SpriteRenderer>());
+            Set(buildable, "lightComponent", Child(prefab, "Light").AddComponent<UnityEngine.Rendering.Universal.Light2D>());
+            Set(buildable, "audioPlayer", Child(prefab, "Sound").AddComponent<AudioPlayer>());
             return prefab;
+        }
+
+        /// <summary>One sprite in every rotation, width x height cells large.</summary>
+        static SpriteAnimationByVariationRotation[] Animations(int width, int height)
+        {
+            var frame = ScriptableObject.CreateInstance<SpritesheetAnimation>();
+            frame.keyFrames = new[] { Sprite.Create(new Texture2D(32 * width, 32 * height), new Rect(0, 0, 32 * width, 32 * height), Vector2.zero, 32) };
+            var rotations = new SpriteAnimationByRotation { animationR0 = frame, animationR90 = frame, animationR180 = frame, animationR270 = frame };
+            return new[] { new SpriteAnimationByVariationRotation { spriteAnimationByVariationRotations = new List<SpriteAnimationByRotation> { rotations } } };
+        }
+
+        /// <summary>A decoration asset that hangs on a wall and costs one wood.</summary>
+        public DecorationAsset WallDecoration(DecorationName name = DecorationName.Painting)
+        {
+            var asset = ScriptableObject.CreateInstance<DecorationAsset>();
+            asset.decorationName = name;
+            asset.buildOnWall = true;
+            asset.animations = Animations(1, 1);
+            asset.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
+            return asset;
         }
 
         /// <summary>
@@ -314,10 +336,7 @@ namespace Game.Tests
             for (int x = 0; x < width; x++)
                 for (int y = 0; y < height; y++)
                     asset.coveringPositions.Add(new CoveringPositionData(new Vector3Int(x, y, 0), FloorType.Indoor | FloorType.Outdoor | FloorType.Bridge, TerrainTypeName.Clay | TerrainTypeName.Sand | TerrainTypeName.Grass | TerrainTypeName.Forest | TerrainTypeName.Bedrock));
-            var frame = ScriptableObject.CreateInstance<SpritesheetAnimation>();
-            frame.keyFrames = new[] { Sprite.Create(new Texture2D(32 * width, 32 * height), new Rect(0, 0, 32 * width, 32 * height), Vector2.zero, 32) };
-            var rotations = new SpriteAnimationByRotation { animationR0 = frame, animationR90 = frame, animationR180 = frame, animationR270 = frame };
-            asset.animations = new[] { new SpriteAnimationByVariationRotation { spriteAnimationByVariationRotations = new List<SpriteAnimationByRotation> { rotations } } };
+            asset.animations = Animations(width, height);
             asset.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
             return asset;
         }
