@@ -164,96 +164,58 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The interface pieces of the game scene that the world and the build tools talk to: the
-        /// camera, the event system, texts, sounds, tutorial and notification holders, and the
-        /// parts of the interface manager the tools show.
+        /// The interface side of the game scene that the world and the build tools talk to: camera,
+        /// event system, texts, sounds, the managers they notify, and the interface manager with
+        /// its controls (hidden, as its Awake never runs) and the build manager's prefabs.
         /// </summary>
         void Interface()
         {
             Live<Camera>(c => c.orthographicSize = 40f).gameObject.tag = "MainCamera";
             Live<EventSystem>(null);
-
-            // Texts of the libraries the build tools show; with no entries each shows its key.
+            // The text libraries the tools show; with no entries a text is its key.
             string libraries = string.Join(",", Array.ConvertAll(new[] { "UI", "ZoneName", "Walls", "Floors", "StructureName", "Decorations", "Tools", "ResourceName", "Roofs", "TerrainType", "MapTypeName", "MountainTypePresetName", "ClimatePresetName" },
                 library => "{\"libraryName\":\"" + library + "\",\"items\":[]}"));
-            var languages = new List<LanguageData> { new LanguageData { languageID = LanguageID.en_US, textAsset = new TextAsset("{\"data\":[{\"languageID\":\"en_US\",\"library\":[" + libraries + "]}]}") } };
-            LocalizationManager.Init(LanguageID.en_US, languages);
+            LocalizationManager.Init(LanguageID.en_US, new List<LanguageData> { new LanguageData { languageID = LanguageID.en_US, textAsset = new TextAsset("{\"data\":[{\"languageID\":\"en_US\",\"library\":[" + libraries + "]}]}") } });
 
             SoundManager.instance = Inert<SoundManager>();
             var mixer = new AudioMixer("Master/GlobalSFX", "Master/SpatialSFX");
             SoundManager.instance.sfxSoundGroup = new SoundGroup<SFXName>("Audio/SFX", 1, new MixerGroupController("GlobalSFX", mixer.FindMatchingGroups("GlobalSFX")[0]), SFXName.Undefined);
             SoundManager.instance.spatialSFXMixerGroup = new MixerGroupController("SpatialSFX", mixer.FindMatchingGroups("SpatialSFX")[0]);
             TutorialSequenceManager.instance = Inert<TutorialSequenceManager>();
-            // Stats are counted (a decoration built is one); they are not stored while no frame runs it.
-            if (Achievements.AchievementConnectionManager.instance == null)
-                Live<Achievements.AchievementConnectionManager>(null).enabled = false;
+            NotificationManager.instance = Inert<NotificationManager>();
             CorpseManager.instance = Inert<CorpseManager>();
             CorpseManager.instance.CorpseDB = new CorpseDB();
-            NotificationManager.instance = Inert<NotificationManager>();
-
-            // Interface pieces that are never shown sit under an inactive parent.
-            var hidden = new GameObject("Hidden interface");
-            hidden.SetActive(false);
-            UIManager ui = Inert<UIManager>();
-            UIManager.instance = ui;
-            var tooltipObject = new GameObject("Cursor tooltip");
-            tooltipObject.transform.SetParent(hidden.transform);
-            var tooltip = tooltipObject.AddComponent<CursorTooltip>();
-            tooltip.textLabel = new GameObject("Text").AddComponent<TextMeshProUGUI>();
-            tooltip.sizeLabel = new GameObject("Size").AddComponent<TextMeshProUGUI>();
-            tooltip.content = new GameObject("Content").AddComponent<RectTransform>();
-            tooltip.content.SetParent(hidden.transform);
-            var costItem = new GameObject("Cost");
-            costItem.transform.SetParent(hidden.transform);
-            tooltip.resourceListItem = costItem.AddComponent<UIResourceTupleItem>();
-            tooltip.resourceListItem.text = new GameObject("Amount").AddComponent<TextMeshProUGUI>();
-            tooltip.resourceListItem.icon = new GameObject("Icon").AddComponent<Image>();
-            Set(ui, "cursorTooltip", tooltip);
-            Set(ui, "gameMenuPanel", Inert<GameMenuPanel>());
-            Set(ui, "zoneVisibleToggle", Inert<Toggle>());
-            Set(ui, "openUIDialogues", new List<IUIDialogue>());
-            UIMainMenu mainMenu = Inert<UIMainMenu>();
-            mainMenu.gameObject.SetActive(false);
-            Set(ui, "mainMenuScript", mainMenu);
-            Set(ui, "gameOverHUD", Child(hidden, "Game over"));
-            Set(ui, "gameOverLabelMain", Child(hidden, "Game over main").AddComponent<TextMeshProUGUI>());
-            Set(ui, "gameOverLabelReason", Child(hidden, "Game over reason").AddComponent<TextMeshProUGUI>());
-
-            // The label a zone shows over its cells, as the build manager's prefab.
-            GameObject zoneIcon = Child(hidden, "Zone icon");
-            zoneIcon.AddComponent<Canvas>();
-            var overlay = zoneIcon.AddComponent<ZoneIconOverlay>();
-            overlay.canvas = zoneIcon.GetComponent<Canvas>();
-            overlay.zoneIconUI = Child(zoneIcon, "Icon").AddComponent<Image>();
-            overlay.zoneName = Child(zoneIcon, "Name").AddComponent<TextMeshProUGUI>();
-            overlay.owner = Child(zoneIcon, "Owner");
-            overlay.infoParentGO = Child(zoneIcon, "Family");
-            overlay.zoneEditButton = Child(zoneIcon, "Edit").AddComponent<Button>();
-            BuildManager.instance.zoneUIIconPrefab = zoneIcon;
-            BuildManager.instance.structurePrefab = BuildablePrefab<Structure>(hidden, "structureCollider");
-            BuildManager.instance.decorationPrefab = BuildablePrefab<Decoration>(hidden, "decorationCollider");
-
-            // The selectable area of a structure or decoration blueprint.
-            GameObject blueprintCollider = Child(hidden, "Blueprint collider");
-            blueprintCollider.AddComponent<BoxCollider2D>();
-            blueprintCollider.AddComponent<BlueprintSelectableProxy>();
-            GameObject blueprintHighlight = Child(blueprintCollider, "Highlight");
-            Set(blueprintHighlight.AddComponent<SelectionHighlight>(), "spriteRenderer", blueprintHighlight.AddComponent<SpriteRenderer>());
-            Set(ui, "selectionHighlightColliderPrefab", blueprintCollider);
-            ui.onZoneviewDisplayOn = new UnityEngine.Events.UnityEvent();
-            ui.onZoneviewDisplayOff = new UnityEngine.Events.UnityEvent();
-
-            // The roof view button and the weather drawn over roofs that it switches.
-            var roofButton = Inert<RoofVisibleToggleButton>();
-            roofButton.zoneVisibleButton = roofButton.gameObject.AddComponent<Button>();
-            roofButton.zoneVisibleButton.image = roofButton.gameObject.AddComponent<Image>();
-            BuildManager.instance.roofVisibleToggleButton = roofButton;
-            Set(ui, "roofVisibleToggle", roofButton);
+            // Stats are counted (a decoration built is one) but not stored: no frame runs it.
+            if (Achievements.AchievementConnectionManager.instance == null)
+                Live<Achievements.AchievementConnectionManager>(null).enabled = false;
             WeatherManager.instance = Inert<WeatherManager>();
             var weatherRenderer = Inert<SpriteRenderer>();
             weatherRenderer.material = NewMaterial();
             Set(WeatherManager.instance, "weatherEffectRenderer", weatherRenderer);
 
+            UIManager ui = Inert<UIManager>();
+            UIManager.instance = ui;
+            Controls(ui, typeof(CursorTooltip), typeof(UIResourceTupleItem), typeof(GameMenuPanel), typeof(RoofVisibleToggleButton), typeof(UIMainMenu));
+            Set(ui, "openUIDialogues", new List<IUIDialogue>());
+            ui.onZoneviewDisplayOn = new UnityEngine.Events.UnityEvent();
+            ui.onZoneviewDisplayOff = new UnityEngine.Events.UnityEvent();
+            ((UIMainMenu)Get(ui, "mainMenuScript")).gameObject.SetActive(false);
+            var roofButton = (RoofVisibleToggleButton)Get(ui, "roofVisibleToggle");
+            roofButton.zoneVisibleButton.image = roofButton.zoneVisibleButton.gameObject.AddComponent<Image>();
+            BuildManager.instance.roofVisibleToggleButton = roofButton;
+
+            GameObject hidden = ui.gameObject;
+            GameObject zoneIcon = Child(hidden, "Zone icon");
+            Controls(zoneIcon.AddComponent<ZoneIconOverlay>());
+            BuildManager.instance.zoneUIIconPrefab = zoneIcon;
+            BuildManager.instance.structurePrefab = BuildablePrefab<Structure>(hidden);
+            BuildManager.instance.decorationPrefab = BuildablePrefab<Decoration>(hidden);
+            // The selectable area of a structure or decoration blueprint.
+            GameObject blueprintCollider = Child(hidden, "Blueprint collider");
+            blueprintCollider.AddComponent<BoxCollider2D>();
+            blueprintCollider.AddComponent<BlueprintSelectableProxy>();
+            Controls(Child(blueprintCollider, "Highlight").AddComponent<SelectionHighlight>());
+            Set(ui, "selectionHighlightColliderPrefab", blueprintCollider);
         }
 
         /// <summary>
@@ -282,26 +244,13 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The build manager's structure or decoration prefab: the object with its graphics,
-        /// shadow and effects animators, selection highlight, collider, light and sound player.
+        /// The build manager's structure or decoration prefab: the object with its animators,
+        /// selection highlight, collider, light and sound player.
         /// </summary>
-        static GameObject BuildablePrefab<T>(GameObject hidden, string collider) where T : MonoBehaviour
+        static GameObject BuildablePrefab<T>(GameObject hidden) where T : MonoBehaviour
         {
             GameObject prefab = Child(hidden, typeof(T).Name);
-            T buildable = prefab.AddComponent<T>();
-            Set(buildable, collider, prefab.AddComponent<BoxCollider2D>());
-            GameObject graphics = Child(prefab, "Graphics");
-            Set(buildable, "spriteRednerer", graphics.AddComponent<SpriteRenderer>());
-            Set(buildable, "spritesheetAnimator", graphics.AddComponent<SpritesheetAnimator>());
-            if (buildable is Structure)
-                Set(buildable, "graphicsGO", graphics);
-            Set(buildable, "shadowSpriteAnimator", Child(prefab, "Shadow").AddComponent<SpritesheetAnimator>());
-            Set(buildable, "effectsSpriteAnimator", Child(prefab, "Effects").AddComponent<SpritesheetAnimator>());
-            GameObject highlight = Child(prefab, "Highlight");
-            Set(buildable, "selectionHighlight", highlight.AddComponent<SelectionHighlight>());
-            Set(highlight.GetComponent<SelectionHighlight>(), "spriteRenderer", highlight.AddComponent<SpriteRenderer>());
-            Set(buildable, "lightComponent", Child(prefab, "Light").AddComponent<UnityEngine.Rendering.Universal.Light2D>());
-            Set(buildable, "audioPlayer", Child(prefab, "Sound").AddComponent<AudioPlayer>());
+            Controls(prefab.AddComponent<T>(), typeof(SelectionHighlight), typeof(AudioPlayer), typeof(SpritesheetAnimator));
             return prefab;
         }
 
@@ -428,6 +377,9 @@ namespace Game.Tests
         /// <summary>Sets a field as the scene file does, serialized private fields included.</summary>
         public static void Set(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+
+        static object Get(object target, string field) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
 
         /// <summary>The settings of a new game on a map of the given size, as the new game screens leave them.</summary>
         public static NewGameConfig Config(int seed, int columns, int rows)
