@@ -77,5 +77,32 @@ namespace Game.Tests
             Assert.Same(warehouse, ZoneAt(4, 3));
             Assert.Equal(4, warehouse.GetZoneTiles().Count);
         }
+    
+
+        [Fact]
+        public void TemplateSavedFromAZoneBuildsTheZoneAndItsBlueprintsWhereItIsPlaced()
+        {
+            using var scene = new WorldScene();
+            WorldScene.NewGrassWorld(32, 32);
+            PlayerManager player = scene.Player();
+            ZoneAsset warehouse = WorldScene.Zone(ZoneName.Warehouse);
+            BuildManager.instance.zoneAssetLibrary[ZoneName.Warehouse] = warehouse;
+            WallAsset wall = scene.Wall();
+            BuildManager.instance.buildableAssets.Add(wall);
+            player.SetBuildSelection(warehouse);
+            WorldScene.Drag(new Vector3Int(3, 3, 0), new Vector3Int(5, 5, 0));
+            BlueprintManager.instance.TrySpawnBlueprints(wall, new List<Vector3Int> { new Vector3Int(4, 5, 0) });
+
+            var template = new BuildableTemplateAsset(ZoneAt(3, 3), "Store", true, false);
+            player.SetBuildSelection(template);
+            // Placed by its middle: the 3 x 3 zone covers 19..21.
+            WorldScene.Drag(new Vector3Int(20, 20, 0), new Vector3Int(20, 20, 0));
+            Zone copy = ZoneAt(19, 19);
+            Assert.Equal(warehouse, copy.GetZoneAsset());
+            Assert.Equal(9, copy.GetZoneTiles().Count);
+            Assert.Same(copy, ZoneAt(21, 21));
+            Assert.Equal(wall, WorldManager.instance.mapData[20, 21].wallBlueprint.GetBuildableObjectAsset());
+            Assert.Contains(WorldManager.instance.mapData[20, 21].wallBlueprint, copy.GetTargetables());
+        }
     }
 }
