@@ -238,5 +238,29 @@ namespace Game.Tests
             Assert.False(Cell(10, 9).wallBlueprint.ConstructionIsAllowed());
             Assert.True(Cell(10, 11).wallBlueprint.ConstructionIsAllowed());
         }
+    
+
+        [Fact]
+        public void StructurePlannedOverAWallMarksItForRemovalUntilTheBlueprintIsTakenBack()
+        {
+            using var scene = new WorldScene();
+            WorldScene.NewGrassWorld(32, 32);
+            PlayerManager player = scene.Player();
+            scene.Wall().CreateInstanceOf(new Vector3Int(8, 8, 0));
+            StructureAsset table = scene.Structure(StructureName.WoodenTable);
+            BlueprintManager blueprints = BlueprintManager.instance;
+
+            Assert.True(blueprints.TrySpawnBlueprints(table, new List<Vector3Int> { new Vector3Int(8, 8, 0) }));
+            Assert.True(Cell(8, 8).wall.IsMarkedForRemoval());
+            // The same structure again on the same cell changes nothing and is refused.
+            Assert.False(blueprints.TrySpawnBlueprints(table, new List<Vector3Int> { new Vector3Int(8, 8, 0) }));
+
+            // Taken back in delete mode: the wall stays and is no longer marked.
+            player.SetBuildSelection(table);
+            player.mainInputActions.Building.DeleteMode.Trigger(1f);
+            WorldScene.Drag(new Vector3Int(8, 8, 0), new Vector3Int(8, 8, 0));
+            Assert.Null(Cell(8, 8).structureBlueprint);
+            Assert.False(Cell(8, 8).wall.IsMarkedForRemoval());
+        }
     }
 }
