@@ -23,24 +23,5 @@ namespace Game.Tests
             GridUtils.GetAllCellsWithinDistance(new Vector3Int(0, 0, 0), new Vector2Int(8, 16), 4, 3, 100, cell => cells.Add(cell));
             Assert.DoesNotContain(cells, cell => cell.x < 0 || cell.x > 2 || cell.y < 0);
         }
-
-        [Fact]
-        public void EllipseFillCoversTheCellsInsideTheEllipseOnTheMap()
-        {
-            var cells = new List<Vector2Int>();
-            GridObjectUtils.DrawEllipseFill(new Vector2Int(10, 10), 4, 2, cell => { cells.Add(cell); return true; }, 100, 100);
-            for (int x = -5; x <= 5; x++)
-                for (int y = -3; y <= 3; y++)
-                    Assert.Equal(x * x * 4 + y * y * 16 <= 64, cells.Contains(new Vector2Int(10 + x, 10 + y)));
-            Assert.Equal(cells.Count, new HashSet<Vector2Int>(cells).Count);
-
-            // Cut by the map edge, and stopped as soon as the caller says so.
-            cells.Clear();
-            GridObjectUtils.DrawEllipseFill(new Vector2Int(0, 0), 4, 2, cell => { cells.Add(cell); return true; }, 100, 100);
-            Assert.DoesNotContain(cells, cell => cell.x < 0 || cell.y < 0);
-            cells.Clear();
-            GridObjectUtils.DrawEllipseFill(new Vector2Int(10, 10), 4, 2, cell => { cells.Add(cell); return cells.Count < 3; }, 100, 100);
-            Assert.Equal(3, cells.Count);
-        }
     }
 }

@@ -263,30 +263,25 @@ namespace Game.Tests
             return new[] { new SpriteAnimationByVariationRotation { spriteAnimationByVariationRotations = new List<SpriteAnimationByRotation> { rotations } } };
         }
 
-        /// <summary>A decoration asset that hangs on a wall and costs one wood.</summary>
+        /// <summary>A decoration that hangs on a wall.</summary>
         public DecorationAsset WallDecoration(DecorationName name = DecorationName.Painting)
         {
-            var asset = ScriptableObject.CreateInstance<DecorationAsset>();
+            var asset = Asset<DecorationAsset>(a => a.buildingCost);
             asset.decorationName = name;
             asset.buildOnWall = true;
             asset.animations = Animations(1, 1);
-            asset.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
             return asset;
         }
 
-        /// <summary>
-        /// A structure asset covering width x height cells from its pivot at the lower left, drawn
-        /// with one sprite in every rotation, that costs one wood.
-        /// </summary>
+        /// <summary>A structure covering width x height cells from its pivot at the lower left.</summary>
         public StructureAsset Structure(StructureName name, int width = 1, int height = 1)
         {
-            var asset = ScriptableObject.CreateInstance<StructureAsset>();
+            var asset = Asset<StructureAsset>(a => a.buildingCost);
             asset.structureName = name;
             for (int x = 0; x < width; x++)
                 for (int y = 0; y < height; y++)
                     asset.coveringPositions.Add(new CoveringPositionData(new Vector3Int(x, y, 0), FloorType.Indoor | FloorType.Outdoor | FloorType.Bridge, TerrainTypeName.Clay | TerrainTypeName.Sand | TerrainTypeName.Grass | TerrainTypeName.Forest | TerrainTypeName.Bedrock));
             asset.animations = Animations(width, height);
-            asset.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
             return asset;
         }
 
@@ -424,11 +419,10 @@ namespace Game.Tests
                 while (steps.MoveNext()) { }
         }
 
-        /// <summary>A wall asset that costs one wood.</summary>
+        /// <summary>The build assets of the tests; each costs one wood.</summary>
         public WallAsset Wall(WallName name = WallName.WoodenWall)
         {
-            var wall = ScriptableObject.CreateInstance<WallAsset>();
-            wall.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
+            var wall = Asset<WallAsset>(a => a.buildingCost);
             wall.wallName = name;
             wall.maxHP = 100;
             wall.wallTile = ScriptableObject.CreateInstance<WallTile>();
@@ -437,27 +431,29 @@ namespace Game.Tests
             return wall;
         }
 
-        /// <summary>A roof asset that costs one wood.</summary>
         public RoofAsset Roof(RoofName name = RoofName.StrawRoof)
         {
-            var roof = ScriptableObject.CreateInstance<RoofAsset>();
+            var roof = Asset<RoofAsset>(a => a.buildingCost);
             roof.roofName = name;
             roof.roofTile = ScriptableObject.CreateInstance<RoofTile>();
             roof.roofTile.dynamicSprites = new Sprite[48];
-            roof.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
             return roof;
         }
 
-        /// <summary>A floor asset that costs one wood.</summary>
         public FloorAsset Floor(FloorName name = FloorName.OakWood)
         {
-            var floor = ScriptableObject.CreateInstance<FloorAsset>();
+            var floor = Asset<FloorAsset>(a => a.buildingCost);
             floor.floorName = name;
-            floor.floorType = FloorType.Indoor;
             floor.floorTile = ScriptableObject.CreateInstance<FloorTile>();
             floor.floorTile.dynamicSprites = new Sprite[1];
-            floor.buildingCost.Add(new ResourceCostTupleSO(wood, 1));
             return floor;
+        }
+
+        T Asset<T>(Func<T, List<ResourceCostTupleSO>> cost) where T : ScriptableObject
+        {
+            T asset = ScriptableObject.CreateInstance<T>();
+            cost(asset).Add(new ResourceCostTupleSO(wood, 1));
+            return asset;
         }
 
         WorldGenerator.SeasonalTerrainTile Seasonal(TerrainTypeName terrain)
