@@ -51,6 +51,15 @@ namespace Game.Tests
 
             game = Add<GameManager>();
             game.activeGameModules = GameModuleName.MarketVolatility;
+            game.activeDifficulty = new Dictionary<DifficultyOption, float>();
+            foreach (DifficultyOption option in Enum.GetValues(typeof(DifficultyOption)))
+            {
+                var difficulty = ScriptableObject.CreateInstance<DifficultyOptionType>();
+                difficulty.difficultyOption = option;
+                difficulty.multiplierMin = difficulty.multiplierMax = 1f;
+                game.difficultyOptions[option] = difficulty;
+                game.activeDifficulty[option] = 0.5f;
+            }
             economy = Add<EconomyManager>();
             economy.resourceFactory = new ResourceFactory(null, new List<ResourceDefinition>(definitions.Values).ToArray(),
                 new List<InventoryDefinition>(inventories.Values).ToArray(), null);
@@ -80,6 +89,8 @@ namespace Game.Tests
             npcs.npcData = ScriptableObject.CreateInstance<NPCData>();
             npcs.relationshipData = ScriptableObject.CreateInstance<RelationshipData>();
             npcs.gameObject.SetActive(true);
+            foreach (WealthClass wealth in Enum.GetValues(typeof(WealthClass)))
+                npcs.wealthClassificationDict[wealth] = 0;
             foreach (NPCProfessionName profession in Enum.GetValues(typeof(NPCProfessionName)))
             {
                 var definition = ScriptableObject.CreateInstance<ProfessionDefinition>();
@@ -93,6 +104,8 @@ namespace Game.Tests
             build.cropsByRecipieLibrary = new Dictionary<ProductionRecipe, CropAsset>();
             build.treesByFruitRecipieLibrary = new Dictionary<ProductionRecipe, TreeAsset>();
 
+            LoadingManager.instance = AddAsleep<LoadingManager>();
+
             var clergy = AddAsleep<ClergyManager>();
             ClergyManager.instance = clergy;
             clergy.clergyData = ScriptableObject.CreateInstance<ClergyData>();
@@ -100,6 +113,14 @@ namespace Game.Tests
             player = Add<PlayerManager>();
             royalty = Add<RoyaltyManager>();
             royalty.royaltyData = ScriptableObject.CreateInstance<RoyaltyData>();
+            clergy.SetClergyOrganization(Family(OrganizationType.Clergy));
+        }
+
+        /// <summary>The market as a new game starts it: starting prices, then the day listeners.</summary>
+        public void OpenMarket()
+        {
+            market.InitNewGameData();
+            market.AfterLoadingFinished().MoveNext();
         }
 
         static ComputeShader Shader() => (ComputeShader)Activator.CreateInstance(typeof(ComputeShader), true);
