@@ -105,6 +105,10 @@ namespace Game.Tests
             build.treesByFruitRecipieLibrary = new Dictionary<ProductionRecipe, TreeAsset>();
 
             LoadingManager.instance = AddAsleep<LoadingManager>();
+            var map = AddAsleep<WorldManager>();
+            WorldManager.instance = map;
+            typeof(WorldManager).GetProperty(nameof(WorldManager.worldColumns)).SetValue(map, 64);
+            typeof(WorldManager).GetProperty(nameof(WorldManager.worldRows)).SetValue(map, 64);
 
             var clergy = AddAsleep<ClergyManager>();
             ClergyManager.instance = clergy;
@@ -122,6 +126,9 @@ namespace Game.Tests
             market.InitNewGameData();
             market.AfterLoadingFinished().MoveNext();
         }
+
+        /// <summary>An agent of a family as the purchase activities use it: a position on the map.</summary>
+        public static AIAgent Agent() => new AIAgent(null, null, null, null, null, AgentType.NPC);
 
         static ComputeShader Shader() => (ComputeShader)Activator.CreateInstance(typeof(ComputeShader), true);
 
