@@ -146,6 +146,16 @@ public class MarketManager : MonoBehaviour, ISerializable
         saveData.dailyNormalMealsSold = dailyNormalMealsSold;
         saveData.dailyNormalMealResourceWeight = dailyNormalMealResourceWeight;
         saveData.dailyNormalMealResorucePrice = dailyNormalMealResorucePrice;
+        saveData.approximatedGoodMealPrice = approximatedGoodMealPrice;
+        saveData.approximatedExcellentMealPrice = approximatedExcellentMealPrice;
+        saveData.lastNonWarehouseApproximatedGoodMealPrice = lastNonWarehouseApproximatedGoodMealPrice;
+        saveData.lastNonWarehouseApproximatedExcellentMealPrice = lastNonWarehouseApproximatedExcellentMealPrice;
+        saveData.dailyGoodMealsSold = dailyGoodMealsSold;
+        saveData.dailyExcellentMealsSold = dailyExcellentMealsSold;
+        saveData.dailyGoodMealResourceWeight = dailyGoodMealResourceWeight;
+        saveData.dailyGoodMealResorucePrice = dailyGoodMealResorucePrice;
+        saveData.dailyExcellentMealResourceWeight = dailyExcellentMealResourceWeight;
+        saveData.dailyExcellentMealResorucePrice = dailyExcellentMealResorucePrice;
         
         saveData.openStoreIDs = new List<int>();
         foreach (var openVillageStore in villageOpenStores)

@@ -45,5 +45,46 @@ namespace Game.Tests
             Assert.Equal(1, Assert.Single(left).second);
             Assert.Equal(100, warehouse.GetTotalWeight());
         }
+
+        [Fact]
+        public void TicketsAreSplitMergedAndFreedAndEachReserverCountsItsOwnReservationAsFree()
+        {
+            using var world = new EconomyWorld();
+            ActiveOrganization family = world.Family();
+            ActiveOrganization other = world.Family();
+            var crate = new Crate();
+            Inventory inventory = crate.inventory;
+            ResourceTicketDB tickets = world.economy.resourceTicketDB;
+            inventory.AddResources(Goods((ResourceName.Wood, 10), (ResourceName.Stone, 10)));
+
+            ResourceTicket ticket = inventory.ReserveResources(Goods((ResourceName.Wood, 6), (ResourceName.Stone, 4)), family);
+            Assert.Equal(10, inventory.GetFreeResourceAmount(ResourceName.Wood, family));
+            Assert.Equal(4, inventory.GetFreeResourceAmount(ResourceName.Wood, other));
+
+            Assert.False(inventory.DivideTicket(ticket, new Dictionary<ResourceName, int> { { ResourceName.Wood, 2 } }, out ResourceTicket part));
+            Assert.Equal(4, ticket.reservedResources[ResourceName.Wood]);
+            Assert.Equal(2, part.reservedResources[ResourceName.Wood]);
+            Assert.Equal(4, inventory.GetFreeResourceAmount(ResourceName.Wood));
+
+            ResourceTicket otherTicket = inventory.ReserveResource(ResourceName.Wood, 1, other);
+            Assert.Null(inventory.CombineTickets(ticket, otherTicket));
+            ResourceTicket merged = inventory.CombineTickets(ticket, part);
+            Assert.Equal(6, merged.reservedResources[ResourceName.Wood]);
+            Assert.Equal(4, merged.reservedResources[ResourceName.Stone]);
+            Assert.False(tickets.ContainsKey(ticket.GetNumID()));
+            Assert.False(tickets.ContainsKey(part.GetNumID()));
+
+            inventory.FreeResources(merged);
+            Assert.Equal(9, inventory.GetFreeResourceAmount(ResourceName.Wood));
+            Assert.Equal(10, inventory.GetFreeResourceAmount(ResourceName.Stone));
+            Assert.False(tickets.ContainsKey(merged.GetNumID()));
+
+            // A carried purse is blocked: it is kept from being put away, not from being spent.
+            Assert.True(inventory.BlockResources(ResourceName.Stone, 8));
+            Assert.Equal(2, inventory.GetUnblockedResourceAmount(ResourceName.Stone));
+            ResourceTicket spent = inventory.ReserveResource(ResourceName.Stone, 9, family);
+            inventory.SpendResources(spent);
+            Assert.Equal(1, inventory.GetBlockedResourceAmount(ResourceName.Stone));
+        }
     }
 }

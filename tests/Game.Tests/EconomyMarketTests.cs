@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using OdinSerializer;
 using Xunit;
 
 namespace Game.Tests
@@ -37,6 +38,65 @@ namespace Game.Tests
             world.game.onEarlyDayTick.Invoke(2, 1);
             Assert.Equal(110, world.market.GetMarketPrice(ResourceName.Wood));
             Assert.Equal(95, world.market.GetMarketPrice(ResourceName.Stone));
+        }
+
+        [Fact]
+        public void AFamilyPutsMoreOfWhatSellsWellOnOfferAndLessOfWhatDoesNot()
+        {
+            using var world = new EconomyWorld(TwoGoods);
+            world.definitions[ResourceName.Wood].dailyBaseMaxSellAmountPerFamily = 20;
+            world.definitions[ResourceName.Stone].dailyBaseMaxSellAmountPerFamily = 20;
+            MarketData data = world.market.marketData;
+            data.familyDesiredSoldStockPercentage = new UnityEngine.Vector2(0.4f, 0.8f);
+            data.familySellStockIncreaseRatePerPercentage = 0.01f;
+            data.familySellStockDecreasesRatePerPercentage = 0.01f;
+            world.OpenMarket();
+            ActiveOrganization seller = world.Family();
+            Assert.Equal(20, seller.GetWantedResourceStock(ResourceName.Wood));
+
+            world.market.OnResourcesSold(new Dictionary<ResourceName, int> { { ResourceName.Wood, 18 } }, seller, true);
+            world.game.onEarlyDayTick.Invoke(1, 1);
+            // 90% sold, 10 points above the band: +10%; nothing sold, 40 points below: -40%.
+            Assert.Equal(22, seller.GetWantedResourceStock(ResourceName.Wood));
+            Assert.Equal(12, seller.GetWantedResourceStock(ResourceName.Stone));
+
+            world.game.onEarlyDayTick.Invoke(2, 1);
+            Assert.Equal(7, seller.GetWantedResourceStock(ResourceName.Stone));
+        }
+
+        [Fact]
+        public void PricesAndWarehouseSettingsComeBackFromASavedGame()
+        {
+            MarketManagerSaveData saved;
+            using (var world = new EconomyWorld(TwoGoods))
+            {
+                world.definitions[ResourceName.GoodMeal].startingPrice = 30;
+                world.definitions[ResourceName.ExcellentMeal].startingPrice = 50;
+                world.OpenMarket();
+                ActiveOrganization seller = world.Family();
+                var crate = new Crate();
+                seller.storageInventoryCollection.AddTargetable(crate);
+                crate.inventory.AddResource(ResourceName.Wood, 50);
+                world.game.onEarlyDayTick.Invoke(1, 1);
+                world.market.OnResourcesSold(new Dictionary<ResourceName, int> { { ResourceName.Wood, 40 } }, seller, true);
+                world.game.onEarlyDayTick.Invoke(2, 1);
+                world.market.warehouseResourceLocalMarketData[(int)ResourceName.Wood].marketAction = WarehouseMarketAction.Sell;
+                world.market.warehouseResourceLocalMarketData[(int)ResourceName.Wood].customPrice = 77;
+                byte[] bytes = SerializationUtility.SerializeValue((MarketManagerSaveData)world.market.Serialize(), DataFormat.Binary);
+                saved = SerializationUtility.DeserializeValue<MarketManagerSaveData>(bytes, DataFormat.Binary);
+            }
+
+            using var loaded = new EconomyWorld(TwoGoods);
+            loaded.definitions[ResourceName.GoodMeal].startingPrice = 30;
+            loaded.definitions[ResourceName.ExcellentMeal].startingPrice = 50;
+            loaded.SaveOfThisVersion();
+            System.Collections.IEnumerator load = loaded.market.LoadSaveData(saved);
+            while (load.MoveNext()) { }
+            Assert.Equal(110, loaded.market.GetMarketPrice(ResourceName.Wood));
+            Assert.Equal(WarehouseMarketAction.Sell, loaded.market.warehouseResourceLocalMarketData[(int)ResourceName.Wood].marketAction);
+            Assert.Equal(77, loaded.market.warehouseResourceLocalMarketData[(int)ResourceName.Wood].customPrice);
+            Assert.Equal(30, loaded.market.GetApproximatedGoodMealPrice());
+            Assert.Equal(50, loaded.market.GetApproximatedExcellentMealPrice());
         }
     }
 }

@@ -127,6 +127,13 @@ namespace Game.Tests
             market.AfterLoadingFinished().MoveNext();
         }
 
+        /// <summary>Loading a save made by this version of the game, as LoadingManager notes it.</summary>
+        public void SaveOfThisVersion()
+        {
+            typeof(LoadingManager).GetField("loadedVersion", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(LoadingManager.instance, new Vector3Int(1, 3, 0));
+        }
+
         /// <summary>An agent of a family as the purchase activities use it: a position on the map.</summary>
         public static AIAgent Agent() => new AIAgent(null, null, null, null, null, AgentType.NPC);
 
