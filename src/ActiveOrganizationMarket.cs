@@ -203,21 +203,25 @@ public partial class ActiveOrganization
     }
 
     /// <summary>
-    /// Goods donated to the family no longer need to be bought.
+    /// Goods donated to the family no longer need to be bought: they come off whichever buy list
+    /// holds them (the daily update lists food and equipment goods on the commodity list), and
+    /// food also off the ingredient weight still to buy.
     /// </summary>
     public void DeductResourcesFromPurchaseListByDonation(List<ResourceCostTuple> donatedResources)
     {
-        ResourceType[] listTypes = { ResourceType.Potions, ResourceType.Commodity, ResourceType.Material, ResourceType.Drink, ResourceType.Equipment, ResourceType.Food };
+        ChangeBuyList(buyPotionsList, donatedResources, -1);
+        ChangeBuyList(buyCommodityList, donatedResources, -1);
+        ChangeBuyList(buyMaterialsList, donatedResources, -1);
+        ChangeBuyList(buyDrinksList, donatedResources, -1);
+        foreach (ConditionedPurchaseEquipment conditioned in buyEquipmentList)
+        {
+            ChangeBuyList(conditioned.priorityOrder, donatedResources, -1);
+        }
         foreach (ResourceCostTuple donated in donatedResources)
         {
-            // A resource may carry several type flags; each buy list of one of its types shrinks.
-            ResourceType resourceTypes = EconomyManager.instance.GetResourceType(donated.first);
-            foreach (ResourceType listType in listTypes)
+            if ((EconomyManager.instance.GetResourceType(donated.first) & ResourceType.Food) != 0)
             {
-                if ((resourceTypes & listType) != 0)
-                {
-                    ChangePurchaseList(listType, new List<ResourceCostTuple> { donated }, -1);
-                }
+                ChangeFoodPurchase(donated, -1);
             }
         }
     }
