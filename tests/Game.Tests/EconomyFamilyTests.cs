@@ -47,5 +47,40 @@ namespace Game.Tests
             Assert.Equal(1, family.buyCommodityList[0].second);
             Assert.Equal(7, family.buyMaterialsList[0].second);
         }
+
+        [Fact]
+        public void TheRulerDonatesWhatTheWarehouseCanSpareAsADeliveryContract()
+        {
+            using var world = new EconomyWorld();
+            ActiveOrganization ruler = world.Ruler();
+            ruler.worldOrganization.GetMembers().Add(new WorldNPC());
+            var crate = new Crate();
+            ruler.storageInventoryCollection.AddTargetable(crate);
+            crate.inventory.AddResource(ResourceName.Wood, 50);
+            crate.inventory.AddResource(ResourceName.Money, 30000);
+            ActiveOrganization family = world.Family();
+            family.worldOrganization.GetMembers().Add(new WorldNPC());
+            ActiveOrganization collector = world.Family();
+            collector.worldOrganization.GetMembers().Add(new WorldNPC());
+            collector.CreateCollectionContract(ruler, new Dictionary<ResourceName, int> { { ResourceName.Wood, 20 } });
+
+            // 20 of the 50 wood are already promised to the collector.
+            Assert.Equal(30, ruler.DonateToOtherFamily(ResourceName.Wood, 40, family, true, true));
+            Assert.Equal(Utils.GetGoldAsCopper(1), ruler.DonateToOtherFamily(ResourceName.GoldCoins, 1, family, true, true));
+            DeliveryContract contract = ruler.deliveryContracts[family];
+            Assert.Equal(30, contract.deliveryResources[ResourceName.Wood]);
+            Assert.Equal(Utils.GetGoldAsCopper(1), contract.deliveryResources[ResourceName.Money]);
+
+            // A carrier takes part of it on the way; a dropped plan gives it back.
+            ruler.ReserveFromDeliveryContract(family, Goods(ResourceName.Wood, 30));
+            Assert.False(contract.deliveryResources.ContainsKey(ResourceName.Wood));
+            ruler.FreeFromDeliveryContract(family, new Dictionary<ResourceName, int> { { ResourceName.Wood, 30 } }, true);
+            Assert.Equal(30, ruler.deliveryContracts[family].deliveryResources[ResourceName.Wood]);
+
+            // Goods for a family that has nobody left go to the ruler, who keeps them.
+            ActiveOrganization empty = world.Family();
+            ruler.DonateToOtherFamily(ResourceName.Wood, 5, empty, true, true);
+            Assert.False(ruler.deliveryContracts.ContainsKey(empty));
+        }
     }
 }
