@@ -85,6 +85,16 @@ public partial class ActiveOrganization
                 currentSeasonFinanceData.OnResourceSold(sale.Key, MarketManager.instance.GetMarketPrice(sale.Key) * sale.Value);
             }
         }
+        RecordSale();
+    }
+
+    /// <summary>
+    /// A sale from the family's stores: the time a private store's seller keeps standing is
+    /// counted from it, and a caravan that sold keeps selling.
+    /// </summary>
+    private void RecordSale()
+    {
+        lastSellTimestamp = GameManager.instance.GetWorldTime();
         OnCaravanSoldAny();
     }
 
@@ -102,7 +112,7 @@ public partial class ActiveOrganization
         {
             OnAnimalSellDictChanged.Invoke();
         }
-        OnCaravanSoldAny();
+        RecordSale();
     }
 
     public void OnButcherAnimalSold(ActiveAnimal activeAnimalSold)
@@ -111,7 +121,7 @@ public partial class ActiveOrganization
         {
             OnAnimalSellDictChanged.Invoke();
         }
-        OnCaravanSoldAny();
+        RecordSale();
     }
 
     public void OnCorpseAnimalSold(Corpse corpseSold)
@@ -122,7 +132,7 @@ public partial class ActiveOrganization
             OnAnimalCorpseSellDictChanged.Invoke();
         }
         corpseStockData.soldAmount += 1;
-        OnCaravanSoldAny();
+        RecordSale();
     }
 
     /// <summary>

@@ -32,8 +32,10 @@ namespace Game.Tests
             Assert.Equal(50, seller.remainingSellDict[ResourceName.Wood]);
             Assert.Equal(100, world.market.GetMarketPrice(ResourceName.Wood));
 
+            world.SetWorldTime(90000);
             world.market.OnResourcesSold(new Dictionary<ResourceName, int> { { ResourceName.Wood, 40 } }, seller, true);
             Assert.Equal(10, seller.remainingSellDict[ResourceName.Wood]);
+            Assert.Equal(90000u, seller.GetLastSellTimestamp());
 
             world.game.onEarlyDayTick.Invoke(2, 1);
             Assert.Equal(110, world.market.GetMarketPrice(ResourceName.Wood));

@@ -127,6 +127,13 @@ namespace Game.Tests
             market.AfterLoadingFinished().MoveNext();
         }
 
+        /// <summary>The clock of the game, as a running game has advanced it.</summary>
+        public void SetWorldTime(uint seconds)
+        {
+            typeof(GameManager).GetField("worldTimeInSeconds", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(game, seconds);
+        }
+
         /// <summary>Loading a save made by this version of the game, as LoadingManager notes it.</summary>
         public void SaveOfThisVersion()
         {
