@@ -1156,6 +1156,8 @@ public class MarketManager : MonoBehaviour, ISerializable
     /// </summary>
     private void OnEarlyDayTick(uint day, uint deltaDays)
     {
+        // The tick gives the day of the season; the price references are kept per day of the year.
+        day = WorldTime.GetDayOfYearIndex(GameManager.instance.GetWorldTime());
         List<ActiveOrganization> allOrganizations = NPCManager.instance.activeOrganizationDB.GetAllItems();
         foreach (var activeOrganization in allOrganizations)
         {

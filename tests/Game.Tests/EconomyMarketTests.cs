@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using OdinSerializer;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -28,7 +29,7 @@ namespace Game.Tests
             crate.inventory.AddResource(ResourceName.Wood, 50);
             crate.inventory.AddResource(ResourceName.Stone, 50);
 
-            world.game.onEarlyDayTick.Invoke(1, 1);
+            world.NewDay(1);
             Assert.Equal(50, seller.remainingSellDict[ResourceName.Wood]);
             Assert.Equal(100, world.market.GetMarketPrice(ResourceName.Wood));
 
@@ -37,9 +38,34 @@ namespace Game.Tests
             Assert.Equal(10, seller.remainingSellDict[ResourceName.Wood]);
             Assert.Equal(90000u, seller.GetLastSellTimestamp());
 
-            world.game.onEarlyDayTick.Invoke(2, 1);
+            world.NewDay(2);
             Assert.Equal(110, world.market.GetMarketPrice(ResourceName.Wood));
             Assert.Equal(95, world.market.GetMarketPrice(ResourceName.Stone));
+        }
+
+        [Fact]
+        public void APriceFollowsTheExpectationsOfTheDayOfTheYear()
+        {
+            // Carrots grow in spring only: 10 a day are expected then, none in the rest of the year.
+            using var world = new EconomyWorld();
+            var recipe = ScriptableObject.CreateInstance<ProductionRecipe>();
+            var crop = ScriptableObject.CreateInstance<CropAsset>();
+            crop.plantableSeasons = SeasonName.Spring;
+            BuildManager.instance.cropsByRecipieLibrary.Add(recipe, crop);
+            world.definitions[ResourceName.Carrot].primaryProductionRecipe = recipe;
+            world.definitions[ResourceName.Carrot].startingPrice = 100;
+            world.definitions[ResourceName.Carrot].estimatedProduceAmountPerYear = 150;
+            world.OpenMarket();
+            ActiveOrganization seller = world.Family();
+            var crate = new Crate();
+            seller.storageInventoryCollection.AddTargetable(crate);
+            crate.inventory.AddResource(ResourceName.Carrot, 10);
+
+            // Summer: what the family offers it sells at once.
+            world.NewDay(20);
+            world.market.OnResourcesSold(new Dictionary<ResourceName, int> { { ResourceName.Carrot, 10 } }, seller, true);
+            world.NewDay(21);
+            Assert.Equal(105, world.market.GetMarketPrice(ResourceName.Carrot));
         }
 
         [Fact]
@@ -57,12 +83,12 @@ namespace Game.Tests
             Assert.Equal(20, seller.GetWantedResourceStock(ResourceName.Wood));
 
             world.market.OnResourcesSold(new Dictionary<ResourceName, int> { { ResourceName.Wood, 18 } }, seller, true);
-            world.game.onEarlyDayTick.Invoke(1, 1);
+            world.NewDay(1);
             // 90% sold, 10 points above the band: +10%; nothing sold, 40 points below: -40%.
             Assert.Equal(22, seller.GetWantedResourceStock(ResourceName.Wood));
             Assert.Equal(12, seller.GetWantedResourceStock(ResourceName.Stone));
 
-            world.game.onEarlyDayTick.Invoke(2, 1);
+            world.NewDay(2);
             Assert.Equal(7, seller.GetWantedResourceStock(ResourceName.Stone));
         }
 
@@ -79,9 +105,9 @@ namespace Game.Tests
                 var crate = new Crate();
                 seller.storageInventoryCollection.AddTargetable(crate);
                 crate.inventory.AddResource(ResourceName.Wood, 50);
-                world.game.onEarlyDayTick.Invoke(1, 1);
+                world.NewDay(1);
                 world.market.OnResourcesSold(new Dictionary<ResourceName, int> { { ResourceName.Wood, 40 } }, seller, true);
-                world.game.onEarlyDayTick.Invoke(2, 1);
+                world.NewDay(2);
                 world.market.warehouseResourceLocalMarketData[(int)ResourceName.Wood].marketAction = WarehouseMarketAction.Sell;
                 world.market.warehouseResourceLocalMarketData[(int)ResourceName.Wood].customPrice = 77;
                 byte[] bytes = SerializationUtility.SerializeValue((MarketManagerSaveData)world.market.Serialize(), DataFormat.Binary);

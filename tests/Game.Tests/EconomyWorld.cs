@@ -134,6 +134,13 @@ namespace Game.Tests
                 .SetValue(game, seconds);
         }
 
+        /// <summary>A new day begins, as GameManager announces it: the day of the season goes with the tick.</summary>
+        public void NewDay(uint worldDay)
+        {
+            SetWorldTime(worldDay * WorldTime.GetDayLengthInSeconds());
+            game.onEarlyDayTick.Invoke(WorldTime.GetDayOfSeasonIndex(game.GetWorldTime()), 1);
+        }
+
         /// <summary>Loading a save made by this version of the game, as LoadingManager notes it.</summary>
         public void SaveOfThisVersion()
         {
