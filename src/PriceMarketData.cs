@@ -111,9 +111,17 @@ public class PriceMarketData : ISerializable
 
         float tempTotalNonNegative = 0f;
 
-        // This total is the whole surplus across the year; each positive day's share is its own
-        // surplus divided by it.
-        tempTotalNonNegative = (averageSupply.GetAverageValue() - averageDemand.GetAverageValue()) * daysInYear;
+        // This total is the surplus of the days with more supply than demand; each such day's
+        // share is its own surplus divided by it.
+        for(dayIndex = 0; dayIndex < daysInYear; dayIndex++)
+        {
+            tempTotalNonNegative += Mathf.Max(0f, averageSupply.currentValues[dayIndex] - averageDemand.currentValues[dayIndex]);
+        }
+        // No day has a surplus to take the deficit from.
+        if (tempTotalNonNegative <= 0f)
+        {
+            return;
+        }
         for(dayIndex = 0; dayIndex < daysInYear; dayIndex++)
         {
             tempSupplyValue = averageSupply.currentValues[dayIndex];

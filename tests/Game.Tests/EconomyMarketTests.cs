@@ -43,11 +43,9 @@ namespace Game.Tests
             Assert.Equal(95, world.market.GetMarketPrice(ResourceName.Stone));
         }
 
-        [Fact]
-        public void APriceFollowsTheExpectationsOfTheDayOfTheYear()
+        /// <summary>Carrots grow in spring only: 10 a day are expected then, none in the rest of the year.</summary>
+        static Crate SpringCropSoldByAFamily(EconomyWorld world, int carrots, out ActiveOrganization seller)
         {
-            // Carrots grow in spring only: 10 a day are expected then, none in the rest of the year.
-            using var world = new EconomyWorld();
             var recipe = ScriptableObject.CreateInstance<ProductionRecipe>();
             var crop = ScriptableObject.CreateInstance<CropAsset>();
             crop.plantableSeasons = SeasonName.Spring;
@@ -56,16 +54,40 @@ namespace Game.Tests
             world.definitions[ResourceName.Carrot].startingPrice = 100;
             world.definitions[ResourceName.Carrot].estimatedProduceAmountPerYear = 150;
             world.OpenMarket();
-            ActiveOrganization seller = world.Family();
+            seller = world.Family();
             var crate = new Crate();
             seller.storageInventoryCollection.AddTargetable(crate);
-            crate.inventory.AddResource(ResourceName.Carrot, 10);
+            crate.inventory.AddResource(ResourceName.Carrot, carrots);
+            return crate;
+        }
+
+        [Fact]
+        public void APriceFollowsTheExpectationsOfTheDayOfTheYear()
+        {
+            using var world = new EconomyWorld();
+            SpringCropSoldByAFamily(world, 10, out ActiveOrganization seller);
 
             // Summer: what the family offers it sells at once.
             world.NewDay(20);
             world.market.OnResourcesSold(new Dictionary<ResourceName, int> { { ResourceName.Carrot, 10 } }, seller, true);
             world.NewDay(21);
             Assert.Equal(105, world.market.GetMarketPrice(ResourceName.Carrot));
+        }
+
+        [Fact]
+        public void SupplyFallingBelowYesterdaysTakesOnlyTheShortfallOffTheExpectedSupply()
+        {
+            using var world = new EconomyWorld();
+            Crate crate = SpringCropSoldByAFamily(world, 50, out ActiveOrganization seller);
+
+            // In summer the family offers 50 carrots and sells none, then keeps only 5 to offer.
+            world.NewDay(20);
+            crate.inventory.SpendResources(crate.inventory.ReserveResource(ResourceName.Carrot, 45, seller));
+            world.NewDay(21);
+            Assert.Equal(95, world.market.GetMarketPrice(ResourceName.Carrot));
+            world.NewDay(22);
+            // The 45 missing are spread over the days expected to bring more than is wanted.
+            Assert.Equal(96, world.market.GetMarketPrice(ResourceName.Carrot));
         }
 
         [Fact]
