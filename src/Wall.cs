@@ -371,7 +371,7 @@ public class Wall : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 	/// </summary>
 	void UpdateDeteriorationVisual()
 	{
-		if (damageLevel == DamageLevel.High)
+		if (damageLevel == DamageLevel.None)
 		{
 			BuildManager.instance.wallsDeteriorationTilemap.SetTile(positionInGrid, null);
 		}

@@ -898,8 +898,12 @@ public class WorldGenerator : MonoBehaviour
         List<WorldOrganization> startingFamilies = new List<WorldOrganization>();
         for (int i = 0; i < config.startingFamilyChosenProfession.Count; i++)
         {
+            // The chosen size counts from 1 (single) to 4 (with grandchildren), 0 asks for no
+            // family; the generic spawn size counts from 0 (single).
+            if (config.startingFamilyChosenSize[i] == 0)
+                continue;
             bool withAnimals = i < normalStartingConditions.startingFamilies.Count && normalStartingConditions.startingFamilies[i].withAnimalsIfApplicable;
-            startingFamilies.Add(GenerateStartingFamily(config.startingFamilyChosenSize[i], config.startingFamilyChosenProfession[i], withAnimals));
+            startingFamilies.Add(GenerateStartingFamily(config.startingFamilyChosenSize[i] - 1, config.startingFamilyChosenProfession[i], withAnimals));
         }
         LoadStartingScenario(normalStartingConditions, startingFamilies);
     }
@@ -927,6 +931,9 @@ public class WorldGenerator : MonoBehaviour
         });
         worldManager.campFirePoint = campFirePoint;
 
+        // The clergy family, empty until members are enlisted, is there before anyone spawns: a
+        // family's first market update reads it.
+        NPCManager.instance.SpawnFamilyImmediate(NPCManager.instance.GenerateClergyFamily(), campFirePoint);
         WorldOrganization rulingFamily = LoadingManager.instance.GenerateRulingFamily();
         ActiveOrganization rulingActiveOrganization = NPCManager.instance.SpawnFamilyImmediate(rulingFamily, campFirePoint);
         int people = rulingFamily.GetMembers().Count;

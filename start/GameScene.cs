@@ -74,17 +74,26 @@ namespace Start
             Add<CriminalityManager>("Criminality Manager").WithAssets();
             Add<DemesneManager>("Demesne Manager").WithAssets();
             NPCManager npcManager = Add<NPCManager>("NPC Manager").WithAssets();
-            npcManager.NPCprefab = Prefab("NPC");
+            npcManager.NPCprefab = Prefab<VisualNPC>("NPC").gameObject;
             npcManager.arrowPrefab = Prefab("Arrow");
 
             BuildManager buildManager = Add<BuildManager>("Build Manager").WithAssets();
-            buildManager.structurePrefab = Prefab("Structure");
-            buildManager.decorationPrefab = Prefab("Decoration");
+            buildManager.structurePrefab = Prefab<Structure>("Structure").gameObject;
+            buildManager.decorationPrefab = Prefab<Decoration>("Decoration").gameObject;
             buildManager.zoneUIIconPrefab = Prefab("Zone UI Icon");
+            // One crack tile for each damage level above None: Low, Medium and High.
+            buildManager.wallCrackTiles = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
+            buildManager.wallCrackTilesFence = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
 
-            WorldManager worldManager = Add<WorldManager>("World Manager").WithAssets();
+            WorldManager worldManager = Add<WorldManager>("World Manager");
+            worldManager.pathingData = Resources.Load<PathingData>("Scene/PathingData");
+            worldManager.WithAssets();
             worldManager.worldGrid = worldGrid;
-            worldManager.worldGenerator = Child<WorldGenerator>(worldManager, "World Generator").WithAssets();
+            WorldGenerator worldGenerator = Child<WorldGenerator>(worldManager, "World Generator").WithAssets();
+            worldGenerator.allowedMapSizes = new List<Vector2Int> { new Vector2Int(128, 128), new Vector2Int(160, 160), new Vector2Int(192, 192), new Vector2Int(256, 256) };
+            worldGenerator.defaultMapSizeIndex = 0;
+            worldGenerator.minMaxMapScale = new Vector2(0.25f, 2f);
+            worldManager.worldGenerator = worldGenerator;
             worldManager.pathFinderScript = Child<PathFinderFast>(worldManager, "Path Finder");
 
             UIManager uiManager = BuildUI(mainCamera);
@@ -92,7 +101,8 @@ namespace Start
             CorpseManager corpseManager = Add<CorpseManager>("Corpse Manager").WithAssets();
             corpseManager.worldObjectBasePrefab = Prefab("Corpse");
             AnimalManager animalManager = Add<AnimalManager>("Animal Manager").WithAssets();
-            animalManager.animalPrefab = Prefab("Animal");
+            animalManager.animalPrefab = Prefab<VisualAnimal>("Animal").gameObject;
+            animalManager.animalData.animalLowResGridScaleFactor = 16;
             BlueprintManager blueprintManager = Add<BlueprintManager>("Blueprint Manager").WithAssets();
             blueprintManager.worldGrid = worldGrid;
             Add<NotificationManager>("Notification Manager").WithAssets();

@@ -2,15 +2,19 @@
 // folder Resources under Application.dataPath (the Resources folder that ships beside the code, see
 // Application); a path names a file there without its extension, or a folder.
 // Kinds of asset read: TextAsset from text files (.txt .json .csv .xml .bytes .html .htm .yaml .md),
-// Texture2D from .png and .jpg/.jpeg images, and a data asset (a ScriptableObject of a class of the
-// game) from a .json file when that class is asked for: the file holds the asset's serialized fields
-// as JsonUtility writes them. A file of another kind is not an asset here. Each file gives one asset
-// object of a kind, the same on every load. Nothing found: Load returns null and LoadAll an empty array.
+// Texture2D from .png and .jpg/.jpeg images, and a data asset (a ScriptableObject) from a .json file
+// that names its class in "m_Script" (the full name of the class, as Unity's asset files name their
+// script) and holds the asset's serialized fields as JsonUtility writes them; a reference to another
+// asset is written {"m_Asset": "path"}, with the path as Resources.Load takes it. A file of another kind is
+// not an asset here. Each file gives one asset object, the same on every load. Nothing found: Load
+// returns null and LoadAll an empty array.
 // LoadAll takes the files of the folder and of its subfolders, in path order.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -30,44 +34,46 @@ namespace UnityEngine
                 return null;
             foreach (string file in Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal))
             {
-                if (Path.GetFileNameWithoutExtension(file) == fileName && LoadFile(file, typeof(T)) is T asset)
+                if (Path.GetFileNameWithoutExtension(file) == fileName && LoadFile(file) is T asset)
                     return asset;
             }
             return null;
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAllFiles(path, typeof(T)).OfType<T>().ToArray();
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAllFiles(path).OfType<T>().ToArray();
 
-        public static Object[] LoadAll(string path) => LoadAllFiles(path, typeof(Object)).ToArray();
+        public static Object[] LoadAll(string path) => LoadAllFiles(path).ToArray();
 
-        static IEnumerable<Object> LoadAllFiles(string path, Type requested)
+        static IEnumerable<Object> LoadAllFiles(string path)
         {
             string folder = Path.Combine(Root, path.TrimEnd('/'));
             if (!Directory.Exists(folder))
                 return Enumerable.Empty<Object>();
             return Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
                 .OrderBy(f => f, StringComparer.Ordinal)
-                .Select(file => LoadFile(file, requested))
+                .Select(LoadFile)
                 .Where(asset => asset != null)
                 .ToArray();
         }
 
-        /// <summary>The asset of a file, read once and then kept; null if the file is no kind of asset here.
-        /// A .json file is read as a data asset of the requested class when that is a ScriptableObject class.</summary>
-        static Object LoadFile(string file, Type requested)
+        /// <summary>The asset of a file, read once and then kept; null if the file is no kind of asset here.</summary>
+        static Object LoadFile(string file)
         {
-            string extension = Path.GetExtension(file).ToLowerInvariant();
-            bool dataAsset = extension == ".json" && typeof(ScriptableObject).IsAssignableFrom(requested)
-                && requested != typeof(ScriptableObject) && !requested.IsAbstract;
             string fullPath = Path.GetFullPath(file);
-            string key = dataAsset ? fullPath + "|" + requested.FullName : fullPath;
-            if (loaded.TryGetValue(key, out Object cached))
+            if (loaded.TryGetValue(fullPath, out Object cached))
                 return cached;
+            string extension = Path.GetExtension(file).ToLowerInvariant();
             Object asset = null;
-            if (dataAsset)
+            if (extension == ".json" && DataAssetClass(file) is Type dataClass)
             {
-                asset = (Object)JsonUtility.FromJson(File.ReadAllText(file), requested);
+                string json = File.ReadAllText(file);
+                asset = (Object)JsonUtility.FromJson(json, dataClass);
                 SerializationRules.InitializeNullFields(asset);
+                asset.name = Path.GetFileNameWithoutExtension(file);
+                // Kept before its references are read, so that assets referring to each other load once.
+                loaded[fullPath] = asset;
+                using (JsonDocument document = JsonDocument.Parse(json))
+                    ReadReferences(asset, document.RootElement, 0);
             }
             else if (textExtensions.Contains(extension))
                 asset = new TextAsset(File.ReadAllText(file));
@@ -79,8 +85,69 @@ namespace UnityEngine
             }
             if (asset != null)
                 asset.name = Path.GetFileNameWithoutExtension(file);
-            loaded[key] = asset;
+            loaded[fullPath] = asset;
             return asset;
+        }
+
+        /// <summary>Sets the asset references ({"m_Asset": path}) written in the JSON of an object's fields,
+        /// in its [Serializable] members and in lists and arrays, down to Unity's depth limit of 10.</summary>
+        static object ReadReferences(object target, JsonElement json, int depth)
+        {
+            if (target == null || depth > 10)
+                return target;
+            foreach (FieldInfo field in SerializationRules.SerializedFields(target.GetType()))
+            {
+                if (!json.TryGetProperty(field.Name, out JsonElement value))
+                    continue;
+                Type type = field.FieldType;
+                Type elementType = type.IsArray ? type.GetElementType()
+                    : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+                if (elementType != null && value.ValueKind == JsonValueKind.Array && field.GetValue(target) is System.Collections.IList items)
+                {
+                    int i = 0;
+                    foreach (JsonElement item in value.EnumerateArray())
+                    {
+                        if (i < items.Count)
+                            items[i] = ReadMember(items[i], item, elementType, depth);
+                        i++;
+                    }
+                }
+                else if (elementType == null)
+                    field.SetValue(target, ReadMember(field.GetValue(target), value, type, depth));
+            }
+            return target;
+        }
+
+        static object ReadMember(object current, JsonElement json, Type type, int depth)
+        {
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                if (json.ValueKind != JsonValueKind.Object || !json.TryGetProperty("m_Asset", out JsonElement path))
+                    return current;
+                Object found = Load<Object>(path.GetString());
+                if (found == null || !type.IsInstanceOfType(found))
+                    throw new InvalidDataException("No asset of type " + type.Name + " at " + path.GetString());
+                return found;
+            }
+            if (json.ValueKind == JsonValueKind.Object && current != null && !type.IsPrimitive && type != typeof(string))
+                return ReadReferences(current, json, depth + 1);
+            return current;
+        }
+
+        /// <summary>The ScriptableObject class a .json file names in "m_Script", or null if it names none.</summary>
+        static Type DataAssetClass(string file)
+        {
+            using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file)))
+            {
+                if (document.RootElement.ValueKind != JsonValueKind.Object
+                    || !document.RootElement.TryGetProperty("m_Script", out JsonElement script) || script.ValueKind != JsonValueKind.String)
+                    return null;
+                string className = script.GetString();
+                Type type = AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(className)).FirstOrDefault(t => t != null);
+                if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)
+                    throw new InvalidDataException(file + ": m_Script names no ScriptableObject class: " + className);
+                return type;
+            }
         }
     }
 }
