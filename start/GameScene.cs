@@ -96,7 +96,7 @@ namespace Start
             worldManager.worldGenerator = worldGenerator;
             worldManager.pathFinderScript = Child<PathFinderFast>(worldManager, "Path Finder");
 
-            UIManager uiManager = BuildUI(mainCamera);
+            UIManager uiManager = BuildUI(buildManager);
 
             CorpseManager corpseManager = Add<CorpseManager>("Corpse Manager").WithAssets();
             corpseManager.worldObjectBasePrefab = Prefab("Corpse");
@@ -163,10 +163,25 @@ namespace Start
             });
         }
 
-        /// <summary>The UIManager with the canvases, parents and HUD pieces its lifecycle and the boot path use.</summary>
-        static UIManager BuildUI(Camera mainCamera)
+        /// <summary>The dialogues the boot, save and load paths open: the confirm message (errors of saving
+        /// and loading, version mismatch of a save).</summary>
+        static UIDialogueLibrary DialogueLibrary()
         {
-            UIManager uiManager = Add<UIManager>("UI Manager").WithAssets();
+            UIDialogueLibrary library = Data<UIDialogueLibrary>();
+            GameObject confirm = Prefab("Confirm Message Dialogue", typeof(RectTransform), typeof(Canvas), typeof(UIDeskScreen), typeof(UIConfirmMessageDialogue));
+            UIConfirmMessageDialogue confirmDialogue = confirm.GetComponent<UIConfirmMessageDialogue>();
+            confirmDialogue.UIDeskScreenScript = confirm.GetComponent<UIDeskScreen>().WithParts();
+            confirmDialogue.WithParts();
+            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.ConfirmMessageDialogue, confirm));
+            return library;
+        }
+
+        /// <summary>The UIManager with the canvases, parents and HUD pieces its lifecycle and the boot path use.</summary>
+        static UIManager BuildUI(BuildManager buildManager)
+        {
+            UIManager uiManager = Add<UIManager>("UI Manager");
+            Set(uiManager, "dialogueLibrary", DialogueLibrary());
+            uiManager.WithAssets();
             Canvas cameraCanvas = UIChild<Canvas>(uiManager, "Camera UI Canvas");
             Set(uiManager, "cameraUICanvas", cameraCanvas);
             Set(uiManager, "cameraUICanvasScaler", cameraCanvas.gameObject.AddComponent<CanvasScaler>());
@@ -209,6 +224,19 @@ namespace Start
             uiManager.statusMonitorContentTop = UIChild(uiManager.statusMonitorParentTop, "Content");
             uiManager.statusMonitorParent = UIChild(cameraCanvas, "Status Monitor");
             uiManager.statusMonitorContent = UIChild(uiManager.statusMonitorParent, "Content");
+
+            // The tooltip at the cursor, shown while building; its Awake reads the input actions that
+            // LoadingManager hands on in its Start.
+            RectTransform cursorTooltipParent = UIChild(overlayCanvas, "Cursor Tooltip");
+            cursorTooltipParent.gameObject.SetActive(false);
+            CursorTooltip cursorTooltip = UIChild<CursorTooltip>(cursorTooltipParent, "Tooltip").WithControls();
+            cursorTooltip.parentTransform = cursorTooltipParent;
+            Set(uiManager, "cursorTooltip", cursorTooltip);
+
+            // The roof visibility button, shared with BuildManager.
+            RoofVisibleToggleButton roofButton = UIChild<RoofVisibleToggleButton>(cameraCanvas, "Roof Visibility").WithControls().WithAssets();
+            Set(uiManager, "roofVisibleToggle", roofButton);
+            buildManager.roofVisibleToggleButton = roofButton;
 
             // The HUD's other parents, backgrounds and toggles: empty placeholders.
             uiManager.WithControls();

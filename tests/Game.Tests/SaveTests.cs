@@ -1,0 +1,134 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using OdinSerializer;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Save files through LoadingManager (.sgz, legacy .sgx, autosave slots) and building
+    /// templates through BuildingTemplatesManager.</summary>
+    [Collection("Game singletons")]
+    public class SaveTests
+    {
+        [Fact]
+        public void SavingKeepsExistingSavesUnlessOverwrittenAndTheOldSaveWhenWritingFails()
+        {
+            using StartGame game = StartGame.First();
+            string slot = Path.Combine(StartGame.SaveFolder, "slot.sgz");
+            File.WriteAllText(slot, "old save");
+            File.WriteAllText(Path.Combine(StartGame.SaveFolder, "legacy.sgx"), "legacy save");
+
+            // A name in use, also by a legacy save or once the characters a file name cannot hold
+            // are dropped, is refused without overwrite.
+            Assert.False(game.loading.SaveGame("slot", false));
+            Assert.False(game.loading.SaveGame("legacy", false));
+            Assert.False(game.loading.SaveGame("sl/ot", false));
+            Assert.Equal("old save", File.ReadAllText(slot));
+
+            // At the main menu no game is running, so the managers cannot write one: the overwrite
+            // fails, the old save comes back and the player is told.
+            Assert.False(game.loading.SaveGame("slot", true));
+            Assert.Equal("old save", File.ReadAllText(slot));
+            Assert.False(File.Exists(slot + ".safeCopy"));
+            game.Frames(1);
+            Assert.Contains("UI_saveFailErrorTitle", StartGame.ConfirmMessages());
+        }
+
+        [Fact]
+        public void AutosavesTakeTheFirstFreeSlotAndFreeTheNextOne()
+        {
+            using StartGame game = StartGame.First();
+            GameManager.instance.settlementName = "Oak/vale";
+            string Slot(int i) => Path.Combine(StartGame.SaveFolder, "Oakvale_autosave_" + i + ".sgz");
+            foreach (int i in new[] { 0, 1, 2, 4 })
+                File.WriteAllText(Slot(i), "autosave");
+
+            // Slot 3 is free, so slot 4 is cleared for the autosave after it.
+            game.loading.AutoSave();
+            Assert.True(File.Exists(Slot(2)));
+            Assert.False(File.Exists(Slot(4)));
+
+            // All six slots taken: the last one is written again and the first one cleared.
+            foreach (int i in new[] { 3, 4, 5 })
+                File.WriteAllText(Slot(i), "autosave");
+            game.loading.AutoSave();
+            Assert.False(File.Exists(Slot(0)));
+            Assert.True(File.Exists(Slot(1)));
+        }
+
+        [Fact]
+        public void LoadingASaveChecksItsFormatAndAsksBeforeLoadingAnotherVersion()
+        {
+            using StartGame game = StartGame.First();
+            List<string> Load(string fileName)
+            {
+                int open = StartGame.ConfirmMessages().Count;
+                game.loading.StartCoroutine(game.loading.StreamSaveData(Path.Combine(StartGame.SaveFolder, fileName), false));
+                game.Frames(1);
+                return StartGame.ConfirmMessages().Skip(open).ToList();
+            }
+
+            // Older patches, another major version and saves without a version ask first.
+            foreach (string version in new[] { "1.2.10", "1.2.4", "2.0.0", "" })
+            {
+                StartGame.WriteSave("v" + version + ".sgz", new SaveData { version = version });
+                Assert.Equal(new[] { "UI_VersionMismatch_Title" }, Load("v" + version + ".sgz"));
+            }
+            string legacy = Path.Combine(StartGame.SaveFolder, "legacy.sgx");
+            File.WriteAllBytes(legacy, SerializationUtility.SerializeValue(new SaveData { version = "1.1.0" }, DataFormat.Binary));
+            Assert.Equal(new[] { "UI_VersionMismatch_Title" }, Load("legacy.sgx"));
+
+            // A file of another format marker is not read.
+            StartGame.WriteSave("marker.sgz", new SaveData { version = "1.3.0" }, marker: 0x02);
+            Assert.Empty(Load("marker.sgz"));
+            Assert.Contains("Bad save file or unsupported serialization", game.Log);
+
+            // The running version and later patches or minor versions of it load without asking.
+            foreach (string version in new[] { "1.3.0", "1.3.2", "1.4.0" })
+            {
+                StartGame.WriteSave("v" + version + ".sgz", new SaveData { version = version });
+                Assert.Empty(Load("v" + version + ".sgz"));
+                Assert.Contains("Loading game: " + Path.Combine(StartGame.SaveFolder, "v" + version + ".sgz"), game.Log);
+            }
+        }
+
+        [Fact]
+        public void SavedBuildingTemplatesAreOfferedAtTheNextStart()
+        {
+            // Template files as BuildingTemplatesManager writes them: the format marker, then the
+            // LZ4-compressed binary of the template.
+            void WriteTemplate(string fileName, ZoneName zone, byte marker = 1)
+            {
+                var saveData = new BuildableTemplateAssetSaveData
+                {
+                    userDefinedName = "Field " + fileName,
+                    createdZoneName = (int)zone,
+                    createdSize = new Vector2Int(3, 2),
+                    zoneTilePositions = new List<Vector3Int> { new Vector3Int(0, 0, 0), new Vector3Int(2, 1, 0) },
+                    prioritizedResources = new List<int> { (int)ResourceName.Wheat },
+                    templateObjects = new List<BuildableTemplatePartSaveData>(),
+                };
+                byte[] compressed = LZ4.compressBuffer(SerializationUtility.SerializeValue(saveData, DataFormat.Binary), 9, true);
+                File.WriteAllBytes(Path.Combine(StartGame.TemplateFolder, fileName), new[] { marker }.Concat(compressed).ToArray());
+            }
+
+            using (StartGame.First())
+            {
+                WriteTemplate("farm.bt", ZoneName.Farmland);
+                WriteTemplate("obsolete.bt", ZoneName.OBSOLETE2);
+                WriteTemplate("marker.bt", ZoneName.Farmland, marker: 2);
+                WriteTemplate("farm.txt", ZoneName.Farmland);
+            }
+
+            // Only the template of a zone still in the game, in the template format, is offered.
+            using StartGame next = new StartGame();
+            BuildableTemplateAsset template = Assert.Single(BuildingTemplatesManager.instance.GetTemplates().Cast<BuildableTemplateAsset>());
+            Assert.Equal("Field farm.bt", template.GetName());
+            Assert.Equal(ZoneName.Farmland, template.GetCreatedZoneName());
+            Assert.Equal(new[] { new Vector3Int(0, 0, 0), new Vector3Int(2, 1, 0) }, template.GetZoneTilesPositions());
+            Assert.True(BuildingTemplatesManager.instance.BuildingTemplateNameWithZoneExist(ZoneName.Farmland, "Field farm.bt"));
+        }
+    }
+}

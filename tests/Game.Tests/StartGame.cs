@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using OdinSerializer;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The game started as the program starts it (start/Program.cs): the scene builder's game scene,
+    /// loaded and run for some frames. The player's folders start empty. Dispose destroys every object
+    /// made, those kept through scene loads too, and gives back the console (the game's log is
+    /// kept from both of its streams).
+    /// </summary>
+    sealed class StartGame : IDisposable
+    {
+        /// <summary>The version the program ships with (start/Start.csproj).</summary>
+        [ModuleInitializer]
+        internal static void SetVersion() => Environment.SetEnvironmentVariable("GAME_VERSION", "1.3.0");
+
+        public static string SaveFolder => Path.Combine(Application.persistentDataPath, "SaveData", "Shared");
+        public static string ConfigFile => Path.Combine(Application.persistentDataPath, "ConfigData", "Shared", "config.ini");
+        public static string TemplateFolder => Path.Combine(Application.persistentDataPath, "BuildableTemplates", "Shared");
+
+        readonly HashSet<GameObject> before = new HashSet<GameObject>(GameObjectsAlive());
+        readonly TextWriter console = Console.Error;
+        readonly TextWriter consoleOut = Console.Out;
+        readonly StringWriter log = new StringWriter();
+
+        public LoadingManager loading => LoadingManager.instance;
+
+        /// <summary>A first start: no config, saves, templates nor rebinds.</summary>
+        public static StartGame First(int frames = 3)
+        {
+            foreach (string folder in new[] { "SaveData", "ConfigData", "BuildableTemplates" })
+            {
+                string path = Path.Combine(Application.persistentDataPath, folder);
+                if (Directory.Exists(path))
+                    Directory.Delete(path, true);
+            }
+            PlayerPrefs.DeleteKey("rebinds");
+            return new StartGame(frames);
+        }
+
+        /// <summary>A start that finds what the earlier ones left in the player's folders.</summary>
+        public StartGame(int frames = 3)
+        {
+            Console.SetError(new LogTee(console, log));
+            Console.SetOut(new LogTee(consoleOut, log));
+            // The singletons where the first instance wins start empty, as in a new process.
+            LoadingManager.instance = null;
+            SoundManager.instance = null;
+            FontManger.instance = null;
+            BuildingTemplatesManager.instance = null;
+            Achievements.AchievementConnectionManager.instance = null;
+            Start.Program.Boot();
+            Frames(frames);
+        }
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+                Start.Program.RunFrame();
+        }
+
+        public string Log => log.ToString();
+
+        /// <summary>The open confirm dialogues' messages, in the order they opened.</summary>
+        public static List<string> ConfirmMessages() => GameObjectsAlive()
+            .Select(go => go.GetComponent<UIConfirmMessageDialogue>())
+            .Where(dialogue => dialogue != null && dialogue.gameObject.activeInHierarchy)
+            .Select(dialogue => dialogue.messageLabel.text).ToList();
+
+        /// <summary>A save file as LoadingManager.SaveGame writes it: the format marker, then the
+        /// LZ4-compressed binary of the save data.</summary>
+        public static void WriteSave(string fileName, SaveData saveData, byte marker = 0x01)
+        {
+            Directory.CreateDirectory(SaveFolder);
+            byte[] compressed = LZ4.compressBuffer(SerializationUtility.SerializeValue(saveData, DataFormat.Binary));
+            using (var file = new FileStream(Path.Combine(SaveFolder, fileName), FileMode.Create))
+            {
+                file.WriteByte(marker);
+                file.Write(compressed, 0, compressed.Length);
+            }
+        }
+
+        public void Dispose()
+        {
+            foreach (GameObject gameObject in GameObjectsAlive())
+                if (!before.Contains(gameObject))
+                    UnityEngine.Object.Destroy(gameObject);
+            PlayerLoopDriver.SceneBuilder = null;
+            Console.SetError(console);
+            Console.SetOut(consoleOut);
+        }
+
+        static IEnumerable<GameObject> GameObjectsAlive() =>
+            (IEnumerable<GameObject>)typeof(GameObject).Assembly.GetType("UnityEngine.GameObjectLifecycle")
+                .GetMethod("AllGameObjects", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(null, null);
+
+        sealed class LogTee : TextWriter
+        {
+            readonly TextWriter first, second;
+            public LogTee(TextWriter first, TextWriter second) { this.first = first; this.second = second; }
+            public override System.Text.Encoding Encoding => first.Encoding;
+            public override void Write(char value) { first.Write(value); lock (second) second.Write(value); }
+            public override void Write(string value) { first.Write(value); lock (second) second.Write(value); }
+            public override void WriteLine(string value) { first.WriteLine(value); lock (second) second.WriteLine(value); }
+        }
+    }
+}
