@@ -578,12 +578,6 @@ public class LoadingManager : MonoBehaviour
         // FileMode.Create truncates the target. This is safe only because any previous file was
         // already moved to the .safeCopy backup above.
         FileStream fileStream = new FileStream(savePath, FileMode.Create);
-        // A same-named legacy .sgx file is removed, so after a successful save only the .sgz
-        // version of this name exists.
-        if (File.Exists(legacySavePath))
-        {
-            File.Delete(legacySavePath);
-        }
         try
         {
             var serializationValue = SerializationUtility.SerializeValue(new SaveData
@@ -635,6 +629,12 @@ public class LoadingManager : MonoBehaviour
             if (File.Exists(savePath + tmpExtension))
             {
                 File.Delete(savePath + tmpExtension);
+            }
+            // A same-named legacy .sgx file is removed, so after a successful save only the .sgz
+            // version of this name exists.
+            if (File.Exists(legacySavePath))
+            {
+                File.Delete(legacySavePath);
             }
         }
         catch (Exception ex)

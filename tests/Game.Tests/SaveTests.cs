@@ -28,10 +28,13 @@ namespace Game.Tests
             Assert.Equal("old save", File.ReadAllText(slot));
 
             // At the main menu no game is running, so the managers cannot write one: the overwrite
-            // fails, the old save comes back and the player is told.
+            // fails, the old save (or the legacy one of the name) stays and the player is told.
             Assert.False(game.loading.SaveGame("slot", true));
             Assert.Equal("old save", File.ReadAllText(slot));
             Assert.False(File.Exists(slot + ".safeCopy"));
+            Assert.False(game.loading.SaveGame("legacy", true));
+            Assert.Equal("legacy save", File.ReadAllText(Path.Combine(StartGame.SaveFolder, "legacy.sgx")));
+            Assert.False(File.Exists(Path.Combine(StartGame.SaveFolder, "legacy.sgz")));
             game.Frames(1);
             Assert.Contains("UI_saveFailErrorTitle", StartGame.ConfirmMessages());
         }
