@@ -24,12 +24,12 @@ namespace Game.Tests
         {
             scene.Loading();
             scene.UI();
-            GameManager game = scene.Game();
-            game.activeDifficulty = new Dictionary<DifficultyOption, float>();
+            scene.Game();
             scene.Add<CriminalityManager>();
             scene.Add<DemesneManager>();
             scene.Add<NPCManager>();
             WorldManager world = scene.Add<WorldManager>();
+            world.enabled = false;
             SocietyTestScene.Set(world, "<worldColumns>k__BackingField", size);
             SocietyTestScene.Set(world, "<worldRows>k__BackingField", size);
             world.mapData = new WorldManager.MapData[size, size];
@@ -39,7 +39,7 @@ namespace Game.Tests
                     world.mapData[x, y] = new WorldManager.MapData();
                     world.mapData[x, y].SetTerrainType(TerrainTypeName.Grass);
                 }
-            scene.Add<BuildManager>();
+            scene.Add<BuildManager>().enabled = false;
             var climate = ScriptableObject.CreateInstance<ClimateDefinition>();
             climate.templateName = ClimateTemplateName.Meditorian;
             climate.dayNightChangeByHour = Steps((0, 0), (6, 1), (20, 0));
