@@ -25,20 +25,20 @@ namespace Game.Tests
             return wheat;
         }
 
-        /// <summary>A farming spot at (1, 1), as its structure makes it.</summary>
-        static PlantBehavior FarmingSpot(SocietyTestScene scene)
+        /// <summary>A farming spot, as its structure makes it.</summary>
+        static PlantBehavior FarmingSpot(SocietyTestScene scene, int x = 1, int y = 1)
         {
             var asset = ScriptableObject.CreateInstance<StructureAsset>();
             asset.structureName = StructureName.FarmingSpot;
             Structure structure = scene.Add<Structure>(s =>
             {
                 SocietyTestScene.Set(s, "structureAsset", asset);
-                SocietyTestScene.Set(s, "positionInGrid", new Vector3Int(1, 1, 0));
+                SocietyTestScene.Set(s, "positionInGrid", new Vector3Int(x, y, 0));
             });
             SocietyTestScene.Get<SpritesheetAnimator>(structure, "spritesheetAnimator").SetAnimationClips(new Dictionary<string, SpritesheetAnimation>(), 0);
             var plant = new PlantBehavior(structure, true, true, Vector2.zero);
             SocietyTestScene.Set(structure, "structureBehavior", plant);
-            WorldManager.instance.mapData[1, 1].structure = structure;
+            WorldManager.instance.mapData[x, y].structure = structure;
             plant.InitData();
             plant.AfterLoadingFinished().MoveNext();
             return plant;
@@ -55,6 +55,8 @@ namespace Game.Tests
                 PlayerLoopDriver.RunFrame(0.02f);
             }
         }
+
+        static PlantBehaviorSaveData Saved(PlantBehavior plant) => JsonUtility.FromJson<PlantBehaviorSaveData>(((StructureBehaviorSaveData)plant.Serialize()).behaviorSaveDataAsJSON);
 
         static WeatherManager Farm(SocietyTestScene scene, uint worldTime)
         {
@@ -86,6 +88,38 @@ namespace Game.Tests
             Assert.Equal(ResourceName.Wheat, harvest[0].first);
             Assert.Equal(4, harvest[0].second);
             Assert.True(plant.CanBePlanted());
+        }
+    
+
+        [Fact]
+        public void OutOfSeasonCropGrowsAtHalfSpeedNoneGrowsUnderARoofAndASickCropDies()
+        {
+            using var scene = new SocietyTestScene();
+            WeatherManager weather = Farm(scene, SocietyWeatherTests.At(2, 1, 8));
+            weather.soilQualityData.averageDaysToDieDuringWinterBestQuality = 100000;
+            weather.soilQualityData.averageDaysToDieDuringWinterWorstQuality = 100000;
+            PlantBehavior open = FarmingSpot(scene, 1, 1);
+            PlantBehavior roofed = FarmingSpot(scene, 2, 2);
+            WorldManager.instance.mapData[2, 2].roof = new Roof(ScriptableObject.CreateInstance<RoofAsset>(), new Vector3Int(2, 2, 0), 1);
+            open.SetPlantTypeAndGrowthLevel(CropName.Wheat);
+            roofed.SetPlantTypeAndGrowthLevel(CropName.Wheat);
+
+            Hours(46);
+            Assert.Equal(0, Saved(open).growthLvl);
+            Hours(10);
+            Assert.Equal(1, Saved(open).growthLvl);
+            Assert.Equal(0, Saved(roofed).growthLvl);
+            Assert.Equal(0f, Saved(roofed).minutesGrowing);
+
+            // A crop saved while sick is still sick when loaded, and dies after 1500 minutes.
+            PlantBehaviorSaveData sick = Saved(roofed);
+            sick.sick = true;
+            roofed.LoadSaveData(new StructureBehaviorSaveData { behaviorSaveDataAsJSON = JsonUtility.ToJson(sick) }).MoveNext();
+            Assert.True(roofed.IsSick());
+            Hours(26);
+            Assert.False(roofed.IsSick());
+            Assert.True(roofed.CanBePlanted());
+            Assert.False(open.CanBePlanted());
         }
     }
 }
