@@ -509,8 +509,8 @@ namespace Debuffs
         /// </summary>
         public void TryApplyInjuryDebuffs(IDebuffModuleOwner<AgentHealthConditionDebuffType> receiver, IDebuffModuleOwner<AgentHealthConditionDebuffType> dealer, int amount, float bonus)
         {
-            HashSet<AgentHealthConditionDebuffType> receivableCombatDebuffs = new HashSet<AgentHealthConditionDebuffType>(GetReceivableDebuffs(receiver, HealthConditionType.Fracture));
-            HashSet<AgentHealthConditionDebuffType> dealtCombatDebuffs = GetDealtCombatDebuffs(dealer, HealthConditionType.Fracture);
+            HashSet<AgentHealthConditionDebuffType> receivableCombatDebuffs = new HashSet<AgentHealthConditionDebuffType>(GetReceivableDebuffs(receiver, HealthConditionType.Injury));
+            HashSet<AgentHealthConditionDebuffType> dealtCombatDebuffs = GetDealtCombatDebuffs(dealer, HealthConditionType.Injury);
             // The dealt set is only read here, so it is not copied. The receivable set is copied
             // because IntersectWith changes it.
             receivableCombatDebuffs.IntersectWith(dealtCombatDebuffs);
