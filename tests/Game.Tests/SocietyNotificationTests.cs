@@ -9,16 +9,11 @@ namespace Game.Tests
     [Collection("Game singletons")]
     public class SocietyNotificationTests
     {
-        const string Text = @"{""data"":[{""languageID"":""en_US"",""library"":[
-            {""libraryName"":""UI"",""items"":[]},
-            {""libraryName"":""TutorialTipTitle"",""items"":[{""key"":""TaxPaymentDay"",""val"":""Taxes are due""}]},
-            {""libraryName"":""TutorialTipDescription"",""items"":[]},
-            {""libraryName"":""NotificationNameTitle"",""items"":[{""key"":""CaravanArrived_0"",""val"":""A caravan arrived""},{""key"":""VillagerDied_10"",""val"":""A villager died of sickness""},{""key"":""VillagerDied_2"",""val"":""A villager starved""}]},
-            {""libraryName"":""NotificationNameDescription"",""items"":[{""key"":""CaravanArrived_0"",""val"":""Traders wait at the market.""}]}]}]}";
-
         static NotificationManager Notifications(SocietyTestScene scene)
         {
-            LocalizationManager.Init(LanguageID.en_US, new List<LanguageData> { new LanguageData { languageID = LanguageID.en_US, textAsset = new TextAsset(Text) } });
+            SocietyTestScene.Localise(("TutorialTipTitle", "TaxPaymentDay", "Taxes are due"),
+                ("NotificationNameTitle", "CaravanArrived_0", "A caravan arrived"), ("NotificationNameTitle", "VillagerDied_10", "A villager died of sickness"),
+                ("NotificationNameTitle", "VillagerDied_2", "A villager starved"), ("NotificationNameDescription", "CaravanArrived_0", "Traders wait at the market."));
             scene.Loading();
             scene.Game();
             scene.UI();
