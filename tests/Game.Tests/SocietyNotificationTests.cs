@@ -9,19 +9,22 @@ namespace Game.Tests
     [Collection("Game singletons")]
     public class SocietyNotificationTests
     {
-        static NotificationManager Notifications(SocietyTestScene scene)
+        internal static NotificationManager Notifications(SocietyTestScene scene, params NotificationName[] more)
         {
             SocietyTestScene.Localise(("TutorialTipTitle", "TaxPaymentDay", "Taxes are due"),
                 ("NotificationNameTitle", "CaravanArrived_0", "A caravan arrived"), ("NotificationNameTitle", "VillagerDied_10", "A villager died of sickness"),
                 ("NotificationNameTitle", "VillagerDied_2", "A villager starved"), ("NotificationNameDescription", "CaravanArrived_0", "Traders wait at the market."));
-            scene.Loading();
-            scene.Game();
-            scene.UI();
+            if (LoadingManager.instance == null)
+                scene.Loading();
+            if (GameManager.instance == null)
+                scene.Game();
+            if (UIManager.instance == null)
+                scene.UI();
             GameObject prefab = scene.Prefab<UINotificationScrollItem>();
             NotificationManager manager = scene.Add<NotificationManager>(m => SocietyTestScene.Set(m, "notificationUIPrefab", prefab));
             // The definitions are assets under Resources in the game; here they are made in code.
             var definitions = SocietyTestScene.Get<Dictionary<NotificationName, NotificationDefinition>>(manager, "notificationDefinitions");
-            foreach (NotificationName name in new[] { NotificationName.CaravanArrived, NotificationName.VillagerDied })
+            foreach (NotificationName name in new[] { NotificationName.CaravanArrived, NotificationName.VillagerDied }.Concat(more))
             {
                 var definition = ScriptableObject.CreateInstance<NotificationDefinition>();
                 definition.name = name.ToString();
@@ -32,7 +35,7 @@ namespace Game.Tests
             return manager;
         }
 
-        static List<string> Titles(NotificationManager manager) => manager.notificationUIContent.GetComponentsInChildren<UINotificationScrollItem>()
+        internal static List<string> Titles(NotificationManager manager) => manager.notificationUIContent.GetComponentsInChildren<UINotificationScrollItem>()
             .Select(item => SocietyTestScene.Get<TMP_Text>(item, "labelField").text).ToList();
 
         [Fact]
