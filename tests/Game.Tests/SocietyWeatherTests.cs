@@ -129,5 +129,45 @@ namespace Game.Tests
             Assert.False(weather.HasActiveWeatherEffect());
             Assert.Equal(1f, weather.GetWeatherEffectNPCSpeedMultiplier());
         }
+    
+
+        [Fact]
+        public void WeatherWaitsForItsHourEndsWithItsSeasonAndSkipsTheTropics()
+        {
+            using var scene = new SocietyTestScene();
+            WeatherData data = SnowInWinter();
+            data.weatherEffects[0].minMaxWeatherEffectLengthInHours = new Vector2Int(10, 10);
+            WeatherManager weather = World(scene, 4, data);
+            GameManager game = GameManager.instance;
+            game.SetWorldTime(At(3, WorldTime.daysInSeason - 1, 8));
+            weather.AfterLoadingFinished().MoveNext();
+            weather.activeClimate.weatherEffectStartingHourRange = 24;
+
+            // The snow is rolled for an hour of the next day; unless that is this hour, it starts when the clock passes it.
+            game.onDayTick.Invoke(0, 1);
+            ActiveWeatherEffect snow = weather.GetActiveWeatherEffect();
+            Assert.Equal(snow.startingHour == 8, weather.HasActiveWeatherEffect());
+            uint hoursToStart = (uint)((snow.startingHour + 24 - 8) % 24);
+            game.SetWorldTime(game.GetWorldTime() + hoursToStart * 3600 - 1);
+            game.onHourTick.Invoke((uint)(snow.startingHour + 23) % 24, hoursToStart - 1);
+            Assert.Equal(snow.startingHour == 8, weather.HasActiveWeatherEffect());
+            game.SetWorldTime(game.GetWorldTime() + 1);
+            game.onHourTick.Invoke((uint)snow.startingHour, 1);
+            Assert.True(weather.HasActiveWeatherEffect());
+
+            // Spring comes while it snows: it fades out at once instead of lasting its ten hours.
+            game.SetWorldTime(At(4, 0, 1));
+            Minutes(1);
+            Assert.Equal(30, snow.lengthInMinutes);
+            Minutes(30);
+            Assert.Null(weather.GetActiveWeatherEffect());
+
+            // Effects not available in the tropics are never rolled there.
+            data.weatherEffects[0].availableInTropicalClimate = false;
+            weather.activeClimate.templateName = ClimateTemplateName.Tropics;
+            game.SetWorldTime(At(3, 1, 8));
+            game.onDayTick.Invoke(1, 1);
+            Assert.Null(weather.GetActiveWeatherEffect());
+        }
     }
 }
