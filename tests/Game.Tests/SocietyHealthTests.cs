@@ -95,5 +95,94 @@ namespace Game.Tests
             Hours(soldier, 24);
             Assert.Empty(soldier.healthConditionDebuffModule.GetDebuffDict());
         }
+    
+
+        static DebuffDefinition Settlement(SettlementDebuffType type, uint minutes, bool stacking = false, bool additive = false, int maxStacks = 0)
+        {
+            var definition = ScriptableObject.CreateInstance<DebuffDefinition>();
+            definition.debuffContext = DebuffContext.Settlement;
+            definition.settlementDebuffType = type;
+            definition.durationType = DebuffDefinition.DurationType.Specified;
+            definition.duration.durationMinutes = minutes;
+            definition.stacking = stacking;
+            definition.hasMaxStacks = maxStacks > 0;
+            definition.maxStacks = maxStacks;
+            definition.nonStackingTimeAdditive = additive;
+            definition.nonStackingRefreshTime = !additive;
+            return definition;
+        }
+
+        [Fact]
+        public void SettlementDebuffsStackRefreshOrAddTimeExpireAndSurviveASave()
+        {
+            using var scene = new SocietyTestScene();
+            DebuffManager manager = Health(scene,
+                Settlement(SettlementDebuffType.UnsafeMarketplace, 60),
+                Settlement(SettlementDebuffType.ExecutedCriminal, 60, additive: true),
+                Settlement(SettlementDebuffType.CriminalOutrage, 60, stacking: true, maxStacks: 2));
+            DebuffModule<SettlementDebuffType> settlement = PlayerManager.instance.settlementDebuffModule;
+            var removed = new List<SettlementDebuffType>();
+            settlement.onDebuffTypeRemoved.AddListener((owner, type) => removed.Add(type));
+            void Minutes(uint minutes)
+            {
+                for (uint i = 0; i < minutes; i++)
+                {
+                    GameManager.instance.SetWorldTime(GameManager.instance.GetWorldTime() + 60);
+                    settlement.OnMinuteTick();
+                }
+            }
+            void AddAll()
+            {
+                settlement.AddDebuff(manager.CreateDebuff(SettlementDebuffType.UnsafeMarketplace));
+                settlement.AddDebuff(manager.CreateDebuff(SettlementDebuffType.ExecutedCriminal));
+                settlement.AddDebuff(manager.CreateDebuff(SettlementDebuffType.CriminalOutrage));
+            }
+
+            AddAll();
+            Minutes(30);
+            AddAll();
+            Assert.False(settlement.AddDebuff(manager.CreateDebuff(SettlementDebuffType.CriminalOutrage)));
+            Assert.Equal(2, settlement.GetDebuffDict()[SettlementDebuffType.CriminalOutrage].Count);
+            Assert.False(settlement.HasDebuff(SettlementDebuffType.MarketsAreClosed));
+
+            // A game saved now and loaded keeps the same debuffs.
+            var loaded = new DebuffModule<SettlementDebuffType>(null);
+            loaded.LoadSaveData(settlement.Serialize()).MoveNext();
+            Assert.Equal(settlement.GetDebuffDict().Keys, loaded.GetDebuffDict().Keys);
+
+            // The first outrage ends after its hour; refreshed and lengthened ones last longer.
+            Minutes(30);
+            Assert.Single(settlement.GetDebuffDict()[SettlementDebuffType.CriminalOutrage]);
+            Assert.Empty(removed);
+            Minutes(30);
+            Assert.Equal(new[] { SettlementDebuffType.UnsafeMarketplace, SettlementDebuffType.CriminalOutrage }, removed);
+            Assert.True(settlement.HasDebuff(SettlementDebuffType.ExecutedCriminal));
+            Minutes(30);
+            Assert.False(settlement.HasDebuff(SettlementDebuffType.ExecutedCriminal));
+            Assert.Empty(settlement.GetDebuffDict());
+        }
+
+        [Fact]
+        public void FractureTriggersItsFollowOnSicknessOnlyWithTheSicknessModule()
+        {
+            using var scene = new SocietyTestScene();
+            HealthConditionDebuffDefinition infection = Condition(AgentHealthConditionDebuffType.Infection, HealthConditionType.Sickness, 20);
+            HealthConditionDebuffDefinition fracture = Condition(AgentHealthConditionDebuffType.LegFracture, HealthConditionType.Fracture, 30);
+            fracture.triggeredHealthCondition = infection;
+            DebuffManager manager = Health(scene, fracture, infection);
+            NPCManager.instance.npcData.damageDealtHealthConditionDebuffs.Add(fracture);
+            manager.AfterLoadingFinished().MoveNext();
+            var withoutModule = new WorldNPC();
+            var withModule = new WorldNPC();
+
+            GameManager.instance.activeGameModules = GameManager.DefaultGameModules & ~GameModuleName.Sickness;
+            manager.TryApplyFractureDebuffs(withoutModule, withoutModule, 1);
+            GameManager.instance.activeGameModules = GameManager.DefaultGameModules | GameModuleName.Sickness;
+            manager.TryApplyFractureDebuffs(withModule, withModule, 1);
+
+            Assert.Equal(new[] { AgentHealthConditionDebuffType.LegFracture }, withoutModule.healthConditionDebuffModule.GetDebuffDict().Keys);
+            Assert.True(withModule.healthConditionDebuffModule.HasDebuff(AgentHealthConditionDebuffType.LegFracture | AgentHealthConditionDebuffType.Infection));
+            Assert.Equal(2, withModule.healthConditionDebuffModule.GetDebuffDict().Count);
+        }
     }
 }
