@@ -74,25 +74,35 @@ namespace Start
             Add<CriminalityManager>("Criminality Manager").WithAssets();
             Add<DemesneManager>("Demesne Manager").WithAssets();
             NPCManager npcManager = Add<NPCManager>("NPC Manager").WithAssets();
-            npcManager.NPCprefab = Prefab("NPC");
+            npcManager.NPCprefab = Prefab<VisualNPC>("NPC").gameObject;
             npcManager.arrowPrefab = Prefab("Arrow");
 
             BuildManager buildManager = Add<BuildManager>("Build Manager").WithAssets();
-            buildManager.structurePrefab = Prefab("Structure");
-            buildManager.decorationPrefab = Prefab("Decoration");
+            buildManager.structurePrefab = Prefab<Structure>("Structure").gameObject;
+            buildManager.decorationPrefab = Prefab<Decoration>("Decoration").gameObject;
             buildManager.zoneUIIconPrefab = Prefab("Zone UI Icon");
+            // One crack tile for each damage level above None: Low, Medium and High.
+            buildManager.wallCrackTiles = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
+            buildManager.wallCrackTilesFence = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
 
-            WorldManager worldManager = Add<WorldManager>("World Manager").WithAssets();
+            WorldManager worldManager = Add<WorldManager>("World Manager");
+            worldManager.pathingData = Resources.Load<PathingData>("Scene/PathingData");
+            worldManager.WithAssets();
             worldManager.worldGrid = worldGrid;
-            worldManager.worldGenerator = Child<WorldGenerator>(worldManager, "World Generator").WithAssets();
+            WorldGenerator worldGenerator = Child<WorldGenerator>(worldManager, "World Generator").WithAssets();
+            worldGenerator.allowedMapSizes = new List<Vector2Int> { new Vector2Int(128, 128), new Vector2Int(160, 160), new Vector2Int(192, 192), new Vector2Int(256, 256) };
+            worldGenerator.defaultMapSizeIndex = 0;
+            worldGenerator.minMaxMapScale = new Vector2(0.25f, 2f);
+            worldManager.worldGenerator = worldGenerator;
             worldManager.pathFinderScript = Child<PathFinderFast>(worldManager, "Path Finder");
 
-            UIManager uiManager = BuildUI(mainCamera);
+            UIManager uiManager = BuildUI(buildManager);
 
             CorpseManager corpseManager = Add<CorpseManager>("Corpse Manager").WithAssets();
             corpseManager.worldObjectBasePrefab = Prefab("Corpse");
             AnimalManager animalManager = Add<AnimalManager>("Animal Manager").WithAssets();
-            animalManager.animalPrefab = Prefab("Animal");
+            animalManager.animalPrefab = Prefab<VisualAnimal>("Animal").gameObject;
+            animalManager.animalData.animalLowResGridScaleFactor = 16;
             BlueprintManager blueprintManager = Add<BlueprintManager>("Blueprint Manager").WithAssets();
             blueprintManager.worldGrid = worldGrid;
             Add<NotificationManager>("Notification Manager").WithAssets();
@@ -153,10 +163,25 @@ namespace Start
             });
         }
 
-        /// <summary>The UIManager with the canvases, parents and HUD pieces its lifecycle and the boot path use.</summary>
-        static UIManager BuildUI(Camera mainCamera)
+        /// <summary>The dialogues the boot, save and load paths open: the confirm message (errors of saving
+        /// and loading, version mismatch of a save).</summary>
+        static UIDialogueLibrary DialogueLibrary()
         {
-            UIManager uiManager = Add<UIManager>("UI Manager").WithAssets();
+            UIDialogueLibrary library = Data<UIDialogueLibrary>();
+            GameObject confirm = Prefab("Confirm Message Dialogue", typeof(RectTransform), typeof(Canvas), typeof(UIDeskScreen), typeof(UIConfirmMessageDialogue));
+            UIConfirmMessageDialogue confirmDialogue = confirm.GetComponent<UIConfirmMessageDialogue>();
+            confirmDialogue.UIDeskScreenScript = confirm.GetComponent<UIDeskScreen>().WithParts();
+            confirmDialogue.WithParts();
+            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.ConfirmMessageDialogue, confirm));
+            return library;
+        }
+
+        /// <summary>The UIManager with the canvases, parents and HUD pieces its lifecycle and the boot path use.</summary>
+        static UIManager BuildUI(BuildManager buildManager)
+        {
+            UIManager uiManager = Add<UIManager>("UI Manager");
+            Set(uiManager, "dialogueLibrary", DialogueLibrary());
+            uiManager.WithAssets();
             Canvas cameraCanvas = UIChild<Canvas>(uiManager, "Camera UI Canvas");
             Set(uiManager, "cameraUICanvas", cameraCanvas);
             Set(uiManager, "cameraUICanvasScaler", cameraCanvas.gameObject.AddComponent<CanvasScaler>());
@@ -199,6 +224,19 @@ namespace Start
             uiManager.statusMonitorContentTop = UIChild(uiManager.statusMonitorParentTop, "Content");
             uiManager.statusMonitorParent = UIChild(cameraCanvas, "Status Monitor");
             uiManager.statusMonitorContent = UIChild(uiManager.statusMonitorParent, "Content");
+
+            // The tooltip at the cursor, shown while building; its Awake reads the input actions that
+            // LoadingManager hands on in its Start.
+            RectTransform cursorTooltipParent = UIChild(overlayCanvas, "Cursor Tooltip");
+            cursorTooltipParent.gameObject.SetActive(false);
+            CursorTooltip cursorTooltip = UIChild<CursorTooltip>(cursorTooltipParent, "Tooltip").WithControls();
+            cursorTooltip.parentTransform = cursorTooltipParent;
+            Set(uiManager, "cursorTooltip", cursorTooltip);
+
+            // The roof visibility button, shared with BuildManager.
+            RoofVisibleToggleButton roofButton = UIChild<RoofVisibleToggleButton>(cameraCanvas, "Roof Visibility").WithControls().WithAssets();
+            Set(uiManager, "roofVisibleToggle", roofButton);
+            buildManager.roofVisibleToggleButton = roofButton;
 
             // The HUD's other parents, backgrounds and toggles: empty placeholders.
             uiManager.WithControls();
