@@ -85,6 +85,16 @@ public partial class ActiveOrganization
                 currentSeasonFinanceData.OnResourceSold(sale.Key, MarketManager.instance.GetMarketPrice(sale.Key) * sale.Value);
             }
         }
+        RecordSale();
+    }
+
+    /// <summary>
+    /// A sale from the family's stores: the time a private store's seller keeps standing is
+    /// counted from it, and a caravan that sold keeps selling.
+    /// </summary>
+    private void RecordSale()
+    {
+        lastSellTimestamp = GameManager.instance.GetWorldTime();
         OnCaravanSoldAny();
     }
 
@@ -102,7 +112,7 @@ public partial class ActiveOrganization
         {
             OnAnimalSellDictChanged.Invoke();
         }
-        OnCaravanSoldAny();
+        RecordSale();
     }
 
     public void OnButcherAnimalSold(ActiveAnimal activeAnimalSold)
@@ -111,7 +121,7 @@ public partial class ActiveOrganization
         {
             OnAnimalSellDictChanged.Invoke();
         }
-        OnCaravanSoldAny();
+        RecordSale();
     }
 
     public void OnCorpseAnimalSold(Corpse corpseSold)
@@ -122,7 +132,7 @@ public partial class ActiveOrganization
             OnAnimalCorpseSellDictChanged.Invoke();
         }
         corpseStockData.soldAmount += 1;
-        OnCaravanSoldAny();
+        RecordSale();
     }
 
     /// <summary>
@@ -203,21 +213,25 @@ public partial class ActiveOrganization
     }
 
     /// <summary>
-    /// Goods donated to the family no longer need to be bought.
+    /// Goods donated to the family no longer need to be bought: they come off whichever buy list
+    /// holds them (the daily update lists food and equipment goods on the commodity list), and
+    /// food also off the ingredient weight still to buy.
     /// </summary>
     public void DeductResourcesFromPurchaseListByDonation(List<ResourceCostTuple> donatedResources)
     {
-        ResourceType[] listTypes = { ResourceType.Potions, ResourceType.Commodity, ResourceType.Material, ResourceType.Drink, ResourceType.Equipment, ResourceType.Food };
+        ChangeBuyList(buyPotionsList, donatedResources, -1);
+        ChangeBuyList(buyCommodityList, donatedResources, -1);
+        ChangeBuyList(buyMaterialsList, donatedResources, -1);
+        ChangeBuyList(buyDrinksList, donatedResources, -1);
+        foreach (ConditionedPurchaseEquipment conditioned in buyEquipmentList)
+        {
+            ChangeBuyList(conditioned.priorityOrder, donatedResources, -1);
+        }
         foreach (ResourceCostTuple donated in donatedResources)
         {
-            // A resource may carry several type flags; each buy list of one of its types shrinks.
-            ResourceType resourceTypes = EconomyManager.instance.GetResourceType(donated.first);
-            foreach (ResourceType listType in listTypes)
+            if ((EconomyManager.instance.GetResourceType(donated.first) & ResourceType.Food) != 0)
             {
-                if ((resourceTypes & listType) != 0)
-                {
-                    ChangePurchaseList(listType, new List<ResourceCostTuple> { donated }, -1);
-                }
+                ChangeFoodPurchase(donated, -1);
             }
         }
     }

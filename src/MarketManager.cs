@@ -146,6 +146,16 @@ public class MarketManager : MonoBehaviour, ISerializable
         saveData.dailyNormalMealsSold = dailyNormalMealsSold;
         saveData.dailyNormalMealResourceWeight = dailyNormalMealResourceWeight;
         saveData.dailyNormalMealResorucePrice = dailyNormalMealResorucePrice;
+        saveData.approximatedGoodMealPrice = approximatedGoodMealPrice;
+        saveData.approximatedExcellentMealPrice = approximatedExcellentMealPrice;
+        saveData.lastNonWarehouseApproximatedGoodMealPrice = lastNonWarehouseApproximatedGoodMealPrice;
+        saveData.lastNonWarehouseApproximatedExcellentMealPrice = lastNonWarehouseApproximatedExcellentMealPrice;
+        saveData.dailyGoodMealsSold = dailyGoodMealsSold;
+        saveData.dailyExcellentMealsSold = dailyExcellentMealsSold;
+        saveData.dailyGoodMealResourceWeight = dailyGoodMealResourceWeight;
+        saveData.dailyGoodMealResorucePrice = dailyGoodMealResorucePrice;
+        saveData.dailyExcellentMealResourceWeight = dailyExcellentMealResourceWeight;
+        saveData.dailyExcellentMealResorucePrice = dailyExcellentMealResorucePrice;
         
         saveData.openStoreIDs = new List<int>();
         foreach (var openVillageStore in villageOpenStores)
@@ -1146,6 +1156,8 @@ public class MarketManager : MonoBehaviour, ISerializable
     /// </summary>
     private void OnEarlyDayTick(uint day, uint deltaDays)
     {
+        // The tick gives the day of the season; the price references are kept per day of the year.
+        day = WorldTime.GetDayOfYearIndex(GameManager.instance.GetWorldTime());
         List<ActiveOrganization> allOrganizations = NPCManager.instance.activeOrganizationDB.GetAllItems();
         foreach (var activeOrganization in allOrganizations)
         {
