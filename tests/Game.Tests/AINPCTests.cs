@@ -1,0 +1,74 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game singletons")]
+    public class AINPCTests
+    {
+        /// <summary>A new game with a farming family of the given size class (0: one person, 1: a couple, ...).</summary>
+        static ActiveOrganization NewGameWithFamily(AIWorld world, int size)
+        {
+            ActiveOrganization family = null;
+            world.NewGame(16, 16, w => family = w.npcs.SpawnFamilyImmediate(
+                w.npcs.GenerateFamilyBusiness(size, NPCProfessionName.Farming, false, 0, false), new Vector3Int(8, 8, 0)));
+            return family;
+        }
+
+        [Fact]
+        public void AFamilyIsGeneratedAndSpawnedOnTheMapWithItsNeedsGoalsAndActivities()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = NewGameWithFamily(world, 2);
+
+            // A couple with one or two children, some with partners.
+            int members = family.worldOrganization.GetMembers().Count;
+            Assert.InRange(members, 3, 6);
+            Assert.Equal(members, family.GetActiveMembers().Count);
+            Assert.Equal(members, family.GetActiveMembers().Select(npc => npc.AIAgent.GetPosInGrid()).Distinct().Count());
+            foreach (ActiveNPC npc in family.GetActiveMembers())
+            {
+                Vector3Int cell = npc.AIAgent.GetPosInGrid();
+                Assert.True(Mathf.Abs(cell.x - 8) <= 2 && Mathf.Abs(cell.y - 8) <= 2, "spawned at " + cell);
+                Assert.True(WorldManager.instance.mapData[cell.x, cell.y].IsNPCWalkable());
+                Assert.Contains(npc, world.npcs.activeNPC);
+                Assert.Same(family, npc.GetActiveOrganization());
+                Assert.Equal(11, npc.AIAgent.needs.Count);
+                Assert.Contains("GRemoveHungerPatient", npc.AIAgent.availableGoals.Keys);
+                Assert.Contains("ACEatNormalMeal", npc.AIAgent.availableActivities.Keys);
+            }
+            Assert.True(family.worldOrganization.GetHeadOfOrganization().professions.ContainsKey(NPCProfessionName.Farming));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void AHungryNPCWithMealsPlansEatingAndEatsWhatCoversItsHunger()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveNPC npc = NewGameWithFamily(world, 0).GetActiveMembers()[0];
+            npc.AIAgent.SetNeed(Needs.AgentNeedName.Eat, 0.95f);
+            var inventory = (Inventory)npc.GetInventory();
+            inventory.AddResource(ResourceName.NormalMeal, 4);
+
+            world.game.SetGameSpeedLvl(3);
+            bool planned = false;
+            for (int frame = 0; frame < 300 && !(planned && npc.AIAgent.currentGoal == null); frame++)
+            {
+                PlayerLoopDriver.RunFrame(0.1f);
+                planned |= npc.AIAgent.GetCurrentActivityFullName() == "ACEatNormalMeal";
+            }
+
+            Assert.True(planned);
+            Assert.Equal("G_RemoveHunger", npc.AIAgent.lastGoalIfSuccessful?.GetGoalName());
+            // A normal meal takes a quarter of the hunger: three cover 0.95 and are eaten, the fourth is
+            // not needed and is put away before.
+            Assert.Equal(0, inventory.GetResourceAmount(ResourceName.NormalMeal));
+            float hunger = npc.AIAgent.needs[Needs.AgentNeedName.Eat].GetValue();
+            Assert.InRange(hunger, 0.2f, 0.3f);
+            world.AssertNoExceptionsLogged();
+        }
+    }
+}
