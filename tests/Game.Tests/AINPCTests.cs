@@ -70,5 +70,32 @@ namespace Game.Tests
             Assert.InRange(hunger, 0.2f, 0.3f);
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void ThePlannerGivesTheCheapestPlanThatReachesTheGoalFromWhatTheNPCHas()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveNPC npc = NewGameWithFamily(world, 0).GetActiveMembers()[0];
+            npc.AIAgent.SetNeed(Needs.AgentNeedName.Eat, 0.95f);
+            var inventory = (Inventory)npc.GetInventory();
+            // A planner of the NPC's own activities, as its agent keeps one.
+            var planner = new GOAPPlanner(npc.AIAgent);
+            foreach (AIActivity activity in npc.AIAgent.availableActivities.Values)
+                planner.AddActivityToPlanner(activity);
+            AIGoal hunger = npc.AIAgent.availableGoals["G_RemoveHunger"];
+            string Eats() => planner.ConstructPlan(hunger)?.Last().activity.GetActivityFullName();
+
+            // With nothing to eat and nowhere to get it there is no plan.
+            Assert.Null(Eats());
+            inventory.AddResource(ResourceName.SimpleMeal, 4);
+            Assert.Equal("ACEatSimpleMeal", Eats());
+            // With both meals the lighter eating activity wins; which meal that is depends on the NPC.
+            inventory.AddResource(ResourceName.NormalMeal, 4);
+            AIActivity normal = npc.AIAgent.availableActivities["ACEatNormalMeal"], simple = npc.AIAgent.availableActivities["ACEatSimpleMeal"];
+            Assert.NotEqual(normal.GetWeight(), simple.GetWeight());
+            Assert.Equal((normal.GetWeight() < simple.GetWeight() ? normal : simple).GetActivityFullName(), Eats());
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
