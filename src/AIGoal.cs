@@ -223,7 +223,7 @@ public abstract class AIGoal : ISerializable
         return false;
     }
 
-    protected void AddGoalState(string stateName, bool goalVal = true, bool isDecoy = false)
+    protected void AddGoalState(string stateName, bool goalVal = true, bool isDecoy = true)
     {
         Tuple<string, bool> newGoalState = new Tuple<string, bool>(stateName, goalVal);
         if (isDecoy)

@@ -86,8 +86,9 @@ namespace Game.Tests
             AIGoal hunger = npc.AIAgent.availableGoals["G_RemoveHunger"];
             string Eats() => planner.ConstructPlan(hunger)?.Last().activity.GetActivityFullName();
 
-            // With nothing to eat and nowhere to get it there is no plan.
+            // With nothing to eat and nowhere to get it there is no plan; an idle NPC can always walk off its boredom.
             Assert.Null(Eats());
+            Assert.Contains("Walk", planner.ConstructPlan(npc.AIAgent.availableGoals["G_LoseBoredom"]).Last().activity.GetActivityFullName());
             inventory.AddResource(ResourceName.SimpleMeal, 4);
             Assert.Equal("ACEatSimpleMeal", Eats());
             // With both meals the lighter eating activity wins; which meal that is depends on the NPC.
