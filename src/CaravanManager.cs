@@ -242,9 +242,7 @@ public class CaravanManager : MonoBehaviour, ISerializable
                 resourceInfo = generatedLuxuryResources[index];
                 generatedLuxuryResources.RemoveAt(index);
 
-                // Min is passed as both bounds, so the luxury amount always equals
-                // resourceMinRandomAmountLuxury.
-                amount = Random.Range(this.caravanData.resourceMinRandomAmountLuxury, this.caravanData.resourceMinRandomAmountLuxury);
+                amount = Random.Range(this.caravanData.resourceMinRandomAmountLuxury, this.caravanData.resourceMaxRandomAmountLuxury);
             }
             else
             {
