@@ -42,8 +42,8 @@ namespace Start
             // Debuff, Criminality, Demesne and NPC (WorldManager).
             EconomyManager economyManager = Add<EconomyManager>("Economy Manager");
             Set(economyManager, "draggedResourcePrefab", Prefab("Dragged Resource"));
-            Set(economyManager, "cartPrefab", Prefab("Cart"));
-            Set(economyManager, "trashpilePrefab", Prefab("Trashpile"));
+            Set(economyManager, "cartPrefab", Prefab<Cart>("Cart").gameObject);
+            Set(economyManager, "trashpilePrefab", Prefab<Trashpile>("Trashpile").gameObject);
 
             SoundManager soundManager = Add<SoundManager>("Sound Manager");
             soundManager.audioMixer = new AudioMixer(
@@ -67,20 +67,24 @@ namespace Start
             Set(playerManager, "cursorScript", BuildCursor(worldGrid));
 
             GameManager gameManager = Add<GameManager>("Game Manager").WithAssets();
-            gameManager.goalsListItemPrefab = Prefab("Goals List Item");
+            gameManager.goalsListItemPrefab = Prefab<PlayerGoalsListItem>("Goals List Item").gameObject;
             gameManager.nightShader = Child<Transform>(gameManager, "Night Shader").gameObject;
 
             Add<Debuffs.DebuffManager>("Debuff Manager").WithAssets();
             Add<CriminalityManager>("Criminality Manager").WithAssets();
             Add<DemesneManager>("Demesne Manager").WithAssets();
             NPCManager npcManager = Add<NPCManager>("NPC Manager").WithAssets();
-            npcManager.NPCprefab = Prefab<VisualNPC>("NPC").gameObject;
-            npcManager.arrowPrefab = Prefab("Arrow");
+            VisualNPC npcPrefab = Prefab<VisualNPC>("NPC");
+            // The progress bar and the debug panel draw on world-space canvases of their own.
+            npcPrefab.progressBar.gameObject.AddComponent<Canvas>();
+            npcPrefab.debugGUI.gameObject.AddComponent<Canvas>();
+            npcManager.NPCprefab = npcPrefab.gameObject;
+            npcManager.arrowPrefab = Prefab<Arrow>("Arrow").gameObject;
 
             BuildManager buildManager = Add<BuildManager>("Build Manager").WithAssets();
             buildManager.structurePrefab = Prefab<Structure>("Structure").gameObject;
             buildManager.decorationPrefab = Prefab<Decoration>("Decoration").gameObject;
-            buildManager.zoneUIIconPrefab = Prefab("Zone UI Icon");
+            buildManager.zoneUIIconPrefab = Prefab<ZoneIconOverlay>("Zone UI Icon").gameObject;
             // One crack tile for each damage level above None: Low, Medium and High.
             buildManager.wallCrackTiles = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
             buildManager.wallCrackTilesFence = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
@@ -93,15 +97,23 @@ namespace Start
             worldGenerator.allowedMapSizes = new List<Vector2Int> { new Vector2Int(128, 128), new Vector2Int(160, 160), new Vector2Int(192, 192), new Vector2Int(256, 256) };
             worldGenerator.defaultMapSizeIndex = 0;
             worldGenerator.minMaxMapScale = new Vector2(0.25f, 2f);
+            // What the generator spawns over the land, and what each kind of new game starts with.
+            worldGenerator.treeAsset = Resources.Load<StructureAsset>("ScriptableObjects/Structures/Production/Peasants/TreeSpot");
+            worldGenerator.wildPlant = Resources.Load<StructureAsset>("ScriptableObjects/Structures/Natural/WildPlant");
+            worldGenerator.clayRock = Resources.Load<StructureAsset>("ScriptableObjects/Structures/Natural/ClayRock");
+            worldGenerator.normalStartingConditions = Resources.Load<StartingConditionsData>("Scene/NormalStartingConditions");
+            worldGenerator.tutorialStartingConditions = Resources.Load<StartingConditionsData>("Scene/TutorialStartingConditions");
             worldManager.worldGenerator = worldGenerator;
             worldManager.pathFinderScript = Child<PathFinderFast>(worldManager, "Path Finder");
 
             UIManager uiManager = BuildUI(buildManager);
 
             CorpseManager corpseManager = Add<CorpseManager>("Corpse Manager").WithAssets();
-            corpseManager.worldObjectBasePrefab = Prefab("Corpse");
+            corpseManager.worldObjectBasePrefab = Prefab<Corpse>("Corpse").gameObject;
             AnimalManager animalManager = Add<AnimalManager>("Animal Manager").WithAssets();
-            animalManager.animalPrefab = Prefab<VisualAnimal>("Animal").gameObject;
+            VisualAnimal animalPrefab = Prefab<VisualAnimal>("Animal");
+            animalPrefab.debugGUI.gameObject.AddComponent<Canvas>();
+            animalManager.animalPrefab = animalPrefab.gameObject;
             animalManager.animalData.animalLowResGridScaleFactor = 16;
             BlueprintManager blueprintManager = Add<BlueprintManager>("Blueprint Manager").WithAssets();
             blueprintManager.worldGrid = worldGrid;

@@ -56,7 +56,7 @@ namespace Game.Tests
             AnimalManager.instance = animalManager;
             animalManager.animalData = ScriptableObject.CreateInstance<AnimalData>();
             animalManager.animalData.animalLowResGridScaleFactor = 4;
-            animalManager.animalFactory = new AnimalFactory(null, null);
+            animalManager.animalFactory = new AnimalFactory(null, (ComputeShader)Activator.CreateInstance(typeof(ComputeShader), true));
             foreach (AnimalName animalName in Enum.GetValues(typeof(AnimalName)))
             {
                 var animal = ScriptableObject.CreateInstance<AnimalAsset>();

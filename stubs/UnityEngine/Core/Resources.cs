@@ -2,7 +2,8 @@
 // folder Resources under Application.dataPath (the Resources folder that ships beside the code, see
 // Application); a path names a file there without its extension, or a folder.
 // Kinds of asset read: TextAsset from text files (.txt .json .csv .xml .bytes .html .htm .yaml .md),
-// Texture2D from .png and .jpg/.jpeg images, and a data asset (a ScriptableObject) from a .json file
+// Texture2D from .png and .jpg/.jpeg images (loaded or referred to as a Sprite, the image's sprite:
+// the whole texture, pivot in the centre, 100 pixels per unit, as Unity imports a sprite), and a data asset (a ScriptableObject) from a .json file
 // that names its class in "m_Script" (the full name of the class, as Unity's asset files name their
 // script) and holds the asset's serialized fields as JsonUtility writes them; a reference to another
 // asset is written {"m_Asset": "path"}, with the path as Resources.Load takes it. A file of another kind is
@@ -23,6 +24,7 @@ namespace UnityEngine
         static readonly string[] textExtensions = { ".txt", ".json", ".csv", ".xml", ".bytes", ".html", ".htm", ".yaml", ".md" };
         static readonly string[] imageExtensions = { ".png", ".jpg", ".jpeg" };
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+        static readonly Dictionary<Texture2D, Sprite> sprites = new Dictionary<Texture2D, Sprite>();
 
         static string Root => Path.Combine(Application.dataPath, "Resources");
 
@@ -34,13 +36,27 @@ namespace UnityEngine
                 return null;
             foreach (string file in Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal))
             {
-                if (Path.GetFileNameWithoutExtension(file) == fileName && LoadFile(file) is T asset)
+                if (Path.GetFileNameWithoutExtension(file) == fileName && As(LoadFile(file), typeof(T)) is T asset)
                     return asset;
             }
             return null;
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAllFiles(path).OfType<T>().ToArray();
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAllFiles(path).Select(asset => As(asset, typeof(T))).OfType<T>().ToArray();
+
+        /// <summary>The asset as the type asked for: an image's sprite when a Sprite is asked for.</summary>
+        static Object As(Object asset, Type type)
+        {
+            if (!(asset is Texture2D texture) || !type.IsAssignableFrom(typeof(Sprite)) || type.IsAssignableFrom(typeof(Texture2D)))
+                return asset;
+            if (!sprites.TryGetValue(texture, out Sprite sprite))
+            {
+                sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100);
+                sprite.name = texture.name;
+                sprites[texture] = sprite;
+            }
+            return sprite;
+        }
 
         public static Object[] LoadAll(string path) => LoadAllFiles(path).ToArray();
 
@@ -124,7 +140,7 @@ namespace UnityEngine
             {
                 if (json.ValueKind != JsonValueKind.Object || !json.TryGetProperty("m_Asset", out JsonElement path))
                     return current;
-                Object found = Load<Object>(path.GetString());
+                Object found = As(Load<Object>(path.GetString()), type);
                 if (found == null || !type.IsInstanceOfType(found))
                     throw new InvalidDataException("No asset of type " + type.Name + " at " + path.GetString());
                 return found;
