@@ -117,7 +117,11 @@ namespace Start
             animalManager.animalData.animalLowResGridScaleFactor = 16;
             BlueprintManager blueprintManager = Add<BlueprintManager>("Blueprint Manager").WithAssets();
             blueprintManager.worldGrid = worldGrid;
-            Add<NotificationManager>("Notification Manager").WithAssets();
+            NotificationManager notificationManager = Add<NotificationManager>("Notification Manager").WithAssets();
+            // The list of notifications in the HUD, its toggle group on the manager, and the prefab of an item.
+            notificationManager.notificationUIToggleGroup = notificationManager.gameObject.AddComponent<ToggleGroup>();
+            notificationManager.notificationUIContent = UIChild(notificationManager, "Notifications");
+            Set(notificationManager, "notificationUIPrefab", Prefab<UINotificationScrollItem>("Notification Item").gameObject);
             Add<TutorialSequenceManager>("TutorialSequence Manager").WithAssets();
             Add<MarketManager>("Market Manager").WithAssets();
             Add<AIManager>("AI Manager").WithAssets();
@@ -176,7 +180,7 @@ namespace Start
         }
 
         /// <summary>The dialogues the boot, save and load paths open: the confirm message (errors of saving
-        /// and loading, version mismatch of a save).</summary>
+        /// and loading, version mismatch of a save) and the intro screen of a new game.</summary>
         static UIDialogueLibrary DialogueLibrary()
         {
             UIDialogueLibrary library = Data<UIDialogueLibrary>();
@@ -185,7 +189,18 @@ namespace Start
             confirmDialogue.UIDeskScreenScript = confirm.GetComponent<UIDeskScreen>().WithParts();
             confirmDialogue.WithParts();
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.ConfirmMessageDialogue, confirm));
+            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.IntroScreen, DeskScreenDialogue<UIIntroScreen>("Intro Screen")));
             return library;
+        }
+
+        /// <summary>A dialogue prefab on a desk screen, with its parts.</summary>
+        static GameObject DeskScreenDialogue<T>(string name) where T : Component
+        {
+            GameObject dialogue = Prefab(name, typeof(RectTransform), typeof(Canvas), typeof(UIDeskScreen), typeof(T));
+            dialogue.GetComponent<UIDeskScreen>().WithParts();
+            Set(dialogue.GetComponent<T>(), "UIDeskScreenScript", dialogue.GetComponent<UIDeskScreen>());
+            dialogue.GetComponent<T>().WithParts();
+            return dialogue;
         }
 
         /// <summary>The UIManager with the canvases, parents and HUD pieces its lifecycle and the boot path use.</summary>
@@ -249,6 +264,9 @@ namespace Start
             RoofVisibleToggleButton roofButton = UIChild<RoofVisibleToggleButton>(cameraCanvas, "Roof Visibility").WithControls().WithAssets();
             Set(uiManager, "roofVisibleToggle", roofButton);
             buildManager.roofVisibleToggleButton = roofButton;
+
+            // The label that rises over a place where resources are taken or added.
+            Set(uiManager, "fadeoutUIItem", Prefab<UISpendingLabel>("Fadeout Item").gameObject);
 
             // The HUD's other parents, backgrounds and toggles: empty placeholders.
             uiManager.WithControls();

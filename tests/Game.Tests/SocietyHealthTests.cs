@@ -29,7 +29,7 @@ namespace Game.Tests
             DebuffManager manager = scene.Add<DebuffManager>(m => m.healthConditionSpreadData = ScriptableObject.CreateInstance<HealthConditionSpreadData>());
             foreach (DebuffDefinition definition in definitions)
             {
-                manager.debuffFactory.GetDebuffDefinitionsOfContext(definition.debuffContext).Add(definition.GetDebuffTypeAsInt(), definition);
+                manager.debuffFactory.GetDebuffDefinitionsOfContext(definition.debuffContext)[definition.GetDebuffTypeAsInt()] = definition;
                 if (definition is HealthConditionDebuffDefinition condition)
                     npcs.npcData.receivableHealthConditionDebuffs.Add(condition);
             }

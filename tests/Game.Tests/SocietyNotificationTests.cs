@@ -30,7 +30,7 @@ namespace Game.Tests
                 definition.name = name.ToString();
                 definition.stacksByContext = name == NotificationName.VillagerDied;
                 definition.OnValidate();
-                definitions.Add(name, definition);
+                definitions[name] = definition;
             }
             return manager;
         }
