@@ -98,5 +98,32 @@ namespace Game.Tests
             Assert.Equal((normal.GetWeight() < simple.GetWeight() ? normal : simple).GetActivityFullName(), Eats());
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void AStarvingNPCDiesAndItsCorpseLiesWhereItFell()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = NewGameWithFamily(world, 0);
+            ActiveNPC npc = family.GetActiveMembers()[0];
+            WorldNPC person = npc.worldNPC;
+            // Full hunger takes a full-health NPC's life in an hour; there is nothing to eat.
+            var eat = (Needs.EatNeedNPCDefinition)npc.AIAgent.needs[Needs.AgentNeedName.Eat].GetNeedDefinition();
+            eat.fullHPStarveDuration = new Duration { durationMinutes = 60 };
+            npc.AIAgent.SetNeed(Needs.AgentNeedName.Eat, 1f);
+
+            world.game.SetGameSpeedLvl(3);
+            for (int frame = 0; frame < 600 && world.npcs.activeNPC.Contains(npc); frame++)
+                PlayerLoopDriver.RunFrame(1f / 30);
+
+            Assert.DoesNotContain(npc, world.npcs.activeNPC);
+            Assert.DoesNotContain(npc, family.GetActiveMembers());
+            Assert.True(person.wasRemovedByDeath);
+            Assert.Equal(AIAgentDamageType.Hunger, person.deathDamageType);
+            Corpse corpse = Assert.Single(world.corpses.CorpseDB.GetAllItems());
+            Assert.Equal(npc.AIAgent.GetPosInGrid(), corpse.GetPosInGrid());
+            Assert.Same(person.baseNPC, corpse.mortalBase);
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
