@@ -51,6 +51,15 @@ namespace Game.Tests
 
             game = Add<GameManager>();
             game.activeGameModules = GameModuleName.MarketVolatility;
+            game.activeDifficulty = new Dictionary<DifficultyOption, float>();
+            foreach (DifficultyOption option in Enum.GetValues(typeof(DifficultyOption)))
+            {
+                var difficulty = ScriptableObject.CreateInstance<DifficultyOptionType>();
+                difficulty.difficultyOption = option;
+                difficulty.multiplierMin = difficulty.multiplierMax = 1f;
+                game.difficultyOptions[option] = difficulty;
+                game.activeDifficulty[option] = 0.5f;
+            }
             economy = Add<EconomyManager>();
             economy.resourceFactory = new ResourceFactory(null, new List<ResourceDefinition>(definitions.Values).ToArray(),
                 new List<InventoryDefinition>(inventories.Values).ToArray(), null);
@@ -80,6 +89,8 @@ namespace Game.Tests
             npcs.npcData = ScriptableObject.CreateInstance<NPCData>();
             npcs.relationshipData = ScriptableObject.CreateInstance<RelationshipData>();
             npcs.gameObject.SetActive(true);
+            foreach (WealthClass wealth in Enum.GetValues(typeof(WealthClass)))
+                npcs.wealthClassificationDict[wealth] = 0;
             foreach (NPCProfessionName profession in Enum.GetValues(typeof(NPCProfessionName)))
             {
                 var definition = ScriptableObject.CreateInstance<ProfessionDefinition>();
@@ -93,6 +104,12 @@ namespace Game.Tests
             build.cropsByRecipieLibrary = new Dictionary<ProductionRecipe, CropAsset>();
             build.treesByFruitRecipieLibrary = new Dictionary<ProductionRecipe, TreeAsset>();
 
+            LoadingManager.instance = AddAsleep<LoadingManager>();
+            var map = AddAsleep<WorldManager>();
+            WorldManager.instance = map;
+            typeof(WorldManager).GetProperty(nameof(WorldManager.worldColumns)).SetValue(map, 64);
+            typeof(WorldManager).GetProperty(nameof(WorldManager.worldRows)).SetValue(map, 64);
+
             var clergy = AddAsleep<ClergyManager>();
             ClergyManager.instance = clergy;
             clergy.clergyData = ScriptableObject.CreateInstance<ClergyData>();
@@ -100,7 +117,39 @@ namespace Game.Tests
             player = Add<PlayerManager>();
             royalty = Add<RoyaltyManager>();
             royalty.royaltyData = ScriptableObject.CreateInstance<RoyaltyData>();
+            clergy.SetClergyOrganization(Family(OrganizationType.Clergy));
         }
+
+        /// <summary>The market as a new game starts it: starting prices, then the day listeners.</summary>
+        public void OpenMarket()
+        {
+            market.InitNewGameData();
+            market.AfterLoadingFinished().MoveNext();
+        }
+
+        /// <summary>The clock of the game, as a running game has advanced it.</summary>
+        public void SetWorldTime(uint seconds)
+        {
+            typeof(GameManager).GetField("worldTimeInSeconds", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(game, seconds);
+        }
+
+        /// <summary>A new day begins, as GameManager announces it: the day of the season goes with the tick.</summary>
+        public void NewDay(uint worldDay)
+        {
+            SetWorldTime(worldDay * WorldTime.GetDayLengthInSeconds());
+            game.onEarlyDayTick.Invoke(WorldTime.GetDayOfSeasonIndex(game.GetWorldTime()), 1);
+        }
+
+        /// <summary>Loading a save made by this version of the game, as LoadingManager notes it.</summary>
+        public void SaveOfThisVersion()
+        {
+            typeof(LoadingManager).GetField("loadedVersion", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(LoadingManager.instance, new Vector3Int(1, 3, 0));
+        }
+
+        /// <summary>An agent of a family as the purchase activities use it: a position on the map.</summary>
+        public static AIAgent Agent() => new AIAgent(null, null, null, null, null, AgentType.NPC);
 
         static ComputeShader Shader() => (ComputeShader)Activator.CreateInstance(typeof(ComputeShader), true);
 
