@@ -1,0 +1,46 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game singletons")]
+    public class AIAnimalTests
+    {
+        [Fact]
+        public void AHungryHenOfAWildHerdPecksWormsOnTheGrassUntilSheIsFed()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            Herd herd = null;
+            world.NewGame(16, 16, w =>
+            {
+                // The world's generation spawns wild herds as these are: three chickens, which eat worms.
+                w.animals.GetAnimalAsset(AnimalName.Chicken).eatWorms = true;
+                AnimalData.Data chickens = w.animals.animalData.spawnData[(int)AnimalName.Chicken];
+                chickens.minMaxFamiliesInHerd = new Vector2Int(3, 3);
+                herd = w.animals.GenerateHerd(chickens);
+                w.animals.SpawnHerdImmediate(herd, new Vector3Int(8, 8, 0));
+            });
+            Assert.Equal(3, herd.GetAnimals().Count);
+            Assert.Equal(3, world.animals.activeAnimals.Count);
+            ActiveAnimal hen = world.animals.activeAnimals[0];
+            Assert.Same(herd, hen.GetHerd());
+            hen.AIAgent.SetNeed(Needs.AgentNeedName.Eat, 0.8f);
+
+            world.game.SetGameSpeedLvl(3);
+            bool pecked = false;
+            for (int frame = 0; frame < 900 && hen.AIAgent.needs[Needs.AgentNeedName.Eat].GetValue() >= 0.5f; frame++)
+            {
+                PlayerLoopDriver.RunFrame(1f / 30);
+                pecked |= hen.AIAgent.GetCurrentActivityFullName() == "ACAnimalHerbivoreEat";
+            }
+
+            // A worm (25 of a daily 100) takes a quarter of the hunger.
+            Assert.True(pecked);
+            Assert.InRange(hen.AIAgent.needs[Needs.AgentNeedName.Eat].GetValue(), 0.3f, 0.5f);
+            Assert.All(world.animals.activeAnimals, animal => Assert.True(Vector3Int.Distance(animal.AIAgent.GetPosInGrid(), herd.herdPosition) < 6));
+            world.AssertNoExceptionsLogged();
+        }
+    }
+}
