@@ -125,5 +125,26 @@ namespace Game.Tests
             Assert.Same(person.baseNPC, corpse.mortalBase);
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void AChildComesOfAgeOnItsBirthdayAndGainsAnAdultsHealth()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveNPC child = NewGameWithFamily(world, 2).GetActiveMembers().First(npc => npc.ageGroup == NPCAgeGroup.Young);
+            // With 20 years of life, adulthood starts at 4: the child turns 4 in half an hour.
+            Assert.Equal(4u, world.npcs.GetAdulthoodStartAge());
+            child.baseNPC.birthTime = world.game.GetWorldTime() - 4 * WorldTime.GetYearLengthInSeconds() + 1800;
+            Assert.True(child.AIAgent.GetMaxHealth() < 1f);
+
+            world.game.SetGameSpeedLvl(3);
+            for (int frame = 0; frame < 300 && child.ageGroup == NPCAgeGroup.Young; frame++)
+                PlayerLoopDriver.RunFrame(1f / 30);
+
+            Assert.Equal(NPCAgeGroup.Adult, child.ageGroup);
+            Assert.Equal(4u, child.baseNPC.GetAgeInYears());
+            Assert.Equal(1f, child.AIAgent.GetMaxHealth(), 3);
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
