@@ -234,11 +234,9 @@ public class ToolAsset : ScriptableObject, IBuildMenuAsset
                     if ((PlayerManager.instance.removalToolMask & RemovalLayer.Decorations) != 0) {
                         for (int decorationLayerIndex = 0; decorationLayerIndex < 5; decorationLayerIndex++) {
                             didRemoveAnything |= BlueprintManager.instance.TryRemoveBlueprints(posList, BuildMenuAssetType.Decoration, decorationLayerIndex, false);
-                        }
 
-                        // Each cell goes to DecorationAsset.RemoveFromList in a one-item list. The
-                        // index field carries the cell's position in posList, not its place in
-                        // that one-item list.
+                        // Each cell goes to DecorationAsset.RemoveFromList in a one-item list,
+                        // with the index of the decoration layer.
                         if (useCreativeMode) {
                             for (int cellIndex = 0; cellIndex < posList.Count; cellIndex++) {
                                 // A fresh list for each cell, so no item is handled twice across
@@ -246,10 +244,11 @@ public class ToolAsset : ScriptableObject, IBuildMenuAsset
                                 List<DecorationAsset.RemoveDecorationItem> pos = new List<DecorationAsset.RemoveDecorationItem>();
                                 pos.Add(new DecorationAsset.RemoveDecorationItem() {
                                     pos = posList[cellIndex],
-                                    index = cellIndex
+                                    index = decorationLayerIndex
                                 });
                                 DecorationAsset.RemoveFromList(pos);
                             }
+                        }
                         }
                     }
                 } else if (PlayerManager.instance.removalToolMode == RemovalToolMode.Commands) {

@@ -42,6 +42,16 @@ namespace Game.Tests
             Assert.True(Cell(5, 3).IsNPCWalkable());
             Assert.Null(BuildManager.instance.wallsTilemap.GetTile(new Vector3Int(5, 3, 0)));
             Assert.Equal(2, BuildManager.instance.wallDB.GetAllItems().Count);
+
+            // Taking back decoration blueprints along a row, in creative mode the paintings hung
+            // there go as well, whatever their side.
+            scene.WallDecoration().ConstructObject(new Vector3Int(4, 3, 0), 0);
+            Assert.NotNull(Cell(4, 3).decoration[1]);
+            player.removalToolMask = RemovalLayer.Decorations;
+            player.removalToolMode = RemovalToolMode.Blueprints;
+            WorldScene.Drag(new Vector3Int(0, 3, 0), new Vector3Int(7, 3, 0));
+            Assert.Null(Cell(4, 3).decoration[1]);
+            Assert.Empty(BuildManager.instance.decorationDB.GetAllItems());
         }
     }
 }
