@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
+    [Collection("Game singletons")]
     public class AchievementsTests
     {
         static (List<AchievementData>, List<StatData>, IntStatData) Definitions()
