@@ -221,9 +221,10 @@ namespace Game.Tests
         /// <summary>
         /// The player's side of the game scene: the input actions bound to the player manager and
         /// its states and the grid cursor, with the camera over the map. The state machine runs as
-        /// the player manager's AfterLoadingFinished starts it.
+        /// the player manager's AfterLoadingFinished starts it. A player manager made elsewhere
+        /// (the AI world's) may be given to be bound instead of a new one.
         /// </summary>
-        public PlayerManager Player()
+        public PlayerManager Player(PlayerManager existing = null)
         {
             Vector2Int size = WorldManager.instance.GetWorldSize();
             Camera.main.transform.position = new Vector3(size.x / 2f, size.y / 2f, -10f);
@@ -234,7 +235,8 @@ namespace Game.Tests
                 Set(c, "cursorTilemapPrefab", tilemap);
                 Set(c, "accessPointTilemap", new GameObject("Access point tilemap").AddComponent<Tilemap>());
             });
-            PlayerManager player = Live<PlayerManager>(p => p.cursorScript = cursor);
+            PlayerManager player = existing ?? Live<PlayerManager>(p => p.cursorScript = cursor);
+            player.cursorScript = cursor;
             player.BindInputActions(new MainInputActions());
             player.ToggleGlobalMap(true);
             // The cursor as the game idle state leaves it.

@@ -1,0 +1,41 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game singletons")]
+    public class EconomyProductionTests
+    {
+        [Fact]
+        public void AGlassmakerCraftsGlassFromTheSandOfItsMillAtTheFurnaceAndTheMillTaxesItsShare()
+        {
+            using var town = new EconomyTown();
+            ActiveOrganization family = null;
+            town.NewGame(w =>
+            {
+                town.Recipe("MakeGlass", ResourceName.Sand, 2, ResourceName.Glass, 1, 1800);
+                family = town.Family(NPCProfessionName.Glassmaking, new Vector3Int(8, 8, 0));
+            });
+            EconomyTown.Resource(ResourceName.Glass).taxable = true;
+            Structure furnace = town.Build(StructureName.GlassFurnace, new Vector3Int(5, 5, 0), InventoryType.WorkStation);
+            Structure chest = town.Build(StructureName.Chest, new Vector3Int(7, 5, 0), InventoryType.Chest);
+            Zone mill = town.Zone(ZoneName.GlassMill, new Vector3Int(4, 3, 0), new Vector3Int(8, 7, 0), ResourceName.Glass, ResourceName.GlassBottle, ResourceName.Sand);
+            EconomyTown.Grant(mill, family, ZoneTenure.TenureType.socage, 0.5f);
+            ((Inventory)chest.GetInventory()).AddResource(ResourceName.Sand, 10);
+
+            var tracker = ((ZoneBehaviors.IResourceProductionZone)mill.GetZoneBehaviour()).GetProductionTracker();
+            town.RunUntil(() => tracker.GetAmount(ResourceName.Glass) == 5, 1000);
+
+            // Two sand make one glass: the furnace takes them in and the crafter puts the glass away.
+            Assert.Equal(0, family.GetInventory().GetResourceAmount(ResourceName.Sand));
+            Assert.Equal(0, furnace.GetInventory().GetResourceAmount(ResourceName.Sand));
+            Assert.Equal(5, tracker.GetAmount(ResourceName.Glass));
+            town.RunUntil(() => family.GetInventory().GetResourceAmount(ResourceName.Glass) == 5, 200);
+            Assert.Equal(5, family.GetInventory().GetResourceAmount(ResourceName.Glass));
+            // Half of what the mill makes is the land's: 2 of 5 whole pieces so far, half a piece carried.
+            Assert.Equal(2, tracker.GetTaxedAmount(ResourceName.Glass));
+            town.world.AssertNoExceptionsLogged();
+        }
+    }
+}
