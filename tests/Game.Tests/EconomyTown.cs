@@ -21,7 +21,7 @@ namespace Game.Tests
             // Recipes registered by name are found by their name; every other name gives the AI world's plain recipe.
             ProductionRecipe plain = world.economy.productionRecipesLibrary["Plain"];
             world.economy.productionRecipesLibrary = new Dictionary<string, ProductionRecipe>(new NamedOrPlain(named)) { ["Plain"] = plain };
-            // The equipment that does not ship with the game (the tool of the crafts): held in no slot of its own.
+            // The equipment that does not ship with the game (the tool of the crafts): held in no slot of its own, made of the resource of its name.
             object factory = typeof(EconomyManager).GetField("equipmentFactory", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(world.economy);
             var library = (Dictionary<EquipmentName, EquipmentDefinition>)factory.GetType().GetField("equipmentDefinitionLib", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(factory);
             foreach (EquipmentName name in Enum.GetValues(typeof(EquipmentName)))
@@ -31,6 +31,8 @@ namespace Game.Tests
                 var equipment = ScriptableObject.CreateInstance<EquipmentDefinition>();
                 equipment.equipmentName = name;
                 equipment.equipmentSlot = EquipmentSlot.Undefined;
+                if (Enum.TryParse(name.ToString(), out ResourceName resource))
+                    equipment.resourceConnection = Resource(resource);
                 library[name] = equipment;
             }
         }
@@ -81,8 +83,14 @@ namespace Game.Tests
             ZoneAsset asset = WorldScene.Zone(name);
             asset.resourceProduction = new List<ZoneResourceProduction>();
             foreach (ResourceName resource in production)
-                asset.resourceProduction.Add(new ZoneResourceProduction { resourceAsset = Resource(resource), defaultPriority = 1 });
-            BuildManager.instance.zoneAssetLibrary[name] = asset;
+                asset.resourceProduction.Add(new ZoneResourceProduction { resourceAsset = Resource(resource), defaultPriority = 1, minimumDemandPerPerson = new List<ResourceCostTupleSO>() });
+            return Place(asset, from, to);
+        }
+
+        /// <summary>A zone of the asset over the rectangle, placed as the zone tool places it.</summary>
+        public Zone Place(ZoneAsset asset, Vector3Int from, Vector3Int to)
+        {
+            BuildManager.instance.zoneAssetLibrary[asset.zoneName] = asset;
             var cells = new List<Vector3Int>();
             for (int x = from.x; x <= to.x; x++)
                 for (int y = from.y; y <= to.y; y++)
@@ -95,6 +103,19 @@ namespace Game.Tests
         public static void Grant(Zone zone, ActiveOrganization family, ZoneTenure.TenureType type, float landShare = 0f, float clergyShare = 0f)
         {
             zone.SetTenure(new ZoneTenure(new ZoneTenureSaveData { tenureType = (int)type, socagePercentage = landShare, socageClergyPercentage = clergyShare }, family));
+        }
+
+        /// <summary>The time the next season starts.</summary>
+        public uint NextSeason()
+        {
+            uint season = WorldTime.GetSeasonLengthInDays() * WorldTime.GetDayLengthInSeconds();
+            return (world.game.GetWorldTime() / season + 1) * season;
+        }
+
+        /// <summary>Sets the clock of the game to a minute before the time.</summary>
+        public void MinuteBefore(uint time)
+        {
+            typeof(GameManager).GetField("worldTimeInSeconds", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(world.game, time - 60);
         }
 
         /// <summary>Runs frames of 0.1 s at the highest speed until the condition holds (at most the given number).</summary>
