@@ -555,10 +555,12 @@ public class ACPurchaseResources : AIActivity
                     yield break;
                 }
 
-                // Caravan families do not report a sale to the market.
+                // Caravan families do not report a sale to the market; they only note that they sold.
                 if (!organization.baseOrganization.IsCaravanFamily()) {
                     //not a sell action for caravan family
                     MarketManager.instance.OnResourcesSold(toPurchase, organization, AIAgent.CAPlanStep.consumption != null && AIAgent.CAPlanStep.consumption.Count > 0);
+                } else {
+                    organization.OnCaravanSoldAny();
                 }
 
                 organization.UnregisterPlannedPurchase(ticketDict);

@@ -2701,6 +2701,10 @@ public class MarketManager : MonoBehaviour, ISerializable
                     //Not hooking up to the caravan contracts, as caravan contracts only matter for the caravans and their counterparty trading families.
                     OnResourcesSold(resourceTicket.reservedResources, selectedActiveOrganization, true);
                 }
+                else
+                {
+                    selectedActiveOrganization.OnCaravanSoldAny();
+                }
                 NotificationManager.instance.TriggerTutorialTip(TutorialTipTrigger.BuyingResources);
                 PlayerManager.instance.GetActiveRulingOrganization().AddContract(groundResourceContract);
 

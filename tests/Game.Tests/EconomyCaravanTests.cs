@@ -8,6 +8,7 @@ namespace Game.Tests
     [Collection("Game singletons")]
     public class EconomyCaravanTests
     {
+
         static readonly ResourceName[] Luxuries = { ResourceName.GoldenJewelry, ResourceName.SilverJewelry, ResourceName.BronzeJewelry, ResourceName.GoldenStatue };
 
         /// <summary>
@@ -72,6 +73,51 @@ namespace Game.Tests
             foreach (ResourceName luxury in Luxuries)
                 Assert.InRange(carried[luxury], 2, 11);
             Assert.Contains(Luxuries, luxury => carried[luxury] > 2);
+            town.world.AssertNoExceptionsLogged();
+        }
+
+        static uint Day(EconomyTown town) => WorldTime.GetDayOfSeasonIndex(town.world.game.GetWorldTime());
+        static uint Hour(EconomyTown town) => WorldTime.GetHourOfDay(town.world.game.GetWorldTime());
+
+        [Fact]
+        public void ACaravanThatSoldOnAMarketDayKeepsSellingThenBuysForADayAndLeavesWithWhatItKept()
+        {
+            using var town = new EconomyTown();
+            CaravanManager caravans = Marketplace(town, out Structure store, out Structure storage);
+            caravans.caravanData.caravanStayDays = 3;
+            caravans.caravanData.caravanStayPurchasingDays = 1;
+            caravans.caravanData.mealResourcesPerPerson = new ResourceCostTuple(ResourceName.NormalMeal, 40);
+            ActiveOrganization caravan = null;
+            caravans.OnCaravanSpawned.AddListener(c => caravan = c);
+            caravans.caravanSpawnTimer = 1;
+            town.RunUntil(() => caravan != null, 100);
+            caravans.caravanSpawnTimer = int.MaxValue;
+
+            // The members put their coins and goods into the caravan's storage, then it sells.
+            town.RunUntil(() => caravan.caravanFamilyState == ActiveOrganization.CaravanFamilyState.Selling, 500);
+            Assert.Equal(ActiveOrganization.CaravanFamilyState.Selling, caravan.caravanFamilyState);
+            Assert.Equal(caravan.GetActiveMembers().Count * 500, storage.GetInventory().GetResourceAmount(ResourceName.Money));
+            foreach (ActiveNPC member in caravan.GetActiveMembers())
+                Assert.All(member.GetInventory().GetAllowedResourceContentAmounts(), goods => Assert.True(goods.Value == 0 || goods.Key == ResourceName.NormalMeal));
+
+            // Day 0 is the day of the service; on the second market day the ruler buys from it at the warehouse.
+            town.RunUntil(() => Day(town) == 2 && Hour(town) >= 10, 5000);
+            ResourceName good = caravan.remainingSellDict.First(g => g.Value > 2).Key;
+            int offered = caravan.remainingSellDict[good];
+            MarketManager.instance.RulerBuyResources(caravan, caravan.GetCaravanStore(), good, 2, true, false);
+            Assert.Equal(offered - 2, caravan.remainingSellDict[good]);
+
+            // Having sold, it sells another day; after a day without a sale it buys for a day, then packs up and leaves.
+            town.RunUntil(() => Day(town) == 3 && Hour(town) >= 1, 2000);
+            Assert.Equal(ActiveOrganization.CaravanFamilyState.Selling, caravan.caravanFamilyState);
+            town.RunUntil(() => caravan.caravanFamilyState == ActiveOrganization.CaravanFamilyState.Purchasing, 2000);
+            Assert.Equal(4u, Day(town));
+            town.RunUntil(() => caravan.caravanFamilyState == ActiveOrganization.CaravanFamilyState.Leaving && caravan.GetActiveMembers().Count == 0, 4000);
+            Assert.Equal(5u, Day(town));
+            Assert.Empty(caravan.GetActiveMembers());
+            // What the ruler bought waits in the storage for the ruler's carriers.
+            Assert.Equal(2, storage.GetInventory().GetResourceAmount(good));
+            Assert.Equal(2, storage.GetInventory().GetAllowedResourceContentAmounts().Values.Sum());
             town.world.AssertNoExceptionsLogged();
         }
     }

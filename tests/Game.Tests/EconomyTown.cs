@@ -35,6 +35,35 @@ namespace Game.Tests
                     equipment.resourceConnection = Resource(resource);
                 library[name] = equipment;
             }
+            Weather();
+            // The cart a family member pushes when it carries much: one look, full or empty, in every rotation.
+            var cart = ((GameObject)typeof(ResourceFactory).GetField("cartPrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(world.economy.resourceFactory)).GetComponent<Cart>();
+            foreach (string looks in new[] { "cartAnimations", "shadowAnimations" })
+                typeof(Cart).GetField(looks, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(cart, scene.Structure(StructureName.Chest).animations);
+            // A caravan's members are in the business owners' work group (its goals, such as filling its storage, need one).
+            WorkGroupFactory workGroups = world.npcs.workGroupFactory;
+            WorkGroupDefinition owners = workGroups.GetWorkGroupDefinition(WorkGroupName.BusinessOwner);
+            owners.workGroupCategory = WorkGroupCategory.Worker;
+            owners.allowedClassType = (SocialClassType)~0;
+            owners.allowedWorkGroupHierarchyTypes = (WorkGroupHierarchyType)~0;
+            owners.addedToOrganizationType |= OrganizationType.Caravan;
+            foreach (string list in new[] { "standardStartGeneratedWorkGroupByOrganizationTypeDict", "allWorkGroupByOrganizationTypeDict" })
+                ((Dictionary<OrganizationType, List<WorkGroupDefinition>>)typeof(WorkGroupFactory).GetField(list, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(workGroups))[OrganizationType.Caravan].Add(owners);
+        }
+
+        /// <summary>
+        /// The weather as the town's NPCs feel it (the shipped data gives them no comfort range, so they would heat up
+        /// in any weather, and every caravan would flee it): 0 to 30 degrees is comfortable, the body's warmth troubles
+        /// an NPC from half of its range and makes it suffer at 0.9.
+        /// </summary>
+        void Weather()
+        {
+            world.npcs.npcData.defaultMinMaxTemperatureTolerance = new Vector2(0f, 30f);
+            object needs = typeof(AIManager).GetField("agentNeedFactory", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(world.ai);
+            var library = (Dictionary<Needs.AgentNeedName, Needs.AgentNeedDefinition>)needs.GetType().GetField("npcNeedDefinitionsDict", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(needs);
+            var temperature = (Needs.StableTemperatureAgentNeedDefinition)library[Needs.AgentNeedName.StableTemperature];
+            temperature.bodyTempNeedChangeThreshold = 0.5f;
+            temperature.bodyTempDebuffThreshold = 0.9f;
         }
 
         public static ResourceDefinition Resource(ResourceName name) => EconomyManager.instance.resourceFactory.GetResourceDefinition(name);
@@ -60,9 +89,20 @@ namespace Game.Tests
             scene.Player(world.player);
         }
 
-        /// <summary>A family business of the profession (the head, a partner and children), skilled at the first level.</summary>
+        /// <summary>
+        /// A family business of the profession, a grown couple skilled at the first level, settled as the starting
+        /// scenario settles its families.
+        /// </summary>
         public ActiveOrganization Family(NPCProfessionName profession, Vector3Int at)
-            => world.npcs.SpawnFamilyImmediate(world.npcs.GenerateFamilyBusiness(2, profession, false, 1, false), at);
+        {
+            var couple = new OrganizationTemplateData();
+            couple.RandomizeDefaultValues(true, 0, new List<bool>(), new List<int> { 0 });
+            couple.startingProfessionLvl = 1;
+            WorldOrganization family = world.npcs.GenerateDefinedFamilyBusiness(couple, profession, false);
+            ActiveOrganization active = world.npcs.SpawnFamilyImmediate(family, at);
+            family.SetOrganizationOwner(OrganizationOwner.Settlement);
+            return active;
+        }
 
         /// <summary>
         /// A structure built at the cell, reached from the cell below it, with an empty, a filled and an active look
