@@ -1211,7 +1211,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
         // The upper bound is raised by one because the int overload of Random.Range excludes its
         // maximum.
         int injuryCount = UnityEngine.Random.Range(warMinMaxInjuries.x, warMinMaxInjuries.y + 1);
-        Debuffs.DebuffManager.instance.TryApplyInjuryDebuffs(this, this, injuryCount, 0);
+        Debuffs.DebuffManager.instance.TryApplyInjuryDebuffs(this, this, injuryCount, 1);
         Debuffs.DebuffManager.instance.TryApplyFractureDebuffs(this, this, 2);
 
         List<ResourceCostTuple> storedResources = inventory.GetExistingResourceContentAsList();

@@ -497,7 +497,7 @@ namespace Debuffs
 
             foreach (AgentHealthConditionDebuffType debuff in intersect)
             {
-                if (TryApplyHealthConditionDebuff(receiver.AIAgentType.GetDebuffOwner(), debuff, ApplicationType.Trigger, 0f, 0f))
+                if (TryApplyHealthConditionDebuff(receiver.AIAgentType.GetDebuffOwner(), debuff, ApplicationType.Trigger, 1f, 0f))
                 {
                     return;
                 }
@@ -598,8 +598,8 @@ namespace Debuffs
             switch (applicationType)
             {
                 case ApplicationType.Trigger:
-                    // A trigger chance scales linearly with bonus, so a bonus of 0 gives a chance
-                    // of 0 and a bonus of 2 doubles the defined probability.
+                    // A trigger chance scales linearly with bonus, so a bonus of 1 gives the
+                    // defined probability and a bonus of 2 doubles it.
                     return MathUtils.RollChance(healthConditionDebuffDefinition.probabilityPerTrigger * bonus);
                 case ApplicationType.Hour:
                     // The per-hour chance is compounded over the elapsed hours as 1 - (1 -
@@ -721,7 +721,7 @@ namespace Debuffs
 
             foreach (AgentHealthConditionDebuffType debuffToApply in debuffsToApply)
             {
-                if (TryApplyHealthConditionDebuff(receiver.AIAgentType.GetDebuffOwner(), debuffToApply, ApplicationType.Hour, 0f, hours))
+                if (TryApplyHealthConditionDebuff(receiver.AIAgentType.GetDebuffOwner(), debuffToApply, ApplicationType.Hour, 1f, hours))
                 {
                     return;
                 }

@@ -1,0 +1,110 @@
+using System.Linq;
+using Debuffs;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game singletons")]
+    public class SocietyContagionTests
+    {
+        /// <summary>A new 16x16 game with a settlement farming family of the given size class (0: one person, 1: a couple...) at the centre.</summary>
+        internal static ActiveOrganization NewGameWithFamily(AIWorld world, int size)
+        {
+            ActiveOrganization family = null;
+            world.NewGame(16, 16, w => family = w.npcs.SpawnFamilyImmediate(
+                w.npcs.GenerateFamilyBusiness(size, NPCProfessionName.Farming, false, 0, false), new Vector3Int(8, 8, 0)));
+            return family;
+        }
+
+        /// <summary>The shipped-kind definition of a health condition, as the test world holds it.</summary>
+        internal static HealthConditionDebuffDefinition Condition(AgentHealthConditionDebuffType type, HealthConditionType kind)
+        {
+            var definition = DebuffManager.instance.debuffFactory.GetHealthConditionDebuffDefinition(type);
+            definition.healthConditionType = kind;
+            definition.durationType = DebuffDefinition.DurationType.Specified;
+            definition.duration.durationMinutes = 48 * 60;
+            return definition;
+        }
+
+        /// <summary>Runs the game at its fastest speed for the given in-game minutes.</summary>
+        internal static void RunMinutes(AIWorld world, uint minutes)
+        {
+            world.game.SetGameSpeedLvl(3);
+            uint end = world.game.GetWorldTime() + minutes * 60;
+            for (int frame = 0; frame < 100000 && world.game.GetWorldTime() < end; frame++)
+                PlayerLoopDriver.RunFrame(1f / 30);
+        }
+
+        /// <summary>Sets the clock half a minute before the next full hour and runs the game through the hour tick.</summary>
+        internal static void RunThroughHourTick(AIWorld world)
+        {
+            uint hour = world.game.GetWorldTime() / 3600 + 1;
+            world.game.SetWorldTime(hour * 3600 - 30);
+            RunMinutes(world, 1);
+        }
+
+        [Fact]
+        public void ASickNPCPassesItsSicknessToTheNPCsNearItOnTheHour()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            HealthConditionDebuffDefinition flu = Condition(AgentHealthConditionDebuffType.Flu, HealthConditionType.Sickness);
+            flu.probabilityToSpread = 1f;
+            // A family of three to six at the middle of a 32x32 map, the ruling family in its far corner.
+            ActiveOrganization family = null;
+            world.NewGame(32, 32, w => family = w.npcs.SpawnFamilyImmediate(
+                w.npcs.GenerateFamilyBusiness(2, NPCProfessionName.Farming, false, 0, false), new Vector3Int(8, 8, 0)));
+            // The modules a new game starts with (the menu's default), Sickness among them.
+            world.game.activeGameModules = GameManager.DefaultGameModules;
+            DebuffManager.instance.healthConditionSpreadData.spreadRadius = 7;
+            ActiveNPC sick = family.GetActiveMembers()[0];
+            ((IDebuffModuleOwner<AgentHealthConditionDebuffType>)sick.worldNPC).GetDebuffModule().AddDebuff(DebuffManager.instance.CreateDebuff(AgentHealthConditionDebuffType.Flu));
+            bool Caught(ActiveNPC npc) => npc.worldNPC.healthConditionDebuffModule.HasDebuff(AgentHealthConditionDebuffType.Flu);
+            Assert.DoesNotContain(family.GetActiveMembers(), npc => npc != sick && Caught(npc));
+
+            world.game.onHourTick.AddListener((h, d) => System.Console.WriteLine("HOUR " + h + " mods " + world.game.activeGameModules + " near " + world.npcs.GetNPCsInAreaForInteraction(sick.GetInteractionCellID()).Count + " " + string.Join(",", family.GetActiveMembers().Select(n => n.GetPosInGrid().ToString()))));
+            RunThroughHourTick(world);
+
+            Assert.All(family.GetActiveMembers(), npc => Assert.True(Caught(npc)));
+            Assert.DoesNotContain(PlayerManager.instance.GetActiveRulingOrganization().GetActiveMembers(), Caught);
+            world.AssertNoExceptionsLogged();
+        }
+    
+        [Fact]
+        public void AHitWorkAndAReturnFromWarInjureAtTheConditionsDefinedChance()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            HealthConditionDebuffDefinition cut = Condition(AgentHealthConditionDebuffType.Cut, HealthConditionType.Injury);
+            HealthConditionDebuffDefinition fracture = Condition(AgentHealthConditionDebuffType.ArmFracture, HealthConditionType.Fracture);
+            HealthConditionDebuffDefinition swelling = Condition(AgentHealthConditionDebuffType.Swelling, HealthConditionType.Injury);
+            cut.probabilityPerTrigger = fracture.probabilityPerTrigger = 1f;
+            // Heavy work swells a joint within the hour.
+            swelling.developsInActivityLaborCategories = ActivityLaborCategory.Heavy;
+            swelling.probabilityPerHour = 1f;
+            // NPCs take and deal cuts and fractures; a hit above half the health can break a bone.
+            world.npcs.npcData.receivableHealthConditionDebuffs.AddRange(new[] { cut, fracture, swelling });
+            world.npcs.npcData.damageDealtHealthConditionDebuffs.AddRange(new[] { cut, fracture });
+            world.ai.fightingData.fractureDamageThreshold = 0.5f;
+            MilitaryManager.instance.militaryData.warMinMaxRandomInjuries = Vector2Int.one;
+            ActiveNPC[] couple = NewGameWithFamily(world, 1).GetActiveMembers().ToArray();
+            bool Has(ActiveNPC npc, AgentHealthConditionDebuffType type) => npc.worldNPC.healthConditionDebuffModule.HasDebuff(type);
+
+            // A light blow cuts; it breaks nothing.
+            couple[0].OnHit(couple[1].AIAgent, 0.1f);
+            Assert.True(Has(couple[0], AgentHealthConditionDebuffType.Cut));
+            Assert.False(Has(couple[0], AgentHealthConditionDebuffType.ArmFracture));
+
+            // An hour of heavy work, as an activity of that kind reports it when done.
+            DebuffManager.instance.TryApplyLaborDebuffs(couple[0].AIAgent, 3600f, ActivityLaborCategory.Heavy);
+            Assert.True(Has(couple[0], AgentHealthConditionDebuffType.Swelling));
+
+            // A soldier back from war brings his one injury and a fracture.
+            couple[1].worldNPC.ApplyHealthConditionsAndMarkFromWar();
+            Assert.True(Has(couple[1], AgentHealthConditionDebuffType.Cut));
+            Assert.True(Has(couple[1], AgentHealthConditionDebuffType.ArmFracture));
+            world.AssertNoExceptionsLogged();
+        }
+    }
+}
