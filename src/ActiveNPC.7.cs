@@ -573,6 +573,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 			CriminalActDefinition criminalActDefinition = succeddedRolls[Random.Range(0, succeddedRolls.Count)];
 			criminalActState = CriminalActState.Executing;
 			currentCriminalAct = criminalActDefinition;
+			lastCriminalActTimestamp = GameManager.instance.GetWorldTime();
 			// Clears the queued and planning goals so the crime goals can take over on the next
 			// planning pass.
 			AIAgent.ResetGoalQueue();

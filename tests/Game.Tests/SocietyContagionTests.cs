@@ -17,6 +17,29 @@ namespace Game.Tests
             return family;
         }
 
+        /// <summary>
+        /// The work group a family business starts with, as the game's data has it (the test world puts every group in the
+        /// demesne): its members get the settlement's goals and activities.
+        /// </summary>
+        internal static WorkGroupDefinition FamilyWorkGroup(AIWorld world)
+        {
+            WorkGroupFactory factory = world.npcs.workGroupFactory;
+            // The groups made at the start depend on the mode; NewGame starts one without a scenario.
+            world.game.gameMode = WorldScene.NoScenario;
+            WorkGroupDefinition owners = factory.GetWorkGroupDefinition(WorkGroupName.BusinessOwner);
+            owners.addedToOrganizationType = OrganizationType.FamilyBusiness;
+            owners.workGroupCategory = (WorkGroupCategory)~0;
+            owners.allowedClassType = (SocialClassType)~0;
+            owners.allowedWorkGroupHierarchyTypes = (WorkGroupHierarchyType)~0;
+            foreach (var groups in new[] { factory.GetWorkGroupsForStart(OrganizationType.Demesne), factory.GetAllWorkGroups(OrganizationType.Demesne) })
+                groups.Remove(owners);
+            factory.GetWorkGroupsForStart(OrganizationType.FamilyBusiness).Add(owners);
+            factory.GetAllWorkGroups(OrganizationType.FamilyBusiness).Add(owners);
+            // Members equip themselves: every kind of equipment is known.
+            AIWorld.PlainLibraries(SocietyTestScene.Get<EquipmentFactory>(world.economy, "equipmentFactory"));
+            return owners;
+        }
+
         /// <summary>The shipped-kind definition of a health condition, as the test world holds it.</summary>
         internal static HealthConditionDebuffDefinition Condition(AgentHealthConditionDebuffType type, HealthConditionType kind)
         {
