@@ -8,38 +8,6 @@ namespace Game.Tests
     [Collection("Game singletons")]
     public class SocietyContagionTests
     {
-        /// <summary>A new 16x16 game with a settlement farming family of the given size class (0: one person, 1: a couple...) at the centre.</summary>
-        internal static ActiveOrganization NewGameWithFamily(AIWorld world, int size)
-        {
-            ActiveOrganization family = null;
-            world.NewGame(16, 16, w => family = w.npcs.SpawnFamilyImmediate(
-                w.npcs.GenerateFamilyBusiness(size, NPCProfessionName.Farming, false, 0, false), new Vector3Int(8, 8, 0)));
-            return family;
-        }
-
-        /// <summary>
-        /// The work group a family business starts with, as the game's data has it (the test world puts every group in the
-        /// demesne): its members get the settlement's goals and activities.
-        /// </summary>
-        internal static WorkGroupDefinition FamilyWorkGroup(AIWorld world)
-        {
-            WorkGroupFactory factory = world.npcs.workGroupFactory;
-            // The groups made at the start depend on the mode; NewGame starts one without a scenario.
-            world.game.gameMode = WorldScene.NoScenario;
-            WorkGroupDefinition owners = factory.GetWorkGroupDefinition(WorkGroupName.BusinessOwner);
-            owners.addedToOrganizationType = OrganizationType.FamilyBusiness;
-            owners.workGroupCategory = (WorkGroupCategory)~0;
-            owners.allowedClassType = (SocialClassType)~0;
-            owners.allowedWorkGroupHierarchyTypes = (WorkGroupHierarchyType)~0;
-            foreach (var groups in new[] { factory.GetWorkGroupsForStart(OrganizationType.Demesne), factory.GetAllWorkGroups(OrganizationType.Demesne) })
-                groups.Remove(owners);
-            factory.GetWorkGroupsForStart(OrganizationType.FamilyBusiness).Add(owners);
-            factory.GetAllWorkGroups(OrganizationType.FamilyBusiness).Add(owners);
-            // Members equip themselves: every kind of equipment is known.
-            AIWorld.PlainLibraries(SocietyTestScene.Get<EquipmentFactory>(world.economy, "equipmentFactory"));
-            return owners;
-        }
-
         /// <summary>The shipped-kind definition of a health condition, as the test world holds it.</summary>
         internal static HealthConditionDebuffDefinition Condition(AgentHealthConditionDebuffType type, HealthConditionType kind)
         {
@@ -48,23 +16,6 @@ namespace Game.Tests
             definition.durationType = DebuffDefinition.DurationType.Specified;
             definition.duration.durationMinutes = 48 * 60;
             return definition;
-        }
-
-        /// <summary>Runs the game at its fastest speed for the given in-game minutes.</summary>
-        internal static void RunMinutes(AIWorld world, uint minutes)
-        {
-            world.game.SetGameSpeedLvl(3);
-            uint end = world.game.GetWorldTime() + minutes * 60;
-            for (int frame = 0; frame < 100000 && world.game.GetWorldTime() < end; frame++)
-                PlayerLoopDriver.RunFrame(1f / 30);
-        }
-
-        /// <summary>Sets the clock half a minute before the next full hour and runs the game through the hour tick.</summary>
-        internal static void RunThroughHourTick(AIWorld world)
-        {
-            uint hour = world.game.GetWorldTime() / 3600 + 1;
-            world.game.SetWorldTime(hour * 3600 - 30);
-            RunMinutes(world, 1);
         }
 
         [Fact]
@@ -87,7 +38,7 @@ namespace Game.Tests
             Assert.DoesNotContain(family.GetActiveMembers(), npc => npc != sick && Caught(npc));
 
             world.game.onHourTick.AddListener((h, d) => System.Console.WriteLine("HOUR " + h + " mods " + world.game.activeGameModules + " near " + world.npcs.GetNPCsInAreaForInteraction(sick.GetInteractionCellID()).Count + " " + string.Join(",", family.GetActiveMembers().Select(n => n.GetPosInGrid().ToString()))));
-            RunThroughHourTick(world);
+            SocietyTown.RunThroughHourTick(world);
 
             Assert.All(family.GetActiveMembers(), npc => Assert.True(Caught(npc)));
             Assert.DoesNotContain(PlayerManager.instance.GetActiveRulingOrganization().GetActiveMembers(), Caught);
@@ -111,7 +62,7 @@ namespace Game.Tests
             world.npcs.npcData.damageDealtHealthConditionDebuffs.AddRange(new[] { cut, fracture });
             world.ai.fightingData.fractureDamageThreshold = 0.5f;
             MilitaryManager.instance.militaryData.warMinMaxRandomInjuries = Vector2Int.one;
-            ActiveNPC[] couple = NewGameWithFamily(world, 1).GetActiveMembers().ToArray();
+            ActiveNPC[] couple = SocietyTown.NewGameWithFamily(world, 1).GetActiveMembers().ToArray();
             bool Has(ActiveNPC npc, AgentHealthConditionDebuffType type) => npc.worldNPC.healthConditionDebuffModule.HasDebuff(type);
 
             // A light blow cuts; it breaks nothing.

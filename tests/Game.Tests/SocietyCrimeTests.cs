@@ -30,7 +30,7 @@ namespace Game.Tests
             using var scene = new WorldScene();
             using var world = new AIWorld().WithNPCData();
             ActiveOrganization thieves = null, victims = null;
-            SocietyContagionTests.FamilyWorkGroup(world).canCommitCrime = true;
+            SocietyTown.FamilyWorkGroup(world).canCommitCrime = true;
             world.NewGame(16, 16, w =>
             {
                 thieves = w.npcs.SpawnFamilyImmediate(w.npcs.GenerateFamilyBusiness(0, NPCProfessionName.Farming, false, 0, false), new Vector3Int(10, 8, 0));
@@ -51,11 +51,11 @@ namespace Game.Tests
             world.economy.DropTrashpile(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.GoldIngot, 5) }, null, new Vector3Int(6, 8, 0), victims, false);
 
             // On the hour the unhappy villager decides to steal; he takes the gold and runs.
-            SocietyContagionTests.RunThroughHourTick(world);
+            SocietyTown.RunThroughHourTick(world);
             Assert.Equal(ActiveNPC.CriminalActState.Executing, thief.GetCriminalActState());
             Assert.Equal(CriminalActName.Theft, thief.GetCriminalAct().criminalActName);
             for (int minute = 0; minute < 60 && !CriminalityManager.instance.GetNPCsMarkedForArresting().Contains(thief); minute++)
-                SocietyContagionTests.RunMinutes(world, 1);
+                SocietyTown.RunMinutes(world, 1);
 
             // The robbed family saw him while he fled and he gave himself up.
             Assert.Same(thief.baseNPC, victims.GetLastCrimeAgainstFamilyCriminal());
@@ -67,9 +67,47 @@ namespace Game.Tests
             // He starts no other crime within the days of the cooldown.
             for (int minute = 0; minute < 180; minute++)
             {
-                SocietyContagionTests.RunMinutes(world, 1);
+                SocietyTown.RunMinutes(world, 1);
                 Assert.NotEqual(ActiveNPC.CriminalActState.Executing, thief.GetCriminalActState());
             }
+            world.AssertNoExceptionsLogged();
+        }
+    
+        [Fact]
+        public void AnArrestedVillagerSitsOnAJailBenchForHisSentenceUnlessTheJailIsFull()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            CriminalityManager.instance.criminalityData.defaultJailTimeDaysWithoutCrime = 2;
+            ActiveNPC[] couple = SocietyTown.NewGameWithFamily(world, 1).GetActiveMembers().ToArray();
+            // A jail of the lord's with one seat.
+            SocietyTown.DrawZone(ZoneName.Jail, new Vector3Int(2, 2, 0), new Vector3Int(4, 4, 0), true);
+            Structure bench = SocietyTown.Build(scene, StructureName.JailBench, new Vector3Int(3, 3, 0));
+            bench.GetStructureAsset().maxUsers = 1;
+
+            // The guards bring in the first, who takes the seat; there is none for the second, who goes free.
+            CriminalityManager.instance.ArrestNPC(couple[0]);
+            CriminalityManager.instance.ArrestNPC(couple[1]);
+            Assert.True(couple[0].IsInJail());
+            Assert.Same(bench, couple[0].GetAssignedJailBench().GetStructure());
+            Assert.True(couple[0].worldNPC.debuffModule.HasDebuff(Debuffs.AgentDebuffType.Imprisoned));
+            Assert.False(couple[1].IsInJail());
+            Assert.Equal(new[] { couple[0] }, CriminalityManager.instance.GetPrisoners());
+
+            // Two mornings later his time is served, unless he waits for the gallows.
+            SocietyTown.RunThroughMorning(world);
+            Assert.False(couple[0].ShouldBeReleasedFromJail());
+            SocietyTown.RunThroughMorning(world);
+            Assert.True(couple[0].ShouldBeReleasedFromJail());
+            CriminalityManager.instance.ScheduleForExecution(couple[0]);
+            Assert.False(couple[0].ShouldBeReleasedFromJail());
+            CriminalityManager.instance.RemoveScheduleForExecution(couple[0]);
+
+            // The jailor lets him out and the seat is free again.
+            CriminalityManager.instance.FreeFromJail(couple[0]);
+            Assert.False(couple[0].IsInJail());
+            Assert.False(couple[0].worldNPC.debuffModule.HasDebuff(Debuffs.AgentDebuffType.Imprisoned));
+            Assert.True(CriminalityManager.instance.HasFreePrisonerSeat());
             world.AssertNoExceptionsLogged();
         }
     }

@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// A settlement for the society tests, on the AI helper's world (AIWorld): families whose members get the settlement's
+    /// goals, zones drawn as the zone tool finishes them, finished structures, and the clock run to the tick a job waits for.
+    /// </summary>
+    static class SocietyTown
+    {
+        /// <summary>A new 16x16 game with a settlement farming family of the given size class (0: one person, 1: a couple...) at the centre.</summary>
+        internal static ActiveOrganization NewGameWithFamily(AIWorld world, int size)
+        {
+            ActiveOrganization family = null;
+            world.NewGame(16, 16, w => family = w.npcs.SpawnFamilyImmediate(
+                w.npcs.GenerateFamilyBusiness(size, NPCProfessionName.Farming, false, 0, false), new Vector3Int(8, 8, 0)));
+            return family;
+        }
+
+        /// <summary>
+        /// The work group a family business starts with, as the game's data has it (the test world puts every group in the
+        /// demesne): its members get the settlement's goals and activities.
+        /// </summary>
+        internal static WorkGroupDefinition FamilyWorkGroup(AIWorld world)
+        {
+            WorkGroupFactory factory = world.npcs.workGroupFactory;
+            // The groups made at the start depend on the mode; NewGame starts one without a scenario.
+            world.game.gameMode = WorldScene.NoScenario;
+            WorkGroupDefinition owners = factory.GetWorkGroupDefinition(WorkGroupName.BusinessOwner);
+            owners.addedToOrganizationType = OrganizationType.FamilyBusiness;
+            owners.workGroupCategory = (WorkGroupCategory)~0;
+            owners.allowedClassType = (SocialClassType)~0;
+            owners.allowedWorkGroupHierarchyTypes = (WorkGroupHierarchyType)~0;
+            foreach (var groups in new[] { factory.GetWorkGroupsForStart(OrganizationType.Demesne), factory.GetAllWorkGroups(OrganizationType.Demesne) })
+                groups.Remove(owners);
+            factory.GetWorkGroupsForStart(OrganizationType.FamilyBusiness).Add(owners);
+            factory.GetAllWorkGroups(OrganizationType.FamilyBusiness).Add(owners);
+            // Members equip themselves: every kind of equipment is known.
+            AIWorld.PlainLibraries(SocietyTestScene.Get<EquipmentFactory>(world.economy, "equipmentFactory"));
+            return owners;
+        }
+
+        /// <summary>Runs the game at its fastest speed for the given in-game minutes.</summary>
+        internal static void RunMinutes(AIWorld world, uint minutes)
+        {
+            world.game.SetGameSpeedLvl(3);
+            uint end = world.game.GetWorldTime() + minutes * 60;
+            for (int frame = 0; frame < 100000 && world.game.GetWorldTime() < end; frame++)
+                PlayerLoopDriver.RunFrame(1f / 30);
+        }
+
+        /// <summary>Sets the clock half a minute before the next full hour and runs the game through the hour tick.</summary>
+        internal static void RunThroughHourTick(AIWorld world)
+        {
+            uint hour = world.game.GetWorldTime() / 3600 + 1;
+            world.game.SetWorldTime(hour * 3600 - 30);
+            RunMinutes(world, 1);
+        }
+
+        /// <summary>A zone of the kind drawn over the cells from one corner to the other, as the zone tool finishes it.</summary>
+        internal static Zone DrawZone(ZoneName name, Vector3Int from, Vector3Int to, bool ruling = false)
+        {
+            ZoneAsset asset = WorldScene.Zone(name);
+            asset.isPlayerRestrictedZone = ruling;
+            // The warning of a missing warehouse shows on the game-over banner.
+            UIManager ui = UIManager.instance;
+            if (SocietyTestScene.Get<GameObject>(ui, "gameOverHUD") == null)
+            {
+                SocietyTestScene.Set(ui, "gameOverHUD", new GameObject("Game over"));
+                SocietyTestScene.Set(ui, "gameOverLabelMain", new GameObject("Main").AddComponent<TMPro.TextMeshProUGUI>());
+                SocietyTestScene.Set(ui, "gameOverLabelReason", new GameObject("Reason").AddComponent<TMPro.TextMeshProUGUI>());
+            }
+            // The player's controls, bound as at the start of a game.
+            if (PlayerManager.instance.stateMachine == null)
+            {
+                var cursor = new GameObject("Cursor");
+                cursor.SetActive(false);
+                Cursor script = PlayerManager.instance.cursorScript = cursor.AddComponent<Cursor>();
+                var tilemap = new GameObject("Cursor tilemap").AddComponent<UnityEngine.Tilemaps.Tilemap>();
+                tilemap.gameObject.AddComponent<UnityEngine.Tilemaps.TilemapRenderer>();
+                WorldScene.Set(script, "cursorTilemapPrefab", tilemap);
+                WorldScene.Set(script, "accessPointTilemap", new GameObject("Access point tilemap").AddComponent<UnityEngine.Tilemaps.Tilemap>());
+                cursor.SetActive(true);
+                PlayerManager.instance.BindInputActions(new MainInputActions());
+            }
+            var cells = new List<Vector3Int>();
+            for (int x = from.x; x <= to.x; x++)
+                for (int y = from.y; y <= to.y; y++)
+                    cells.Add(new Vector3Int(x, y, 0));
+            ZoneAsset.FinishChanges(null, cells, asset);
+            return WorldManager.instance.mapData[from.x, from.y].zone;
+        }
+
+        /// <summary>A finished structure of the kind on one cell.</summary>
+        internal static Structure Build(WorldScene scene, StructureName name, Vector3Int cell) =>
+            scene.Structure(name).CreateInstanceOf(cell, new List<Vector3Int> { cell });
+
+        /// <summary>Sets the clock half a minute before the next morning (5 o'clock) and runs the game through it.</summary>
+        internal static void RunThroughMorning(AIWorld world)
+        {
+            uint day = world.game.GetWorldTime() / WorldTime.GetDayLengthInSeconds() + 1;
+            world.game.SetWorldTime(day * WorldTime.GetDayLengthInSeconds() + 5 * 3600 - 30);
+            RunMinutes(world, 1);
+        }
+    }
+}
