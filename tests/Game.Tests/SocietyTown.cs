@@ -44,6 +44,10 @@ namespace Game.Tests
         /// <summary>Runs the game at its fastest speed for the given in-game minutes.</summary>
         internal static void RunMinutes(AIWorld world, uint minutes)
         {
+            // With the clock on screen its speed buttons set the speed.
+            UIClock clock = SocietyTestScene.Get<UIClock>(UIManager.instance, "uiClock");
+            if (clock != null)
+                clock.speedIII.isOn = true;
             world.game.SetGameSpeedLvl(3);
             uint end = world.game.GetWorldTime() + minutes * 60;
             for (int frame = 0; frame < 100000 && world.game.GetWorldTime() < end; frame++)
@@ -71,25 +75,31 @@ namespace Game.Tests
                 SocietyTestScene.Set(ui, "gameOverLabelMain", new GameObject("Main").AddComponent<TMPro.TextMeshProUGUI>());
                 SocietyTestScene.Set(ui, "gameOverLabelReason", new GameObject("Reason").AddComponent<TMPro.TextMeshProUGUI>());
             }
-            // The player's controls, bound as at the start of a game.
-            if (PlayerManager.instance.stateMachine == null)
-            {
-                var cursor = new GameObject("Cursor");
-                cursor.SetActive(false);
-                Cursor script = PlayerManager.instance.cursorScript = cursor.AddComponent<Cursor>();
-                var tilemap = new GameObject("Cursor tilemap").AddComponent<UnityEngine.Tilemaps.Tilemap>();
-                tilemap.gameObject.AddComponent<UnityEngine.Tilemaps.TilemapRenderer>();
-                WorldScene.Set(script, "cursorTilemapPrefab", tilemap);
-                WorldScene.Set(script, "accessPointTilemap", new GameObject("Access point tilemap").AddComponent<UnityEngine.Tilemaps.Tilemap>());
-                cursor.SetActive(true);
-                PlayerManager.instance.BindInputActions(new MainInputActions());
-            }
+            Controls();
             var cells = new List<Vector3Int>();
             for (int x = from.x; x <= to.x; x++)
                 for (int y = from.y; y <= to.y; y++)
                     cells.Add(new Vector3Int(x, y, 0));
             ZoneAsset.FinishChanges(null, cells, asset);
             return WorldManager.instance.mapData[from.x, from.y].zone;
+        }
+
+        /// <summary>The input actions bound to the player (with the grid cursor) and the camera, as LoadingManager binds them at start.</summary>
+        internal static void Controls()
+        {
+            if (PlayerManager.instance.stateMachine != null)
+                return;
+            var cursor = new GameObject("Cursor");
+            cursor.SetActive(false);
+            Cursor script = PlayerManager.instance.cursorScript = cursor.AddComponent<Cursor>();
+            var tilemap = new GameObject("Cursor tilemap").AddComponent<UnityEngine.Tilemaps.Tilemap>();
+            tilemap.gameObject.AddComponent<UnityEngine.Tilemaps.TilemapRenderer>();
+            WorldScene.Set(script, "cursorTilemapPrefab", tilemap);
+            WorldScene.Set(script, "accessPointTilemap", new GameObject("Access point tilemap").AddComponent<UnityEngine.Tilemaps.Tilemap>());
+            cursor.SetActive(true);
+            var actions = new MainInputActions();
+            PlayerManager.instance.BindInputActions(actions);
+            CameraManager.instance.BindInputActions(actions);
         }
 
         /// <summary>A finished structure of the kind on one cell.</summary>
