@@ -113,6 +113,9 @@ public class ACReservePartner : AICooperativeActivity
             yield break;
         }
 
+        // The partner that arrives second finds the other waiting at once: it stays on this step
+        // for one more frame, so that the one waiting sees it arrive before it moves on.
+        yield return 0;
         executedSuccessfuly = true;
     }
 
