@@ -72,5 +72,44 @@ namespace Game.Tests
             Assert.True(sow.AIAgent.needs[Needs.AgentNeedName.Procreate].GetValue() < 0.5f);
             world.AssertNoExceptionsLogged();
         }
-    }
+    
+        /// <summary>
+        /// A new game whose ruling family's members, of the given kinds, are placed in the demesne's work group of
+        /// that name (the family goals of a ruling member come with a work group).
+        /// </summary>
+        static ActiveOrganization NewGameWithRulingFamily(AIWorld world, WorkGroupName group, WorkGroupCategory members)
+        {
+            WorkGroupDefinition definition = world.npcs.workGroupFactory.GetWorkGroupDefinition(group);
+            definition.workGroupCategory = members;
+            definition.allowedClassType = (SocialClassType)7;
+            definition.allowedWorkGroupHierarchyTypes = (WorkGroupHierarchyType)3;
+            world.NewGame(16, 16);
+            return world.player.GetActiveRulingOrganization();
+        }
+
+        [Fact]
+        public void ARulersPregnantPartnerGivesBirthAndTheChildIsBornIntoTheFamily()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = NewGameWithRulingFamily(world, WorkGroupName.Ruler, WorkGroupCategory.Ruler);
+            ActiveNPC ruler = family.GetHeadOfOrganization().activeNPC, mother = ruler.GetPartner().activeNPC;
+            List<ActiveNPC> members = family.GetActiveMembers().ToList();
+            mother.isPregnant = true;
+            mother.hoursTillBirth = 1;
+            mother.nextChildFather = ruler.baseNPC;
+
+            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => family.GetActiveMembers().Count > members.Count);
+
+            Assert.Contains("ACNPCGiveBirth", seen[mother.AIAgent]);
+            ActiveNPC child = family.GetActiveMembers().Single(n => !members.Contains(n));
+            Assert.Equal(NPCAgeGroup.Young, child.ageGroup);
+            Assert.Equal(0u, child.baseNPC.GetAgeInYears());
+            Assert.Contains(child.baseNPC, mother.baseNPC.children);
+            Assert.Contains(child.baseNPC, ruler.baseNPC.children);
+            Assert.Same(family, child.GetActiveOrganization());
+            Assert.False(mother.isPregnant);
+            world.AssertNoExceptionsLogged();
+        }
+}
 }
