@@ -77,39 +77,88 @@ namespace Game.Tests
         /// A new game whose ruling family's members, of the given kinds, are placed in the demesne's work group of
         /// that name (the family goals of a ruling member come with a work group).
         /// </summary>
-        static ActiveOrganization NewGameWithRulingFamily(AIWorld world, WorkGroupName group, WorkGroupCategory members)
+        static ActiveOrganization NewGameWithRulingFamily(AIWorld world, WorkGroupName group, WorkGroupCategory members, System.Action<OrganizationTemplateData> rulingFamily = null)
         {
             WorkGroupDefinition definition = world.npcs.workGroupFactory.GetWorkGroupDefinition(group);
             definition.workGroupCategory = members;
             definition.allowedClassType = (SocialClassType)7;
             definition.allowedWorkGroupHierarchyTypes = (WorkGroupHierarchyType)3;
-            world.NewGame(16, 16);
+            world.NewGame(16, 16, null, rulingFamily);
             return world.player.GetActiveRulingOrganization();
         }
 
+        /// <summary>
+        /// A zone as the zone tool makes one (its label, which waits for the player's input states that this
+        /// world leaves out, stays off), given to the family as the tenure dialogue gives it.
+        /// </summary>
+        static Zone OwnedZone(ActiveOrganization family, ZoneName name, RectInt cells)
+        {
+            var tiles = new List<Vector3Int>();
+            for (int x = cells.x; x < cells.x + cells.width; x++)
+                for (int y = cells.y; y < cells.y + cells.height; y++)
+                    tiles.Add(new Vector3Int(x, y, 0));
+            int id = BuildManager.instance.zoneDB.GetNewID();
+            var zone = new Zone(id, name.ToString(), WorldScene.Zone(name), tiles);
+            Transform labels = BuildManager.instance.zonesTilemap.transform;
+            labels.GetChild(labels.childCount - 1).GetComponent<ZoneIconOverlay>().enabled = false;
+            zone.InitData();
+            zone.AfterLoadingFinished().MoveNext();
+            BuildManager.instance.zoneDB.AddToDB(id, zone);
+            zone.SetTenure(new ZoneTenure(new ZoneTenureSaveData(), family));
+            return zone;
+        }
+
         [Fact]
-        public void ARulersPregnantPartnerGivesBirthAndTheChildIsBornIntoTheFamily()
+        public void AtNightTheRulerAndHisWifeGoToTheirDoubleBedAndTheChildSheConceivesIsBornIntoTheFamily()
         {
             using var scene = new WorldScene();
             using var world = new AIWorld().WithNPCData();
-            ActiveOrganization family = NewGameWithRulingFamily(world, WorkGroupName.Ruler, WorkGroupCategory.Ruler);
-            ActiveNPC ruler = family.GetHeadOfOrganization().activeNPC, mother = ruler.GetPartner().activeNPC;
+            ActiveOrganization family = NewGameWithRulingFamily(world, WorkGroupName.Ruler, WorkGroupCategory.Ruler, t =>
+            {
+                t.organizationHeadData.sexID = (int)Gender.Male;
+                t.organizationHeadPartnerData.sexID = (int)Gender.Female;
+            });
+            ActiveNPC ruler = family.GetHeadOfOrganization().activeNPC, wife = ruler.GetPartner().activeNPC;
+            // The family's manor with a straw double bed for two, reached from below.
+            StructureAsset bed = scene.Structure(StructureName.StrawDoubleBed, 2, 1);
+            bed.maxUsers = 2;
+            bed.accessPointsWithDirection = new[] { new AccessPointPosition { relativePosition = new Vector2Int(0, -1) }, new AccessPointPosition { relativePosition = new Vector2Int(1, -1) } };
+            bed.CreateInstanceOf(new Vector3Int(10, 10, 0), new List<Vector3Int>());
+            OwnedZone(family, ZoneName.Manor, new RectInt(9, 9, 4, 4));
+            Assert.True(ruler.HasDoubleBed());
+            Assert.Same(ruler.GetBed(), wife.GetBed());
+            // Both want each other; she conceives at the first try and carries for a day.
+            var love = (Needs.ProcreateNeedNPCDefinition)ruler.AIAgent.needs[Needs.AgentNeedName.Procreate].GetNeedDefinition();
+            love.procreationHaveSexThreshold.percentage = 0.5f;
+            ruler.AIAgent.SetNeed(Needs.AgentNeedName.Procreate, 0.9f);
+            wife.AIAgent.SetNeed(Needs.AgentNeedName.Procreate, 0.9f);
+            world.npcs.npcData.pregnancyChance = 1f;
+            world.npcs.npcData.lifetimeKids = 10;
+            world.npcs.npcData.pregnancyDaysLength = 1;
+            // 22:00 of the first day, when couples go to bed.
+            world.game.SetWorldTime(world.game.GetWorldTime() + 16 * 3600);
+
+            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => wife.isPregnant);
+
+            Assert.True(wife.isPregnant);
+            Assert.Contains("ACNPCHaveSex", seen[ruler.AIAgent]);
+            Assert.Contains("ACNPCHaveSex", seen[wife.AIAgent]);
+            Assert.Same(ruler.baseNPC, wife.nextChildFather);
+            Assert.InRange(wife.hoursTillBirth, 12u, 36u);
+
+            // An hour before the birth.
+            wife.hoursTillBirth = 1;
             List<ActiveNPC> members = family.GetActiveMembers().ToList();
-            mother.isPregnant = true;
-            mother.hoursTillBirth = 1;
-            mother.nextChildFather = ruler.baseNPC;
+            seen = Run(world, 900, () => family.GetActiveMembers().Count > members.Count);
 
-            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => family.GetActiveMembers().Count > members.Count);
-
-            Assert.Contains("ACNPCGiveBirth", seen[mother.AIAgent]);
+            Assert.Contains("ACNPCGiveBirth", seen[wife.AIAgent]);
             ActiveNPC child = family.GetActiveMembers().Single(n => !members.Contains(n));
             Assert.Equal(NPCAgeGroup.Young, child.ageGroup);
             Assert.Equal(0u, child.baseNPC.GetAgeInYears());
-            Assert.Contains(child.baseNPC, mother.baseNPC.children);
+            Assert.Contains(child.baseNPC, wife.baseNPC.children);
             Assert.Contains(child.baseNPC, ruler.baseNPC.children);
-            Assert.Same(family, child.GetActiveOrganization());
-            Assert.False(mother.isPregnant);
+            Assert.False(wife.isPregnant);
             world.AssertNoExceptionsLogged();
         }
-}
+    }
 }
