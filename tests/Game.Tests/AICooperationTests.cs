@@ -74,37 +74,22 @@ namespace Game.Tests
         }
     
         /// <summary>
-        /// A new game whose ruling family's members, of the given kinds, are placed in the demesne's work group of
-        /// that name (the family goals of a ruling member come with a work group).
-        /// </summary>
-        static ActiveOrganization NewGameWithRulingFamily(AIWorld world, WorkGroupName group, WorkGroupCategory members, System.Action<OrganizationTemplateData> rulingFamily = null)
-        {
-            WorkGroupDefinition definition = world.npcs.workGroupFactory.GetWorkGroupDefinition(group);
-            definition.workGroupCategory = members;
-            definition.allowedClassType = (SocialClassType)7;
-            definition.allowedWorkGroupHierarchyTypes = (WorkGroupHierarchyType)3;
-            world.NewGame(16, 16, null, rulingFamily);
-            return world.player.GetActiveRulingOrganization();
-        }
-
-        /// <summary>
         /// A zone as the zone tool makes one (its label, which waits for the player's input states that this
-        /// world leaves out, stays off), given to the family as the tenure dialogue gives it.
+        /// world leaves out, stays off).
         /// </summary>
-        static Zone OwnedZone(ActiveOrganization family, ZoneName name, RectInt cells)
+        static Zone Zone(ZoneAsset asset, RectInt cells)
         {
             var tiles = new List<Vector3Int>();
             for (int x = cells.x; x < cells.x + cells.width; x++)
                 for (int y = cells.y; y < cells.y + cells.height; y++)
                     tiles.Add(new Vector3Int(x, y, 0));
             int id = BuildManager.instance.zoneDB.GetNewID();
-            var zone = new Zone(id, name.ToString(), WorldScene.Zone(name), tiles);
+            var zone = new Zone(id, asset.zoneName.ToString(), asset, tiles);
             Transform labels = BuildManager.instance.zonesTilemap.transform;
             labels.GetChild(labels.childCount - 1).GetComponent<ZoneIconOverlay>().enabled = false;
             zone.InitData();
             zone.AfterLoadingFinished().MoveNext();
             BuildManager.instance.zoneDB.AddToDB(id, zone);
-            zone.SetTenure(new ZoneTenure(new ZoneTenureSaveData(), family));
             return zone;
         }
 
@@ -113,18 +98,21 @@ namespace Game.Tests
         {
             using var scene = new WorldScene();
             using var world = new AIWorld().WithNPCData();
-            ActiveOrganization family = NewGameWithRulingFamily(world, WorkGroupName.Ruler, WorkGroupCategory.Ruler, t =>
+            // The ruler's work group gives the family goals to the ruler and his wife.
+            world.OpenWorkGroup(WorkGroupName.Ruler, WorkGroupCategory.Ruler);
+            world.NewGame(16, 16, null, t =>
             {
                 t.organizationHeadData.sexID = (int)Gender.Male;
                 t.organizationHeadPartnerData.sexID = (int)Gender.Female;
             });
+            ActiveOrganization family = world.player.GetActiveRulingOrganization();
             ActiveNPC ruler = family.GetHeadOfOrganization().activeNPC, wife = ruler.GetPartner().activeNPC;
             // The family's manor with a straw double bed for two, reached from below.
             StructureAsset bed = scene.Structure(StructureName.StrawDoubleBed, 2, 1);
             bed.maxUsers = 2;
             bed.accessPointsWithDirection = new[] { new AccessPointPosition { relativePosition = new Vector2Int(0, -1) }, new AccessPointPosition { relativePosition = new Vector2Int(1, -1) } };
             bed.CreateInstanceOf(new Vector3Int(10, 10, 0), new List<Vector3Int>());
-            OwnedZone(family, ZoneName.Manor, new RectInt(9, 9, 4, 4));
+            Zone(WorldScene.Zone(ZoneName.Manor), new RectInt(9, 9, 4, 4)).SetTenure(new ZoneTenure(new ZoneTenureSaveData(), family));
             Assert.True(ruler.HasDoubleBed());
             Assert.Same(ruler.GetBed(), wife.GetBed());
             // Both want each other; she conceives at the first try and carries for a day.
@@ -158,6 +146,39 @@ namespace Game.Tests
             Assert.Contains(child.baseNPC, wife.baseNPC.children);
             Assert.Contains(child.baseNPC, ruler.baseNPC.children);
             Assert.False(wife.isPregnant);
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void TwoLoversOfTheHouseholdGoOnADateInThePublicArea()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            // The stablehands' work group gives the family goals to the ruling family's servants.
+            world.OpenWorkGroup(WorkGroupName.Stablehands, WorkGroupCategory.Servant);
+            world.NewGame(16, 16);
+            ActiveOrganization family = world.player.GetActiveRulingOrganization();
+            ActiveNPC[] lovers = family.GetActiveMembers().Where(n => n.baseNPC.GetWorkGroupCategory() == WorkGroupCategory.Servant).ToArray();
+            PersonalRelationship relationship = world.npcs.CreatePersonalRelationship(lovers[0].worldNPC, lovers[1].worldNPC);
+            relationship.TryForceSpecialInterests();
+            relationship.ChangeValue(1f);
+            Assert.True(relationship.TryCreateRomance());
+            // Their last dates were a day ago.
+            foreach (ActiveNPC lover in lovers)
+                lover.worldNPC.lastDateTimestamp = world.game.GetWorldTime() - world.npcs.relationshipData.directPersonalDateCooldownMinutes * 60;
+            uint start = world.game.GetWorldTime();
+            // A public area: a zone with a shared structure, where anyone may go.
+            ZoneAsset publicArea = WorldScene.Zone(ZoneName.PublicArea);
+            publicArea.buildableObjectsInZone.Add(new ZoneAsset.BuildableObjectInZone { isShared = true });
+            Zone park = Zone(publicArea, new RectInt(2, 2, 4, 4));
+
+            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => lovers.All(n => n.worldNPC.lastDateTimestamp >= start));
+
+            Assert.All(lovers, n => Assert.Contains("ACGoOnDate", seen[n.AIAgent]));
+            // They met at a spot of the park (the one who joins stands on it or next to it).
+            Assert.True(Vector3Int.Distance(lovers[0].GetPosInGrid(), lovers[1].GetPosInGrid()) < 1.5f);
+            Assert.All(lovers, n => Assert.Contains(park.GetZoneTiles(), cell => Vector3Int.Distance(cell, n.GetPosInGrid()) < 1.5f));
+            Assert.NotEqual(0u, relationship.GetLastPerformedDate());
             world.AssertNoExceptionsLogged();
         }
     }
