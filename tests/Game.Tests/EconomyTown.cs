@@ -41,14 +41,7 @@ namespace Game.Tests
             foreach (string looks in new[] { "cartAnimations", "shadowAnimations" })
                 typeof(Cart).GetField(looks, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(cart, scene.Structure(StructureName.Chest).animations);
             // A caravan's members are in the business owners' work group (its goals, such as filling its storage, need one).
-            WorkGroupFactory workGroups = world.npcs.workGroupFactory;
-            WorkGroupDefinition owners = workGroups.GetWorkGroupDefinition(WorkGroupName.BusinessOwner);
-            owners.workGroupCategory = WorkGroupCategory.Worker;
-            owners.allowedClassType = (SocialClassType)~0;
-            owners.allowedWorkGroupHierarchyTypes = (WorkGroupHierarchyType)~0;
-            owners.addedToOrganizationType |= OrganizationType.Caravan;
-            foreach (string list in new[] { "standardStartGeneratedWorkGroupByOrganizationTypeDict", "allWorkGroupByOrganizationTypeDict" })
-                ((Dictionary<OrganizationType, List<WorkGroupDefinition>>)typeof(WorkGroupFactory).GetField(list, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(workGroups))[OrganizationType.Caravan].Add(owners);
+            world.OpenWorkGroup(WorkGroupName.BusinessOwner, WorkGroupCategory.Worker, OrganizationType.Caravan);
         }
 
         /// <summary>
