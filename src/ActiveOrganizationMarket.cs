@@ -68,14 +68,14 @@ public partial class ActiveOrganization
 
     #region Sales
     /// <summary>
-    /// Goods sold from the family's stores: they leave what the family still offers today, and paid
-    /// sales count as income at the market price.
+    /// Goods sold from the family's stores: they leave what the family still offers today (the sell
+    /// list itself is lowered by the seller's contracts), and paid sales count as income at the
+    /// market price.
     /// </summary>
     public void OnResourcesSold(Dictionary<ResourceName, int> sold, bool costMoney)
     {
         foreach (KeyValuePair<ResourceName, int> sale in sold)
         {
-            TakeFromMarketDict(remainingSellDict, sale.Key, sale.Value);
             TakeFromMarketDict(remainingCurrentDaySellDict, sale.Key, sale.Value);
             FamilyStockData stock = familyStockData[(int)sale.Key];
             stock.soldAmount += sale.Value;

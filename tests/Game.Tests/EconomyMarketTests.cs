@@ -35,7 +35,7 @@ namespace Game.Tests
 
             world.SetWorldTime(90000);
             world.market.OnResourcesSold(new Dictionary<ResourceName, int> { { ResourceName.Wood, 40 } }, seller, true);
-            Assert.Equal(10, seller.remainingSellDict[ResourceName.Wood]);
+            Assert.Equal(10, seller.remainingCurrentDaySellDict[ResourceName.Wood]);
             Assert.Equal(90000u, seller.GetLastSellTimestamp());
 
             world.NewDay(2);

@@ -98,15 +98,21 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A structure built at the cell, reached from the cell below it, with an empty, a filled and an active look
-        /// (the three sets interactive structures switch between).
+        /// A structure built at the cell, reached from the cell below it (a storefront's seller stands above it and a
+        /// buyer below, both at once), with an empty, a filled and an active look (the three sets interactive
+        /// structures switch between).
         /// </summary>
         public Structure Build(StructureName name, Vector3Int at, InventoryType inventory = InventoryType.None)
         {
             StructureAsset asset = scene.Structure(name);
             asset.animations = new[] { asset.animations[0], asset.animations[0], asset.animations[0] };
             asset.inventoryType = inventory;
-            asset.accessPointsWithDirection = new[] { new AccessPointPosition { relativePosition = new Vector2Int(0, -1), direction = Utils.FacingDirection.R180_Up } };
+            var below = new AccessPointPosition { relativePosition = new Vector2Int(0, -1), direction = Utils.FacingDirection.R180_Up };
+            if (name == StructureName.Storefront)
+                asset.maxUsers = 2;
+            asset.accessPointsWithDirection = name == StructureName.Storefront
+                ? new[] { new AccessPointPosition { relativePosition = new Vector2Int(0, 1), direction = Utils.FacingDirection.R0_Down }, below }
+                : new[] { below };
             return asset.CreateInstanceOf(at, new List<Vector3Int>());
         }
 
