@@ -17,11 +17,7 @@ namespace Game.Tests
                 buyers = town.Family(NPCProfessionName.Glassmaking, new Vector3Int(5, 12, 0));
                 sellers = town.Family(NPCProfessionName.Foraging, new Vector3Int(12, 12, 0));
             });
-            // Markets open from 8 to 18; buying starts an hour after.
-            MarketData market = MarketManager.instance.marketData;
-            market.marketsOpenHour = market.caravanMarketsOpenHour = 8;
-            market.marketsCloseHour = market.caravanMarketsCloseHour = 18;
-            market.marketWaitToPurchaseHour = 1;
+            EconomyTown.MarketHours();
             EconomyTown.Resource(ResourceName.Sand).isMarketTradeable = true;
             // Each family lives in its cottage with a chest: the buyers' holds coins, the sellers' sand.
             Structure coins = town.Build(StructureName.Chest, new Vector3Int(3, 13, 0), InventoryType.Chest);

@@ -82,6 +82,15 @@ namespace Game.Tests
             scene.Player(world.player);
         }
 
+        /// <summary>The markets as the scene's market data sets them: open from 8 to 18, buying from an hour after opening.</summary>
+        public static void MarketHours()
+        {
+            MarketData market = MarketManager.instance.marketData;
+            market.marketsOpenHour = market.caravanMarketsOpenHour = 8;
+            market.marketsCloseHour = market.caravanMarketsCloseHour = 18;
+            market.marketWaitToPurchaseHour = 1;
+        }
+
         /// <summary>
         /// A family business of the profession, a grown couple skilled at the first level, settled as the starting
         /// scenario settles its families.
