@@ -181,5 +181,36 @@ namespace Game.Tests
             Assert.NotEqual(0u, relationship.GetLastPerformedDate());
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void TheWinemakersOfTheHouseholdHarvestTheRipeGrapesOfItsCellar()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            // The servants are the household's winemakers, which makes them winemakers by trade.
+            world.OpenWorkGroup(WorkGroupName.Winemakers, WorkGroupCategory.Servant);
+            world.npcs.workGroupFactory.GetWorkGroupDefinition(WorkGroupName.Winemakers).associatedProfessions.Add(world.npcs.professionFactory.professionDefinitionLib[NPCProfessionName.Winemaking]);
+            world.NewGame(16, 16);
+            ActiveOrganization family = world.player.GetActiveRulingOrganization();
+            // The household's cellar (with the goods a cellar yields) and a trellis of ripe grapes.
+            ZoneAsset cellar = WorldScene.Zone(ZoneName.Cellar);
+            foreach (ResourceName made in new[] { ResourceName.WineBarrel, ResourceName.MeadBarrel })
+                cellar.resourceProduction.Add(new ZoneResourceProduction { resourceAsset = world.economy.resourceFactory.GetResourceDefinition(made) });
+            Zone(cellar, new RectInt(3, 3, 3, 3)).SetTenure(new ZoneTenure(new ZoneTenureSaveData(), family));
+            Structure trellis = BuildManager.instance.structureAssetLibrary[StructureName.Trellis].CreateInstanceOf(new Vector3Int(4, 4, 0), new List<Vector3Int>());
+            var grapes = (StructureBehavior.PlantBehavior)trellis.GetStructureBehavior();
+            grapes.SetPlantTypeAndGrowthLevel(CropName.Grape, 3);
+            Assert.True(grapes.CanBeHarvested());
+
+            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => !grapes.CanBeHarvested());
+
+            // A winemaker picked them: four bunches (the harvest recipe's yield) in the basket, and the vine
+            // grows on from one level lower. Nobody outside the work group picks grapes.
+            ActiveNPC picker = family.GetActiveMembers().Single(n => seen[n.AIAgent].Contains("ACHarvestCropsWinemaking"));
+            Assert.Equal(WorkGroupName.Winemakers, picker.GetAssignedWorkGroupName());
+            Assert.Equal(4, picker.GetInventory().GetFreeResourceAmount(ResourceName.Grapes));
+            Assert.Equal(2f / 3, grapes.GetPercentageGrowthLevel(), 3);
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
