@@ -98,15 +98,9 @@ namespace Game.Tests
         {
             using var scene = new WorldScene();
             using var world = new AIWorld().WithNPCData();
-            // The ruler's work group gives the family goals to the ruler and his wife.
-            world.OpenWorkGroup(WorkGroupName.Ruler, WorkGroupCategory.Ruler);
-            world.NewGame(16, 16, null, t =>
-            {
-                t.organizationHeadData.sexID = (int)Gender.Male;
-                t.organizationHeadPartnerData.sexID = (int)Gender.Female;
-            });
-            ActiveOrganization family = world.player.GetActiveRulingOrganization();
-            ActiveNPC ruler = family.GetHeadOfOrganization().activeNPC, wife = ruler.GetPartner().activeNPC;
+            ActiveNPC[] couple = RulerAndWife(world);
+            ActiveNPC ruler = couple[0], wife = couple[1];
+            ActiveOrganization family = ruler.GetActiveOrganization();
             // The family's manor with a straw double bed for two, reached from below.
             StructureAsset bed = scene.Structure(StructureName.StrawDoubleBed, 2, 1);
             bed.maxUsers = 2;
@@ -210,6 +204,96 @@ namespace Game.Tests
             Assert.Equal(WorkGroupName.Winemakers, picker.GetAssignedWorkGroupName());
             Assert.Equal(4, picker.GetInventory().GetFreeResourceAmount(ResourceName.Grapes));
             Assert.Equal(2f / 3, grapes.GetPercentageGrowthLevel(), 3);
+            world.AssertNoExceptionsLogged();
+        }
+
+        /// <summary>A new game whose ruler and wife (and only they) have the family goals of their work group.</summary>
+        static ActiveNPC[] RulerAndWife(AIWorld world)
+        {
+            world.OpenWorkGroup(WorkGroupName.Ruler, WorkGroupCategory.Ruler);
+            world.NewGame(16, 16, null, t =>
+            {
+                t.organizationHeadData.sexID = (int)Gender.Male;
+                t.organizationHeadPartnerData.sexID = (int)Gender.Female;
+            });
+            ActiveNPC ruler = world.player.GetActiveRulingOrganization().GetHeadOfOrganization().activeNPC;
+            return new[] { ruler, ruler.GetPartner().activeNPC };
+        }
+
+        [Fact]
+        public void AReservationOfAPartnerDisplacesTheEarlierOneAndACooperativeGoalLastsOnlyWhileLinked()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveNPC[] couple = RulerAndWife(world);
+            AIAgent ruler = couple[0].AIAgent, wife = couple[1].AIAgent;
+            AIAgent servant = world.player.GetActiveRulingOrganization().GetActiveMembers().First(n => n.baseNPC.IsServant()).AIAgent;
+
+            // The ruler reserves his wife; a servant who reserves her later takes her over.
+            wife.ReserveAsPartner(ruler, 5);
+            Assert.Same(wife, ruler.reservedPartner);
+            Assert.Same(ruler, wife.reservedByPartner);
+            wife.ReserveAsPartner(servant, 5);
+            Assert.Null(ruler.reservedPartner);
+            Assert.Same(servant, wife.reservedByPartner);
+            Assert.Same(wife, servant.reservedPartner);
+            // Only the one who reserved her can let her go, and then both links are gone.
+            wife.FreeAsPartner(ruler);
+            Assert.Same(servant, wife.reservedByPartner);
+            wife.FreeAsPartner(servant);
+            Assert.Null(wife.reservedByPartner);
+            Assert.Null(servant.reservedPartner);
+
+            // At 23:00, wanting each other, the couple's mating goal counts; once it runs, only while they are linked.
+            var love = (Needs.ProcreateNeedNPCDefinition)ruler.needs[Needs.AgentNeedName.Procreate].GetNeedDefinition();
+            love.procreationHaveSexThreshold.percentage = 0.5f;
+            ruler.SetNeed(Needs.AgentNeedName.Procreate, 0.9f);
+            world.game.SetWorldTime(world.game.GetWorldTime() + 17 * 3600);
+            AIGoal mating = ruler.availableGoals["GNPCProcreate"];
+            float wanted = mating.CalculatePriority(ruler);
+            Assert.True(wanted >= 0);
+            ruler.currentGoal = mating;
+            Assert.Equal(-1f, mating.CalculatePriority(ruler));
+            wife.ReserveAsPartner(ruler, 0);
+            Assert.Equal(wanted, mating.CalculatePriority(ruler));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void CouplesMateOnlyAtNightAndNotWhilePregnantOrAngryAndDateAgainOnlyAfterTheCooldown()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveNPC[] couple = RulerAndWife(world);
+            AIAgent wife = couple[1].AIAgent;
+            var love = (Needs.ProcreateNeedNPCDefinition)wife.needs[Needs.AgentNeedName.Procreate].GetNeedDefinition();
+            love.procreationHaveSexThreshold.percentage = 0.5f;
+            wife.SetNeed(Needs.AgentNeedName.Procreate, 0.9f);
+            AIGoal mating = wife.availableGoals["GNPCProcreate"], date = wife.availableGoals["GDate"];
+            uint midnight = world.game.GetWorldTime() / WorldTime.GetDayLengthInSeconds() * WorldTime.GetDayLengthInSeconds() + WorldTime.GetDayLengthInSeconds();
+            float At(AIGoal goal, uint secondsOfDay)
+            {
+                world.game.SetWorldTime(midnight + secondsOfDay);
+                return goal.CalculatePriority(wife);
+            }
+
+            // From 22:00 until 6:00.
+            Assert.True(At(mating, 22 * 3600) >= 0);
+            Assert.True(At(mating, 3 * 3600) >= 0);
+            Assert.Equal(-1f, At(mating, 6 * 3600));
+            Assert.Equal(-1f, At(mating, 21 * 3600 + 3599));
+            couple[1].isPregnant = true;
+            Assert.Equal(-1f, At(mating, 23 * 3600));
+            couple[1].isPregnant = false;
+            wife.GetDebuffModule().AddDebuff(Debuffs.DebuffManager.instance.CreateDebuff(Debuffs.AgentDebuffType.AngryWithPartner));
+            Assert.Equal(-1f, At(mating, 23 * 3600));
+
+            // A married woman dates again four times the single cooldown (a day) after her last date.
+            couple[1].worldNPC.lastDateTimestamp = midnight;
+            Assert.Equal(-1f, At(date, 3 * 24 * 3600));
+            Assert.True(At(date, 4 * 24 * 3600 + 1) >= 0);
+            couple[1].marrigeRequestActive = true;
+            Assert.Equal(-1f, date.CalculatePriority(wife));
             world.AssertNoExceptionsLogged();
         }
     }
