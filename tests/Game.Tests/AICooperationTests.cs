@@ -143,6 +143,16 @@ namespace Game.Tests
             world.AssertNoExceptionsLogged();
         }
 
+        /// <summary>Two people who get to like each other and fall in love, as their talks lead them to.</summary>
+        static PersonalRelationship Lovers(AIWorld world, ActiveNPC one, ActiveNPC other)
+        {
+            PersonalRelationship relationship = world.npcs.CreatePersonalRelationship(one.worldNPC, other.worldNPC);
+            relationship.TryForceSpecialInterests();
+            relationship.ChangeValue(1f);
+            Assert.True(relationship.TryCreateRomance());
+            return relationship;
+        }
+
         [Fact]
         public void TwoLoversOfTheHouseholdGoOnADateInThePublicArea()
         {
@@ -153,10 +163,7 @@ namespace Game.Tests
             world.NewGame(16, 16);
             ActiveOrganization family = world.player.GetActiveRulingOrganization();
             ActiveNPC[] lovers = family.GetActiveMembers().Where(n => n.baseNPC.GetWorkGroupCategory() == WorkGroupCategory.Servant).ToArray();
-            PersonalRelationship relationship = world.npcs.CreatePersonalRelationship(lovers[0].worldNPC, lovers[1].worldNPC);
-            relationship.TryForceSpecialInterests();
-            relationship.ChangeValue(1f);
-            Assert.True(relationship.TryCreateRomance());
+            PersonalRelationship relationship = Lovers(world, lovers[0], lovers[1]);
             // Their last dates were a day ago.
             foreach (ActiveNPC lover in lovers)
                 lover.worldNPC.lastDateTimestamp = world.game.GetWorldTime() - world.npcs.relationshipData.directPersonalDateCooldownMinutes * 60;
@@ -294,6 +301,47 @@ namespace Game.Tests
             Assert.True(At(date, 4 * 24 * 3600 + 1) >= 0);
             couple[1].marrigeRequestActive = true;
             Assert.Equal(-1f, date.CalculatePriority(wife));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void ApprovingTheMarriageRequestOfEngagedLoversMarriesThemAndTheBrideJoinsTheGroomsFamily()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization brides = null, grooms = null;
+            world.NewGame(16, 16, w =>
+            {
+                // Each a couple with one unmarried child.
+                var family = new OrganizationTemplateData();
+                family.RandomizeDefaultValues(true, 1, new List<bool> { false }, new List<int> { 0 });
+                brides = w.npcs.SpawnFamilyImmediate(w.npcs.GenerateDefinedFamilyBusiness(family, NPCProfessionName.Farming, false), new Vector3Int(4, 4, 0));
+                family.RandomizeDefaultValues(true, 1, new List<bool> { false }, new List<int> { 0 });
+                grooms = w.npcs.SpawnFamilyImmediate(w.npcs.GenerateDefinedFamilyBusiness(family, NPCProfessionName.Fishing, false), new Vector3Int(10, 10, 0));
+            });
+            // A grown-up child of each family, engaged to the other.
+            ActiveNPC bride = brides.GetActiveMembers().First(n => n.ageGroup == NPCAgeGroup.Young), groom = grooms.GetActiveMembers().First(n => n.ageGroup == NPCAgeGroup.Young);
+            foreach (ActiveNPC child in new[] { bride, groom })
+            {
+                child.baseNPC.birthTime = world.game.GetWorldTime() - 5 * WorldTime.GetYearLengthInSeconds();
+                world.npcs.UpdateNPCByAge(child.worldNPC);
+            }
+            Lovers(world, bride, groom).SetBecomeEngaged();
+            int bridesMembers = brides.GetActiveMembers().Count, groomsMembers = grooms.GetActiveMembers().Count;
+
+            // The lord approves the request in its dialogue (which has a button of its own for each answer).
+            var request = world.Prefab<UIMarriageRequest>("Marriage Request").GetComponent<UIMarriageRequest>();
+            request.okButton = world.Make<UnityEngine.UI.Button>("OK");
+            request.cancelButton = world.Make<UnityEngine.UI.Button>("Cancel");
+            request.Init(bride, groom);
+            request.okButton.onClick.Invoke();
+
+            Assert.Same(groom.worldNPC, bride.GetPartner());
+            Assert.Same(bride.worldNPC, groom.GetPartner());
+            Assert.Same(grooms, bride.GetActiveOrganization());
+            Assert.Equal(bridesMembers - 1, brides.GetActiveMembers().Count);
+            Assert.Equal(groomsMembers + 1, grooms.GetActiveMembers().Count);
+            Assert.True(bride.worldNPC.professions.ContainsKey(NPCProfessionName.Fishing));
             world.AssertNoExceptionsLogged();
         }
     }
