@@ -43,10 +43,6 @@ namespace Game.Tests
                 pigs.chanceToSpawnWithPartner = 1f;
                 pigs.chanceToSpawnWithKids = -1f;
                 herd = w.animals.GenerateHerd(pigs);
-                // The herd spawns from the end of its list, so the sow comes first and has the lower id: a partner
-                // with the higher id can start a frame after the other and lose it before it is done.
-                herd.GetAnimals()[0].baseAnimal.gender = Gender.Male;
-                herd.GetAnimals()[1].baseAnimal.gender = Gender.Female;
                 w.animals.SpawnHerdImmediate(herd, new Vector3Int(8, 8, 0));
             });
             List<ActiveAnimal> pair = world.animals.activeAnimals.ToList();
@@ -69,7 +65,8 @@ namespace Game.Tests
             Assert.Same(herd, piglet.GetHerd());
             Assert.Equal(new[] { sow.baseAnimal, boar.baseAnimal }, piglet.baseAnimal.parents);
             Assert.False(sow.isFertalized);
-            Assert.True(sow.AIAgent.needs[Needs.AgentNeedName.Procreate].GetValue() < 0.5f);
+            // Both were satisfied, the one that finished a frame later too.
+            Assert.All(pair, a => Assert.True(a.AIAgent.needs[Needs.AgentNeedName.Procreate].GetValue() < 0.1f));
             world.AssertNoExceptionsLogged();
         }
     
@@ -123,8 +120,8 @@ namespace Game.Tests
             Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => wife.isPregnant);
 
             Assert.True(wife.isPregnant);
-            Assert.Contains("ACNPCHaveSex", seen[ruler.AIAgent]);
-            Assert.Contains("ACNPCHaveSex", seen[wife.AIAgent]);
+            Assert.All(couple, n => Assert.Contains("ACNPCHaveSex", seen[n.AIAgent]));
+            Assert.All(couple, n => Assert.Equal(0f, n.AIAgent.needs[Needs.AgentNeedName.Procreate].GetValue()));
             Assert.Same(ruler.baseNPC, wife.nextChildFather);
             Assert.InRange(wife.hoursTillBirth, 12u, 36u);
 

@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityEngine.Coroutine and AsyncOperation (Unity is not on this machine).
 // A coroutine runs at once up to its first yield; PlayerLoopDriver then resumes it once a frame, after the
 // Updates. What it yields decides when it goes on:
-// - null, a number or any other value: the next frame;
+// - null, a number or any other value: the next frame, in the order the coroutines yielded (as Unity queues them);
 // - an IEnumerator: that routine runs at once as part of this coroutine, which goes on when it ends;
 // - a Coroutine: when that coroutine has ended (at once if it already has);
 // - an AsyncOperation: the first frame in which it is done.
@@ -96,6 +96,8 @@ namespace UnityEngine
                         continue;
                     default:
                         suspendedFrame = Time.frameCount;
+                        running.Remove(this);
+                        running.Add(this);
                         return;
                 }
             }
