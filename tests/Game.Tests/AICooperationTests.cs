@@ -69,7 +69,7 @@ namespace Game.Tests
             Assert.All(pair, a => Assert.True(a.AIAgent.needs[Needs.AgentNeedName.Procreate].GetValue() < 0.1f));
             world.AssertNoExceptionsLogged();
         }
-    
+
         /// <summary>
         /// A zone as the zone tool makes one (its label, which waits for the player's input states that this
         /// world leaves out, stays off).
