@@ -549,8 +549,7 @@ public class ClergyManager : MonoBehaviour, ISerializable
 
         //evaluate relationship change
         float playerDonationRating = GetPlayerDonationRating();
-        // The bonus needs a rating exactly 1, which GetPlayerDonationRating can return above 1
-        // when donations exceed the bar. In that case the penalty branch gets a positive factor.
+        // The rating is capped at 1, so donations at or above the bar earn the bonus.
         if (playerDonationRating == 1f) {
             clergyWorldOrganization.ChangeRelationship(PlayerManager.instance.rulingActiveOrganization.worldOrganization, clergyData.donationClergyDailyBonus);
         }
@@ -681,7 +680,7 @@ public class ClergyManager : MonoBehaviour, ISerializable
     public float GetPlayerDonationRating() {
         int settlementPopulation = NPCManager.instance.GetTotalSettlementPopulation();
         float minDonationBarForNoPenalty = clergyData.clergyBaseDonation + settlementPopulation * clergyData.clergyDonationPerPerson;
-        return Mathf.Min(new float[] { totalDonations / minDonationBarForNoPenalty });
+        return Mathf.Min(new float[] { 1f, totalDonations / minDonationBarForNoPenalty });
 
     }
 
