@@ -51,7 +51,7 @@ namespace Game.Tests
             world.game.SetGameSpeedLvl(3);
             uint end = world.game.GetWorldTime() + minutes * 60;
             for (int frame = 0; frame < 100000 && world.game.GetWorldTime() < end; frame++)
-                PlayerLoopDriver.RunFrame(1f / 30);
+                PlayerLoopDriver.RunFrame(0.1f);
         }
 
         /// <summary>Sets the clock half a minute before the next full hour and runs the game through the hour tick.</summary>
@@ -63,7 +63,7 @@ namespace Game.Tests
         }
 
         /// <summary>A zone of the kind drawn over the cells from one corner to the other, as the zone tool finishes it.</summary>
-        internal static Zone DrawZone(ZoneName name, Vector3Int from, Vector3Int to, bool ruling = false)
+        internal static Zone DrawZone(ZoneName name, Vector3Int from, Vector3Int to, bool ruling = false, ActiveOrganization tenant = null)
         {
             ZoneAsset asset = WorldScene.Zone(name);
             asset.isPlayerRestrictedZone = ruling;
@@ -81,7 +81,11 @@ namespace Game.Tests
                 for (int y = from.y; y <= to.y; y++)
                     cells.Add(new Vector3Int(x, y, 0));
             ZoneAsset.FinishChanges(null, cells, asset);
-            return WorldManager.instance.mapData[from.x, from.y].zone;
+            Zone zone = WorldManager.instance.mapData[from.x, from.y].zone;
+            // Given to a family as the tenure dialogue gives it.
+            if (tenant != null)
+                zone.SetTenure(new ZoneTenure(new ZoneTenureSaveData { ownerFamilyID = tenant.GetNumID(), tenureType = (int)ZoneTenure.TenureType.stewardry }, tenant));
+            return zone;
         }
 
         /// <summary>The input actions bound to the player (with the grid cursor) and the camera, as LoadingManager binds them at start.</summary>
@@ -102,9 +106,18 @@ namespace Game.Tests
             CameraManager.instance.BindInputActions(actions);
         }
 
-        /// <summary>A finished structure of the kind on one cell.</summary>
-        internal static Structure Build(WorldScene scene, StructureName name, Vector3Int cell) =>
-            scene.Structure(name).CreateInstanceOf(cell, new List<Vector3Int> { cell });
+        /// <summary>A finished structure of the kind on one cell, reached from the cells below and above it, with an inventory of the kind if given.</summary>
+        internal static Structure Build(WorldScene scene, StructureName name, Vector3Int cell, InventoryType inventory = InventoryType.None)
+        {
+            StructureAsset asset = scene.Structure(name);
+            asset.inventoryType = inventory;
+            asset.accessPointsWithDirection = new[]
+            {
+                new AccessPointPosition { relativePosition = new Vector2Int(0, -1), direction = Utils.FacingDirection.R180_Up },
+                new AccessPointPosition { relativePosition = new Vector2Int(0, 1), direction = Utils.FacingDirection.R0_Down },
+            };
+            return asset.CreateInstanceOf(cell, new List<Vector3Int> { cell });
+        }
 
         /// <summary>Sets the clock half a minute before the next morning (5 o'clock) and runs the game through it.</summary>
         internal static void RunThroughMorning(AIWorld world)
