@@ -30,5 +30,32 @@ namespace Game.Tests
             Assert.Equal(2, opposition.GetOppositionMembers(family.GetActiveMembers()[0]).Count);
             world.AssertNoExceptionsLogged();
         }
+    
+        [Fact]
+        public void IntelligenceOnAFamilyIsReportedOnceItsDaysArePastAtTheFirstHourAllowed()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = SocietyTown.NewGameWithFamily(world, 1);
+            DemesneData data = DemesneManager.instance.demesneData;
+            data.collectIntelligenceDays = 1;
+            data.intellegenceCollectHourStart = 8;
+            data.intellegenceCollectHourEnd = 18;
+            uint day = WorldTime.GetDayLengthInSeconds(), midnight = world.game.GetWorldTime() / day * day;
+            world.game.SetWorldTime(midnight + 20 * 3600);
+            DemesneManager.instance.CollectNewIntelligence(family);
+
+            // A day later it is evening: the report waits for the morning.
+            world.game.SetWorldTime(midnight + day + 20 * 3600);
+            SocietyTown.RunThroughHourTick(world);
+            Assert.True(DemesneManager.instance.IsCollectingIntelligence());
+            Assert.False(family.HasAnOrganizationIntelligenceReport());
+
+            world.game.SetWorldTime(midnight + 2 * day + 7 * 3600);
+            SocietyTown.RunThroughHourTick(world);
+            Assert.True(family.HasAnOrganizationIntelligenceReport());
+            Assert.False(DemesneManager.instance.IsCollectingIntelligence());
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
