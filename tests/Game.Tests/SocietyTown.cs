@@ -24,21 +24,10 @@ namespace Game.Tests
         /// </summary>
         internal static WorkGroupDefinition FamilyWorkGroup(AIWorld world)
         {
-            WorkGroupFactory factory = world.npcs.workGroupFactory;
-            // The groups made at the start depend on the mode; NewGame starts one without a scenario.
-            world.game.gameMode = WorldScene.NoScenario;
-            WorkGroupDefinition owners = factory.GetWorkGroupDefinition(WorkGroupName.BusinessOwner);
-            owners.addedToOrganizationType = OrganizationType.FamilyBusiness;
-            owners.workGroupCategory = (WorkGroupCategory)~0;
-            owners.allowedClassType = (SocialClassType)~0;
-            owners.allowedWorkGroupHierarchyTypes = (WorkGroupHierarchyType)~0;
-            foreach (var groups in new[] { factory.GetWorkGroupsForStart(OrganizationType.Demesne), factory.GetAllWorkGroups(OrganizationType.Demesne) })
-                groups.Remove(owners);
-            factory.GetWorkGroupsForStart(OrganizationType.FamilyBusiness).Add(owners);
-            factory.GetAllWorkGroups(OrganizationType.FamilyBusiness).Add(owners);
+            world.OpenWorkGroup(WorkGroupName.BusinessOwner, WorkGroupCategory.Worker, OrganizationType.FamilyBusiness);
             // Members equip themselves: every kind of equipment is known.
             AIWorld.PlainLibraries(SocietyTestScene.Get<EquipmentFactory>(world.economy, "equipmentFactory"));
-            return owners;
+            return world.npcs.workGroupFactory.GetWorkGroupDefinition(WorkGroupName.BusinessOwner);
         }
 
         /// <summary>Runs the game at its fastest speed for the given in-game minutes.</summary>
