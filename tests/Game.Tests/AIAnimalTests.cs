@@ -39,7 +39,7 @@ namespace Game.Tests
             // A worm (25 of a daily 100) takes a quarter of the hunger.
             Assert.True(pecked);
             Assert.InRange(hen.AIAgent.needs[Needs.AgentNeedName.Eat].GetValue(), 0.3f, 0.5f);
-            Assert.All(world.animals.activeAnimals, animal => Assert.True(Vector3Int.Distance(animal.AIAgent.GetPosInGrid(), herd.herdPosition) < 6));
+            Assert.All(world.animals.activeAnimals, animal => Assert.True(animal.IsWithinHerdPositionArea()));
             world.AssertNoExceptionsLogged();
         }
     }
