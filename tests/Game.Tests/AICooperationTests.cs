@@ -43,10 +43,6 @@ namespace Game.Tests
                 pigs.chanceToSpawnWithPartner = 1f;
                 pigs.chanceToSpawnWithKids = -1f;
                 herd = w.animals.GenerateHerd(pigs);
-                // The herd spawns from the end of its list, so the sow comes first and has the lower id: a partner
-                // with the higher id can start a frame after the other and lose it before it is done.
-                herd.GetAnimals()[0].baseAnimal.gender = Gender.Male;
-                herd.GetAnimals()[1].baseAnimal.gender = Gender.Female;
                 w.animals.SpawnHerdImmediate(herd, new Vector3Int(8, 8, 0));
             });
             List<ActiveAnimal> pair = world.animals.activeAnimals.ToList();
@@ -69,10 +65,11 @@ namespace Game.Tests
             Assert.Same(herd, piglet.GetHerd());
             Assert.Equal(new[] { sow.baseAnimal, boar.baseAnimal }, piglet.baseAnimal.parents);
             Assert.False(sow.isFertalized);
-            Assert.True(sow.AIAgent.needs[Needs.AgentNeedName.Procreate].GetValue() < 0.5f);
+            // Both were satisfied, the one that finished a frame later too.
+            Assert.All(pair, a => Assert.True(a.AIAgent.needs[Needs.AgentNeedName.Procreate].GetValue() < 0.1f));
             world.AssertNoExceptionsLogged();
         }
-    
+
         /// <summary>
         /// A zone as the zone tool makes one (its label, which waits for the player's input states that this
         /// world leaves out, stays off).
@@ -98,15 +95,9 @@ namespace Game.Tests
         {
             using var scene = new WorldScene();
             using var world = new AIWorld().WithNPCData();
-            // The ruler's work group gives the family goals to the ruler and his wife.
-            world.OpenWorkGroup(WorkGroupName.Ruler, WorkGroupCategory.Ruler);
-            world.NewGame(16, 16, null, t =>
-            {
-                t.organizationHeadData.sexID = (int)Gender.Male;
-                t.organizationHeadPartnerData.sexID = (int)Gender.Female;
-            });
-            ActiveOrganization family = world.player.GetActiveRulingOrganization();
-            ActiveNPC ruler = family.GetHeadOfOrganization().activeNPC, wife = ruler.GetPartner().activeNPC;
+            ActiveNPC[] couple = RulerAndWife(world);
+            ActiveNPC ruler = couple[0], wife = couple[1];
+            ActiveOrganization family = ruler.GetActiveOrganization();
             // The family's manor with a straw double bed for two, reached from below.
             StructureAsset bed = scene.Structure(StructureName.StrawDoubleBed, 2, 1);
             bed.maxUsers = 2;
@@ -129,8 +120,8 @@ namespace Game.Tests
             Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => wife.isPregnant);
 
             Assert.True(wife.isPregnant);
-            Assert.Contains("ACNPCHaveSex", seen[ruler.AIAgent]);
-            Assert.Contains("ACNPCHaveSex", seen[wife.AIAgent]);
+            Assert.All(couple, n => Assert.Contains("ACNPCHaveSex", seen[n.AIAgent]));
+            Assert.All(couple, n => Assert.Equal(0f, n.AIAgent.needs[Needs.AgentNeedName.Procreate].GetValue()));
             Assert.Same(ruler.baseNPC, wife.nextChildFather);
             Assert.InRange(wife.hoursTillBirth, 12u, 36u);
 
@@ -149,6 +140,16 @@ namespace Game.Tests
             world.AssertNoExceptionsLogged();
         }
 
+        /// <summary>Two people who get to like each other and fall in love, as their talks lead them to.</summary>
+        static PersonalRelationship Lovers(AIWorld world, ActiveNPC one, ActiveNPC other)
+        {
+            PersonalRelationship relationship = world.npcs.CreatePersonalRelationship(one.worldNPC, other.worldNPC);
+            relationship.TryForceSpecialInterests();
+            relationship.ChangeValue(1f);
+            Assert.True(relationship.TryCreateRomance());
+            return relationship;
+        }
+
         [Fact]
         public void TwoLoversOfTheHouseholdGoOnADateInThePublicArea()
         {
@@ -159,10 +160,7 @@ namespace Game.Tests
             world.NewGame(16, 16);
             ActiveOrganization family = world.player.GetActiveRulingOrganization();
             ActiveNPC[] lovers = family.GetActiveMembers().Where(n => n.baseNPC.GetWorkGroupCategory() == WorkGroupCategory.Servant).ToArray();
-            PersonalRelationship relationship = world.npcs.CreatePersonalRelationship(lovers[0].worldNPC, lovers[1].worldNPC);
-            relationship.TryForceSpecialInterests();
-            relationship.ChangeValue(1f);
-            Assert.True(relationship.TryCreateRomance());
+            PersonalRelationship relationship = Lovers(world, lovers[0], lovers[1]);
             // Their last dates were a day ago.
             foreach (ActiveNPC lover in lovers)
                 lover.worldNPC.lastDateTimestamp = world.game.GetWorldTime() - world.npcs.relationshipData.directPersonalDateCooldownMinutes * 60;
@@ -179,6 +177,168 @@ namespace Game.Tests
             Assert.True(Vector3Int.Distance(lovers[0].GetPosInGrid(), lovers[1].GetPosInGrid()) < 1.5f);
             Assert.All(lovers, n => Assert.Contains(park.GetZoneTiles(), cell => Vector3Int.Distance(cell, n.GetPosInGrid()) < 1.5f));
             Assert.NotEqual(0u, relationship.GetLastPerformedDate());
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void TheWinemakersOfTheHouseholdHarvestTheRipeGrapesOfItsCellar()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            // The servants are the household's winemakers, which makes them winemakers by trade.
+            world.OpenWorkGroup(WorkGroupName.Winemakers, WorkGroupCategory.Servant);
+            world.npcs.workGroupFactory.GetWorkGroupDefinition(WorkGroupName.Winemakers).associatedProfessions.Add(world.npcs.professionFactory.professionDefinitionLib[NPCProfessionName.Winemaking]);
+            world.NewGame(16, 16);
+            ActiveOrganization family = world.player.GetActiveRulingOrganization();
+            // The household's cellar (with the goods a cellar yields) and a trellis of ripe grapes.
+            ZoneAsset cellar = WorldScene.Zone(ZoneName.Cellar);
+            foreach (ResourceName made in new[] { ResourceName.WineBarrel, ResourceName.MeadBarrel })
+                cellar.resourceProduction.Add(new ZoneResourceProduction { resourceAsset = world.economy.resourceFactory.GetResourceDefinition(made) });
+            Zone(cellar, new RectInt(3, 3, 3, 3)).SetTenure(new ZoneTenure(new ZoneTenureSaveData(), family));
+            Structure trellis = BuildManager.instance.structureAssetLibrary[StructureName.Trellis].CreateInstanceOf(new Vector3Int(4, 4, 0), new List<Vector3Int>());
+            var grapes = (StructureBehavior.PlantBehavior)trellis.GetStructureBehavior();
+            grapes.SetPlantTypeAndGrowthLevel(CropName.Grape, 3);
+            Assert.True(grapes.CanBeHarvested());
+
+            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => !grapes.CanBeHarvested());
+
+            // A winemaker picked them: four bunches (the harvest recipe's yield) in the basket, and the vine
+            // grows on from one level lower. Nobody outside the work group picks grapes.
+            ActiveNPC picker = family.GetActiveMembers().Single(n => seen[n.AIAgent].Contains("ACHarvestCropsWinemaking"));
+            Assert.Equal(WorkGroupName.Winemakers, picker.GetAssignedWorkGroupName());
+            Assert.Equal(4, picker.GetInventory().GetFreeResourceAmount(ResourceName.Grapes));
+            Assert.Equal(2f / 3, grapes.GetPercentageGrowthLevel(), 3);
+            world.AssertNoExceptionsLogged();
+        }
+
+        /// <summary>A new game whose ruler and wife (and only they) have the family goals of their work group.</summary>
+        static ActiveNPC[] RulerAndWife(AIWorld world)
+        {
+            world.OpenWorkGroup(WorkGroupName.Ruler, WorkGroupCategory.Ruler);
+            world.NewGame(16, 16, null, t =>
+            {
+                t.organizationHeadData.sexID = (int)Gender.Male;
+                t.organizationHeadPartnerData.sexID = (int)Gender.Female;
+            });
+            ActiveNPC ruler = world.player.GetActiveRulingOrganization().GetHeadOfOrganization().activeNPC;
+            return new[] { ruler, ruler.GetPartner().activeNPC };
+        }
+
+        [Fact]
+        public void AReservationOfAPartnerDisplacesTheEarlierOneAndACooperativeGoalLastsOnlyWhileLinked()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveNPC[] couple = RulerAndWife(world);
+            AIAgent ruler = couple[0].AIAgent, wife = couple[1].AIAgent;
+            AIAgent servant = world.player.GetActiveRulingOrganization().GetActiveMembers().First(n => n.baseNPC.IsServant()).AIAgent;
+
+            // The ruler reserves his wife; a servant who reserves her later takes her over.
+            wife.ReserveAsPartner(ruler, 5);
+            Assert.Same(wife, ruler.reservedPartner);
+            Assert.Same(ruler, wife.reservedByPartner);
+            wife.ReserveAsPartner(servant, 5);
+            Assert.Null(ruler.reservedPartner);
+            Assert.Same(servant, wife.reservedByPartner);
+            Assert.Same(wife, servant.reservedPartner);
+            // Only the one who reserved her can let her go, and then both links are gone.
+            wife.FreeAsPartner(ruler);
+            Assert.Same(servant, wife.reservedByPartner);
+            wife.FreeAsPartner(servant);
+            Assert.Null(wife.reservedByPartner);
+            Assert.Null(servant.reservedPartner);
+
+            // At 23:00, wanting each other, the couple's mating goal counts; once it runs, only while they are linked.
+            var love = (Needs.ProcreateNeedNPCDefinition)ruler.needs[Needs.AgentNeedName.Procreate].GetNeedDefinition();
+            love.procreationHaveSexThreshold.percentage = 0.5f;
+            ruler.SetNeed(Needs.AgentNeedName.Procreate, 0.9f);
+            world.game.SetWorldTime(world.game.GetWorldTime() + 17 * 3600);
+            AIGoal mating = ruler.availableGoals["GNPCProcreate"];
+            float wanted = mating.CalculatePriority(ruler);
+            Assert.True(wanted >= 0);
+            ruler.currentGoal = mating;
+            Assert.Equal(-1f, mating.CalculatePriority(ruler));
+            wife.ReserveAsPartner(ruler, 0);
+            Assert.Equal(wanted, mating.CalculatePriority(ruler));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void CouplesMateOnlyAtNightAndNotWhilePregnantOrAngryAndDateAgainOnlyAfterTheCooldown()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveNPC[] couple = RulerAndWife(world);
+            AIAgent wife = couple[1].AIAgent;
+            var love = (Needs.ProcreateNeedNPCDefinition)wife.needs[Needs.AgentNeedName.Procreate].GetNeedDefinition();
+            love.procreationHaveSexThreshold.percentage = 0.5f;
+            wife.SetNeed(Needs.AgentNeedName.Procreate, 0.9f);
+            AIGoal mating = wife.availableGoals["GNPCProcreate"], date = wife.availableGoals["GDate"];
+            uint midnight = world.game.GetWorldTime() / WorldTime.GetDayLengthInSeconds() * WorldTime.GetDayLengthInSeconds() + WorldTime.GetDayLengthInSeconds();
+            float At(AIGoal goal, uint secondsOfDay)
+            {
+                world.game.SetWorldTime(midnight + secondsOfDay);
+                return goal.CalculatePriority(wife);
+            }
+
+            // From 22:00 until 6:00.
+            Assert.True(At(mating, 22 * 3600) >= 0);
+            Assert.True(At(mating, 3 * 3600) >= 0);
+            Assert.Equal(-1f, At(mating, 6 * 3600));
+            Assert.Equal(-1f, At(mating, 21 * 3600 + 3599));
+            couple[1].isPregnant = true;
+            Assert.Equal(-1f, At(mating, 23 * 3600));
+            couple[1].isPregnant = false;
+            wife.GetDebuffModule().AddDebuff(Debuffs.DebuffManager.instance.CreateDebuff(Debuffs.AgentDebuffType.AngryWithPartner));
+            Assert.Equal(-1f, At(mating, 23 * 3600));
+
+            // A married woman dates again four times the single cooldown (a day) after her last date.
+            couple[1].worldNPC.lastDateTimestamp = midnight;
+            Assert.Equal(-1f, At(date, 3 * 24 * 3600));
+            Assert.True(At(date, 4 * 24 * 3600 + 1) >= 0);
+            couple[1].marrigeRequestActive = true;
+            Assert.Equal(-1f, date.CalculatePriority(wife));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void ApprovingTheMarriageRequestOfEngagedLoversMarriesThemAndTheBrideJoinsTheGroomsFamily()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization brides = null, grooms = null;
+            world.NewGame(16, 16, w =>
+            {
+                // Each a couple with one unmarried child.
+                var family = new OrganizationTemplateData();
+                family.RandomizeDefaultValues(true, 1, new List<bool> { false }, new List<int> { 0 });
+                brides = w.npcs.SpawnFamilyImmediate(w.npcs.GenerateDefinedFamilyBusiness(family, NPCProfessionName.Farming, false), new Vector3Int(4, 4, 0));
+                family.RandomizeDefaultValues(true, 1, new List<bool> { false }, new List<int> { 0 });
+                grooms = w.npcs.SpawnFamilyImmediate(w.npcs.GenerateDefinedFamilyBusiness(family, NPCProfessionName.Fishing, false), new Vector3Int(10, 10, 0));
+            });
+            // A grown-up child of each family, engaged to the other.
+            ActiveNPC bride = brides.GetActiveMembers().First(n => n.ageGroup == NPCAgeGroup.Young), groom = grooms.GetActiveMembers().First(n => n.ageGroup == NPCAgeGroup.Young);
+            foreach (ActiveNPC child in new[] { bride, groom })
+            {
+                child.baseNPC.birthTime = world.game.GetWorldTime() - 5 * WorldTime.GetYearLengthInSeconds();
+                world.npcs.UpdateNPCByAge(child.worldNPC);
+            }
+            Lovers(world, bride, groom).SetBecomeEngaged();
+            int bridesMembers = brides.GetActiveMembers().Count, groomsMembers = grooms.GetActiveMembers().Count;
+
+            // The lord approves the request in its dialogue (which has a button of its own for each answer).
+            var request = world.Prefab<UIMarriageRequest>("Marriage Request").GetComponent<UIMarriageRequest>();
+            request.okButton = world.Make<UnityEngine.UI.Button>("OK");
+            request.cancelButton = world.Make<UnityEngine.UI.Button>("Cancel");
+            request.Init(bride, groom);
+            request.okButton.onClick.Invoke();
+
+            Assert.Same(groom.worldNPC, bride.GetPartner());
+            Assert.Same(bride.worldNPC, groom.GetPartner());
+            Assert.Same(grooms, bride.GetActiveOrganization());
+            Assert.Equal(bridesMembers - 1, brides.GetActiveMembers().Count);
+            Assert.Equal(groomsMembers + 1, grooms.GetActiveMembers().Count);
+            Assert.True(bride.worldNPC.professions.ContainsKey(NPCProfessionName.Fishing));
             world.AssertNoExceptionsLogged();
         }
     }
