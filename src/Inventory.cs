@@ -1143,6 +1143,7 @@ public class Inventory : IInventoryView, ISerializable
                     if (IAICast.GetAgent().CAExecutionCostTicket == ticket)
                     {
                         IAICast.GetAgent().CAExecutionCostTicket = null;
+                        IAICast.GetAgent().InterruptCurrentPlan();
                     }
                     else
                     {
