@@ -67,7 +67,9 @@ public class ImportantPersonManager : MonoBehaviour, ISerializable
     }
     public void InitNewGameData()
     {
-        
+        // The ruling family is generated with the world, before this runs, already holding its roles.
+        foreach (WorldNPC npc in NPCManager.instance.worldNPCDB.GetAllItems())
+            TryAddWorldImportantPerson(npc);
     }
 
     /// <summary>

@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game singletons")]
+    public class SocietyImportantPersonTests
+    {
+        /// <summary>
+        /// A new game whose lord's family is the ruler, the ruler's partner (as the game generates them) and a grown child, all in
+        /// the family's Ruler work group; then the manager's new-game step, which the program runs after the world is made.
+        /// </summary>
+        static WorldOrganization LordsFamily(AIWorld world)
+        {
+            world.OpenWorkGroup(WorkGroupName.Ruler, WorkGroupCategory.Ruler);
+            world.NewGame(16, 16, null, family =>
+            {
+                family.RandomizeDefaultValues(true, 1, new List<bool> { false }, new List<int> { 0 });
+                family.childrenData[0].ageGroupID = (int)NPCAgeGroup.Adult;
+            });
+            ImportantPersonManager.instance.InitNewGameData();
+            ImportantPersonManager.instance.AfterLoadingFinished().MoveNext();
+            return PlayerManager.instance.GetWorldRulingOrganization();
+        }
+
+        [Fact]
+        public void TheLordAppointsHisGrownChildMasterOfCoinAndDismissesHim()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            WorldOrganization lord = LordsFamily(world);
+            ImportantPersonManager persons = ImportantPersonManager.instance;
+            WorldNPC ruler = lord.GetHeadOfOrganization(), partner = ruler.GetPartner();
+            WorldNPC child = lord.GetMembers().Single(npc => npc.GetAssignedWorkGroup() != null && !npc.baseNPC.IsImportantPerson());
+            WorkGroup group = child.GetAssignedWorkGroup();
+            // The game starts with the lord and his partner in their seats.
+            Assert.Same(ruler, persons.GetImportantPerson(ImportantPersonType.Ruler));
+            Assert.Same(partner, persons.GetImportantPerson(ImportantPersonType.RulerPartner));
+            var added = new List<WorldNPC>();
+            persons.onWorldImportantPersonAdded.AddListener(added.Add);
+
+            // The population book offers the seat to the child, not to the ruler who holds one already.
+            Assert.False(persons.CanBeAssignedImportantPerson(ruler, ImportantPersonType.MasterOfCoin, group));
+            Assert.True(persons.CanBeAssignedImportantPerson(child, ImportantPersonType.MasterOfCoin, group));
+            persons.AssignImportantPerson(child, ImportantPersonType.MasterOfCoin, group, true);
+            Assert.Equal(ImportantPersonType.MasterOfCoin, child.baseNPC.GetImportantPersonType());
+            Assert.Same(child, persons.GetImportantPerson(ImportantPersonType.MasterOfCoin));
+            Assert.Equal(new[] { child }, added);
+            // There is one Master of Coin in the world.
+            Assert.False(persons.CanBeAssignedImportantPerson(partner, ImportantPersonType.MasterOfCoin, group));
+
+            // Dismissed, he leaves the seat empty.
+            persons.AssignImportantPerson(child, ImportantPersonType.Undefined, null, true);
+            Assert.False(child.baseNPC.IsImportantPerson());
+            Assert.False(persons.ImportantPersonExists(ImportantPersonType.MasterOfCoin));
+            Assert.Same(ruler, persons.GetImportantPerson(ImportantPersonType.Ruler));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void WhenTheRulerDiesThePartnerTakesTheSeat()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            WorldOrganization lord = LordsFamily(world);
+            ImportantPersonManager persons = ImportantPersonManager.instance;
+            WorldNPC ruler = lord.GetHeadOfOrganization(), partner = ruler.GetPartner();
+
+            ruler.activeNPC.AIAgent.ReceiveDamage(100000f, AIAgentDamageType.Hunger);
+            world.game.SetGameSpeedLvl(3);
+            for (int frame = 0; frame < 300 && lord.GetMembers().Contains(ruler); frame++)
+                PlayerLoopDriver.RunFrame(1f / 30);
+
+            Assert.DoesNotContain(ruler, lord.GetMembers());
+            Assert.Same(partner, lord.GetHeadOfOrganization());
+            Assert.Equal(ImportantPersonType.Ruler, partner.baseNPC.GetImportantPersonType());
+            Assert.Equal(new[] { partner }, persons.GetImportantPersons(ImportantPersonType.Ruler));
+            Assert.Empty(persons.GetImportantPersons(ImportantPersonType.RulerPartner));
+            world.AssertNoExceptionsLogged();
+        }
+    }
+}
