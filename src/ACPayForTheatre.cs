@@ -39,7 +39,7 @@ public class ACPayForTheatre : AIActivity
         Vector3Int agentPos = AIAgent.GetPosInGrid();
 
         List<Zone> theatreZones = TheatreManager.instance.GetTheatreZones();
-        // Sort is by descending squared distance, so farther zones come first in the target list.
+        // Sort is by ascending squared distance, so nearer zones come first in the target list.
         theatreZones.Sort((zoneA, zoneB) =>
         {
             int distA = (zoneA.zonePivot - agentPos).sqrMagnitude;
@@ -48,7 +48,7 @@ public class ACPayForTheatre : AIActivity
             if (distA == distB)
                 return 0;
 
-            return distB - distA;
+            return distA - distB;
         }
         );
         List<IAITargetable> targetables = new List<IAITargetable>();

@@ -163,23 +163,23 @@ public class TheatreManager : MonoBehaviour, ISerializable
         // the NPC list.
         for (int i = 0; i < managerSaveData.recentActorsInZoneNPC.Count; i++)
         {
-            ActiveNPC actor = NPCManager.instance.activeNPCDB.GetItemByID(managerSaveData.recentActorsInZoneNPC[i]);
+            BaseNPC actor = NPCManager.instance.baseNPCDB.GetItemByID(managerSaveData.recentActorsInZoneNPC[i]);
             Zone zone = BuildManager.instance.zoneDB.GetItemByID(managerSaveData.recentActorsInZoneZone[i]);
             if (actor != null && zone != null)
             {
                 // Goes through the Mark methods so duplicates in the save data collapse into one
                 // set entry.
-                MarkActorPerformedOnScene(actor.baseNPC, zone);
+                MarkActorPerformedOnScene(actor, zone);
             }
         }
 
         for (int i = 0; i < managerSaveData.recentVisitorsInZoneNPC.Count; i++)
         {
-            ActiveNPC actor = NPCManager.instance.activeNPCDB.GetItemByID(managerSaveData.recentVisitorsInZoneNPC[i]);
+            BaseNPC actor = NPCManager.instance.baseNPCDB.GetItemByID(managerSaveData.recentVisitorsInZoneNPC[i]);
             Zone zone = BuildManager.instance.zoneDB.GetItemByID(managerSaveData.recentVisitorsInZoneZone[i]);
             if (actor != null && zone != null)
             {
-                MarkVisitorAttendedTheatre(actor.baseNPC, zone);
+                MarkVisitorAttendedTheatre(actor, zone);
             }
         }
         yield break;

@@ -74,5 +74,66 @@ namespace Game.Tests
             Assert.InRange(actor.AIAgent.needs[Needs.AgentNeedName.SelfExpression].GetValue(), 0f, 0.05f);
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void AVisitorBuysHisSeatAtTheNearestPlayingTheatreThatHasOneFree()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            var (actors, farmers, far, farStage, farChair) = Theatre(scene, world);
+            // A second theatre of the actors', near the farmers' home.
+            Zone near = SocietyTown.DrawZone(ZoneName.Theatre, new Vector3Int(10, 10, 0), new Vector3Int(13, 13, 0), false, actors);
+            Structure nearStage = SocietyTown.Build(scene, StructureName.TheatreStage, new Vector3Int(11, 12, 0), InventoryType.WorkStation);
+            Structure nearChair = SocietyTown.Build(scene, StructureName.WoodenChair, new Vector3Int(12, 11, 0));
+            ActiveNPC actor = actors.GetActiveMembers()[0], visitor = farmers.GetActiveMembers()[0];
+            // The actor is at both stages for his play.
+            actor.AIAgent.currentGoal = new GPlayAtTheatre(far);
+            farStage.ReserveAsTarget(actor.AIAgent);
+            nearStage.ReserveAsTarget(actor.AIAgent);
+            // The visitor's plan to see a play asks where a seat is sold.
+            visitor.AIAgent.currentGoal = visitor.AIAgent.availableGoals["GSeeTheatrePlay"];
+            AIActivity pay = visitor.AIAgent.availableActivities["ACPayForTheatre"];
+
+            Assert.Equal(new IAITargetable[] { nearStage, farStage }, pay.GetValidTargets(null));
+
+            // With its seat taken, the near theatre has none to sell.
+            ((StructureBehavior.ChairBehavior)nearChair.GetStructureBehavior()).ReserveAsTheatreChair(actor);
+            Assert.Equal(new IAITargetable[] { farStage }, pay.GetValidTargets(null));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void TheEveningsActorsAndAudienceAreKeptThroughASaveUntilTheDayIsOverAndAnUnusedSeatIsGivenBack()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            var (actors, farmers, theatre, stage, chair) = Theatre(scene, world);
+            TheatreManager theatres = TheatreManager.instance;
+            ActiveNPC actor = actors.GetActiveMembers()[0], visitor = farmers.GetActiveMembers()[0];
+            var seat = (StructureBehavior.ChairBehavior)chair.GetStructureBehavior();
+            // The visitor bought a seat at eight; the actor played and the visitor watched.
+            world.game.SetWorldTime(world.game.GetWorldTime() / WorldTime.GetDayLengthInSeconds() * WorldTime.GetDayLengthInSeconds() + WorldTime.GetDayLengthInSeconds() + 20 * 3600);
+            seat.ReserveAsTheatreChair(visitor);
+            theatres.MarkActorPerformedOnScene(actor.baseNPC, theatre);
+            theatres.MarkVisitorAttendedTheatre(visitor.baseNPC, theatre);
+
+            // Saved and loaded, the manager has the same theatre, evening and audience.
+            ISerializableItem saved = theatres.Serialize();
+            foreach (System.Collections.IDictionary list in new System.Collections.IDictionary[] { theatres.sceneStructures, theatres.chairStructuers, theatres.recentActorsInZone, theatres.recentVisitorsInZone })
+                list.Clear();
+            for (var step = theatres.BindSaveData(saved); step.MoveNext();) { }
+            Assert.Equal(new[] { stage }, theatres.GetTheatreScenes(theatre));
+            Assert.Equal(new[] { chair }, theatres.GetTheatreChairs(theatre));
+            Assert.Equal(new[] { actor.baseNPC }, theatres.recentActorsInZone[theatre]);
+            Assert.Equal(new[] { visitor.baseNPC }, theatres.recentVisitorsInZone[theatre]);
+
+            // Four hours on (past midnight) the seat is for sale again and the evening is forgotten.
+            SocietyTown.RunMinutes(world, 241);
+            Assert.False(visitor.HasTheatreChair());
+            Assert.True(seat.CanBePurchased());
+            Assert.Equal(0, theatres.GetRecentVisitors(theatre));
+            Assert.Equal(0f, theatres.GetRecentActorAverageSkill(theatre));
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
