@@ -80,5 +80,28 @@ namespace Game.Tests
             Assert.Empty(persons.GetImportantPersons(ImportantPersonType.RulerPartner));
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void DismissingTheIntelligenceOfficerStopsTheIntelligenceBeingCollected()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            WorldOrganization lord = LordsFamily(world);
+            ImportantPersonManager persons = ImportantPersonManager.instance;
+            WorldNPC child = lord.GetMembers().Single(npc => npc.GetAssignedWorkGroup() != null && !npc.baseNPC.IsImportantPerson());
+            WorldNPC soldier = lord.GetMembers().First(npc => npc.baseNPC.GetWorkGroupCategory() == WorkGroupCategory.Military);
+            DemesneManager demesne = DemesneManager.instance;
+            Assert.False(demesne.CanCollectNewIntelligence());
+            persons.AssignImportantPerson(child, ImportantPersonType.MasterOfAffairs);
+            persons.AssignImportantPerson(soldier, ImportantPersonType.IntelligenceOfficer);
+            Assert.True(demesne.CanCollectNewIntelligence());
+            demesne.CollectNewIntelligence(PlayerManager.instance.GetActiveRulingOrganization());
+            Assert.True(demesne.IsCollectingIntelligence());
+
+            persons.AssignImportantPerson(soldier, ImportantPersonType.Undefined);
+            Assert.False(demesne.IsCollectingIntelligence());
+            Assert.False(demesne.CanCollectNewIntelligence());
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
