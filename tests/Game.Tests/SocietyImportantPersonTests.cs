@@ -103,5 +103,38 @@ namespace Game.Tests
             Assert.False(demesne.CanCollectNewIntelligence());
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void ACouncillorDismissedIsDemotedAndThinksLessOfTheRulerUnlessUnseatedByForce()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            WorldOrganization lord = LordsFamily(world);
+            ImportantPersonManager persons = ImportantPersonManager.instance;
+            WorldNPC ruler = lord.GetHeadOfOrganization();
+            WorldNPC child = lord.GetMembers().Single(npc => npc.GetAssignedWorkGroup() != null && !npc.baseNPC.IsImportantPerson());
+            // A Master of Coin whose seat comes with a promotion and whose loss costs him his standing with the ruler.
+            var definitions = SocietyTestScene.Get<Dictionary<ImportantPersonType, ImportantPersonDefinition>>(persons, "importantPersonDefinitions");
+            ImportantPersonDefinition coin = definitions[ImportantPersonType.MasterOfCoin] = Object.Instantiate(definitions[ImportantPersonType.MasterOfCoin]);
+            coin.grantsPromotionAndDemotionDebuffs = coin.hasRulerPersonalRelationshipBonusAndPenalty = true;
+            world.npcs.relationshipData.importantPersonRulerPersonalRelationshipSinglePenalty = -0.2f;
+            float standing = child.GetPersonalRelationshipValue(ruler);
+
+            persons.AssignImportantPerson(child, ImportantPersonType.MasterOfCoin, child.GetAssignedWorkGroup(), true);
+            Assert.True(child.debuffModule.HasDebuff(Debuffs.AgentDebuffType.Promoted));
+            Assert.Equal(standing, child.GetPersonalRelationshipValue(ruler), 4);
+
+            persons.AssignImportantPerson(child, ImportantPersonType.Undefined, null, true);
+            Assert.True(child.debuffModule.HasDebuff(Debuffs.AgentDebuffType.Demoted));
+            Assert.Equal(standing - 0.2f, child.GetPersonalRelationshipValue(ruler), 4);
+
+            // Unseated by force (his family fell out with the lord) he goes without penalty.
+            persons.AssignImportantPerson(child, ImportantPersonType.MasterOfCoin, child.GetAssignedWorkGroup(), true);
+            coin.unassignOnNegativeDemesneRelationship = true;
+            persons.TryUnassignOnNegativeDemesneRelationship(child);
+            Assert.False(child.baseNPC.IsImportantPerson());
+            Assert.Equal(standing - 0.2f, child.GetPersonalRelationshipValue(ruler), 4);
+            world.AssertNoExceptionsLogged();
+        }
     }
 }

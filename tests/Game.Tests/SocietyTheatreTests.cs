@@ -135,5 +135,25 @@ namespace Game.Tests
             Assert.Equal(0f, theatres.GetRecentActorAverageSkill(theatre));
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void TicketMoneyLeftOnTheStageIsTakenByTheActorsInTheMorning()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            var (actors, farmers, theatre, stage, chair) = Theatre(scene, world);
+            ActiveNPC actor = actors.GetActiveMembers()[0];
+            ((Inventory)stage.GetInventory()).AddResource(ResourceName.Money, 7);
+            int Earned() => actor.GetInventory().GetResourceAmount(ResourceName.Money) + actors.GetOrganizationInanimateCollection().GetInventory().GetResourceAmount(ResourceName.Money);
+            uint midnight = world.game.GetWorldTime() / WorldTime.GetDayLengthInSeconds() * WorldTime.GetDayLengthInSeconds() + WorldTime.GetDayLengthInSeconds();
+
+            // In the morning the actor takes it.
+            world.game.SetWorldTime(midnight + 9 * 3600);
+            for (int minute = 0; minute < 120 && stage.GetInventory().GetResourceAmount(ResourceName.Money) > 0; minute += 5)
+                SocietyTown.RunMinutes(world, 5);
+            Assert.Equal(0, stage.GetInventory().GetResourceAmount(ResourceName.Money));
+            Assert.Equal(7, Earned());
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
