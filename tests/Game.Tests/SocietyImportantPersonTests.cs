@@ -136,5 +136,23 @@ namespace Game.Tests
             Assert.Equal(standing - 0.2f, child.GetPersonalRelationshipValue(ruler), 4);
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void AnExpelledFamilysGeneralLosesHisRank()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = SocietyTown.NewGameWithFamily(world, 1);
+            ImportantPersonManager persons = ImportantPersonManager.instance;
+            persons.AfterLoadingFinished().MoveNext();
+            WorldNPC general = family.GetActiveMembers()[0].worldNPC;
+            persons.AssignImportantPerson(general, ImportantPersonType.General);
+            Assert.Same(general, persons.GetImportantPerson(ImportantPersonType.General));
+
+            world.npcs.ExpelFamily(family, false);
+            Assert.False(persons.ImportantPersonExists(ImportantPersonType.General));
+            Assert.False(general.baseNPC.IsImportantPerson());
+            world.AssertNoExceptionsLogged();
+        }
     }
 }

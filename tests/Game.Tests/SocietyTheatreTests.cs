@@ -99,6 +99,11 @@ namespace Game.Tests
             // With its seat taken, the near theatre has none to sell.
             ((StructureBehavior.ChairBehavior)nearChair.GetStructureBehavior()).ReserveAsTheatreChair(actor);
             Assert.Equal(new IAITargetable[] { farStage }, pay.GetValidTargets(null));
+
+            // With its stage taken down, the far theatre has no play to sell either.
+            farStage.Remove();
+            Assert.Empty(TheatreManager.instance.GetTheatreScenes(far));
+            Assert.Null(pay.GetValidTargets(null));
             world.AssertNoExceptionsLogged();
         }
 
