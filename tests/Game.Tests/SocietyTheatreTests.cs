@@ -17,6 +17,7 @@ namespace Game.Tests
             world.NewGame(16, 16, w =>
             {
                 WorldOrganization acting = w.npcs.GenerateFamilyBusiness(0, NPCProfessionName.Acting, false, 2, false);
+                // A one-person family is generated with a young head, and the young do not act: this one has grown up.
                 acting.GetHeadOfOrganization().baseNPC.ageGroup = NPCAgeGroup.Adult;
                 actors = w.npcs.SpawnFamilyImmediate(acting, new Vector3Int(6, 8, 0));
                 farmers = w.npcs.SpawnFamilyImmediate(w.npcs.GenerateFamilyBusiness(0, NPCProfessionName.Farming, false, 0, false), new Vector3Int(10, 8, 0));
