@@ -78,7 +78,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 
 			int targetMin = Mathf.RoundToInt(DemesneManager.instance.demesneData.demesnePayHappinessThreshold * (baseNPC.IsPaidByHighCouncil() ? DemesneManager.instance.demesneData.highCouncilPayMultiplier : 1));
 			int targetMax = Mathf.RoundToInt(DemesneManager.instance.demesneData.demesnePayMaxHappinessThreshold * (baseNPC.IsPaidByHighCouncil() ? DemesneManager.instance.demesneData.highCouncilPayMultiplier : 1));
-			if (demesnePaymentReceived < targetMin)
+			if (demesnePaymentReceived < targetMin * percentageOfWorkDone)
 			{
 				// Underpaid gives a value from -1 to 0. For example, receiving 10 against a min of
 				// 40 at 0.5 work gives 10/20 - 1 = -0.5.

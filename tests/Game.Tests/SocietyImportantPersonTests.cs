@@ -154,5 +154,43 @@ namespace Game.Tests
             Assert.False(general.baseNPC.IsImportantPerson());
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void OnPayDayAGuardOfTheLordTakesHisPayForTheDaysHeServedFromTheLordsChest()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            world.OpenWorkGroup(WorkGroupName.DayGuard, WorkGroupCategory.Military);
+            world.OpenWorkGroup(WorkGroupName.Cooks, WorkGroupCategory.Servant);
+            WorldOrganization lord = LordsFamily(world);
+            WorldNPC[] guards = lord.GetMembers().Where(npc => npc.GetAssignedWorkGroupName() == WorkGroupName.DayGuard).ToArray();
+            WorldNPC guard = guards[0];
+            guard.GetAssignedWorkGroup().SetIndividualPayAmount(150);
+            SocietyTown.DrawZone(ZoneName.Warehouse, new Vector3Int(11, 2, 0), new Vector3Int(13, 4, 0), true);
+            Structure chest = SocietyTown.Build(scene, StructureName.Chest, new Vector3Int(12, 3, 0), InventoryType.Chest);
+            ((Inventory)chest.GetInventory()).AddResource(ResourceName.Money, 100);
+            // Tomorrow is pay day; he has served one day of the season's 15 by then.
+            DemesneManager.instance.demesneData.demesnePaymentDayIndex = (int)WorldTime.GetDayOfSeasonIndex(world.game.GetWorldTime()) + 1;
+
+            SocietyTown.RunThroughMorning(world);
+            Assert.Equal(10, guard.activeNPC.GetDemesnePrivatePaymentToCollect());
+            for (int minute = 0; minute < 120 && guard.activeNPC.GetDemesnePrivatePaymentToCollect() > 0; minute += 5)
+                SocietyTown.RunMinutes(world, 5);
+            Assert.Equal(0, guard.activeNPC.GetDemesnePrivatePaymentToCollect());
+            Assert.Equal(10, guard.GetInventory().GetResourceAmount(ResourceName.Money));
+            Assert.Equal(100 - 10 * guards.Length, chest.GetInventory().GetResourceAmount(ResourceName.Money));
+
+            // At the end of pay day his pay is weighed against the season's pay that contents a guard (40) and the most that
+            // can please him (100), for the part of the season he served: 10 for one day in 15 is more than the most.
+            DemesneData data = DemesneManager.instance.demesneData;
+            data.demesnePayHappinessThreshold = 40;
+            data.demesnePayMaxHappinessThreshold = 100;
+            uint day = WorldTime.GetDayLengthInSeconds();
+            world.game.SetWorldTime(world.game.GetWorldTime() / day * day + day - 30);
+            SocietyTown.RunMinutes(world, 1);
+            Assert.Equal(1f, guard.activeNPC.GetDemesnePrivatePayTargetDistance());
+            Assert.Equal(0, guard.activeNPC.GetDemesnePrivatePaymentToCollect());
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
