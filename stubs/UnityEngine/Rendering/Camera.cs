@@ -8,11 +8,21 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        /// <summary>The first enabled camera whose GameObject is tagged MainCamera, as in Unity.</summary>
+        /// <summary>Every camera made, in the order made; Unity too keeps its cameras in a list,
+        /// so that Camera.main does not search every object of the scene.</summary>
+        static readonly System.Collections.Generic.List<Camera> cameras = new System.Collections.Generic.List<Camera>();
+
+        public Camera() => cameras.Add(this);
+
+        /// <summary>The first enabled camera whose GameObject is active and tagged MainCamera, as in Unity.</summary>
         public static Camera main
-            => GameObject.FindGameObjectsWithTag("MainCamera")
-                .Select(go => go.GetComponent<Camera>())
-                .FirstOrDefault(c => c != null && c.enabled);
+        {
+            get
+            {
+                cameras.RemoveAll(c => !IsAlive(c));
+                return cameras.FirstOrDefault(c => c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera");
+            }
+        }
 
         public float orthographicSize { get; set; } = 5f;
 
