@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using OdinSerializer;
 using UnityEngine;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -66,6 +67,22 @@ namespace Game.Tests
         }
 
         public string Log => log.ToString();
+
+        /// <summary>Runs frames until the loading in progress is over (at most the given number).</summary>
+        public void FramesWhileLoading(int most = 2000)
+        {
+            for (int i = 0; i < most && loading.IsLoading(); i++)
+                Start.Program.RunFrame();
+            Assert.False(loading.IsLoading());
+        }
+
+        /// <summary>Fails with the first exception the game logged since this start.</summary>
+        public void AssertNoExceptionsLogged()
+        {
+            int at = Log.IndexOf("Exception: ", StringComparison.Ordinal);
+            if (at >= 0)
+                throw new Xunit.Sdk.XunitException("Logged: " + Log.Substring(at, Math.Min(1500, Log.Length - at)));
+        }
 
         /// <summary>The open confirm dialogues' messages, in the order they opened.</summary>
         public static List<string> ConfirmMessages() => GameObjectsAlive()

@@ -31,6 +31,13 @@ namespace Game.Tests
             Assert.True(GameObject.Find("Loading Splash Screen").activeInHierarchy);
             string menuSave = Path.Combine(Application.streamingAssetsPath, "MainMenu", "Menugame.sgz");
             Assert.Contains(menuSave, game.Log);
+
+            // Once it is loaded the main menu shows over it.
+            game.FramesWhileLoading();
+            Assert.True(game.loading.IsInMainMenu());
+            Assert.NotNull(GameObject.Find("Main Menu"));
+            Assert.Null(GameObject.Find("Loading Splash Screen"));
+            game.AssertNoExceptionsLogged();
         }
 
         [Fact]
