@@ -41,6 +41,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ANewGameStartedFromTheMainMenuLoadsAndItsFamiliesLiveThroughADay()
+        {
+            using StartGame game = StartGame.First();
+            game.FramesWhileLoading();
+
+            // As the new game screen names the settlement and the character screen, confirmed,
+            // hands on the ruling family and starts the game.
+            game.loading.lastGameConfig.settlementName = "Oakvale";
+            game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
+            game.loading.StartNewGame();
+            Assert.True(game.loading.IsLoading());
+            game.FramesWhileLoading();
+            Assert.False(game.loading.IsInMainMenu());
+            Assert.Equal("Oakvale", GameManager.instance.settlementName);
+            var families = NPCManager.instance.activeNPCDB.GetAllItems().ToList();
+            Assert.NotEmpty(families);
+
+            // The player lets the time run: a day passes and everyone lives through it.
+            GameManager.instance.PauseGamePlayer(false);
+            GameManager.instance.SetGameSpeedLvl(5);
+            uint day = WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime());
+            for (int i = 0; i < 3000 && WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime()) == day; i++)
+                Start.Program.RunFrame();
+            Assert.Equal(day + 1, WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime()));
+            Assert.All(families, npc => Assert.True(npc.baseNPC.IsAlive()));
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void SettingsSavedFromTheSettingsScreenAreTheNextStartsSettings()
         {
             using (StartGame game = StartGame.First())
