@@ -344,10 +344,8 @@ public class MilitaryManager : MonoBehaviour, ISerializable {
         PlayerManager.instance.settlementDebuffModule.AddDebuff(DebuffManager.instance.CreateDebuff(SettlementDebuffType.AssassinationUncovered));
     }
     private void OnHourTick(uint hour, uint deltaHours) {
-        // Math.Min caps the drop at the current value, so the meter cannot go below 0 as long as
-        // the product is non-positive. A positive depletion setting would instead make the meter
-        // rise.
-        assasinationThreatMeter -= Mathf.Min(assasinationThreatMeter, -(militaryData.assainationThreatDepletionPerHour * deltaHours));
+        // Math.Min caps the drop at the current value, so the meter cannot go below 0.
+        assasinationThreatMeter -= Mathf.Min(assasinationThreatMeter, militaryData.assainationThreatDepletionPerHour * deltaHours);
         // While the uncovered debuff is active the meter is held at full, so any assassination in
         // that period is certain to be uncovered.
         if (PlayerManager.instance.settlementDebuffModule.HasDebuff(SettlementDebuffType.AssassinationUncovered)) {

@@ -30,5 +30,47 @@ namespace Game.Tests
             Assert.Contains(recruit, recruit.GetAssignedWorkGroup().GetActiveMembers());
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void TheAssassinationThreatFallsByTheHourAndAnAssassinationSureToBeSeenIsUncoveredInTheMorning()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = Town(world);
+            MilitaryManager military = MilitaryManager.instance;
+            military.militaryData.minMaxSuspiciousnessPerAssassination = new Vector2(0.3f, 0.3f);
+            military.militaryData.assainationThreatDepletionPerHour = 0.1f;
+            ActiveNPC target = family.GetActiveMembers()[0];
+            Assert.True(military.CanBeMarkedForAssassination(target));
+            military.MarkForAssassination(target);
+
+            // The intelligence officer has done the deed (as ACCommitMurderByAssassination reports it).
+            military.OnAssassinationPerformed();
+            Assert.False(military.HasAssassinationTarget());
+            Assert.Equal(0.3f, military.GetAssasinationThreatLevel(), 3);
+            // Each hour the threat shown on the assassinate button falls by the setting, and not below nothing.
+            SocietyTown.RunThroughHourTick(world);
+            Assert.Equal(0.2f, military.GetAssasinationThreatLevel(), 3);
+            military.militaryData.assainationThreatDepletionPerHour = 0.5f;
+            SocietyTown.RunThroughHourTick(world);
+            Assert.Equal(0f, military.GetAssasinationThreatLevel(), 3);
+
+            // A second assassination that night at full threat is uncovered the next morning.
+            military.militaryData.minMaxSuspiciousnessPerAssassination = new Vector2(1.5f, 1.5f);
+            military.militaryData.assainationThreatDepletionPerHour = 0f;
+            // The family mourns for days.
+            Debuffs.DebuffManager.instance.debuffFactory.GetDebuffDefinitions()[Debuffs.DebuffContext.Family][(int)Debuffs.FamilyDebuffType.FamilyMemberAssassinated].durationType = Debuffs.DebuffDefinition.DurationType.Infinite;
+            military.MarkForAssassination(target);
+            military.OnAssassinationPerformed();
+            Assert.Equal(1f, military.GetAssasinationThreatLevel(), 3);
+            SocietyTown.RunThroughMorning(world);
+            Assert.True(PlayerManager.instance.settlementDebuffModule.HasDebuff(Debuffs.SettlementDebuffType.AssassinationUncovered));
+            Assert.True(family.debuffModule.HasDebuff(Debuffs.FamilyDebuffType.FamilyMemberAssassinated));
+            Assert.False(military.performedAssassinationTonight);
+            // While the settlement bears it the threat stays full.
+            SocietyTown.RunThroughHourTick(world);
+            Assert.Equal(1f, military.GetAssasinationThreatLevel(), 3);
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
