@@ -72,5 +72,45 @@ namespace Game.Tests
             Assert.Equal(1f, military.GetAssasinationThreatLevel(), 3);
             world.AssertNoExceptionsLogged();
         }
+
+        static WorkGroup.WorkGroupState State(WorkGroup group) => SocietyTestScene.Get<WorkGroup.WorkGroupState>(group, "workGroupState");
+
+        /// <summary>Runs the game minute by minute until the regiment is in the state (at most the given hours).</summary>
+        static void RunUntil(AIWorld world, WorkGroup group, WorkGroup.WorkGroupState state, int hours)
+        {
+            for (int minute = 0; minute < hours * 60 && State(group) != state; minute++)
+                SocietyTown.RunMinutes(world, 1);
+            Assert.Equal(state, State(group));
+        }
+
+        [Fact]
+        public void ARegimentSentToWarMeetsAtTheBarracksLeavesTheMapAndComesBackAfterTheWar()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            Town(world);
+            ActiveOrganization ruling = PlayerManager.instance.GetActiveRulingOrganization();
+            SocietyTown.DrawZone(ZoneName.Barracks, new Vector3Int(6, 2, 0), new Vector3Int(9, 4, 0), ruling: true).GetZoneAsset().isArmyMeetupZone = true;
+            MilitaryData data = MilitaryManager.instance.militaryData;
+            data.warTimeRandomMinMaxHours = new Vector2Int(10, 10);
+            data.warAllDieChance = data.warBaseDeathChance = data.warHorseDeathChance = 0f;
+            WorkGroup regiment = ruling.worldOrganization.GetWorkGroups()[WorkGroupName.Soldiers][0];
+            List<WorldNPC> soldiers = regiment.GetActiveMembers().ConvertAll(member => member.worldNPC);
+            Assert.NotEmpty(soldiers);
+            Assert.True(regiment.IsReadyToSendToWar());
+
+            // What the family book does when the player confirms the order.
+            regiment.SetStateWithInteractPosition(ruling.GetOwnedZones(false), WorkGroup.WorkGroupState.PreparingToLeave, true);
+            Assert.True(regiment.IsInWar());
+            Assert.Equal(ZoneName.Barracks, WorldManager.instance.mapData[regiment.GetWorldInteractPosition().x, regiment.GetWorldInteractPosition().y].zone.GetZoneAsset().zoneName);
+            RunUntil(world, regiment, WorkGroup.WorkGroupState.Leaving, 12);
+            RunUntil(world, regiment, WorkGroup.WorkGroupState.Left, 12);
+            Assert.All(soldiers, soldier => Assert.False(soldier.HasActiveNPC()));
+            RunUntil(world, regiment, WorkGroup.WorkGroupState.Returning, 12);
+            RunUntil(world, regiment, WorkGroup.WorkGroupState.Default, 30);
+            Assert.False(regiment.IsInWar());
+            Assert.All(soldiers, soldier => Assert.Contains(soldier.activeNPC, regiment.GetActiveMembers()));
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
