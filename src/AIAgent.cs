@@ -4606,7 +4606,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 				float hp = targetAIAgentType.GetCurrentHP();
 
 				// Without intent to kill, a lethal blow is reduced 95% of the time. It leaves HP
-				// just above the faint threshold amount, so the target faints rather than dies.
+				// at nine tenths of the faint threshold of max HP, so the target faints rather than dies.
 				if (!intentionToKillFightingTarget && hp < finalDamage && MathUtils.RollChance(0.95f))
 				{
 					// The reason it is not just equal to hp is that if the agent in the next step
@@ -4614,7 +4614,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 					// faint freshly unfainted agents, which can soft-lock pathfinders. This means
 					// it is thus NOT the best solution and should be changed in the future to avoid
 					// that double casting.
-					float amountForFaint = AIManager.instance.fightingData.faintPercentageThreshold * 0.9f;
+					float amountForFaint = AIManager.instance.fightingData.faintPercentageThreshold * 0.9f * targetAIAgentType.GetAgent().GetMaxHealth();
 					finalDamage = Mathf.Max(hp - amountForFaint, 0);
 				}
 			}
@@ -4742,7 +4742,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 					// faint freshly unfainted agents, which can soft-lock pathfinders. This means
 					// it is thus NOT the best solution and should be changed in the future to avoid
 					// that double casting.
-					float amountForFaint = AIManager.instance.fightingData.faintPercentageThreshold * 0.9f;
+					float amountForFaint = AIManager.instance.fightingData.faintPercentageThreshold * 0.9f * targetAIAgentType.GetAgent().GetMaxHealth();
 					finalDamage = Mathf.Max(hp - amountForFaint, 0);
 				}
 			}

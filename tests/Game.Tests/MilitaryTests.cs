@@ -112,5 +112,35 @@ namespace Game.Tests
             Assert.All(soldiers, soldier => Assert.Contains(soldier.activeNPC, regiment.GetActiveMembers()));
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void TwoVillagersWhoHateEachOtherFightUntilOneFaintsAndNeitherDies()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = Town(world);
+            Random.InitState(7);
+            // Every blow lands and would kill: without the wish to kill, it leaves the loser fainted instead.
+            FightingData fighting = AIManager.instance.fightingData;
+            fighting.meleeHitFlatChance = 1f;
+            fighting.criticalHitChance = 0f;
+            fighting.flatMeleeDamage = 10f;
+            AIAgent first = family.GetActiveMembers()[0].AIAgent, second = family.GetActiveMembers()[1].AIAgent;
+
+            // As a bad argument between them ends (ActiveNPC_Interaction).
+            first.SetFightingTarget(second);
+            second.SetFightingTarget(first);
+            for (int minute = 0; minute < 60 && (first.GetFightingTarget() != null || second.GetFightingTarget() != null); minute++)
+                SocietyTown.RunMinutes(world, 1);
+
+            Assert.Null(first.GetFightingTarget());
+            Assert.Null(second.GetFightingTarget());
+            AIAgent loser = first.isFainted ? first : second;
+            Assert.True(loser.isFainted);
+            Assert.False(loser.IsShuttingDown());
+            // Knocked down to nine tenths of the fainting threshold of his health.
+            Assert.Equal(0.09f, loser.GetCurrentHealthPercentage(), 2);
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
