@@ -142,5 +142,34 @@ namespace Game.Tests
             Assert.Equal(0.09f, loser.GetCurrentHealthPercentage(), 2);
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void ADayGuardHoldsTheGuardPostFromTheDayWatchUntilTheNightWatch()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            world.OpenWorkGroup(WorkGroupName.DayGuard, WorkGroupCategory.Military);
+            SocietyTown.NewGameWithFamily(world, 0);
+            MilitaryData data = MilitaryManager.instance.militaryData;
+            data.dayGuardStart = 6;
+            data.nightGuardStart = 20;
+            Structure post = SocietyTown.Build(scene, StructureName.GuardPost, new Vector3Int(8, 4, 0));
+            Assert.Contains(post, MilitaryManager.instance.GetGuardPosts());
+            var station = (StructureBehavior.ObservingStationBehavior)post.GetStructureBehavior();
+            List<ActiveNPC> guards = PlayerManager.instance.GetActiveRulingOrganization().worldOrganization.GetWorkGroups()[WorkGroupName.DayGuard][0].GetActiveMembers();
+            Assert.NotEmpty(guards);
+
+            world.game.SetWorldTime(9 * 3600);
+            for (int minute = 0; minute < 240 && !station.HasOccupier(); minute++)
+                SocietyTown.RunMinutes(world, 1);
+            Assert.Contains((ActiveNPC)station.GetOccupier(), guards);
+
+            // At the night watch the day guard leaves his post.
+            world.game.SetWorldTime(20 * 3600);
+            for (int minute = 0; minute < 120 && station.HasOccupier(); minute++)
+                SocietyTown.RunMinutes(world, 1);
+            Assert.False(station.HasOccupier());
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
