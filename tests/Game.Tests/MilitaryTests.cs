@@ -114,18 +114,23 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TwoVillagersWhoHateEachOtherFightUntilOneFaintsAndNeitherDies()
+        public void TwoSoldiersWhoHateEachOtherFightUntilOneFaintsAndNeitherDies()
         {
             using var scene = new WorldScene();
             using var world = new AIWorld().WithNPCData();
-            ActiveOrganization family = Town(world);
+            Town(world);
             Random.InitState(7);
             // Every blow lands and would kill: without the wish to kill, it leaves the loser fainted instead.
             FightingData fighting = AIManager.instance.fightingData;
             fighting.meleeHitFlatChance = 1f;
             fighting.criticalHitChance = 0f;
             fighting.flatMeleeDamage = 10f;
-            AIAgent first = family.GetActiveMembers()[0].AIAgent, second = family.GetActiveMembers()[1].AIAgent;
+            // Two soldiers of the demesne.
+            List<ActiveNPC> soldiers = PlayerManager.instance.GetActiveRulingOrganization().worldOrganization.GetWorkGroups()[WorkGroupName.Soldiers][0].GetActiveMembers();
+            AIAgent first = soldiers[0].AIAgent, second = soldiers[1].AIAgent;
+            // Past their prime: half the health of a grown man.
+            first.SetMaxHP(0.5f);
+            second.SetMaxHP(0.5f);
 
             // As a bad argument between them ends (ActiveNPC_Interaction).
             first.SetFightingTarget(second);
