@@ -83,24 +83,34 @@ namespace Game.Tests
             Assert.Equal(state, State(group));
         }
 
-        [Fact]
-        public void ARegimentSentToWarMeetsAtTheBarracksLeavesTheMapAndComesBackAfterTheWar()
+        /// <summary>
+        /// The demesne's regiment ordered to war as the family book does when the player confirms, with a barracks to meet at
+        /// and a war of ten hours that all survive unless all die.
+        /// </summary>
+        static WorkGroup SendRegimentToWar(AIWorld world, float allDieChance, out List<WorldNPC> soldiers)
         {
-            using var scene = new WorldScene();
-            using var world = new AIWorld().WithNPCData();
             Town(world);
             ActiveOrganization ruling = PlayerManager.instance.GetActiveRulingOrganization();
             SocietyTown.DrawZone(ZoneName.Barracks, new Vector3Int(6, 2, 0), new Vector3Int(9, 4, 0), ruling: true).GetZoneAsset().isArmyMeetupZone = true;
             MilitaryData data = MilitaryManager.instance.militaryData;
             data.warTimeRandomMinMaxHours = new Vector2Int(10, 10);
-            data.warAllDieChance = data.warBaseDeathChance = data.warHorseDeathChance = 0f;
+            data.warBaseDeathChance = data.warHorseDeathChance = 0f;
+            data.warAllDieChance = allDieChance;
             WorkGroup regiment = ruling.worldOrganization.GetWorkGroups()[WorkGroupName.Soldiers][0];
-            List<WorldNPC> soldiers = regiment.GetActiveMembers().ConvertAll(member => member.worldNPC);
+            soldiers = regiment.GetActiveMembers().ConvertAll(member => member.worldNPC);
             Assert.NotEmpty(soldiers);
             Assert.True(regiment.IsReadyToSendToWar());
-
-            // What the family book does when the player confirms the order.
             regiment.SetStateWithInteractPosition(ruling.GetOwnedZones(false), WorkGroup.WorkGroupState.PreparingToLeave, true);
+            return regiment;
+        }
+
+        [Fact]
+        public void ARegimentSentToWarMeetsAtTheBarracksLeavesTheMapAndComesBackAfterTheWar()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            WorkGroup regiment = SendRegimentToWar(world, 0f, out List<WorldNPC> soldiers);
+
             Assert.True(regiment.IsInWar());
             Assert.Equal(ZoneName.Barracks, WorldManager.instance.mapData[regiment.GetWorldInteractPosition().x, regiment.GetWorldInteractPosition().y].zone.GetZoneAsset().zoneName);
             RunUntil(world, regiment, WorkGroup.WorkGroupState.Leaving, 12);
@@ -110,6 +120,27 @@ namespace Game.Tests
             RunUntil(world, regiment, WorkGroup.WorkGroupState.Default, 30);
             Assert.False(regiment.IsInWar());
             Assert.All(soldiers, soldier => Assert.Contains(soldier.activeNPC, regiment.GetActiveMembers()));
+            Assert.All(soldiers, soldier => Assert.True(soldier.HasSkill(Skills.SkillName.WarVeteran)));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void ARegimentThatAllDiesInTheWarDoesNotComeBack()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            WorkGroup regiment = SendRegimentToWar(world, 1f, out List<WorldNPC> soldiers);
+
+            RunUntil(world, regiment, WorkGroup.WorkGroupState.Left, 24);
+            RunUntil(world, regiment, WorkGroup.WorkGroupState.Default, 12);
+            Assert.All(soldiers, soldier =>
+            {
+                Assert.False(soldier.HasActiveNPC());
+                Assert.True(soldier.wasRemovedByDeath);
+                Assert.Equal(AIAgentDamageType.War, soldier.deathDamageType);
+            });
+            Assert.Empty(regiment.GetActiveMembers());
+            Assert.False(regiment.IsReadyToSendToWar());
             world.AssertNoExceptionsLogged();
         }
 
@@ -174,6 +205,45 @@ namespace Game.Tests
             for (int minute = 0; minute < 120 && station.HasOccupier(); minute++)
                 SocietyTown.RunMinutes(world, 1);
             Assert.False(station.HasOccupier());
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void ASoldierPromotedToGeneralLeadsTheRegimentAndTheMarshalsStatsAndServiceRaiseTheSurvivalOfTheWar()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            world.OpenWorkGroup(WorkGroupName.HighCouncil, WorkGroupCategory.Military);
+            Town(world);
+            MilitaryManager military = MilitaryManager.instance;
+            WorldOrganization ruling = PlayerManager.instance.GetWorldRulingOrganization();
+            WorkGroup regiment = ruling.GetWorkGroups()[WorkGroupName.Soldiers][0];
+            List<ActiveNPC> soldiers = regiment.GetActiveMembers();
+            WorldNPC general = soldiers[0].worldNPC, marshal = soldiers[1].worldNPC;
+
+            military.PromoteToGeneral(general, regiment);
+            Assert.Equal(ImportantPersonType.General, general.baseNPC.GetImportantPersonType());
+            Assert.False(military.CanSendSoldiersToWar());
+            Assert.Equal(0f, military.GetMarshalWarAllDieSurvivalBonus());
+
+            // The family book's promotion to marshal, into the high council.
+            ImportantPersonManager.instance.AssignImportantPerson(marshal, ImportantPersonType.Marshal, ruling.GetWorkGroups()[WorkGroupName.HighCouncil][0]);
+            Assert.True(military.CanSendSoldiersToWar());
+            world.game.gameSettings.maxStatPoints = 10;
+            marshal.baseNPC.STR = 3;
+            marshal.baseNPC.DEX = 5;
+            marshal.baseNPC.INT = 7;
+            MilitaryData data = military.militaryData;
+            data.marshalMaxStatsAllDieSurvivalBonus = 0.2f;
+            data.marshalWarVeteranAllDieSurvivalBonus = 0.1f;
+            data.marshalMaxStatsPersonalSurvivalBonus = 0.4f;
+            data.marshalWarVeteranPersonalSurvivalBonus = 0.3f;
+            // Half the stats he could have: half of each stats bonus.
+            Assert.Equal(0.1f, military.GetMarshalWarAllDieSurvivalBonus(), 4);
+            Assert.Equal(0.2f, military.GetMarshalWarPersonalSurvivalBonus(), 4);
+            marshal.AddSkill(Skills.SkillName.WarVeteran);
+            Assert.Equal(0.2f, military.GetMarshalWarAllDieSurvivalBonus(), 4);
+            Assert.Equal(0.5f, military.GetMarshalWarPersonalSurvivalBonus(), 4);
             world.AssertNoExceptionsLogged();
         }
     }
