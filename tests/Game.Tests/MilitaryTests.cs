@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using OdinSerializer;
 using UnityEngine;
 using Xunit;
 
@@ -244,6 +245,32 @@ namespace Game.Tests
             marshal.AddSkill(Skills.SkillName.WarVeteran);
             Assert.Equal(0.2f, military.GetMarshalWarAllDieSurvivalBonus(), 4);
             Assert.Equal(0.5f, military.GetMarshalWarPersonalSurvivalBonus(), 4);
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void TheAssassinationOrderAndItsThreatComeBackFromASavedGame()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = Town(world);
+            MilitaryManager military = MilitaryManager.instance;
+            military.militaryData.minMaxSuspiciousnessPerAssassination = new Vector2(0.4f, 0.4f);
+            ActiveNPC first = family.GetActiveMembers()[0], second = family.GetActiveMembers()[1];
+            military.MarkForAssassination(first);
+            military.OnAssassinationPerformed();
+            military.MarkForAssassination(second);
+            byte[] bytes = SerializationUtility.SerializeValue((MilitaryManagerSaveData)military.Serialize(), DataFormat.Binary);
+            var saved = SerializationUtility.DeserializeValue<MilitaryManagerSaveData>(bytes, DataFormat.Binary);
+
+            // The manager of the next session loads it, then binds it once the people are loaded.
+            MilitaryManager loaded = world.Make<MilitaryManager>("Military Manager");
+            for (System.Collections.IEnumerator step = loaded.LoadSaveData(saved); step.MoveNext();) { }
+            for (System.Collections.IEnumerator step = loaded.BindSaveData(saved); step.MoveNext();) { }
+            Assert.True(loaded.IsMarkedForAssassination(second));
+            Assert.True(loaded.performedAssassinationTonight);
+            Assert.Equal(0.4f, loaded.GetAssasinationThreatLevel(), 3);
+            Assert.Same(family, SocietyTestScene.Get<ActiveOrganization>(loaded, "assassinationTargetedOrganization"));
             world.AssertNoExceptionsLogged();
         }
     }
