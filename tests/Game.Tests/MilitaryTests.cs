@@ -273,5 +273,35 @@ namespace Game.Tests
             Assert.Same(family, SocietyTestScene.Get<ActiveOrganization>(loaded, "assassinationTargetedOrganization"));
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void AWildBoarMarkedToBeKilledIsHuntedDownByTheGuards()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            world.OpenWorkGroup(WorkGroupName.DayGuard, WorkGroupCategory.Military);
+            Herd herd = null;
+            world.NewGame(16, 16, w =>
+            {
+                AnimalData.Data boars = w.animals.animalData.spawnData[(int)AnimalName.Boar];
+                herd = w.animals.GenerateHerd(boars);
+                w.animals.SpawnHerdImmediate(herd, new Vector3Int(4, 8, 0));
+            });
+            ActiveAnimal boar = world.animals.activeAnimals[0];
+            // The scene's arrow prefab, for guards with bows.
+            world.npcs.arrowFactory = new ArrowFactory(world.Prefab<Arrow>("Arrow"));
+            List<ActiveNPC> guards = PlayerManager.instance.GetActiveRulingOrganization().worldOrganization.GetWorkGroups()[WorkGroupName.DayGuard][0].GetActiveMembers();
+
+            // The player picks "kill" for the wild animal.
+            boar.MarkWildAnimalToBeKilled(true);
+            Assert.Contains(boar, WorldManager.instance.deathMarkedAnimals);
+            for (int minute = 0; minute < 600 && world.animals.activeAnimals.Contains(boar); minute++)
+                SocietyTown.RunMinutes(world, 1);
+
+            Assert.DoesNotContain(boar, world.animals.activeAnimals);
+            Assert.Empty(WorldManager.instance.deathMarkedAnimals);
+            Assert.All(guards, guard => Assert.False(guard.AIAgent.IsShuttingDown()));
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
