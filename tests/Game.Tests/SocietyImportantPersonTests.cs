@@ -1,0 +1,158 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game singletons")]
+    public class SocietyImportantPersonTests
+    {
+        /// <summary>
+        /// A new game whose lord's family is the ruler, the ruler's partner (as the game generates them) and a grown child, all in
+        /// the family's Ruler work group; then the manager's new-game step, which the program runs after the world is made.
+        /// </summary>
+        static WorldOrganization LordsFamily(AIWorld world)
+        {
+            world.OpenWorkGroup(WorkGroupName.Ruler, WorkGroupCategory.Ruler);
+            world.NewGame(16, 16, null, family =>
+            {
+                family.RandomizeDefaultValues(true, 1, new List<bool> { false }, new List<int> { 0 });
+                family.childrenData[0].ageGroupID = (int)NPCAgeGroup.Adult;
+            });
+            ImportantPersonManager.instance.InitNewGameData();
+            ImportantPersonManager.instance.AfterLoadingFinished().MoveNext();
+            return PlayerManager.instance.GetWorldRulingOrganization();
+        }
+
+        [Fact]
+        public void TheLordAppointsHisGrownChildMasterOfCoinAndDismissesHim()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            WorldOrganization lord = LordsFamily(world);
+            ImportantPersonManager persons = ImportantPersonManager.instance;
+            WorldNPC ruler = lord.GetHeadOfOrganization(), partner = ruler.GetPartner();
+            WorldNPC child = lord.GetMembers().Single(npc => npc.GetAssignedWorkGroup() != null && !npc.baseNPC.IsImportantPerson());
+            WorkGroup group = child.GetAssignedWorkGroup();
+            // The game starts with the lord and his partner in their seats.
+            Assert.Same(ruler, persons.GetImportantPerson(ImportantPersonType.Ruler));
+            Assert.Same(partner, persons.GetImportantPerson(ImportantPersonType.RulerPartner));
+            var added = new List<WorldNPC>();
+            persons.onWorldImportantPersonAdded.AddListener(added.Add);
+
+            // The population book offers the seat to the child, not to the ruler who holds one already.
+            Assert.False(persons.CanBeAssignedImportantPerson(ruler, ImportantPersonType.MasterOfCoin, group));
+            Assert.True(persons.CanBeAssignedImportantPerson(child, ImportantPersonType.MasterOfCoin, group));
+            persons.AssignImportantPerson(child, ImportantPersonType.MasterOfCoin, group, true);
+            Assert.Equal(ImportantPersonType.MasterOfCoin, child.baseNPC.GetImportantPersonType());
+            Assert.Same(child, persons.GetImportantPerson(ImportantPersonType.MasterOfCoin));
+            Assert.Equal(new[] { child }, added);
+            // There is one Master of Coin in the world.
+            Assert.False(persons.CanBeAssignedImportantPerson(partner, ImportantPersonType.MasterOfCoin, group));
+
+            // Dismissed, he leaves the seat empty.
+            persons.AssignImportantPerson(child, ImportantPersonType.Undefined, null, true);
+            Assert.False(child.baseNPC.IsImportantPerson());
+            Assert.False(persons.ImportantPersonExists(ImportantPersonType.MasterOfCoin));
+            Assert.Same(ruler, persons.GetImportantPerson(ImportantPersonType.Ruler));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void WhenTheRulerDiesThePartnerTakesTheSeat()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            WorldOrganization lord = LordsFamily(world);
+            ImportantPersonManager persons = ImportantPersonManager.instance;
+            WorldNPC ruler = lord.GetHeadOfOrganization(), partner = ruler.GetPartner();
+
+            ruler.activeNPC.AIAgent.ReceiveDamage(100000f, AIAgentDamageType.Hunger);
+            world.game.SetGameSpeedLvl(3);
+            for (int frame = 0; frame < 300 && lord.GetMembers().Contains(ruler); frame++)
+                PlayerLoopDriver.RunFrame(1f / 30);
+
+            Assert.DoesNotContain(ruler, lord.GetMembers());
+            Assert.Same(partner, lord.GetHeadOfOrganization());
+            Assert.Equal(ImportantPersonType.Ruler, partner.baseNPC.GetImportantPersonType());
+            Assert.Equal(new[] { partner }, persons.GetImportantPersons(ImportantPersonType.Ruler));
+            Assert.Empty(persons.GetImportantPersons(ImportantPersonType.RulerPartner));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void DismissingTheIntelligenceOfficerStopsTheIntelligenceBeingCollected()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            WorldOrganization lord = LordsFamily(world);
+            ImportantPersonManager persons = ImportantPersonManager.instance;
+            WorldNPC child = lord.GetMembers().Single(npc => npc.GetAssignedWorkGroup() != null && !npc.baseNPC.IsImportantPerson());
+            WorldNPC soldier = lord.GetMembers().First(npc => npc.baseNPC.GetWorkGroupCategory() == WorkGroupCategory.Military);
+            DemesneManager demesne = DemesneManager.instance;
+            Assert.False(demesne.CanCollectNewIntelligence());
+            persons.AssignImportantPerson(child, ImportantPersonType.MasterOfAffairs);
+            persons.AssignImportantPerson(soldier, ImportantPersonType.IntelligenceOfficer);
+            Assert.True(demesne.CanCollectNewIntelligence());
+            demesne.CollectNewIntelligence(PlayerManager.instance.GetActiveRulingOrganization());
+            Assert.True(demesne.IsCollectingIntelligence());
+
+            persons.AssignImportantPerson(soldier, ImportantPersonType.Undefined);
+            Assert.False(demesne.IsCollectingIntelligence());
+            Assert.False(demesne.CanCollectNewIntelligence());
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void ACouncillorDismissedIsDemotedAndThinksLessOfTheRulerUnlessUnseatedByForce()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            WorldOrganization lord = LordsFamily(world);
+            ImportantPersonManager persons = ImportantPersonManager.instance;
+            WorldNPC ruler = lord.GetHeadOfOrganization();
+            WorldNPC child = lord.GetMembers().Single(npc => npc.GetAssignedWorkGroup() != null && !npc.baseNPC.IsImportantPerson());
+            // A Master of Coin whose seat comes with a promotion and whose loss costs him his standing with the ruler.
+            var definitions = SocietyTestScene.Get<Dictionary<ImportantPersonType, ImportantPersonDefinition>>(persons, "importantPersonDefinitions");
+            ImportantPersonDefinition coin = definitions[ImportantPersonType.MasterOfCoin] = Object.Instantiate(definitions[ImportantPersonType.MasterOfCoin]);
+            coin.grantsPromotionAndDemotionDebuffs = coin.hasRulerPersonalRelationshipBonusAndPenalty = true;
+            world.npcs.relationshipData.importantPersonRulerPersonalRelationshipSinglePenalty = -0.2f;
+            float standing = child.GetPersonalRelationshipValue(ruler);
+
+            persons.AssignImportantPerson(child, ImportantPersonType.MasterOfCoin, child.GetAssignedWorkGroup(), true);
+            Assert.True(child.debuffModule.HasDebuff(Debuffs.AgentDebuffType.Promoted));
+            Assert.Equal(standing, child.GetPersonalRelationshipValue(ruler), 4);
+
+            persons.AssignImportantPerson(child, ImportantPersonType.Undefined, null, true);
+            Assert.True(child.debuffModule.HasDebuff(Debuffs.AgentDebuffType.Demoted));
+            Assert.Equal(standing - 0.2f, child.GetPersonalRelationshipValue(ruler), 4);
+
+            // Unseated by force (his family fell out with the lord) he goes without penalty.
+            persons.AssignImportantPerson(child, ImportantPersonType.MasterOfCoin, child.GetAssignedWorkGroup(), true);
+            coin.unassignOnNegativeDemesneRelationship = true;
+            persons.TryUnassignOnNegativeDemesneRelationship(child);
+            Assert.False(child.baseNPC.IsImportantPerson());
+            Assert.Equal(standing - 0.2f, child.GetPersonalRelationshipValue(ruler), 4);
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void AnExpelledFamilysGeneralLosesHisRank()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = SocietyTown.NewGameWithFamily(world, 1);
+            ImportantPersonManager persons = ImportantPersonManager.instance;
+            persons.AfterLoadingFinished().MoveNext();
+            WorldNPC general = family.GetActiveMembers()[0].worldNPC;
+            persons.AssignImportantPerson(general, ImportantPersonType.General);
+            Assert.Same(general, persons.GetImportantPerson(ImportantPersonType.General));
+
+            world.npcs.ExpelFamily(family, false);
+            Assert.False(persons.ImportantPersonExists(ImportantPersonType.General));
+            Assert.False(general.baseNPC.IsImportantPerson());
+            world.AssertNoExceptionsLogged();
+        }
+    }
+}
