@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The interface a player uses in a game (the economy town's settlement with one family): the UI manager awake with
+    /// its HUD and a dialogue library, each screen a prefab built as the start's scene builder builds one (its parts
+    /// filled by SceneKit), opened by the HUD's own button or toggle.
+    /// </summary>
+    sealed class UIScreens : IDisposable
+    {
+        static readonly Type Kit = typeof(Start.GameScene).Assembly.GetType("Start.SceneKit");
+        public readonly EconomyTown town = new EconomyTown();
+        public readonly ActiveOrganization family;
+        public readonly UIManager ui;
+        readonly UIDialogueLibrary library = ScriptableObject.CreateInstance<UIDialogueLibrary>();
+
+        public UIScreens()
+        {
+            ActiveOrganization made = null;
+            town.NewGame(w => made = town.Family(NPCProfessionName.Farming, new Vector3Int(8, 8, 0)));
+            family = made;
+            library.library = new List<UIDialogueLibraryItem>();
+            UIManager inert = UIManager.instance;
+            var holder = new GameObject("UI Manager (screens)");
+            holder.SetActive(false);
+            ui = holder.AddComponent<UIManager>();
+            // What the worlds set on theirs (fadeout labels, world space parent, HUD pieces) stays.
+            for (Type type = typeof(UIManager); type != typeof(MonoBehaviour); type = type.BaseType)
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!field.IsInitOnly && field.GetValue(inert) is UnityEngine.Object value && value)
+                        field.SetValue(ui, value);
+            WorldScene.Set(ui, "dialogueLibrary", library);
+            WorldScene.Set(ui, "userReportingScript", holder.AddComponent<UserReportingScript>());
+            Kit.GetMethod("WithControls").MakeGenericMethod(typeof(UIManager)).Invoke(null, new object[] { ui });
+            var main = Parts(Part<UIMainMenu>(holder, "Main Menu"));
+            main.mainButtons.mainMenu = main;
+            main.onMenuClosed = new UnityEngine.Events.UnityEvent();
+            main.gameObject.SetActive(false);
+            WorldScene.Set(ui, "mainMenuScript", main);
+            var menuButton = Parts(Part<MainMenuToggle>(holder, "Main Menu Button"));
+            menuButton.mainMenuScript = main;
+            WorldScene.Set(ui, "mainMenuButton", menuButton);
+            WorldScene.Set(ui, "selectedItemDetailText", Parts(Part<SelectedItemText>(holder, "Selected Item")));
+            WorldScene.Set(LoadingManager.instance, "splashScreenScaler", holder.AddComponent<CanvasScaler>());
+            holder.SetActive(true);
+            town.world.MakeClock();
+            ui.BindInpuctActions(PlayerManager.instance.mainInputActions);
+            CameraManager.instance.BindInputActions(PlayerManager.instance.mainInputActions);
+            ui.Init(false);
+        }
+
+        static T Part<T>(GameObject parent, string name) where T : Component
+        {
+            var part = new GameObject(name);
+            part.AddComponent<RectTransform>().SetParent(parent.transform, false);
+            return part.AddComponent<T>();
+        }
+
+        /// <summary>Each empty reference of the component to a part gets a child with that part (the scene builder's WithParts), and placeholder assets.</summary>
+        public static T Parts<T>(T component) where T : Component
+        {
+            Kit.GetMethod("WithAssets").MakeGenericMethod(component.GetType()).Invoke(null, new object[] { component });
+            return (T)Kit.GetMethod("WithParts").MakeGenericMethod(component.GetType()).Invoke(null, new object[] { component });
+        }
+
+        /// <summary>A left click on the button, as the event system hands it on.</summary>
+        public static void Click(Button button) => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+
+        public static void Frame() => PlayerLoopDriver.RunFrame(0.02f);
+
+        public void Dispose() => town.Dispose();
+    }
+
+    [Collection("Game singletons")]
+    public class UIScreenTests
+    {
+        [Fact]
+        public void PauseMenuStopsTheClockAndContinueRestoresTheSpeed()
+        {
+            using var screens = new UIScreens();
+            var game = GameManager.instance;
+            UIManager.instance.ToggleUIClock(2);
+            Assert.Equal(2, game.GetGameSpeedLvl());
+            var menuButton = (MainMenuToggle)typeof(UIManager).GetField("mainMenuButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screens.ui);
+            UIScreens.Frame();
+            UIScreens.Click(menuButton.menuButton);
+            Assert.True(menuButton.mainMenuScript.IsOpen());
+            Assert.Equal(0, game.GetGameSpeedLvl());
+            UIScreens.Frame();
+            UIScreens.Click(menuButton.mainMenuScript.mainButtons.continueButton);
+            Assert.False(menuButton.mainMenuScript.IsOpen());
+            Assert.Equal(2, game.GetGameSpeedLvl());
+            screens.town.world.AssertNoExceptionsLogged();
+        }
+    }
+}
