@@ -19,6 +19,8 @@ namespace Game.Tests
         public readonly EconomyTown town = new EconomyTown();
         public readonly ActiveOrganization family;
         public readonly UIManager ui;
+        /// <summary>The HUD's menu button and the pause menu it opens.</summary>
+        public readonly MainMenuToggle menuButton;
         readonly UIDialogueLibrary library = ScriptableObject.CreateInstance<UIDialogueLibrary>();
 
         public UIScreens()
@@ -37,6 +39,8 @@ namespace Game.Tests
                     if (!field.IsInitOnly && field.GetValue(inert) is UnityEngine.Object value && value)
                         field.SetValue(ui, value);
             WorldScene.Set(ui, "dialogueLibrary", library);
+            WorldScene.Set(ui, "openedDialoguesTransform", Part<RectTransform>(holder, "Opened Dialogues"));
+            WorldScene.Set(ui, "uiOverlayTransform", Part<RectTransform>(holder, "Overlay Dialogues"));
             WorldScene.Set(ui, "userReportingScript", holder.AddComponent<UserReportingScript>());
             Kit.GetMethod("WithControls").MakeGenericMethod(typeof(UIManager)).Invoke(null, new object[] { ui });
             var main = Parts(Part<UIMainMenu>(holder, "Main Menu"));
@@ -44,10 +48,17 @@ namespace Game.Tests
             main.onMenuClosed = new UnityEngine.Events.UnityEvent();
             main.gameObject.SetActive(false);
             WorldScene.Set(ui, "mainMenuScript", main);
-            var menuButton = Parts(Part<MainMenuToggle>(holder, "Main Menu Button"));
+            menuButton = Parts(Part<MainMenuToggle>(holder, "Main Menu Button"));
             menuButton.mainMenuScript = main;
             WorldScene.Set(ui, "mainMenuButton", menuButton);
             WorldScene.Set(ui, "selectedItemDetailText", Parts(Part<SelectedItemText>(holder, "Selected Item")));
+            // The fonts the settings offer, as the scene's font manager loads them.
+            FontManger.instance = null;
+            Part<FontManger>(holder, "Font Manager");
+            // The managers the loading manager's Start binds that the config it saves reads.
+            WorldScene.Set(LoadingManager.instance, "notificationManager", NotificationManager.instance);
+            WorldScene.Set(LoadingManager.instance, "buildManager", BuildManager.instance);
+            WorldScene.Set(LoadingManager.instance, "weatherManager", WeatherManager.instance);
             WorldScene.Set(LoadingManager.instance, "splashScreenScaler", holder.AddComponent<CanvasScaler>());
             holder.SetActive(true);
             town.world.MakeClock();
@@ -56,11 +67,33 @@ namespace Game.Tests
             ui.Init(false);
         }
 
+        /// <summary>
+        /// The dialogue's prefab in the library, built as the start's scene builder builds one: the dialogue on its desk
+        /// screen or book (on the same object, which the screen shows and hides), every other part filled.
+        /// </summary>
+        public T Dialogue<T>(UIDialogueName name, Action<T> setup = null) where T : Component
+        {
+            var prefab = (GameObject)Kit.GetMethod("Prefab", new[] { typeof(string), typeof(Type[]) }).Invoke(null, new object[] { name.ToString(), new[] { typeof(RectTransform), typeof(Canvas) } });
+            T dialogue = prefab.AddComponent<T>();
+            foreach (FieldInfo field in typeof(T).GetFields())
+                if (field.FieldType == typeof(UIDeskScreen) || field.FieldType == typeof(UIBookDialogue))
+                    field.SetValue(dialogue, Parts((Component)prefab.AddComponent(field.FieldType)));
+            setup?.Invoke(dialogue);
+            Parts(dialogue);
+            library.library.Add(new UIDialogueLibraryItem(name, prefab));
+            WorldScene.Set(ui, "dialogueLibraryDict", library.GetDialogueLibraryDict());
+            return dialogue;
+        }
+
+        /// <summary>The dialogue of the kind open on screen (the newest).</summary>
+        public static T Open<T>() where T : Component => UIManager.instance.GetOpenedDialoguesTransform().GetComponentsInChildren<T>().Last();
+
         static T Part<T>(GameObject parent, string name) where T : Component
         {
             var part = new GameObject(name);
-            part.AddComponent<RectTransform>().SetParent(parent.transform, false);
-            return part.AddComponent<T>();
+            RectTransform rect = part.AddComponent<RectTransform>();
+            rect.SetParent(parent.transform, false);
+            return rect as T ?? part.AddComponent<T>();
         }
 
         /// <summary>Each empty reference of the component to a part gets a child with that part (the scene builder's WithParts), and placeholder assets.</summary>
@@ -88,7 +121,7 @@ namespace Game.Tests
             var game = GameManager.instance;
             UIManager.instance.ToggleUIClock(2);
             Assert.Equal(2, game.GetGameSpeedLvl());
-            var menuButton = (MainMenuToggle)typeof(UIManager).GetField("mainMenuButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screens.ui);
+            MainMenuToggle menuButton = screens.menuButton;
             UIScreens.Frame();
             UIScreens.Click(menuButton.menuButton);
             Assert.True(menuButton.mainMenuScript.IsOpen());
@@ -97,6 +130,31 @@ namespace Game.Tests
             UIScreens.Click(menuButton.mainMenuScript.mainButtons.continueButton);
             Assert.False(menuButton.mainMenuScript.IsOpen());
             Assert.Equal(2, game.GetGameSpeedLvl());
+            screens.town.world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void SettingsScaleTheInterfaceAndSwitchTheHUDAndAreSavedOnClose()
+        {
+            using var screens = new UIScreens();
+            screens.Dialogue<UIMainMenuSettings>(UIDialogueName.Settings);
+            UIMainMenuMainButtons buttons = screens.menuButton.mainMenuScript.mainButtons;
+            UIScreens.Frame();
+            UIScreens.Click(screens.menuButton.menuButton);
+            UIScreens.Frame();
+            UIScreens.Click(buttons.settingsButton);
+            var settings = UIScreens.Open<UIMainMenuSettings>();
+            Assert.False(buttons.continueButton.interactable);
+            settings.uiScale.slider.value = 1f;
+            Assert.Equal(1f, UIManager.instance.GetUIScaleNormalized(), 3);
+            settings.contrastedHUD.isOn = false;
+            Assert.False(UIManager.instance.contrastedHUD);
+            Assert.False(UIManager.instance.toolsBackground.activeSelf);
+            UIScreens.Click(settings.goBackButton);
+            Assert.True(buttons.continueButton.interactable);
+            ConfigData saved = JsonUtility.FromJson<ConfigData>(System.IO.File.ReadAllText(StartGame.ConfigFile));
+            Assert.Equal(1f, saved.uiScale, 3);
+            Assert.False(saved.contrastedHUD);
             screens.town.world.AssertNoExceptionsLogged();
         }
     }
