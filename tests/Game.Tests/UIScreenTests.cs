@@ -23,9 +23,14 @@ namespace Game.Tests
         public readonly MainMenuToggle menuButton;
         readonly UIDialogueLibrary library = ScriptableObject.CreateInstance<UIDialogueLibrary>();
 
-        public UIScreens()
+        /// <summary>A new game with one farming family; dialogues kept in the cache are put in the library before the UI manager awakes.</summary>
+        public UIScreens(Action<UIScreens> cachedDialogues = null)
         {
             ActiveOrganization made = null;
+            // A family business starts with its owners' work group, as the game's data has it.
+            town.world.OpenWorkGroup(WorkGroupName.BusinessOwner, WorkGroupCategory.Worker, OrganizationType.FamilyBusiness);
+            // The clergy's family has its ministry (the book asks whether a monk may be promoted into it).
+            town.world.OpenWorkGroup(WorkGroupName.Ministry, WorkGroupCategory.Clergy, OrganizationType.Clergy);
             town.NewGame(w => made = town.Family(NPCProfessionName.Farming, new Vector3Int(8, 8, 0)));
             family = made;
             library.library = new List<UIDialogueLibraryItem>();
@@ -52,6 +57,7 @@ namespace Game.Tests
             menuButton.mainMenuScript = main;
             WorldScene.Set(ui, "mainMenuButton", menuButton);
             WorldScene.Set(ui, "selectedItemDetailText", Parts(Part<SelectedItemText>(holder, "Selected Item")));
+            cachedDialogues?.Invoke(this);
             // The fonts the settings offer, as the scene's font manager loads them.
             FontManger.instance = null;
             Part<FontManger>(holder, "Font Manager");
@@ -80,13 +86,38 @@ namespace Game.Tests
                     field.SetValue(dialogue, Parts((Component)prefab.AddComponent(field.FieldType)));
             setup?.Invoke(dialogue);
             Parts(dialogue);
+            // Each part in a row of its own in a section of the screen (the screens show and hide a part's row or section).
+            foreach (Transform part in prefab.transform.Cast<Transform>().ToList())
+            {
+                RectTransform section = Part<RectTransform>(prefab, part.name + " section");
+                part.SetParent(Part<RectTransform>(section.gameObject, part.name + " row"), false);
+            }
             library.library.Add(new UIDialogueLibraryItem(name, prefab));
             WorldScene.Set(ui, "dialogueLibraryDict", library.GetDialogueLibraryDict());
             return dialogue;
         }
 
         /// <summary>The dialogue of the kind open on screen (the newest).</summary>
-        public static T Open<T>() where T : Component => UIManager.instance.GetOpenedDialoguesTransform().GetComponentsInChildren<T>().Last();
+        public static T Open<T>() where T : Component => UIManager.instance.GetOpenedDialoguesTransform().Cast<Transform>()
+            .Select(dialogue => dialogue.GetComponent<T>()).Last(dialogue => dialogue != null && dialogue.gameObject.activeSelf);
+
+        /// <summary>A part of the screen that the test sets up itself (its other parts are filled with the screen's).</summary>
+        public static T Template<T>(Component screen) where T : Component => Part<T>(screen.gameObject, typeof(T).Name);
+
+        /// <summary>A prefab of an item a screen lists: the component with its parts, under the scene builder's inactive holder.</summary>
+        public static GameObject Prefab<T>() where T : Component =>
+            ((Component)Kit.GetMethods().First(m => m.Name == "Prefab" && m.IsGenericMethod).MakeGenericMethod(typeof(T)).Invoke(null, new object[] { typeof(T).Name })).gameObject;
+
+        /// <summary>A button of the HUD, awake, with its parts.</summary>
+        public T Hud<T>() where T : Component
+        {
+            var holder = new GameObject(typeof(T).Name);
+            holder.SetActive(false);
+            T hud = Parts(Part<T>(holder, "Control"));
+            holder.transform.SetParent(ui.transform, false);
+            holder.SetActive(true);
+            return hud;
+        }
 
         static T Part<T>(GameObject parent, string name) where T : Component
         {
@@ -155,6 +186,56 @@ namespace Game.Tests
             ConfigData saved = JsonUtility.FromJson<ConfigData>(System.IO.File.ReadAllText(StartGame.ConfigFile));
             Assert.Equal(1f, saved.uiScale, 3);
             Assert.False(saved.contrastedHUD);
+            screens.town.world.AssertNoExceptionsLogged();
+        }
+    
+        [Fact]
+        public void PopulationBookShowsTheFamilyAndRenamesIt()
+        {
+            using var screens = new UIScreens(s => s.Dialogue<UIPopulationBook>(UIDialogueName.FamilyDetail, book =>
+            {
+                book.UIBookDialogueScript.isCached = true;
+                book.leftPageStandardContent = UIScreens.Template<VerticalLayoutGroup>(book).gameObject;
+                // The list's items are made from a template inside the book, that knows the book.
+                book.familyList = UIScreens.Parts(UIScreens.Template<UIPopulationBookNPCList>(book));
+                UIPopulationBookNPCListItem item = UIScreens.Template<UIPopulationBookNPCListItem>(book);
+                item.bookDialogueDetail = book;
+                book.familyList.UIFamilyDetailListItem = UIScreens.Parts(item).gameObject;
+                item.gameObject.SetActive(false);
+                // The tabs of the kinds of families over the list.
+                var tabs = book.familyTypeToggleGroup = UIScreens.Template<UIPopulationBookMainTypeToggleGroup>(book);
+                tabs.populationBook = book;
+                tabs.familyList = book.familyList;
+                foreach (FamilyBookPageType type in new[] { FamilyBookPageType.Peasant, FamilyBookPageType.Artisan, FamilyBookPageType.Noble, FamilyBookPageType.Clergy, FamilyBookPageType.Demesne })
+                {
+                    var tab = UIScreens.Template<UIPopulationBookMainTypeToggle>(tabs);
+                    tab.toggleGroup = tabs;
+                    tab.type = type;
+                    typeof(UIPopulationBookMainTypeToggleGroup).GetField(type == FamilyBookPageType.Peasant ? "peasantFamiliesToggle" : type == FamilyBookPageType.Artisan ? "artisanFamiliesToggle"
+                        : type == FamilyBookPageType.Noble ? "nobleFamiliesToggle" : type == FamilyBookPageType.Clergy ? "clergyToggle" : "demesneToggle").SetValue(tabs, UIScreens.Parts(tab));
+                }
+                UIScreens.Parts(tabs);
+                // The items of the family tree, relationships, needs, feedback, professions and skills.
+                book.familyTreeItem = UIScreens.Prefab<NPCTreeItem>();
+                book.relationshipPairItem = UIScreens.Prefab<UIRelationshipPairItem>();
+                book.needItem = UIScreens.Prefab<UINeedItem>();
+                book.feedbackItem = UIScreens.Prefab<FeedbackItem>();
+                book.professionItem = UIScreens.Prefab<ProfessionItem>();
+                book.skillItem = UIScreens.Prefab<SkillItem>();
+                // The reputation's tooltip has its one text.
+                UIScreens.Parts(book).reputationTooltip.variants = new List<UIOnHoverTooltipVariant> { new UIOnHoverTooltipVariant(true, "", "") };
+            }));
+            UIScreens.Click(SocietyTestScene.Get<Button>(screens.Hud<NPCListButton>(), "npcListButton"));
+            var book = UIScreens.Open<UIPopulationBook>();
+            WorldOrganization family = screens.family.worldOrganization;
+            // The peasants' list holds the family, selected, its name over the left page and its head's on the right.
+            Assert.Equal(new[] { family.GetOrganizationName() }, book.familyList.GetActiveFamilyList().Select(item => item.FamilyListItemText.text));
+            Assert.Equal(family.GetOrganizationName(), book.familyName.text);
+            Assert.Equal(family.GetHeadOfOrganization().baseNPC.firstName, book.villagerName.text);
+            UIScreens.Click(book.changeFamilyNameButton);
+            book.familyName.text = "Renamed";
+            UIScreens.Click(book.changeFamilyNameConfirm);
+            Assert.Equal("Renamed", family.GetOrganizationName());
             screens.town.world.AssertNoExceptionsLogged();
         }
     }
