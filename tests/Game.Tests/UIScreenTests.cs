@@ -104,6 +104,13 @@ namespace Game.Tests
         /// <summary>A part of the screen that the test sets up itself (its other parts are filled with the screen's).</summary>
         public static T Template<T>(Component screen) where T : Component => Part<T>(screen.gameObject, typeof(T).Name);
 
+        /// <summary>A tooltip's object as the screens' item prefabs have one: an icon with a tooltip of one text.</summary>
+        public static void Tooltip(GameObject tooltip)
+        {
+            tooltip.AddComponent<Image>();
+            Parts(tooltip.AddComponent<UIOnHoverTooltip>()).variants = new List<UIOnHoverTooltipVariant> { new UIOnHoverTooltipVariant(true, "", "") };
+        }
+
         /// <summary>A prefab of an item a screen lists: the component with its parts, under the scene builder's inactive holder.</summary>
         public static GameObject Prefab<T>() where T : Component =>
             ((Component)Kit.GetMethods().First(m => m.Name == "Prefab" && m.IsGenericMethod).MakeGenericMethod(typeof(T)).Invoke(null, new object[] { typeof(T).Name })).gameObject;
@@ -118,6 +125,8 @@ namespace Game.Tests
             holder.SetActive(true);
             return hud;
         }
+
+        public static T Template<T>(Transform parent) where T : Component => Part<T>(parent.gameObject, typeof(T).Name);
 
         static T Part<T>(GameObject parent, string name) where T : Component
         {
@@ -236,6 +245,53 @@ namespace Game.Tests
             book.familyName.text = "Renamed";
             UIScreens.Click(book.changeFamilyNameConfirm);
             Assert.Equal("Renamed", family.GetOrganizationName());
+            screens.town.world.AssertNoExceptionsLogged();
+        }
+    
+        [Fact]
+        public void MarketPriceListShowsTheTradedGoodsAndItsSwitchesSetTheirPolicy()
+        {
+            using var screens = new UIScreens(s => s.Dialogue<UIMarketPriceList>(UIDialogueName.MarketPriceList, list =>
+            {
+                list.UIDeskScreenScript.isCached = true;
+                // Wood and stone are traded at the market (of the materials).
+                EconomyTown.Resource(ResourceName.Wood).isMarketTradeable = EconomyTown.Resource(ResourceName.Stone).isMarketTradeable = true;
+                // One tab, of the materials, a long list with rows of 40.
+                UITabController tabs = list.tabController = UIScreens.Template<UITabController>(list);
+                tabs.tabParent = UIScreens.Template<RectTransform>(tabs).gameObject;
+                var tabItem = list.startingTab = UIScreens.Template<UIMarketPriceListTabItem>(tabs.tabParent.transform);
+                tabItem.tabType = ResourceType.Material;
+                UIMarketPriceListTab tab = tabItem.linkedTab = UIScreens.Template<UIMarketPriceListTab>(list);
+                tab.loopScrollRect = tab.gameObject.AddComponent<LoopScrollRect>();
+                ((RectTransform)tab.transform).sizeDelta = new Vector2(400, 1000);
+                tab.priceListScript = list;
+                tab.resourceTypeContent = ResourceType.Material;
+                // The tab's button could lead to the animals' tab of the same list instead.
+                tabItem.linkedAnimalTab = UIScreens.Template<UIMarketPriceListAnimalTab>(list);
+                tabItem.linkedAnimalTab.priceListScript = list;
+                UIScreens.Parts(tabItem);
+                UIMarketPriceListItem row = list.marketPriceListItemPrefab = UIScreens.Parts(UIScreens.Template<UIMarketPriceListItem>(list));
+                row.gameObject.SetActive(false);
+                ((RectTransform)row.transform).sizeDelta = new Vector2(400, 40);
+                foreach (GameObject tooltip in new[] { row.profitableTooltip, row.priceDifferenceTooltip, row.caravanTooltip })
+                    UIScreens.Tooltip(tooltip);
+            }));
+            UIScreens.Click(SocietyTestScene.Get<Button>(screens.Hud<MarketPriceListButton>(), "marketPriceListButton"));
+            var rows = UIScreens.Open<UIMarketPriceList>().startingTab.linkedTab.GetComponentsInChildren<UIMarketPriceListItem>();
+            // The goods traded at the market and the meals are listed, no other material.
+            var names = rows.Select(row => row.itemName.text).ToList();
+            Assert.Contains(LocalizationManager.GetDisplayName(ResourceName.Stone), names);
+            Assert.Contains(LocalizationManager.GetDisplayName(ResourceName.NormalMeal), names);
+            Assert.DoesNotContain(LocalizationManager.GetDisplayName(ResourceName.Clay), names);
+            UIMarketPriceListItem wood = rows.Single(row => row.itemName.text == LocalizationManager.GetDisplayName(ResourceName.Wood));
+            Assert.Equal(MarketManager.instance.GetMarketPrice(ResourceName.Wood).ToString(), wood.priceItem.copperPrice.text);
+            // The row's switch stops caravans buying wood, and the switch over the list stops them buying any material.
+            UIScreens.Click(wood.caravanBuyAllowed.buttonLeft);
+            Assert.False(EconomyManager.instance.resourceMarketPolicies[ResourceName.Wood].caravansAllowedToBuy);
+            Assert.True(EconomyManager.instance.resourceMarketPolicies[ResourceName.Stone].caravansAllowedToBuy);
+            UIScreens.Click(UIScreens.Open<UIMarketPriceList>().toggleCaravanBuyOnAll.buttonLeft);
+            Assert.False(EconomyManager.instance.resourceMarketPolicies[ResourceName.Stone].caravansAllowedToBuy);
+            Assert.True(EconomyManager.instance.resourceMarketPolicies[ResourceName.Stone].caravansAllowedToSell);
             screens.town.world.AssertNoExceptionsLogged();
         }
     }
