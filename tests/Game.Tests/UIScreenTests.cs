@@ -294,5 +294,41 @@ namespace Game.Tests
             Assert.True(EconomyManager.instance.resourceMarketPolicies[ResourceName.Stone].caravansAllowedToSell);
             screens.town.world.AssertNoExceptionsLogged();
         }
+    
+        [Fact]
+        public void BuildMenuCategoryListsTheShippedWallsAndAClickSelectsOneToBuild()
+        {
+            BuildMenuToggle category = null;
+            using var screens = new UIScreens(s =>
+            {
+                // The HUD's build menu with the category of walls, its buttons made from a template.
+                GameMenuPanel panel = UIScreens.Parts(UIScreens.Template<GameMenuPanel>(s.ui));
+                panel.toggleList = new List<GameMenuPanelToggle>();
+                BuildMenuScrollview walls = UIScreens.Template<BuildMenuScrollview>(panel);
+                walls.contentPath = "Walls";
+                walls.gameObject.AddComponent<ScrollRect>().content = UIScreens.Template<RectTransform>(walls);
+                BuildMenuItemButton button = UIScreens.Template<BuildMenuItemButton>(walls);
+                button.gameObject.AddComponent<Button>();
+                button.text = UIScreens.Template<TMPro.TextMeshProUGUI>(button).gameObject;
+                walls.buttonPrefab = UIScreens.Parts(button).gameObject;
+                button.gameObject.SetActive(false);
+                panel.scrollviewsList = new List<BuildMenuScrollview> { UIScreens.Parts(walls) };
+                category = UIScreens.Template<BuildMenuToggle>(panel);
+                category.buildMenuScrollview = walls.gameObject;
+                category.refreshScrollviewList = panel.scrollviewsList;
+                UIScreens.Parts(category);
+                walls.gameObject.SetActive(false);
+                WorldScene.Set(s.ui, "gameMenuPanel", panel);
+            });
+            category.buildMenuToggle.isOn = true;
+            var buttons = category.buildMenuScrollview.GetComponentsInChildren<BuildMenuItemButton>();
+            Assert.Equal(Resources.LoadAll<ScriptableObject>("ScriptableObjects/Walls").Select(wall => ((IBuildMenuAsset)wall).GetName()).OrderBy(name => name),
+                buttons.Select(button => button.text.GetComponent<TMPro.TMP_Text>().text.Replace(Environment.NewLine, "")).OrderBy(name => name));
+            BuildMenuItemButton fence = buttons.First(button => button.menuAsset is WallAsset wall && wall.wallName == WallName.WattleFence);
+            UIScreens.Click(fence.GetComponent<Button>());
+            Assert.Same(fence.menuAsset, PlayerManager.instance.GetBuildSelection());
+            Assert.Equal(PlayerManagerState.BuildWall, PlayerManager.instance.stateMachine.currentStateName);
+            screens.town.world.AssertNoExceptionsLogged();
+        }
     }
 }
