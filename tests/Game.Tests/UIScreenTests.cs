@@ -107,7 +107,8 @@ namespace Game.Tests
         /// <summary>A tooltip's object as the screens' item prefabs have one: an icon with a tooltip of one text.</summary>
         public static void Tooltip(GameObject tooltip)
         {
-            tooltip.AddComponent<Image>();
+            if (tooltip.GetComponent<Image>() == null)
+                tooltip.AddComponent<Image>();
             Parts(tooltip.AddComponent<UIOnHoverTooltip>()).variants = new List<UIOnHoverTooltipVariant> { new UIOnHoverTooltipVariant(true, "", "") };
         }
 
@@ -328,6 +329,67 @@ namespace Game.Tests
             UIScreens.Click(fence.GetComponent<Button>());
             Assert.Same(fence.menuAsset, PlayerManager.instance.GetBuildSelection());
             Assert.Equal(PlayerManagerState.BuildWall, PlayerManager.instance.stateMachine.currentStateName);
+            screens.town.world.AssertNoExceptionsLogged();
+        }
+    
+        [Fact]
+        public void AccountingReportListsTheFamiliesAndShowsTheZonesAndFinancesOfTheOneChosen()
+        {
+            using var screens = new UIScreens();
+            Zone cottage = screens.town.Zone(ZoneName.Cottage, new Vector3Int(2, 2, 0), new Vector3Int(4, 4, 0));
+            EconomyTown.Grant(cottage, screens.family, ZoneTenure.TenureType.stewardry);
+            screens.Dialogue<UIAccountingReport>(UIDialogueName.AccountingReport, report =>
+            {
+                // The tabs the report marks as open to the zone chosen or not (finances first), each with the template of
+                // its rows, and the template of the list of zones, that know the report.
+                UITabController tabs = report.tabController = UIScreens.Template<UITabController>(report);
+                tabs.tabParent = UIScreens.Template<RectTransform>(tabs).gameObject;
+                foreach (var (name, type, row) in new[] { (AccountingReportTabName.Finances, typeof(UIAccountingReportFinancesTab), null),
+                    (AccountingReportTabName.Storage, typeof(UIAccountingReportStorageTab), null), (AccountingReportTabName.Priorities, typeof(UIAccountingReportPrioritiesTab), typeof(UIAccountingReportResourcePriorityItem)),
+                    (AccountingReportTabName.Animals, typeof(UIAccountingReportAnimalsTab), typeof(UIAccountingReportAnimalPriorityItem)),
+                    (AccountingReportTabName.Soil, typeof(UIAccountingReportSoilTab), typeof(UIAccountingReportSoilPriorityItem)), (AccountingReportTabName.Trees, typeof(UIAccountingReportTreesTab), typeof(UIAccountingReportTreePriorityItem)) })
+                {
+                    var tabItem = UIScreens.Template<UIAccountingReportTabItem>(tabs.tabParent.transform);
+                    tabItem.tabName = name;
+                    var tab = (Component)UIScreens.Template<RectTransform>(report).gameObject.AddComponent(type);
+                    type.GetField(name == AccountingReportTabName.Finances ? "accountingReport" : "accountingReportScript").SetValue(tab, report);
+                    if (tab is UIAccountingReportStorageTab storage)
+                    {
+                        UIZoneStorageResourceCategory category = storage.categoryPrefab = UIScreens.Template<UIZoneStorageResourceCategory>(storage);
+                        category.storageTab = storage;
+                        category.resourceItemPrefab = UIScreens.Template<UIZoneStorageResourceItem>(category);
+                        category.resourceItemPrefab.storageTab = storage;
+                        category.resourceItemPrefab.categoryScript = category;
+                        UIScreens.Parts(category.resourceItemPrefab);
+                        UIScreens.Parts(category);
+                    }
+                    if (row != null)
+                        type.GetField("priorityPrefab").SetValue(tab, UIScreens.Parts((Component)UIScreens.Template<RectTransform>(tab).gameObject.AddComponent(row)).gameObject);
+                    tabItem.accountingReportTabGO = UIScreens.Parts(tab).gameObject;
+                    UIScreens.Parts(tabItem);
+                }
+                var zoneItem = report.zoneContextItem = UIScreens.Template<UIAccountingReportZoneContextItem>(report);
+                zoneItem.accountingReport = report;
+                UIScreens.Parts(zoneItem).gameObject.SetActive(false);
+                var overviewItem = report.zoneOverviewItem = UIScreens.Template<UIAccountingReportZoneOverviewItem>(report);
+                overviewItem.accountingReport = report;
+                UIScreens.Parts(overviewItem).gameObject.SetActive(false);
+                UIScreens.Tooltip(overviewItem.openProductsButton.gameObject);
+                UIScreens.Tooltip(overviewItem.openMoneyButton.gameObject);
+            });
+            UIScreens.Click(screens.Hud<AccountingReportsButton>().button);
+            var opened = UIScreens.Open<UIAccountingReport>();
+            var tab = opened.GetComponentInChildren<UIAccountingReportFinancesTab>();
+            // The finances ask for a family first; the list offers the zones without owner, the ruler's, the clergy's and the settlement's families.
+            Assert.True(tab.mustSelectOrganization.activeSelf);
+            Assert.Equal(new[] { LocalizationManager.GetUIText("UnownedZonesView"), PlayerManager.instance.GetActiveRulingOrganization().GetOrganizationName(),
+                ClergyManager.instance.GetActiveClergyFamily().GetOrganizationName(), screens.family.GetOrganizationName() }, opened.familyDropdown.options.Select(option => option.text));
+            opened.familyDropdown.value = 3;
+            Assert.Same(screens.family, opened.selectedOrganization);
+            Assert.Equal(new[] { LocalizationManager.GetUIText("AllZonesView"), cottage.GetZoneName() },
+                opened.zoneContextItemContent.GetComponentsInChildren<UIAccountingReportZoneContextItem>().Select(item => item.text.text));
+            Assert.False(tab.mustSelectOrganization.activeSelf);
+            Assert.True(tab.mainReportContentParent.activeSelf);
             screens.town.world.AssertNoExceptionsLogged();
         }
     }
