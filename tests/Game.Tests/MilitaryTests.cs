@@ -303,5 +303,30 @@ namespace Game.Tests
             Assert.All(guards, guard => Assert.False(guard.AIAgent.IsShuttingDown()));
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void ARecruitTrainsHisFistsOnTheTrainingDummyInTheTrainingHoursUntilHeKnowsHowToFight()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = Town(world);
+            ActiveNPC recruit = family.GetActiveMembers()[0];
+            MilitaryManager.instance.JoinMilitary(recruit);
+            MilitaryData data = MilitaryManager.instance.militaryData;
+            data.trainFightingSkillStartHour = 8;
+            data.trainFightingSkillEndHour = 16;
+            // A soldier who knows the skill does not train at all.
+            data.trainFightingSkillEndHourIfKnown = 8;
+            AIManager.instance.fightingData.fistFightingOnHitSkillProgressPercentage = 0.25f;
+            SocietyTown.Build(scene, StructureName.TrainingDummy, new Vector3Int(8, 4, 0));
+
+            world.game.SetWorldTime(9 * 3600);
+            for (int minute = 0; minute < 240 && !recruit.worldNPC.HasSkill(Skills.SkillName.FistFighting); minute++)
+                SocietyTown.RunMinutes(world, 1);
+            Assert.True(recruit.worldNPC.HasSkill(Skills.SkillName.FistFighting));
+            SocietyTown.RunMinutes(world, 10);
+            Assert.NotEqual("ACTrainFightingSkill", recruit.AIAgent.GetCurrentActivityFullName());
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
