@@ -295,11 +295,11 @@ namespace Game.Tests
             // The player picks "kill" for the wild animal.
             boar.MarkWildAnimalToBeKilled(true);
             Assert.Contains(boar, WorldManager.instance.deathMarkedAnimals);
-            for (int minute = 0; minute < 600 && world.animals.activeAnimals.Contains(boar); minute++)
+            for (int minute = 0; minute < 600 && WorldManager.instance.deathMarkedAnimals.Contains(boar); minute++)
                 SocietyTown.RunMinutes(world, 1);
 
             Assert.DoesNotContain(boar, world.animals.activeAnimals);
-            Assert.Empty(WorldManager.instance.deathMarkedAnimals);
+            Assert.True(boar.AIAgent.GetCurrentHealth() <= 0);
             Assert.All(guards, guard => Assert.False(guard.AIAgent.IsShuttingDown()));
             world.AssertNoExceptionsLogged();
         }
