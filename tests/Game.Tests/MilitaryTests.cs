@@ -145,24 +145,26 @@ namespace Game.Tests
             world.AssertNoExceptionsLogged();
         }
 
-        [Fact]
-        public void TwoSoldiersWhoHateEachOtherFightUntilOneFaintsAndNeitherDies()
+        /// <summary>The demesne's two soldiers, past their prime (half the health of a grown man), whose every blow lands and would kill.</summary>
+        static (AIAgent, AIAgent) Fighters(AIWorld world)
         {
-            using var scene = new WorldScene();
-            using var world = new AIWorld().WithNPCData();
             Town(world);
-            Random.InitState(7);
-            // Every blow lands and would kill: without the wish to kill, it leaves the loser fainted instead.
             FightingData fighting = AIManager.instance.fightingData;
             fighting.meleeHitFlatChance = 1f;
             fighting.criticalHitChance = 0f;
             fighting.flatMeleeDamage = 10f;
-            // Two soldiers of the demesne.
             List<ActiveNPC> soldiers = PlayerManager.instance.GetActiveRulingOrganization().worldOrganization.GetWorkGroups()[WorkGroupName.Soldiers][0].GetActiveMembers();
-            AIAgent first = soldiers[0].AIAgent, second = soldiers[1].AIAgent;
-            // Past their prime: half the health of a grown man.
-            first.SetMaxHP(0.5f);
-            second.SetMaxHP(0.5f);
+            soldiers[0].AIAgent.SetMaxHP(0.5f);
+            soldiers[1].AIAgent.SetMaxHP(0.5f);
+            return (soldiers[0].AIAgent, soldiers[1].AIAgent);
+        }
+
+        [Fact]
+        public void TwoSoldiersWhoHateEachOtherFightUntilOneIsDown()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            (AIAgent first, AIAgent second) = Fighters(world);
 
             // As a bad argument between them ends (ActiveNPC_Interaction).
             first.SetFightingTarget(second);
@@ -172,11 +174,30 @@ namespace Game.Tests
 
             Assert.Null(first.GetFightingTarget());
             Assert.Null(second.GetFightingTarget());
-            AIAgent loser = first.isFainted ? first : second;
-            Assert.True(loser.isFainted);
-            Assert.False(loser.IsShuttingDown());
+            // One lies fainted (or, by the small chance of a blow not held back, dead); the other stands.
+            Assert.True((first.isFainted || first.IsShuttingDown()) ^ (second.isFainted || second.IsShuttingDown()));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void ABlowThatWouldKillLeavesTheTargetFaintedUnlessTheStrikerWantsHimDead()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            (AIAgent striker, AIAgent target) = Fighters(world);
+            striker.SetFightingTarget(target);
+
+            // A roll that holds the blow back (as it is 95 times in 100).
+            Random.InitState(1);
+            striker.PerformMelee((ActiveNPC)target.AIAgentType);
+            Assert.True(target.isFainted);
+            Assert.False(target.IsShuttingDown());
             // Knocked down to nine tenths of the fainting threshold of his health.
-            Assert.Equal(0.09f, loser.GetCurrentHealthPercentage(), 2);
+            Assert.Equal(0.09f, target.GetCurrentHealthPercentage(), 3);
+
+            striker.OverrideIntentionToKillFightingTarget(true);
+            striker.PerformMelee((ActiveNPC)target.AIAgentType);
+            Assert.True(target.IsShuttingDown());
             world.AssertNoExceptionsLogged();
         }
 
