@@ -31,6 +31,42 @@ namespace Game.Tests
             Assert.True(GameObject.Find("Loading Splash Screen").activeInHierarchy);
             string menuSave = Path.Combine(Application.streamingAssetsPath, "MainMenu", "Menugame.sgz");
             Assert.Contains(menuSave, game.Log);
+
+            // Once it is loaded the main menu shows over it.
+            game.FramesWhileLoading();
+            Assert.True(game.loading.IsInMainMenu());
+            Assert.NotNull(GameObject.Find("Main Menu"));
+            Assert.Null(GameObject.Find("Loading Splash Screen"));
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void ANewGameStartedFromTheMainMenuLoadsAndItsFamiliesLiveThroughADay()
+        {
+            using StartGame game = StartGame.First();
+            game.FramesWhileLoading();
+
+            // As the new game screen names the settlement and the character screen, confirmed,
+            // hands on the ruling family and starts the game.
+            game.loading.lastGameConfig.settlementName = "Oakvale";
+            game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
+            game.loading.StartNewGame();
+            Assert.True(game.loading.IsLoading());
+            game.FramesWhileLoading();
+            Assert.False(game.loading.IsInMainMenu());
+            Assert.Equal("Oakvale", GameManager.instance.settlementName);
+            var families = NPCManager.instance.activeNPCDB.GetAllItems().ToList();
+            Assert.NotEmpty(families);
+
+            // The player lets the time run: a day passes and everyone lives through it.
+            GameManager.instance.PauseGamePlayer(false);
+            GameManager.instance.SetGameSpeedLvl(5);
+            uint day = WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime());
+            for (int i = 0; i < 3000 && WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime()) == day; i++)
+                Start.Program.RunFrame();
+            Assert.Equal(day + 1, WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime()));
+            Assert.All(families, npc => Assert.True(npc.baseNPC.IsAlive()));
+            game.AssertNoExceptionsLogged();
         }
 
         [Fact]
