@@ -204,7 +204,7 @@ public class QuestDeliveryItem : MonoBehaviour
             }
         }
         resourceItems = new List<QuestDeliveryResourceItem>();
-        linkedQuest.parent.onQuestRemoved.RemoveListener(OnQuestRemoved);
+        linkedQuest?.parent.onQuestRemoved.RemoveListener(OnQuestRemoved);
     }
 
     public void OnQuestRemoved(Quest quest)

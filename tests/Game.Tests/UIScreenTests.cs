@@ -240,6 +240,8 @@ namespace Game.Tests
             book.familyName.text = "Renamed";
             Click(book.changeFamilyNameConfirm);
             Assert.Equal("Renamed", family.GetOrganizationName());
+            // The book and its pooled items go with the scene when a game is left.
+            UnityEngine.Object.Destroy(book.gameObject);
             screens.town.world.AssertNoExceptionsLogged();
         }
     
