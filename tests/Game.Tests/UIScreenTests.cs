@@ -19,15 +19,14 @@ namespace Game.Tests
         public readonly EconomyTown town = new EconomyTown();
         public readonly ActiveOrganization family;
         public readonly UIManager ui;
-        /// <summary>The HUD's menu button and the pause menu it opens.</summary>
-        public readonly MainMenuToggle menuButton;
+        readonly MainMenuToggle menuButton;
         readonly UIDialogueLibrary library = ScriptableObject.CreateInstance<UIDialogueLibrary>();
 
         /// <summary>A new game with one farming family; cached dialogues go in the library before the UI manager awakes.</summary>
         public UIScreens(Action<UIScreens> cachedDialogues = null)
         {
             ActiveOrganization made = null;
-            // A family business starts with its owners' work group, as the game's data has it.
+            // A family business has its owners' work group.
             town.world.OpenWorkGroup(WorkGroupName.BusinessOwner, WorkGroupCategory.Worker, OrganizationType.FamilyBusiness);
             // The clergy's family has its ministry (the book asks it).
             town.world.OpenWorkGroup(WorkGroupName.Ministry, WorkGroupCategory.Clergy, OrganizationType.Clergy);
@@ -58,10 +57,10 @@ namespace Game.Tests
             WorldScene.Set(ui, "mainMenuButton", menuButton);
             WorldScene.Set(ui, "selectedItemDetailText", Parts(Child<SelectedItemText>(holder, "Selected Item")));
             cachedDialogues?.Invoke(this);
-            // The fonts the settings offer, as the scene's font manager loads them.
+            // The fonts the settings offer.
             FontManger.instance = null;
             Child<FontManger>(holder, "Font Manager");
-            // The managers the loading manager's Start binds that the config it saves reads.
+            // What the loading manager's Start binds that the config reads.
             foreach (var (field, manager) in new (string, object)[] { ("notificationManager", NotificationManager.instance), ("buildManager", BuildManager.instance),
                 ("weatherManager", WeatherManager.instance), ("splashScreenScaler", holder.AddComponent<CanvasScaler>()) })
                 WorldScene.Set(LoadingManager.instance, field, manager);
@@ -72,7 +71,7 @@ namespace Game.Tests
             ui.Init(false);
         }
 
-        /// <summary>The dialogue's prefab in the library: the dialogue on its desk screen or book (which shows and hides it), its parts filled.</summary>
+        /// <summary>The dialogue's prefab in the library, on its desk screen or book (which shows it), parts filled.</summary>
         public T Dialogue<T>(UIDialogueName name, Action<T> setup = null) where T : Component
         {
             var prefab = (GameObject)Kit.GetMethod("Prefab", new[] { typeof(string), typeof(Type[]) }).Invoke(null, new object[] { name.ToString(), new[] { typeof(RectTransform), typeof(Canvas) } });
@@ -97,13 +96,10 @@ namespace Game.Tests
         public static T Open<T>() where T : Component => UIManager.instance.GetOpenedDialoguesTransform().Cast<Transform>()
             .Select(dialogue => dialogue.GetComponent<T>()).Last(dialogue => dialogue != null && dialogue.gameObject.activeSelf);
 
-        /// <summary>
-        /// A part of the parent that the test sets up (of a screen, or a template the screen copies when inactive): the
-        /// references to its owners set first, its other parts filled.
-        /// </summary>
+        /// <summary>A part of the parent (a template the screen copies when inactive): owners set first, other parts filled.</summary>
         public static T Part<T>(Component parent, Action<T> owners = null, bool template = false) where T : Component
         {
-            T part = Child<T>(parent.gameObject, typeof(T).Name);
+            T part = Owned(Child<T>(parent.gameObject, typeof(T).Name), parent);
             owners?.Invoke(part);
             Parts(part).gameObject.SetActive(!template);
             return part;
@@ -112,12 +108,21 @@ namespace Game.Tests
         /// <summary>An inactive template of the type in the parent, that the screen copies.</summary>
         public static GameObject Template(Component parent, Type type)
         {
-            GameObject template = Parts(Child<RectTransform>(parent.gameObject, type.Name).gameObject.AddComponent(type)).gameObject;
+            GameObject template = Parts(Owned(Child<RectTransform>(parent.gameObject, type.Name).gameObject.AddComponent(type), parent)).gameObject;
             template.SetActive(false);
             return template;
         }
 
-        /// <summary>A tooltip's object as the screens' items have one: an icon with a tooltip of one text.</summary>
+        /// <summary>The part's references to an owner of the parent's type are the parent.</summary>
+        static T Owned<T>(T part, Component parent) where T : Component
+        {
+            foreach (FieldInfo field in part.GetType().GetFields())
+                if (field.FieldType.IsInstanceOfType(parent) && field.FieldType.Assembly == typeof(UIManager).Assembly)
+                    field.SetValue(part, parent);
+            return part;
+        }
+
+        /// <summary>An icon with a tooltip of one text.</summary>
         public static void Tooltip(GameObject tooltip)
         {
             if (tooltip.GetComponent<Image>() == null)
@@ -144,17 +149,30 @@ namespace Game.Tests
             return rect as T ?? part.AddComponent<T>();
         }
 
-        /// <summary>Each empty reference to a part gets a child with that part, and placeholder assets (the scene builder's WithParts).</summary>
+        /// <summary>The scene builder's WithParts: each empty part reference gets a child with that part.</summary>
         public static T Parts<T>(T component) where T : Component
         {
             Kit.GetMethod("WithAssets").MakeGenericMethod(component.GetType()).Invoke(null, new object[] { component });
             return (T)Kit.GetMethod("WithParts").MakeGenericMethod(component.GetType()).Invoke(null, new object[] { component });
         }
 
-        /// <summary>A left click on the button, as the event system hands it on.</summary>
+        /// <summary>Clicks the HUD's menu button: the pause menu, started.</summary>
+        public UIMainMenu Pause()
+        {
+            Frames();
+            Click(menuButton.menuButton);
+            Frames();
+            return menuButton.mainMenuScript;
+        }
+
+        /// <summary>A left click, as the event system hands it on.</summary>
         public static void Click(Button button) => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 
-        public static void Frame() => PlayerLoopDriver.RunFrame(0.02f);
+        public static void Frames(int count = 1)
+        {
+            for (int i = 0; i < count; i++)
+                PlayerLoopDriver.RunFrame(0.02f);
+        }
 
         public void Dispose() => town.Dispose();
     }
@@ -169,14 +187,11 @@ namespace Game.Tests
             var game = GameManager.instance;
             UIManager.instance.ToggleUIClock(2);
             Assert.Equal(2, game.GetGameSpeedLvl());
-            MainMenuToggle menuButton = screens.menuButton;
-            Frame();
-            Click(menuButton.menuButton);
-            Assert.True(menuButton.mainMenuScript.IsOpen());
+            UIMainMenu menu = screens.Pause();
+            Assert.True(menu.IsOpen());
             Assert.Equal(0, game.GetGameSpeedLvl());
-            Frame();
-            Click(menuButton.mainMenuScript.mainButtons.continueButton);
-            Assert.False(menuButton.mainMenuScript.IsOpen());
+            Click(menu.mainButtons.continueButton);
+            Assert.False(menu.IsOpen());
             Assert.Equal(2, game.GetGameSpeedLvl());
             screens.town.world.AssertNoExceptionsLogged();
         }
@@ -186,10 +201,7 @@ namespace Game.Tests
         {
             using var screens = new UIScreens();
             screens.Dialogue<UIMainMenuSettings>(UIDialogueName.Settings);
-            UIMainMenuMainButtons buttons = screens.menuButton.mainMenuScript.mainButtons;
-            Frame();
-            Click(screens.menuButton.menuButton);
-            Frame();
+            UIMainMenuMainButtons buttons = screens.Pause().mainButtons;
             Click(buttons.settingsButton);
             var settings = Open<UIMainMenuSettings>();
             Assert.False(buttons.continueButton.interactable);
@@ -213,26 +225,32 @@ namespace Game.Tests
             {
                 book.UIBookDialogueScript.isCached = true;
                 book.leftPageStandardContent = Child<VerticalLayoutGroup>(book.gameObject, "Left page").gameObject;
-                // The list's items are copies of a template that knows the book; the tabs of the kinds of families.
+                // The list's item template; the tabs of the kinds of families.
                 book.familyList = Part<UIPopulationBookNPCList>(book);
-                book.familyList.UIFamilyDetailListItem = Part<UIPopulationBookNPCListItem>(book, item => item.bookDialogueDetail = book, true).gameObject;
+                book.familyList.UIFamilyDetailListItem = Part<UIPopulationBookNPCListItem>(book, null, true).gameObject;
                 var tabs = book.familyTypeToggleGroup = Child<UIPopulationBookMainTypeToggleGroup>(book.gameObject, "Tabs");
                 tabs.populationBook = book;
                 tabs.familyList = book.familyList;
                 foreach (var (type, field) in new[] { (FamilyBookPageType.Peasant, "peasantFamiliesToggle"), (FamilyBookPageType.Artisan, "artisanFamiliesToggle"),
                     (FamilyBookPageType.Noble, "nobleFamiliesToggle"), (FamilyBookPageType.Clergy, "clergyToggle"), (FamilyBookPageType.Demesne, "demesneToggle") })
-                    WorldScene.Set(tabs, field, Part<UIPopulationBookMainTypeToggle>(tabs, tab => { tab.toggleGroup = tabs; tab.type = type; }));
+                    WorldScene.Set(tabs, field, Part<UIPopulationBookMainTypeToggle>(tabs, tab => tab.type = type));
                 Parts(tabs);
-                // The templates of the family tree, relationships, needs, feedback, professions and skills.
-                foreach (var (field, type) in new[] { ("familyTreeItem", typeof(NPCTreeItem)), ("relationshipPairItem", typeof(UIRelationshipPairItem)),
-                    ("needItem", typeof(UINeedItem)), ("feedbackItem", typeof(FeedbackItem)), ("professionItem", typeof(ProfessionItem)), ("skillItem", typeof(SkillItem)) })
-                    WorldScene.Set(book, field, Template(book, type));
+                // The templates of the book's lists and pools.
+                foreach (var (field, type) in new[] { ("familyTreeItem", typeof(NPCTreeItem)), ("relationshipPairItem", typeof(UIRelationshipPairItem)), ("needItem", typeof(UINeedItem)),
+                    ("feedbackItem", typeof(FeedbackItem)), ("professionItem", typeof(ProfessionItem)), ("skillItem", typeof(SkillItem)), ("conditionItemPrefab", null),
+                    ("questDeliveryItemPrefab", null), ("questDeliveryResourceItemPrefab", null), ("equipmentForSlotTogglePrefab", null), ("regimentItemToggle", null) })
+                {
+                    FieldInfo info = typeof(UIPopulationBook).GetField(field);
+                    GameObject template = Template(book, type ?? info.FieldType);
+                    info.SetValue(book, type == null ? template.GetComponent(info.FieldType) : template);
+                }
                 Parts(book).reputationTooltip.variants = new List<UIOnHoverTooltipVariant> { new UIOnHoverTooltipVariant(true, "", "") };
             }));
             Click(SocietyTestScene.Get<Button>(screens.Hud<NPCListButton>(), "npcListButton"));
             var book = Open<UIPopulationBook>();
+            Frames(30);
             WorldOrganization family = screens.family.worldOrganization;
-            // The peasants' list holds the family, selected, its name over the left page and its head's on the right.
+            // The peasants' list holds the family, shown with its head.
             Assert.Equal(new[] { family.GetOrganizationName() }, book.familyList.GetActiveFamilyList().Select(item => item.FamilyListItemText.text));
             Assert.Equal(family.GetOrganizationName(), book.familyName.text);
             Assert.Equal(family.GetHeadOfOrganization().baseNPC.firstName, book.villagerName.text);
@@ -253,43 +271,44 @@ namespace Game.Tests
                 list.UIDeskScreenScript.isCached = true;
                 // Wood and stone are traded at the market (of the materials).
                 EconomyTown.Resource(ResourceName.Wood).isMarketTradeable = EconomyTown.Resource(ResourceName.Stone).isMarketTradeable = true;
-                // One tab, of the materials, a long list with rows of 40.
+                // One tab, of the materials, with rows of 40.
                 UITabController tabs = list.tabController = Child<UITabController>(list.gameObject, "Tabs");
                 tabs.tabParent = Child<RectTransform>(tabs.gameObject, "Tab buttons").gameObject;
                 UIMarketPriceListTab tab = Part<UIMarketPriceListTab>(list, tab =>
                 {
                     tab.loopScrollRect = tab.gameObject.AddComponent<LoopScrollRect>();
                     ((RectTransform)tab.transform).sizeDelta = new Vector2(400, 1000);
-                    tab.priceListScript = list;
                     tab.resourceTypeContent = ResourceType.Material;
                 });
-                // Its button could lead to the animals' tab of the list instead.
                 list.startingTab = Part<UIMarketPriceListTabItem>(tabs.tabParent.transform, item =>
                 {
                     item.tabType = ResourceType.Material;
                     item.linkedTab = tab;
-                    item.linkedAnimalTab = Part<UIMarketPriceListAnimalTab>(list, animals => animals.priceListScript = list);
+                    item.linkedAnimalTab = Part<UIMarketPriceListAnimalTab>(list);
                 });
                 UIMarketPriceListItem row = list.marketPriceListItemPrefab = Part<UIMarketPriceListItem>(list, row => ((RectTransform)row.transform).sizeDelta = new Vector2(400, 40), true);
                 foreach (GameObject tooltip in new[] { row.profitableTooltip, row.priceDifferenceTooltip, row.caravanTooltip })
                     Tooltip(tooltip);
             }));
             Click(SocietyTestScene.Get<Button>(screens.Hud<MarketPriceListButton>(), "marketPriceListButton"));
+            Frames(30);
+            var policies = EconomyManager.instance.resourceMarketPolicies;
+            string Name(ResourceName resource) => LocalizationManager.GetDisplayName(resource);
             var rows = Open<UIMarketPriceList>().startingTab.linkedTab.GetComponentsInChildren<UIMarketPriceListItem>();
-            // The goods traded at the market and the meals are listed, no other material.
+            // The goods traded at the market and the meals are listed.
             var names = rows.Select(row => row.itemName.text).ToList();
-            Assert.Contains(LocalizationManager.GetDisplayName(ResourceName.Stone), names);
-            Assert.Contains(LocalizationManager.GetDisplayName(ResourceName.NormalMeal), names);
-            Assert.DoesNotContain(LocalizationManager.GetDisplayName(ResourceName.Clay), names);
-            UIMarketPriceListItem wood = rows.Single(row => row.itemName.text == LocalizationManager.GetDisplayName(ResourceName.Wood));
+            Assert.Contains(Name(ResourceName.Stone), names);
+            Assert.Contains(Name(ResourceName.NormalMeal), names);
+            Assert.DoesNotContain(Name(ResourceName.Clay), names);
+            UIMarketPriceListItem wood = rows.Single(row => row.itemName.text == Name(ResourceName.Wood));
             Assert.Equal(MarketManager.instance.GetMarketPrice(ResourceName.Wood).ToString(), wood.priceItem.copperPrice.text);
-            // The row's switch stops caravans buying wood, and the switch over the list stops them buying any material.
+            // The row's switch stops caravans buying wood, the one over the list any material.
             Click(wood.caravanBuyAllowed.buttonLeft);
-            Assert.False(EconomyManager.instance.resourceMarketPolicies[ResourceName.Wood].caravansAllowedToBuy);
-            Assert.True(EconomyManager.instance.resourceMarketPolicies[ResourceName.Stone].caravansAllowedToBuy);
+            Assert.False(policies[ResourceName.Wood].caravansAllowedToBuy);
+            Assert.True(policies[ResourceName.Stone].caravansAllowedToBuy);
             Click(Open<UIMarketPriceList>().toggleCaravanBuyOnAll.buttonLeft);
-            Assert.False(EconomyManager.instance.resourceMarketPolicies[ResourceName.Stone].caravansAllowedToBuy);
-            Assert.True(EconomyManager.instance.resourceMarketPolicies[ResourceName.Stone].caravansAllowedToSell);
+            Assert.False(policies[ResourceName.Stone].caravansAllowedToBuy);
+            Assert.True(policies[ResourceName.Stone].caravansAllowedToSell);
             screens.town.world.AssertNoExceptionsLogged();
         }
     
@@ -299,7 +318,7 @@ namespace Game.Tests
             BuildMenuToggle category = null;
             using var screens = new UIScreens(s =>
             {
-                // The HUD's build menu with the category of walls, its buttons made from a template.
+                // The build menu with the category of walls.
                 GameMenuPanel panel = Part<GameMenuPanel>(s.ui, panel => panel.toggleList = new List<GameMenuPanelToggle>());
                 BuildMenuScrollview walls = Part<BuildMenuScrollview>(panel, walls =>
                 {
@@ -338,8 +357,7 @@ namespace Game.Tests
             EconomyTown.Grant(cottage, screens.family, ZoneTenure.TenureType.stewardry);
             screens.Dialogue<UIAccountingReport>(UIDialogueName.AccountingReport, report =>
             {
-                // The tabs the report marks as open to the zone or not (finances first), each with the template of
-                // its rows, and the template of the list of zones, that know the report.
+                // The tabs the report marks as open to the zone or not (finances first), the templates of rows and zones.
                 UITabController tabs = report.tabController = Child<UITabController>(report.gameObject, "Tabs");
                 tabs.tabParent = Child<RectTransform>(tabs.gameObject, "Tab buttons").gameObject;
                 foreach (var (name, row) in new[] { (AccountingReportTabName.Finances, null), (AccountingReportTabName.Storage, null), (AccountingReportTabName.Priorities, "Resource"),
@@ -351,22 +369,22 @@ namespace Game.Tests
                     if (tab is UIAccountingReportStorageTab storage)
                         storage.categoryPrefab = Part<UIZoneStorageResourceCategory>(storage, category =>
                         {
-                            category.storageTab = storage;
-                            category.resourceItemPrefab = Part<UIZoneStorageResourceItem>(category, item => { item.storageTab = storage; item.categoryScript = category; });
+                            category.resourceItemPrefab = Part<UIZoneStorageResourceItem>(category, item => item.storageTab = storage);
                         });
                     if (row != null)
                         type.GetField("priorityPrefab").SetValue(tab, Template(tab, type.Assembly.GetType("UIAccountingReport" + row + "PriorityItem")));
                     Part<UIAccountingReportTabItem>(tabs.tabParent.transform, item => { item.tabName = name; item.accountingReportTabGO = Parts(tab).gameObject; });
                 }
-                report.zoneContextItem = Part<UIAccountingReportZoneContextItem>(report, item => item.accountingReport = report, true);
-                var overviewItem = report.zoneOverviewItem = Part<UIAccountingReportZoneOverviewItem>(report, item => item.accountingReport = report, true);
+                report.zoneContextItem = Part<UIAccountingReportZoneContextItem>(report, null, true);
+                var overviewItem = report.zoneOverviewItem = Part<UIAccountingReportZoneOverviewItem>(report, null, true);
                 Tooltip(overviewItem.openProductsButton.gameObject);
                 Tooltip(overviewItem.openMoneyButton.gameObject);
             });
             Click(screens.Hud<AccountingReportsButton>().button);
             var opened = Open<UIAccountingReport>();
+            Frames(30);
             var tab = opened.GetComponentInChildren<UIAccountingReportFinancesTab>();
-            // The finances ask for a family; the list offers unowned zones, the ruler's, the clergy's and the settlement's families.
+            // The finances ask for a family: unowned zones, the ruler's, the clergy's or the settlement's.
             Assert.True(tab.mustSelectOrganization.activeSelf);
             Assert.Equal(new[] { LocalizationManager.GetUIText("UnownedZonesView"), PlayerManager.instance.GetActiveRulingOrganization().GetOrganizationName(),
                 ClergyManager.instance.GetActiveClergyFamily().GetOrganizationName(), screens.family.GetOrganizationName() }, opened.familyDropdown.options.Select(option => option.text));
