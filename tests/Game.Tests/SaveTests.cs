@@ -12,6 +12,66 @@ namespace Game.Tests
     [Collection("Game singletons")]
     public class SaveTests
     {
+        /// <summary>What the player sees of a running game: the time, each family with its members
+        /// (name, age, needs) and goods, the structures and the zones.</summary>
+        static List<string> Snapshot()
+        {
+            var seen = new List<string> { "time " + GameManager.instance.GetWorldTime() };
+            foreach (ActiveOrganization family in NPCManager.instance.activeOrganizationDB.GetAllItems().OrderBy(f => f.id))
+            {
+                seen.Add("family " + family.id + " " + family.baseOrganization.GetOrganizationName() + " "
+                    + string.Join(",", family.allInventoryCollection.GetInventory().GetExistingResourceContentAmounts().OrderBy(r => r.Key).Select(r => r.Key + "=" + r.Value)));
+                foreach (WorldNPC member in family.familyMembers.OrderBy(m => m.baseNPC.id))
+                    seen.Add("  " + member.baseNPC.GetFullName() + " " + member.baseNPC.GetAgeInYears() + " "
+                        + string.Join(",", member.activeNPC.AIAgent.needs.OrderBy(n => n.Key).Select(n => n.Key + "=" + System.Math.Round(n.Value.GetValue(), 1))));
+            }
+            foreach (Structure structure in BuildManager.instance.structureDB.GetAllItems().OrderBy(s => s.GetNumID()))
+                seen.Add("structure " + structure.GetNumID() + " " + structure.GetStructureAsset().structureName + " " + structure.GetPosInGrid()
+                    + " " + structure.GetInventory()?.GetResourceAmount(ResourceName.Wood));
+            foreach (Zone zone in BuildManager.instance.zoneDB.GetAllItems().OrderBy(z => z.GetNumID()))
+                seen.Add("zone " + zone.GetNumID() + " " + zone.GetZoneName() + " " + zone.GetZoneTilesCount());
+            return seen;
+        }
+
+        [Fact]
+        public void AGameSavedToASlotLoadsBackAsItWasAndRunsOn()
+        {
+            using StartGame game = StartGame.First();
+            game.FramesWhileLoading();
+            game.loading.lastGameConfig.settlementName = "Oakvale";
+            game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
+            game.loading.StartNewGame();
+            game.FramesWhileLoading();
+            GameManager.instance.PauseGamePlayer(false);
+            GameManager.instance.SetGameSpeedLvl(5);
+            game.Frames(300);
+
+            // A chest the builders finished beside the ruling family holds goods.
+            Vector3Int home = NPCManager.instance.activeNPCDB.GetAllItems().First().GetPosInGrid();
+            var chest = (Structure)BuildManager.instance.structureAssetLibrary[StructureName.Chest].ConstructObject(home + new Vector3Int(2, 2, 0), 0, 0, false);
+            ((Inventory)chest.GetInventory()).AddResource(ResourceName.Wood, 30);
+
+            // The pause menu's save screen pauses the game and saves to the slot the player names.
+            GameManager.instance.PauseGamePlayer(true);
+            List<string> saved = Snapshot();
+            Assert.True(game.loading.SaveGame("Oakvale day one", false));
+
+            // The load screen loads that slot.
+            game.loading.LoadGame("Oakvale day one.sgz");
+            game.FramesWhileLoading();
+            Assert.False(game.loading.IsInMainMenu());
+            Assert.Equal("Oakvale", GameManager.instance.settlementName);
+            Assert.Equal(saved, Snapshot());
+
+            // It runs on.
+            uint time = GameManager.instance.GetWorldTime();
+            GameManager.instance.PauseGamePlayer(false);
+            GameManager.instance.SetGameSpeedLvl(5);
+            game.Frames(300);
+            Assert.True(GameManager.instance.GetWorldTime() > time);
+            game.AssertNoExceptionsLogged();
+        }
+
         [Fact]
         public void SavingKeepsExistingSavesUnlessOverwrittenAndTheOldSaveWhenWritingFails()
         {
