@@ -366,6 +366,7 @@ public class RoyaltyManager : MonoBehaviour, ISerializable
 		if (royalFamily == null)
 		{
 			royalFamily = NPCManager.instance.GenerateRoyalFamily(GameManager.instance.selectedRoyaltyType);
+			royalFamily.AfterLoadingFinished().MoveNext();
 		}
 
 		if (GetRulerToRoyalRelationship() >= 1f)

@@ -33,15 +33,22 @@ namespace Game.Tests
             return seen;
         }
 
-        [Fact]
-        public void AGameSavedToASlotLoadsBackAsItWasAndRunsOn()
+        /// <summary>A new game started from the main menu as StartTests starts it.</summary>
+        static StartGame NewGame()
         {
-            using StartGame game = StartGame.First();
+            StartGame game = StartGame.First();
             game.FramesWhileLoading();
             game.loading.lastGameConfig.settlementName = "Oakvale";
             game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
             game.loading.StartNewGame();
             game.FramesWhileLoading();
+            return game;
+        }
+
+        [Fact]
+        public void AGameSavedToASlotLoadsBackAsItWasAndRunsOn()
+        {
+            using StartGame game = NewGame();
             GameManager.instance.PauseGamePlayer(false);
             GameManager.instance.SetGameSpeedLvl(5);
             game.Frames(300);
@@ -70,6 +77,22 @@ namespace Game.Tests
             game.Frames(300);
             Assert.True(GameManager.instance.GetWorldTime() > time);
             game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void TheOrganizationsOfANewGameHaveTheWorkGroupsALoadGivesThem()
+        {
+            using StartGame game = NewGame();
+            static string WorkGroups() => string.Join("; ", NPCManager.instance.worldOrganizationDB.GetAllItems().OrderBy(o => o.GetNumID())
+                .Select(o => o.organizationType + ": " + string.Join(",", o.GetWorkGroups().Keys.OrderBy(k => k))));
+
+            // The royal family, made once the new game's organizations are set up, gets its groups too.
+            Assert.Contains(WorkGroupName.NobleFamily, RoyaltyManager.instance.royalFamily.GetWorkGroups().Keys);
+            string started = WorkGroups();
+            Assert.True(game.loading.SaveGame("slot", false));
+            game.loading.LoadGame("slot.sgz");
+            game.FramesWhileLoading();
+            Assert.Equal(started, WorkGroups());
         }
 
         [Fact]
