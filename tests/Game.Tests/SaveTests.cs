@@ -58,10 +58,15 @@ namespace Game.Tests
             var chest = (Structure)BuildManager.instance.structureAssetLibrary[StructureName.Chest].ConstructObject(home + new Vector3Int(2, 2, 0), 0, 0, false);
             ((Inventory)chest.GetInventory()).AddResource(ResourceName.Wood, 30);
 
-            // The pause menu's save screen pauses the game and saves to the slot the player names.
-            GameManager.instance.PauseGamePlayer(true);
+            // The player stops the clock; the pause menu's save screen saves to the slot the player
+            // names at the end of the frame.
+            GameManager.instance.SetGameSpeedLvl(0);
+            game.Frames(1);
             List<string> saved = Snapshot();
-            Assert.True(game.loading.SaveGame("Oakvale day one", false));
+            bool? savedOk = null;
+            GameManager.instance.MarkShouldSaveEndOfFrame("Oakvale day one", false, ok => savedOk = ok);
+            game.Frames(1);
+            Assert.True(savedOk);
 
             // The load screen loads that slot.
             game.loading.LoadGame("Oakvale day one.sgz");
