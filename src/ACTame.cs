@@ -182,8 +182,8 @@ public class ACTame : AICooperativeActivity
     }
 
     /// <summary>
-    /// Unlike planning, this picks the nearest matching animal over all free herds and applies no
-    /// gender filter.
+    /// Picks the nearest matching animal over all free herds, of a gender the goal's zone still
+    /// lacks, as planning does.
     /// </summary>
     public override void FindPartnerAsInitiator(out AIAgent finalAgent, out float finalPriority)
     {
@@ -207,6 +207,9 @@ public class ACTame : AICooperativeActivity
 
             // Starting at the taming range means only animals strictly inside it can match.
             int closestDistance = sqrTamingDistance;
+            ZoneBehaviors.IAnimalZone animalZone = (ZoneBehaviors.IAnimalZone)AIAgent.currentGoal.GetZone().GetZoneBehaviour();
+            Vector2Int targetDistribution = AnimalManager.instance.GetAnimalAsset(animalName).GetTargetFemaleToMaleDistribution(animalZone.GetMaxInZone(animalName));
+            AnimalUtils.GetAnimalMaleFemaleList(animalZone.GetAnimalsInZone(animalName), out List<ActiveAnimal> tamedMales, out List<ActiveAnimal> tamedFemales);
 
             for (var i = 0; i < freeHerds.Count; i++)
             {
@@ -216,6 +219,7 @@ public class ACTame : AICooperativeActivity
 
                     // Match only animals that are close to the agent, aren't inside a hunting area, aren't immobilized, and weren't recently tamed.
                     if (distance < closestDistance &&
+                        (activeAnimal.baseAnimal.gender == Gender.Female ? tamedFemales.Count < targetDistribution.x : tamedMales.Count < targetDistribution.y) &&
                         !IsInHuntingArea(activeAnimal) &&
                         !activeAnimal.AIAgent.IsImmobilized() &&
                         WorldTime.TimestampIsDeltaTimeAgo(nowWorldSeconds, activeAnimal.lastTameAttemptTimestamp, tameTimestampThresholdSeconds) &&

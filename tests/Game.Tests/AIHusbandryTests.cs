@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    [Collection("Game singletons")]
+    public class AIHusbandryTests
+    {
+        /// <summary>Runs frames of a 30th of a second at speed III until done or the frames run out; notes each agent's activities.</summary>
+        static Dictionary<AIAgent, HashSet<string>> Run(AIWorld world, int frames, System.Func<bool> done)
+        {
+            var seen = new Dictionary<AIAgent, HashSet<string>>();
+            world.game.SetGameSpeedLvl(3);
+            for (int frame = 0; frame < frames && !done(); frame++)
+            {
+                PlayerLoopDriver.RunFrame(1f / 30);
+                foreach (AIAgent agent in world.npcs.activeNPC.Select(n => n.AIAgent).Concat(world.animals.activeAnimals.Select(a => a.AIAgent)))
+                {
+                    if (!seen.TryGetValue(agent, out HashSet<string> names))
+                        seen[agent] = names = new HashSet<string>();
+                    names.Add(agent.GetCurrentActivityFullName());
+                }
+            }
+            return seen;
+        }
+
+        /// <summary>A zone drawn over the cells and held by the family, as the zone tool leaves it.</summary>
+        internal static Zone OwnedZone(ZoneName name, RectInt cells, ActiveOrganization family, params ResourceName[] made)
+        {
+            ZoneAsset asset = WorldScene.Zone(name);
+            foreach (ResourceName resource in made)
+                asset.resourceProduction.Add(new ZoneResourceProduction { resourceAsset = EconomyManager.instance.resourceFactory.GetResourceDefinition(resource) });
+            var tiles = new List<Vector3Int>();
+            for (int x = cells.x; x < cells.x + cells.width; x++)
+                for (int y = cells.y; y < cells.y + cells.height; y++)
+                    tiles.Add(new Vector3Int(x, y, 0));
+            int id = BuildManager.instance.zoneDB.GetNewID();
+            var zone = new Zone(id, name.ToString(), asset, tiles);
+            Transform labels = BuildManager.instance.zonesTilemap.transform;
+            labels.GetChild(labels.childCount - 1).GetComponent<ZoneIconOverlay>().enabled = false;
+            zone.InitData();
+            zone.AfterLoadingFinished().MoveNext();
+            BuildManager.instance.zoneDB.AddToDB(id, zone);
+            zone.SetTenure(new ZoneTenure(new ZoneTenureSaveData(), family));
+            return zone;
+        }
+
+        /// <summary>
+        /// A new game whose ruling family's servants are its stablehands, with a wild herd of a bull and a cow
+        /// (three cows wanted per bull) in the middle of the map.
+        /// </summary>
+        static (ActiveOrganization family, ActiveAnimal cow, ActiveAnimal bull) StablehandsAndWildCattle(AIWorld world)
+        {
+            world.OpenWorkGroup(WorkGroupName.Stablehands, WorkGroupCategory.Servant);
+            Herd herd = null;
+            world.NewGame(16, 16, w =>
+            {
+                AnimalAsset cattle = w.animals.GetAnimalAsset(AnimalName.Cow);
+                cattle.femaleMaleRatio = 3;
+                cattle.tameChance = 1;
+                AnimalData.Data spawn = w.animals.animalData.spawnData[(int)AnimalName.Cow];
+                spawn.chanceToSpawnWithPartner = 1;
+                herd = w.animals.GenerateHerd(spawn);
+                w.animals.SpawnHerdImmediate(herd, new Vector3Int(10, 10, 0));
+            });
+            List<ActiveAnimal> pair = herd.GetActiveAnimals().ToList();
+            return (world.player.GetActiveRulingOrganization(), pair.Single(a => a.baseAnimal.gender == Gender.Female), pair.Single(a => a.baseAnimal.gender == Gender.Male));
+        }
+
+        [Fact]
+        public void AStablehandTamesTheWildCowHisStablesWantAndSheIsPennedThere()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            var (family, cow, bull) = StablehandsAndWildCattle(world);
+            // The player's stables (which make butter and cheese), set to hold one head of cattle: with three cows per bull that is a cow.
+            Zone stables = OwnedZone(ZoneName.Stables, new RectInt(2, 2, 4, 4), family, ResourceName.Butter, ResourceName.Cheese);
+            var pen = (ZoneBehaviors.StablesBehavior)stables.GetZoneBehaviour();
+            pen.GetAnimalZone().zoneAnimalData[AnimalName.Cow].SetMaxAnimalsInZone(1);
+
+            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => cow.ActiveOrganization == family);
+
+            Assert.Same(family, cow.ActiveOrganization);
+            ActiveNPC[] tamers = family.GetActiveMembers().Where(n => seen[n.AIAgent].Contains("ACTameCow")).ToArray();
+            Assert.NotEmpty(tamers);
+            Assert.All(tamers, tamer => Assert.Equal(WorkGroupName.Stablehands, tamer.GetAssignedWorkGroupName()));
+            Assert.Same(stables, cow.GetZone());
+            Assert.Equal(new[] { cow }, pen.GetAnimalsInZone(AnimalName.Cow));
+            // The bull stays wild: the stables want no bull.
+            Assert.Null(bull.ActiveOrganization);
+            Assert.Contains(bull, AnimalManager.instance.freeHerds[AnimalName.Cow].Single().GetActiveAnimals());
+            world.AssertNoExceptionsLogged();
+        }
+    }
+}
