@@ -60,6 +60,9 @@ namespace Game.Tests
                 AnimalAsset cattle = w.animals.GetAnimalAsset(AnimalName.Cow);
                 cattle.femaleMaleRatio = 3;
                 cattle.tameChance = 1;
+                // A cow gives milk every hour.
+                cattle.produceMilk = true;
+                cattle.minutesToProduceMilk = 60;
                 AnimalData.Data spawn = w.animals.animalData.spawnData[(int)AnimalName.Cow];
                 spawn.chanceToSpawnWithPartner = 1;
                 herd = w.animals.GenerateHerd(spawn);
@@ -91,6 +94,31 @@ namespace Game.Tests
             // The bull stays wild: the stables want no bull.
             Assert.Null(bull.ActiveOrganization);
             Assert.Contains(bull, AnimalManager.instance.freeHerds[AnimalName.Cow].Single().GetActiveAnimals());
+            world.AssertNoExceptionsLogged();
+        }
+    
+        [Fact]
+        public void AStablehandMilksTheFamilysCowInItsStables()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            var (family, cow, _) = StablehandsAndWildCattle(world);
+            Zone stables = OwnedZone(ZoneName.Stables, new RectInt(2, 2, 4, 4), family, ResourceName.Butter, ResourceName.Cheese);
+            ((ZoneBehaviors.StablesBehavior)stables.GetZoneBehaviour()).GetAnimalZone().zoneAnimalData[AnimalName.Cow].SetMaxAnimalsInZone(1);
+            ActiveNPC[] stablehands = family.GetActiveMembers().Where(n => n.GetAssignedWorkGroupName() == WorkGroupName.Stablehands).ToArray();
+            Assert.True(cow.TameAttempt(stablehands[0].AIAgent, family));
+            Assert.Same(stables, cow.GetZone());
+            // A grown cow is ready to be milked from the first minute.
+            Run(world, 30, () => cow.HasMilk());
+            Assert.True(cow.HasMilk());
+
+            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => !cow.HasMilk());
+
+            // A stablehand milked her: three jugs of milk (the milking's yield) are the family's.
+            ActiveNPC milker = stablehands.Single(n => seen[n.AIAgent].Contains("ACMilkCow"));
+            Assert.Contains("ACMilkCow", seen[cow.AIAgent]);
+            Assert.Equal(3, milker.GetInventory().GetFreeResourceAmount(ResourceName.Milk));
+            Assert.False(cow.HasMilk());
             world.AssertNoExceptionsLogged();
         }
     }
