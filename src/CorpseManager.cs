@@ -65,18 +65,15 @@ public class CorpseManager : MonoBehaviour, ISerializable
         // for corpses made here.
         corpse.AfterLoadingFinished().MoveNext();
 
-        // A corpse goes to the organization only when it exists, has at least one member and is
-        // player controlled or owned; every other case, including null, falls through to the
-        // unowned lists.
+        // AfterLoadingFinished has put the corpse, as yet unowned, in the unowned lists. It goes
+        // to the organization only when it exists, has at least one member and is player
+        // controlled or owned; every other case, including null, stays unowned.
         if (activeOrganization != null && activeOrganization.worldOrganization != null &&
             activeOrganization.worldOrganization.GetMembers().Count > 0 &&
             activeOrganization.IsControlledOrOwnedByPlayer())
         {
+            RemoveUnownedCorpse(corpse);
             activeOrganization.AddNonZoneTargetable(corpse);
-        }
-        else
-        {
-            AddUnownedCorpse(corpse);
         }
         return corpse;
     }
@@ -91,11 +88,8 @@ public class CorpseManager : MonoBehaviour, ISerializable
             activeOrganization.worldOrganization.GetMembers().Count > 0 &&
             activeOrganization.IsControlledOrOwnedByPlayer())
         {
+            RemoveUnownedCorpse(corpse);
             activeOrganization.AddNonZoneTargetable(corpse);
-        }
-        else
-        {
-            AddUnownedCorpse(corpse);
         }
         return corpse;
     }
