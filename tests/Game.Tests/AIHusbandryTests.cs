@@ -26,12 +26,12 @@ namespace Game.Tests
             return seen;
         }
 
-        /// <summary>A zone drawn over the cells and held by the family, as the zone tool leaves it.</summary>
+        /// <summary>A zone drawn over the cells and held by the family, as the zone tool leaves it, making the goods given (all wanted alike).</summary>
         internal static Zone OwnedZone(ZoneName name, RectInt cells, ActiveOrganization family, params ResourceName[] made)
         {
             ZoneAsset asset = WorldScene.Zone(name);
             foreach (ResourceName resource in made)
-                asset.resourceProduction.Add(new ZoneResourceProduction { resourceAsset = EconomyManager.instance.resourceFactory.GetResourceDefinition(resource) });
+                asset.resourceProduction.Add(new ZoneResourceProduction { resourceAsset = EconomyManager.instance.resourceFactory.GetResourceDefinition(resource), defaultPriority = 1 });
             var tiles = new List<Vector3Int>();
             for (int x = cells.x; x < cells.x + cells.width; x++)
                 for (int y = cells.y; y < cells.y + cells.height; y++)
@@ -119,6 +119,33 @@ namespace Game.Tests
             Assert.Contains("ACMilkCow", seen[cow.AIAgent]);
             Assert.Equal(3, milker.GetInventory().GetFreeResourceAmount(ResourceName.Milk));
             Assert.False(cow.HasMilk());
+            world.AssertNoExceptionsLogged();
+        }
+    
+        [Fact]
+        public void TheButcherSlaughtersTheFamilysCowInItsButcheryAndHerCarcassIsTheFamilys()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            // The stablehands are butchers by trade; cattle are butchered when grown.
+            world.npcs.workGroupFactory.GetWorkGroupDefinition(WorkGroupName.Stablehands).associatedProfessions.Add(world.npcs.professionFactory.professionDefinitionLib[NPCProfessionName.Butchering]);
+            world.animals.GetAnimalAsset(AnimalName.Cow).butcherable = true;
+            var (family, cow, _) = StablehandsAndWildCattle(world);
+            // The family's butchery (with a butcher's table), where a cow with no pen to go to is kept.
+            Zone butchery = OwnedZone(ZoneName.Butchery, new RectInt(2, 2, 5, 5), family, ResourceName.Meat, ResourceName.Sausage);
+            BuildManager.instance.structureAssetLibrary[StructureName.ButchersTable].CreateInstanceOf(new Vector3Int(4, 4, 0), new List<Vector3Int>());
+            ActiveNPC butcher = family.GetActiveMembers().First(n => n.GetAssignedWorkGroupName() == WorkGroupName.Stablehands);
+            Assert.True(cow.TameAttempt(butcher.AIAgent, family));
+            Assert.Same(butchery, cow.GetZone());
+            BaseAnimal slaughtered = cow.baseAnimal;
+
+            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => world.corpses.CorpseDB.GetAllItems().Count > 0);
+            Assert.Contains(family.GetActiveMembers(), n => seen[n.AIAgent].Contains("ACButcherAnimal"));
+            Assert.DoesNotContain(cow, world.animals.activeAnimals);
+            Corpse carcass = Assert.Single(world.corpses.CorpseDB.GetAllItems());
+            Assert.Same(slaughtered, carcass.mortalBase);
+            Assert.Same(family, carcass.GetOwningActiveOrganization());
+            Assert.Empty(world.corpses.unownedAnimalCorpses);
             world.AssertNoExceptionsLogged();
         }
     }
