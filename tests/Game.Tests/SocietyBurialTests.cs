@@ -45,12 +45,12 @@ namespace Game.Tests
             world.AssertNoExceptionsLogged();
         }
     
-        [Fact]
-        public void TheMorticiansOfTheGraveyardBuryAStrangerWhoDiedWithoutFamily()
+        /// <summary>
+        /// A new game whose ruling family's servants are its morticians (graveyard keepers by trade), with its
+        /// graveyard holding a wooden grave, and a stranger without family who has just died far from it.
+        /// </summary>
+        static (ActiveOrganization rulers, StructureBehavior.GraveBehavior grave, Corpse corpse) MorticiansAndADeadStranger(AIWorld world)
         {
-            using var scene = new WorldScene();
-            using var world = new AIWorld().WithNPCData();
-            // The ruling family's servants are its morticians, graveyard keepers by trade.
             world.OpenWorkGroup(WorkGroupName.Morticians, WorkGroupCategory.Servant);
             world.npcs.workGroupFactory.GetWorkGroupDefinition(WorkGroupName.Morticians).associatedProfessions.Add(world.npcs.professionFactory.professionDefinitionLib[NPCProfessionName.Graveyardkeeping]);
             ActiveOrganization stranger = null;
@@ -59,12 +59,19 @@ namespace Game.Tests
             ActiveOrganization rulers = world.player.GetActiveRulingOrganization();
             AIHusbandryTests.OwnedZone(ZoneName.Graveyard, new RectInt(2, 2, 3, 4), rulers);
             StructureBehavior.GraveBehavior grave = Grave(new Vector3Int(3, 3, 0));
-            ActiveNPC dying = Assert.Single(stranger.GetActiveMembers());
-            BaseNPC dead = dying.baseNPC;
-            dying.AIAgent.ReceiveDamage(10f, AIAgentDamageType.Fight);
+            Assert.Single(stranger.GetActiveMembers()).AIAgent.ReceiveDamage(10f, AIAgentDamageType.Fight);
             AIHusbandryTests.Run(world, 300, () => world.corpses.CorpseDB.GetAllItems().Count > 0);
+            return (rulers, grave, Assert.Single(world.corpses.CorpseDB.GetAllItems()));
+        }
+
+        [Fact]
+        public void TheMorticiansOfTheGraveyardBuryAStrangerWhoDiedWithoutFamily()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            var (rulers, grave, corpse) = MorticiansAndADeadStranger(world);
+            var dead = (BaseNPC)corpse.mortalBase;
             // Nobody is left to bury him: his body lies among the strangers' (once).
-            Corpse corpse = Assert.Single(world.corpses.CorpseDB.GetAllItems());
             Assert.Null(corpse.GetOwningActiveOrganization());
             Assert.Equal(new[] { corpse }, world.corpses.unownedNPCCorpses);
 
@@ -107,6 +114,27 @@ namespace Game.Tests
             Assert.Empty(world.corpses.CorpseDB.GetAllItems());
             Assert.Empty(rulers.npcCorpses);
             Assert.Empty(world.corpses.unownedNPCCorpses);
+            world.AssertNoExceptionsLogged();
+        }
+    
+        [Fact]
+        public void AMorticianCleansAGraveLeftUntendedForFourDays()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            var (_, grave, corpse) = MorticiansAndADeadStranger(world);
+            // The stranger is laid in the grave as burying him does; it is tended that day.
+            grave.BuryCorpse(corpse);
+            corpse.Remove();
+            Assert.False(grave.IsNotClean());
+            world.game.SetWorldTime(world.game.GetWorldTime() + 4 * 24 * 3600 + 60);
+            Assert.True(grave.IsNotClean());
+
+            Dictionary<AIAgent, HashSet<string>> seen = AIHusbandryTests.Run(world, 900, () => !grave.IsNotClean());
+
+            Assert.False(grave.IsNotClean());
+            ActiveNPC mortician = world.player.GetActiveRulingOrganization().GetActiveMembers().Single(n => seen[n.AIAgent].Contains("ACCleanGraveClergy"));
+            Assert.Equal(WorkGroupName.Morticians, mortician.GetAssignedWorkGroupName());
             world.AssertNoExceptionsLogged();
         }
     }
