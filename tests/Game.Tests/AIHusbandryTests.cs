@@ -148,5 +148,41 @@ namespace Game.Tests
             Assert.Empty(world.corpses.unownedAnimalCorpses);
             world.AssertNoExceptionsLogged();
         }
+    
+        [Fact]
+        public void TheFamilysBullAndCowMateInTheStablesAndTheCalfIsBornIntoTheFamily()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            var (family, cow, bull) = StablehandsAndWildCattle(world);
+            // Stables for a bull and two cows; a cow always conceives and calves (one calf) an hour later.
+            AnimalAsset cattle = world.animals.GetAnimalAsset(AnimalName.Cow);
+            cattle.femaleMaleRatio = 1;
+            cattle.pregnancyMaxRoll = 1;
+            cattle.minMaxHoursToGiveBirth = new Vector2Int(1, 1);
+            cattle.minMaxKidsWhenBirth = new Vector2Int(1, 1);
+            Zone stables = OwnedZone(ZoneName.Stables, new RectInt(2, 2, 5, 5), family, ResourceName.Butter, ResourceName.Cheese);
+            ((ZoneBehaviors.StablesBehavior)stables.GetZoneBehaviour()).GetAnimalZone().zoneAnimalData[AnimalName.Cow].SetMaxAnimalsInZone(3);
+            AIAgent stablehand = family.GetActiveMembers().First(n => n.GetAssignedWorkGroupName() == WorkGroupName.Stablehands).AIAgent;
+            foreach (ActiveAnimal animal in new[] { cow, bull })
+            {
+                Assert.True(animal.TameAttempt(stablehand, family));
+                var mate = (Needs.ProcreateNeedAnimalDefinition)animal.AIAgent.needs[Needs.AgentNeedName.Procreate].GetNeedDefinition();
+                mate.procreationHaveSexThreshold.percentage = mate.procreationHaveSexMinThreshold.percentage = 0.5f;
+                animal.AIAgent.SetNeed(Needs.AgentNeedName.Procreate, 0.9f);
+            }
+
+            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 1500, () => world.animals.activeAnimals.Count > 2);
+
+            Assert.Contains("ACAnimalHaveSex", seen[cow.AIAgent]);
+            Assert.Contains("ACAnimalGiveBirth", seen[cow.AIAgent]);
+            ActiveAnimal calf = world.animals.activeAnimals.Single(a => a != cow && a != bull);
+            Assert.Equal(new[] { cow.baseAnimal, bull.baseAnimal }, calf.baseAnimal.parents);
+            Assert.Same(family, calf.ActiveOrganization);
+            Assert.Contains(calf, family.GetActiveFamilyAnimals(AnimalName.Cow));
+            Assert.Null(calf.GetHerd());
+            Assert.Same(stables, calf.GetZone());
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
