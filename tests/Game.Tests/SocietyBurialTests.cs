@@ -8,10 +8,10 @@ namespace Game.Tests
     [Collection("Game singletons")]
     public class SocietyBurialTests
     {
-        /// <summary>A wooden grave built at the cell (its head one cell above, its access from below).</summary>
-        static StructureBehavior.GraveBehavior Grave(Vector3Int cell)
+        /// <summary>A grave (wooden unless said) built at the cell (its head one cell above, its access from below).</summary>
+        static StructureBehavior.GraveBehavior Grave(Vector3Int cell, StructureName kind = StructureName.WoodenGrave)
         {
-            Structure grave = BuildManager.instance.structureAssetLibrary[StructureName.WoodenGrave].CreateInstanceOf(cell, new List<Vector3Int>());
+            Structure grave = BuildManager.instance.structureAssetLibrary[kind].CreateInstanceOf(cell, new List<Vector3Int>());
             return (StructureBehavior.GraveBehavior)grave.GetStructureBehavior();
         }
 
@@ -23,7 +23,8 @@ namespace Game.Tests
             ActiveOrganization family = null;
             world.NewGame(16, 16, w => family = w.npcs.SpawnFamilyImmediate(
                 w.npcs.GenerateFamilyBusiness(2, NPCProfessionName.Farming, false, 0, false), new Vector3Int(8, 8, 0)));
-            StructureBehavior.GraveBehavior grave = Grave(new Vector3Int(3, 3, 0));
+            // A peasant is laid in the humblest free grave, even with a stone one nearer.
+            StructureBehavior.GraveBehavior grave = Grave(new Vector3Int(3, 3, 0)), stone = Grave(new Vector3Int(8, 4, 0), StructureName.StoneGrave);
             Assert.Equal(new[] { grave.GetStructure() }, ClergyManager.instance.GetFreeGraveDict()[StructureName.WoodenGrave]);
             ActiveNPC dying = family.GetActiveMembers().First(n => n.ageGroup == NPCAgeGroup.Adult);
             BaseNPC dead = dying.baseNPC;
@@ -42,6 +43,7 @@ namespace Game.Tests
             Assert.Empty(world.corpses.CorpseDB.GetAllItems());
             Assert.Empty(ClergyManager.instance.GetFreeGraveDict()[StructureName.WoodenGrave]);
             Assert.Same(grave.GetStructure(), ClergyManager.instance.GetFilledGravesDict()[dead]);
+            Assert.True(stone.IsGraveEmpty());
             world.AssertNoExceptionsLogged();
         }
     
