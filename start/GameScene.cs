@@ -242,7 +242,12 @@ namespace Start
             gameMenuPanel.rectTransform = (RectTransform)gameMenuPanel.transform;
             gameMenuPanel.canvasScaler = cameraCanvas.GetComponent<CanvasScaler>();
             Set(uiManager, "gameMenuPanel", gameMenuPanel);
-            Set(uiManager, "uiClock", UIChild<UIClock>(cameraCanvas, "Clock").WithControls());
+            UIClock clock = UIChild<UIClock>(cameraCanvas, "Clock").WithControls();
+            // The speed toggles are one group: turning one on turns the others off.
+            ToggleGroup speeds = clock.gameObject.AddComponent<ToggleGroup>();
+            foreach (Toggle speed in new[] { clock.speedS, clock.speedI, clock.speedII, clock.speedIII, clock.speedIV, clock.speedNight })
+                speed.group = speeds;
+            Set(uiManager, "uiClock", clock);
             // Shown when something is selected; its Awake reads the texts, which exist once LoadingManager started.
             RectTransform selectedItem = UIChild(cameraCanvas, "Selected Item");
             selectedItem.gameObject.SetActive(false);
@@ -258,6 +263,7 @@ namespace Start
             cursorTooltipParent.gameObject.SetActive(false);
             CursorTooltip cursorTooltip = UIChild<CursorTooltip>(cursorTooltipParent, "Tooltip").WithControls();
             cursorTooltip.parentTransform = cursorTooltipParent;
+            cursorTooltip.resourceListItem = Prefab<UIResourceTupleItem>("Resource Tuple Item").WithControls();
             Set(uiManager, "cursorTooltip", cursorTooltip);
 
             // The roof visibility button, shared with BuildManager.
