@@ -33,15 +33,22 @@ namespace Game.Tests
             return seen;
         }
 
-        [Fact]
-        public void AGameSavedToASlotLoadsBackAsItWasAndRunsOn()
+        /// <summary>A new game started from the main menu as StartTests starts it.</summary>
+        static StartGame NewGame()
         {
-            using StartGame game = StartGame.First();
+            StartGame game = StartGame.First();
             game.FramesWhileLoading();
             game.loading.lastGameConfig.settlementName = "Oakvale";
             game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
             game.loading.StartNewGame();
             game.FramesWhileLoading();
+            return game;
+        }
+
+        [Fact]
+        public void AGameSavedToASlotLoadsBackAsItWasAndRunsOn()
+        {
+            using StartGame game = NewGame();
             GameManager.instance.PauseGamePlayer(false);
             GameManager.instance.SetGameSpeedLvl(5);
             game.Frames(300);
@@ -51,10 +58,15 @@ namespace Game.Tests
             var chest = (Structure)BuildManager.instance.structureAssetLibrary[StructureName.Chest].ConstructObject(home + new Vector3Int(2, 2, 0), 0, 0, false);
             ((Inventory)chest.GetInventory()).AddResource(ResourceName.Wood, 30);
 
-            // The pause menu's save screen pauses the game and saves to the slot the player names.
-            GameManager.instance.PauseGamePlayer(true);
+            // The player stops the clock; the pause menu's save screen saves to the slot the player
+            // names at the end of the frame.
+            GameManager.instance.SetGameSpeedLvl(0);
+            game.Frames(1);
             List<string> saved = Snapshot();
-            Assert.True(game.loading.SaveGame("Oakvale day one", false));
+            bool? savedOk = null;
+            GameManager.instance.MarkShouldSaveEndOfFrame("Oakvale day one", false, ok => savedOk = ok);
+            game.Frames(1);
+            Assert.True(savedOk);
 
             // The load screen loads that slot.
             game.loading.LoadGame("Oakvale day one.sgz");
@@ -70,6 +82,22 @@ namespace Game.Tests
             game.Frames(300);
             Assert.True(GameManager.instance.GetWorldTime() > time);
             game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void TheOrganizationsOfANewGameHaveTheWorkGroupsALoadGivesThem()
+        {
+            using StartGame game = NewGame();
+            static string WorkGroups() => string.Join("; ", NPCManager.instance.worldOrganizationDB.GetAllItems().OrderBy(o => o.GetNumID())
+                .Select(o => o.organizationType + ": " + string.Join(",", o.GetWorkGroups().Keys.OrderBy(k => k))));
+
+            // The royal family, made once the new game's organizations are set up, gets its groups too.
+            Assert.Contains(WorkGroupName.NobleFamily, RoyaltyManager.instance.royalFamily.GetWorkGroups().Keys);
+            string started = WorkGroups();
+            Assert.True(game.loading.SaveGame("slot", false));
+            game.loading.LoadGame("slot.sgz");
+            game.FramesWhileLoading();
+            Assert.Equal(started, WorkGroups());
         }
 
         [Fact]
