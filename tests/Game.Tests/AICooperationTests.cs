@@ -9,7 +9,7 @@ namespace Game.Tests
     public class AICooperationTests
     {
         /// <summary>Runs frames of a 30th of a second at speed III until done or the frames run out; notes each agent's activities.</summary>
-        static Dictionary<AIAgent, HashSet<string>> Run(AIWorld world, int frames, System.Func<bool> done)
+        internal static Dictionary<AIAgent, HashSet<string>> Run(AIWorld world, int frames, System.Func<bool> done)
         {
             var seen = new Dictionary<AIAgent, HashSet<string>>();
             world.game.SetGameSpeedLvl(3);

@@ -8,24 +8,6 @@ namespace Game.Tests
     [Collection("Game singletons")]
     public class AIHusbandryTests
     {
-        /// <summary>Runs frames of a 30th of a second at speed III until done or the frames run out; notes each agent's activities.</summary>
-        internal static Dictionary<AIAgent, HashSet<string>> Run(AIWorld world, int frames, System.Func<bool> done)
-        {
-            var seen = new Dictionary<AIAgent, HashSet<string>>();
-            world.game.SetGameSpeedLvl(3);
-            for (int frame = 0; frame < frames && !done(); frame++)
-            {
-                PlayerLoopDriver.RunFrame(1f / 30);
-                foreach (AIAgent agent in world.npcs.activeNPC.Select(n => n.AIAgent).Concat(world.animals.activeAnimals.Select(a => a.AIAgent)))
-                {
-                    if (!seen.TryGetValue(agent, out HashSet<string> names))
-                        seen[agent] = names = new HashSet<string>();
-                    names.Add(agent.GetCurrentActivityFullName());
-                }
-            }
-            return seen;
-        }
-
         /// <summary>A zone drawn over the cells and held by the family, as the zone tool leaves it, making the goods given (all wanted alike).</summary>
         internal static Zone OwnedZone(ZoneName name, RectInt cells, ActiveOrganization family, params ResourceName[] made)
         {
@@ -83,7 +65,7 @@ namespace Game.Tests
             var pen = (ZoneBehaviors.StablesBehavior)stables.GetZoneBehaviour();
             pen.GetAnimalZone().zoneAnimalData[AnimalName.Cow].SetMaxAnimalsInZone(1);
 
-            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => cow.ActiveOrganization == family);
+            Dictionary<AIAgent, HashSet<string>> seen = AICooperationTests.Run(world, 900, () => cow.ActiveOrganization == family);
 
             Assert.Same(family, cow.ActiveOrganization);
             ActiveNPC[] tamers = family.GetActiveMembers().Where(n => seen[n.AIAgent].Contains("ACTameCow")).ToArray();
@@ -109,10 +91,10 @@ namespace Game.Tests
             Assert.True(cow.TameAttempt(stablehands[0].AIAgent, family));
             Assert.Same(stables, cow.GetZone());
             // A grown cow is ready to be milked from the first minute.
-            Run(world, 30, () => cow.HasMilk());
+            AICooperationTests.Run(world, 30, () => cow.HasMilk());
             Assert.True(cow.HasMilk());
 
-            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => !cow.HasMilk());
+            Dictionary<AIAgent, HashSet<string>> seen = AICooperationTests.Run(world, 900, () => !cow.HasMilk());
 
             // A stablehand milked her: three jugs of milk (the milking's yield) are the family's.
             ActiveNPC milker = stablehands.Single(n => seen[n.AIAgent].Contains("ACMilkCow"));
@@ -139,7 +121,7 @@ namespace Game.Tests
             Assert.Same(butchery, cow.GetZone());
             BaseAnimal slaughtered = cow.baseAnimal;
 
-            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => world.corpses.CorpseDB.GetAllItems().Count > 0);
+            Dictionary<AIAgent, HashSet<string>> seen = AICooperationTests.Run(world, 900, () => world.corpses.CorpseDB.GetAllItems().Count > 0);
             Assert.Contains(family.GetActiveMembers(), n => seen[n.AIAgent].Contains("ACButcherAnimal"));
             Assert.DoesNotContain(cow, world.animals.activeAnimals);
             Corpse carcass = Assert.Single(world.corpses.CorpseDB.GetAllItems());
@@ -172,7 +154,7 @@ namespace Game.Tests
                 animal.AIAgent.SetNeed(Needs.AgentNeedName.Procreate, 0.9f);
             }
 
-            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 1500, () => world.animals.activeAnimals.Count > 2);
+            Dictionary<AIAgent, HashSet<string>> seen = AICooperationTests.Run(world, 1500, () => world.animals.activeAnimals.Count > 2);
 
             Assert.Contains("ACAnimalHaveSex", seen[cow.AIAgent]);
             Assert.Contains("ACAnimalGiveBirth", seen[cow.AIAgent]);

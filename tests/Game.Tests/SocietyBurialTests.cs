@@ -29,13 +29,13 @@ namespace Game.Tests
             ActiveNPC dying = family.GetActiveMembers().First(n => n.ageGroup == NPCAgeGroup.Adult);
             BaseNPC dead = dying.baseNPC;
             dying.AIAgent.ReceiveDamage(10f, AIAgentDamageType.Fight);
-            AIHusbandryTests.Run(world, 300, () => world.corpses.CorpseDB.GetAllItems().Count > 0);
+            AICooperationTests.Run(world, 300, () => world.corpses.CorpseDB.GetAllItems().Count > 0);
             // The body is the family's to bury, not one of the strangers' that the morticians fetch.
             Corpse corpse = Assert.Single(world.corpses.CorpseDB.GetAllItems());
             Assert.Same(family, corpse.GetOwningActiveOrganization());
             Assert.Empty(world.corpses.unownedNPCCorpses);
 
-            Dictionary<AIAgent, HashSet<string>> seen = AIHusbandryTests.Run(world, 900, () => !grave.IsGraveEmpty());
+            Dictionary<AIAgent, HashSet<string>> seen = AICooperationTests.Run(world, 900, () => !grave.IsGraveEmpty());
 
             // A relative carried him to the grave and buried him there.
             Assert.Same(dead, grave.buriedNPC);
@@ -62,7 +62,7 @@ namespace Game.Tests
             AIHusbandryTests.OwnedZone(ZoneName.Graveyard, new RectInt(2, 2, 3, 4), rulers);
             StructureBehavior.GraveBehavior grave = Grave(new Vector3Int(3, 3, 0));
             Assert.Single(stranger.GetActiveMembers()).AIAgent.ReceiveDamage(10f, AIAgentDamageType.Fight);
-            AIHusbandryTests.Run(world, 300, () => world.corpses.CorpseDB.GetAllItems().Count > 0);
+            AICooperationTests.Run(world, 300, () => world.corpses.CorpseDB.GetAllItems().Count > 0);
             return (rulers, grave, Assert.Single(world.corpses.CorpseDB.GetAllItems()));
         }
 
@@ -77,7 +77,7 @@ namespace Game.Tests
             Assert.Null(corpse.GetOwningActiveOrganization());
             Assert.Equal(new[] { corpse }, world.corpses.unownedNPCCorpses);
 
-            Dictionary<AIAgent, HashSet<string>> seen = AIHusbandryTests.Run(world, 900, () => !grave.IsGraveEmpty());
+            Dictionary<AIAgent, HashSet<string>> seen = AICooperationTests.Run(world, 900, () => !grave.IsGraveEmpty());
 
             Assert.Same(dead, grave.buriedNPC);
             ActiveNPC mortician = rulers.GetActiveMembers().Single(n => seen[n.AIAgent].Contains("ACBuryNPC"));
@@ -100,19 +100,19 @@ namespace Game.Tests
             AIHusbandryTests.OwnedZone(ZoneName.Graveyard, new RectInt(8, 2, 7, 12), rulers);
             world.game.gameSettings.npcCorpseDamageMinute = 1f / 60;
             stranger.GetActiveMembers()[0].AIAgent.ReceiveDamage(10f, AIAgentDamageType.Fight);
-            AIHusbandryTests.Run(world, 300, () => world.corpses.CorpseDB.GetAllItems().Count > 0);
+            AICooperationTests.Run(world, 300, () => world.corpses.CorpseDB.GetAllItems().Count > 0);
             Corpse corpse = Assert.Single(world.corpses.CorpseDB.GetAllItems());
 
             // At the next minute the body lying in the settlement is the rulers'.
-            AIHusbandryTests.Run(world, 300, () => corpse.GetOwningActiveOrganization() != null);
+            AICooperationTests.Run(world, 300, () => corpse.GetOwningActiveOrganization() != null);
             Assert.Same(rulers, corpse.GetOwningActiveOrganization());
             Assert.Equal(new[] { corpse }, rulers.npcCorpses);
             Assert.Empty(world.corpses.unownedNPCCorpses);
 
             // Unburied, it rots away within the hour and is gone from the rulers' list too.
-            AIHusbandryTests.Run(world, 900, () => corpse.GetDecayPercentage() >= 0.5f);
+            AICooperationTests.Run(world, 900, () => corpse.GetDecayPercentage() >= 0.5f);
             Assert.InRange(corpse.GetDecayPercentage(), 0.5f, 0.99f);
-            AIHusbandryTests.Run(world, 900, () => world.corpses.CorpseDB.GetAllItems().Count == 0);
+            AICooperationTests.Run(world, 900, () => world.corpses.CorpseDB.GetAllItems().Count == 0);
             Assert.Empty(world.corpses.CorpseDB.GetAllItems());
             Assert.Empty(rulers.npcCorpses);
             Assert.Empty(world.corpses.unownedNPCCorpses);
@@ -132,7 +132,7 @@ namespace Game.Tests
             world.game.SetWorldTime(world.game.GetWorldTime() + 4 * 24 * 3600 + 60);
             Assert.True(grave.IsNotClean());
 
-            Dictionary<AIAgent, HashSet<string>> seen = AIHusbandryTests.Run(world, 900, () => !grave.IsNotClean());
+            Dictionary<AIAgent, HashSet<string>> seen = AICooperationTests.Run(world, 900, () => !grave.IsNotClean());
 
             Assert.False(grave.IsNotClean());
             ActiveNPC mortician = world.player.GetActiveRulingOrganization().GetActiveMembers().Single(n => seen[n.AIAgent].Contains("ACCleanGraveClergy"));
