@@ -17,7 +17,7 @@ using static Start.SceneKit;
 
 namespace Start
 {
-    public static class GameScene
+    public static partial class GameScene
     {
         public const string FirstScene = "Main_Game";
 
@@ -190,18 +190,17 @@ namespace Start
             confirmDialogue.WithParts();
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.ConfirmMessageDialogue, confirm));
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.IntroScreen, DeskScreenDialogue<UIIntroScreen>("Intro Screen")));
+            // The screens of each part of the interface, in a file of its own.
+            MainMenuDialogues(library);
+            HudDialogues(library);
+            BookDialogues(library);
+            ReportDialogues(library);
+            WorldDialogues(library);
             return library;
         }
 
         /// <summary>A dialogue prefab on a desk screen, with its parts.</summary>
-        static GameObject DeskScreenDialogue<T>(string name) where T : Component
-        {
-            GameObject dialogue = Prefab(name, typeof(RectTransform), typeof(Canvas), typeof(UIDeskScreen), typeof(T));
-            dialogue.GetComponent<UIDeskScreen>().WithParts();
-            Set(dialogue.GetComponent<T>(), "UIDeskScreenScript", dialogue.GetComponent<UIDeskScreen>());
-            dialogue.GetComponent<T>().WithParts();
-            return dialogue;
-        }
+        static GameObject DeskScreenDialogue<T>(string name) where T : Component => Dialogue<T>(name).gameObject;
 
         /// <summary>The UIManager with the canvases, parents and HUD pieces its lifecycle and the boot path use.</summary>
         static UIManager BuildUI(BuildManager buildManager)
@@ -273,6 +272,13 @@ namespace Start
 
             // The label that rises over a place where resources are taken or added.
             Set(uiManager, "fadeoutUIItem", Prefab<UISpendingLabel>("Fadeout Item").gameObject);
+
+            // The HUD pieces of each part of the interface, in a file of its own.
+            MainMenuHud(uiManager, cameraCanvas, overlayCanvas);
+            Hud(uiManager, cameraCanvas, overlayCanvas, buildManager);
+            BookHud(uiManager, cameraCanvas, overlayCanvas);
+            ReportHud(uiManager, cameraCanvas, overlayCanvas);
+            WorldHud(uiManager, cameraCanvas, overlayCanvas);
 
             // The HUD's other parents, backgrounds and toggles: empty placeholders.
             uiManager.WithControls();

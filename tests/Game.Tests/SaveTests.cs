@@ -33,22 +33,10 @@ namespace Game.Tests
             return seen;
         }
 
-        /// <summary>A new game started from the main menu as StartTests starts it.</summary>
-        static StartGame NewGame()
-        {
-            StartGame game = StartGame.First();
-            game.FramesWhileLoading();
-            game.loading.lastGameConfig.settlementName = "Oakvale";
-            game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
-            game.loading.StartNewGame();
-            game.FramesWhileLoading();
-            return game;
-        }
-
         [Fact]
         public void AGameSavedToASlotLoadsBackAsItWasAndRunsOn()
         {
-            using StartGame game = NewGame();
+            using StartGame game = StartGame.NewGame();
             GameManager.instance.PauseGamePlayer(false);
             GameManager.instance.SetGameSpeedLvl(5);
             game.Frames(300);
@@ -87,7 +75,7 @@ namespace Game.Tests
         [Fact]
         public void TheOrganizationsOfANewGameHaveTheWorkGroupsALoadGivesThem()
         {
-            using StartGame game = NewGame();
+            using StartGame game = StartGame.NewGame();
             static string WorkGroups() => string.Join("; ", NPCManager.instance.worldOrganizationDB.GetAllItems().OrderBy(o => o.GetNumID())
                 .Select(o => o.organizationType + ": " + string.Join(",", o.GetWorkGroups().Keys.OrderBy(k => k))));
 

@@ -60,6 +60,25 @@ namespace Game.Tests
             Frames(frames);
         }
 
+        /// <summary>A first start, then a new game started from the main menu and loaded.</summary>
+        public static StartGame NewGame()
+        {
+            StartGame game = First();
+            game.FramesWhileLoading();
+            game.loading.lastGameConfig.settlementName = "Oakvale";
+            game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
+            game.loading.StartNewGame();
+            game.FramesWhileLoading();
+            return game;
+        }
+
+        /// <summary>A left click on a button or toggle, as the event system hands it on.</summary>
+        public static void Click(UnityEngine.EventSystems.IPointerClickHandler control) => control.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+
+        /// <summary>The newest open dialogue with the script T.</summary>
+        public static T Open<T>() where T : Component => UIManager.instance.GetOpenedDialoguesTransform().Cast<Transform>()
+            .Select(dialogue => dialogue.GetComponent<T>()).Last(dialogue => dialogue != null && dialogue.gameObject.activeSelf);
+
         public void Frames(int count)
         {
             for (int i = 0; i < count; i++)
