@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Shader (Unity is not on this machine): property names get
-// stable ids, and the global values that src sets are kept.
+// stable ids, and the global values that src sets are kept (a compute shader's program reads the
+// global constant buffers).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -27,5 +28,8 @@ namespace UnityEngine
         public static void SetGlobalFloat(int nameID, float value) => globalFloats[nameID] = value;
 
         public static void SetGlobalConstantBuffer(int nameID, ComputeBuffer value, int offset, int size) => globalConstantBuffers[nameID] = value;
+
+        /// <summary>The global constant buffer a compute shader's program reads (see ComputeShader).</summary>
+        internal static ComputeBuffer GetGlobalConstantBuffer(int nameID) => globalConstantBuffers.TryGetValue(nameID, out ComputeBuffer value) ? value : null;
     }
 }
