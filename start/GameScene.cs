@@ -78,6 +78,7 @@ namespace Start
             // The progress bar and the debug panel draw on world-space canvases of their own.
             npcPrefab.progressBar.gameObject.AddComponent<Canvas>();
             npcPrefab.debugGUI.gameObject.AddComponent<Canvas>();
+            DebugPanelItems(npcPrefab.debugGUI);
             npcManager.NPCprefab = npcPrefab.gameObject;
             npcManager.arrowPrefab = Prefab<Arrow>("Arrow").gameObject;
 
@@ -113,6 +114,7 @@ namespace Start
             AnimalManager animalManager = Add<AnimalManager>("Animal Manager").WithAssets();
             VisualAnimal animalPrefab = Prefab<VisualAnimal>("Animal");
             animalPrefab.debugGUI.gameObject.AddComponent<Canvas>();
+            DebugPanelItems(animalPrefab.debugGUI);
             animalManager.animalPrefab = animalPrefab.gameObject;
             animalManager.animalData.animalLowResGridScaleFactor = 16;
             BlueprintManager blueprintManager = Add<BlueprintManager>("Blueprint Manager").WithAssets();
@@ -145,6 +147,9 @@ namespace Start
 
             BuildLoadingManager();
         }
+
+        /// <summary>The debug panel's row of a goal: the template it copies into its queue and history.</summary>
+        static void DebugPanelItems(DebugGUI debugGUI) => Set(debugGUI, "debugGUIItem", Part<DebugGUIItem>(debugGUI, null, true).gameObject);
 
         /// <summary>The player's cursor with the tilemap prefab it copies for each kind of buildable.</summary>
         static Cursor BuildCursor(Grid worldGrid)

@@ -112,6 +112,7 @@ namespace Game.Tests
             float open = Temperature(site);
             Assert.True(Temperature(fire.GetPosInGrid()) > open + 1);
             Assert.True(Temperature(fire.GetPosInGrid() + Vector3Int.down) > open);
+            game.AssertNoExceptionsLogged();
         }
 
         [Fact]
@@ -136,6 +137,7 @@ namespace Game.Tests
             Assert.True(Temperature(at) > Temperature(site));
             Assert.True(Temperature(at) > tolerance);
             Assert.True(npc.AIAgent.bodyTemperature >= 0);
+            game.AssertNoExceptionsLogged();
         }
 
         [Fact]
@@ -160,6 +162,7 @@ namespace Game.Tests
             RunUntilHour(game, 4);
             float rested = WeatherManager.instance.GetSoilQualityAtPos(field);
             Assert.True(rested > grown);
+            game.AssertNoExceptionsLogged();
         }
     }
 }
