@@ -60,16 +60,42 @@ namespace Game.Tests
             Frames(frames);
         }
 
-        /// <summary>A first start, then a new game started from the main menu and loaded.</summary>
+        /// <summary>A first start, then a new game started from the main menu and loaded: New Game clicked,
+        /// the settlement named Oakvale, the other choices as a first start leaves them (a tutorial),
+        /// started, and the ruling family of the character selection confirmed.</summary>
         public static StartGame NewGame()
         {
             StartGame game = First();
-            game.FramesWhileLoading();
-            game.loading.lastGameConfig.settlementName = "Oakvale";
-            game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
-            game.loading.StartNewGame();
+            game.FramesUntilMainMenu();
+            Click(MenuButtons.newGameButton);
+            UIMainMenuNewGame newGame = Open<UIMainMenuNewGame>();
+            newGame.GetComponentInChildren<UINewGameDefaultTab>(true).settlementNameField.text = "Oakvale";
+            Click(newGame.startGameButton);
+            ConfirmRulingFamily(Open<UICharacterSelectionScreen>());
             game.FramesWhileLoading();
             return game;
+        }
+
+        /// <summary>On the character selection: titles the ruler and the ruler's partner (a first start leaves
+        /// them untitled, and the screen takes a family once all its members are named) and confirms.</summary>
+        public static void ConfirmRulingFamily(UICharacterSelectionScreen selection)
+        {
+            selection.title.text = "Lord";
+            Click(selection.tabController.tabParent.GetComponentsInChildren<UICharacterSelectionTabItem>().Single(tab => tab.level == 0 && tab.isPartner).button);
+            selection.title.text = "Lady";
+            Click(selection.acceptButton);
+        }
+
+        /// <summary>The main menu's buttons; in a game, the pause menu's (the same menu).</summary>
+        public static UIMainMenuMainButtons MenuButtons => ((UIMainMenu)typeof(UIManager)
+            .GetField("mainMenuScript", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(UIManager.instance)).mainButtons;
+
+        /// <summary>Runs frames until the main menu shows with its buttons started.</summary>
+        public void FramesUntilMainMenu()
+        {
+            FramesWhileLoading();
+            // The menu's buttons take their listeners in their Start, on the frame after the menu shows.
+            Frames(1);
         }
 
         /// <summary>A left click on a button or toggle, as the event system hands it on.</summary>

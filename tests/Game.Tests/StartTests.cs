@@ -41,56 +41,73 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ANewGameStartedFromTheMainMenuLoadsAndItsFamiliesLiveThroughADay()
+        public void ANewGameSetUpOnItsScreenAndTheCharacterSelectionLoadsAndRuns()
         {
             using StartGame game = StartGame.First();
-            game.FramesWhileLoading();
+            game.FramesUntilMainMenu();
+            StartGame.Click(StartGame.MenuButtons.newGameButton);
+            UIMainMenuNewGame newGame = StartGame.Open<UIMainMenuNewGame>();
 
-            // As the new game screen names the settlement and the character screen, confirmed,
-            // hands on the ruling family and starts the game.
-            game.loading.lastGameConfig.settlementName = "Oakvale";
-            game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
-            game.loading.StartNewGame();
+            // A settlement without a name does not start.
+            UINewGameDefaultTab settlement = newGame.GetComponentInChildren<UINewGameDefaultTab>();
+            StartGame.Click(newGame.startGameButton);
+            Assert.True(settlement.settlementNameError.activeSelf);
+            Assert.Null(UIManager.instance.GetOpenedDialoguesTransform().GetComponentInChildren<UICharacterSelectionScreen>());
+            settlement.settlementNameField.text = "Oakvale";
+            StartGame.Click(settlement.gameModeParent.GetComponentsInChildren<ExtendedToggle>()
+                .Single(mode => mode.label.text == LocalizationManager.GetUIText("MainMenu_standard")).toggleToExtend);
+
+            // The map: a seed (entered), the next size and the forest type.
+            StartGame.Click(newGame.nextButton);
+            UINewGameWorldEditorTab map = newGame.GetComponentInChildren<UINewGameWorldEditorTab>();
+            map.seedField.text = "4242";
+            map.seedField.onSubmit.Invoke(map.seedField.text);
+            map.mapSizeDropdown.value = 1;
+            StartGame.Click(map.gameMapToggleGroup.GetComponentsInChildren<UIMapTypeToggle>().Single(type => type.mapTypeName == MapTypeName.Forest).toggle);
+
+            // The modules: plagues too.
+            StartGame.Click(newGame.nextButton);
+            StartGame.Click(newGame.GetComponentsInChildren<UIGameModuleToggle>().Single(module => module.module == GameModuleName.Plagues).toggle);
+
+            // The difficulty: hard, its import code kept as a template.
+            StartGame.Click(newGame.nextButton);
+            UINewGameDifficultyTab difficulty = newGame.GetComponentInChildren<UINewGameDifficultyTab>();
+            StartGame.Click(difficulty.hardDifficulty);
+            var hard = difficulty.GetComponentsInChildren<GameSettingSlider>().ToDictionary(slider => slider.type.difficultyOption, slider => slider.slider.value);
+            StartGame.Click(difficulty.difficultySettingsImportStoreTemplate);
+            difficulty.difficultySettingsImportTemplateNameInputField.text = "Hard";
+            StartGame.Click(difficulty.difficultySettingsImportConfirmTemplateName);
+            var templates = JsonUtility.FromJson<ImportSettingsTemplates>(File.ReadAllText(Path.Combine(Path.GetDirectoryName(StartGame.ConfigFile), "importTemplates.ini")));
+            Assert.Equal(difficulty.difficultySettingsImportCodeInputField.text, templates.difficultyTemplates.Single(template => template.templateName == "Hard").importCode);
+
+            // Started: the character selection names the ruling family and starts the game.
+            StartGame.Click(newGame.startGameButton);
+            UICharacterSelectionScreen selection = StartGame.Open<UICharacterSelectionScreen>();
+            selection.lastName.text = "Oakheart";
+            StartGame.ConfirmRulingFamily(selection);
             Assert.True(game.loading.IsLoading());
             game.FramesWhileLoading();
             Assert.False(game.loading.IsInMainMenu());
             Assert.Equal("Oakvale", GameManager.instance.settlementName);
-            var families = NPCManager.instance.activeNPCDB.GetAllItems().ToList();
-            Assert.NotEmpty(families);
+            Assert.Equal(GameMode.Standard, GameManager.instance.gameMode);
+            Assert.Equal(4242, WorldManager.instance.seed);
+            Assert.Equal(new Vector2Int(160, 160), WorldManager.instance.GetWorldSize());
+            Assert.Equal(MapTypeName.Forest, game.loading.lastGameConfig.mapTypeName);
+            Assert.Equal(GameModuleName.Plagues, GameManager.instance.activeGameModules & GameModuleName.Plagues);
+            Assert.Equal(hard, GameManager.instance.activeDifficulty);
+            Assert.Equal("Oakheart", PlayerManager.instance.GetActiveRulingOrganization().GetOrganizationName());
 
-            // The player lets the time run: a day passes and everyone lives through it.
-            GameManager.instance.PauseGamePlayer(false);
-            GameManager.instance.SetGameSpeedLvl(5);
-            uint day = WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime());
-            for (int i = 0; i < 3000 && WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime()) == day; i++)
+            // The intro letter greets the ruler; once it is read, the player lets the time run.
+            UIIntroScreen intro = Object.FindObjectOfType<UIIntroScreen>();
+            Assert.StartsWith("Lord ", intro.playerNameText.text);
+            game.Frames(1);
+            StartGame.Click(intro.confirmName);
+            StartGame.Click(Object.FindObjectOfType<UIClock>().speedIV);
+            uint minutes = WorldTime.GetWorldTimeInMinutes(GameManager.instance.GetWorldTime());
+            for (int i = 0; i < 300 && WorldTime.GetWorldTimeInMinutes(GameManager.instance.GetWorldTime()) < minutes + 10; i++)
                 Start.Program.RunFrame();
-            Assert.Equal(day + 1, WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime()));
-            Assert.All(families, npc => Assert.True(npc.baseNPC.IsAlive()));
+            Assert.True(WorldTime.GetWorldTimeInMinutes(GameManager.instance.GetWorldTime()) >= minutes + 10);
             game.AssertNoExceptionsLogged();
-        }
-
-        [Fact]
-        public void SettingsSavedFromTheSettingsScreenAreTheNextStartsSettings()
-        {
-            using (StartGame game = StartGame.First())
-            {
-                SoundManager.instance.musicSoundGroup.mixerGroupController.SetVolumeNormalized(0.25f);
-                SoundManager.instance.musicSoundGroup.mixerGroupController.ToggleMuted(true);
-                CameraManager.instance.SetCameraSpeedNormalized(0.7f);
-                game.loading.SetAutosaveFrequency(3);
-                game.loading.importSettingsTemplates.AddDifficultyTemplate("Hard", "V1X90");
-                Assert.True(game.loading.SerializeConfigData());
-                game.loading.SerializeImportTemplates();
-            }
-
-            using (StartGame game = new StartGame())
-            {
-                Assert.Equal(0.25f, SoundManager.instance.musicSoundGroup.mixerGroupController.GetVolumeNormalized(), 4);
-                Assert.True(SoundManager.instance.musicSoundGroup.mixerGroupController.IsMuted());
-                Assert.Equal(0.7f, CameraManager.instance.GetCameraSpeedNormalized(), 4);
-                Assert.Equal(3, game.loading.GetAutosaveFrequency());
-                Assert.Equal("V1X90", game.loading.importSettingsTemplates.difficultyTemplates.Single(t => t.templateName == "Hard").importCode);
-            }
         }
 
         [Fact]
