@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -111,6 +112,100 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ThePauseMenuStopsTheClockAndContinueRestoresTheSpeed()
+        {
+            using StartGame game = StartGame.NewGame();
+            game.Frames(1);
+            StartGame.Click(Object.FindObjectOfType<UIClock>().speedII);
+            Assert.Equal(2, GameManager.instance.GetGameSpeedLvl());
+            StartGame.Click(Object.FindObjectOfType<MainMenuToggle>().menuButton);
+            Assert.True(StartGame.MenuButtons.mainMenu.IsOpen());
+            Assert.Equal(0, GameManager.instance.GetGameSpeedLvl());
+            game.Frames(1);
+            StartGame.Click(StartGame.MenuButtons.continueButton);
+            Assert.False(StartGame.MenuButtons.mainMenu.IsOpen());
+            Assert.Equal(2, GameManager.instance.GetGameSpeedLvl());
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void SettingsChangedOnTheSettingsScreenAreSavedOnItsCloseAndAreTheNextStartsSettings()
+        {
+            using (StartGame game = StartGame.First())
+            {
+                game.FramesUntilMainMenu();
+                StartGame.Click(StartGame.MenuButtons.settingsButton);
+                UIMainMenuSettings settings = StartGame.Open<UIMainMenuSettings>();
+                Assert.False(StartGame.MenuButtons.newGameButton.interactable);
+                settings.musicVolume.slider.value = 0.25f;
+                StartGame.Click(settings.musicToggle);
+                settings.cameraSpeed.slider.value = 0.7f;
+                settings.autosaveFrequencyDropdown.value = 3;
+                // The interface scales at once; the HUD switches to its plain variant.
+                settings.uiScale.slider.value = 1f;
+                Assert.Equal(1f, UIManager.instance.GetUIScaleNormalized(), 3);
+                StartGame.Click(settings.contrastedHUD);
+                Assert.False(UIManager.instance.contrastedHUD);
+                Assert.False(UIManager.instance.toolsBackground.activeSelf);
+
+                // Closed, the screen gives the main menu back and saves the config.
+                StartGame.Click(settings.goBackButton);
+                Assert.True(StartGame.MenuButtons.newGameButton.interactable);
+                var saved = JsonUtility.FromJson<ConfigData>(File.ReadAllText(StartGame.ConfigFile));
+                Assert.Equal(0.25f, saved.musicVolume, 4);
+                Assert.True(saved.musicMuted);
+                Assert.Equal(0.7f, saved.cameraSpeed, 4);
+                Assert.Equal(3, saved.autosaveFrequency);
+                Assert.Equal(1f, saved.uiScale, 3);
+                Assert.False(saved.contrastedHUD);
+                game.AssertNoExceptionsLogged();
+            }
+
+            using (StartGame game = new StartGame())
+            {
+                Assert.Equal(0.25f, SoundManager.instance.musicSoundGroup.mixerGroupController.GetVolumeNormalized(), 4);
+                Assert.True(SoundManager.instance.musicSoundGroup.mixerGroupController.IsMuted());
+                Assert.Equal(0.7f, CameraManager.instance.GetCameraSpeedNormalized(), 4);
+                Assert.Equal(3, game.loading.GetAutosaveFrequency());
+                Assert.Equal(1f, UIManager.instance.GetUIScaleNormalized(), 3);
+                Assert.False(UIManager.instance.contrastedHUD);
+            }
+        }
+
+        [Fact]
+        public void CreditsChangelogAndPrivacyPolicyOpenAndClose()
+        {
+            using StartGame game = StartGame.First();
+            game.FramesUntilMainMenu();
+            void Closes(Component screen, Button close)
+            {
+                StartGame.Click(close);
+                for (int i = 0; i < 100 && screen; i++)
+                    game.Frames(1);
+                Assert.False(screen);
+            }
+
+            StartGame.Click(StartGame.MenuButtons.creditsButton);
+            UICreditsScreen credits = StartGame.Open<UICreditsScreen>();
+            Assert.NotEmpty(credits.ixviVioContent.GetComponentsInChildren<UICreditsItem>());
+            Closes(credits, credits.closeButton);
+
+            StartGame.Click(StartGame.MenuButtons.openChangelog);
+            UIChangelogScreen changelog = StartGame.Open<UIChangelogScreen>();
+            Assert.NotEmpty(changelog.content.GetComponentsInChildren<TMPro.TMP_Text>());
+            Closes(changelog, changelog.closeButton);
+
+            StartGame.Click(StartGame.MenuButtons.settingsButton);
+            UIMainMenuSettings settings = StartGame.Open<UIMainMenuSettings>();
+            StartGame.Click(settings.unityPrivacyPolicy);
+            UIPrivacyPolicyScreen privacyPolicy = StartGame.Open<UIPrivacyPolicyScreen>();
+            Closes(privacyPolicy, privacyPolicy.closeButton);
+            Closes(settings, settings.goBackButton);
+            Assert.True(StartGame.MenuButtons.creditsButton.interactable);
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void AnUnreadableOrOldConfigIsRepairedAtStart()
         {
             // Not JSON: replaced by the defaults, which are written back.
@@ -142,12 +237,25 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RebindsSavedByTheKeybindingScreenAreTheNextStartsBindings()
+        public void ARebindMadeOnTheKeyBindingsScreenIsTheNextStartsBinding()
         {
             using (StartGame game = StartGame.First())
             {
-                PlayerManager.instance.mainInputActions.Global.Pause.ApplyBindingOverride(0, "<Keyboard>/p");
-                game.loading.SaveRebinds();
+                game.FramesUntilMainMenu();
+                StartGame.Click(StartGame.MenuButtons.settingsButton);
+                StartGame.Click(StartGame.Open<UIMainMenuSettings>().rebindKeysButton);
+                UIMainMenuKeybinding keyBindings = StartGame.Open<UIMainMenuKeybinding>();
+                InputAction pause = PlayerManager.instance.mainInputActions.Global.Pause;
+                UIMainMenuRebindActionItem pauseBinding = keyBindings.GetComponentsInChildren<UIMainMenuRebindActionItem>().First(item => item.GetAction() == pause);
+
+                // The binding's button waits for a key, then binds the key pressed.
+                StartGame.Click(pauseBinding.GetComponentInChildren<Button>());
+                Assert.True(UIManager.instance.rebindOverlay.gameObject.activeSelf);
+                InputActionRebindingExtensions.RebindingOperation.current.SelectControl("<Keyboard>/p");
+                Assert.False(UIManager.instance.rebindOverlay.gameObject.activeSelf);
+                Assert.Equal("<Keyboard>/p", pause.bindings[0].effectivePath);
+                StartGame.Click(keyBindings.goBackButton);
+                game.AssertNoExceptionsLogged();
             }
 
             using (new StartGame())
