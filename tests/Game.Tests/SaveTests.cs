@@ -7,8 +7,9 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Save files through LoadingManager (.sgz, legacy .sgx, autosave slots) and building
-    /// templates through BuildingTemplatesManager.</summary>
+    /// <summary>Saves written from the pause menu's save screen and loaded or deleted on the load screen;
+    /// save files through LoadingManager (.sgz, legacy .sgx, autosave slots) and building templates
+    /// through BuildingTemplatesManager.</summary>
     [Collection("Game singletons")]
     public class SaveTests
     {
@@ -34,11 +35,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AGameSavedToASlotLoadsBackAsItWasAndRunsOn()
+        public void AGameSavedFromThePauseMenuIsListedOnTheLoadScreenAndLoadsBackAsItWasAndRunsOn()
         {
             using StartGame game = StartGame.NewGame();
-            GameManager.instance.PauseGamePlayer(false);
-            GameManager.instance.SetGameSpeedLvl(5);
+            StartGame.Click(Object.FindObjectOfType<UIClock>().speedIV);
             game.Frames(300);
 
             // A chest the builders finished beside the ruling family holds goods.
@@ -46,18 +46,27 @@ namespace Game.Tests
             var chest = (Structure)BuildManager.instance.structureAssetLibrary[StructureName.Chest].ConstructObject(home + new Vector3Int(2, 2, 0), 0, 0, false);
             ((Inventory)chest.GetInventory()).AddResource(ResourceName.Wood, 30);
 
-            // The player stops the clock; the pause menu's save screen saves to the slot the player
-            // names at the end of the frame.
-            GameManager.instance.SetGameSpeedLvl(0);
+            // The player opens the pause menu, which stops the clock, and saves to a slot named on the
+            // save screen; the save is written at the end of the frame.
+            StartGame.Click(Object.FindObjectOfType<MainMenuToggle>().menuButton);
             game.Frames(1);
             List<string> saved = Snapshot();
-            bool? savedOk = null;
-            GameManager.instance.MarkShouldSaveEndOfFrame("Oakvale day one", false, ok => savedOk = ok);
-            game.Frames(1);
-            Assert.True(savedOk);
+            StartGame.Click(StartGame.MenuButtons.saveGameButton);
+            UIMainMenuSaveGame save = StartGame.Open<UIMainMenuSaveGame>();
+            Assert.Equal("Oakvale", save.input.text);
+            save.input.text = "Oakvale day one";
+            StartGame.Click(save.saveGameButton);
+            for (int i = 0; i < 10 && !save.successOutput.activeSelf; i++)
+                game.Frames(1);
+            Assert.True(save.successOutput.activeSelf);
+            Assert.Equal(new[] { "Oakvale day one" }, save.saveGamesScrollviewContent.GetComponentsInChildren<UIMainMenuSaveGameItem>().Select(item => item.fileText.text));
+            StartGame.Click(save.goBackButton);
 
-            // The load screen loads that slot.
-            game.loading.LoadGame("Oakvale day one.sgz");
+            // The load screen lists the slot and loads it.
+            StartGame.Click(StartGame.MenuButtons.loadGameButton);
+            UIMainMenuLoadGameItem slot = StartGame.Open<UIMainMenuLoadGame>().scrollviewContent.GetComponentsInChildren<UIMainMenuLoadGameItem>().Single();
+            Assert.Equal("Oakvale day one", slot.fileText.text);
+            StartGame.Click(slot.loadButton);
             game.FramesWhileLoading();
             Assert.False(game.loading.IsInMainMenu());
             Assert.Equal("Oakvale", GameManager.instance.settlementName);
@@ -65,10 +74,37 @@ namespace Game.Tests
 
             // It runs on.
             uint time = GameManager.instance.GetWorldTime();
-            GameManager.instance.PauseGamePlayer(false);
-            GameManager.instance.SetGameSpeedLvl(5);
+            StartGame.Click(Object.FindObjectOfType<UIClock>().speedIV);
             game.Frames(300);
             Assert.True(GameManager.instance.GetWorldTime() > time);
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void TheLoadScreenDeletesASaveOnceTheDeletionIsConfirmed()
+        {
+            using StartGame game = StartGame.First();
+            string slot = Path.Combine(StartGame.SaveFolder, "slot.sgz");
+            Directory.CreateDirectory(StartGame.SaveFolder);
+            File.WriteAllText(slot, "save");
+            game.FramesUntilMainMenu();
+            StartGame.Click(StartGame.MenuButtons.loadGameButton);
+            UIMainMenuLoadGame load = StartGame.Open<UIMainMenuLoadGame>();
+            UIMainMenuLoadGameItem item = load.scrollviewContent.GetComponentsInChildren<UIMainMenuLoadGameItem>().Single();
+
+            // Delete asks first: cancelled, the save stays.
+            StartGame.Click(item.deleteButton);
+            Assert.Equal(new[] { "ConfirmFileDelete" }, StartGame.ConfirmMessages());
+            StartGame.Click(StartGame.Open<UIConfirmMessageDialogue>().cancelButton);
+            Assert.True(File.Exists(slot));
+
+            // Confirmed, the save and its row go, and the screen says there are no saves.
+            StartGame.Click(item.deleteButton);
+            StartGame.Click(StartGame.Open<UIConfirmMessageDialogue>().okButton);
+            Assert.False(File.Exists(slot));
+            game.Frames(1);
+            Assert.Empty(load.scrollviewContent.GetComponentsInChildren<UIMainMenuLoadGameItem>());
+            Assert.True(load.noSavedGamesText.activeSelf);
             game.AssertNoExceptionsLogged();
         }
 
