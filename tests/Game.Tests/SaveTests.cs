@@ -60,6 +60,15 @@ namespace Game.Tests
                 game.Frames(1);
             Assert.True(save.successOutput.activeSelf);
             Assert.Equal(new[] { "Oakvale day one" }, save.saveGamesScrollviewContent.GetComponentsInChildren<UIMainMenuSaveGameItem>().Select(item => item.fileText.text));
+            // Saved again under that name, the screen offers to overwrite the slot.
+            StartGame.Click(save.saveGameButton);
+            for (int i = 0; i < 10 && !save.overwriteButton.gameObject.activeSelf; i++)
+                game.Frames(1);
+            Assert.True(save.fileExistsOutput.activeSelf);
+            StartGame.Click(save.overwriteButton);
+            for (int i = 0; i < 10 && !save.successOutput.activeSelf; i++)
+                game.Frames(1);
+            Assert.True(save.successOutput.activeSelf);
             StartGame.Click(save.goBackButton);
 
             // The load screen lists the slot and loads it.

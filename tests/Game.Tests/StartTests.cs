@@ -7,8 +7,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The program's start and what the game reads and writes around it: the config, the
-    /// settings templates and the rebinds.</summary>
+    /// <summary>The program's start, the screens of its main menu clicked as a player clicks them (new
+    /// game, character selection, pause menu, settings, key bindings, credits, changelog, privacy
+    /// policy), and what the game reads and writes around them: the config, the settings templates and
+    /// the rebinds.</summary>
     [Collection("Game singletons")]
     public class StartTests
     {
@@ -248,18 +250,31 @@ namespace Game.Tests
                 InputAction pause = PlayerManager.instance.mainInputActions.Global.Pause;
                 UIMainMenuRebindActionItem pauseBinding = keyBindings.GetComponentsInChildren<UIMainMenuRebindActionItem>().First(item => item.GetAction() == pause);
 
-                // The binding's button waits for a key, then binds the key pressed.
+                // The binding's button waits for a key; the key of another action asks first.
                 StartGame.Click(pauseBinding.GetComponentInChildren<Button>());
-                Assert.True(UIManager.instance.rebindOverlay.gameObject.activeSelf);
-                InputActionRebindingExtensions.RebindingOperation.current.SelectControl("<Keyboard>/p");
-                Assert.False(UIManager.instance.rebindOverlay.gameObject.activeSelf);
-                Assert.Equal("<Keyboard>/p", pause.bindings[0].effectivePath);
+                UIRebindOverlay overlay = UIManager.instance.rebindOverlay;
+                Assert.True(overlay.gameObject.activeSelf);
+                game.Frames(1);
+                InputActionRebindingExtensions.RebindingOperation.current.SelectControl("<Keyboard>/1");
+                Assert.True(overlay.conflicting.activeSelf);
+
+                // Cancelled, it waits for a key again; confirmed, the other action loses the key.
+                StartGame.Click(overlay.cancelConflictingButton);
+                Assert.True(overlay.gameObject.activeSelf);
+                InputActionRebindingExtensions.RebindingOperation.current.SelectControl("<Keyboard>/1");
+                StartGame.Click(overlay.confirmConflictingButton);
+                Assert.False(overlay.gameObject.activeSelf);
+                Assert.Equal("<Keyboard>/1", pause.bindings[0].effectivePath);
+                Assert.Equal("", PlayerManager.instance.mainInputActions.Global.SpeedI.bindings[0].effectivePath);
                 StartGame.Click(keyBindings.goBackButton);
                 game.AssertNoExceptionsLogged();
             }
 
             using (new StartGame())
-                Assert.Equal("<Keyboard>/p", PlayerManager.instance.mainInputActions.Global.Pause.bindings[0].effectivePath);
+            {
+                Assert.Equal("<Keyboard>/1", PlayerManager.instance.mainInputActions.Global.Pause.bindings[0].effectivePath);
+                Assert.Equal("", PlayerManager.instance.mainInputActions.Global.SpeedI.bindings[0].effectivePath);
+            }
         }
     }
 }
