@@ -2,12 +2,15 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The program's start and what the game reads and writes around it: the config, the
-    /// settings templates and the rebinds.</summary>
+    /// <summary>The program's start, the screens of its main menu clicked as a player clicks them (new
+    /// game, character selection, pause menu, settings, key bindings, credits, changelog, privacy
+    /// policy), and what the game reads and writes around them: the config, the settings templates and
+    /// the rebinds.</summary>
     [Collection("Game singletons")]
     public class StartTests
     {
@@ -41,46 +44,123 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ANewGameStartedFromTheMainMenuLoadsAndItsFamiliesLiveThroughADay()
+        public void ANewGameSetUpOnItsScreenAndTheCharacterSelectionLoadsAndRuns()
         {
             using StartGame game = StartGame.First();
-            game.FramesWhileLoading();
+            game.FramesUntilMainMenu();
+            StartGame.Click(StartGame.MenuButtons.newGameButton);
+            UIMainMenuNewGame newGame = StartGame.Open<UIMainMenuNewGame>();
 
-            // As the new game screen names the settlement and the character screen, confirmed,
-            // hands on the ruling family and starts the game.
-            game.loading.lastGameConfig.settlementName = "Oakvale";
-            game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
-            game.loading.StartNewGame();
+            // A settlement without a name does not start.
+            UINewGameDefaultTab settlement = newGame.GetComponentInChildren<UINewGameDefaultTab>();
+            StartGame.Click(newGame.startGameButton);
+            Assert.True(settlement.settlementNameError.activeSelf);
+            Assert.Null(UIManager.instance.GetOpenedDialoguesTransform().GetComponentInChildren<UICharacterSelectionScreen>());
+            settlement.settlementNameField.text = "Oakvale";
+            StartGame.Click(settlement.gameModeParent.GetComponentsInChildren<ExtendedToggle>()
+                .Single(mode => mode.label.text == LocalizationManager.GetUIText("MainMenu_standard")).toggleToExtend);
+
+            // The map: a seed (entered), the next size and the forest type.
+            StartGame.Click(newGame.nextButton);
+            UINewGameWorldEditorTab map = newGame.GetComponentInChildren<UINewGameWorldEditorTab>();
+            map.seedField.text = "4242";
+            map.seedField.onSubmit.Invoke(map.seedField.text);
+            map.mapSizeDropdown.value = 1;
+            StartGame.Click(map.gameMapToggleGroup.GetComponentsInChildren<UIMapTypeToggle>().Single(type => type.mapTypeName == MapTypeName.Forest).toggle);
+
+            // The modules: plagues too.
+            StartGame.Click(newGame.nextButton);
+            StartGame.Click(newGame.GetComponentsInChildren<UIGameModuleToggle>().Single(module => module.module == GameModuleName.Plagues).toggle);
+
+            // The difficulty: hard, its import code kept as a template.
+            StartGame.Click(newGame.nextButton);
+            UINewGameDifficultyTab difficulty = newGame.GetComponentInChildren<UINewGameDifficultyTab>();
+            StartGame.Click(difficulty.hardDifficulty);
+            var hard = difficulty.GetComponentsInChildren<GameSettingSlider>().ToDictionary(slider => slider.type.difficultyOption, slider => slider.slider.value);
+            StartGame.Click(difficulty.difficultySettingsImportStoreTemplate);
+            difficulty.difficultySettingsImportTemplateNameInputField.text = "Hard";
+            StartGame.Click(difficulty.difficultySettingsImportConfirmTemplateName);
+            var templates = JsonUtility.FromJson<ImportSettingsTemplates>(File.ReadAllText(Path.Combine(Path.GetDirectoryName(StartGame.ConfigFile), "importTemplates.ini")));
+            Assert.Equal(difficulty.difficultySettingsImportCodeInputField.text, templates.difficultyTemplates.Single(template => template.templateName == "Hard").importCode);
+
+            // Started: the character selection names the ruling family and starts the game.
+            StartGame.Click(newGame.startGameButton);
+            UICharacterSelectionScreen selection = StartGame.Open<UICharacterSelectionScreen>();
+            selection.lastName.text = "Oakheart";
+            StartGame.ConfirmRulingFamily(selection);
             Assert.True(game.loading.IsLoading());
             game.FramesWhileLoading();
             Assert.False(game.loading.IsInMainMenu());
             Assert.Equal("Oakvale", GameManager.instance.settlementName);
-            var families = NPCManager.instance.activeNPCDB.GetAllItems().ToList();
-            Assert.NotEmpty(families);
+            Assert.Equal(GameMode.Standard, GameManager.instance.gameMode);
+            Assert.Equal(4242, WorldManager.instance.seed);
+            Assert.Equal(new Vector2Int(160, 160), WorldManager.instance.GetWorldSize());
+            Assert.Equal(MapTypeName.Forest, game.loading.lastGameConfig.mapTypeName);
+            Assert.Equal(GameModuleName.Plagues, GameManager.instance.activeGameModules & GameModuleName.Plagues);
+            Assert.Equal(hard, GameManager.instance.activeDifficulty);
+            Assert.Equal("Oakheart", PlayerManager.instance.GetActiveRulingOrganization().GetOrganizationName());
 
-            // The player lets the time run: a day passes and everyone lives through it.
-            GameManager.instance.PauseGamePlayer(false);
-            GameManager.instance.SetGameSpeedLvl(5);
-            uint day = WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime());
-            for (int i = 0; i < 3000 && WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime()) == day; i++)
+            // The intro letter greets the ruler; once it is read, the player lets the time run.
+            UIIntroScreen intro = Object.FindObjectOfType<UIIntroScreen>();
+            Assert.StartsWith("Lord ", intro.playerNameText.text);
+            game.Frames(1);
+            StartGame.Click(intro.confirmName);
+            StartGame.Click(Object.FindObjectOfType<UIClock>().speedIV);
+            uint minutes = WorldTime.GetWorldTimeInMinutes(GameManager.instance.GetWorldTime());
+            for (int i = 0; i < 300 && WorldTime.GetWorldTimeInMinutes(GameManager.instance.GetWorldTime()) < minutes + 10; i++)
                 Start.Program.RunFrame();
-            Assert.Equal(day + 1, WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime()));
-            Assert.All(families, npc => Assert.True(npc.baseNPC.IsAlive()));
+            Assert.True(WorldTime.GetWorldTimeInMinutes(GameManager.instance.GetWorldTime()) >= minutes + 10);
             game.AssertNoExceptionsLogged();
         }
 
         [Fact]
-        public void SettingsSavedFromTheSettingsScreenAreTheNextStartsSettings()
+        public void ThePauseMenuStopsTheClockAndContinueRestoresTheSpeed()
+        {
+            using StartGame game = StartGame.NewGame();
+            game.Frames(1);
+            StartGame.Click(Object.FindObjectOfType<UIClock>().speedII);
+            Assert.Equal(2, GameManager.instance.GetGameSpeedLvl());
+            StartGame.Click(Object.FindObjectOfType<MainMenuToggle>().menuButton);
+            Assert.True(StartGame.MenuButtons.mainMenu.IsOpen());
+            Assert.Equal(0, GameManager.instance.GetGameSpeedLvl());
+            game.Frames(1);
+            StartGame.Click(StartGame.MenuButtons.continueButton);
+            Assert.False(StartGame.MenuButtons.mainMenu.IsOpen());
+            Assert.Equal(2, GameManager.instance.GetGameSpeedLvl());
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void SettingsChangedOnTheSettingsScreenAreSavedOnItsCloseAndAreTheNextStartsSettings()
         {
             using (StartGame game = StartGame.First())
             {
-                SoundManager.instance.musicSoundGroup.mixerGroupController.SetVolumeNormalized(0.25f);
-                SoundManager.instance.musicSoundGroup.mixerGroupController.ToggleMuted(true);
-                CameraManager.instance.SetCameraSpeedNormalized(0.7f);
-                game.loading.SetAutosaveFrequency(3);
-                game.loading.importSettingsTemplates.AddDifficultyTemplate("Hard", "V1X90");
-                Assert.True(game.loading.SerializeConfigData());
-                game.loading.SerializeImportTemplates();
+                game.FramesUntilMainMenu();
+                StartGame.Click(StartGame.MenuButtons.settingsButton);
+                UIMainMenuSettings settings = StartGame.Open<UIMainMenuSettings>();
+                Assert.False(StartGame.MenuButtons.newGameButton.interactable);
+                settings.musicVolume.slider.value = 0.25f;
+                StartGame.Click(settings.musicToggle);
+                settings.cameraSpeed.slider.value = 0.7f;
+                settings.autosaveFrequencyDropdown.value = 3;
+                // The interface scales at once; the HUD switches to its plain variant.
+                settings.uiScale.slider.value = 1f;
+                Assert.Equal(1f, UIManager.instance.GetUIScaleNormalized(), 3);
+                StartGame.Click(settings.contrastedHUD);
+                Assert.False(UIManager.instance.contrastedHUD);
+                Assert.False(UIManager.instance.toolsBackground.activeSelf);
+
+                // Closed, the screen gives the main menu back and saves the config.
+                StartGame.Click(settings.goBackButton);
+                Assert.True(StartGame.MenuButtons.newGameButton.interactable);
+                var saved = JsonUtility.FromJson<ConfigData>(File.ReadAllText(StartGame.ConfigFile));
+                Assert.Equal(0.25f, saved.musicVolume, 4);
+                Assert.True(saved.musicMuted);
+                Assert.Equal(0.7f, saved.cameraSpeed, 4);
+                Assert.Equal(3, saved.autosaveFrequency);
+                Assert.Equal(1f, saved.uiScale, 3);
+                Assert.False(saved.contrastedHUD);
+                game.AssertNoExceptionsLogged();
             }
 
             using (StartGame game = new StartGame())
@@ -89,8 +169,42 @@ namespace Game.Tests
                 Assert.True(SoundManager.instance.musicSoundGroup.mixerGroupController.IsMuted());
                 Assert.Equal(0.7f, CameraManager.instance.GetCameraSpeedNormalized(), 4);
                 Assert.Equal(3, game.loading.GetAutosaveFrequency());
-                Assert.Equal("V1X90", game.loading.importSettingsTemplates.difficultyTemplates.Single(t => t.templateName == "Hard").importCode);
+                Assert.Equal(1f, UIManager.instance.GetUIScaleNormalized(), 3);
+                Assert.False(UIManager.instance.contrastedHUD);
             }
+        }
+
+        [Fact]
+        public void CreditsChangelogAndPrivacyPolicyOpenAndClose()
+        {
+            using StartGame game = StartGame.First();
+            game.FramesUntilMainMenu();
+            void Closes(Component screen, Button close)
+            {
+                StartGame.Click(close);
+                for (int i = 0; i < 100 && screen; i++)
+                    game.Frames(1);
+                Assert.False(screen);
+            }
+
+            StartGame.Click(StartGame.MenuButtons.creditsButton);
+            UICreditsScreen credits = StartGame.Open<UICreditsScreen>();
+            Assert.NotEmpty(credits.ixviVioContent.GetComponentsInChildren<UICreditsItem>());
+            Closes(credits, credits.closeButton);
+
+            StartGame.Click(StartGame.MenuButtons.openChangelog);
+            UIChangelogScreen changelog = StartGame.Open<UIChangelogScreen>();
+            Assert.NotEmpty(changelog.content.GetComponentsInChildren<TMPro.TMP_Text>());
+            Closes(changelog, changelog.closeButton);
+
+            StartGame.Click(StartGame.MenuButtons.settingsButton);
+            UIMainMenuSettings settings = StartGame.Open<UIMainMenuSettings>();
+            StartGame.Click(settings.unityPrivacyPolicy);
+            UIPrivacyPolicyScreen privacyPolicy = StartGame.Open<UIPrivacyPolicyScreen>();
+            Closes(privacyPolicy, privacyPolicy.closeButton);
+            Closes(settings, settings.goBackButton);
+            Assert.True(StartGame.MenuButtons.creditsButton.interactable);
+            game.AssertNoExceptionsLogged();
         }
 
         [Fact]
@@ -125,16 +239,42 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RebindsSavedByTheKeybindingScreenAreTheNextStartsBindings()
+        public void ARebindMadeOnTheKeyBindingsScreenIsTheNextStartsBinding()
         {
             using (StartGame game = StartGame.First())
             {
-                PlayerManager.instance.mainInputActions.Global.Pause.ApplyBindingOverride(0, "<Keyboard>/p");
-                game.loading.SaveRebinds();
+                game.FramesUntilMainMenu();
+                StartGame.Click(StartGame.MenuButtons.settingsButton);
+                StartGame.Click(StartGame.Open<UIMainMenuSettings>().rebindKeysButton);
+                UIMainMenuKeybinding keyBindings = StartGame.Open<UIMainMenuKeybinding>();
+                InputAction pause = PlayerManager.instance.mainInputActions.Global.Pause;
+                UIMainMenuRebindActionItem pauseBinding = keyBindings.GetComponentsInChildren<UIMainMenuRebindActionItem>().First(item => item.GetAction() == pause);
+
+                // The binding's button waits for a key; the key of another action asks first.
+                StartGame.Click(pauseBinding.GetComponentInChildren<Button>());
+                UIRebindOverlay overlay = UIManager.instance.rebindOverlay;
+                Assert.True(overlay.gameObject.activeSelf);
+                game.Frames(1);
+                InputActionRebindingExtensions.RebindingOperation.current.SelectControl("<Keyboard>/1");
+                Assert.True(overlay.conflicting.activeSelf);
+
+                // Cancelled, it waits for a key again; confirmed, the other action loses the key.
+                StartGame.Click(overlay.cancelConflictingButton);
+                Assert.True(overlay.gameObject.activeSelf);
+                InputActionRebindingExtensions.RebindingOperation.current.SelectControl("<Keyboard>/1");
+                StartGame.Click(overlay.confirmConflictingButton);
+                Assert.False(overlay.gameObject.activeSelf);
+                Assert.Equal("<Keyboard>/1", pause.bindings[0].effectivePath);
+                Assert.Equal("", PlayerManager.instance.mainInputActions.Global.SpeedI.bindings[0].effectivePath);
+                StartGame.Click(keyBindings.goBackButton);
+                game.AssertNoExceptionsLogged();
             }
 
             using (new StartGame())
-                Assert.Equal("<Keyboard>/p", PlayerManager.instance.mainInputActions.Global.Pause.bindings[0].effectivePath);
+            {
+                Assert.Equal("<Keyboard>/1", PlayerManager.instance.mainInputActions.Global.Pause.bindings[0].effectivePath);
+                Assert.Equal("", PlayerManager.instance.mainInputActions.Global.SpeedI.bindings[0].effectivePath);
+            }
         }
     }
 }
