@@ -125,7 +125,8 @@ namespace Start
             Add<TutorialSequenceManager>("TutorialSequence Manager").WithAssets();
             Add<MarketManager>("Market Manager").WithAssets();
             Add<AIManager>("AI Manager").WithAssets();
-            Add<RoyaltyManager>("Royalty Manager").WithAssets();
+            // The king's report opens through its HUD toggle when the year's taxes are asked and judged.
+            Add<RoyaltyManager>("Royalty Manager").WithAssets().kingsReportToggle = uiManager.GetComponentInChildren<KingsTaxesToggle>(true);
             Add<VisitorManager>("Visitor Manager").WithAssets();
             Add<CaravanManager>("Caravan Manager").WithAssets();
             Add<WeatherManager>("Weather Manager").WithAssets();
