@@ -62,6 +62,54 @@ namespace Game.Tests
             game.AssertNoExceptionsLogged();
         }
 
+        [Fact]
+        public void KingsReportSaysWhenTheKingHasAskedNothingAndShowsTheYearsTaxQuests()
+        {
+            using StartGame game = StandardGame();
+            Toggle toggle = Object.FindObjectOfType<KingsTaxesToggle>().toggle;
+            // Before the first autumn the king has asked nothing, and his report says so.
+            StartGame.Click(toggle);
+            var report = StartGame.Open<UIKingsReportScreen>();
+            Assert.Equal(LocalizationManager.GetUIText("UI_king_speech_report_noReport"), report.speechBubble.text.text);
+            Assert.True(report.questManager.noQuestsAvailable.gameObject.activeSelf);
+            StartGame.Click(report.closeButton);
+            Assert.False(toggle.isOn);
+            // At noon of autumn's first day the king asks the year's taxes, with quests for the royal family.
+            uint time = GameManager.instance.GetWorldTime();
+            uint autumn = time - WorldTime.GetSecondsOfYear(time) + (uint)WorldTime.GetSeasonIndexFromName(SeasonName.Autumn) * WorldTime.daysInSeason * (uint)WorldTime.SecondsPerDay;
+            GameManager.instance.SetWorldTime(autumn + 12 * 3600 - 1);
+            StartGame.Click(Object.FindObjectOfType<UIClock>().speedI);
+            for (int i = 0; i < 600 && RoyaltyManager.instance.GetCurrentYearKingTaxData() == null; i++)
+                game.Frames(1);
+            Assert.NotNull(RoyaltyManager.instance.GetCurrentYearKingTaxData());
+            var quests = RoyaltyManager.instance.royalFamily.availableQuests.Select(quest => quest.questType).OfType<QuestTypeDelivery>().ToList();
+            Assert.NotEmpty(quests);
+            // The king's report opens on the toggle with the year's goals; closed, the toggle opens it again.
+            Assert.True(toggle.isOn);
+            game.Frames(30);
+            StartGame.Click(StartGame.Open<UIKingsReportScreen>().closeButton);
+            game.Frames(30);
+            StartGame.Click(toggle);
+            report = StartGame.Open<UIKingsReportScreen>();
+            Assert.Equal(quests.Count, report.questManager.GetComponentsInChildren<QuestDeliveryItem>().Length);
+            Assert.False(report.questManager.noQuestsAvailable.gameObject.activeSelf);
+            game.AssertNoExceptionsLogged();
+        }
+
+        /// <summary>A first start, then a standard game (not the campaign) chosen on the main menu's new game
+        /// screen, started and loaded.</summary>
+        static StartGame StandardGame()
+        {
+            StartGame game = StartGame.First();
+            game.FramesWhileLoading();
+            game.loading.lastGameConfig.gameMode = GameMode.Standard;
+            game.loading.lastGameConfig.settlementName = "Oakvale";
+            game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
+            game.loading.StartNewGame();
+            game.FramesWhileLoading();
+            return game;
+        }
+
         /// <summary>The button of a HUD piece of the scene (its inspector field).</summary>
         static Button Hud<T>(string field) where T : Component
             => (Button)typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Object.FindObjectOfType<T>());
