@@ -26,12 +26,13 @@ namespace Start
 
         /// <summary>The HUD pieces of this part, on the UI manager's canvases: the buttons of the population
         /// book and the finances book, and the toggle of the king's report (which the game shows while the
-        /// king's taxes are on).</summary>
+        /// king's taxes are on), in the HUD under the camera canvas, which hides with the rest of the HUD.</summary>
         static void BookHud(UIManager uiManager, Canvas cameraCanvas, Canvas overlayCanvas)
         {
-            UIChild<NPCListButton>(cameraCanvas, "NPC List Button").WithControls();
-            UIChild<FinancesBookButton>(cameraCanvas, "Finances Book Button").WithControls();
-            KingsTaxesToggle kingsTaxes = UIChild<KingsTaxesToggle>(cameraCanvas, "Kings Taxes Toggle").WithControls();
+            var hud = (GameObject)typeof(UIManager).GetField("underlayHUD", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(uiManager);
+            UIChild<NPCListButton>(hud.transform, "NPC List Button").WithControls();
+            UIChild<FinancesBookButton>(hud.transform, "Finances Book Button").WithControls();
+            KingsTaxesToggle kingsTaxes = UIChild<KingsTaxesToggle>(hud.transform, "Kings Taxes Toggle").WithControls();
             Set(uiManager, "kingsReportToggle", kingsTaxes.toggle);
         }
 
@@ -108,7 +109,7 @@ namespace Start
                 foreach (RestrictEquipmentSlotToggle toggle in populationBook.modifyEquipmentSlotToggles)
                     toggle.assignedEquipment = null;
                 // The person's buttons to their lineage tree and their relationships (hidden by the book).
-                BookButtonCall.On(UIChild<Button>(populationBook.NPCNameAndActions, "Lineage Tree Button"), populationBook, "OpenLineageTreeUI");
+                BookButtonCall.On(UIChild<Image>(populationBook.NPCNameAndActions, "Lineage Tree Button").gameObject.AddComponent<Button>(), populationBook, "OpenLineageTreeUI");
                 BookButtonCall.On(populationBook.relationships, populationBook, "OpenRelationshipsDialogue");
                 return populationBook.InRows(book => new Component[] { book.initiateRegimentCreationButton, book.gatherIntelligenceButton,
                     book.interruptGatheringIntelligenceButton, book.lastPropagandaOutcomeLabel, book.propagandaCostLabel }).WithTooltips().gameObject;
@@ -124,10 +125,7 @@ namespace Start
 
             /// <summary>What a family, a person or a zone holds, a row for each resource.</summary>
             public static GameObject InventoryDetail() => Dialogue<UIInventoryDetail>("Inventory Detail", detail =>
-            {
-                detail.resourcesItem = Template<UIResourceTupleItem>(detail).gameObject;
-                detail.equipmentItem = Template<EquipmentListItem>(detail).gameObject;
-            }).WithTooltips().gameObject;
+                detail.resourcesItem = Template<UIResourceTupleItem>(detail).gameObject).WithTooltips().gameObject;
 
             /// <summary>The marriage proposal to a person of another family.</summary>
             public static GameObject MarriageProposal() => Dialogue<UIMarriageProposal>("Marriage Proposal", proposal =>

@@ -15,7 +15,7 @@ namespace Game.Tests
     public class UIBookTests
     {
         [Fact]
-        public void PopulationBookListsTheFamiliesAndTheirMembersAndRenamesAFamily()
+        public void PopulationBookListsTheFamiliesAndTheirMembersRenamesAFamilyAndSaysWhenAKindHasNone()
         {
             using StartGame game = StartGame.NewGame();
             StartGame.Click(Hud<NPCListButton>("npcListButton"));
@@ -35,6 +35,13 @@ namespace Game.Tests
             StartGame.Click(book.changeFamilyNameConfirm);
             Assert.Equal("Oakley", shown.GetOrganizationName());
             Assert.Equal("Oakley", book.familyList.GetActiveFamilyList()[0].FamilyListItemText.text);
+            // A new settlement has no artisans: their tab says so, with no one to show.
+            Assert.Empty(NPCManager.instance.worldOrganizationDB.GetFamilyBusinessOfSocialClass(SocialClassType.Artisan));
+            StartGame.Click(book.familyTypeToggleGroup.artisanFamiliesToggle.button);
+            Assert.Empty(book.familyList.GetActiveFamilyList());
+            Assert.Equal(LocalizationManager.GetUIText("NoArtisanFamiliesLabel"), book.leftPageErrorText.text);
+            Assert.True(book.leftPageErrorText.gameObject.activeSelf);
+            Assert.False(book.rightPageStandardContent.activeSelf);
             game.AssertNoExceptionsLogged();
         }
 
@@ -93,6 +100,55 @@ namespace Game.Tests
             report = StartGame.Open<UIKingsReportScreen>();
             Assert.Equal(quests.Count, report.questManager.GetComponentsInChildren<QuestDeliveryItem>().Length);
             Assert.False(report.questManager.noQuestsAvailable.gameObject.activeSelf);
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void FinancesBookShowsTheRulingFamilysMoneyBesideTheChosenFamilysAndSaysWhenThatOwnsNothing()
+        {
+            using StartGame game = StartGame.NewGame();
+            StartGame.Click(Hud<FinancesBookButton>("financesBookButton"));
+            var tab = StartGame.Open<UIFinancesBook>().GetComponentInChildren<UIWarehouseGenericTab>(true);
+            game.Frames(60);
+            // It opens on giving: the ruling family's money in coins on the left page...
+            Assert.Equal(FinancesTabName.Donate, tab.activeTab);
+            MoneyDistribution money = Utils.GetMoneyDistribution(PlayerManager.instance.rulingActiveOrganization.inanimateInventoryCollection.GetInventory().GetFreeResourceAmount(ResourceName.Money));
+            Assert.True(money.gold + money.silver + money.copper > 0);
+            var coins = tab.categoryItemsPlayer[ResourceType.Money].GetCategoryResourceItems();
+            Assert.Equal(new[] { money.gold, money.silver, money.copper }, new[] { ResourceName.GoldCoins, ResourceName.SilverCoins, ResourceName.CopperCoins }.Select(coin => coins[coin].resAmount));
+            Assert.True(tab.leftPageContentParentTransform.gameObject.activeSelf);
+            // ... and on the right what the first peasant family owns: a new family has neither money nor goods, and the page says so.
+            WorldOrganization family = NPCManager.instance.worldOrganizationDB.GetFamilyBusinessOfSocialClass(SocialClassType.Peasant)[0];
+            Assert.Same(family, tab.selectedWorldOrganization);
+            Assert.Equal(0, family.activeOrganization.inanimateWithStoreInventoryCollection.GetInventory().GetFreeResourceAmount(ResourceName.Money));
+            Assert.Equal(0, tab.categoryItemsOrganization[ResourceType.Money].GetTotalMoneyAmount());
+            Assert.True(tab.rightPageContentError.gameObject.activeSelf);
+            Assert.False(tab.rightPageContentParentTransform.gameObject.activeSelf);
+            game.AssertNoExceptionsLogged();
+        }
+
+        /// <summary>Nothing in the game opens a family's market presence: it opens as the UI manager opens any dialogue.</summary>
+        [Fact]
+        public void FamilyMarketPresenceShowsTheFamilyAndSaysWhenItTradesNothing()
+        {
+            using StartGame game = StartGame.NewGame();
+            ActiveOrganization family = NPCManager.instance.worldOrganizationDB.GetFamilyBusinessOfSocialClass(SocialClassType.Peasant)[0].activeOrganization;
+            var presence = (UIFamilyMarketList)UIManager.instance.InstantiateUIDialogue(UIDialogueName.FamilyMarketPresence);
+            presence.Init(family);
+            presence.Open();
+            game.Frames(30);
+            Assert.Same(presence, StartGame.Open<UIFamilyMarketList>());
+            Assert.EndsWith(family.GetOrganizationName(), presence.familyNameLabel.text);
+            Assert.True(presence.lookingToBuyLabel.activeSelf);
+            Assert.False(presence.rulingFamilyLabel.activeSelf);
+            // A new family neither buys nor sells yet.
+            Assert.Empty(family.GetCompletePurchaseList());
+            Assert.True(presence.noPurchaseLabel.activeSelf);
+            Assert.False(presence.buyList.gameObject.activeSelf);
+            Assert.True(presence.noSellLabel.activeSelf);
+            StartGame.Click(presence.closeButton);
+            game.Frames(30);
+            Assert.False(presence);
             game.AssertNoExceptionsLogged();
         }
 
