@@ -109,8 +109,8 @@ namespace Start
                 foreach (RestrictEquipmentSlotToggle toggle in populationBook.modifyEquipmentSlotToggles)
                     toggle.assignedEquipment = null;
                 // The person's buttons to their lineage tree and their relationships (hidden by the book).
-                BookButtonCall.On(UIChild<Image>(populationBook.NPCNameAndActions, "Lineage Tree Button").gameObject.AddComponent<Button>(), populationBook, "OpenLineageTreeUI");
-                BookButtonCall.On(populationBook.relationships, populationBook, "OpenRelationshipsDialogue");
+                InspectorCall.OnClick(UIChild<Image>(populationBook.NPCNameAndActions, "Lineage Tree Button").gameObject.AddComponent<Button>(), populationBook, "OpenLineageTreeUI");
+                InspectorCall.OnClick(populationBook.relationships, populationBook, "OpenRelationshipsDialogue");
                 return populationBook.InRows(book => new Component[] { book.initiateRegimentCreationButton, book.gatherIntelligenceButton,
                     book.interruptGatheringIntelligenceButton, book.lastPropagandaOutcomeLabel, book.propagandaCostLabel }).WithTooltips().gameObject;
             }
@@ -242,33 +242,6 @@ namespace Start
                 if (tooltip.variants == null || tooltip.variants.Count == 0)
                     tooltip.variants = new List<UIOnHoverTooltipVariant> { new UIOnHoverTooltipVariant(true, "", "") };
             return dialogue;
-        }
-    }
-
-    /// <summary>
-    /// Stands in for a call that a button's click makes as set in the inspector (a persistent listener of
-    /// its onClick, which Unity finds by the method's name on the target, private or public): on Awake the
-    /// button calls the method of the target.
-    /// </summary>
-    public class BookButtonCall : MonoBehaviour
-    {
-        public Button button;
-        public MonoBehaviour target;
-        public string method;
-
-        void Awake()
-        {
-            MethodInfo call = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            button.onClick.AddListener(() => call.Invoke(target, null));
-        }
-
-        /// <summary>The button calls the target's method when clicked.</summary>
-        public static void On(Button button, MonoBehaviour target, string method)
-        {
-            BookButtonCall call = button.gameObject.AddComponent<BookButtonCall>();
-            call.button = button;
-            call.target = target;
-            call.method = method;
         }
     }
 }

@@ -170,11 +170,9 @@ namespace Start
                 // The item's button starts the rebind, as its click set in the inspector does.
                 screen.rebindItemTemplate = Part<UIMainMenuRebindActionItem>(screen, item =>
                 {
-                    MainMenuButtonCall click = item.gameObject.AddComponent<MainMenuButtonCall>();
-                    click.button = UIChild<Button>(item, "Binding Button");
-                    click.button.gameObject.AddComponent<Image>();
-                    click.target = item;
-                    click.method = nameof(UIMainMenuRebindActionItem.StartInteractiveRebind);
+                    Button binding = UIChild<Button>(item, "Binding Button");
+                    binding.gameObject.AddComponent<Image>();
+                    InspectorCall.OnClick(binding, item, nameof(UIMainMenuRebindActionItem.StartInteractiveRebind));
                 }, true).gameObject;
             }).gameObject;
 
@@ -233,17 +231,6 @@ namespace Start
                 foreach (Component part in parts)
                     part.transform.SetParent(row, false);
             }
-        }
-
-        /// <summary>A button's click that calls a method of a script of its prefab: what a click set in Unity's
-        /// inspector does (listeners added in code are not copied with a prefab).</summary>
-        public class MainMenuButtonCall : MonoBehaviour
-        {
-            public Button button;
-            public MonoBehaviour target;
-            public string method;
-
-            void Awake() => button.onClick.AddListener(() => target.SendMessage(method, SendMessageOptions.RequireReceiver));
         }
     }
 }

@@ -53,7 +53,7 @@ namespace Game.Tests
             var book = StartGame.Open<UIPopulationBook>();
             game.Frames(30);
             WorldNPC person = book.selectedNPC;
-            StartGame.Click(book.NPCNameAndActions.GetComponentInChildren<Start.BookButtonCall>().button);
+            StartGame.Click(book.NPCNameAndActions.GetComponentInChildren<Start.InspectorCall>().button);
             Assert.Equal(person.baseNPC.GetFullNameWithTitle(), StartGame.Open<UINPCLineageTree>().NPCname.text);
             // The book keeps its relationships button hidden; its click still opens them.
             Assert.False(book.relationships.gameObject.activeSelf);
