@@ -82,7 +82,11 @@ namespace Start
             npcManager.arrowPrefab = Prefab<Arrow>("Arrow").gameObject;
 
             BuildManager buildManager = Add<BuildManager>("Build Manager").WithAssets();
-            buildManager.structurePrefab = Prefab<Structure>("Structure").gameObject;
+            Structure structurePrefab = Prefab<Structure>("Structure");
+            // A click finds a structure by its collider: on the structure's own object, on the layer the game casts at.
+            Set(structurePrefab, "structureCollider", structurePrefab.gameObject.AddComponent<BoxCollider2D>());
+            structurePrefab.gameObject.layer = LayerMask.NameToLayer("ISelectable");
+            buildManager.structurePrefab = structurePrefab.gameObject;
             buildManager.decorationPrefab = Prefab<Decoration>("Decoration").gameObject;
             buildManager.zoneUIIconPrefab = Prefab<ZoneIconOverlay>("Zone UI Icon").gameObject;
             // One crack tile for each damage level above None: Low, Medium and High.
@@ -154,6 +158,8 @@ namespace Start
             cursorTilemap.gameObject.AddComponent<TilemapRenderer>();
             cursorTilemap.gameObject.SetActive(false);
             Set(cursor, "cursorTilemapPrefab", cursorTilemap);
+            // The tilemap that shows a structure's access points while it is placed.
+            Set(cursor, "accessPointTilemap", Child<Tilemap>(worldGrid, "Access Point Tilemap"));
             return cursor;
         }
 
