@@ -117,7 +117,7 @@ public class GameIdleState : StateMachineState<PlayerManagerState, PlayerManager
                     // Blueprint proxies count only while blueprints are visible.
                     if (!(newSelectable is BlueprintSelectableProxy bpSelectableProxy) || blueprintVisibility)
                     {
-                        if (newSelectable is ActiveAnimal || newSelectable is ActiveNPC)
+                        if (newSelectable is VisualAnimal || newSelectable is VisualNPC)
                         {
                             selectablesWithoutFloors.Add(newSelectable);
                         }

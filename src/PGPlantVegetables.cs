@@ -34,9 +34,9 @@ public class PGPlantVegetables : PlayerGoal
         foreach (Zone zone in BuildManager.instance.zoneDB.GetAllItems()) {
             ISoilPlantingZone spz = zone.GetZoneBehaviour() as ISoilPlantingZone;
             if (spz != null) {
-                // Every CropName value is queried, including Undefined, and amounts of zero add
-                // nothing.
+                // Every crop is queried (Undefined names none), and amounts of zero add nothing.
                 foreach (CropName cn in Enum.GetValues(typeof(CropName))) {
+                    if (cn == CropName.Undefined) continue;
                     int amount = spz.GetCropAmount(cn);
                     OnCropPlantedAction(cn, amount);
                 }

@@ -78,6 +78,11 @@ namespace Start
             // The progress bar and the debug panel draw on world-space canvases of their own.
             npcPrefab.progressBar.gameObject.AddComponent<Canvas>();
             npcPrefab.debugGUI.gameObject.AddComponent<Canvas>();
+            // The debug panel lists goals as copies of its row (a villager picks goals before the panel hides).
+            Set(npcPrefab.debugGUI, "debugGUIItem", Part<DebugGUIItem>(npcPrefab.debugGUI, null, true).gameObject);
+            // A click finds a villager by its collider, on its own object, on the layer the game casts at.
+            npcPrefab.boxCollider = npcPrefab.gameObject.AddComponent<BoxCollider2D>();
+            npcPrefab.gameObject.layer = LayerMask.NameToLayer("ISelectable");
             npcManager.NPCprefab = npcPrefab.gameObject;
             npcManager.arrowPrefab = Prefab<Arrow>("Arrow").gameObject;
 
@@ -88,7 +93,13 @@ namespace Start
             structurePrefab.gameObject.layer = LayerMask.NameToLayer("ISelectable");
             buildManager.structurePrefab = structurePrefab.gameObject;
             buildManager.decorationPrefab = Prefab<Decoration>("Decoration").gameObject;
-            buildManager.zoneUIIconPrefab = Prefab<ZoneIconOverlay>("Zone UI Icon").gameObject;
+            ZoneIconOverlay zoneIcon = Prefab<ZoneIconOverlay>("Zone UI Icon");
+            // The campaign's tutorial makes the icon of a zone it points at glow.
+            UITutorialElementGlow zoneGlow = zoneIcon.gameObject.AddComponent<UITutorialElementGlow>();
+            zoneGlow.glowID = GlowElementID.ZoneHighlight;
+            zoneGlow.glowImage = UIChild<Image>(zoneIcon, "Glow");
+            zoneGlow.glowImage.gameObject.SetActive(false);
+            buildManager.zoneUIIconPrefab = zoneIcon.gameObject;
             // One crack tile for each damage level above None: Low, Medium and High.
             buildManager.wallCrackTiles = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
             buildManager.wallCrackTilesFence = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
@@ -117,6 +128,7 @@ namespace Start
             AnimalManager animalManager = Add<AnimalManager>("Animal Manager").WithAssets();
             VisualAnimal animalPrefab = Prefab<VisualAnimal>("Animal");
             animalPrefab.debugGUI.gameObject.AddComponent<Canvas>();
+            Set(animalPrefab.debugGUI, "debugGUIItem", Part<DebugGUIItem>(animalPrefab.debugGUI, null, true).gameObject);
             animalManager.animalPrefab = animalPrefab.gameObject;
             animalManager.animalData.animalLowResGridScaleFactor = 16;
             BlueprintManager blueprintManager = Add<BlueprintManager>("Blueprint Manager").WithAssets();
