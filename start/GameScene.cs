@@ -79,13 +79,26 @@ namespace Start
             npcPrefab.progressBar.gameObject.AddComponent<Canvas>();
             npcPrefab.debugGUI.gameObject.AddComponent<Canvas>();
             DebugPanelItems(npcPrefab.debugGUI);
+            // A click finds a villager by its collider, on its own object, on the layer the game casts at.
+            npcPrefab.boxCollider = npcPrefab.gameObject.AddComponent<BoxCollider2D>();
+            npcPrefab.gameObject.layer = LayerMask.NameToLayer("ISelectable");
             npcManager.NPCprefab = npcPrefab.gameObject;
             npcManager.arrowPrefab = Prefab<Arrow>("Arrow").gameObject;
 
             BuildManager buildManager = Add<BuildManager>("Build Manager").WithAssets();
-            buildManager.structurePrefab = Prefab<Structure>("Structure").gameObject;
+            Structure structurePrefab = Prefab<Structure>("Structure");
+            // A click finds a structure by its collider: on the structure's own object, on the layer the game casts at.
+            Set(structurePrefab, "structureCollider", structurePrefab.gameObject.AddComponent<BoxCollider2D>());
+            structurePrefab.gameObject.layer = LayerMask.NameToLayer("ISelectable");
+            buildManager.structurePrefab = structurePrefab.gameObject;
             buildManager.decorationPrefab = Prefab<Decoration>("Decoration").gameObject;
-            buildManager.zoneUIIconPrefab = Prefab<ZoneIconOverlay>("Zone UI Icon").gameObject;
+            ZoneIconOverlay zoneIcon = Prefab<ZoneIconOverlay>("Zone UI Icon");
+            // The campaign's tutorial makes the icon of a zone it points at glow.
+            UITutorialElementGlow zoneGlow = zoneIcon.gameObject.AddComponent<UITutorialElementGlow>();
+            zoneGlow.glowID = GlowElementID.ZoneHighlight;
+            zoneGlow.glowImage = UIChild<Image>(zoneIcon, "Glow");
+            zoneGlow.glowImage.gameObject.SetActive(false);
+            buildManager.zoneUIIconPrefab = zoneIcon.gameObject;
             // One crack tile for each damage level above None: Low, Medium and High.
             buildManager.wallCrackTiles = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
             buildManager.wallCrackTilesFence = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
@@ -160,6 +173,8 @@ namespace Start
             cursorTilemap.gameObject.AddComponent<TilemapRenderer>();
             cursorTilemap.gameObject.SetActive(false);
             Set(cursor, "cursorTilemapPrefab", cursorTilemap);
+            // The tilemap that shows a structure's access points while it is placed.
+            Set(cursor, "accessPointTilemap", Child<Tilemap>(worldGrid, "Access Point Tilemap"));
             return cursor;
         }
 
