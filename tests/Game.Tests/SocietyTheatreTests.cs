@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -16,10 +17,11 @@ namespace Game.Tests
             ActiveOrganization actors = null, farmers = null;
             world.NewGame(16, 16, w =>
             {
-                WorldOrganization acting = w.npcs.GenerateFamilyBusiness(0, NPCProfessionName.Acting, false, 2, false);
-                // A one-person family is generated with a young head, and the young do not act: this one has grown up.
-                acting.GetHeadOfOrganization().baseNPC.ageGroup = NPCAgeGroup.Adult;
-                actors = w.npcs.SpawnFamilyImmediate(acting, new Vector3Int(6, 8, 0));
+                // A one-person family whose head is generated grown up (the young do not act), with an adult's age, so that a birthday leaves him one.
+                var acting = new OrganizationTemplateData();
+                acting.RandomizeDefaultValues(false, 0, new List<bool>(), new List<int> { 0 });
+                acting.startingProfessionLvl = 2;
+                actors = w.npcs.SpawnFamilyImmediate(w.npcs.GenerateDefinedFamilyBusiness(acting, NPCProfessionName.Acting, false), new Vector3Int(6, 8, 0));
                 farmers = w.npcs.SpawnFamilyImmediate(w.npcs.GenerateFamilyBusiness(0, NPCProfessionName.Farming, false, 0, false), new Vector3Int(10, 8, 0));
             });
             TheatreData data = TheatreManager.instance.theatreData;
