@@ -422,6 +422,11 @@ namespace Game.Tests
                 .Where(organization => organization.IsControlledByPlayer() && organization.worldOrganization.IsFamilyBusiness())
                 .SelectMany(organization => organization.GetActiveMembers()).Where(npc => npc.worldNPC.GetPartner() == null).Take(2).ToArray();
             ActiveNPC a = singles[0], b = singles[1];
+            // A couple in love asks (refused, they may break up, as chance decides).
+            if (!a.PersonalRelationships.GetDictionary().ContainsKey(b.baseNPC))
+                NPCManager.instance.CreatePersonalRelationship(a.worldNPC, b.worldNPC);
+            a.worldNPC.SetRomance(b.worldNPC);
+            b.worldNPC.SetRomance(a.worldNPC);
 
             a.RequestMarriage(b);
             var request = Opened<UIMarriageRequest>();
