@@ -142,6 +142,7 @@ namespace Start
             Add<FontManger>("Font Manager");
             Add<Achievements.AchievementConnectionManager>("Achievement Connection Manager");
             Add<BuildingTemplatesManager>("Building Templates Manager");
+            HudOverlays(uiManager);
 
             BuildLoadingManager();
         }
