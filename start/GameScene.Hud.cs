@@ -203,6 +203,7 @@ namespace Start
                     button.toolAsset.toolName = tool;
                     button.toolAsset.floorTile = Data<FloorTile>();
                     button.toolAsset.floorTile.sprite = BlankSprite();
+                    button.toolAsset.floorTile.dynamicSprites = new[] { BlankSprite() };
                     button.defaultMode = mode;
                     button.gameMenuPanel = panel;
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Scripts.UI;
 using UnityEngine;
@@ -83,6 +84,12 @@ namespace Game.Tests
             Frame(() => { PointAt(to); place.Trigger(0f); });
         }
 
+        /// <summary>The cells shown on screen (away from its edges), nearest to the cell first.</summary>
+        static IOrderedEnumerable<Vector3Int> OnScreen(Vector3Int near) => Enumerable.Range(-40, 80).SelectMany(x => Enumerable.Range(-25, 50).Select(y => near + new Vector3Int(x, y, 0)))
+            .Where(cell => Camera.main.ScreenToViewportPoint(Camera.main.WorldToScreenPoint(WorldManager.instance.worldGrid.GetCellCenterLocal(cell))) is var view
+                && view.x > 0.05f && view.x < 0.95f && view.y > 0.05f && view.y < 0.95f)
+            .OrderBy(cell => (cell - near).sqrMagnitude);
+
         void FramesUntil(Func<bool> done, int most)
         {
             for (int i = 0; i < most && !done(); i++)
@@ -101,10 +108,8 @@ namespace Game.Tests
             // A warehouse, where the settlement's wood is stored for the builders, drawn on free ground
             // near the ruler (on screen) from the essential zones; one category is open at a time.
             Vector3Int ruler = PlayerManager.instance.GetActiveRulingOrganization().worldOrganization.GetHeadOfOrganization().GetNotificationPosition();
-            bool Free(Vector3Int cell) => Cell(cell) is var m && m.wall == null && m.structure == null && m.zone == null && m.IsNPCWalkable()
-                && Camera.main.ScreenToViewportPoint(Camera.main.WorldToScreenPoint(WorldManager.instance.worldGrid.GetCellCenterLocal(cell))) is var view && view.x > 0.05f && view.x < 0.95f && view.y > 0.05f && view.y < 0.95f;
-            Vector3Int corner = Enumerable.Range(-30, 60).SelectMany(x => Enumerable.Range(-20, 40).Select(y => ruler + new Vector3Int(x, y, 0))).OrderBy(cell => (cell - ruler).sqrMagnitude)
-                .First(cell => Enumerable.Range(0, 5).All(x => Enumerable.Range(0, 3).All(y => Free(cell + new Vector3Int(x, y, 0)))));
+            Vector3Int corner = OnScreen(ruler).First(cell => Enumerable.Range(0, 5).All(x => Enumerable.Range(0, 3).All(y =>
+                Cell(cell + new Vector3Int(x, y, 0)) is var m && m.wall == null && m.structure == null && m.zone == null && m.IsNPCWalkable() && OnScreen(ruler).Contains(cell + new Vector3Int(x, y, 0)))));
             StartGame.Click(zones.buildMenuToggle);
             Assert.False(walls.buildMenuToggle.isOn);
             Assert.False(walls.buildMenuScrollview.activeSelf);
@@ -259,6 +264,58 @@ namespace Game.Tests
             Assert.Equal(shown + 2, list.GetComponentsInChildren<UINotificationScrollItem>().Length);
             StartGame.Click(Hud<ClearAllNotificationsButton>().button);
             FramesUntil(() => list.GetComponentsInChildren<UINotificationScrollItem>().Length == 0, 300);
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void TheRemovalToolMarksWhatItsLayerFiltersLetThrough()
+        {
+            GameMenuPanel panel = UIManager.instance.GetMenuPanel();
+            ToolButton removal = panel.GetComponentsInChildren<ToolButton>().Single(tool => tool.toolAsset.toolName == ToolName.RemovalTool);
+            StartGame.Click(removal.button);
+            Assert.Equal(PlayerManagerState.EraseTool, PlayerManager.instance.stateMachine.currentStateName);
+            Assert.True(panel.eraseToolModeWrapper.activeSelf);
+            // No layer, then the trees only: a drag over a tree and a wall marks the tree alone.
+            StartGame.Click(panel.eraseFilterNoLayer);
+            StartGame.Click(panel.eraseFilterTrees);
+            Assert.Equal(RemovalLayer.Trees, PlayerManager.instance.removalToolMask);
+            Vector3Int ruler = PlayerManager.instance.GetActiveRulingOrganization().worldOrganization.GetHeadOfOrganization().GetNotificationPosition();
+            Vector3Int tree = OnScreen(ruler).First(cell => Cell(cell).structure is Structure structure && structure.GetStructureAsset().structureName == StructureName.TreeSpot
+                && !structure.IsMarkedForRemoval() && Cell(cell + Vector3Int.right).wall != null);
+            Drag(tree, tree + Vector3Int.right);
+            Assert.True(Cell(tree).structure.IsMarkedForRemoval());
+            Assert.False(Cell(tree + Vector3Int.right).wall.IsMarkedForRemoval());
+            PlayerManager.instance.SetBuildSelection(null);
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void ThePlayersResourcesShowWhatTheSettlementHoldsByCategory()
+        {
+            UIPlayerResources resources = Hud<UIPlayerResources>();
+            IInventoryView held = PlayerManager.instance.playerInventory.GetInventory();
+            MoneyDistribution coins = Utils.GetMoneyDistribution(held.GetResourceAmount(ResourceName.Money));
+            // A row for each resource held, money as coins; the categories of nothing are hidden.
+            var rows = resources.GetComponentsInChildren<ResourceListItem>().ToDictionary(row => row.onHoverTooltip.resourceName, row => row.GetResourceAmount());
+            Assert.Equal(held.GetResourceAmount(ResourceName.Wood), rows[ResourceName.Wood]);
+            Assert.Equal(coins.silver, rows.GetValueOrDefault(ResourceName.SilverCoins));
+            Assert.DoesNotContain(ResourceName.Money, rows.Keys);
+            Assert.Equal(new[] { ResourceType.Undefined, ResourceType.Money }, resources.GetComponentsInChildren<ResourceTypeListItem>().Select(category => category.GetResourceType()));
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void TheUserReportToggleOpensAReportAndIsOffWhenItIsDone()
+        {
+            CustomUserReportToggle report = Hud<CustomUserReportToggle>();
+            StartGame.Click(report.toggle);
+            Assert.Equal(UserReportState.ShowingForm, report.userReportingScript.State);
+            // Cancel closes it first of all.
+            InputAction cancel = PlayerManager.instance.mainInputActions.UI.Cancel;
+            Frame(() => cancel.Trigger(1f));
+            Frame(() => cancel.Trigger(0f));
+            Assert.Equal(UserReportState.None, report.userReportingScript.State);
+            Assert.False(report.toggle.isOn);
             game.AssertNoExceptionsLogged();
         }
     }
