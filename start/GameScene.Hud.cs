@@ -254,7 +254,6 @@ namespace Start
             {
                 screen.chapterButtonsParent = UIChild(screen, "Chapters");
                 ToggleGroup tabs = screen.chapterButtonsParent.gameObject.AddComponent<ToggleGroup>();
-                tabs.allowSwitchOff = true;
                 Transform content = screen.UIBookScreenScript.UIBookDialogueContent.transform;
                 foreach (TutorialChapters chapter in Enum.GetValues(typeof(TutorialChapters)))
                 {
