@@ -55,7 +55,8 @@ namespace Start
             CustomUserReportToggle userReport = UIChild<CustomUserReportToggle>(panel.actionButtonsParent, "User Report").WithControls();
             userReport.userReportingScript = HudKit.Get<UserReportingScript>(uiManager, "userReportingScript");
 
-            // The overlay toggles; the managers built after the UI get theirs in HudOverlays.
+            // The overlay toggles (the roof button is the scene's, beside them); the managers built
+            // after the UI get theirs in HudOverlays.
             uiManager.overlayMenuParent = panel.overlayToggles;
             uiManager.overlayMenuBackground = UIChild<Image>(panel.overlayToggles, "Background").gameObject;
             ZoneVisibleToggleButton zones = UIChild<ZoneVisibleToggleButton>(panel.overlayToggles, "Zone Visibility").WithControls();

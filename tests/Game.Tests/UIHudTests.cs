@@ -167,6 +167,15 @@ namespace Game.Tests
             Assert.Equal(!zonesShown, BuildManager.instance.zonesTilemap.gameObject.activeSelf);
             StartGame.Click(zoneToggle);
             Assert.Equal(zonesShown, BuildManager.instance.zonesTilemap.gameObject.activeSelf);
+            // The roofs go from none to the walls only to all.
+            Button roofs = Hud<RoofVisibleToggleButton>().zoneVisibleButton;
+            RoofVisibilityState roofsShown = BuildManager.instance.roofVisibilityState;
+            var cycle = new[] { RoofVisibilityState.None, RoofVisibilityState.WallsOnly, RoofVisibilityState.All };
+            for (int i = 1; i <= cycle.Length; i++)
+            {
+                StartGame.Click(roofs);
+                Assert.Equal(cycle[(Array.IndexOf(cycle, roofsShown) + i) % cycle.Length], BuildManager.instance.roofVisibilityState);
+            }
             Toggle blueprints = Hud<ShowBlueprintsToggle>().toggle;
             StartGame.Click(blueprints);
             Assert.False(BlueprintManager.instance.BlueprintsAreVisible());
