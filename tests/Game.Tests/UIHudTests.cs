@@ -90,6 +90,14 @@ namespace Game.Tests
                 && view.x > 0.05f && view.x < 0.95f && view.y > 0.05f && view.y < 0.95f)
             .OrderBy(cell => (cell - near).sqrMagnitude);
 
+        /// <summary>Escape pressed and let go.</summary>
+        static void Cancel()
+        {
+            InputAction cancel = PlayerManager.instance.mainInputActions.UI.Cancel;
+            Frame(() => cancel.Trigger(1f));
+            Frame(() => cancel.Trigger(0f));
+        }
+
         void FramesUntil(Func<bool> done, int most)
         {
             for (int i = 0; i < most && !done(); i++)
@@ -108,8 +116,9 @@ namespace Game.Tests
             // A warehouse, where the settlement's wood is stored for the builders, drawn on free ground
             // near the ruler (on screen) from the essential zones; one category is open at a time.
             Vector3Int ruler = PlayerManager.instance.GetActiveRulingOrganization().worldOrganization.GetHeadOfOrganization().GetNotificationPosition();
-            Vector3Int corner = OnScreen(ruler).First(cell => Enumerable.Range(0, 5).All(x => Enumerable.Range(0, 3).All(y =>
-                Cell(cell + new Vector3Int(x, y, 0)) is var m && m.wall == null && m.structure == null && m.zone == null && m.IsNPCWalkable() && OnScreen(ruler).Contains(cell + new Vector3Int(x, y, 0)))));
+            var shown = OnScreen(ruler).ToList();
+            var free = new HashSet<Vector3Int>(shown.Where(cell => Cell(cell) is var m && m.wall == null && m.structure == null && m.zone == null && m.IsNPCWalkable()));
+            Vector3Int corner = shown.First(cell => Enumerable.Range(0, 5).All(x => Enumerable.Range(0, 3).All(y => free.Contains(cell + new Vector3Int(x, y, 0)))));
             StartGame.Click(zones.buildMenuToggle);
             Assert.False(walls.buildMenuToggle.isOn);
             Assert.False(walls.buildMenuScrollview.activeSelf);
@@ -131,7 +140,8 @@ namespace Game.Tests
             Assert.Same(fence.menuAsset, Cell(cell).wall.GetWallAsset());
             Assert.Null(Cell(cell).wallBlueprint);
             StartGame.Click(UnityEngine.Object.FindObjectOfType<UIClock>().speedS);
-            PlayerManager.instance.SetBuildSelection(null);
+            Cancel();
+            Assert.Null(PlayerManager.instance.GetBuildSelection());
             game.AssertNoExceptionsLogged();
         }
 
@@ -255,9 +265,7 @@ namespace Game.Tests
             StartGame.Click(Hud<HideUIButton>().hideUIButton);
             Assert.False(panel.gameObject.activeInHierarchy);
             Assert.False(Hud<UIPlayerResources>().gameObject.activeInHierarchy);
-            InputAction cancel = PlayerManager.instance.mainInputActions.UI.Cancel;
-            Frame(() => cancel.Trigger(1f));
-            Frame(() => cancel.Trigger(0f));
+            Cancel();
             Assert.True(panel.gameObject.activeInHierarchy);
             Assert.False(UIManager.instance.HasUIDialogueQueuedOrOpened());
             game.AssertNoExceptionsLogged();
@@ -294,7 +302,8 @@ namespace Game.Tests
             Drag(tree, tree + Vector3Int.right);
             Assert.True(Cell(tree).structure.IsMarkedForRemoval());
             Assert.False(Cell(tree + Vector3Int.right).wall.IsMarkedForRemoval());
-            PlayerManager.instance.SetBuildSelection(null);
+            Cancel();
+            Assert.Null(PlayerManager.instance.GetBuildSelection());
             game.AssertNoExceptionsLogged();
         }
 
@@ -320,9 +329,7 @@ namespace Game.Tests
             StartGame.Click(report.toggle);
             Assert.Equal(UserReportState.ShowingForm, report.userReportingScript.State);
             // Cancel closes it first of all.
-            InputAction cancel = PlayerManager.instance.mainInputActions.UI.Cancel;
-            Frame(() => cancel.Trigger(1f));
-            Frame(() => cancel.Trigger(0f));
+            Cancel();
             Assert.Equal(UserReportState.None, report.userReportingScript.State);
             Assert.False(report.toggle.isOn);
             game.AssertNoExceptionsLogged();
