@@ -318,7 +318,8 @@ namespace Game.Tests
             Assert.Equal(held.GetResourceAmount(ResourceName.Wood), rows[ResourceName.Wood]);
             Assert.Equal(coins.silver, rows.GetValueOrDefault(ResourceName.SilverCoins));
             Assert.DoesNotContain(ResourceName.Money, rows.Keys);
-            Assert.Equal(new[] { ResourceType.Undefined, ResourceType.Money }, resources.GetComponentsInChildren<ResourceTypeListItem>().Select(category => category.GetResourceType()));
+            Assert.Equal(held.GetExistingResourceContentAmounts().Where(resource => resource.Value > 0).Select(resource => EconomyManager.instance.GetResourceDefinition(resource.Key).resourceType).Distinct().OrderBy(type => type),
+                resources.GetComponentsInChildren<ResourceTypeListItem>().Select(category => category.GetResourceType()));
             game.AssertNoExceptionsLogged();
         }
 
