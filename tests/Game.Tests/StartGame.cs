@@ -60,16 +60,28 @@ namespace Game.Tests
             Frames(frames);
         }
 
+        /// <summary>The seed of the map of a new game that the tests start.</summary>
+        public const int Seed = 4242;
+
         /// <summary>A first start, then a new game started from the main menu and loaded: New Game clicked,
-        /// the settlement named Oakvale, the other choices as a first start leaves them (a tutorial),
-        /// started, and the ruling family of the character selection confirmed.</summary>
-        public static StartGame NewGame()
+        /// the settlement named Oakvale, the standard game chosen where asked, the map's seed entered, the other choices as a first
+        /// start leaves them (a tutorial), started, and the ruling family of the character selection confirmed.</summary>
+        public static StartGame NewGame(bool standard = false)
         {
             StartGame game = First();
             game.FramesUntilMainMenu();
             Click(MenuButtons.newGameButton);
             UIMainMenuNewGame newGame = Open<UIMainMenuNewGame>();
-            newGame.GetComponentInChildren<UINewGameDefaultTab>(true).settlementNameField.text = "Oakvale";
+            UINewGameDefaultTab settlement = newGame.GetComponentInChildren<UINewGameDefaultTab>(true);
+            settlement.settlementNameField.text = "Oakvale";
+            if (standard)
+                Click(settlement.gameModeParent.GetComponentsInChildren<ExtendedToggle>()
+                    .Single(mode => mode.label.text == LocalizationManager.GetUIText("MainMenu_standard")).toggleToExtend);
+            // The same map each time: the seed entered on the map's page (the screen draws a new one).
+            Click(newGame.nextButton);
+            TMPro.TMP_InputField seed = newGame.GetComponentInChildren<UINewGameWorldEditorTab>().seedField;
+            seed.text = Seed.ToString();
+            seed.onSubmit.Invoke(seed.text);
             Click(newGame.startGameButton);
             ConfirmRulingFamily(Open<UICharacterSelectionScreen>());
             game.FramesWhileLoading();

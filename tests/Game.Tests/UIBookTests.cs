@@ -72,7 +72,7 @@ namespace Game.Tests
         [Fact]
         public void KingsReportSaysWhenTheKingHasAskedNothingAndShowsTheYearsTaxQuests()
         {
-            using StartGame game = StandardGame();
+            using StartGame game = StartGame.NewGame(standard: true);
             Toggle toggle = Object.FindObjectOfType<KingsTaxesToggle>().toggle;
             // Before the first autumn the king has asked nothing, and his report says so.
             StartGame.Click(toggle);
@@ -150,20 +150,6 @@ namespace Game.Tests
             game.Frames(30);
             Assert.False(presence);
             game.AssertNoExceptionsLogged();
-        }
-
-        /// <summary>A first start, then a standard game (not the campaign) chosen on the main menu's new game
-        /// screen, started and loaded.</summary>
-        static StartGame StandardGame()
-        {
-            StartGame game = StartGame.First();
-            game.FramesWhileLoading();
-            game.loading.lastGameConfig.gameMode = GameMode.Standard;
-            game.loading.lastGameConfig.settlementName = "Oakvale";
-            game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
-            game.loading.StartNewGame();
-            game.FramesWhileLoading();
-            return game;
         }
 
         /// <summary>The button of a HUD piece of the scene (its inspector field).</summary>

@@ -9,23 +9,14 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>A standard new game without construction tiers, as the new game screen sets them, started
-    /// from the main menu and loaded as StartGame.NewGame starts one, its letter confirmed: the HUD in play.
-    /// (A first start's config gives the tutorial, whose build menu unlocks by its goals, and construction
-    /// tiers, which the shipped buildables name none of.)</summary>
+    /// <summary>A standard new game, chosen on the new game screen (the tutorial's build menu unlocks by its
+    /// goals), its letter confirmed: the HUD in play.</summary>
     public sealed class HudGame : IDisposable
     {
-        internal readonly StartGame game = StartGame.First();
+        internal readonly StartGame game = StartGame.NewGame(standard: true);
 
         public HudGame()
         {
-            game.FramesWhileLoading();
-            game.loading.lastGameConfig.gameMode = GameMode.Standard;
-            game.loading.lastGameConfig.gameModules &= ~GameModuleName.ConstructionTiers;
-            game.loading.lastGameConfig.settlementName = "Oakvale";
-            game.loading.SetRulingFamilyGenerationInputAndHouseSigil(game.loading.GetLastSavedRulingFamilySaveData(), game.loading.GetLastSavedHouseSigilData());
-            game.loading.StartNewGame();
-            game.FramesWhileLoading();
             // The mouse rests in the middle of the screen (at its corner the view would scroll away).
             PlayerManager.instance.mainInputActions.Global.MousePosition.Trigger(new Vector2(Screen.width / 2, Screen.height / 2));
             game.Frames(1);
@@ -298,7 +289,9 @@ namespace Game.Tests
             Assert.Equal(RemovalLayer.Trees, PlayerManager.instance.removalToolMask);
             Vector3Int ruler = PlayerManager.instance.GetActiveRulingOrganization().worldOrganization.GetHeadOfOrganization().GetNotificationPosition();
             Vector3Int tree = OnScreen(ruler).First(cell => Cell(cell).structure is Structure structure && structure.GetStructureAsset().structureName == StructureName.TreeSpot
-                && !structure.IsMarkedForRemoval() && Cell(cell + Vector3Int.right).wall != null);
+                && !structure.IsMarkedForRemoval() && Cell(cell + Vector3Int.right) is var right && right.structure == null && right.wall == null
+                && (right.terrainType & (TerrainTypeName.Water | TerrainTypeName.Mountain)) == 0);
+            BuildManager.instance.wallAssetLibrary[WallName.BushFence].ConstructObject(tree + Vector3Int.right, 0, 0, false);
             Drag(tree, tree + Vector3Int.right);
             Assert.True(Cell(tree).structure.IsMarkedForRemoval());
             Assert.False(Cell(tree + Vector3Int.right).wall.IsMarkedForRemoval());

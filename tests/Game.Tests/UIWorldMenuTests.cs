@@ -12,12 +12,15 @@ namespace Game.Tests
     /// play in it one after another, each in a part of the map of its own. The player clicks the world as a device
     /// does: the pointer's position and the select button through the input actions, in a frame's input update.
     /// </summary>
-    public sealed class WorldMenuGame : IDisposable
+    public class WorldMenuGame : IDisposable
     {
-        internal readonly StartGame game = StartGame.NewGame();
+        internal readonly StartGame game;
 
-        public WorldMenuGame()
+        public WorldMenuGame() : this(false) { }
+
+        protected WorldMenuGame(bool standard)
         {
+            game = StartGame.NewGame(standard);
             game.Frames(2);
             StartGame.Click(UnityEngine.Object.FindObjectOfType<UIIntroScreen>().confirmName);
             // Paused with the clock's button: the villagers stand still while the world is clicked.
@@ -416,36 +419,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AMarriageRequestRefusedLeavesThemUnmarriedAndApprovedMarriesThem()
-        {
-            var singles = NPCManager.instance.activeOrganizationDB.GetAllItems()
-                .Where(organization => organization.IsControlledByPlayer() && organization.worldOrganization.IsFamilyBusiness())
-                .SelectMany(organization => organization.GetActiveMembers()).Where(npc => npc.worldNPC.GetPartner() == null).Take(2).ToArray();
-            ActiveNPC a = singles[0], b = singles[1];
-            // A couple in love asks (refused, they may break up, as chance decides).
-            if (!a.PersonalRelationships.GetDictionary().ContainsKey(b.baseNPC))
-                NPCManager.instance.CreatePersonalRelationship(a.worldNPC, b.worldNPC);
-            a.worldNPC.SetRomance(b.worldNPC);
-            b.worldNPC.SetRomance(a.worldNPC);
-
-            a.RequestMarriage(b);
-            var request = Opened<UIMarriageRequest>();
-            Assert.Equal(a.GetAgentName(), request.partnerAName.text);
-            Assert.Equal(b.GetAgentName(), request.partnerBName.text);
-            StartGame.Click(request.cancelButton);
-            Assert.False(IsOpen<UIMarriageRequest>());
-            Assert.Null(a.worldNPC.GetPartner());
-            Assert.False(a.marrigeRequestActive);
-
-            a.RequestMarriage(b);
-            StartGame.Click(Opened<UIMarriageRequest>().okButton);
-            Assert.False(IsOpen<UIMarriageRequest>());
-            Assert.Same(b.worldNPC, a.worldNPC.GetPartner());
-            Assert.Same(a.worldNPC, b.worldNPC.GetPartner());
-            world.AssertNoExceptionsLoggedSince(logFrom);
-        }
-
-        [Fact]
         public void AHearingsRequestPutOffWaitsInTheBarAndIsAnsweredFromThere()
         {
             PublicHearingManager hearings = PublicHearingManager.instance;
@@ -494,6 +467,59 @@ namespace Game.Tests
             StartGame.Click(Opened<UICongratulationDialogue>().keepPlayingButton);
             Assert.False(IsOpen<UICongratulationDialogue>());
             Assert.Equal(GameMode.Standard, game.gameMode);
+            world.AssertNoExceptionsLoggedSince(logFrom);
+        }
+    }
+
+    /// <summary>A standard game (the tutorial's first families are couples and children), as the new game screen starts it.</summary>
+    public sealed class StandardWorldMenuGame : WorldMenuGame
+    {
+        public StandardWorldMenuGame() : base(true) { }
+    }
+
+    /// <summary>A marriage request, that the game opens for a couple in love, in a standard game with single adults.</summary>
+    [Collection("Game singletons")]
+    public class UIWorldMarriageTests : IClassFixture<StandardWorldMenuGame>
+    {
+        readonly WorldMenuGame world;
+        readonly int logFrom;
+
+        public UIWorldMarriageTests(StandardWorldMenuGame world)
+        {
+            this.world = world;
+            logFrom = world.game.Log.Length;
+        }
+
+        static T Opened<T>() where T : Component => StartGame.Open<T>();
+
+        static bool IsOpen<T>() where T : Component =>
+            SocietyTestScene.Get<List<IUIDialogue>>(UIManager.instance, "openUIDialogues").OfType<T>().Any();
+
+        [Fact]
+        public void AMarriageRequestRefusedLeavesThemUnmarriedAndApprovedMarriesThem()
+        {
+            var singles = NPCManager.instance.activeNPC.Where(npc => npc.worldNPC.GetPartner() == null && npc.baseNPC.ageGroup != NPCAgeGroup.Young).Take(2).ToArray();
+            ActiveNPC a = singles[0], b = singles[1];
+            // A couple in love asks (refused, they may break up, as chance decides).
+            if (!a.PersonalRelationships.GetDictionary().ContainsKey(b.baseNPC))
+                NPCManager.instance.CreatePersonalRelationship(a.worldNPC, b.worldNPC);
+            a.worldNPC.SetRomance(b.worldNPC);
+            b.worldNPC.SetRomance(a.worldNPC);
+
+            a.RequestMarriage(b);
+            var request = Opened<UIMarriageRequest>();
+            Assert.Equal(a.GetAgentName(), request.partnerAName.text);
+            Assert.Equal(b.GetAgentName(), request.partnerBName.text);
+            StartGame.Click(request.cancelButton);
+            Assert.False(IsOpen<UIMarriageRequest>());
+            Assert.Null(a.worldNPC.GetPartner());
+            Assert.False(a.marrigeRequestActive);
+
+            a.RequestMarriage(b);
+            StartGame.Click(Opened<UIMarriageRequest>().okButton);
+            Assert.False(IsOpen<UIMarriageRequest>());
+            Assert.Same(b.worldNPC, a.worldNPC.GetPartner());
+            Assert.Same(a.worldNPC, b.worldNPC.GetPartner());
             world.AssertNoExceptionsLoggedSince(logFrom);
         }
     }
