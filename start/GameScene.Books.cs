@@ -1,7 +1,6 @@
 // The scene builder's part for the books: the population book and the dialogues it opens, the finances book, the king's report and the families' market presence, with their HUD openers.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using static Start.SceneKit;
@@ -29,7 +28,7 @@ namespace Start
         /// king's taxes are on), in the HUD under the camera canvas, which hides with the rest of the HUD.</summary>
         static void BookHud(UIManager uiManager, Canvas cameraCanvas, Canvas overlayCanvas)
         {
-            var hud = (GameObject)typeof(UIManager).GetField("underlayHUD", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(uiManager);
+            GameObject hud = Get<GameObject>(uiManager, "underlayHUD");
             UIChild<NPCListButton>(hud.transform, "NPC List Button").WithControls();
             UIChild<FinancesBookButton>(hud.transform, "Finances Book Button").WithControls();
             KingsTaxesToggle kingsTaxes = UIChild<KingsTaxesToggle>(hud.transform, "Kings Taxes Toggle").WithControls();

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Scripts.UI;
 using TMPro;
 using UnityEngine;
@@ -23,8 +22,8 @@ namespace Start
         /// <summary>The HUD pieces of this part, on the UI manager's canvases.</summary>
         static void Hud(UIManager uiManager, Canvas cameraCanvas, Canvas overlayCanvas, BuildManager buildManager)
         {
-            GameObject underlayHUD = HudKit.Get<GameObject>(uiManager, "underlayHUD");
-            GameObject overlayHUD = HudKit.Get<GameObject>(uiManager, "overlayHUD");
+            GameObject underlayHUD = Get<GameObject>(uiManager, "underlayHUD");
+            GameObject overlayHUD = Get<GameObject>(uiManager, "overlayHUD");
             // Hidden until the UI manager's Init shows it, once LoadingManager's Start has loaded the
             // texts that its pieces' Start reads (the player's resources name their categories).
             underlayHUD.SetActive(false);
@@ -53,7 +52,7 @@ namespace Start
             RequestFamilyToggle requestFamily = UIChild<RequestFamilyToggle>(panel.actionButtonsParent, "Request Family").WithControls();
             panel.toggleList.Add(HudKit.PanelToggle(panel, requestFamily.toggle, false));
             CustomUserReportToggle userReport = UIChild<CustomUserReportToggle>(panel.actionButtonsParent, "User Report").WithControls();
-            userReport.userReportingScript = HudKit.Get<UserReportingScript>(uiManager, "userReportingScript");
+            userReport.userReportingScript = Get<UserReportingScript>(uiManager, "userReportingScript");
 
             // The overlay toggles (the roof button is the scene's, beside them); the managers built
             // after the UI get theirs in HudOverlays.
@@ -117,9 +116,6 @@ namespace Start
                 ("Decorations", new[] { ((string)null, "Decorations", (string)null) }),
             };
 
-            /// <summary>A serialized field's value, as the inspector shows it.</summary>
-            public static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
-
             /// <summary>The build menu in the panel's content menus: a toggle per category, one open at a
             /// time, each showing its lists of the shipped buildables.</summary>
             public static void BuildMenu(UIManager uiManager, GameMenuPanel panel)
@@ -158,7 +154,7 @@ namespace Start
                         bool first = tabName == lists[0].tab;
                         tab.toggle.SetIsOnWithoutNotify(first);
                         list.gameObject.SetActive(first);
-                        uiManager.GetType().GetField(uiToggle).SetValue(uiManager, tab.toggle);
+                        Set(uiManager, uiToggle, tab.toggle);
                         category.refreshScrollviewList.Add(list);
                         panel.scrollviewsList.Add(list);
                     }

@@ -3,7 +3,6 @@
 // world-space UI), the tenure scroll, and the dialogues the game opens on its own events (a family asking to
 // settle, a marriage request, a hearing's encounter and its delayed items, the campaign's congratulation).
 using System.Collections.Generic;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -69,11 +68,11 @@ namespace Start
 
             // The selected item's text: its help tooltip (the selected buildable's help) and the button to the
             // selected villager's family, on a row of its own that the text shows for a villager only.
-            SelectedItemText selectedItemText = WorldMenuKit.Get<SelectedItemText>(uiManager, "selectedItemDetailText");
+            SelectedItemText selectedItemText = Get<SelectedItemText>(uiManager, "selectedItemDetailText");
             selectedItemText.helpHover = UIChild<UIOnHoverTooltip>(selectedItemText, "Help Hover").WithAssets().WithParts();
             selectedItemText.showAllInfoButton.transform.SetParent(UIChild(selectedItemText, "Show All Info Row"), false);
             // It is part of the HUD, shown with it once a game is in (its Awake reads the texts, loaded by then).
-            GameObject underlayHUD = WorldMenuKit.Get<GameObject>(uiManager, "underlayHUD");
+            GameObject underlayHUD = Get<GameObject>(uiManager, "underlayHUD");
             underlayHUD.SetActive(false);
             Transform selectedItem = selectedItemText.transform.parent;
             selectedItem.SetParent(underlayHUD.transform, false);
@@ -145,7 +144,7 @@ namespace Start
                 contextMenu.contextMenuRectTransform = (RectTransform)menu.transform;
                 contextMenu.contextMenuRectTransform.sizeDelta = new Vector2(320, 240);
                 contextMenu.canvas = menu.GetComponent<Canvas>();
-                typeof(T).GetField("UIContextMenuScript").SetValue(menu, contextMenu.WithParts());
+                Set(menu, "UIContextMenuScript", contextMenu.WithParts());
                 setup?.Invoke(menu);
             }).gameObject;
 
@@ -156,10 +155,6 @@ namespace Start
                 label.SetActive(false);
                 return label;
             }
-
-            /// <summary>A field of a scene object, as the inspector shows it.</summary>
-            public static T Get<T>(object target, string field) =>
-                (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
         }
     }
 }
