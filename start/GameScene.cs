@@ -43,7 +43,11 @@ namespace Start
             EconomyManager economyManager = Add<EconomyManager>("Economy Manager");
             Set(economyManager, "draggedResourcePrefab", Prefab("Dragged Resource"));
             Set(economyManager, "cartPrefab", Prefab<Cart>("Cart").gameObject);
-            Set(economyManager, "trashpilePrefab", Prefab<Trashpile>("Trashpile").gameObject);
+            Trashpile trashpilePrefab = Prefab<Trashpile>("Trashpile");
+            // A click finds a pile of goods by its collider, on the layer the game casts at.
+            trashpilePrefab.gameObject.AddComponent<BoxCollider2D>();
+            trashpilePrefab.gameObject.layer = LayerMask.NameToLayer("ISelectable");
+            Set(economyManager, "trashpilePrefab", trashpilePrefab.gameObject);
 
             SoundManager soundManager = Add<SoundManager>("Sound Manager");
             soundManager.audioMixer = new AudioMixer(

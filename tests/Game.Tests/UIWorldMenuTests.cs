@@ -169,6 +169,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AClickOnAPileOfGoodsOpensItsMenuWithWhatItHolds()
+        {
+            Vector3Int at = WorldMenuGame.FreeGround(1, 1);
+            Trashpile pile = EconomyManager.instance.DropTrashpile(new List<ResourceCostTuple> { new ResourceCostTuple(ResourceName.Wood, 7) }, null, at, PlayerManager.instance.GetActiveRulingOrganization(), false).Single();
+
+            WorldMenuGame.ClickAt(pile.GetPosInGrid());
+            var menu = WorldMenuGame.Menu<UIInventoryContextMenu>();
+            Assert.Equal(7, Assert.Single(menu.resourcesItemsContent.GetComponentsInChildren<ResourceListItem>()).GetResourceAmount());
+            WorldMenuGame.ClickAt(pile.GetPosInGrid() + new Vector3Int(2, 0, 0));
+            Assert.Null(WorldMenuGame.Menu<UIInventoryContextMenu>());
+            world.AssertNoExceptionsLoggedSince(logFrom);
+        }
+
+        [Fact]
         public void TheSelectedItemTextLinksAStructureToItsHelpAndAVillagerToItsFamily()
         {
             Vector3Int at = WorldMenuGame.FreeGround(1, 1);
