@@ -233,14 +233,5 @@ namespace Start
             }
             return dialogue;
         }
-
-        /// <summary>Gives each tooltip of the prefab that has no text one text, whose key the script sets.</summary>
-        public static T WithTooltips<T>(this T dialogue) where T : Component
-        {
-            foreach (UIOnHoverTooltip tooltip in dialogue.GetComponentsInChildren<UIOnHoverTooltip>(true))
-                if (tooltip.variants == null || tooltip.variants.Count == 0)
-                    tooltip.variants = new List<UIOnHoverTooltipVariant> { new UIOnHoverTooltipVariant(true, "", "") };
-            return dialogue;
-        }
     }
 }

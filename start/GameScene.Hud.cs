@@ -1,7 +1,6 @@
 // The scene builder's part for the HUD: the game menu panel and build menu, the player's resources, the overlay toggles and the HUD's buttons, with the screens they open.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Scripts.UI;
 using TMPro;
 using UnityEngine;
@@ -20,7 +19,7 @@ namespace Start
         }
 
         /// <summary>The HUD pieces of this part, on the UI manager's canvases.</summary>
-        static void Hud(UIManager uiManager, Canvas cameraCanvas, Canvas overlayCanvas, BuildManager buildManager)
+        static void Hud(UIManager uiManager, Canvas cameraCanvas, Canvas overlayCanvas)
         {
             GameObject underlayHUD = Get<GameObject>(uiManager, "underlayHUD");
             GameObject overlayHUD = Get<GameObject>(uiManager, "overlayHUD");
@@ -34,9 +33,6 @@ namespace Start
             panel.toggleList = new List<GameMenuPanelToggle>();
             panel.scrollviewsList = new List<BuildMenuScrollview>();
             HudKit.BuildMenu(uiManager, panel);
-            // The border of a zone drawn from the build menu: a blank sprite for each of the 47 joins
-            // (Dictionaries.ComplexTileMaskKey), as its art is not here.
-            buildManager.zoneBorderTile.sprites = Enumerable.Repeat(BlankSprite(), 47).ToArray();
             HudKit.EraseTools(panel);
 
             // The actions beside the build menu; the contrasted HUD moves them between its two places.

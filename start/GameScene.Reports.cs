@@ -44,7 +44,7 @@ namespace Start
                 { ResourceType.Food, ResourceType.Drink, ResourceType.Material, ResourceType.Commodity, ResourceType.Equipment, ResourceType.Potions };
 
             /// <summary>The accounting report with a tab item and a tab for each of its reports.</summary>
-            public static GameObject AccountingReport() => Tooltips(Dialogue<UIAccountingReport>("Accounting Report", report =>
+            public static GameObject AccountingReport() => Dialogue<UIAccountingReport>("Accounting Report", report =>
             {
                 UITabController tabController = report.tabController = UIChild<UITabController>(report, "Tabs");
                 tabController.tabParent = UIChild(tabController, "Tab Buttons").gameObject;
@@ -97,7 +97,7 @@ namespace Start
                     item.openProductsButton = TooltipObject(item, "openProductsButton").AddComponent<Button>();
                     item.openMoneyButton = TooltipObject(item, "openMoneyButton").AddComponent<Button>();
                 }, true);
-            }).gameObject);
+            }).WithTooltips().gameObject;
 
             /// <summary>A tab of the report, hidden until chosen, and its item among the tab buttons.</summary>
             static UIAccountingReportTabItem Tab<T>(UIAccountingReport report, AccountingReportTabName name, Action<T> setup = null) where T : Component
@@ -131,7 +131,7 @@ namespace Start
             }
 
             /// <summary>The market price list with a tab of goods for each resource type it lists, and the animals' tab.</summary>
-            public static GameObject MarketPriceList() => Tooltips(Dialogue<UIMarketPriceList>("Market Price List", list =>
+            public static GameObject MarketPriceList() => Dialogue<UIMarketPriceList>("Market Price List", list =>
             {
                 // Built once and kept; it makes its pool of rows when the UI manager starts.
                 list.UIDeskScreenScript.isCached = true;
@@ -176,7 +176,7 @@ namespace Start
                     row.priceDifferenceTooltip = TooltipObject(row, "priceDifferenceTooltip");
                     row.caravanTooltip = TooltipObject(row, "caravanTooltip");
                 }, true);
-            }).gameObject);
+            }).WithTooltips().gameObject;
 
             /// <summary>The cheat screen, a scroll dialogue.</summary>
             public static GameObject CheatScreen() => Dialogue<UICheatDialogue>("Cheat Screen", cheats =>
@@ -227,15 +227,6 @@ namespace Start
                 GameObject tooltip = UIChild<Image>(parent, name).gameObject;
                 tooltip.AddComponent<UIOnHoverTooltip>();
                 return tooltip;
-            }
-
-            /// <summary>Each tooltip of the prefab holds its text, which its screen sets.</summary>
-            static GameObject Tooltips(GameObject prefab)
-            {
-                foreach (UIOnHoverTooltip tooltip in prefab.GetComponentsInChildren<UIOnHoverTooltip>(true))
-                    if (tooltip.variants.Count == 0)
-                        tooltip.variants.Add(new UIOnHoverTooltipVariant(true, "", ""));
-                return prefab;
             }
         }
     }

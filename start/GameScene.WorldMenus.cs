@@ -26,9 +26,9 @@ namespace Start
                 dialogue.zoneIcon.AddComponent<UITutorialZoneHoverImage>();
                 dialogue.zoneIcon.SetActive(false);
             }).gameObject));
-            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.MarriageRequest, DeskScreenDialogue<UIMarriageRequest>("Marriage Request")));
-            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.CityHallEncounter, DeskScreenDialogue<UICityHallEncounterDialogue>("City Hall Encounter")));
-            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.CongratulationDialogue, DeskScreenDialogue<UICongratulationDialogue>("Congratulation Dialogue")));
+            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.MarriageRequest, Dialogue<UIMarriageRequest>("Marriage Request").gameObject));
+            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.CityHallEncounter, Dialogue<UICityHallEncounterDialogue>("City Hall Encounter").gameObject));
+            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.CongratulationDialogue, Dialogue<UICongratulationDialogue>("Congratulation Dialogue").gameObject));
         }
 
         /// <summary>The HUD pieces of this part, on the UI manager's canvases.</summary>
@@ -72,10 +72,8 @@ namespace Start
             selectedItemText.helpHover = UIChild<UIOnHoverTooltip>(selectedItemText, "Help Hover").WithAssets().WithParts();
             selectedItemText.showAllInfoButton.transform.SetParent(UIChild(selectedItemText, "Show All Info Row"), false);
             // It is part of the HUD, shown with it once a game is in (its Awake reads the texts, loaded by then).
-            GameObject underlayHUD = Get<GameObject>(uiManager, "underlayHUD");
-            underlayHUD.SetActive(false);
             Transform selectedItem = selectedItemText.transform.parent;
-            selectedItem.SetParent(underlayHUD.transform, false);
+            selectedItem.SetParent(Get<GameObject>(uiManager, "underlayHUD").transform, false);
             selectedItem.gameObject.SetActive(true);
         }
 

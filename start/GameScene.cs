@@ -215,7 +215,7 @@ namespace Start
             confirmDialogue.UIDeskScreenScript = confirm.GetComponent<UIDeskScreen>().WithParts();
             confirmDialogue.WithParts();
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.ConfirmMessageDialogue, confirm));
-            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.IntroScreen, DeskScreenDialogue<UIIntroScreen>("Intro Screen")));
+            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.IntroScreen, Dialogue<UIIntroScreen>("Intro Screen").gameObject));
             // The screens of each part of the interface, in a file of its own.
             MainMenuDialogues(library);
             HudDialogues(library);
@@ -224,9 +224,6 @@ namespace Start
             WorldDialogues(library);
             return library;
         }
-
-        /// <summary>A dialogue prefab on a desk screen, with its parts.</summary>
-        static GameObject DeskScreenDialogue<T>(string name) where T : Component => Dialogue<T>(name).gameObject;
 
         /// <summary>The UIManager with the canvases, parents and HUD pieces its lifecycle and the boot path use.</summary>
         static UIManager BuildUI(BuildManager buildManager)
@@ -301,7 +298,7 @@ namespace Start
 
             // The HUD pieces of each part of the interface, in a file of its own.
             MainMenuHud(uiManager, cameraCanvas, overlayCanvas);
-            Hud(uiManager, cameraCanvas, overlayCanvas, buildManager);
+            Hud(uiManager, cameraCanvas, overlayCanvas);
             BookHud(uiManager, cameraCanvas, overlayCanvas);
             ReportHud(uiManager, cameraCanvas, overlayCanvas);
             WorldHud(uiManager, cameraCanvas, overlayCanvas);

@@ -131,11 +131,16 @@ namespace Game.Tests
             seen = Run(world, 900, () => family.GetActiveMembers().Count > members.Count);
 
             Assert.Contains("ACNPCGiveBirth", seen[wife.AIAgent]);
-            ActiveNPC child = family.GetActiveMembers().Single(n => !members.Contains(n));
-            Assert.Equal(NPCAgeGroup.Young, child.ageGroup);
-            Assert.Equal(0u, child.baseNPC.GetAgeInYears());
-            Assert.Contains(child.baseNPC, wife.baseNPC.children);
-            Assert.Contains(child.baseNPC, ruler.baseNPC.children);
+            // A child, or twins or triplets as chance has it (the birth rolls for them).
+            List<ActiveNPC> born = family.GetActiveMembers().Where(n => !members.Contains(n)).ToList();
+            Assert.NotEmpty(born);
+            Assert.All(born, child =>
+            {
+                Assert.Equal(NPCAgeGroup.Young, child.ageGroup);
+                Assert.Equal(0u, child.baseNPC.GetAgeInYears());
+                Assert.Contains(child.baseNPC, wife.baseNPC.children);
+                Assert.Contains(child.baseNPC, ruler.baseNPC.children);
+            });
             Assert.False(wife.isPregnant);
             world.AssertNoExceptionsLogged();
         }

@@ -320,7 +320,7 @@ namespace Game.Tests
         static T Opened<T>() where T : Component => StartGame.Open<T>();
 
         /// <summary>Whether a dialogue with the script T is among the UI manager's open dialogues.</summary>
-        static bool IsOpen<T>() where T : Component =>
+        internal static bool IsOpen<T>() where T : Component =>
             SocietyTestScene.Get<List<IUIDialogue>>(UIManager.instance, "openUIDialogues").OfType<T>().Any();
 
         /// <summary>Runs the clock (its fastest speed clicked) until the condition holds, at most the given frames, then pauses it.</summary>
@@ -504,11 +504,6 @@ namespace Game.Tests
             logFrom = world.game.Log.Length;
         }
 
-        static T Opened<T>() where T : Component => StartGame.Open<T>();
-
-        static bool IsOpen<T>() where T : Component =>
-            SocietyTestScene.Get<List<IUIDialogue>>(UIManager.instance, "openUIDialogues").OfType<T>().Any();
-
         [Fact]
         public void AMarriageRequestRefusedLeavesThemUnmarriedAndApprovedMarriesThem()
         {
@@ -521,17 +516,17 @@ namespace Game.Tests
             b.worldNPC.SetRomance(a.worldNPC);
 
             a.RequestMarriage(b);
-            var request = Opened<UIMarriageRequest>();
+            var request = StartGame.Open<UIMarriageRequest>();
             Assert.Equal(a.GetAgentName(), request.partnerAName.text);
             Assert.Equal(b.GetAgentName(), request.partnerBName.text);
             StartGame.Click(request.cancelButton);
-            Assert.False(IsOpen<UIMarriageRequest>());
+            Assert.False(UIWorldEventDialogueTests.IsOpen<UIMarriageRequest>());
             Assert.Null(a.worldNPC.GetPartner());
             Assert.False(a.marrigeRequestActive);
 
             a.RequestMarriage(b);
-            StartGame.Click(Opened<UIMarriageRequest>().okButton);
-            Assert.False(IsOpen<UIMarriageRequest>());
+            StartGame.Click(StartGame.Open<UIMarriageRequest>().okButton);
+            Assert.False(UIWorldEventDialogueTests.IsOpen<UIMarriageRequest>());
             Assert.Same(b.worldNPC, a.worldNPC.GetPartner());
             Assert.Same(a.worldNPC, b.worldNPC.GetPartner());
             world.AssertNoExceptionsLoggedSince(logFrom);
