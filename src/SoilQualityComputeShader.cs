@@ -10,34 +10,17 @@ using UnityEngine;
 /// </summary>
 public class SoilQualityComputeShader : ComputeShaderProgram
 {
-    //Layouts as TemperatureModule and SoilQualityModule upload them
-    private struct CS_CONSTANT_BUFFER
-    {
-        public uint columns;
-        public uint rows;
-        public uint extraA;
-        public uint extraB;
-    }
-
-    private struct CS_FRAME_QUALITY_BUFFER
-    {
-        public float soilQualityIncreasePerMinute;
-        public float soilQualityDecreasePerMinute;
-        public float soilWeatherGainSpeedIncreasePercentage;
-        public float perTokenDegradation;
-    }
-
     //numthreads(8, 8, 1), as SoilQualityModule counts the thread groups
     private const int threadsPerGroupX = 8;
     private const int threadsPerGroupY = 8;
 
     public override void Dispatch(ComputeShader shader, int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ)
     {
-        CS_CONSTANT_BUFFER[] constant = new CS_CONSTANT_BUFFER[1];
+        TemperatureModule.CS_CONSTANT_BUFFER[] constant = new TemperatureModule.CS_CONSTANT_BUFFER[1];
         shader.GetConstantBuffer("CS_CONSTANT_BUFFER").GetData(constant);
-        CS_FRAME_QUALITY_BUFFER[] frameData = new CS_FRAME_QUALITY_BUFFER[1];
+        SoilQualityModule.CS_FRAME_QUALITY_BUFFER[] frameData = new SoilQualityModule.CS_FRAME_QUALITY_BUFFER[1];
         shader.GetConstantBuffer("CS_FRAME_QUALITY_BUFFER").GetData(frameData);
-        CS_FRAME_QUALITY_BUFFER frame = frameData[0];
+        SoilQualityModule.CS_FRAME_QUALITY_BUFFER frame = frameData[0];
 
         int columns = (int)constant[0].columns;
         int rows = (int)constant[0].rows;

@@ -14,7 +14,7 @@ public class SoilQualityModule : ISerializable
     /// Uploaded as a constant buffer of four floats (16 bytes). Field order and size must match the
     /// shader's cbuffer and the 4 * 4 stride used at allocation.
     /// </summary>
-    private struct CS_FRAME_QUALITY_BUFFER
+    internal struct CS_FRAME_QUALITY_BUFFER
     {
         public float soilQualityIncreasePerMinute;
         public float soilQualityDecreasePerMinute;

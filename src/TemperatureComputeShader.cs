@@ -13,38 +13,17 @@ using UnityEngine;
 /// </summary>
 public class TemperatureComputeShader : ComputeShaderProgram
 {
-    //Layouts as TemperatureModule uploads them
-    private struct CS_CONSTANT_BUFFER
-    {
-        public uint columns;
-        public uint rows;
-        public uint extraA;
-        public uint extraB;
-    }
-
-    private struct CS_FRAME_BUFFER
-    {
-        public float globalTemperature;
-        public float globalAffectPercentage;
-        public float neighbourAffectPercentage;
-        public float heatSourceStructureAffectPercentage;
-        public float heatSourceDecorationAffectPercentage;
-        public float percentageDifferenceChange;
-        public float extraA;
-        public float extraB;
-    }
-
     //numthreads(8, 8, 1), as TemperatureModule counts the thread groups
     private const int threadsPerGroupX = 8;
     private const int threadsPerGroupY = 8;
 
     public override void Dispatch(ComputeShader shader, int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ)
     {
-        CS_CONSTANT_BUFFER[] constant = new CS_CONSTANT_BUFFER[1];
+        TemperatureModule.CS_CONSTANT_BUFFER[] constant = new TemperatureModule.CS_CONSTANT_BUFFER[1];
         shader.GetConstantBuffer("CS_CONSTANT_BUFFER").GetData(constant);
-        CS_FRAME_BUFFER[] frameData = new CS_FRAME_BUFFER[1];
+        TemperatureModule.CS_FRAME_BUFFER[] frameData = new TemperatureModule.CS_FRAME_BUFFER[1];
         shader.GetConstantBuffer("CS_FRAME_BUFFER").GetData(frameData);
-        CS_FRAME_BUFFER frame = frameData[0];
+        TemperatureModule.CS_FRAME_BUFFER frame = frameData[0];
 
         int columns = (int)constant[0].columns;
         int rows = (int)constant[0].rows;

@@ -22,7 +22,7 @@ public class TemperatureModule : ISerializable
     //Struct link to HLSL
     //Layout must be same as HLSL ; refer to https://docs.unity3d.com/ScriptReference/Shader.SetConstantBuffer.html
     //Size must be in multiple of 16. uint size = 4 byte
-    private struct CS_CONSTANT_BUFFER
+    internal struct CS_CONSTANT_BUFFER
     {
         public uint columns;
         public uint rows;
@@ -38,7 +38,7 @@ public class TemperatureModule : ISerializable
     //Struct link to HLSL
     //Layout must be same as HLSL ; refer to https://docs.unity3d.com/ScriptReference/Shader.SetConstantBuffer.html
     //Size must be in multiple of 16. uint size = 4 byte
-    private struct CS_FRAME_BUFFER
+    internal struct CS_FRAME_BUFFER
     {
         public float globalTemperature;
         public float globalAffectPercentage;

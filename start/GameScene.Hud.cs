@@ -88,8 +88,9 @@ namespace Start
         static void HudOverlays(UIManager uiManager)
         {
             RectTransform toggles = uiManager.overlayMenuParent;
-            UnityEngine.Object.FindObjectOfType<WeatherManager>().soilQualityToggle = toggles.GetComponentInChildren<SoilQualityToggle>(true).toggle;
-            UnityEngine.Object.FindObjectOfType<WeatherManager>().temperatureToggle = toggles.GetComponentInChildren<TemperatureToggle>(true).toggle;
+            WeatherManager weatherManager = UnityEngine.Object.FindObjectOfType<WeatherManager>();
+            weatherManager.soilQualityToggle = toggles.GetComponentInChildren<SoilQualityToggle>(true).toggle;
+            weatherManager.temperatureToggle = toggles.GetComponentInChildren<TemperatureToggle>(true).toggle;
             UnityEngine.Object.FindObjectOfType<BeautyManager>().beautyToggle = toggles.GetComponentInChildren<BeautyToggle>(true).toggle;
             UnityEngine.Object.FindObjectOfType<WorldManager>().undergroundMiningRichnessToggle = toggles.GetComponentInChildren<UndergroundMiningRichnessToggle>(true).toggle;
         }

@@ -57,8 +57,7 @@ namespace Start
                     tab.gameModeParent = UIChild<ToggleGroup>(tab, "Game Modes").GetComponent<RectTransform>();
                     tab.royaltyParent = UIChild<ToggleGroup>(tab, "Rulers").GetComponent<RectTransform>();
                     // The option copied for each game mode and ruler; the copy keys its tooltip.
-                    tab.optionToggle = Part<ExtendedToggle>(tab, option => option.onHoverTooltip = Part<UIOnHoverTooltip>(option,
-                        tooltip => tooltip.variants = new List<UIOnHoverTooltipVariant> { new UIOnHoverTooltipVariant(true, "", "") }), true);
+                    tab.optionToggle = Part<ExtendedToggle>(tab, option => option.onHoverTooltip = Part<UIOnHoverTooltip>(option).WithTooltips(), true);
                 });
                 UINewGameWorldEditorTab map = Part<UINewGameWorldEditorTab>(newGame, tab =>
                 {

@@ -63,7 +63,7 @@ namespace Game.Tests
             // The map: a seed (entered), the next size and the forest type.
             StartGame.Click(newGame.nextButton);
             UINewGameWorldEditorTab map = newGame.GetComponentInChildren<UINewGameWorldEditorTab>();
-            map.seedField.text = "4242";
+            map.seedField.text = StartGame.Seed.ToString();
             map.seedField.onSubmit.Invoke(map.seedField.text);
             map.mapSizeDropdown.value = 1;
             StartGame.Click(map.gameMapToggleGroup.GetComponentsInChildren<UIMapTypeToggle>().Single(type => type.mapTypeName == MapTypeName.Forest).toggle);
@@ -93,7 +93,7 @@ namespace Game.Tests
             Assert.False(game.loading.IsInMainMenu());
             Assert.Equal("Oakvale", GameManager.instance.settlementName);
             Assert.Equal(GameMode.Standard, GameManager.instance.gameMode);
-            Assert.Equal(4242, WorldManager.instance.seed);
+            Assert.Equal(StartGame.Seed, WorldManager.instance.seed);
             Assert.Equal(new Vector2Int(160, 160), WorldManager.instance.GetWorldSize());
             Assert.Equal(MapTypeName.Forest, game.loading.lastGameConfig.mapTypeName);
             Assert.Equal(GameModuleName.Plagues, GameManager.instance.activeGameModules & GameModuleName.Plagues);

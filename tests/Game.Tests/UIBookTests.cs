@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -154,6 +153,6 @@ namespace Game.Tests
 
         /// <summary>The button of a HUD piece of the scene (its inspector field).</summary>
         static Button Hud<T>(string field) where T : Component
-            => (Button)typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Object.FindObjectOfType<T>());
+            => SocietyTestScene.Get<Button>(Object.FindObjectOfType<T>(), field);
     }
 }

@@ -49,30 +49,16 @@ namespace Game.Tests
 
         static WorldManager.MapData Cell(Vector3Int cell) => WorldManager.instance.mapData[cell.x, cell.y];
 
-        /// <summary>A frame of the program in which the device gives the input (at the start of the frame).</summary>
-        static void Frame(Action input)
-        {
-            InputSystem.Update();
-            input();
-            PlayerLoopDriver.RunFrame(Start.Program.FrameSeconds);
-        }
-
-        static void PointAt(Vector3Int cell)
-        {
-            Vector3 screen = Camera.main.WorldToScreenPoint(WorldManager.instance.worldGrid.GetCellCenterLocal(cell));
-            PlayerManager.instance.mainInputActions.Global.MousePosition.Trigger(new Vector2(screen.x, screen.y));
-        }
-
         /// <summary>The mouse moved onto one cell, pressed, moved onto another and let go there (the
         /// cursor follows the mouse from the frame after the build state takes it).</summary>
         static void Drag(Vector3Int from, Vector3Int to)
         {
             InputAction place = PlayerManager.instance.mainInputActions.Building.Place;
-            Frame(() => PointAt(from));
-            Frame(() => PointAt(from));
-            Frame(() => { PointAt(from); place.Trigger(1f); });
-            Frame(() => PointAt(to));
-            Frame(() => { PointAt(to); place.Trigger(0f); });
+            WorldMenuGame.Frame(() => WorldScene.PointAt(from));
+            WorldMenuGame.Frame(() => WorldScene.PointAt(from));
+            WorldMenuGame.Frame(() => { WorldScene.PointAt(from); place.Trigger(1f); });
+            WorldMenuGame.Frame(() => WorldScene.PointAt(to));
+            WorldMenuGame.Frame(() => { WorldScene.PointAt(to); place.Trigger(0f); });
         }
 
         /// <summary>The cells shown on screen (away from its edges), nearest to the cell first.</summary>
@@ -85,8 +71,8 @@ namespace Game.Tests
         static void Cancel()
         {
             InputAction cancel = PlayerManager.instance.mainInputActions.UI.Cancel;
-            Frame(() => cancel.Trigger(1f));
-            Frame(() => cancel.Trigger(0f));
+            WorldMenuGame.Frame(() => cancel.Trigger(1f));
+            WorldMenuGame.Frame(() => cancel.Trigger(0f));
         }
 
         void FramesUntil(Func<bool> done, int most)

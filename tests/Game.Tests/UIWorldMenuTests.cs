@@ -317,8 +317,6 @@ namespace Game.Tests
             logFrom = world.game.Log.Length;
         }
 
-        static T Opened<T>() where T : Component => StartGame.Open<T>();
-
         /// <summary>Whether a dialogue with the script T is among the UI manager's open dialogues.</summary>
         internal static bool IsOpen<T>() where T : Component =>
             SocietyTestScene.Get<List<IUIDialogue>>(UIManager.instance, "openUIDialogues").OfType<T>().Any();
@@ -357,7 +355,7 @@ namespace Game.Tests
             StartGame.Click(menu.zoneDetailButton);
             WorldMenuGame.Frame();
             Assert.False(UIManager.instance.HasUIContextMenuOpen());
-            var tenure = Opened<UIZoneTenure>();
+            var tenure = StartGame.Open<UIZoneTenure>();
             // The inn is offered to the player's peasant families.
             ActiveOrganization family = NPCManager.instance.activeOrganizationDB.GetAllItems()
                 .First(organization => organization.IsControlledByPlayer() && organization.worldOrganization.IsPeasantFamilyBusiness());
@@ -400,7 +398,7 @@ namespace Game.Tests
 
                 ActiveOrganization first = Visitors();
                 RunUntil(IsOpen<UIAcceptNewFamily>);
-                var dialogue = Opened<UIAcceptNewFamily>();
+                var dialogue = StartGame.Open<UIAcceptNewFamily>();
                 Assert.Same(first.worldOrganization, dialogue.worldOrganization);
                 Assert.EndsWith(first.GetOrganizationName(), dialogue.familyName.text);
 
@@ -412,7 +410,7 @@ namespace Game.Tests
                 Assert.True(UIManager.instance.delayedEncounterParent.gameObject.activeSelf);
                 WorldMenuGame.Frame();
                 StartGame.Click(item.button);
-                dialogue = Opened<UIAcceptNewFamily>();
+                dialogue = StartGame.Open<UIAcceptNewFamily>();
                 StartGame.Click(dialogue.okButton);
                 Assert.False(IsOpen<UIAcceptNewFamily>());
                 Assert.Equal(OrganizationOwner.Settlement, first.GetOrganizationOwner());
@@ -420,7 +418,7 @@ namespace Game.Tests
 
                 ActiveOrganization second = Visitors();
                 RunUntil(IsOpen<UIAcceptNewFamily>);
-                StartGame.Click(Opened<UIAcceptNewFamily>().cancelButton);
+                StartGame.Click(StartGame.Open<UIAcceptNewFamily>().cancelButton);
                 Assert.False(IsOpen<UIAcceptNewFamily>());
                 Assert.True(second.decidedToLeaveVillage);
                 Assert.Equal(OrganizationOwner.Self, second.GetOrganizationOwner());
@@ -441,7 +439,7 @@ namespace Game.Tests
                 .SelectMany(organization => organization.GetActiveMembers()).First();
 
             hearings.PresentPublicHearingIssue(presenter, PublicHearingEncounterName.HungryPeople);
-            var dialogue = Opened<UICityHallEncounterDialogue>();
+            var dialogue = StartGame.Open<UICityHallEncounterDialogue>();
             Assert.Equal(presenter.baseNPC.GetFullName(), dialogue.presenterNameLabel.text);
             Assert.True(hearings.HasUnresolvedEncounter(presenter));
 
@@ -452,7 +450,7 @@ namespace Game.Tests
             Assert.Same(presenter, item.presenter);
             WorldMenuGame.Frame();
             StartGame.Click(item.button);
-            dialogue = Opened<UICityHallEncounterDialogue>();
+            dialogue = StartGame.Open<UICityHallEncounterDialogue>();
             Assert.Equal(presenter.baseNPC.GetFullName(), dialogue.presenterNameLabel.text);
 
             // Turned down, it is answered: no longer waiting, and the game that presenting paused runs on.
@@ -478,7 +476,7 @@ namespace Game.Tests
             }
             Assert.Null(game.activeGoalGroup);
 
-            StartGame.Click(Opened<UICongratulationDialogue>().keepPlayingButton);
+            StartGame.Click(StartGame.Open<UICongratulationDialogue>().keepPlayingButton);
             Assert.False(IsOpen<UICongratulationDialogue>());
             Assert.Equal(GameMode.Standard, game.gameMode);
             world.AssertNoExceptionsLoggedSince(logFrom);
