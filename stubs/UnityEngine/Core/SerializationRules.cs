@@ -9,8 +9,9 @@
 //   and not a delegate.
 // InitializeNullFields gives a new MonoBehaviour or ScriptableObject what Unity's serializer gives it on
 // creation: the game's serialized fields never hold null, except UnityEngine.Object references (a null
-// string becomes "", an array an empty array, a List or a [Serializable] class a new instance, whose
-// fields are filled the same way, down to Unity's depth limit of 10).
+// string becomes "", an array an empty array, a List or a [Serializable] class a new instance), in the
+// [Serializable] members that it holds and in the items of its lists and arrays too, down to Unity's
+// depth limit of 10.
 #pragma warning disable SYSLIB0050 // Unity's serializer follows [Serializable] and [NonSerialized], as .NET Framework's did.
 using System;
 using System.Collections.Generic;
@@ -93,9 +94,15 @@ namespace UnityEngine
                 if (field.DeclaringType.Assembly == engineAssembly || field.IsDefined(typeof(SerializeReference), false))
                     continue;
                 Type type = field.FieldType;
-                if (type.IsValueType || typeof(Object).IsAssignableFrom(type) || field.GetValue(target) != null)
+                if (type.IsValueType || typeof(Object).IsAssignableFrom(type))
                     continue;
-                object value;
+                object value = field.GetValue(target);
+                if (value != null)
+                {
+                    if (depth < 10 && type != typeof(string))
+                        InitializeMembers(value, depth + 1);
+                    continue;
+                }
                 if (type == typeof(string))
                     value = "";
                 else if (type.IsArray)
@@ -112,5 +119,18 @@ namespace UnityEngine
                 field.SetValue(target, value);
             }
         }
+
+        /// <summary>Fills the null fields of a [Serializable] member, or of each item of a list or array of them.</summary>
+        static void InitializeMembers(object value, int depth)
+        {
+            if (!(value is System.Collections.IList items))
+                InitializeNullFields(value, depth);
+            else if (value.GetType().IsArray ? IsClassItem(value.GetType().GetElementType()) : IsClassItem(value.GetType().GetGenericArguments()[0]))
+                foreach (object item in items)
+                    if (item != null)
+                        InitializeNullFields(item, depth);
+        }
+
+        static bool IsClassItem(Type type) => !type.IsValueType && type != typeof(string) && !typeof(Object).IsAssignableFrom(type);
     }
 }
