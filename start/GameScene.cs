@@ -106,6 +106,7 @@ namespace Start
             // One crack tile for each damage level above None: Low, Medium and High.
             buildManager.wallCrackTiles = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
             buildManager.wallCrackTilesFence = new[] { Data<Tile>(), Data<Tile>(), Data<Tile>() };
+            ProductionPrefabs(buildManager);
 
             WorldManager worldManager = Add<WorldManager>("World Manager");
             worldManager.pathingData = Resources.Load<PathingData>("Scene/PathingData");
