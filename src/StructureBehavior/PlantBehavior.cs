@@ -583,13 +583,13 @@ namespace StructureBehavior
                     UpdateZoneTracker(UpdateTrackerType.Harvested, cropAsset.cropName);
                 }
 
+                // Told before the crop is cleared, as RemovePlant does: the soil reads the crop to give back its penalty.
+                WorldManager.instance.cropRemovedEvent.Invoke(parent);
                 growthLvl = 0;
                 cropAsset = null;
                 cropSpriteRenderer.sprite = null;
                 cropShadowSpriteRenderer.sprite = null;
                 WeatherManager.instance.OnCropRemoved(parent);
-
-                WorldManager.instance.cropRemovedEvent.Invoke(parent);
             }
             else
             {
