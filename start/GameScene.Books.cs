@@ -110,13 +110,15 @@ namespace Start
                 // The person's buttons to their lineage tree and their relationships (hidden by the book).
                 InspectorCall.OnClick(UIChild<Image>(populationBook.NPCNameAndActions, "Lineage Tree Button").gameObject.AddComponent<Button>(), populationBook, "OpenLineageTreeUI");
                 InspectorCall.OnClick(populationBook.relationships, populationBook, "OpenRelationshipsDialogue");
+                HoverKit.Each<NPCTreeItem>(populationBook, item => HoverKit.Tooltip(item, HoverKit.NPCDetail, item.gameObject));
+                populationBook.orderNewPropagandaButton.gameObject.AddComponent<UIBarPreviewHover>().uiBar = populationBook.clergyRelationshipBar;
                 return populationBook.InRows(book => new Component[] { book.initiateRegimentCreationButton, book.gatherIntelligenceButton,
                     book.interruptGatheringIntelligenceButton, book.lastPropagandaOutcomeLabel, book.propagandaCostLabel }).WithTooltips().gameObject;
             }
 
             /// <summary>The lineage tree of a person: parents, the person and partner, and rows of siblings and children.</summary>
-            public static GameObject LineageTree() => Dialogue<UINPCLineageTree>("Lineage Tree", tree =>
-                tree.treeItem = Part<UINPCLineageTreeItem>(tree, item => item.lineageTreeScript = tree, true).gameObject).gameObject;
+            public static GameObject LineageTree() => HoverKit.Each<UINPCLineageTreeItem>(Dialogue<UINPCLineageTree>("Lineage Tree", tree =>
+                tree.treeItem = Part<UINPCLineageTreeItem>(tree, item => item.lineageTreeScript = tree, true).gameObject), item => HoverKit.Tooltip(item, HoverKit.LineageTreeDetail)).gameObject;
 
             /// <summary>The relationships of a person, a row for each.</summary>
             public static GameObject RelationshipDetail() => Dialogue<UIRelationshipDetail>("Relationship Detail", detail =>
@@ -167,7 +169,7 @@ namespace Start
                         tab.financeBook = book;
                         tab.tabController = book.financeTabsController;
                         tab.resourceCategoryVerticalItem = Part<UIWarehouseResourceCategoryItem>(tab, category =>
-                            category.resourceItemPrefab = Part<UIWarehouseResourceListItem>(category, item => item.genericTab = tab, true).gameObject, true);
+                            category.resourceItemPrefab = Part<UIWarehouseResourceListItem>(category, item => { item.genericTab = tab; HoverKit.ActionButtonTip(item); }, true).gameObject, true);
                     });
                     sellTab = Part<UIWarehouseSellTab>(book, tab =>
                     {

@@ -173,7 +173,7 @@ namespace Start
                         button.gameObject.AddComponent<Image>();
                         button.gameObject.AddComponent<Button>();
                         button.text = UIChild<TextMeshProUGUI>(button, "Text").gameObject;
-                        button.buildItemHover = button.gameObject.AddComponent<UIOnHoverTooltip>();
+                        button.buildItemHover = HoverKit.Tooltip(button, path.StartsWith("Zones") ? HoverKit.BuildItemZone : HoverKit.BuildItem);
                         button.glow = UIChild<UITutorialElementGlow>(button, "Glow");
                         button.glow.glowImage = UIChild<Image>(button.glow, "Glow Image");
                     }, true).gameObject;

@@ -97,6 +97,11 @@ namespace Start
                     item.openProductsButton = TooltipObject(item, "openProductsButton").AddComponent<Button>();
                     item.openMoneyButton = TooltipObject(item, "openMoneyButton").AddComponent<Button>();
                 }, true);
+                // The hovers of the animals', soil's and trees' rows on their icons, and of the construction rows' supplies and fee.
+                HoverKit.Each<UIAccountingReportAnimalPriorityItem>(report, row => HoverKit.Tooltip(row.animalIcon, HoverKit.AnimalDetail));
+                HoverKit.Each<UIAccountingReportSoilPriorityItem>(report, row => HoverKit.Tooltip(row.icon, HoverKit.CropDetail));
+                HoverKit.Each<UIAccountingReportTreePriorityItem>(report, row => HoverKit.Tooltip(row.icon, HoverKit.TreeInfo));
+                HoverKit.Each<UIAccountingReportConstructionItem>(report, row => (row.supplyHover.hoverItem, row.moneyDisplayHover.hoverItem) = (HoverKit.BlueprintSupply, HoverKit.BlueprintCost));
             }).WithTooltips().gameObject;
 
             /// <summary>A tab of the report, hidden until chosen, and its item among the tab buttons.</summary>

@@ -24,6 +24,8 @@ namespace Start
                 // The icon of each zone the family is useful for.
                 dialogue.zoneIcon = UIChild<Image>(dialogue, "Zone Icon").gameObject;
                 dialogue.zoneIcon.AddComponent<UITutorialZoneHoverImage>();
+                HoverKit.Tooltip(dialogue.zoneIcon.transform, HoverKit.BuildItemZone);
+                dialogue.ownsAnimalsGO = HoverKit.Tooltip(UIChild(dialogue, "ownsAnimalsGO"), HoverKit.AnimalInfo, dialogue.gameObject).gameObject;
                 dialogue.zoneIcon.SetActive(false);
             }).gameObject));
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.MarriageRequest, Dialogue<UIMarriageRequest>("Marriage Request").gameObject));
@@ -86,7 +88,7 @@ namespace Start
             {
                 zoneMenu = ContextMenu<UIZoneContextMenu>("Zone Context Menu", menu =>
                     // A row of the zone's buildables: picking one selects it to build.
-                    menu.tableListItemStructure = Part<BuildItemHoverTableStructure>(menu, null, true).gameObject);
+                    menu.tableListItemStructure = Part<BuildItemHoverTableStructure>(menu, row => row.buildItemhover = HoverKit.Tooltip(row, HoverKit.BuildItem), true).gameObject);
                 structureMenu = ContextMenu<UIInventoryContextMenu>("Structure Context Menu", menu =>
                 {
                     // The rows of resources, equipment and animals, and the labels between them.
@@ -100,6 +102,7 @@ namespace Start
                 });
                 blueprintMenu = ContextMenu<UIBlueprintContextMenu>("Blueprint Context Menu", menu =>
                     menu.missingResourcesList = Part<UIResourceTupleItem>(menu, null, true));
+                HoverKit.Each<UIBlueprintContextMenu>(blueprintMenu.transform, menu => (menu.constructionFeeTip.hoverItem, menu.requiredFundsTip.hoverItem, menu.blueprintDetailHover.hoverItem) = (HoverKit.BlueprintCost, HoverKit.BlueprintFunds, HoverKit.BuildItem));
                 feederMenu = ContextMenu<UIFeederDetailContextMenu>("Feeder Context Menu");
                 groundStorageMenu = ContextMenu<UIGroundStorageDetailContextMenu>("Ground Storage Context Menu", menu =>
                 {

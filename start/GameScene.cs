@@ -163,6 +163,7 @@ namespace Start
             Add<Achievements.AchievementConnectionManager>("Achievement Connection Manager");
             Add<BuildingTemplatesManager>("Building Templates Manager");
             HudOverlays(uiManager);
+            Hovers(uiManager, playerManager);
 
             BuildLoadingManager();
         }
@@ -282,8 +283,8 @@ namespace Start
             // The tooltip at the cursor, shown while building; its Awake reads the input actions that
             // LoadingManager hands on in its Start.
             RectTransform cursorTooltipParent = UIChild(overlayCanvas, "Cursor Tooltip");
-            cursorTooltipParent.gameObject.SetActive(false);
             CursorTooltip cursorTooltip = UIChild<CursorTooltip>(cursorTooltipParent, "Tooltip").WithControls();
+            cursorTooltip.gameObject.SetActive(false);
             cursorTooltip.parentTransform = cursorTooltipParent;
             cursorTooltip.resourceListItem = Prefab<UIResourceTupleItem>("Resource Tuple Item").WithControls();
             Set(uiManager, "cursorTooltip", cursorTooltip);
