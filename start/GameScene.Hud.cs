@@ -243,7 +243,8 @@ namespace Start
 
             /// <summary>The tutorial book: a side tab per chapter, each chapter's pages blank (art and texts are
             /// not here), as many as the game opens (the tips open page 1 of Families and Clergy, 2 of Building,
-            /// 3 of Resources).</summary>
+            /// 3 of Resources) and as the lists of the tutorial part need (a page per kind of controls, the people's
+            /// health).</summary>
             public static UITutorialScreen TutorialScreen() => Dialogue<UITutorialScreen>("Tutorial Screen", screen =>
             {
                 screen.chapterButtonsParent = UIChild(screen, "Chapters");
@@ -253,7 +254,8 @@ namespace Start
                 {
                     if (chapter == TutorialChapters.Undefined)
                         continue;
-                    int pageCount = chapter switch { TutorialChapters.Families => 2, TutorialChapters.Clergy => 2, TutorialChapters.Building => 3, TutorialChapters.Resources => 4, _ => 1 };
+                    int pageCount = chapter switch { TutorialChapters.Families => 2, TutorialChapters.Clergy => 2, TutorialChapters.Building => 3, TutorialChapters.Resources => 4,
+                        TutorialChapters.Controls => 4, TutorialChapters.People => 2, _ => 1 };
                     UITutorialChapter pages = Part<UITutorialChapter>(content, pages => pages.chapter = chapter, true);
                     pages.name = chapter.ToString();
                     for (int page = 0; page < pageCount; page++)

@@ -58,6 +58,9 @@ namespace Start
                 "Master/BaseAmbient", "Master/BaseAmbient/ControlAmbient", "Master/BaseAmbient/ControlAmbient/DynamicAmbient",
                 "Master/BaseMusic", "Master/BaseMusic/ControlMusic", "Master/BaseMusic/ControlMusic/UserMusic");
 
+            // Before the UI: its texts take the font chosen in the settings when they are enabled.
+            Add<FontManger>("Font Manager");
+
             CameraManager cameraManager = Add<CameraManager>("Camera Manager");
             cameraManager.worldUICamera = worldUICamera;
             cameraManager.UICamera = uiCamera;
@@ -159,10 +162,11 @@ namespace Start
             Add<PublicCelebrationManager>("Public Celebration Manager").WithAssets();
             Add<OppositionManager>("Opposition Manager").WithAssets();
             Add<Achievements.AchievementTrackerManager>("Achievement Tracker Manager");
-            Add<FontManger>("Font Manager");
             Add<Achievements.AchievementConnectionManager>("Achievement Connection Manager");
             Add<BuildingTemplatesManager>("Building Templates Manager");
             HudOverlays(uiManager);
+            TutorialScene(uiManager, notificationManager);
+            SceneEffects(gameManager, worldManager, uiManager);
 
             BuildLoadingManager();
         }
@@ -192,6 +196,7 @@ namespace Start
             Set(loadingManager, "splashScreenScaler", splashCanvas.gameObject.AddComponent<CanvasScaler>());
             RectTransform splash = UIChild(splashCanvas, "Loading Splash Screen");
             Set(loadingManager, "loadingSplashScreenGO", splash.gameObject);
+            SplashEffects(splash);
             Set(loadingManager, "splashScreenDim", UIChild<Image>(splash, "Dim"));
             LoadingProgressBar progressBar = UIChild<LoadingProgressBar>(splash, "Progress Bar");
             progressBar.loadingText = UIChild<TextMeshProUGUI>(progressBar, "Loading Text");
@@ -222,6 +227,7 @@ namespace Start
             BookDialogues(library);
             ReportDialogues(library);
             WorldDialogues(library);
+            TutorialDialogues(library);
             return library;
         }
 
@@ -302,6 +308,7 @@ namespace Start
             BookHud(uiManager, cameraCanvas, overlayCanvas);
             ReportHud(uiManager, cameraCanvas, overlayCanvas);
             WorldHud(uiManager, cameraCanvas, overlayCanvas);
+            TutorialHud(uiManager);
 
             // The HUD's other parents, backgrounds and toggles: empty placeholders.
             uiManager.WithControls();

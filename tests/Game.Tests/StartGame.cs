@@ -65,11 +65,13 @@ namespace Game.Tests
 
         /// <summary>A first start, then a new game started from the main menu and loaded: New Game clicked,
         /// the settlement named Oakvale, the standard game chosen where asked, the map's seed entered, the other choices as a first
-        /// start leaves them (a tutorial), started, and the ruling family of the character selection confirmed.</summary>
-        public static StartGame NewGame(bool standard = false)
+        /// start leaves them (a tutorial), started, and the ruling family of the character selection confirmed;
+        /// inMainMenu is done in the main menu first.</summary>
+        public static StartGame NewGame(bool standard = false, Action<StartGame> inMainMenu = null)
         {
             StartGame game = First();
             game.FramesUntilMainMenu();
+            inMainMenu?.Invoke(game);
             Click(MenuButtons.newGameButton);
             UIMainMenuNewGame newGame = Open<UIMainMenuNewGame>();
             UINewGameDefaultTab settlement = newGame.GetComponentInChildren<UINewGameDefaultTab>(true);

@@ -3,7 +3,8 @@
 // Application); a path names a file there without its extension, or a folder.
 // Kinds of asset read: TextAsset from text files (.txt .json .csv .xml .bytes .html .htm .yaml .md),
 // Texture2D from .png and .jpg/.jpeg images (loaded or referred to as a Sprite, the image's sprite:
-// the whole texture, pivot in the centre, 100 pixels per unit, as Unity imports a sprite), and a data asset (a ScriptableObject) from a .json file
+// the whole texture, pivot in the centre, 100 pixels per unit, as Unity imports a sprite), AudioClip from PCM .wav files
+// (with the plain 44-byte header; the clip has the data's length, its samples are not read), and a data asset (a ScriptableObject) from a .json file
 // that names its class in "m_Script" (the full name of the class, as Unity's asset files name their
 // script) and holds the asset's serialized fields as JsonUtility writes them; a reference to another
 // asset is written {"m_Asset": "path"}, with the path as Resources.Load takes it. A file of another kind is
@@ -98,6 +99,12 @@ namespace UnityEngine
                 var texture = new Texture2D(2, 2);
                 if (texture.LoadImage(File.ReadAllBytes(file)))
                     asset = texture;
+            }
+            else if (extension == ".wav")
+            {
+                byte[] wav = File.ReadAllBytes(file);
+                int channels = BitConverter.ToInt16(wav, 22), frequency = BitConverter.ToInt32(wav, 24), bytesPerSample = BitConverter.ToInt16(wav, 34) / 8;
+                asset = AudioClip.Create(null, BitConverter.ToInt32(wav, 40) / (channels * bytesPerSample), channels, frequency, false);
             }
             if (asset != null)
                 asset.name = Path.GetFileNameWithoutExtension(file);
