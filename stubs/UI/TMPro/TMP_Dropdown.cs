@@ -1,7 +1,8 @@
 // Stand-in for TextMeshPro's TMPro.TMP_Dropdown (the package is not on this machine): a list of
 // options of which one is chosen. Setting value clamps it to the options and raises onValueChanged
 // (SetValueWithoutNotify does not); the caption shows the chosen option. Show opens the list, a copy
-// of the template; Hide closes it.
+// of the template with an item per option, copied from the template's item as Unity's does; Hide
+// closes it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -119,7 +120,10 @@ namespace TMPro
             RefreshShownValue();
         }
 
-        /// <summary>Opens the list: a copy of the template, placed under the dropdown.</summary>
+        /// <summary>Opens the list: a copy of the template, placed under the dropdown. The list's item (its
+        /// first toggle) is copied beside it for each option, in order, with the option's text on its label
+        /// and on for the chosen option; the item itself stays hidden before them. Choosing an item chooses
+        /// its option and closes the list.</summary>
         public void Show()
         {
             if (!IsActive() || !IsInteractable() || m_Dropdown != null || template == null)
@@ -128,6 +132,28 @@ namespace TMPro
             m_Dropdown.name = "Dropdown List";
             m_Dropdown.transform.SetParent(transform, false);
             m_Dropdown.SetActive(true);
+            Toggle itemTemplate = m_Dropdown.GetComponentInChildren<Toggle>(true);
+            if (itemTemplate == null)
+                return;
+            itemTemplate.gameObject.SetActive(false);
+            for (int i = 0; i < m_Options.Count; i++)
+            {
+                int index = i;
+                Toggle item = Instantiate(itemTemplate, itemTemplate.transform.parent);
+                item.name = "Item " + i + ": " + m_Options[i].text;
+                TMP_Text label = item.GetComponentInChildren<TMP_Text>(true);
+                if (label != null)
+                    label.text = m_Options[i].text;
+                item.SetIsOnWithoutNotify(i == m_Value);
+                item.onValueChanged.AddListener(on => OnSelectItem(index));
+                item.gameObject.SetActive(true);
+            }
+        }
+
+        void OnSelectItem(int index)
+        {
+            value = index;
+            Hide();
         }
 
         public void Hide()
