@@ -167,7 +167,11 @@ namespace Start
                         tab.financeBook = book;
                         tab.tabController = book.financeTabsController;
                         tab.resourceCategoryVerticalItem = Part<UIWarehouseResourceCategoryItem>(tab, category =>
-                            category.resourceItemPrefab = Part<UIWarehouseResourceListItem>(category, item => item.genericTab = tab, true).gameObject, true);
+                            category.resourceItemPrefab = Part<UIWarehouseResourceListItem>(category, item =>
+                            {
+                                item.genericTab = tab;
+                                item.resourceSpentItem = SpentLabel(item);
+                            }, true).gameObject, true);
                     });
                     sellTab = Part<UIWarehouseSellTab>(book, tab =>
                     {

@@ -302,6 +302,7 @@ namespace Start
             BookHud(uiManager, cameraCanvas, overlayCanvas);
             ReportHud(uiManager, cameraCanvas, overlayCanvas);
             WorldHud(uiManager, cameraCanvas, overlayCanvas);
+            Controls(uiManager, buildManager);
 
             // The HUD's other parents, backgrounds and toggles: empty placeholders.
             uiManager.WithControls();
