@@ -169,7 +169,12 @@ namespace Start
                         tab.financeBook = book;
                         tab.tabController = book.financeTabsController;
                         tab.resourceCategoryVerticalItem = Part<UIWarehouseResourceCategoryItem>(tab, category =>
-                            category.resourceItemPrefab = Part<UIWarehouseResourceListItem>(category, item => { item.genericTab = tab; HoverKit.ActionButtonTip(item); }, true).gameObject, true);
+                            category.resourceItemPrefab = Part<UIWarehouseResourceListItem>(category, item =>
+                            {
+                                item.genericTab = tab;
+                                HoverKit.ActionButtonTip(item);
+                                item.resourceSpentItem = SpentLabel(item);
+                            }, true).gameObject, true);
                     });
                     sellTab = Part<UIWarehouseSellTab>(book, tab =>
                     {

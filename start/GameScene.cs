@@ -309,6 +309,7 @@ namespace Start
             BookHud(uiManager, cameraCanvas, overlayCanvas);
             ReportHud(uiManager, cameraCanvas, overlayCanvas);
             WorldHud(uiManager, cameraCanvas, overlayCanvas);
+            Controls(uiManager, buildManager);
             TutorialHud(uiManager);
 
             // The HUD's other parents, backgrounds and toggles: empty placeholders.
