@@ -180,7 +180,10 @@ namespace Start
 
             /// <summary>The cheat screen, a scroll dialogue.</summary>
             public static GameObject CheatScreen() => Dialogue<UICheatDialogue>("Cheat Screen", cheats =>
-                cheats.UIScrollDialogueScript = cheats.gameObject.AddComponent<UIScrollDialogue>().WithParts()).gameObject;
+            {
+                cheats.UIScrollDialogueScript = cheats.gameObject.AddComponent<UIScrollDialogue>().WithParts();
+                cheats.machinimaAsset = Resources.Load<StructureAsset>("ScriptableObjects/Structures/Natural/MachinimaObject");
+            }).gameObject;
 
             /// <summary>The combat simulator: a group of toggles for each choice of each side, and the template of a toggle.</summary>
             public static GameObject CombatSimulator() => Dialogue<UICombatSimulator>("Combat Simulator", simulator =>

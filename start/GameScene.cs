@@ -199,10 +199,12 @@ namespace Start
             progressBar.loadingBarImage = UIChild<Image>(progressBar, "Bar");
             progressBar.loadingBar = (RectTransform)progressBar.loadingBarImage.transform;
             loadingManager.loadingProgressBar = progressBar;
-            Set(loadingManager, "languageData", new List<LanguageData>
-            {
-                new LanguageData { languageID = LanguageID.en_US, textAsset = Resources.Load<TextAsset>("Localization/en_US") }
-            });
+            // The texts of each language, a file Localization/<LanguageID>.json.
+            var languages = new List<LanguageData>();
+            foreach (LanguageID id in System.Enum.GetValues(typeof(LanguageID)))
+                if (id != LanguageID.Undefined)
+                    languages.Add(new LanguageData { languageID = id, textAsset = Resources.Load<TextAsset>("Localization/" + id) });
+            Set(loadingManager, "languageData", languages);
         }
 
         /// <summary>The dialogues the boot, save and load paths open: the confirm message (errors of saving

@@ -22,10 +22,10 @@ namespace Game.Tests
             StartGame.Click(Object.FindObjectOfType<MarketPriceListButton>().GetComponentInChildren<Button>());
             var list = StartGame.Open<UIMarketPriceList>();
 
-            // The first tab lists the food the market sells, the meals, at their market price.
+            // The first tab lists the food the market sells, the meals among it, at their market price.
+            IEnumerable<string> Traded(ResourceType type) => EconomyManager.instance.GetTradeableResourceOfType(type).Select(good => Name(good.resourceName)).OrderBy(name => name);
             var meals = list.startingTab.linkedTab.GetComponentsInChildren<UIMarketPriceListItem>();
-            Assert.Equal(new[] { ResourceName.SimpleMeal, ResourceName.NormalMeal, ResourceName.GoodMeal, ResourceName.ExcellentMeal }.Select(Name).OrderBy(name => name),
-                meals.Select(row => row.itemName.text).OrderBy(name => name));
+            Assert.Equal(Traded(ResourceType.Food), meals.Select(row => row.itemName.text).OrderBy(name => name));
             UIMarketPriceListItem normalMeal = meals.Single(row => row.itemName.text == Name(ResourceName.NormalMeal));
             Assert.Equal(Utils.GetMoneyDistribution(MarketManager.instance.GetMarketPrice(ResourceName.NormalMeal)).copper.ToString(), normalMeal.priceItem.copperPrice.text);
 
@@ -38,11 +38,11 @@ namespace Game.Tests
             Assert.False(policies[ResourceName.GoodMeal].caravansAllowedToBuy);
             Assert.True(policies[ResourceName.GoodMeal].caravansAllowedToSell);
 
-            // The drinks' tab lists the drinks sold by the glass, the animals' tab the animals.
+            // The drinks' tab lists the drinks, by the barrel and by the glass, the animals' tab the animals.
             var tabs = list.tabController.tabItems.Cast<UIMarketPriceListTabItem>().ToList();
             UIMarketPriceListTabItem drinks = tabs.Single(tab => !tab.isAnimalType && tab.tabType == ResourceType.Drink);
             StartGame.Click(drinks.button);
-            Assert.Equal(new[] { ResourceName.BeerPint, ResourceName.WineCup, ResourceName.MeadGlass }.Select(Name).OrderBy(name => name),
+            Assert.Equal(Traded(ResourceType.Drink),
                 drinks.linkedTab.GetComponentsInChildren<UIMarketPriceListItem>().Select(row => row.itemName.text).OrderBy(name => name));
             UIMarketPriceListTabItem animals = tabs.Single(tab => tab.isAnimalType);
             StartGame.Click(animals.button);
