@@ -116,6 +116,13 @@ public class BuildMenuScrollview : MonoBehaviour, IInitializePotentialDragHandle
 
     void OnTemplatesChanged()
     {
+        // A list of a scene that was unloaded before the list ever woke had no OnDestroy, so its
+        // listener is still on the manager, which outlives scenes: it lets go here.
+        if (this == null)
+        {
+            BuildingTemplatesManager.instance.onTemplatesChanged.RemoveListener(OnTemplatesChanged);
+            return;
+        }
         contentAssets = new List<IBuildMenuAsset>(BuildingTemplatesManager.instance.GetTemplates());
         RegenerateContentButtons();
     }

@@ -457,7 +457,8 @@ public class UICombatSimulator : MonoBehaviour, IUIDialogue
             }
             else
             {
-                // Only a human side stores the chosen definition, by slot.
+                // Only a human side stores the chosen definition, by slot: the simulator's weapon
+                // toggles carry LeftHand and its shield toggles RightHand, as for a non-human above.
                 EquipmentDefinition def = EconomyManager.instance.GetEquipmentDefinition(equipment);
                 if (slot == EquipmentSlot.Body)
                     leftSelectedArmor = def;
@@ -466,9 +467,9 @@ public class UICombatSimulator : MonoBehaviour, IUIDialogue
                 else if (slot == EquipmentSlot.Head)
                     leftSelectedHelmet = def;
                 else if (slot == EquipmentSlot.LeftHand)
-                    leftSelectedShield = def;
-                else if (slot == EquipmentSlot.RightHand)
                     leftSelectedWeapon = def;
+                else if (slot == EquipmentSlot.RightHand)
+                    leftSelectedShield = def;
             }
         }
         else
@@ -496,9 +497,9 @@ public class UICombatSimulator : MonoBehaviour, IUIDialogue
                 else if (slot == EquipmentSlot.Head)
                     rightSelectedHelmet = def;
                 else if (slot == EquipmentSlot.LeftHand)
-                    rightSelectedShield = def;
-                else if (slot == EquipmentSlot.RightHand)
                     rightSelectedWeapon = def;
+                else if (slot == EquipmentSlot.RightHand)
+                    rightSelectedShield = def;
             }
         }
     }

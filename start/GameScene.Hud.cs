@@ -111,6 +111,8 @@ namespace Start
                 ("Floors", new[] { ((string)null, "Floors", (string)null) }),
                 ("Roofs", new[] { ((string)null, "Roofs", (string)null) }),
                 ("Decorations", new[] { ((string)null, "Decorations", (string)null) }),
+                // The player's saved templates (BuildingTemplatesManager), not a folder of assets.
+                ("Templates", new[] { ((string)null, "Templates", (string)null) }),
             };
 
             /// <summary>The build menu in the panel's content menus: a toggle per category, one open at a
@@ -129,6 +131,7 @@ namespace Start
                     if (lists.Length == 1)
                     {
                         BuildMenuScrollview list = Scrollview(panel.contentMenus, lists[0].path, toggle);
+                        list.isTemplateType = name == "Templates";
                         list.gameObject.SetActive(false);
                         category.buildMenuScrollview = list.gameObject;
                         category.refreshScrollviewList.Add(list);
