@@ -54,6 +54,38 @@ namespace Game.Tests
             world.AssertNoExceptionsLoggedSince(logFrom);
         }
 
+        /// <summary>Runs the clock (its slowest speed clicked) from just before the next midnight into the new day.</summary>
+        static void NextDay()
+        {
+            uint time = GameManager.instance.GetWorldTime();
+            uint day = WorldTime.GetWorldTimeInDays(time);
+            GameManager.instance.SetWorldTime((day + 1) * (uint)WorldTime.SecondsPerDay - 2);
+            UIClock clock = Object.FindObjectOfType<UIClock>();
+            StartGame.Click(clock.speedI);
+            for (int i = 0; i < 600 && GameManager.instance.GetWorldTime() < (day + 1) * (uint)WorldTime.SecondsPerDay + 2; i++)
+                WorldMenuGame.Frame();
+            StartGame.Click(clock.speedS);
+        }
+
+        [Fact]
+        public void SwordsAFamilyMadeAreOfferedAtTheMarketAndTheirPriceFallsWithTheSupply()
+        {
+            // A family of the settlement holds the swords it made; spears nobody offers.
+            ActiveOrganization family = NPCManager.instance.activeOrganizationDB.GetAllOrganizationsOfOwnerAndType(OrganizationOwner.Settlement, OrganizationType.FamilyBusiness)[0];
+            ((Inventory)family.GetActiveMembers()[0].GetInventory()).AddResource(ResourceName.Sword, 40);
+            int sword = MarketManager.instance.GetMarketPrice(ResourceName.Sword), spear = MarketManager.instance.GetMarketPrice(ResourceName.Spear);
+            Assert.Equal(EconomyManager.instance.GetResourceBasePrice(ResourceName.Sword), sword);
+
+            // At the day's market update the family puts them on offer; the next morning's prices count them.
+            NextDay();
+            Assert.True(family.GetOfferedResources().TryGetValue(ResourceName.Sword, out int offered) && offered > 0);
+            NextDay();
+            Assert.True(MarketManager.instance.GetMarketPrice(ResourceName.Sword) < sword);
+            Assert.True(MarketManager.instance.GetPriceChange(ResourceName.Sword) < 0);
+            Assert.Equal(spear, MarketManager.instance.GetMarketPrice(ResourceName.Spear));
+            world.AssertNoExceptionsLoggedSince(logFrom);
+        }
+
         [Fact]
         public void KingsAutumnQuestsOrderGoodsAndGiveRewards()
         {

@@ -22,28 +22,31 @@ namespace Game.Tests
             StartGame.Click(Object.FindObjectOfType<MarketPriceListButton>().GetComponentInChildren<Button>());
             var list = StartGame.Open<UIMarketPriceList>();
 
-            // The first tab lists the food the market sells, the meals among it, at their market price.
+            // The first tab lists the food the market sells, the meals among it, the rows in view each at its market price.
             IEnumerable<string> Traded(ResourceType type) => EconomyManager.instance.GetTradeableResourceOfType(type).Select(good => Name(good.resourceName)).OrderBy(name => name);
-            var meals = list.startingTab.linkedTab.GetComponentsInChildren<UIMarketPriceListItem>();
-            Assert.Equal(Traded(ResourceType.Food), meals.Select(row => row.itemName.text).OrderBy(name => name));
-            UIMarketPriceListItem normalMeal = meals.Single(row => row.itemName.text == Name(ResourceName.NormalMeal));
-            Assert.Equal(Utils.GetMoneyDistribution(MarketManager.instance.GetMarketPrice(ResourceName.NormalMeal)).copper.ToString(), normalMeal.priceItem.copperPrice.text);
+            IEnumerable<string> Listed(UIMarketPriceListTab tab) => tab.itemsInView.Select(item => Name(item.resource)).OrderBy(name => name);
+            UIMarketPriceListTab food = list.startingTab.linkedTab;
+            Assert.Equal(Traded(ResourceType.Food), Listed(food));
+            Assert.Contains(Name(ResourceName.NormalMeal), Listed(food));
+            ResourceName first = food.itemsInView[0].resource, second = food.itemsInView[1].resource;
+            UIMarketPriceListItem row = food.GetComponentsInChildren<UIMarketPriceListItem>()[0];
+            Assert.Equal(Name(first), row.itemName.text);
+            Assert.Equal(Utils.GetMoneyDistribution(MarketManager.instance.GetMarketPrice(first)).copper.ToString(), row.priceItem.copperPrice.text);
 
-            // The row's switch stops caravans buying that meal, the one over the list any meal.
+            // The row's switch stops caravans buying that good, the one over the list any good of the tab.
             var policies = EconomyManager.instance.resourceMarketPolicies;
-            StartGame.Click(normalMeal.caravanBuyAllowed.buttonLeft);
-            Assert.False(policies[ResourceName.NormalMeal].caravansAllowedToBuy);
-            Assert.True(policies[ResourceName.GoodMeal].caravansAllowedToBuy);
+            StartGame.Click(row.caravanBuyAllowed.buttonLeft);
+            Assert.False(policies[first].caravansAllowedToBuy);
+            Assert.True(policies[second].caravansAllowedToBuy);
             StartGame.Click(list.toggleCaravanBuyOnAll.buttonLeft);
-            Assert.False(policies[ResourceName.GoodMeal].caravansAllowedToBuy);
-            Assert.True(policies[ResourceName.GoodMeal].caravansAllowedToSell);
+            Assert.False(policies[second].caravansAllowedToBuy);
+            Assert.True(policies[second].caravansAllowedToSell);
 
             // The drinks' tab lists the drinks, by the barrel and by the glass, the animals' tab the animals.
             var tabs = list.tabController.tabItems.Cast<UIMarketPriceListTabItem>().ToList();
             UIMarketPriceListTabItem drinks = tabs.Single(tab => !tab.isAnimalType && tab.tabType == ResourceType.Drink);
             StartGame.Click(drinks.button);
-            Assert.Equal(Traded(ResourceType.Drink),
-                drinks.linkedTab.GetComponentsInChildren<UIMarketPriceListItem>().Select(row => row.itemName.text).OrderBy(name => name));
+            Assert.Equal(Traded(ResourceType.Drink), Listed(drinks.linkedTab));
             UIMarketPriceListTabItem animals = tabs.Single(tab => tab.isAnimalType);
             StartGame.Click(animals.button);
             Assert.Equal(AnimalManager.instance.GetAllActiveAnimalTypes().Select(animal => LocalizationManager.GetDisplayName(animal)),
