@@ -158,6 +158,8 @@ namespace Start
                     Part<UIResourceList>(Page(TutorialChapters.Resources, page), list =>
                     {
                         list.resourceTypeFilter = types;
+                        // A page lists all of its goods (more than the class's default of 32 ship of each).
+                        list.maxItems = System.Enum.GetValues(typeof(ResourceName)).Length;
                         list.resourceItem = Part<UIIconWithLabelItem>(list, null, true);
                     });
                 foreach (Debuffs.HealthConditionType type in new[] { Debuffs.HealthConditionType.Injury, Debuffs.HealthConditionType.Sickness })
