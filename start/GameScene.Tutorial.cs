@@ -113,6 +113,17 @@ namespace Start
         /// until it glows, with the animator that pulses it, and the scroll view of a tutorial tip's text.</summary>
         static void TutorialScene(UIManager uiManager, NotificationManager notificationManager)
         {
+            // The dropdowns whose list a guided sequence steps into, and the items it asks for: the family of the
+            // linked profession (by its icon), any family when none is linked, the socage tenure (by its text), any regiment.
+            GameObject Screen(UIDialogueName name) => Get<UIDialogueLibrary>(uiManager, "dialogueLibrary").library.Single(item => item.dialogueName == name).dialoguePrefab;
+            UIZoneTenure tenure = Screen(UIDialogueName.ZoneTenure).GetComponent<UIZoneTenure>();
+            TutorialKit.DropdownGlow(Screen(UIDialogueName.FinancesBook).GetComponentInChildren<UIWarehouseGenericTab>(true).organizationSelectionDropdown,
+                GlowElementID.WarehouseFamilyDropdown, GlowElementID.WarehouseFamilyDropdownItem, DropdownGlowActivatorType.GlowingProfession);
+            TutorialKit.DropdownGlow(tenure.familyDropdown, GlowElementID.FeafFamilyDropdown, GlowElementID.FeafFamilyDropdownContent,
+                DropdownGlowActivatorType.GlowingProfession, DropdownGlowActivatorType.UndefinedProfession);
+            TutorialKit.DropdownGlow(tenure.tenureTypeDropdown, GlowElementID.FeafFealtyTypeDropdown, GlowElementID.FeafFealtySocage, DropdownGlowActivatorType.ItemText)[0].optionKeyToActivate = "Tenancy_SC";
+            TutorialKit.DropdownGlow(Screen(UIDialogueName.PromoteGeneral).GetComponent<UIPromoteImportantPersonDialogue>().dropdown,
+                GlowElementID.SelectGeneralRegimentDropdown, GlowElementID.SelectGeneralRegimentDropdownItem, DropdownGlowActivatorType.Auto);
             foreach (UITutorialElementGlow glow in uiManager.GetComponentsInChildren<UITutorialElementGlow>(true).Concat(InPrefabs<UITutorialElementGlow>()))
             {
                 if (glow.glowImage == null)
@@ -137,6 +148,34 @@ namespace Start
                 glow.toggle = toggle;
                 glow.invokeToggleOnTrue = true;
                 glow.activeOnStart = true;
+            }
+
+            /// <summary>The glow of a dropdown that a guided sequence points at (the click that opens its list is the
+            /// step), and the glow of its list's item, that the item's activators turn on when the item is one the
+            /// sequence asks for (a click on it is the next step). A profession's item is known by its icon: blank art
+            /// here (the professions ship no icons), whose name is no profession's.</summary>
+            public static UIDropdownItemGlowActivator[] DropdownGlow(TMP_Dropdown dropdown, GlowElementID id, GlowElementID itemID, params DropdownGlowActivatorType[] types)
+            {
+                UITutorialElementGlow glow = dropdown.gameObject.AddComponent<UITutorialElementGlow>();
+                glow.glowID = id;
+                glow.triggerOnPointerClick = true;
+                glow.activeOnStart = true;
+                Toggle item = dropdown.template.GetComponentInChildren<Toggle>(true);
+                UITutorialElementGlow itemGlow = item.gameObject.AddComponent<UITutorialElementGlow>();
+                itemGlow.glowID = itemID;
+                itemGlow.triggerOnPointerClick = true;
+                Image icon = null;
+                if (types.Contains(DropdownGlowActivatorType.GlowingProfession))
+                    (icon = UIChild<Image>(item, "Item Image")).sprite = BlankSprite();
+                return types.Select(type =>
+                {
+                    UIDropdownItemGlowActivator activator = item.gameObject.AddComponent<UIDropdownItemGlowActivator>();
+                    activator.glowElement = itemGlow;
+                    activator.glowingType = type;
+                    activator.label = item.GetComponentInChildren<TMP_Text>(true);
+                    activator.icon = icon;
+                    return activator;
+                }).ToArray();
             }
 
             /// <summary>The contents of the tutorial book's pages: the bindings of the controls chapter, a page for

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
@@ -290,7 +291,7 @@ namespace Game.Tests
     }
 
     /// <summary>A guided sequence of the tutorial's goals, asked for again and cancelled, in a tutorial game of the
-    /// program's scene played through its first goals.</summary>
+    /// program's scene played through its first goals; a sequence that steps into a dropdown's list.</summary>
     [Collection("Game singletons")]
     public class UITutorialGuidanceTests : IClassFixture<TutorialGame>
     {
@@ -341,6 +342,43 @@ namespace Game.Tests
             StartGame.Click(UIManager.instance.cancelGuidingSequenceButton);
             Assert.Equal(GlowSequenceID.Undefined, TutorialSequenceManager.instance.GetActiveGlowSequence());
             Assert.False(category.glowImage.gameObject.activeSelf);
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void ADropdownsListGlowsAtTheItemThatTheSequenceAsksFor()
+        {
+            StartGame game = tutorialGame.game;
+            // A household's tenure scroll, opened from its menu, with another tenure than socage chosen.
+            Vector3Int corner = WorldMenuGame.FreeGround(3, 3, bare: false);
+            WorldMenuGame.Build(Resources.Load<ZoneAsset>("ScriptableObjects/Zones/Essentials/Household"), corner, corner + new Vector3Int(2, 2, 0));
+            WorldMenuGame.ClickAt(corner);
+            StartGame.Click(WorldMenuGame.Menu<UIZoneContextMenu>().zoneDetailButton);
+            WorldMenuGame.Frame();
+            UIZoneTenure tenure = StartGame.Open<UIZoneTenure>();
+            TMPro.TMP_Dropdown types = tenure.tenureTypeDropdown;
+            StartGame.Click(types);
+            StartGame.Click(UIMainMenuControlTests.Items(types)[1]);
+
+            // The zones hidden, the housing goals' sequence of granting a household asked for (as a goal's how-to button
+            // asks): the open scroll points it at the tenure's list, and in the list opened, at the socage alone.
+            Toggle zones = TutorialGame.Hud<Toggle>("zoneVisibleToggle");
+            StartGame.Click(zones);
+            TutorialSequenceManager.instance.StartSequence(new TutorialSequenceLinkedData(mainSequence: GlowSequenceID.AssignFeaf, linkedZone: ZoneName.Household));
+            Assert.Equal(GlowElementID.FeafFealtyTypeDropdown, TutorialSequenceManager.instance.GetActiveGlowElement());
+            ExecuteEvents.Execute(types.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            WorldMenuGame.Frame();
+            Toggle[] items = UIMainMenuControlTests.Items(types);
+            bool[] glowing = items.Select(item => item.GetComponent<UITutorialElementGlow>().glowImage.gameObject.activeSelf).ToArray();
+            Assert.Equal(types.options.Select(option => option.text == LocalizationManager.GetUIText("Tenancy_SC")), glowing);
+            Assert.Contains(true, glowing);
+
+            types.Hide();
+            StartGame.Click(UIManager.instance.cancelGuidingSequenceButton);
+            StartGame.Click(tenure.closeScrollButton);
+            StartGame.Click(StartGame.Open<UIConfirmMessageDialogue>().okButton);
+            tutorialGame.FramesUntil(() => !UIManager.instance.HasUIDialogueQueuedOrOpened(), 300);
+            StartGame.Click(zones);
             game.AssertNoExceptionsLogged();
         }
     }
