@@ -918,7 +918,7 @@ public class WorldGenerator : MonoBehaviour
     /// <summary>
     /// Makes camp at the walkable cell nearest the map centre, spawns the ruling family and the
     /// starting families there with their first supplies, generates the noble houses and drops
-    /// the starting warehouse resources at the camp for the ruling family.
+    /// the starting warehouse resources on the ruling family's warehouse at the camp.
     /// </summary>
     private void LoadStartingScenario(StartingConditionsData startingConditions, List<WorldOrganization> startingFamilies)
     {
@@ -971,6 +971,19 @@ public class WorldGenerator : MonoBehaviour
                 resourcesToDrop.Add(new ResourceCostTuple(supply.Key, supply.Value));
             }
         }
+        // The camp is the ruling family's warehouse (the tutorial's first steps show it, and the
+        // game warns while no warehouse is left): its 25 walkable cells nearest the camp fire.
+        List<Vector3Int> warehouseTiles = new List<Vector3Int>();
+        GridObjectUtils.SearchWalkablePositionsInCircle(new Vector2Int(campFirePoint.x, campFirePoint.y), delegate (Vector3Int pos)
+        {
+            warehouseTiles.Add(pos);
+            return warehouseTiles.Count < 25;
+        });
+        ZoneAsset warehouse = BuildManager.instance.zoneAssetLibrary[ZoneName.Warehouse];
+        Zone warehouseZone = new Zone(BuildManager.instance.zoneDB.GetNewID(), warehouse.GetName(), warehouse, warehouseTiles);
+        warehouseZone.InitData();
+        warehouseZone.AfterLoadingFinished().MoveNext();
+        BuildManager.instance.zoneDB.AddToDB(warehouseZone.GetNumID(), warehouseZone);
         EconomyManager.instance.DropTrashpile(resourcesToDrop, null, campFirePoint, rulingActiveOrganization);
     }
 

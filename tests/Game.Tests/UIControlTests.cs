@@ -234,7 +234,8 @@ namespace Game.Tests
             world.AssertNoExceptionsLoggedSince(logFrom);
         }
 
-        /// <summary>The donation is a delivery that the ruling family's villagers carry to the family.</summary>
+        /// <summary>The donation is a delivery that the ruling family's labourers carry from the ruler's warehouse to the
+        /// family, onto the land it holds.</summary>
         [Fact]
         public void ADonationOf25CopperIsDeliveredFromTheRulerToTheFamily()
         {
@@ -247,7 +248,9 @@ namespace Game.Tests
             ActiveOrganization family = tab.selectedWorldOrganization.activeOrganization;
             var deliveries = PlayerManager.instance.rulingActiveOrganization.deliveryContracts;
             int Delivered() => deliveries.TryGetValue(family, out DeliveryContract contract) ? contract.deliveryResources.GetValueOrDefault(ResourceName.Money) : 0;
+            int Money(ActiveOrganization organization) => organization.GetOrganizationInanimateCollection(false).GetInventory().GetResourceAmount(ResourceName.Money);
             int before = Delivered(), donated = family.totalyReceivedDonations.GetValueOrDefault(ResourceName.Money);
+            int ruler = Money(PlayerManager.instance.rulingActiveOrganization), received = Money(family);
 
             UIWarehouseResourceListItem copper = tab.categoryItemsPlayer[ResourceType.Money].GetCategoryResourceItems()[ResourceName.CopperCoins];
             copper.amountInput.text = "25";
@@ -257,6 +260,23 @@ namespace Game.Tests
             // The spent amount rises from the row.
             Assert.Equal("25", copper.confirmButton.GetComponentInChildren<UISpendingLabel>().uiLabel.text);
             StartGame.Click(financesBook.closeBookButton);
+
+            // The family is given an inn on its tenure scroll; at speed, the money comes to lie there.
+            Inn(out Vector3Int at);
+            WorldMenuGame.ClickAt(at);
+            StartGame.Click(WorldMenuGame.Menu<UIZoneContextMenu>().zoneDetailButton);
+            WorldMenuGame.Frame();
+            UIZoneTenure tenure = StartGame.Open<UIZoneTenure>();
+            tenure.familyDropdown.value = SocietyTestScene.Get<List<ActiveOrganization>>(tenure, "familiesInDropdown").IndexOf(family);
+            StartGame.Click(tenure.approveButton);
+            StartGame.Click(tenure.closeScrollButton);
+            UIClock clock = UnityEngine.Object.FindObjectOfType<UIClock>();
+            StartGame.Click(clock.speedIII);
+            for (int i = 0; i < 3000 && Money(family) < received + 25; i++)
+                WorldMenuGame.Frame();
+            StartGame.Click(clock.speedS);
+            Assert.Equal(received + 25, Money(family));
+            Assert.Equal(ruler - 25, Money(PlayerManager.instance.rulingActiveOrganization));
             world.AssertNoExceptionsLoggedSince(logFrom);
         }
 

@@ -110,7 +110,7 @@ namespace Game.Tests
                 report.zoneContextItemContent.GetComponentsInChildren<UIAccountingReportZoneContextItem>().Select(item => item.text.text));
             Assert.Equal(new[] { Name(ResourceName.SimpleMeal) }, Shown<UIAccountingResourcesReportItem>(Tab<UIAccountingReportProductsTab>(AccountingReportTabName.Products), row => row.nameLabel));
             var tenures = Tab<UIAccountingReportTenuresTab>(AccountingReportTabName.Overview);
-            UIAccountingReportZoneOverviewItem tenure = Assert.Single(tenures.zoneOverviewContent.GetComponentsInChildren<UIAccountingReportZoneOverviewItem>());
+            UIAccountingReportZoneOverviewItem tenure = tenures.zoneOverviewContent.GetComponentsInChildren<UIAccountingReportZoneOverviewItem>().Single(item => item.zone == farmland);
             Assert.Equal((farmland.GetZoneName(), true), (tenure.zoneName.text, tenure.landlordSalaryOrFee.gameObject.activeSelf));
             Assert.True(Tab<UIAccountingReportConstructionTab>(AccountingReportTabName.Construction).itemManager.noContentLabel.activeSelf);
             var cooking = Tab<UIAccountingReportCookingTab>(AccountingReportTabName.Cooking);
