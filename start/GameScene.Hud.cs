@@ -111,6 +111,8 @@ namespace Start
                 ("Floors", new[] { ((string)null, "Floors", (string)null) }),
                 ("Roofs", new[] { ((string)null, "Roofs", (string)null) }),
                 ("Decorations", new[] { ((string)null, "Decorations", (string)null) }),
+                // The player's saved templates (BuildingTemplatesManager), not a folder of assets.
+                ("Templates", new[] { ((string)null, "Templates", (string)null) }),
             };
 
             /// <summary>The build menu in the panel's content menus: a toggle per category, one open at a
@@ -129,6 +131,7 @@ namespace Start
                     if (lists.Length == 1)
                     {
                         BuildMenuScrollview list = Scrollview(panel.contentMenus, lists[0].path, toggle);
+                        list.isTemplateType = name == "Templates";
                         list.gameObject.SetActive(false);
                         category.buildMenuScrollview = list.gameObject;
                         category.refreshScrollviewList.Add(list);
@@ -173,7 +176,7 @@ namespace Start
                         button.gameObject.AddComponent<Image>();
                         button.gameObject.AddComponent<Button>();
                         button.text = UIChild<TextMeshProUGUI>(button, "Text").gameObject;
-                        button.buildItemHover = button.gameObject.AddComponent<UIOnHoverTooltip>();
+                        button.buildItemHover = HoverKit.Tooltip(button, path.StartsWith("Zones") ? HoverKit.BuildItemZone : HoverKit.BuildItem);
                         button.glow = UIChild<UITutorialElementGlow>(button, "Glow");
                         button.glow.glowImage = UIChild<Image>(button.glow, "Glow Image");
                     }, true).gameObject;
@@ -243,7 +246,8 @@ namespace Start
 
             /// <summary>The tutorial book: a side tab per chapter, each chapter's pages blank (art and texts are
             /// not here), as many as the game opens (the tips open page 1 of Families and Clergy, 2 of Building,
-            /// 3 of Resources).</summary>
+            /// 3 of Resources) and as the lists of the tutorial part need (a page per kind of controls, the people's
+            /// health).</summary>
             public static UITutorialScreen TutorialScreen() => Dialogue<UITutorialScreen>("Tutorial Screen", screen =>
             {
                 screen.chapterButtonsParent = UIChild(screen, "Chapters");
@@ -253,7 +257,8 @@ namespace Start
                 {
                     if (chapter == TutorialChapters.Undefined)
                         continue;
-                    int pageCount = chapter switch { TutorialChapters.Families => 2, TutorialChapters.Clergy => 2, TutorialChapters.Building => 3, TutorialChapters.Resources => 4, _ => 1 };
+                    int pageCount = chapter switch { TutorialChapters.Families => 2, TutorialChapters.Clergy => 2, TutorialChapters.Building => 3, TutorialChapters.Resources => 4,
+                        TutorialChapters.Controls => 4, TutorialChapters.People => 2, _ => 1 };
                     UITutorialChapter pages = Part<UITutorialChapter>(content, pages => pages.chapter = chapter, true);
                     pages.name = chapter.ToString();
                     for (int page = 0; page < pageCount; page++)

@@ -58,6 +58,9 @@ namespace Start
                 "Master/BaseAmbient", "Master/BaseAmbient/ControlAmbient", "Master/BaseAmbient/ControlAmbient/DynamicAmbient",
                 "Master/BaseMusic", "Master/BaseMusic/ControlMusic", "Master/BaseMusic/ControlMusic/UserMusic");
 
+            // Before the UI: its texts take the font chosen in the settings when they are enabled.
+            Add<FontManger>("Font Manager");
+
             CameraManager cameraManager = Add<CameraManager>("Camera Manager");
             cameraManager.worldUICamera = worldUICamera;
             cameraManager.UICamera = uiCamera;
@@ -160,10 +163,12 @@ namespace Start
             Add<PublicCelebrationManager>("Public Celebration Manager").WithAssets();
             Add<OppositionManager>("Opposition Manager").WithAssets();
             Add<Achievements.AchievementTrackerManager>("Achievement Tracker Manager");
-            Add<FontManger>("Font Manager");
             Add<Achievements.AchievementConnectionManager>("Achievement Connection Manager");
             Add<BuildingTemplatesManager>("Building Templates Manager");
             HudOverlays(uiManager);
+            TutorialScene(uiManager, notificationManager);
+            SceneEffects(gameManager, worldManager, uiManager);
+            Hovers(uiManager, playerManager);
 
             BuildLoadingManager();
         }
@@ -193,6 +198,7 @@ namespace Start
             Set(loadingManager, "splashScreenScaler", splashCanvas.gameObject.AddComponent<CanvasScaler>());
             RectTransform splash = UIChild(splashCanvas, "Loading Splash Screen");
             Set(loadingManager, "loadingSplashScreenGO", splash.gameObject);
+            SplashEffects(splash);
             Set(loadingManager, "splashScreenDim", UIChild<Image>(splash, "Dim"));
             LoadingProgressBar progressBar = UIChild<LoadingProgressBar>(splash, "Progress Bar");
             progressBar.loadingText = UIChild<TextMeshProUGUI>(progressBar, "Loading Text");
@@ -200,10 +206,12 @@ namespace Start
             progressBar.loadingBarImage = UIChild<Image>(progressBar, "Bar");
             progressBar.loadingBar = (RectTransform)progressBar.loadingBarImage.transform;
             loadingManager.loadingProgressBar = progressBar;
-            Set(loadingManager, "languageData", new List<LanguageData>
-            {
-                new LanguageData { languageID = LanguageID.en_US, textAsset = Resources.Load<TextAsset>("Localization/en_US") }
-            });
+            // The texts of each language, a file Localization/<LanguageID>.json.
+            var languages = new List<LanguageData>();
+            foreach (LanguageID id in System.Enum.GetValues(typeof(LanguageID)))
+                if (id != LanguageID.Undefined)
+                    languages.Add(new LanguageData { languageID = id, textAsset = Resources.Load<TextAsset>("Localization/" + id) });
+            Set(loadingManager, "languageData", languages);
         }
 
         /// <summary>The dialogues the boot, save and load paths open: the confirm message (errors of saving
@@ -223,6 +231,7 @@ namespace Start
             BookDialogues(library);
             ReportDialogues(library);
             WorldDialogues(library);
+            TutorialDialogues(library);
             return library;
         }
 
@@ -283,8 +292,8 @@ namespace Start
             // The tooltip at the cursor, shown while building; its Awake reads the input actions that
             // LoadingManager hands on in its Start.
             RectTransform cursorTooltipParent = UIChild(overlayCanvas, "Cursor Tooltip");
-            cursorTooltipParent.gameObject.SetActive(false);
             CursorTooltip cursorTooltip = UIChild<CursorTooltip>(cursorTooltipParent, "Tooltip").WithControls();
+            cursorTooltip.gameObject.SetActive(false);
             cursorTooltip.parentTransform = cursorTooltipParent;
             cursorTooltip.resourceListItem = Prefab<UIResourceTupleItem>("Resource Tuple Item").WithControls();
             Set(uiManager, "cursorTooltip", cursorTooltip);
@@ -303,6 +312,8 @@ namespace Start
             BookHud(uiManager, cameraCanvas, overlayCanvas);
             ReportHud(uiManager, cameraCanvas, overlayCanvas);
             WorldHud(uiManager, cameraCanvas, overlayCanvas);
+            Controls(uiManager, buildManager);
+            TutorialHud(uiManager);
 
             // The HUD's other parents, backgrounds and toggles: empty placeholders.
             uiManager.WithControls();
