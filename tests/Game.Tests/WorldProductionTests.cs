@@ -10,7 +10,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// A standard new game in which the player sets the settlement to work through the build menu, the accounting
-    /// report and the tenure screen: a warehouse and a farmland with two farming spots; once the spots stand, the
+    /// report and the tenure screen: a farmland with two farming spots; once the spots stand, the
     /// farmland given to the farmers, potatoes chosen for it and half of it left fallow, then the ruler's manor (a
     /// house of hay walls with a door, a straw roof and a fireplace), a royal forest where the trees stand thickest
     /// with a saw horse, given to the foragers once it stands, and a floor, a bar and a campfire. It runs at speed IV,
@@ -40,8 +40,6 @@ namespace Game.Tests
             PlayerManager.instance.mainInputActions.Global.MousePosition.Trigger(new Vector2(Screen.width / 2, Screen.height / 2));
             game.Frames(1);
             StartGame.Click(UnityEngine.Object.FindObjectOfType<UIIntroScreen>().confirmName);
-            Vector3Int warehouse = FreeGround(3, 3);
-            Build("Zones", "Essentials", asset => asset is ZoneAsset zone && zone.zoneName == ZoneName.Warehouse, warehouse, warehouse + V(2, 2));
             farm = FreeGround(5, 3, V(1, 1), V(3, 1));
             spots = new[] { farm + V(1, 1), farm + V(3, 1) };
             Build("Zones", "Essentials", asset => asset is ZoneAsset zone && zone.zoneName == ZoneName.Farmland, farm, farm + V(4, 2));
