@@ -13,14 +13,15 @@ namespace Game.Tests
     /// report and the tenure screen: a farmland with two farming spots; once the spots stand, the
     /// farmland given to the farmers, potatoes chosen for it and half of it left fallow, then the ruler's manor (a
     /// house of hay walls with a door, a straw roof and a fireplace), a royal forest where the trees stand thickest
-    /// with a saw horse, given to the foragers once it stands, and a floor, a bar and a campfire. It runs at speed IV,
-    /// a frame a third of a second long (as on a slow machine), and watches what passes within a frame.
+    /// with a saw horse, given to the foragers once it stands, a floor, a bar and a campfire and a marketplace with a
+    /// storefront. It runs at speed IV, a frame a third of a second long (as on a slow machine), and watches what passes
+    /// within a frame.
     /// </summary>
     public sealed class ProductionGame : IDisposable
     {
         internal readonly StartGame game = StartGame.NewGame(standard: true);
         internal readonly Vector3Int farm;
-        internal Vector3Int house, forest, sawHorse, blueprints;
+        internal Vector3Int house, forest, sawHorse, blueprints, market;
         internal readonly Vector3Int[] spots;
         /// <summary>Seen in a frame: a tree falling in the forest; the fire lit while the open was colder than fires
         /// are lit at, and the most the house was warmer than the open then; the most potatoes the farmers and the
@@ -28,6 +29,11 @@ namespace Game.Tests
         internal bool treeFell, litOnColdNight;
         internal float warmerInside = float.MinValue;
         internal int potatoesStored, woodStored;
+        /// <summary>Seen in a frame: the most planks and money the foragers held (they start with foragersMoneyAtStart);
+        /// the market's price of a good that they offered below its base price.</summary>
+        internal int planksStored, foragersMoneyMost;
+        internal bool offerCheapened;
+        internal readonly int foragersMoneyAtStart;
         internal readonly int planksAtStart;
         /// <summary>For each spot: its soil quality when first sown, the least under that crop, when it was harvested
         /// and the most since while it lay fallow.</summary>
@@ -45,6 +51,7 @@ namespace Game.Tests
             Build("Zones", "Essentials", asset => asset is ZoneAsset zone && zone.zoneName == ZoneName.Farmland, farm, farm + V(4, 2));
             foreach (Vector3Int spot in spots)
                 Build("Production", "Essentials", asset => asset is StructureAsset structure && structure.structureName == StructureName.FarmingSpot, spot, spot);
+            foragersMoneyAtStart = Family(NPCProfessionName.Foraging).GetInventory().GetResourceAmount(ResourceName.Money);
             planksAtStart = PlayerManager.instance.playerInventory.GetInventory().GetResourceAmount(ResourceName.WoodPlank);
             StartGame.Click(UnityEngine.Object.FindObjectOfType<UIClock>().speedIV);
         }
@@ -58,9 +65,9 @@ namespace Game.Tests
         static Vector3Int Ruler() => PlayerManager.instance.GetActiveRulingOrganization().worldOrganization.GetHeadOfOrganization().GetNotificationPosition();
         internal Structure Fireplace => Cell(house + V(1, 2)).structure;
 
-        /// <summary>The player's family of peasants of the profession.</summary>
+        /// <summary>The player's family of peasants of the profession, if there is one.</summary>
         internal static ActiveOrganization Family(NPCProfessionName profession) => NPCManager.instance.activeOrganizationDB.GetAllItems()
-            .First(organization => organization.IsControlledByPlayer() && organization.worldOrganization.IsPeasantFamilyBusiness() && organization.GetFamilyProfession() == profession);
+            .FirstOrDefault(organization => organization.IsControlledByPlayer() && organization.worldOrganization.IsPeasantFamilyBusiness() && organization.GetFamilyProfession() == profession);
 
         /// <summary>The lower left cell of a stretch of grass on screen, nearest the ruler, with nothing built, drawn or
         /// lying on it or about it; wild plants may grow there, but not on the bare cells given from the corner.</summary>
@@ -105,20 +112,25 @@ namespace Game.Tests
         /// detail button the tenure scroll, where the family is chosen and approved.</summary>
         static void GiveZone(Zone zone, ActiveOrganization family)
         {
-            // A cell with nothing on it and no villager on it or beside it (who may be passing).
-            Vector3Int Free() => zone.GetZoneTiles().FirstOrDefault(cell => Cell(cell).structure == null && Cell(cell).structureBlueprint == null
-                && NPCManager.instance.activeNPC.All(npc => (npc.GetPosInGrid() - cell).sqrMagnitude > 2), V(-1, -1));
+            // A cell with nothing on it and no villager on it or beside it (who may be passing), on screen if one is.
+            bool OnScreen(Vector3Int cell) => Camera.main.ScreenToViewportPoint(Camera.main.WorldToScreenPoint(WorldManager.instance.worldGrid.GetCellCenterLocal(cell))) is var view
+                && view.x > 0.05f && view.x < 0.95f && view.y > 0.05f && view.y < 0.95f;
+            Vector3Int Free() => zone.GetZoneTiles().Where(cell => Cell(cell).structure == null && Cell(cell).structureBlueprint == null
+                && NPCManager.instance.activeNPC.All(npc => (npc.GetPosInGrid() - cell).sqrMagnitude > 2)).OrderByDescending(OnScreen).FirstOrDefault(V(-1, -1));
             for (int i = 0; i < 600 && Free().x < 0; i++)
                 WorldMenuGame.Frame();
             UIClock clock = UnityEngine.Object.FindObjectOfType<UIClock>();
             StartGame.Click(clock.speedS);
-            // The game pans the view away to what it notifies of.
-            CameraManager.instance.PanToPosition(Free());
-            Vector3 view = Vector3.zero;
-            for (int i = 0; i < 600 && view != Camera.main.transform.position; i++)
+            // The game pans the view away to what it notifies of, even while it pans to the zone.
+            for (int pan = 0; pan < 5 && !OnScreen(Free()); pan++)
             {
-                view = Camera.main.transform.position;
-                WorldMenuGame.Frame();
+                CameraManager.instance.PanToPosition(Free());
+                Vector3 view = Vector3.zero;
+                for (int i = 0; i < 600 && view != Camera.main.transform.position; i++)
+                {
+                    view = Camera.main.transform.position;
+                    WorldMenuGame.Frame();
+                }
             }
             // A click on the zone while it is selected (as after building in it) lets it go; the next opens its menu.
             WorldMenuGame.ClickAt(Free());
@@ -192,6 +204,10 @@ namespace Game.Tests
             Build("Floors", null, asset => asset is FloorAsset floor && floor.floorName == FloorName.BirchWood, blueprints, blueprints);
             Build("Storage", null, asset => asset is StructureAsset bar && bar.structureName == StructureName.Bar, blueprints + V(2, 0), blueprints + V(2, 0));
             Build("Production", "Essentials", asset => asset is StructureAsset campfire && campfire.structureName == StructureName.Campfire, blueprints + V(5, 0), blueprints + V(5, 0));
+            // The storefront's seller stands behind it, its buyers in front.
+            market = FreeGround(4, 3);
+            Build("Zones", "Essentials", asset => asset is ZoneAsset zone && zone.zoneName == ZoneName.Marketplace, market, market + V(3, 2));
+            Build("Storage", null, asset => asset is StructureAsset store && store.structureName == StructureName.Storefront, market + V(1, 1), market + V(1, 1));
         }
 
         /// <summary>Runs frames at speed until done, for at most the given game days, handing out each zone once what
@@ -208,6 +224,9 @@ namespace Game.Tests
             return done();
         }
 
+        /// <summary>The market's price of a good, before it is rounded for the price list.</summary>
+        static float Price(ResourceName resource) => SocietyTestScene.Get<List<PriceMarketData>>(MarketManager.instance, "resourceMarketData")[(int)resource].currentPrice;
+
         void Watch()
         {
             Zone farmland = Cell(farm).zone;
@@ -222,10 +241,15 @@ namespace Game.Tests
             Zone royalForest = Cell(forest).zone;
             if (royalForest.GetZoneTenure() == null && Cell(sawHorse).structure != null)
                 GiveZone(royalForest, Family(NPCProfessionName.Foraging));
+            ActiveOrganization foragers = Family(NPCProfessionName.Foraging);
+            // The families go hungry after some days, and may die out.
+            foragersMoneyMost = Math.Max(foragersMoneyMost, foragers?.GetInventory().GetResourceAmount(ResourceName.Money) ?? 0);
+            planksStored = Math.Max(planksStored, foragers?.GetInventory().GetResourceAmount(ResourceName.WoodPlank) ?? 0);
+            offerCheapened |= foragers != null && foragers.GetOfferedResources().Keys.Any(resource => Price(resource) < EconomyManager.instance.GetResourceBasePrice(resource));
 
             treeFell |= royalForest.GetZoneTiles().Any(cell => IsTree(Cell(cell).structure) && Cell(cell).structure.GetComponentInChildren<FallingTree>() != null);
-            woodStored = Math.Max(woodStored, Family(NPCProfessionName.Foraging).GetInventory().GetResourceAmount(ResourceName.Wood));
-            potatoesStored = Math.Max(potatoesStored, Family(NPCProfessionName.Farming).GetInventory().GetResourceAmount(ResourceName.Potato));
+            woodStored = Math.Max(woodStored, foragers?.GetInventory().GetResourceAmount(ResourceName.Wood) ?? 0);
+            potatoesStored = Math.Max(potatoesStored, Family(NPCProfessionName.Farming)?.GetInventory().GetResourceAmount(ResourceName.Potato) ?? 0);
             if (Fireplace?.GetStructureBehavior() is IHeatSource fire && fire.IsHeatSourceActive()
                 && WeatherManager.instance.globalTemperature < WeatherManager.instance.weatherData.heatSourceTurnOnOffThreshold.x)
             {
@@ -273,7 +297,7 @@ namespace Game.Tests
         [Fact]
         public void TheForagersMakePlanksFromTheirWoodAtTheirSawHorse()
         {
-            Assert.True(world.Run(() => ProductionGame.Family(NPCProfessionName.Foraging).GetInventory().GetResourceAmount(ResourceName.WoodPlank) > 0, 6));
+            Assert.True(world.Run(() => world.planksStored > 0, 6));
             world.game.AssertNoExceptionsLogged();
         }
 
@@ -292,6 +316,13 @@ namespace Game.Tests
             Vector3Int at = world.blueprints;
             Assert.Equal((StructureName.Bar, StructureName.Campfire), (ProductionGame.Cell(at + Vector3Int.right * 2).structure.GetStructureAsset().structureName, ProductionGame.Cell(at + Vector3Int.right * 5).structure.GetStructureAsset().structureName));
             Assert.True(PlayerManager.instance.playerInventory.GetInventory().GetResourceAmount(ResourceName.WoodPlank) < world.planksAtStart);
+            world.game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void TheForagersSellAtTheirStorefrontTheirMoneyGrowsAndThePriceOfWhatTheyOfferFalls()
+        {
+            Assert.True(world.Run(() => world.foragersMoneyMost > world.foragersMoneyAtStart && world.offerCheapened, 6));
             world.game.AssertNoExceptionsLogged();
         }
 
