@@ -35,6 +35,8 @@ namespace Game.Tests
         internal bool offerCheapened;
         internal readonly int foragersMoneyAtStart;
         internal readonly int planksAtStart;
+        /// <summary>Seen in a frame: the farmers or the fishers, who gather none, held mushrooms (the foragers gather them).</summary>
+        internal bool mushroomsBought;
         /// <summary>For each spot: its soil quality when first sown, the least under that crop, when it was harvested
         /// and the most since while it lay fallow.</summary>
         internal readonly float[] soilAtSowing = { -1, -1 }, soilUnderCrop = { 2, 2 }, soilAtHarvest = { -1, -1 }, soilFallow = { -1, -1 };
@@ -249,6 +251,7 @@ namespace Game.Tests
 
             treeFell |= royalForest.GetZoneTiles().Any(cell => IsTree(Cell(cell).structure) && Cell(cell).structure.GetComponentInChildren<FallingTree>() != null);
             woodStored = Math.Max(woodStored, foragers?.GetInventory().GetResourceAmount(ResourceName.Wood) ?? 0);
+            mushroomsBought |= new[] { NPCProfessionName.Farming, NPCProfessionName.Fishing }.Any(profession => Family(profession)?.GetInventory().GetResourceAmount(ResourceName.Mushrooms) > 0);
             potatoesStored = Math.Max(potatoesStored, Family(NPCProfessionName.Farming)?.GetInventory().GetResourceAmount(ResourceName.Potato) ?? 0);
             if (Fireplace?.GetStructureBehavior() is IHeatSource fire && fire.IsHeatSourceActive()
                 && WeatherManager.instance.globalTemperature < WeatherManager.instance.weatherData.heatSourceTurnOnOffThreshold.x)
@@ -323,6 +326,13 @@ namespace Game.Tests
         public void TheForagersSellAtTheirStorefrontTheirMoneyGrowsAndThePriceOfWhatTheyOfferFalls()
         {
             Assert.True(world.Run(() => world.foragersMoneyMost > world.foragersMoneyAtStart && world.offerCheapened, 6));
+            world.game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void AFamilyBuysTheMushroomsTheForagersGatheredAtTheMarket()
+        {
+            Assert.True(world.Run(() => world.mushroomsBought, 6));
             world.game.AssertNoExceptionsLogged();
         }
 
