@@ -21,7 +21,7 @@ namespace Game.Tests
     {
         internal readonly StartGame game = StartGame.NewGame(standard: true);
         internal readonly Vector3Int farm;
-        internal Vector3Int house, forest, sawHorse, blueprints, market;
+        internal Vector3Int house, forest, sawHorse, blueprints;
         internal readonly Vector3Int[] spots;
         /// <summary>Seen in a frame: a tree falling in the forest; the fire lit while the open was colder than fires
         /// are lit at, and the most the house was warmer than the open then; the most potatoes the farmers and the
@@ -207,7 +207,7 @@ namespace Game.Tests
             Build("Storage", null, asset => asset is StructureAsset bar && bar.structureName == StructureName.Bar, blueprints + V(2, 0), blueprints + V(2, 0));
             Build("Production", "Essentials", asset => asset is StructureAsset campfire && campfire.structureName == StructureName.Campfire, blueprints + V(5, 0), blueprints + V(5, 0));
             // The storefront's seller stands behind it, its buyers in front.
-            market = FreeGround(4, 3);
+            Vector3Int market = FreeGround(4, 3);
             Build("Zones", "Essentials", asset => asset is ZoneAsset zone && zone.zoneName == ZoneName.Marketplace, market, market + V(3, 2));
             Build("Storage", null, asset => asset is StructureAsset store && store.structureName == StructureName.Storefront, market + V(1, 1), market + V(1, 1));
         }
