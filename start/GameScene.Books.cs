@@ -17,7 +17,7 @@ namespace Start
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.RelationshipDetail, BookKit.RelationshipDetail()));
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.InventoryDetail, BookKit.InventoryDetail()));
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.MarriageProposal, BookKit.MarriageProposal()));
-            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.PromoteGeneral, Dialogue<UIPromoteImportantPersonDialogue>("Promote General").gameObject));
+            library.library.Add(new UIDialogueLibraryItem(UIDialogueName.PromoteGeneral, BookKit.PromoteGeneral()));
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.KingsReport, BookKit.KingsReport()));
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.FinancesBook, BookKit.FinancesBook()));
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.FamilyMarketPresence, BookKit.FamilyMarketPresence()));
@@ -132,6 +132,15 @@ namespace Start
             public static GameObject MarriageProposal() => Dialogue<UIMarriageProposal>("Marriage Proposal", proposal =>
                 proposal.resourceItemPrefab = Template<UIIconWithLabelItem>(proposal)).gameObject;
 
+            /// <summary>The promotion of a person to a regiment's general: the regiments to choose from, or the
+            /// label that all of them have one, in the object the dialogue shows only when none is free.</summary>
+            public static GameObject PromoteGeneral()
+            {
+                UIPromoteImportantPersonDialogue promote = Dialogue<UIPromoteImportantPersonDialogue>("Promote General");
+                promote.fullInformationLabel.transform.SetParent(promote.noFreeRegimentLabelObject.transform, false);
+                return promote.gameObject;
+            }
+
             /// <summary>The king's report (cached): a row for each resource under its category, the
             /// soldiers' bonus equipment, and the royal family's delivery quests of the year.</summary>
             public static GameObject KingsReport()
@@ -205,6 +214,14 @@ namespace Start
                 UIWarehouseResourceItemToggle itemToggle = sellTab.resourceCategoryGridItem.resourceItemToggle;
                 itemToggle.resource = null;
                 itemToggle.animal = null;
+                // Each set of the tab's toggles is a group of its own: the page sets the chosen one on and the group
+                // turns the others off. Of an action, mode and pricing one is on (the data's default first); no item
+                // is, until one is picked.
+                InGroup(sellTab, "Market Action Group", false, sellTab.ignoreMode, sellTab.buyMode, sellTab.sellMode);
+                InGroup(sellTab, "Market Mode Group", false, sellTab.sellAllToggle, sellTab.untilLimitToggle, sellTab.sellSpecificToggle);
+                InGroup(sellTab, "Pricing Type Group", false, sellTab.sellForMarketPriceToggle, sellTab.sellForFreeToggle,
+                    sellTab.sellForCaravanPriceToggle, sellTab.sellForCaravanThresholdPriceToggle, sellTab.sellForCustomPriceToggle);
+                InGroup(sellTab, "Item Group", true, itemToggle.toggle);
                 return financesBook.WithTooltips().gameObject;
             }
 
@@ -220,6 +237,16 @@ namespace Start
 
             static MarketActionDataTypeToggle MarketType(UIWarehouseSellTab tab, MarketActionDataType type)
                 => Part<MarketActionDataTypeToggle>(tab, toggle => toggle.type = type);
+
+            /// <summary>A toggle group of the parent with the toggles; unless they may all be off, the first is on.</summary>
+            static void InGroup(Component parent, string name, bool allowSwitchOff, params Toggle[] toggles)
+            {
+                ToggleGroup group = UIChild<ToggleGroup>(parent, name);
+                group.allowSwitchOff = allowSwitchOff;
+                foreach (Toggle toggle in toggles)
+                    toggle.group = group;
+                toggles[0].SetIsOnWithoutNotify(!allowSwitchOff);
+            }
 
             /// <summary>An inactive list item of the parent, that its script copies.</summary>
             static T Template<T>(Component parent) where T : Component => Part<T>(parent, null, true);

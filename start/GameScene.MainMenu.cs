@@ -113,6 +113,13 @@ namespace Start
                 // The equipment type arrows are on rows that only the extras show.
                 Row("Body Equipment", screen.bodyEquipmentDecrease, screen.bodyEquipmentIncrease, screen.bodyEquipmentLabel);
                 Row("Head Equipment", screen.headEquipmentDecrease, screen.headEquipmentIncrease, screen.headEquipmentLabel);
+                // The sigil's parts are in the part of the screen that shows only on the sigil's tab.
+                foreach (Component part in new Component[] { screen.sigilImage, screen.houseMottoText, screen.houseMottoInput, screen.randomizeSigilButton,
+                    screen.sigilShapeDecrease, screen.sigilShapeIncrease, screen.sigilShapeLabel, screen.sigilShapeColor, screen.sigilShapeColorPicker, screen.sigilShapeColorPickerParent,
+                    screen.sigilPatternDecrease, screen.sigilPatternIncrease, screen.sigilPatternLabel, screen.sigilPatternColor, screen.sigilPatternColorPicker, screen.sigilPatternColorPickerParent,
+                    screen.sigilSymbolDecrease, screen.sigilSymbolIncrease, screen.sigilSymbolLabel, screen.sigilSymbolColor, screen.sigilSymbolColorPicker, screen.sigilSymbolColorPickerParent,
+                    screen.sigilShadeDecrease, screen.sigilShadeIncrease, screen.sigilShadeLabel })
+                    part.transform.SetParent(screen.sigilCreationParent, false);
                 return screen.gameObject;
             }
 

@@ -87,6 +87,9 @@ namespace Game.Tests
             StartGame.Click(newGame.startGameButton);
             UICharacterSelectionScreen selection = StartGame.Open<UICharacterSelectionScreen>();
             selection.lastName.text = "Oakheart";
+            // The ruler's tab shows no sigil control (the sigil's tab comes with an expansion not bought).
+            Assert.All(new Component[] { selection.houseMottoInput, selection.sigilShapeColorPicker, selection.sigilPatternColorPicker, selection.sigilSymbolColorPicker, selection.sigilShapeIncrease },
+                control => Assert.False(control.gameObject.activeInHierarchy));
             StartGame.ConfirmRulingFamily(selection);
             Assert.True(game.loading.IsLoading());
             game.FramesWhileLoading();

@@ -295,7 +295,10 @@ namespace Game.Tests
             StartGame.Click(groups.Single(group => group.activeWorkGroup?.GetWorkGroupName() == WorkGroupName.DayGuard).button);
             StartGame.Click(People().First().npcButton);
             StartGame.Click(book.promoteToGeneral);
-            StartGame.Click(StartGame.Open<UIPromoteImportantPersonDialogue>().cancelButton);
+            UIPromoteImportantPersonDialogue promote = StartGame.Open<UIPromoteImportantPersonDialogue>();
+            // The label that all regiments have a general shows only when no regiment is offered.
+            Assert.NotEqual(promote.dropdownObject.activeSelf, promote.fullInformationLabel.gameObject.activeInHierarchy);
+            StartGame.Click(promote.cancelButton);
 
             foreach (UIPopulationBookNPCListItem group in groups)
             {
