@@ -132,12 +132,14 @@ namespace Start
             public static GameObject MarriageProposal() => Dialogue<UIMarriageProposal>("Marriage Proposal", proposal =>
                 proposal.resourceItemPrefab = Template<UIIconWithLabelItem>(proposal)).gameObject;
 
-            /// <summary>The promotion of a person to a regiment's general: the regiments to choose from, or the
-            /// label that all of them have one, in the object the dialogue shows only when none is free.</summary>
+            /// <summary>The promotion of a person to a regiment's general: the prompt and the regiments to choose
+            /// from, or the label that all of them have one, each in the object the dialogue shows for it.</summary>
             public static GameObject PromoteGeneral()
             {
                 UIPromoteImportantPersonDialogue promote = Dialogue<UIPromoteImportantPersonDialogue>("Promote General");
                 promote.fullInformationLabel.transform.SetParent(promote.noFreeRegimentLabelObject.transform, false);
+                promote.dropdown.transform.SetParent(promote.dropdownObject.transform, false);
+                promote.messageLabel.transform.SetParent(promote.messageLabelObject.transform, false);
                 return promote.gameObject;
             }
 
@@ -222,6 +224,12 @@ namespace Start
                 InGroup(sellTab, "Pricing Type Group", false, sellTab.sellForMarketPriceToggle, sellTab.sellForFreeToggle,
                     sellTab.sellForCaravanPriceToggle, sellTab.sellForCaravanThresholdPriceToggle, sellTab.sellForCustomPriceToggle);
                 InGroup(sellTab, "Item Group", true, itemToggle.toggle);
+                // The mode and pricing toggles are in the parts the page shows only for a purchase or a sale.
+                foreach (Toggle toggle in new[] { sellTab.sellAllToggle, sellTab.untilLimitToggle, sellTab.sellSpecificToggle })
+                    toggle.transform.SetParent(sellTab.marketModeTransform.transform, false);
+                foreach (Toggle toggle in new[] { sellTab.sellForMarketPriceToggle, sellTab.sellForFreeToggle, sellTab.sellForCaravanPriceToggle,
+                    sellTab.sellForCaravanThresholdPriceToggle, sellTab.sellForCustomPriceToggle })
+                    toggle.transform.SetParent(sellTab.pricingTypeTransform.transform, false);
                 return financesBook.WithTooltips().gameObject;
             }
 

@@ -297,7 +297,7 @@ namespace Game.Tests
             StartGame.Click(book.promoteToGeneral);
             UIPromoteImportantPersonDialogue promote = StartGame.Open<UIPromoteImportantPersonDialogue>();
             // The label that all regiments have a general shows only when no regiment is offered.
-            Assert.NotEqual(promote.dropdownObject.activeSelf, promote.fullInformationLabel.gameObject.activeInHierarchy);
+            Assert.NotEqual(promote.dropdown.gameObject.activeInHierarchy, promote.fullInformationLabel.gameObject.activeInHierarchy);
             StartGame.Click(promote.cancelButton);
 
             foreach (UIPopulationBookNPCListItem group in groups)
