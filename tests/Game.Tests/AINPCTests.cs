@@ -63,11 +63,10 @@ namespace Game.Tests
 
             Assert.True(planned);
             Assert.Equal("G_RemoveHunger", npc.AIAgent.lastGoalIfSuccessful?.GetGoalName());
-            // A normal meal takes a quarter of the hunger: three cover 0.95 and are eaten, the fourth is
-            // not needed and is put away before.
-            Assert.Equal(0, inventory.GetResourceAmount(ResourceName.NormalMeal));
+            // A normal meal weighs a meal (NPCData's 250 per meal) and takes 1 / (0.8 * 2) = 0.625 of the hunger: one is
+            // eaten against 0.95 (a second would overshoot it), and the hunger grows a little while it is eaten.
             float hunger = npc.AIAgent.needs[Needs.AgentNeedName.Eat].GetValue();
-            Assert.InRange(hunger, 0.2f, 0.3f);
+            Assert.InRange(hunger, 0.95f - 0.625f, 0.95f - 0.625f + 0.05f);
             world.AssertNoExceptionsLogged();
         }
 

@@ -86,7 +86,8 @@ namespace Game.Tests
             CaravanManager caravans = Marketplace(town, out Structure store, out Structure storage);
             caravans.caravanData.caravanStayDays = 3;
             caravans.caravanData.caravanStayPurchasingDays = 1;
-            caravans.caravanData.mealResourcesPerPerson = new ResourceCostTuple(ResourceName.NormalMeal, 40);
+            // Meals for the days the members stay, at 0.625 of a day's hunger each.
+            caravans.caravanData.mealResourcesPerPerson = new ResourceCostTuple(ResourceName.NormalMeal, 16);
             ActiveOrganization caravan = null;
             caravans.OnCaravanSpawned.AddListener(c => caravan = c);
             caravans.caravanSpawnTimer = 1;
