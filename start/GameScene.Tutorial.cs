@@ -61,6 +61,8 @@ namespace Start
             TutorialKit.Glow(zones, GlowElementID.ZoneVisibility);
             UIChild<TextMeshProUGUI>(zones.transform.parent, "Key").gameObject.AddComponent<UIDIsplayKeyForZoneToggle>();
             TutorialKit.Glow(Get<HelpMenuToggle>(uiManager, "helpMenuToggle").toggle, GlowElementID.TutorialBook);
+            TutorialKit.Glow(Get<Button>(uiManager.GetComponentInChildren<NPCListButton>(true), "npcListButton"), GlowElementID.PopulationBookButton);
+            TutorialKit.Glow(Get<Button>(uiManager.GetComponentInChildren<FinancesBookButton>(true), "financesBookButton"), GlowElementID.WarehouseBook);
             GameMenuPanel panel = uiManager.GetMenuPanel();
             var categories = new Dictionary<string, GlowElementID>
             {
@@ -122,6 +124,12 @@ namespace Start
             TutorialKit.DropdownGlow(tenure.familyDropdown, GlowElementID.FeafFamilyDropdown, GlowElementID.FeafFamilyDropdownContent,
                 DropdownGlowActivatorType.GlowingProfession, DropdownGlowActivatorType.UndefinedProfession);
             TutorialKit.DropdownGlow(tenure.tenureTypeDropdown, GlowElementID.FeafFealtyTypeDropdown, GlowElementID.FeafFealtySocage, DropdownGlowActivatorType.ItemText)[0].optionKeyToActivate = "Tenancy_SC";
+            TutorialKit.Glow(tenure.socageSlider, GlowElementID.FeafSocageSlider);
+            TutorialKit.Glow(tenure.approveButton, GlowElementID.FeafConfirm);
+            UIZoneContextMenu zoneMenu = uiManager.UIZoneContextMenuPrefab.GetComponent<UIZoneContextMenu>();
+            foreach (var (button, id) in new[] { (zoneMenu.zoneDetailButton, GlowElementID.FeafButton), (zoneMenu.zonePrioritiesButton, GlowElementID.ZonePriorityManagementButton),
+                (zoneMenu.zoneFarmingButton, GlowElementID.ZoneSoilManagementButton), (zoneMenu.zoneAnimalsButton, GlowElementID.ZoneAnimalManagementButton) })
+                TutorialKit.Glow(button, id);
             TutorialKit.DropdownGlow(Screen(UIDialogueName.PromoteGeneral).GetComponent<UIPromoteImportantPersonDialogue>().dropdown,
                 GlowElementID.SelectGeneralRegimentDropdown, GlowElementID.SelectGeneralRegimentDropdownItem, DropdownGlowActivatorType.Auto);
             foreach (UITutorialElementGlow glow in uiManager.GetComponentsInChildren<UITutorialElementGlow>(true).Concat(InPrefabs<UITutorialElementGlow>()))
@@ -139,21 +147,23 @@ namespace Start
 
         static class TutorialKit
         {
-            /// <summary>The glow of a toggle that a guided sequence points at: it registers when shown, and the toggle
-            /// turned on is the step.</summary>
-            public static void Glow(Toggle toggle, GlowElementID id)
+            /// <summary>The glow of a toggle, button or slider that a guided sequence points at: it registers when shown,
+            /// and the toggle turned on, the button clicked or the slider moved is the step.</summary>
+            public static void Glow(Selectable control, GlowElementID id)
             {
-                UITutorialElementGlow glow = toggle.gameObject.AddComponent<UITutorialElementGlow>();
+                UITutorialElementGlow glow = control.gameObject.AddComponent<UITutorialElementGlow>();
                 glow.glowID = id;
-                glow.toggle = toggle;
+                glow.toggle = control as Toggle;
+                glow.button = control as Button;
+                glow.slider = control as Slider;
                 glow.invokeToggleOnTrue = true;
                 glow.activeOnStart = true;
             }
 
             /// <summary>The glow of a dropdown that a guided sequence points at (the click that opens its list is the
             /// step), and the glow of its list's item, that the item's activators turn on when the item is one the
-            /// sequence asks for (a click on it is the next step). A profession's item is known by its icon: blank art
-            /// here (the professions ship no icons), whose name is no profession's.</summary>
+            /// sequence asks for (a click on it is the next step). A profession's item is known by its icon, the
+            /// option's sprite on the item's image (each profession's placeholder is named after it).</summary>
             public static UIDropdownItemGlowActivator[] DropdownGlow(TMP_Dropdown dropdown, GlowElementID id, GlowElementID itemID, params DropdownGlowActivatorType[] types)
             {
                 UITutorialElementGlow glow = dropdown.gameObject.AddComponent<UITutorialElementGlow>();
@@ -166,7 +176,7 @@ namespace Start
                 itemGlow.triggerOnPointerClick = true;
                 Image icon = null;
                 if (types.Contains(DropdownGlowActivatorType.GlowingProfession))
-                    (icon = UIChild<Image>(item, "Item Image")).sprite = BlankSprite();
+                    dropdown.itemImage = icon = UIChild<Image>(item, "Item Image");
                 return types.Select(type =>
                 {
                     UIDropdownItemGlowActivator activator = item.gameObject.AddComponent<UIDropdownItemGlowActivator>();

@@ -74,7 +74,10 @@ namespace Start
             Set(playerManager, "cursorScript", BuildCursor(worldGrid));
 
             GameManager gameManager = Add<GameManager>("Game Manager").WithAssets();
-            gameManager.goalsListItemPrefab = Prefab<PlayerGoalsListItem>("Goals List Item").gameObject;
+            PlayerGoalsListItem goalsListItem = Prefab<PlayerGoalsListItem>("Goals List Item");
+            // The tick shows once the goal is completed.
+            goalsListItem.completedImage.SetActive(false);
+            gameManager.goalsListItemPrefab = goalsListItem.gameObject;
             gameManager.nightShader = Child<Transform>(gameManager, "Night Shader").gameObject;
 
             Add<Debuffs.DebuffManager>("Debuff Manager").WithAssets();

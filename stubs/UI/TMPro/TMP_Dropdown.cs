@@ -1,8 +1,8 @@
 // Stand-in for TextMeshPro's TMPro.TMP_Dropdown (the package is not on this machine): a list of
 // options of which one is chosen. Setting value clamps it to the options and raises onValueChanged
 // (SetValueWithoutNotify does not); the caption shows the chosen option. Show opens the list, a copy
-// of the template with an item per option, copied from the template's item as Unity's does; Hide
-// closes it.
+// of the template with an item per option, copied from the template's item as Unity's does (with the
+// option's text and, on the item's image, its sprite); Hide closes it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -54,6 +54,9 @@ namespace TMPro
 
         /// <summary>The image that shows the chosen option's sprite.</summary>
         public Image captionImage { get; set; }
+
+        /// <summary>The image of the template's item that shows an option's sprite.</summary>
+        public Image itemImage { get; set; }
 
         /// <summary>The hidden object that the shown list is copied from.</summary>
         public RectTransform template { get; set; }
@@ -121,9 +124,9 @@ namespace TMPro
         }
 
         /// <summary>Opens the list: a copy of the template, placed under the dropdown. The list's item (its
-        /// first toggle) is copied beside it for each option, in order, with the option's text on its label
-        /// and on for the chosen option; the item itself stays hidden before them. Choosing an item chooses
-        /// its option and closes the list.</summary>
+        /// first toggle) is copied beside it for each option, in order, with the option's text on its label,
+        /// its sprite on the item's image (shown only with a sprite) and on for the chosen option; the item
+        /// itself stays hidden before them. Choosing an item chooses its option and closes the list.</summary>
         public void Show()
         {
             if (!IsActive() || !IsInteractable() || m_Dropdown != null || template == null)
@@ -136,6 +139,11 @@ namespace TMPro
             if (itemTemplate == null)
                 return;
             itemTemplate.gameObject.SetActive(false);
+            // Where the item's image is in the item: the sibling indices down from the item.
+            var imagePath = new List<int>();
+            Transform itemInTemplate = template.GetComponentInChildren<Toggle>(true).transform, imagePart = itemImage != null ? itemImage.transform : null;
+            for (; imagePart != null && imagePart != itemInTemplate; imagePart = imagePart.parent)
+                imagePath.Insert(0, imagePart.GetSiblingIndex());
             for (int i = 0; i < m_Options.Count; i++)
             {
                 int index = i;
@@ -144,6 +152,15 @@ namespace TMPro
                 TMP_Text label = item.GetComponentInChildren<TMP_Text>(true);
                 if (label != null)
                     label.text = m_Options[i].text;
+                if (imagePart != null)
+                {
+                    Transform part = item.transform;
+                    foreach (int sibling in imagePath)
+                        part = part.GetChild(sibling);
+                    Image image = part.GetComponent<Image>();
+                    image.sprite = m_Options[i].image;
+                    image.enabled = image.sprite != null;
+                }
                 item.SetIsOnWithoutNotify(i == m_Value);
                 item.onValueChanged.AddListener(on => OnSelectItem(index));
                 item.gameObject.SetActive(true);
