@@ -29,8 +29,8 @@ namespace Start
         static void BookHud(UIManager uiManager, Canvas cameraCanvas, Canvas overlayCanvas)
         {
             GameObject hud = Get<GameObject>(uiManager, "underlayHUD");
-            UIChild<NPCListButton>(hud.transform, "NPC List Button").WithControls();
-            UIChild<FinancesBookButton>(hud.transform, "Finances Book Button").WithControls();
+            TutorialKit.Glow(Get<Button>(UIChild<NPCListButton>(hud.transform, "NPC List Button").WithControls(), "npcListButton"), GlowElementID.PopulationBookButton);
+            TutorialKit.Glow(Get<Button>(UIChild<FinancesBookButton>(hud.transform, "Finances Book Button").WithControls(), "financesBookButton"), GlowElementID.WarehouseBook);
             KingsTaxesToggle kingsTaxes = UIChild<KingsTaxesToggle>(hud.transform, "Kings Taxes Toggle").WithControls();
             Set(uiManager, "kingsReportToggle", kingsTaxes.toggle);
         }
@@ -112,6 +112,30 @@ namespace Start
                 InspectorCall.OnClick(populationBook.relationships, populationBook, "OpenRelationshipsDialogue");
                 HoverKit.Each<NPCTreeItem>(populationBook, item => HoverKit.Tooltip(item, HoverKit.NPCDetail, item.gameObject));
                 populationBook.orderNewPropagandaButton.gameObject.AddComponent<UIBarPreviewHover>().uiBar = populationBook.clergyRelationshipBar;
+                // The controls that a guided sequence steps to: the tabs of the families' kinds, the ruling actions, the
+                // regiments' and the equipment's controls, and the items that the book turns on for the one asked for.
+                UIPopulationBookMainTypeToggleGroup kinds = populationBook.familyTypeToggleGroup;
+                foreach (var (control, id) in new (Selectable, GlowElementID)[] { (kinds.peasantFamiliesToggle.button, GlowElementID.PopulationBookPeasantsTab),
+                    (kinds.artisanFamiliesToggle.button, GlowElementID.PopulationBookArtisansTab), (kinds.clergyToggle.button, GlowElementID.PopulationBookClergyTab),
+                    (kinds.demesneToggle.button, GlowElementID.PopulationBookDemesneTab), (populationBook.forceToServantButton, GlowElementID.RulingActionEnlistServant),
+                    (populationBook.sendToClergyButton, GlowElementID.RulingActionEnlistClergy), (populationBook.enlistToMilitaryButton, GlowElementID.RulingActionEnlistMilitary),
+                    (populationBook.promoteToGeneral, GlowElementID.RulingActionPromoteGeneral), (populationBook.sendToWarButton, GlowElementID.SendRegimentToWarButton),
+                    (populationBook.initiateRegimentCreationButton, GlowElementID.CreateNewRegimentButton), (populationBook.confirmCreation, GlowElementID.ConfirmNewRegimentButton),
+                    (populationBook.regularWorkGroupMembers.increaseWorkGroupMembers, GlowElementID.IncreaseGroupLimitationButton), (populationBook.equipmentPreferenceSubType.button, GlowElementID.OpenEditEquipment),
+                    (populationBook.isCavalryToggle, GlowElementID.RegimentCavalryFlag), (populationBook.confirmEquipmentChanges, GlowElementID.ConfirmEquipmentChange) })
+                    TutorialKit.Glow(control, id);
+                foreach (var (button, glow) in new[] { (populationBook.promoteToExecutioner, populationBook.promoteToExecutionerGlow), (populationBook.promoteToIntelligenceOfficer, populationBook.promoteToIntelligenceOfficerGlow),
+                    (populationBook.promoteToMasterOfCoin, populationBook.promoteToMasterOfCoinGlow), (populationBook.promoteToMasterOfLaw, populationBook.promoteToMasterOfLawGlow), (populationBook.promoteToMarshal, populationBook.promoteToMarshalGlow),
+                    (populationBook.promoteToMasterOfAffairs, populationBook.promoteToMasterOfAffairsGlow), (populationBook.promoteToBishop, populationBook.promoteToBishopGlow), (populationBook.promoteToMinister, populationBook.promoteToMinisterGlow) })
+                    TutorialKit.Glow(button, GlowElementID.RulingActionMakeImportantPerson, glow);
+                UIPopulationBookNPCListItem family = populationBook.familyList.UIFamilyDetailListItem.GetComponent<UIPopulationBookNPCListItem>();
+                TutorialKit.Glow(family.button, GlowElementID.PopulationBookCategoryItem, family.elementGlow);
+                foreach (NPCTreeItem person in populationBook.GetComponentsInChildren<NPCTreeItem>(true))
+                    TutorialKit.Glow(person.npcButton, GlowElementID.PopulationBookNPCListItem, person.elementGlow);
+                TutorialKit.Glow(populationBook.regimentItemToggle.toggle, GlowElementID.SelectNewRegimentTypeButton, populationBook.regimentItemToggle.elementGlow);
+                foreach (RestrictEquipmentSlotToggle slot in populationBook.modifyEquipmentSlotToggles)
+                    TutorialKit.Glow(slot.toggle, GlowElementID.SelectEquipmentSlot, slot.elementGlow);
+                TutorialKit.Glow(populationBook.equipmentForSlotTogglePrefab.toggle, GlowElementID.SelectEquipmentItem, populationBook.equipmentForSlotTogglePrefab.elementGlow);
                 return populationBook.InRows(book => new Component[] { book.initiateRegimentCreationButton, book.gatherIntelligenceButton,
                     book.interruptGatheringIntelligenceButton, book.lastPropagandaOutcomeLabel, book.propagandaCostLabel }).WithTooltips().gameObject;
             }
@@ -205,6 +229,26 @@ namespace Start
                 UIWarehouseResourceItemToggle itemToggle = sellTab.resourceCategoryGridItem.resourceItemToggle;
                 itemToggle.resource = null;
                 itemToggle.animal = null;
+                // The controls that a guided sequence steps to: the book's tabs, the kinds of family, the trade's market,
+                // action, mode, amount and price, and the items that the tabs turn on for the resource asked for.
+                var tabs = new Dictionary<FinancesTabName, GlowElementID> { [FinancesTabName.Donate] = GlowElementID.FinanceGrantTab,
+                    [FinancesTabName.Trade] = GlowElementID.FinanceTradeTab, [FinancesTabName.Seize] = GlowElementID.FinanceSeizeTab, [FinancesTabName.Purchase] = GlowElementID.FinanceBuyTab };
+                foreach (UIFinancesBookTabItem tab in financesBook.GetComponentsInChildren<UIFinancesBookTabItem>(true))
+                    if (tabs.TryGetValue(tab.tabName, out GlowElementID tabID))
+                        TutorialKit.Glow(tab.button, tabID);
+                UIWarehouseGenericTab warehouse = financesBook.GetComponentInChildren<UIWarehouseGenericTab>(true);
+                foreach (var (control, id) in new (Selectable, GlowElementID)[] { (warehouse.peasantsToggle, GlowElementID.WarehouseBookPeasantTab),
+                    (warehouse.artisansToggle, GlowElementID.WarehouseBookArtisanTab), (warehouse.clergyToggle, GlowElementID.WarehouseBookClergyTab),
+                    (warehouse.caravansToggle, GlowElementID.WarehouseBookCaravanTab), (warehouse.noblesToggle, GlowElementID.WarehouseBookNoblesTab),
+                    (warehouse.royaltyToggle, GlowElementID.WarehouseBookRoyaltyTab), (sellTab.localMarketSubTypeToggle.button, GlowElementID.WarehouseTradeLocalMarket),
+                    (sellTab.sellMode, GlowElementID.WarehouseTradeSellAction), (sellTab.sellSpecificToggle, GlowElementID.WarehouseTradeSellSpecificMode),
+                    (sellTab.marketSettingsAmountInput, GlowElementID.WarehouseTradeSpecificAmountInput), (sellTab.marketSettingsSetButton, GlowElementID.WarehouseTradeSpecificAmountConfirm),
+                    (sellTab.sellForFreeToggle, GlowElementID.WarehouseTradePricingTypeFree) })
+                    TutorialKit.Glow(control, id);
+                UIWarehouseResourceListItem resource = warehouse.resourceCategoryVerticalItem.resourceItemPrefab.GetComponent<UIWarehouseResourceListItem>();
+                TutorialKit.Glow(resource.amountInput, GlowElementID.WarehouseResourceItemAmountInput, resource.amountInputGlow);
+                TutorialKit.Glow(resource.actionButton, GlowElementID.WarehouseResourceItemActionButton, resource.actionButtonGlow);
+                TutorialKit.Glow(itemToggle.toggle, GlowElementID.WarehouseTradeItem, itemToggle.tutorialGlow);
                 return financesBook.WithTooltips().gameObject;
             }
 

@@ -203,6 +203,8 @@ namespace Start
                     button.toolAsset.floorTile.dynamicSprites = new[] { BlankSprite() };
                     button.defaultMode = mode;
                     button.gameMenuPanel = panel;
+                    if (tool == ToolName.RemovalTool)
+                        TutorialKit.Glow(button.button, GlowElementID.RemoveStructureTool);
                 }
 
                 Transform modes = panel.eraseToolModeWrapper.transform;

@@ -53,12 +53,16 @@ namespace Start
                 UIAccountingReportTabItem products = Tab<UIAccountingReportProductsTab>(report, AccountingReportTabName.Products, tab =>
                     tab.reportItemPrefab = Part<UIAccountingResourcesReportItem>(tab, null, true).gameObject);
                 Tab<UIAccountingReportTenuresTab>(report, AccountingReportTabName.Overview);
-                Tab<UIAccountingReportPrioritiesTab>(report, AccountingReportTabName.Priorities, tab =>
-                    PriorityList<UIAccountingReportResourcePriorityItem>(tab, row => row.increaseButton = GlowingButton(row)));
-                Tab<UIAccountingReportAnimalsTab>(report, AccountingReportTabName.Animals, tab =>
-                    PriorityList<UIAccountingReportAnimalPriorityItem>(tab, row => row.increaseButtonGlow = (row.increaseButton = GlowingButton(row)).GetComponent<UITutorialElementGlow>()));
-                Tab<UIAccountingReportSoilTab>(report, AccountingReportTabName.Soil, tab =>
-                    PriorityList<UIAccountingReportSoilPriorityItem>(tab, row => row.increaseButtonGlow = (row.increaseButton = GlowingButton(row)).GetComponent<UITutorialElementGlow>()));
+                // The tabs and controls that a guided sequence steps to glow: a row's increase for the row asked for.
+                TutorialKit.Glow(Tab<UIAccountingReportPrioritiesTab>(report, AccountingReportTabName.Priorities, tab =>
+                    PriorityList<UIAccountingReportResourcePriorityItem>(tab, row => row.increaseButton = GlowingButton(row, GlowElementID.PriorityUpButton))).button, GlowElementID.PriorityProductionTab);
+                TutorialKit.Glow(Tab<UIAccountingReportAnimalsTab>(report, AccountingReportTabName.Animals, tab =>
+                    PriorityList<UIAccountingReportAnimalPriorityItem>(tab, row => row.increaseButtonGlow = (row.increaseButton = GlowingButton(row, GlowElementID.AnimalsUpButton)).GetComponent<UITutorialElementGlow>())).button,
+                    GlowElementID.AnimalsTab);
+                UIAccountingReportTabItem soil = Tab<UIAccountingReportSoilTab>(report, AccountingReportTabName.Soil, tab =>
+                    PriorityList<UIAccountingReportSoilPriorityItem>(tab, row => row.increaseButtonGlow = (row.increaseButton = GlowingButton(row, GlowElementID.PlantingUpButton)).GetComponent<UITutorialElementGlow>()));
+                TutorialKit.Glow(soil.button, GlowElementID.PlantingTab);
+                TutorialKit.Glow(soil.accountingReportTabGO.GetComponent<UIAccountingReportSoilTab>().percentageSoilSlider, GlowElementID.SoilPercentage);
                 Tab<UIAccountingReportTreesTab>(report, AccountingReportTabName.Trees, tab => PriorityList<UIAccountingReportTreePriorityItem>(tab));
                 Tab<UIAccountingReportStorageTab>(report, AccountingReportTabName.Storage, tab =>
                 {
@@ -127,11 +131,11 @@ namespace Start
             }
 
             /// <summary>A button that glows while the tutorial points at it.</summary>
-            static Button GlowingButton(Component row)
+            static Button GlowingButton(Component row, GlowElementID id)
             {
                 Button button = UIChild<Button>(row, "increaseButton");
                 button.gameObject.AddComponent<Image>();
-                button.gameObject.AddComponent<UITutorialElementGlow>().button = button;
+                TutorialKit.Glow(button, id, button.gameObject.AddComponent<UITutorialElementGlow>());
                 return button;
             }
 

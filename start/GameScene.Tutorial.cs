@@ -61,8 +61,6 @@ namespace Start
             TutorialKit.Glow(zones, GlowElementID.ZoneVisibility);
             UIChild<TextMeshProUGUI>(zones.transform.parent, "Key").gameObject.AddComponent<UIDIsplayKeyForZoneToggle>();
             TutorialKit.Glow(Get<HelpMenuToggle>(uiManager, "helpMenuToggle").toggle, GlowElementID.TutorialBook);
-            TutorialKit.Glow(Get<Button>(uiManager.GetComponentInChildren<NPCListButton>(true), "npcListButton"), GlowElementID.PopulationBookButton);
-            TutorialKit.Glow(Get<Button>(uiManager.GetComponentInChildren<FinancesBookButton>(true), "financesBookButton"), GlowElementID.WarehouseBook);
             GameMenuPanel panel = uiManager.GetMenuPanel();
             var categories = new Dictionary<string, GlowElementID>
             {
@@ -126,10 +124,7 @@ namespace Start
             TutorialKit.DropdownGlow(tenure.tenureTypeDropdown, GlowElementID.FeafFealtyTypeDropdown, GlowElementID.FeafFealtySocage, DropdownGlowActivatorType.ItemText)[0].optionKeyToActivate = "Tenancy_SC";
             TutorialKit.Glow(tenure.socageSlider, GlowElementID.FeafSocageSlider);
             TutorialKit.Glow(tenure.approveButton, GlowElementID.FeafConfirm);
-            UIZoneContextMenu zoneMenu = uiManager.UIZoneContextMenuPrefab.GetComponent<UIZoneContextMenu>();
-            foreach (var (button, id) in new[] { (zoneMenu.zoneDetailButton, GlowElementID.FeafButton), (zoneMenu.zonePrioritiesButton, GlowElementID.ZonePriorityManagementButton),
-                (zoneMenu.zoneFarmingButton, GlowElementID.ZoneSoilManagementButton), (zoneMenu.zoneAnimalsButton, GlowElementID.ZoneAnimalManagementButton) })
-                TutorialKit.Glow(button, id);
+            TutorialKit.Glow(Screen(UIDialogueName.PromoteGeneral).GetComponent<UIPromoteImportantPersonDialogue>().okButton, GlowElementID.ConfirmPromoteGeneral);
             TutorialKit.DropdownGlow(Screen(UIDialogueName.PromoteGeneral).GetComponent<UIPromoteImportantPersonDialogue>().dropdown,
                 GlowElementID.SelectGeneralRegimentDropdown, GlowElementID.SelectGeneralRegimentDropdownItem, DropdownGlowActivatorType.Auto);
             foreach (UITutorialElementGlow glow in uiManager.GetComponentsInChildren<UITutorialElementGlow>(true).Concat(InPrefabs<UITutorialElementGlow>()))
@@ -147,17 +142,19 @@ namespace Start
 
         static class TutorialKit
         {
-            /// <summary>The glow of a toggle, button or slider that a guided sequence points at: it registers when shown,
-            /// and the toggle turned on, the button clicked or the slider moved is the step.</summary>
-            public static void Glow(Selectable control, GlowElementID id)
+            /// <summary>The glow of a toggle, button, slider or input field that a guided sequence points at: it registers
+            /// when shown, and the toggle turned on, the button clicked, the slider moved or the input changed is the
+            /// step. A list item's glow (given), its screen turns on for the item that the sequence asks for.</summary>
+            public static void Glow(Selectable control, GlowElementID id, UITutorialElementGlow itemGlow = null)
             {
-                UITutorialElementGlow glow = control.gameObject.AddComponent<UITutorialElementGlow>();
+                UITutorialElementGlow glow = itemGlow ?? control.gameObject.AddComponent<UITutorialElementGlow>();
                 glow.glowID = id;
                 glow.toggle = control as Toggle;
                 glow.button = control as Button;
                 glow.slider = control as Slider;
+                glow.input = control as TMP_InputField;
                 glow.invokeToggleOnTrue = true;
-                glow.activeOnStart = true;
+                glow.activeOnStart = itemGlow == null;
             }
 
             /// <summary>The glow of a dropdown that a guided sequence points at (the click that opens its list is the

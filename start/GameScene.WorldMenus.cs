@@ -89,6 +89,13 @@ namespace Start
                 zoneMenu = ContextMenu<UIZoneContextMenu>("Zone Context Menu", menu =>
                     // A row of the zone's buildables: picking one selects it to build.
                     menu.tableListItemStructure = Part<BuildItemHoverTableStructure>(menu, row => row.buildItemhover = HoverKit.Tooltip(row, HoverKit.BuildItem), true).gameObject);
+                // What a guided sequence steps to from a zone: its tenure, its accounting tabs and the row of the buildable asked for.
+                UIZoneContextMenu zone = zoneMenu.GetComponent<UIZoneContextMenu>();
+                foreach (var (button, id) in new[] { (zone.zoneDetailButton, GlowElementID.FeafButton), (zone.zonePrioritiesButton, GlowElementID.ZonePriorityManagementButton),
+                    (zone.zoneFarmingButton, GlowElementID.ZoneSoilManagementButton), (zone.zoneAnimalsButton, GlowElementID.ZoneAnimalManagementButton) })
+                    TutorialKit.Glow(button, id);
+                BuildItemHoverTableStructure row = zone.tableListItemStructure.GetComponent<BuildItemHoverTableStructure>();
+                TutorialKit.Glow(row.buildButton, GlowElementID.QuickBuildItem, row.gameObject.AddComponent<UITutorialElementGlow>());
                 structureMenu = ContextMenu<UIInventoryContextMenu>("Structure Context Menu", menu =>
                 {
                     // The rows of resources, equipment and animals, and the labels between them.

@@ -226,6 +226,7 @@ namespace Start
             UIConfirmMessageDialogue confirmDialogue = confirm.GetComponent<UIConfirmMessageDialogue>();
             confirmDialogue.UIDeskScreenScript = confirm.GetComponent<UIDeskScreen>().WithParts();
             confirmDialogue.WithParts();
+            TutorialKit.Glow(confirmDialogue.okButton, GlowElementID.ConfirmMessageOKButton);
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.ConfirmMessageDialogue, confirm));
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.IntroScreen, Dialogue<UIIntroScreen>("Intro Screen").gameObject));
             // The screens of each part of the interface, in a file of its own.
