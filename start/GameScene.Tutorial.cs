@@ -122,6 +122,9 @@ namespace Start
             TutorialKit.DropdownGlow(tenure.familyDropdown, GlowElementID.FeafFamilyDropdown, GlowElementID.FeafFamilyDropdownContent,
                 DropdownGlowActivatorType.GlowingProfession, DropdownGlowActivatorType.UndefinedProfession);
             TutorialKit.DropdownGlow(tenure.tenureTypeDropdown, GlowElementID.FeafFealtyTypeDropdown, GlowElementID.FeafFealtySocage, DropdownGlowActivatorType.ItemText)[0].optionKeyToActivate = "Tenancy_SC";
+            TutorialKit.Glow(tenure.socageSlider, GlowElementID.FeafSocageSlider);
+            TutorialKit.Glow(tenure.approveButton, GlowElementID.FeafConfirm);
+            TutorialKit.Glow(Screen(UIDialogueName.PromoteGeneral).GetComponent<UIPromoteImportantPersonDialogue>().okButton, GlowElementID.ConfirmPromoteGeneral);
             TutorialKit.DropdownGlow(Screen(UIDialogueName.PromoteGeneral).GetComponent<UIPromoteImportantPersonDialogue>().dropdown,
                 GlowElementID.SelectGeneralRegimentDropdown, GlowElementID.SelectGeneralRegimentDropdownItem, DropdownGlowActivatorType.Auto);
             foreach (UITutorialElementGlow glow in uiManager.GetComponentsInChildren<UITutorialElementGlow>(true).Concat(InPrefabs<UITutorialElementGlow>()))
@@ -139,21 +142,25 @@ namespace Start
 
         static class TutorialKit
         {
-            /// <summary>The glow of a toggle that a guided sequence points at: it registers when shown, and the toggle
-            /// turned on is the step.</summary>
-            public static void Glow(Toggle toggle, GlowElementID id)
+            /// <summary>The glow of a toggle, button, slider or input field that a guided sequence points at: it registers
+            /// when shown, and the toggle turned on, the button clicked, the slider moved or the input changed is the
+            /// step. A list item's glow (given), its screen turns on for the item that the sequence asks for.</summary>
+            public static void Glow(Selectable control, GlowElementID id, UITutorialElementGlow itemGlow = null)
             {
-                UITutorialElementGlow glow = toggle.gameObject.AddComponent<UITutorialElementGlow>();
+                UITutorialElementGlow glow = itemGlow ?? control.gameObject.AddComponent<UITutorialElementGlow>();
                 glow.glowID = id;
-                glow.toggle = toggle;
+                glow.toggle = control as Toggle;
+                glow.button = control as Button;
+                glow.slider = control as Slider;
+                glow.input = control as TMP_InputField;
                 glow.invokeToggleOnTrue = true;
-                glow.activeOnStart = true;
+                glow.activeOnStart = itemGlow == null;
             }
 
             /// <summary>The glow of a dropdown that a guided sequence points at (the click that opens its list is the
             /// step), and the glow of its list's item, that the item's activators turn on when the item is one the
-            /// sequence asks for (a click on it is the next step). A profession's item is known by its icon: blank art
-            /// here (the professions ship no icons), whose name is no profession's.</summary>
+            /// sequence asks for (a click on it is the next step). A profession's item is known by its icon, the
+            /// option's sprite on the item's image (each profession's placeholder is named after it).</summary>
             public static UIDropdownItemGlowActivator[] DropdownGlow(TMP_Dropdown dropdown, GlowElementID id, GlowElementID itemID, params DropdownGlowActivatorType[] types)
             {
                 UITutorialElementGlow glow = dropdown.gameObject.AddComponent<UITutorialElementGlow>();
@@ -166,7 +173,7 @@ namespace Start
                 itemGlow.triggerOnPointerClick = true;
                 Image icon = null;
                 if (types.Contains(DropdownGlowActivatorType.GlowingProfession))
-                    (icon = UIChild<Image>(item, "Item Image")).sprite = BlankSprite();
+                    dropdown.itemImage = icon = UIChild<Image>(item, "Item Image");
                 return types.Select(type =>
                 {
                     UIDropdownItemGlowActivator activator = item.gameObject.AddComponent<UIDropdownItemGlowActivator>();

@@ -74,7 +74,10 @@ namespace Start
             Set(playerManager, "cursorScript", BuildCursor(worldGrid));
 
             GameManager gameManager = Add<GameManager>("Game Manager").WithAssets();
-            gameManager.goalsListItemPrefab = Prefab<PlayerGoalsListItem>("Goals List Item").gameObject;
+            PlayerGoalsListItem goalsListItem = Prefab<PlayerGoalsListItem>("Goals List Item");
+            // The tick shows once the goal is completed.
+            goalsListItem.completedImage.SetActive(false);
+            gameManager.goalsListItemPrefab = goalsListItem.gameObject;
             gameManager.nightShader = Child<Transform>(gameManager, "Night Shader").gameObject;
 
             Add<Debuffs.DebuffManager>("Debuff Manager").WithAssets();
@@ -223,6 +226,7 @@ namespace Start
             UIConfirmMessageDialogue confirmDialogue = confirm.GetComponent<UIConfirmMessageDialogue>();
             confirmDialogue.UIDeskScreenScript = confirm.GetComponent<UIDeskScreen>().WithParts();
             confirmDialogue.WithParts();
+            TutorialKit.Glow(confirmDialogue.okButton, GlowElementID.ConfirmMessageOKButton);
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.ConfirmMessageDialogue, confirm));
             library.library.Add(new UIDialogueLibraryItem(UIDialogueName.IntroScreen, Dialogue<UIIntroScreen>("Intro Screen").gameObject));
             // The screens of each part of the interface, in a file of its own.
