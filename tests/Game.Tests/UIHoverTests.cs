@@ -11,7 +11,7 @@ namespace Game.Tests
     /// <summary>The tooltips and hovers of the program's scene in a new game: the pointer entering a control (as the
     /// event system hands it on) shows what its code computes from the hovered thing, and leaving hides it.</summary>
     [Collection("Game singletons")]
-    public class UIHoverTests : IClassFixture<HudGame>
+    public partial class UIHoverTests : IClassFixture<HudGame>
     {
         readonly StartGame game;
         readonly int logFrom;

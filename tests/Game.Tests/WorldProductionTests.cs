@@ -281,7 +281,7 @@ namespace Game.Tests
 
     /// <summary>The settlement's production in play (see ProductionGame), a job a test, each run on until its end.</summary>
     [Collection("Game singletons")]
-    public class WorldProductionTests : IClassFixture<ProductionGame>
+    public partial class WorldProductionTests : IClassFixture<ProductionGame>
     {
         readonly ProductionGame world;
 
