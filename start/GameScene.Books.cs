@@ -189,6 +189,15 @@ namespace Start
                         tab.caravanMarketSubTypeToggle = MarketType(tab, MarketActionDataType.CaravanMarket);
                         tab.localButchersSubTypeToggle = MarketType(tab, MarketActionDataType.LocalButchers);
                     });
+                    // The action, the amount's mode and the pricing are one choice each (the tab sets only the chosen action on).
+                    foreach (Toggle[] choice in new[] { new[] { sellTab.buyMode, sellTab.sellMode, sellTab.ignoreMode }, new[] { sellTab.sellAllToggle, sellTab.untilLimitToggle, sellTab.sellSpecificToggle },
+                        new[] { sellTab.sellForFreeToggle, sellTab.sellForCaravanPriceToggle, sellTab.sellForCaravanThresholdPriceToggle, sellTab.sellForMarketPriceToggle, sellTab.sellForCustomPriceToggle } })
+                    {
+                        ToggleGroup group = Child<ToggleGroup>(sellTab, "Choice");
+                        choice[0].SetIsOnWithoutNotify(true);
+                        foreach (Toggle toggle in choice)
+                            toggle.group = group;
+                    }
                     foreach (FinancesTabName name in new[] { FinancesTabName.Donate, FinancesTabName.Trade, FinancesTabName.Seize, FinancesTabName.Purchase, FinancesTabName.Send })
                         Part<UIFinancesBookTabItem>(book.financeTabsController.tabParent.transform, item =>
                         {

@@ -89,7 +89,7 @@ namespace Game.Tests
 
         /// <summary>Picks a buildable in the build menu (its category, then its tab), drags it from one cell to another
         /// and lets it go with Escape.</summary>
-        static void Build(string category, string tab, Func<IBuildMenuAsset, bool> asset, Vector3Int from, Vector3Int to)
+        internal static void Build(string category, string tab, Func<IBuildMenuAsset, bool> asset, Vector3Int from, Vector3Int to)
         {
             BuildMenuToggle toggle = UIHudTests.Category(category);
             // After a screen closes, the panel slides back in before its toggles can be used.
@@ -112,7 +112,7 @@ namespace Game.Tests
 
         /// <summary>With the game paused and the view over the zone, a click on a free cell of it opens its menu, its
         /// detail button the tenure scroll, where the family is chosen and approved.</summary>
-        static void GiveZone(Zone zone, ActiveOrganization family)
+        internal static void GiveZone(Zone zone, ActiveOrganization family)
         {
             // A cell with nothing on it and no villager on it or beside it (who may be passing), on screen if one is.
             bool OnScreen(Vector3Int cell) => Camera.main.ScreenToViewportPoint(Camera.main.WorldToScreenPoint(WorldManager.instance.worldGrid.GetCellCenterLocal(cell))) is var view

@@ -1,0 +1,136 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The tutorial's Housing chapter played through the screens of the program's scene, as its goals ask, up to its
+    /// giving of meals.</summary>
+    [Collection("Game singletons")]
+    public class UITutorialHousingTests : IClassFixture<TutorialGame>
+    {
+        readonly TutorialGame tutorialGame;
+
+        public UITutorialHousingTests(TutorialGame tutorialGame) => this.tutorialGame = tutorialGame;
+
+        static Vector3Int V(int x, int y) => new Vector3Int(x, y, 0);
+
+        void Until(GoalGroupName group) => tutorialGame.FramesUntil(() => GameManager.instance.activeGoalGroupName == group, 3000);
+
+        /// <summary>Free ground on screen, the view moved right with the keys until there is some.</summary>
+        static Vector3Int Ground(int size)
+        {
+            for (int move = 0; ; move++)
+                try { return WorldMenuGame.FreeGround(size, size, bare: false); }
+                catch (Xunit.Sdk.XunitException) when (move < 20)
+                {
+                    for (int i = 0; i < 10; i++)
+                        WorldMenuGame.Frame(() => PlayerManager.instance.mainInputActions.Global.MoveCamera.Trigger(Vector2.right));
+                    WorldMenuGame.Frame(() => PlayerManager.instance.mainInputActions.Global.MoveCamera.Trigger(Vector2.zero));
+                }
+        }
+
+        /// <summary>The view panned to a cell, once it is still.</summary>
+        static void Show(Vector3Int cell)
+        {
+            CameraManager.instance.PanToPosition(cell);
+            Vector3 view = Vector3.zero;
+            for (int i = 0; i < 600 && view != Camera.main.transform.position; i++)
+            {
+                view = Camera.main.transform.position;
+                WorldMenuGame.Frame();
+            }
+        }
+
+        /// <summary>A zone drawn from the build menu's zones on free ground on screen.</summary>
+        static Zone Zone(string tab, ZoneName name, int size = 3)
+        {
+            Vector3Int corner = Ground(size);
+            ProductionGame.Build("Zones", tab, asset => asset is ZoneAsset zone && zone.zoneName == name, corner, corner + V(size - 1, size - 1));
+            return ProductionGame.Cell(corner).zone;
+        }
+
+        [Fact]
+        public void TheHousingChaptersGoalsUpToItsMealsAreDoneThroughTheScreensInOrder()
+        {
+            StartGame game = tutorialGame.game;
+            // The Intro chapter: the camera moved each way and zoomed both ways, the clock paused and sped up, the
+            // zones shown and hidden, the tutorial book opened.
+            MainInputActions input = PlayerManager.instance.mainInputActions;
+            foreach (Vector2 direction in new[] { Vector2.up, Vector2.down, Vector2.left, Vector2.right })
+            {
+                WorldMenuGame.Frame(() => input.Global.MoveCamera.Trigger(direction));
+                WorldMenuGame.Frame(() => input.Global.MoveCamera.Trigger(Vector2.zero));
+            }
+            foreach (float zoom in new[] { 1f, -1f })
+            {
+                WorldMenuGame.Frame(() => input.Global.Zoom.Trigger(zoom));
+                WorldMenuGame.Frame(() => input.Global.Zoom.Trigger(0f));
+            }
+            UIClock clock = UnityEngine.Object.FindObjectOfType<UIClock>();
+            StartGame.Click(clock.speedS);
+            StartGame.Click(clock.speedII);
+            Toggle zones = TutorialGame.Hud<Toggle>("zoneVisibleToggle");
+            StartGame.Click(zones);
+            game.Frames(1);
+            StartGame.Click(zones);
+            game.Frames(1);
+            tutorialGame.Close(tutorialGame.OpenTutorial());
+            Until(GoalGroupName.AssignHouseholds);
+
+            // The manor drawn, and a household given to each peasant family on its tenure scroll.
+            Zone("Manor", ZoneName.Manor);
+            foreach (NPCProfessionName profession in new[] { NPCProfessionName.Farming, NPCProfessionName.Foraging, NPCProfessionName.Fishing })
+                ProductionGame.GiveZone(Zone("Essentials", ZoneName.Household), ProductionGame.Family(profession));
+            Until(GoalGroupName.AssignWorkingZones);
+
+            // The farmland, royal forest and fishing pool, each given to the family of its trade.
+            foreach (var (zone, profession) in new[] { (ZoneName.Farmland, NPCProfessionName.Farming), (ZoneName.RoyalForest, NPCProfessionName.Foraging), (ZoneName.FishingPool, NPCProfessionName.Fishing) })
+                ProductionGame.GiveZone(Zone("Essentials", zone), ProductionGame.Family(profession));
+            Until(GoalGroupName.EnlistFirstServant);
+
+            // A farmer who does not head his family made a servant in the population book.
+            StartGame.Click(UnityEngine.Object.FindObjectOfType<NPCListButton>().GetComponentInChildren<Button>());
+            UIPopulationBook book = StartGame.Open<UIPopulationBook>();
+            game.Frames(30);
+            ActiveOrganization farmers = ProductionGame.Family(NPCProfessionName.Farming);
+            book.familyList.GetActiveFamilyList().Single(item => item.FamilyListItemText.text == farmers.worldOrganization.GetOrganizationName()).button.onClick.Invoke();
+            StartGame.Click(book.familytreeContent.GetComponentsInChildren<NPCTreeItem>().First(item => item.npc != null && item.npc != farmers.worldOrganization.GetHeadOfOrganization()
+                && item.npc.activeNPC.NPCStateAllowsToJoinServantOrMilitary()).npcButton);
+            StartGame.Click(book.forceToServantButton);
+            StartGame.Click(StartGame.Open<UIConfirmMessageDialogue>().okButton);
+            StartGame.Click(book.closeButton);
+            Until(GoalGroupName.SetupWarehouse);
+
+            // A storefront in the camp's warehouse, built by the builders; wood, planks and straw offered there for
+            // free on the finances book's trade tab.
+            Zone warehouse = BuildManager.instance.zoneDB.GetZonesByType(ZoneName.Warehouse)[0];
+            bool Bare(Vector3Int cell) => ProductionGame.Cell(cell) is var m && m.zone == warehouse && m.structure == null && m.structureBlueprint == null && m.trashpile == null;
+            Vector3Int store = warehouse.GetZoneTiles().First(cell => Bare(cell) && Bare(cell + Vector3Int.up) && Bare(cell + Vector3Int.down));
+            Show(store);
+            ProductionGame.Build("Storage", null, asset => asset is StructureAsset structure && structure.structureName == StructureName.Storefront, store, store);
+            StartGame.Click(clock.speedIV);
+            tutorialGame.FramesUntil(() => ProductionGame.Cell(store).structure != null, 12000);
+            StartGame.Click(SocietyTestScene.Get<Button>(UnityEngine.Object.FindObjectOfType<FinancesBookButton>(), "financesBookButton"));
+            UIFinancesBook finances = StartGame.Open<UIFinancesBook>();
+            game.Frames(30);
+            StartGame.Click(finances.financeTabsController.tabItems.Cast<UIFinancesBookTabItem>().Single(item => item.tabName == FinancesTabName.Trade).button);
+            UIWarehouseSellTab trade = finances.GetComponentInChildren<UIWarehouseSellTab>();
+            foreach (var (resource, amount) in new[] { (ResourceName.Wood, 100), (ResourceName.WoodPlank, 200), (ResourceName.Straw, 500) })
+            {
+                UIWarehouseResourceCategoryOptionsItem category = trade.GetComponentsInChildren<UIWarehouseResourceCategoryOptionsItem>().First(item => item.items.Any(toggle => toggle.resource?.resourceName == resource));
+                if (!category.isOpen)
+                    StartGame.Click(category.categoryButton);
+                StartGame.Click(category.items.Single(toggle => toggle.resource?.resourceName == resource).toggle);
+                StartGame.Click(trade.sellMode);
+                StartGame.Click(trade.sellSpecificToggle);
+                trade.marketSettingsAmountInput.text = amount.ToString();
+                StartGame.Click(trade.marketSettingsSetButton);
+                StartGame.Click(trade.sellForFreeToggle);
+            }
+            Until(GoalGroupName.DonateResources);
+            game.AssertNoExceptionsLogged();
+        }
+    }
+}
