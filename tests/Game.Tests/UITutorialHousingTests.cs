@@ -55,29 +55,9 @@ namespace Game.Tests
         public void TheHousingChaptersGoalsUpToItsMealsAreDoneThroughTheScreensInOrder()
         {
             StartGame game = tutorialGame.game;
-            // The Intro chapter: the camera moved each way and zoomed both ways, the clock paused and sped up, the
-            // zones shown and hidden, the tutorial book opened.
-            MainInputActions input = PlayerManager.instance.mainInputActions;
-            foreach (Vector2 direction in new[] { Vector2.up, Vector2.down, Vector2.left, Vector2.right })
-            {
-                WorldMenuGame.Frame(() => input.Global.MoveCamera.Trigger(direction));
-                WorldMenuGame.Frame(() => input.Global.MoveCamera.Trigger(Vector2.zero));
-            }
-            foreach (float zoom in new[] { 1f, -1f })
-            {
-                WorldMenuGame.Frame(() => input.Global.Zoom.Trigger(zoom));
-                WorldMenuGame.Frame(() => input.Global.Zoom.Trigger(0f));
-            }
-            UIClock clock = UnityEngine.Object.FindObjectOfType<UIClock>();
-            StartGame.Click(clock.speedS);
-            StartGame.Click(clock.speedII);
-            Toggle zones = TutorialGame.Hud<Toggle>("zoneVisibleToggle");
-            StartGame.Click(zones);
-            game.Frames(1);
-            StartGame.Click(zones);
-            game.Frames(1);
-            tutorialGame.Close(tutorialGame.OpenTutorial());
-            Until(GoalGroupName.AssignHouseholds);
+            // The Intro chapter, as the glow tests play it.
+            UITutorialGlowTests.PlayIntro(tutorialGame);
+            UIClock clock = Object.FindObjectOfType<UIClock>();
 
             // The manor drawn, and a household given to each peasant family on its tenure scroll.
             Zone("Manor", ZoneName.Manor);
