@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The tutorial's Housing chapter played through the screens of the program's scene, as its goals ask, up to its
-    /// giving of meals.</summary>
+    /// households' building.</summary>
     [Collection("Game singletons")]
     public class UITutorialHousingTests : IClassFixture<TutorialGame>
     {
@@ -130,6 +130,26 @@ namespace Game.Tests
                 StartGame.Click(trade.sellForFreeToggle);
             }
             Until(GoalGroupName.DonateResources);
+
+            // Meals given on the book's giving tab to each peasant family, chosen in its list, once the book (which the
+            // game may open again) has opened.
+            tutorialGame.FramesUntil(() => finances.bookopened, 600);
+            StartGame.Click(finances.financeTabsController.tabItems.Cast<UIFinancesBookTabItem>().Single(item => item.tabName == FinancesTabName.Donate).button);
+            UIWarehouseGenericTab giving = finances.GetComponentInChildren<UIWarehouseGenericTab>();
+            foreach (var (profession, amount) in new[] { (NPCProfessionName.Fishing, 150), (NPCProfessionName.Farming, 250), (NPCProfessionName.Foraging, 250) })
+            {
+                // The family by its profession's icon: two families may share a name.
+                int family = giving.organizationSelectionDropdown.options.FindIndex(option => option.image == NPCManager.instance.GetProfessionIcon(profession));
+                StartGame.Click(giving.organizationSelectionDropdown);
+                StartGame.Click(UIMainMenuControlTests.Items(giving.organizationSelectionDropdown)[family]);
+                UIWarehouseResourceCategoryItem meals = giving.categoryItemsPlayer.Values.First(category => category.categoryResourceItems.ContainsKey(ResourceName.NormalMeal));
+                if (!meals.isOpen)
+                    StartGame.Click(meals.categoryButton);
+                UIWarehouseResourceListItem row = meals.categoryResourceItems[ResourceName.NormalMeal];
+                row.amountInput.text = amount.ToString();
+                StartGame.Click(row.actionButton);
+            }
+            Until(GoalGroupName.BuildHouseholds);
             game.AssertNoExceptionsLogged();
         }
     }
