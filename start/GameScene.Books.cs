@@ -237,6 +237,8 @@ namespace Start
                 // Nothing is chosen to trade until a resource or an animal is picked.
                 sellTab.activeResource = null;
                 sellTab.activeAnimal = null;
+                // A category's glow shows once it is evaluated (closed with the item that a sell sequence asks for in it).
+                sellTab.resourceCategoryGridItem.categoryGlow.SetActive(false);
                 UIWarehouseResourceItemToggle itemToggle = sellTab.resourceCategoryGridItem.resourceItemToggle;
                 itemToggle.resource = null;
                 itemToggle.animal = null;

@@ -151,4 +151,50 @@ namespace Game.Tests
             tutorialGame.game.AssertNoExceptionsLogged();
         }
     }
+
+    /// <summary>A sell goal's how-to in the Housing chapter of a tutorial game, played up to it through the screens.</summary>
+    [Collection("Game singletons")]
+    public class UITutorialSellGlowTests : IClassFixture<TutorialGame>
+    {
+        readonly TutorialGame tutorialGame;
+
+        public UITutorialSellGlowTests(TutorialGame tutorialGame) => this.tutorialGame = tutorialGame;
+
+        static Zone Zone(string zone) => ProductionGame.Cell(UITutorialGlowTests.BuildZone(zone)).zone;
+
+        [Fact]
+        public void TheWoodsSaleHowToGlowsTheWoodOnTheTradeTab()
+        {
+            UITutorialGlowTests.PlayIntro(tutorialGame);
+            UITutorialGlowTests.BuildZone("Manor/Manor");
+            foreach (var (zone, profession) in new[] { ("Essentials/Household", NPCProfessionName.Farming), ("Essentials/Household", NPCProfessionName.Foraging), ("Essentials/Household", NPCProfessionName.Fishing),
+                ("Essentials/Farmland", NPCProfessionName.Farming), ("Essentials/RoyalForest", NPCProfessionName.Foraging), ("Essentials/FishingPool", NPCProfessionName.Fishing) })
+                ProductionGame.GiveZone(Zone(zone), ProductionGame.Family(profession));
+            tutorialGame.FramesUntil(() => GameManager.instance.activeGoalGroupName == GoalGroupName.EnlistFirstServant, 3000);
+            StartGame.Click(Object.FindObjectOfType<NPCListButton>().GetComponentInChildren<Button>());
+            UIPopulationBook book = StartGame.Open<UIPopulationBook>();
+            tutorialGame.game.Frames(30);
+            ActiveOrganization farmers = ProductionGame.Family(NPCProfessionName.Farming);
+            book.familyList.GetActiveFamilyList().Single(item => item.FamilyListItemText.text == farmers.worldOrganization.GetOrganizationName()).button.onClick.Invoke();
+            StartGame.Click(book.familytreeContent.GetComponentsInChildren<NPCTreeItem>().First(item => item.npc != null && item.npc != farmers.worldOrganization.GetHeadOfOrganization()
+                && item.npc.activeNPC.NPCStateAllowsToJoinServantOrMilitary()).npcButton);
+            StartGame.Click(book.forceToServantButton);
+            StartGame.Click(StartGame.Open<UIConfirmMessageDialogue>().okButton);
+            StartGame.Click(book.closeButton);
+            tutorialGame.FramesUntil(() => GameManager.instance.activeGoalGroupName == GoalGroupName.SetupWarehouse && !UIManager.instance.HasUIDialogueQueuedOrOpened(), 3000);
+
+            // The wood's goal (after the storefront's): the finances book, its trade tab, and there the wood alone glows, no category.
+            StartGame.Click(UITutorialGlowTests.Goals()[1].howToButton);
+            StartGame.Click(SocietyTestScene.Get<Button>(Object.FindObjectOfType<FinancesBookButton>(), "financesBookButton"));
+            UIFinancesBook finances = StartGame.Open<UIFinancesBook>();
+            tutorialGame.FramesUntil(() => finances.bookopened, 600);
+            StartGame.Click(finances.financeTabsController.tabItems.Cast<UIFinancesBookTabItem>().Single(item => item.tabName == FinancesTabName.Trade).button);
+            tutorialGame.game.Frames(2);
+            Assert.Equal(GlowElementID.WarehouseTradeItem, TutorialSequenceManager.instance.GetActiveGlowElement());
+            UIWarehouseResourceCategoryOptionsItem[] categories = finances.GetComponentsInChildren<UIWarehouseResourceCategoryOptionsItem>();
+            Assert.Equal(new[] { ResourceName.Wood }, categories.SelectMany(category => category.items).Where(item => item.tutorialGlow.glowImage.gameObject.activeSelf).Select(item => item.resource.resourceName));
+            Assert.DoesNotContain(categories, category => category.categoryGlow.activeSelf);
+            tutorialGame.game.AssertNoExceptionsLogged();
+        }
+    }
 }
