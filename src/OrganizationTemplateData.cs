@@ -138,8 +138,7 @@ public class OrganizationTemplateData
 
     /// <summary>
     /// childHasPartner and grandchildrenByChild need at least childrenAmount entries, or the
-    /// indexing below throws. A non-empty grandchildrenByChild moves every generation up one age
-    /// group.
+    /// indexing below throws. The head and partner are adults, the generations below them Young.
     /// </summary>
     public void RandomizeDefaultValues(bool withPartner, int childrenAmount, List<bool> childHasPartner, List<int> grandchildrenByChild, bool hasNobleOrigin = false)
     {
@@ -149,7 +148,7 @@ public class OrganizationTemplateData
         DefaultEquipmentSet equipmentSet = hasNobleOrigin ? DefaultEquipmentSet.Noble : DefaultEquipmentSet.Peasant;
 
         organizationHeadData = new NPCTemplateData();
-        organizationHeadData.RandomizeDefaultValues(grandchildrenByChild.Count > 0 ? NPCAgeGroup.Adult : NPCAgeGroup.Young, (Gender)Random.Range(0, 2), false, false, hasNobleOrigin, equipmentSet);
+        organizationHeadData.RandomizeDefaultValues(NPCAgeGroup.Adult, (Gender)Random.Range(0, 2), false, false, hasNobleOrigin, equipmentSet);
         // The caller's list is stored, not copied, so changing it later also changes this
         // template.
         this.grandchildrenByChild = grandchildrenByChild;
@@ -182,7 +181,7 @@ public class OrganizationTemplateData
             organizationHeadPartnerData = new NPCTemplateData();
 
             // The partner is forced to like the head's sex, so the attraction works both ways.
-            organizationHeadPartnerData.RandomizeDefaultValues(grandchildrenByChild.Count > 0 ? NPCAgeGroup.Adult : NPCAgeGroup.Young, partnerGender, organizationHeadData.sexID == (int)Gender.Male,
+            organizationHeadPartnerData.RandomizeDefaultValues(NPCAgeGroup.Adult, partnerGender, organizationHeadData.sexID == (int)Gender.Male,
                 organizationHeadData.sexID == (int)Gender.Female, hasNobleOrigin, equipmentSet);
 
             int skinToneToUseForChildren;

@@ -59,7 +59,7 @@ namespace Game.Tests
         }
 
         /// <summary>The sequence's active step, glowing on the given control.</summary>
-        static void AssertGlows(GlowElementID step, Component control)
+        internal static void AssertGlows(GlowElementID step, Component control)
         {
             Assert.Equal(step, TutorialSequenceManager.instance.GetActiveGlowElement());
             Assert.True(control.GetComponents<UITutorialElementGlow>().Single(glow => glow.glowID == step).glowImage.gameObject.activeSelf, step.ToString());
@@ -152,18 +152,18 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>A sell goal's how-to in the Housing chapter of a tutorial game, played up to it through the screens.</summary>
+    /// <summary>The first servant's and a sell goal's how-tos in the Housing chapter of a tutorial game, played up to them through the screens.</summary>
     [Collection("Game singletons")]
-    public class UITutorialSellGlowTests : IClassFixture<TutorialGame>
+    public class UITutorialServantAndSellGlowTests : IClassFixture<TutorialGame>
     {
         readonly TutorialGame tutorialGame;
 
-        public UITutorialSellGlowTests(TutorialGame tutorialGame) => this.tutorialGame = tutorialGame;
+        public UITutorialServantAndSellGlowTests(TutorialGame tutorialGame) => this.tutorialGame = tutorialGame;
 
         static Zone Zone(string zone) => ProductionGame.Cell(UITutorialGlowTests.BuildZone(zone)).zone;
 
         [Fact]
-        public void TheWoodsSaleHowToGlowsTheWoodOnTheTradeTab()
+        public void TheFirstServantsHowToGlowsAnActionThatCanBeTakenAndTheWoodsSaleHowToTheWoodOnTheTradeTab()
         {
             UITutorialGlowTests.PlayIntro(tutorialGame);
             UITutorialGlowTests.BuildZone("Manor/Manor");
@@ -171,9 +171,13 @@ namespace Game.Tests
                 ("Essentials/Farmland", NPCProfessionName.Farming), ("Essentials/RoyalForest", NPCProfessionName.Foraging), ("Essentials/FishingPool", NPCProfessionName.Fishing) })
                 ProductionGame.GiveZone(Zone(zone), ProductionGame.Family(profession));
             tutorialGame.FramesUntil(() => GameManager.instance.activeGoalGroupName == GoalGroupName.EnlistFirstServant, 3000);
+            StartGame.Click(UITutorialGlowTests.Goals()[0].howToButton);
             StartGame.Click(Object.FindObjectOfType<NPCListButton>().GetComponentInChildren<Button>());
             UIPopulationBook book = StartGame.Open<UIPopulationBook>();
             tutorialGame.game.Frames(30);
+            // The servant's how-to: the book opens on a family's head, and the action that it glows can be taken on them.
+            UITutorialGlowTests.AssertGlows(GlowElementID.RulingActionEnlistServant, book.forceToServantButton);
+            Assert.True(book.forceToServantButton.interactable);
             ActiveOrganization farmers = ProductionGame.Family(NPCProfessionName.Farming);
             book.familyList.GetActiveFamilyList().Single(item => item.FamilyListItemText.text == farmers.worldOrganization.GetOrganizationName()).button.onClick.Invoke();
             StartGame.Click(book.familytreeContent.GetComponentsInChildren<NPCTreeItem>().First(item => item.npc != null && item.npc != farmers.worldOrganization.GetHeadOfOrganization()
