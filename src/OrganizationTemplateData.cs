@@ -138,8 +138,8 @@ public class OrganizationTemplateData
 
     /// <summary>
     /// childHasPartner and grandchildrenByChild need at least childrenAmount entries, or the
-    /// indexing below throws. A non-empty grandchildrenByChild moves every generation up one age
-    /// group.
+    /// indexing below throws. The head and the partner are adults, as a ruling family's head and
+    /// partner are made in LoadingManager.
     /// </summary>
     public void RandomizeDefaultValues(bool withPartner, int childrenAmount, List<bool> childHasPartner, List<int> grandchildrenByChild, bool hasNobleOrigin = false)
     {
@@ -149,7 +149,7 @@ public class OrganizationTemplateData
         DefaultEquipmentSet equipmentSet = hasNobleOrigin ? DefaultEquipmentSet.Noble : DefaultEquipmentSet.Peasant;
 
         organizationHeadData = new NPCTemplateData();
-        organizationHeadData.RandomizeDefaultValues(grandchildrenByChild.Count > 0 ? NPCAgeGroup.Adult : NPCAgeGroup.Young, (Gender)Random.Range(0, 2), false, false, hasNobleOrigin, equipmentSet);
+        organizationHeadData.RandomizeDefaultValues(NPCAgeGroup.Adult, (Gender)Random.Range(0, 2), false, false, hasNobleOrigin, equipmentSet);
         // The caller's list is stored, not copied, so changing it later also changes this
         // template.
         this.grandchildrenByChild = grandchildrenByChild;
@@ -182,7 +182,7 @@ public class OrganizationTemplateData
             organizationHeadPartnerData = new NPCTemplateData();
 
             // The partner is forced to like the head's sex, so the attraction works both ways.
-            organizationHeadPartnerData.RandomizeDefaultValues(grandchildrenByChild.Count > 0 ? NPCAgeGroup.Adult : NPCAgeGroup.Young, partnerGender, organizationHeadData.sexID == (int)Gender.Male,
+            organizationHeadPartnerData.RandomizeDefaultValues(NPCAgeGroup.Adult, partnerGender, organizationHeadData.sexID == (int)Gender.Male,
                 organizationHeadData.sexID == (int)Gender.Female, hasNobleOrigin, equipmentSet);
 
             int skinToneToUseForChildren;

@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The tutorial's Housing chapter played through the screens of the program's scene, as its goals ask, up to its
-    /// households' building.</summary>
+    /// <summary>The tutorial's Housing chapter played through the screens of the program's scene, as its goals ask, up to the
+    /// next chapter's first goals.</summary>
     [Collection("Game singletons")]
     public class UITutorialHousingTests : IClassFixture<TutorialGame>
     {
@@ -52,7 +52,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheHousingChaptersGoalsUpToItsMealsAreDoneThroughTheScreensInOrder()
+        public void TheHousingChaptersGoalsAreDoneThroughTheScreensInOrderUpToTheNextChaptersFirstGoals()
         {
             StartGame game = tutorialGame.game;
             // The Intro chapter, as the glow tests play it.
@@ -61,8 +61,12 @@ namespace Game.Tests
 
             // The manor drawn, and a household given to each peasant family on its tenure scroll.
             Zone("Manor", ZoneName.Manor);
-            foreach (NPCProfessionName profession in new[] { NPCProfessionName.Farming, NPCProfessionName.Foraging, NPCProfessionName.Fishing })
-                ProductionGame.GiveZone(Zone("Essentials", ZoneName.Household), ProductionGame.Family(profession));
+            var households = new[] { NPCProfessionName.Farming, NPCProfessionName.Foraging, NPCProfessionName.Fishing }.Select(profession =>
+            {
+                Zone household = Zone("Essentials", ZoneName.Household, 6);
+                ProductionGame.GiveZone(household, ProductionGame.Family(profession));
+                return household;
+            }).ToList();
             Until(GoalGroupName.AssignWorkingZones);
 
             // The farmland, royal forest and fishing pool, each given to the family of its trade.
@@ -130,6 +134,26 @@ namespace Game.Tests
                 StartGame.Click(row.actionButton);
             }
             Until(GoalGroupName.BuildHouseholds);
+            StartGame.Click(finances.closeBookButton);
+
+            // Each household walled round with hay, a wooden door in its front wall and a straw bed inside; the clock
+            // run until its family has built them of the straw and planks it took at the storefront, and the next
+            // chapter's first goals come.
+            System.Func<IBuildMenuAsset, bool> hay = asset => asset is WallAsset wall && wall.wallName == WallName.HayWall;
+            foreach (Zone household in households)
+            {
+                Vector3Int house = household.GetZoneTiles().OrderBy(cell => cell.x + cell.y).First();
+                Show(house + V(2, 2));
+                ProductionGame.Build("Walls", null, hay, house, house + V(0, 5));
+                ProductionGame.Build("Walls", null, hay, house + V(1, 5), house + V(5, 5));
+                ProductionGame.Build("Walls", null, hay, house + V(5, 0), house + V(5, 4));
+                ProductionGame.Build("Walls", null, hay, house + V(1, 0), house + V(1, 0));
+                ProductionGame.Build("Walls", null, hay, house + V(3, 0), house + V(4, 0));
+                ProductionGame.Build("Walls", null, asset => asset is StructureAsset door && door.structureName == StructureName.WoodenDoor, house + V(2, 0), house + V(2, 0));
+                ProductionGame.Build("Furniture", null, asset => asset is StructureAsset bed && bed.structureName == StructureName.StrawBed, house + V(2, 2), house + V(2, 2));
+            }
+            StartGame.Click(clock.speedIV);
+            tutorialGame.FramesUntil(() => GameManager.instance.activeGoalGroupName == GoalGroupName.SetupFarm, 40000);
             game.AssertNoExceptionsLogged();
         }
     }
