@@ -10,11 +10,10 @@ namespace Game.Tests
 {
     /// <summary>
     /// A standard new game in which the player sets the settlement to work through the build menu, the accounting
-    /// report and the tenure screen: a farmland with two farming spots; once the spots stand, the
-    /// farmland given to the farmers, potatoes chosen for it and half of it left fallow, then the ruler's manor (a
-    /// house of hay walls with a door, a straw roof and a fireplace), a royal forest where the trees stand thickest
-    /// with a saw horse, given to the foragers once it stands, a floor, a bar and a campfire and a marketplace with a
-    /// storefront. It runs at speed IV, a frame a third of a second long (as on a slow machine), and watches what passes
+    /// report and the tenure screen: a farmland with two farming spots, a royal forest where the trees stand
+    /// thickest with a saw horse, given to the foragers once it stands, and a marketplace with a storefront; once the
+    /// spots stand, the farmland given to the farmers, potatoes chosen for it and half of it left fallow, then the
+    /// ruler's manor (a house of hay walls with a door, a straw roof and a fireplace), a floor, a bar and a campfire. It runs at speed IV, a frame a third of a second long (as on a slow machine), and watches what passes
     /// within a frame.
     /// </summary>
     public sealed class ProductionGame : IDisposable
@@ -53,6 +52,19 @@ namespace Game.Tests
             Build("Zones", "Essentials", asset => asset is ZoneAsset zone && zone.zoneName == ZoneName.Farmland, farm, farm + V(4, 2));
             foreach (Vector3Int spot in spots)
                 Build("Production", "Essentials", asset => asset is StructureAsset structure && structure.structureName == StructureName.FarmingSpot, spot, spot);
+            // The foragers' royal forest where the trees stand thickest, with its saw horse, and the marketplace: they
+            // gather and sell there before their first meals run out.
+            Vector3Int ruler = Ruler();
+            forest = Enumerable.Range(-25, 44).SelectMany(x => Enumerable.Range(-14, 22).Select(y => ruler + V(x, y)))
+                .Where(cell => Area(cell - V(1, 1), 8, 8).All(c => Cell(c).zone == null && Cell(c).terrainType != TerrainTypeName.Water))
+                .OrderByDescending(cell => Area(cell, 6, 6).Count(c => IsTree(Cell(c).structure))).First();
+            Build("Zones", "Essentials", asset => asset is ZoneAsset zone && zone.zoneName == ZoneName.RoyalForest, forest, forest + V(5, 5));
+            sawHorse = Area(forest + V(0, 1), 5, 5).First(cell => new[] { cell, cell + V(1, 0), cell - V(0, 1) }.All(c => Cell(c).structure == null && Cell(c).terrainType == TerrainTypeName.Grass));
+            Build("Production", "Essentials", asset => asset is StructureAsset structure && structure.structureName == StructureName.SawHorse, sawHorse, sawHorse);
+            // The storefront's seller stands behind it, its buyers in front.
+            Vector3Int market = FreeGround(4, 3);
+            Build("Zones", "Essentials", asset => asset is ZoneAsset zone && zone.zoneName == ZoneName.Marketplace, market, market + V(3, 2));
+            Build("Storage", null, asset => asset is StructureAsset store && store.structureName == StructureName.Storefront, market + V(1, 1), market + V(1, 1));
             foragersMoneyAtStart = Family(NPCProfessionName.Foraging).GetInventory().GetResourceAmount(ResourceName.Money);
             planksAtStart = PlayerManager.instance.playerInventory.GetInventory().GetResourceAmount(ResourceName.WoodPlank);
             StartGame.Click(UnityEngine.Object.FindObjectOfType<UIClock>().speedIV);
@@ -180,8 +192,8 @@ namespace Game.Tests
                 WorldMenuGame.Frame();
         }
 
-        /// <summary>Once the farming spots stand (the builders build them first): the manor, the royal forest with its
-        /// saw horse, and the floor, bar and campfire.</summary>
+        /// <summary>Once the farming spots stand (the builders build them first): the manor, and the floor, bar and
+        /// campfire.</summary>
         void BuildTheRest()
         {
             // The manor: hay walls around two by two cells, the door in the bottom wall, the fireplace at the back.
@@ -195,21 +207,10 @@ namespace Game.Tests
             Build("Zones", "Manor", asset => asset is ZoneAsset zone && zone.zoneName == ZoneName.Manor, house + V(1, 1), house + V(2, 2));
             Build("Furniture", null, asset => asset is StructureAsset fireplace && fireplace.structureName == StructureName.Fireplace, house + V(1, 2), house + V(1, 2));
             Build("Roofs", null, asset => asset is RoofAsset roof && roof.roofName == RoofName.StrawRoof, house + V(1, 1), house + V(2, 2));
-            Vector3Int ruler = Ruler();
-            forest = Enumerable.Range(-25, 44).SelectMany(x => Enumerable.Range(-14, 22).Select(y => ruler + V(x, y)))
-                .Where(cell => Area(cell - V(1, 1), 8, 8).All(c => Cell(c).zone == null && Cell(c).terrainType != TerrainTypeName.Water))
-                .OrderByDescending(cell => Area(cell, 6, 6).Count(c => IsTree(Cell(c).structure))).First();
-            Build("Zones", "Essentials", asset => asset is ZoneAsset zone && zone.zoneName == ZoneName.RoyalForest, forest, forest + V(5, 5));
-            sawHorse = Area(forest + V(0, 1), 5, 5).First(cell => new[] { cell, cell + V(1, 0), cell - V(0, 1) }.All(c => Cell(c).structure == null && Cell(c).terrainType == TerrainTypeName.Grass));
-            Build("Production", "Essentials", asset => asset is StructureAsset structure && structure.structureName == StructureName.SawHorse, sawHorse, sawHorse);
             blueprints = FreeGround(7, 1);
             Build("Floors", null, asset => asset is FloorAsset floor && floor.floorName == FloorName.BirchWood, blueprints, blueprints);
             Build("Storage", null, asset => asset is StructureAsset bar && bar.structureName == StructureName.Bar, blueprints + V(2, 0), blueprints + V(2, 0));
             Build("Production", "Essentials", asset => asset is StructureAsset campfire && campfire.structureName == StructureName.Campfire, blueprints + V(5, 0), blueprints + V(5, 0));
-            // The storefront's seller stands behind it, its buyers in front.
-            Vector3Int market = FreeGround(4, 3);
-            Build("Zones", "Essentials", asset => asset is ZoneAsset zone && zone.zoneName == ZoneName.Marketplace, market, market + V(3, 2));
-            Build("Storage", null, asset => asset is StructureAsset store && store.structureName == StructureName.Storefront, market + V(1, 1), market + V(1, 1));
         }
 
         /// <summary>Runs frames at speed until done, for at most the given game days, handing out each zone once what
@@ -238,11 +239,11 @@ namespace Game.Tests
                 SowPotatoes(Family(NPCProfessionName.Farming), farmland);
                 BuildTheRest();
             }
-            if (farmland.GetZoneTenure() == null)
-                return;
             Zone royalForest = Cell(forest).zone;
             if (royalForest.GetZoneTenure() == null && Cell(sawHorse).structure != null)
                 GiveZone(royalForest, Family(NPCProfessionName.Foraging));
+            if (farmland.GetZoneTenure() == null)
+                return;
             ActiveOrganization foragers = Family(NPCProfessionName.Foraging);
             // The families go hungry after some days, and may die out.
             foragersMoneyMost = Math.Max(foragersMoneyMost, foragers?.GetInventory().GetResourceAmount(ResourceName.Money) ?? 0);
