@@ -153,13 +153,7 @@ namespace Game.Tests
                 ProductionGame.Build("Furniture", null, asset => asset is StructureAsset bed && bed.structureName == StructureName.StrawBed, house + V(2, 2), house + V(2, 2));
             }
             StartGame.Click(clock.speedIV);
-            // Frames a third of a second long, as on a slow machine: the building takes some game days.
-            for (int i = 0; i < 3000 && GameManager.instance.activeGoalGroupName != GoalGroupName.SetupFarm; i++)
-            {
-                UnityEngine.InputSystem.InputSystem.Update();
-                PlayerLoopDriver.RunFrame(1f / 3);
-            }
-            Until(GoalGroupName.SetupFarm);
+            tutorialGame.FramesUntil(() => GameManager.instance.activeGoalGroupName == GoalGroupName.SetupFarm, 40000);
             game.AssertNoExceptionsLogged();
         }
     }
