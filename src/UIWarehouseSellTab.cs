@@ -1066,9 +1066,15 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
         // The item a sell sequence asks for glows from the start, not only once another item is picked.
         bool selling = TutorialSequenceManager.instance.IsTutorialSequenceActive(GlowSequenceID.SellForFree) || TutorialSequenceManager.instance.IsTutorialSequenceActive(GlowSequenceID.SellOnMarket);
         foreach (UIWarehouseResourceCategoryOptionsItem categoryItem in categoryOptionItems)
+        {
             if (!categoryItem.isAnimalType)
+            {
                 foreach (UIWarehouseResourceItemToggle item in categoryItem.items)
+                {
                     item.tutorialGlow.ToggleActivated(selling && item.resource.resourceName == TutorialSequenceManager.instance.GetTutorialSequenceData().LinkedResource);
+                }
+            }
+        }
 
         if (TutorialSequenceManager.instance.IsTutorialSequenceActive(GlowSequenceID.DonateResources))
         {
