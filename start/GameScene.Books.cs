@@ -84,7 +84,10 @@ namespace Start
                     book.questDeliveryItemPrefab = Template<QuestDeliveryItem>(book);
                     book.questDeliveryResourceItemPrefab = Template<QuestDeliveryResourceItem>(book);
                     book.ownershpiItemPrefab = Template<UIZoneNameDisplayItem>(book).gameObject;
+                    // The regiment types, one chosen at a time.
+                    book.regimentTogglesParent = UIChild<ToggleGroup>(book, "regimentTogglesParent").GetComponent<RectTransform>();
                     book.regimentItemToggle = Template<RegimentItemToggle>(book);
+                    book.regimentItemToggle.toggle.group = book.regimentTogglesParent.GetComponent<ToggleGroup>();
                     book.equipmentForSlotTogglePrefab = Part<EquipmentForSlotToggle>(book, toggle => toggle.populationBook = book, true);
                     book.selectedEquipmentRecipeItem = Template<ResourceListItem>(book);
                     Toggle day = Template<Toggle>(book);
