@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.Events (Unity is not on this machine): UnityAction delegates and
 // UnityEvent with 0 to 4 arguments. Listeners added with AddListener are called in the order they were
 // added; Invoke calls those present when it starts, so a listener may add or remove listeners safely.
+// As in Unity, Invoke passes over a listener whose target is a destroyed UnityEngine.Object.
 // The classes are not sealed and are [Serializable], since src derives its own events from them.
 // Listeners added at run time are not serialized (Object.Instantiate gives a clone fresh, empty events).
 using System;
@@ -51,6 +52,9 @@ namespace UnityEngine.Events
         protected Delegate[] Listeners => listeners ?? (listeners = Array.Empty<Delegate>());
 
         public void RemoveAllListeners() => listeners = Array.Empty<Delegate>();
+
+        /// <summary>False for a listener whose target is a destroyed UnityEngine.Object, as Unity skips it.</summary>
+        protected static bool AllowInvoke(Delegate listener) => !(listener.Target is Object target) || target != null;
     }
 
     [Serializable]
@@ -63,7 +67,8 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (Delegate listener in Listeners)
-                ((UnityAction)listener)();
+                if (AllowInvoke(listener))
+                    ((UnityAction)listener)();
         }
     }
 
@@ -77,7 +82,8 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0)
         {
             foreach (Delegate listener in Listeners)
-                ((UnityAction<T0>)listener)(arg0);
+                if (AllowInvoke(listener))
+                    ((UnityAction<T0>)listener)(arg0);
         }
     }
 
@@ -91,7 +97,8 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0, T1 arg1)
         {
             foreach (Delegate listener in Listeners)
-                ((UnityAction<T0, T1>)listener)(arg0, arg1);
+                if (AllowInvoke(listener))
+                    ((UnityAction<T0, T1>)listener)(arg0, arg1);
         }
     }
 
@@ -105,7 +112,8 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {
             foreach (Delegate listener in Listeners)
-                ((UnityAction<T0, T1, T2>)listener)(arg0, arg1, arg2);
+                if (AllowInvoke(listener))
+                    ((UnityAction<T0, T1, T2>)listener)(arg0, arg1, arg2);
         }
     }
 
@@ -119,7 +127,8 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
         {
             foreach (Delegate listener in Listeners)
-                ((UnityAction<T0, T1, T2, T3>)listener)(arg0, arg1, arg2, arg3);
+                if (AllowInvoke(listener))
+                    ((UnityAction<T0, T1, T2, T3>)listener)(arg0, arg1, arg2, arg3);
         }
     }
 }
