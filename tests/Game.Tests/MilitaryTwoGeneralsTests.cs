@@ -27,9 +27,7 @@ namespace Game.Tests
             StartGame.Click(book.familyTypeToggleGroup.demesneToggle.button);
             StartGame.Click(book.initiateRegimentCreationButton);
             book.regimentNameInputField.text = "Iron Pikes";
-            Toggle soldiers = book.regimentTogglesParent.GetComponentsInChildren<RegimentItemToggle>().Single(type => type.definition.workGroupName == WorkGroupName.Soldiers).toggle;
-            if (!soldiers.isOn)
-                StartGame.Click(soldiers);
+            StartGame.Click(book.regimentTogglesParent.GetComponentsInChildren<RegimentItemToggle>().Single(type => type.definition.workGroupName == WorkGroupName.Soldiers).toggle);
             StartGame.Click(book.confirmCreation);
             var regiments = PlayerManager.instance.GetWorldRulingOrganization().GetWorkGroups()[WorkGroupName.Soldiers];
             Assert.Equal(2, regiments.Count);
