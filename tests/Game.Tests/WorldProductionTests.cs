@@ -187,6 +187,8 @@ namespace Game.Tests
             StartGame.Click(soil.accountingReportTabGO.GetComponentsInChildren<UIAccountingReportSoilPriorityItem>()
                 .Single(row => row.label.text == LocalizationManager.GetDisplayName(CropName.Potato)).increaseButton);
             soil.accountingReportTabGO.GetComponent<UIAccountingReportSoilTab>().percentageSoilSlider.value = 0.5f;
+            // Closed on its Products tab, whose listeners on the family's and the farmland's goods stay behind.
+            StartGame.Click(report.tabController.tabItems.Cast<UIAccountingReportTabItem>().Single(tab => tab.tabName == AccountingReportTabName.Products).button);
             StartGame.Click(report.closeButton);
             for (int i = 0; i < 300 && !reports.button.interactable; i++)
                 WorldMenuGame.Frame();
