@@ -317,8 +317,8 @@ namespace Game.Tests
         [Fact]
         public void TheFloorBarAndCampfireBlueprintsAreBuiltFromThePlayersPlanks()
         {
-            Assert.True(world.Run(() => ProductionGame.Cell(world.blueprints).floor != null && ProductionGame.Cell(world.blueprints + Vector3Int.right * 2).structure != null
-                && ProductionGame.Cell(world.blueprints + Vector3Int.right * 5).structure != null, 5));
+            Assert.True(world.Run(() => ProductionGame.Cell(world.blueprints).floor != null && ProductionGame.Cell(world.blueprints + Vector3Int.right * 2).structure?.GetStructureAsset().structureName == StructureName.Bar
+                && ProductionGame.Cell(world.blueprints + Vector3Int.right * 5).structure?.GetStructureAsset().structureName == StructureName.Campfire, 5));
             Vector3Int at = world.blueprints;
             Assert.Equal((StructureName.Bar, StructureName.Campfire), (ProductionGame.Cell(at + Vector3Int.right * 2).structure.GetStructureAsset().structureName, ProductionGame.Cell(at + Vector3Int.right * 5).structure.GetStructureAsset().structureName));
             Assert.True(PlayerManager.instance.playerInventory.GetInventory().GetResourceAmount(ResourceName.WoodPlank) < world.planksAtStart);
