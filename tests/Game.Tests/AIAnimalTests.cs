@@ -30,15 +30,17 @@ namespace Game.Tests
 
             world.game.SetGameSpeedLvl(3);
             bool pecked = false;
-            for (int frame = 0; frame < 900 && hen.AIAgent.needs[Needs.AgentNeedName.Eat].GetValue() >= 0.5f; frame++)
+            // A peck finds a worm one time in four while her hunger grows: 3000 frames (some 85 pecks) feed her all but
+            // once in millions.
+            for (int frame = 0; frame < 3000 && hen.AIAgent.needs[Needs.AgentNeedName.Eat].GetValue() >= 0.5f; frame++)
             {
                 PlayerLoopDriver.RunFrame(1f / 30);
                 pecked |= hen.AIAgent.GetCurrentActivityFullName() == "ACAnimalHerbivoreEat";
             }
 
-            // A worm (25 of a daily 100) takes a quarter of the hunger.
+            // A worm (25 of a daily 100) takes a quarter of the hunger, the last one from 0.5 or more.
             Assert.True(pecked);
-            Assert.InRange(hen.AIAgent.needs[Needs.AgentNeedName.Eat].GetValue(), 0.3f, 0.5f);
+            Assert.InRange(hen.AIAgent.needs[Needs.AgentNeedName.Eat].GetValue(), 0.25f, 0.5f);
             Assert.All(world.animals.activeAnimals, animal => Assert.True(animal.IsWithinHerdPositionArea()));
             world.AssertNoExceptionsLogged();
         }
