@@ -85,7 +85,8 @@ namespace Start
                     book.questDeliveryResourceItemPrefab = Template<QuestDeliveryResourceItem>(book);
                     book.ownershpiItemPrefab = Template<UIZoneNameDisplayItem>(book).gameObject;
                     // The regiment types, one chosen at a time.
-                    book.regimentTogglesParent = UIChild<ToggleGroup>(book, "regimentTogglesParent").GetComponent<RectTransform>();
+                    book.selectRegimentTypeParent = UIChild(book, "selectRegimentTypeParent").gameObject;
+                    book.regimentTogglesParent = UIChild<ToggleGroup>(book.selectRegimentTypeParent.transform, "regimentTogglesParent").GetComponent<RectTransform>();
                     book.regimentItemToggle = Template<RegimentItemToggle>(book);
                     book.regimentItemToggle.toggle.group = book.regimentTogglesParent.GetComponent<ToggleGroup>();
                     book.equipmentForSlotTogglePrefab = Part<EquipmentForSlotToggle>(book, toggle => toggle.populationBook = book, true);

@@ -17,7 +17,7 @@ namespace Game.Tests
             var book = StartGame.Open<UIPopulationBook>();
             StartGame.Click(book.familyTypeToggleGroup.demesneToggle.button);
             game.Frames(1);
-            var types = book.regimentTogglesParent.GetComponentsInChildren<RegimentItemToggle>();
+            var types = book.regimentTogglesParent.GetComponentsInChildren<RegimentItemToggle>(true);
             // A type after the first (the one each creation begins on), the first, then that type again.
             foreach (RegimentItemToggle type in new[] { types[1], types[0], types[1] })
             {
@@ -25,6 +25,7 @@ namespace Game.Tests
                 StartGame.Click(type.toggle);
                 Assert.Equal(new[] { type }, types.Where(other => other.toggle.isOn));
                 StartGame.Click(book.confirmCreation);
+                Assert.DoesNotContain(types, other => other.gameObject.activeInHierarchy);
                 Assert.Equal(type.definition.workGroupName, book.selectedWorkGroup.GetWorkGroupName());
             }
             game.AssertNoExceptionsLogged();
