@@ -163,13 +163,10 @@ public struct FindPathJob : IJob
         // The start cell is its own parent (PX,PY = start). The walk back below relies on that to
         // know where to stop.
         mCalcGrid[hashStart] = new PathFinderCalcGridNode(0, mHEstimate, lastX, lastY, 1);
-        // A start cell with zero cost is treated as blocked and is never queued. The loop then
-        // ends at once and no route is found.
-        if (gridData[hashStart] != 0)
-        {
-            PathFinderCalcGridNode f = mCalcGrid[hashStart];
-            mOpen.Enqueue(ref f.F, ref hashStart);
-        }
+        // The start cell is queued even when its cost is zero (an agent standing where a wall has
+        // begun to be built), so a route can lead off it.
+        PathFinderCalcGridNode startNode = mCalcGrid[hashStart];
+        mOpen.Enqueue(ref startNode.F, ref hashStart);
 
         // The search stops after 15000 expanded cells. If that happens, or if the queue runs dry,
         // routeFound stays false and storedPath is left empty.
