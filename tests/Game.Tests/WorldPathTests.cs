@@ -48,6 +48,10 @@ namespace Game.Tests
             List<Vector3Int> path = FindPath(start, end);
             AssertWalk(path, start, end);
             Assert.Contains(new Vector3Int(30, 15, 0), path);
+
+            // From a cell that cannot be walked (an agent standing where a wall has begun), the path leads off it.
+            var onWall = new Vector3Int(30, 2, 0);
+            AssertWalk(FindPath(onWall, end), onWall, end);
         }
 
         [Fact]
