@@ -186,6 +186,8 @@ public class ACAnimalCarnivoreEat : AIActivity
             if (IsUsedByNPC(corpse) || !corpse.CanEatFromCorpse())
             {
                 executedSuccessfuly = false;
+                ResetTimePassed();
+                animal.ChangeToIdle();
                 yield break;
             }
 

@@ -362,6 +362,7 @@ public class ACAnimalHerbivoreEat : AIActivity
             if (!(behavior as StructureBehavior.FeederBehavior).HaveFood())
             {
                 executedSuccessfuly = false;
+                animal.ChangeToIdle();
                 yield break;
             }
         }
@@ -372,6 +373,7 @@ public class ACAnimalHerbivoreEat : AIActivity
             if (!(behavior as StructureBehavior.ForestFeederBehavior).HaveFood())
             {
                 executedSuccessfuly = false;
+                animal.ChangeToIdle();
                 yield break;
             }
         }
@@ -409,6 +411,9 @@ public class ACAnimalHerbivoreEat : AIActivity
                     if (plantBehavior.GetCropAsset() == null)
                     {
                         executedSuccessfuly = false;
+                        AIAgent.audioPlayer.StopGenerating();
+                        ResetTimePassed();
+                        animal.ChangeToIdle();
                         yield break;
                     }
 
