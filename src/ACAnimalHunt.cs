@@ -66,6 +66,7 @@ public class ACAnimalHunt : AIActivity
         int y1 = (int)Mathf.Clamp((agentPos.y - distance) / scaleFactor, 0, gridYCount - 1);
         int y2 = (int)Mathf.Clamp((agentPos.y + distance) / scaleFactor, 0, gridYCount - 1);
         bool checkNPCs = GameManager.instance.IsGameModuleActive(GameModuleName.AggressiveAnimals);
+        Herd herd = desperate ? (this.AIAgent.AIAgentType as ActiveAnimal).GetHerd() : null;
 
         // Returns at the first match, so this only answers whether any target exists, not which
         // one is best. Herbivores are not filtered by IsWild here, unlike in GetBestTargetToHunt.
@@ -89,7 +90,7 @@ public class ACAnimalHunt : AIActivity
                     List<ActiveAnimal> carnivores = carnivoreTargets.GetTargets(key);
                     foreach (ActiveAnimal carnivore in carnivores)
                     {
-                        if ((carnivore.AIAgent.transform.position - agentPos).sqrMagnitude < sqrDistance)
+                        if (carnivore.GetHerd() != herd && (carnivore.AIAgent.transform.position - agentPos).sqrMagnitude < sqrDistance)
                         {
                             return true;
                         }
