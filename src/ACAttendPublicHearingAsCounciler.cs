@@ -43,7 +43,8 @@ public class ACAttendPublicHearingAsCounciler : ACAttendPublicHearing
         }
         else
         {
-            return null;
+            validTargets = PublicHearingManager.instance.GetChairsForPublicHearingAttenders();
+            return validTargets.Count > 0 ? validTargets : null;
         }
     }
 }
