@@ -31,8 +31,8 @@ public class ACBossAround : AIActivity
 
     /// <summary>
     /// A candidate must carry neither debuff, be off cooldown and be strictly inside
-    /// maxDistanceSqr. maxDistanceSqr is compared with a squared grid distance, but callers pass
-    /// the unsquared config value. For example, with 10 passed in, a target at offset (3,1,0) gives
+    /// maxDistanceSqr. maxDistanceSqr is compared with a squared grid distance, so callers pass
+    /// the squared config value. For example, with 10 passed in, a target at offset (3,1,0) gives
     /// 9+1=10 and is rejected.
     /// </summary>
     private bool CanBeBossedAround(ActiveNPC npc, uint worldTime, Vector3Int bossPos, uint bossAroundCooldown, int maxDistanceSqr)
@@ -265,6 +265,7 @@ public class ACBossAround : AIActivity
         Vector3Int bossPos = activeNPC.GetPosInGrid();
         uint bossAroundCooldown = NPCManager.instance.relationshipData.bossingAroundTargetCooldownHours;
         int bossingAroundMaxDistance = NPCManager.instance.relationshipData.bossingAroundContextWalkToMaxDistance;
+        bossingAroundMaxDistance = bossingAroundMaxDistance * bossingAroundMaxDistance;
 
         bool hasAvailableTargets = false;
         //Handle Undifined Character Type, those are rulers sometimes
@@ -676,6 +677,7 @@ public class ACBossAround : AIActivity
         Vector3Int bossPos = activeNPC.GetPosInGrid();
         uint bossAroundCooldown = NPCManager.instance.relationshipData.bossingAroundTargetCooldownHours;
         int bossingAroundMaxDistance = NPCManager.instance.relationshipData.bossingAroundContextWalkToMaxDistance;
+        bossingAroundMaxDistance = bossingAroundMaxDistance * bossingAroundMaxDistance;
 
         // Clearing here matters when no role branch runs (e.g. a non-ruler Undefined), so a stale
         // target is not kept.
