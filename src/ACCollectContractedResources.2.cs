@@ -23,8 +23,8 @@ public class ACCollectContractedResourcesByGoal : ACCollectContractedResourcesWi
 
     /// <summary>
     /// Builds the list of reserved resources this agent can carry from one contract, bounded by
-    /// free carry weight. It does not subtract weight between resources. Each one is checked
-    /// against the same free weight.
+    /// free carry weight. The weight of each chosen resource is subtracted before the next one is
+    /// checked.
     /// </summary>
     private static bool CanStoreAnythingFromContract(List<ResourceCostTuple> resourcesToStore, IAITargetable target,
         List<IAITargetable> storages, out List<ResourceCostTuple> storedResources,
@@ -53,6 +53,7 @@ public class ACCollectContractedResourcesByGoal : ACCollectContractedResourcesWi
                 if (toAdd > 0)
                 {
                     storedResources.Add(new ResourceCostTuple(resourceTuple.first, toAdd));
+                    freeInventoryWeight -= toAdd * weightOfResource;
                 }
             }
         }
@@ -415,11 +416,11 @@ public class ACCollectContractedResourcesFromPurchaseGoal : ACCollectContractedR
 
             if (totalResourcesToBuyDict.ContainsKey(option.resourceName))
             {
-                totalResourcesToBuyDict[option.resourceName] += toBuyActual;
+                totalResourcesToBuyDict[option.resourceName] += alreadyBought;
             }
             else
             {
-                totalResourcesToBuyDict.Add(option.resourceName, toBuyActual + alreadyBought);
+                totalResourcesToBuyDict.Add(option.resourceName, alreadyBought);
             }
 
 
@@ -911,7 +912,9 @@ public class ACCollectContractedResourcesFromPurchaseGoalFood : ACCollectContrac
                     resourceName = resource.Key,
                     fromWarehouse = false,
                     fromCaravan = true,
-                    price = MarketManager.instance.GetResourceImportPrice(resource.Key)
+                    price = MarketManager.instance.GetResourceImportPrice(resource.Key),
+                    pricePerWeight = MarketManager.instance.GetResourceImportPrice(resource.Key) /
+                                     Mathf.Max(1, EconomyManager.instance.GetResourceWeight(resource.Key))
                 });
             }
         }

@@ -96,8 +96,7 @@ public class ACCollectContractedResourcesFromPurchaseGoalAnimalFood : ACCollectC
                 pricePerWeight = MarketManager.instance.GetPricePerWeight(villageAvailabilityPair.Key)});
         }
 
-        // Caravan options get no pricePerWeight, so it stays 0 and they sort ahead of every option
-        // with a positive per-weight price.
+        // Caravan options get their import price per weight, so they sort with the others.
         foreach (KeyValuePair<ResourceName, int> caravanAvailabilityPair in caravanAvailability)
         {
             if (EconomyManager.instance.resourceMarketPolicies[caravanAvailabilityPair.Key].caravansAllowedToSell)
@@ -107,7 +106,9 @@ public class ACCollectContractedResourcesFromPurchaseGoalAnimalFood : ACCollectC
                     resourceName = caravanAvailabilityPair.Key,
                     fromWarehouse = false,
                     fromCaravan = true,
-                    price = MarketManager.instance.GetResourceImportPrice(caravanAvailabilityPair.Key)
+                    price = MarketManager.instance.GetResourceImportPrice(caravanAvailabilityPair.Key),
+                    pricePerWeight = MarketManager.instance.GetResourceImportPrice(caravanAvailabilityPair.Key) /
+                                     Mathf.Max(1, EconomyManager.instance.GetResourceWeight(caravanAvailabilityPair.Key))
                 });
             }
         }
