@@ -65,7 +65,7 @@ public class ACCollectSealedBrewingBarrel : AIActivity
 
         List<IAITargetable> sortedAvailableTargets = SortTargetsByDistance(availableTargets, AIAgent.GetPosInGrid());
 
-        return new GOAPPlanner.GOAPEdge(this, activityTargets[0], transaction.consumption, transaction.production, stateEffects, statePreconditions, node, weight);
+        return new GOAPPlanner.GOAPEdge(this, sortedAvailableTargets[0], transaction.consumption, transaction.production, stateEffects, statePreconditions, node, weight);
     }
 
     protected override List<IAITargetable> TryGetValidTargets(Dictionary<ResourceName, int> targetProduction)
