@@ -190,9 +190,9 @@ public class ACCollectTrash : AIActivity
                 tmpLeftToStore.second -= storageCanGet;
                 freeInventoryWeight -= storageCanGet * resourceWeight;
                 storedAmount += storageCanGet;
-                // This adds a unit count, while GetPossibleStoreAmount subtracts it from a weight
-                // capacity.
-                storageAlreadyStoredWeights[i] += storageCanGet;
+                // This adds the planned weight, which GetPossibleStoreAmount subtracts from the
+                // weight capacity.
+                storageAlreadyStoredWeights[i] += storageCanGet * resourceWeight;
 
                 // The cast assumes every storage target is a Structure; any other target throws
                 // here.
