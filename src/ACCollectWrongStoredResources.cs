@@ -77,6 +77,7 @@ public class ACCollectWrongStoredResources : AIActivity
             if (amount > 0)
             {
                 takeResources.Add(new ResourceCostTuple(resource.Key, amount));
+                unblockedCapacity -= amount * resource.Value.GetWeightPerUnit();
             }
         }
 
