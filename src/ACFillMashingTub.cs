@@ -37,8 +37,8 @@ public class ACFillMashingTub : AIActivity
     }
     public ACFillMashingTub(AIAgent aiAgent, ActivitySFXData sfxData, List<EquipmentName> bonusEquipment, StructureName structureName, ResourceName filledContentResource, ProductionRecipe recipe, int weight, NPCProfessionName requiredProfession = NPCProfessionName.Undefined) : base(aiAgent, sfxData, bonusEquipment, "", Debuffs.ActivityLaborCategory.None)
     {
-        // The state effect key always uses Grapes, whatever filledContentResource is configured.
-        AddStateEffect("NPC_fillMashingTub" + ResourceName.Grapes.ToString(), true, true);
+        // The state effect key uses the configured filledContentResource.
+        AddStateEffect("NPC_fillMashingTub" + filledContentResource.ToString(), true, true);
 
         ProcessRecipe(recipe);
 
