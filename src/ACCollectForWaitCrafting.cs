@@ -112,8 +112,7 @@ public class ACCollectForWaitCrafting : AIActivity
             // leaves the crafter stopped without taking anything.
             crafterBehaviour.Take();
 
-            AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
-            executedSuccessfuly = true;
+            executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
         }
     }
 

@@ -104,8 +104,7 @@ public class ACCollectSealedBarrel : AIActivity
             // The tub is cleared before production is granted; both happen only on an
             // uninterrupted run.
             structureBehavior.Clear();
-            AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
-            executedSuccessfuly = true;
+            executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
         }
     }
 

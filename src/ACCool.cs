@@ -101,9 +101,10 @@ public class ACCool : AIActivity
 		yield return ExecuteForTime(time);
 		if (!IsExecutionInterrupted())
 		{
+			executedSuccessfuly = true;
 			if (transaction != null)
 			{
-				AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
+				executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
 			}
 			// The level is removed only when production ran; an interruption instead resets the
 			// elapsed time, so progress is not kept.
@@ -112,10 +113,6 @@ public class ACCool : AIActivity
 		else
 		{
 			ResetTimePassed();
-		}
-		if (!executionInterrupted)
-		{
-			executedSuccessfuly = true;
 		}
 	}
 

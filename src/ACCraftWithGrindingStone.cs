@@ -85,15 +85,9 @@ public class ACCraftWithGrindingStone : AIActivity
         yield return ExecuteForTime(time, storeTimeInTarget: false, executingSFXOverride: null, showBar: true);
         if (!IsExecutionInterrupted())
         {
-            // The return value of ProcessProduction is ignored. Success below depends only on the
-            // work not being interrupted.
-            AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
+            executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
         }
         structureBehavior.Toggle(false);        
-        if (!executionInterrupted)
-        {
-            executedSuccessfuly = true;
-        }
     }
     public override bool IsReservingAccessPoints(IAITargetable target)
     {

@@ -141,12 +141,12 @@ public class ACCraftWithStatueCraftingStation : AIActivity
 
         if (!executionInterrupted)
         {
+            executedSuccessfuly = true;
             if (transaction != null)
             {
-                AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
+                executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
             }
-            executedSuccessfuly = true;
-            // The context is cleared only on success. An interrupted run leaves it set.
+            // The context is cleared only on an uninterrupted run. An interrupted run leaves it set.
             structureBehavior.RemoveProduceContext();
         }
     } 

@@ -119,11 +119,11 @@ public class ACCraftWithWoodBlock : AIActivity
 
         if (!executionInterrupted)
         {
+            executedSuccessfuly = true;
             if (transaction != null)
             {
-                AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
+                executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
             }
-            executedSuccessfuly = true;
             // The block's content is reset on both the success and the interrupt path, so no
             // leftover visual remains.
             structureBehavior.SetContentResource(ResourceName.Undefined);

@@ -96,7 +96,6 @@ public class ACCutUpMeat : AIActivity
 
             if (!executionInterrupted)
             {
-                this.executedSuccessfuly = true;
                 var name = butchersTable.GetCarcass();
                 var age = butchersTable.GetCarcassAge();
                 var production = AnimalManager.instance.GetResourceProductionFromButchery(name);
@@ -116,7 +115,7 @@ public class ACCutUpMeat : AIActivity
                         finalProduction.Add(new ResourceCostTuple(product.first, amount));
                     }
                 }
-                AIAgent.ProcessProduction(finalProduction, activityExecutionTarget);
+                this.executedSuccessfuly = AIAgent.ProcessProduction(finalProduction, activityExecutionTarget);
                 // Read carcass name and age before removing it; this also runs after production so
                 // the yield uses the carcass data.
                 butchersTable.RemoveCarcass();

@@ -112,11 +112,9 @@ public class ACFlail : AIActivity
         this.spotBehavior = (this.activityExecutionTarget as Structure).GetStructureBehavior() as FlailingSpotBehavior;
         float targetTime = this.CalculateTargetTime(this.baseExecutionTime);
         yield return base.ExecuteForTime(targetTime, storeTimeInTarget: true, null, showBar: true);
-        // Success is set before production is processed, and the result of ProcessProduction is
-        // not checked.
+        // Success is set from the result of ProcessProduction.
         if (!this.executionInterrupted) {
-            this.executedSuccessfuly = true;
-            this.AIAgent.ProcessProduction(this.transaction.production, this.activityExecutionTarget);
+            this.executedSuccessfuly = this.AIAgent.ProcessProduction(this.transaction.production, this.activityExecutionTarget);
         }
     }
 

@@ -87,11 +87,10 @@ public class ACMakeRope : AIActivity
         yield return ExecuteForTime(executionTime, true);
         if (!executionInterrupted)
         {
-            executedSuccessfuly = true;
             // The rope walk is cleared before production is credited, and only when the work was
             // not interrupted.
             ropeBehavior.Clear();
-            AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
+            executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
         }
         yield break;
     }

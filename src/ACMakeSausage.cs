@@ -130,8 +130,7 @@ public class ACMakeSausage : AIActivity
 
             if (!executionInterrupted)
             {
-                this.AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
-                this.executedSuccessfuly = true;
+                this.executedSuccessfuly = this.AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
             }
         }
 

@@ -80,8 +80,7 @@ public class ACMillGrainToFlour : AIActivity
         if (!executionInterrupted) {
             // Flour is only produced when the full milling time has passed without interruption.
             timePassed = 0.0f;
-            AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
-            executedSuccessfuly = true;
+            executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
         }
 
         millBehavior.Toggle(false);

@@ -122,8 +122,7 @@ public class ACTakeFinishedProductFromOven : AIActivity
             // The oven is emptied before production is credited, and only when the step was not
             // interrupted.
             structureBehavior.FinishWorking();
-            AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
-            executedSuccessfuly = true;
+            executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
         }
         else
         {
