@@ -79,8 +79,8 @@ public class ACGoOnDate : AICooperativeActivity
 
         List<Zone> eligibleLocations = new List<Zone>();
         HashSet<Zone> primaryZones = new HashSet<Zone>();
-        // Clergy never initiate dates; an NPC with no organization is not handled here.
-        if (organization.IsClergyOrganization())
+        // Clergy and NPCs with no organization never initiate dates.
+        if (organization == null || organization.IsClergyOrganization())
         {
             return null;
         }
@@ -374,9 +374,12 @@ public class ACGoOnDate : AICooperativeActivity
         npc.RotateToPositionIdle(npc.GetPosInGrid(), new List<Vector3Int>() { AIAgent.reservedPartner.GetPosInGrid() });
         uint worldTime = GameManager.instance.GetWorldTime();
         npc.worldNPC.lastInteractionTimestamp = worldTime;
-        // Assumes the partner is still in this NPC's relationships; the indexer throws if the
-        // entry was removed.
-        npc.PersonalRelationships.GetDictionary()[partner.baseNPC].SetPerformedInteraction(worldTime);
+        // The interaction time is stamped only if the partner is in this NPC's relationships.
+        PersonalRelationship dateRelationship;
+        if (npc.PersonalRelationships.GetDictionary().TryGetValue(partner.baseNPC, out dateRelationship))
+        {
+            dateRelationship.SetPerformedInteraction(worldTime);
+        }
 
         npc.SetNPCVisualState(NPCVisualState.NoHeadGear);
         yield return ExecuteForTimeWithPartner(true);
