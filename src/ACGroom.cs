@@ -105,7 +105,7 @@ public class ACGroom : AICooperativeActivity
                 // ungroomed horse wins.
                 int distance = (animal.GetPosInGrid() - currentPos).sqrMagnitude;
                 float priority;
-                if (distance < minDistance && !animal.GetAnimalSpecificDebuffModule().HasDebuff(Debuffs.AnimalDebuffType.Groomed) && animal.AIAgent.TestCooperativePriority(AIAgent.currentGoal, this, out priority, AIAgent))
+                if (distance < minDistance && !animal.IsBeingMounted() && !animal.GetAnimalSpecificDebuffModule().HasDebuff(Debuffs.AnimalDebuffType.Groomed) && animal.AIAgent.TestCooperativePriority(AIAgent.currentGoal, this, out priority, AIAgent))
                 {
                     finalAgent = animal.AIAgent;
                     finalPriority = priority;
