@@ -125,8 +125,8 @@ public class ACLeashMarkedWildAnimalInVillage : ACLeashAnimal
             uint worldTime = GameManager.instance.GetWorldTime();
             ActiveNPC npc = this.AIAgent.AIAgentType as ActiveNPC;
             ActiveOrganization organization = npc.GetActiveOrganization();
-            // Unlike planning, civilians are only paired with herbivores here, so a carnivore plan
-            // made without military finds no partner at this step.
+            // As in planning, civilians are paired with carnivores in their own zones only when the
+            // demesne has no military personnel, and with herbivores there in any case.
             if(npc.worldNPC.IsMilitaryOfDemesne())
             { 
                 foreach(ActiveAnimal animal in WorldManager.instance.carnivoreLeashMarkedAnimals)
@@ -155,6 +155,33 @@ public class ACLeashMarkedWildAnimalInVillage : ACLeashAnimal
             }
             else
             { 
+                if(MilitaryManager.instance.DemesneHasAnyMilitaryPersonel() == false)
+                {
+                    foreach(ActiveAnimal animal in WorldManager.instance.carnivoreLeashMarkedAnimals)
+                    {
+                        Vector3Int pos = animal.GetPosInGrid();
+                        Zone zone = WorldManager.instance.mapData[pos.x, pos.y].zone;
+                        if(animal.CanWildAnimalBeLeashedForRelocation(worldTime))
+                        {
+                            if(animal.GetActiveOrganization() == null)
+                            {
+                                if(zone != null)
+                                {
+                                    if(zone.GetZoneOwner() == organization)
+                                    {
+                                        if(animal.AIAgent.TestCooperativePriority(this.AIAgent.currentGoal, this, out float priority, this.AIAgent))
+                                        {
+                                            finalAgent = animal.AIAgent;
+                                            finalPriority = priority;
+                                            return;
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+
                 foreach(ActiveAnimal animal in WorldManager.instance.herbivoreLeashMarkedAnimals)
                 {
                     Vector3Int pos = animal.GetPosInGrid();
