@@ -79,8 +79,8 @@ public class ACLoadLoadingSite : AIActivity
                 freeSpace -= (takeable * resWeight);
             }
 
-            // A resource with stock but no room is still added, with an amount of zero.
-            if (availableResources > 0)
+            // Only resources with a non-zero carriable amount are added.
+            if (takeable > 0)
             {
                 outTuple.Add(new ResourceCostTuple(resourcePair.Key, takeable));
             }
