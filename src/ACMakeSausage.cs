@@ -79,9 +79,8 @@ public class ACMakeSausage : AIActivity
             consumption.Add(new ResourceCostTuple(consume.first, consume.second));
         }
 
-        // The inventory target is chosen from all tables, not only the free ones collected above;
-        // the free list just gates whether an edge is offered.
-        IAITargetable targetable = TryGetBestTargetByInventory(activityTargets, ref consumption, node);
+        // The inventory target is chosen from the free tables collected above.
+        IAITargetable targetable = TryGetBestTargetByInventory(butcheries, ref consumption, node);
         if (targetable != null)
         {
             return new GOAPPlanner.GOAPEdge(this, targetable, consumption, transaction.production, stateEffects, statePreconditions, node,  weight, null, null, null, null);
