@@ -110,9 +110,9 @@ public class ACMineFromMineshaft : AIActivity
         int miningProfLvl = activeNPC.professions[NPCProfessionName.Mining].GetProfessionLvl();
         float salvageAmount = MineActivity.GetSalvageAmountByMiningProfessionLevel(miningProfLvl);
 
-        // A base time of 1 turns the time calculation into a speed multiplier applied to each
-        // frame's progress.
-        float targetSpeedMultiplier = CalculateTargetTime(1.0f);
+        // A base time of 1 gives the time factor, whose inverse is the speed multiplier applied
+        // to each frame's progress.
+        float targetSpeedMultiplier = 1.0f / CalculateTargetTime(1.0f);
 
         while (!(executionInterrupted) && mineshaft.CanMineFromMineshaft())
         {
