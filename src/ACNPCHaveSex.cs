@@ -241,7 +241,7 @@ public class ACNPCHaveSex : AICooperativeActivity
             }
         }
         else
-            pregnancyChance = 1.0f / (NPCManager.instance.npcData.lifetimeKids - aliveChildren + 2);
+            pregnancyChance = 1.0f / (aliveChildren - NPCManager.instance.npcData.lifetimeKids + 2);
 
         ActiveNPC myNPC = AIAgent.AIAgentType as ActiveNPC;
         if (myNPC.GetAgentDebuffModule().HasDebuff(Debuffs.AgentDebuffType.EssenceOfLife))
