@@ -54,7 +54,7 @@ public class ACOccupyBar : OccupyBarActivity {
                 !VisitorManager.instance.FamilyHasFreeInnBed(organizationForInn)) {
                 continue;
             }
-            return new GOAPPlanner.GOAPEdge(this, orderedTargets[0], null, null, stateEffects, statePreconditions, node, weight, null);
+            return new GOAPPlanner.GOAPEdge(this, target, null, null, stateEffects, statePreconditions, node, weight, null);
         }
         return null;
     }
