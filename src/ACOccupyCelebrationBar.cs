@@ -56,7 +56,7 @@ public class ACOccupyCelebrationBar : OccupyBarActivity {
             if (!barStorageBehavior.HasAlcohol() && !barStorageBehavior.HasFood()) {
                 continue;
             }
-            return new GOAPPlanner.GOAPEdge(this, orderedTargets[0], null, null, stateEffects, statePreconditions,
+            return new GOAPPlanner.GOAPEdge(this, target, null, null, stateEffects, statePreconditions,
                 node, weight);
         }
 
