@@ -173,11 +173,8 @@ public abstract class ACOccupyStoreByVillageOrganization : OccupyStoreActivity
 
                 if (owningOrganization == family)
                 {
-                    bestStore = store;
-                    bestDist = dist;
-                    // The break only leaves the inner list; a family store in a later zone can
-                    // still replace this one.
-                    break;
+                    // A family store wins at once, so the search ends here.
+                    return store.GetStructure();
                 }
                 else if (dist < bestDist && store.GetOccupier() == null && !store.GetStructure().IsOrHasPlannedReservers(null))
                 {
