@@ -177,15 +177,14 @@ public abstract class ACPickupCriminal : ACPickupNPC
         finalPriority = 0f;
 
         ActivityPlanStep planStep = null;
-        // A step is chosen by the presence of a cooperative partner, not by its activity, so the
-        // first partnered step in the plan is used.
-        if (AIAgent.CAPlanStep.cooperativePartner != null)
+        // A step is chosen by its activity, so the partner planned for this activity is used.
+        if (AIAgent.CAPlanStep.activity == this)
             planStep = AIAgent.CAPlanStep;
         else
         {
             foreach (ActivityPlanStep activityPlanStep in AIAgent.CAPlan)
             {
-                if (activityPlanStep.cooperativePartner != null)
+                if (activityPlanStep.activity == this)
                 {
                     planStep = activityPlanStep;
                     break;
