@@ -48,8 +48,9 @@ public class ACProtectRuler : AIActivity
     {
         Vector3Int posInGrid = this.AIAgent.GetPosInGrid();
         ActiveNPC? ruler = ImportantPersonManager.instance.GetActiveImportantPerson(ImportantPersonType.Ruler);
-        // Assumes the ruler checked during planning still exists; if it is gone by now, ruler is
-        // null and this call throws.
+        // The ruler checked during planning may be gone by now; then there is nothing to guard.
+        if (ruler == null)
+            return null;
         List<IAITargetable> walkTargets = ACWalkToRandomPosition
             .GetValidTargetsAroundArea(ruler.GetPosInGrid(), this.AIAgent, ref posInGrid, new HashSet<Zone>(), false);
 
