@@ -54,9 +54,12 @@ public class ACPurchaseAlcohol : AIActivity
             }
 
             uint currentHour = WorldTime.GetHourOfDay(GameManager.instance.GetWorldTime());
-            // The close hour is exclusive and the check assumes the open hour is before the close
-            // hour, so a window that runs past midnight counts as closed all day.
-            if (currentHour < innAndTavernOpenTime || currentHour >= innAndTavernCloseTime)
+            // The close hour is exclusive; a close hour before the open hour means the window
+            // runs past midnight.
+            bool innIsOpen = innAndTavernOpenTime <= innAndTavernCloseTime
+                ? currentHour >= innAndTavernOpenTime && currentHour < innAndTavernCloseTime
+                : currentHour >= innAndTavernOpenTime || currentHour < innAndTavernCloseTime;
+            if (!innIsOpen)
                 return null;
 
             ActiveOrganization owner = (this.AIAgent.AIAgentType as ActiveNPC).GetActiveOrganization();
