@@ -222,7 +222,7 @@ public class ACPurchaseButcherableOrCorpseAnimal : ACPurchaseAnimal
                                 int costForAnimal = Mathf.CeilToInt(organizationCorpse.GetPricePercentage() * basePrice);
                                 
                                 // 没有其他购买价格更高的情况下，离所在村落最近的动物优先
-                                if(costForAnimal > highestValidPrice && costForAnimal <= currentMoney){
+                                if(costForAnimal > highestValidPrice && costForAnimal <= currentMoney && organizationCorpse.GetDecayPercentage() < AnimalManager.instance.animalData.animalCorpseSellDecayAllowedPercentage){
                                     highestValidPrice = costForAnimal;
                                     animalOrCorpse = organizationCorpse;
                                     pricingMode = option.pricePercentageDiff;
