@@ -49,11 +49,12 @@ public class ACRelocateFaintedNPC : AIActivity {
             Vector3Int agentPosInGrid = AIAgent.GetPosInGrid();
             List<IAITargetable> sortedHospitalBeds = SortTargetsByDistance(new List<IAITargetable>(ClergyManager.instance.GetHospitalBeds()), agentPosInGrid);
             IAITargetable freeBed = null;
-            // The last free bed in the sorted list is kept, so the farthest free hospital bed is
+            // The first free bed in the sorted list is kept, so the nearest free hospital bed is
             // chosen.
             foreach (var hospitalBed in sortedHospitalBeds) {
                 if (!hospitalBed.IsOrHasPlannedReservers(AIAgent)) {
                     freeBed = hospitalBed;
+                    break;
                 }
             }
 
@@ -103,6 +104,7 @@ public class ACRelocateFaintedNPC : AIActivity {
             foreach (var hospitalBed in sortedHospitalBeds) {
                 if (!hospitalBed.IsOrHasPlannedReservers(AIAgent)) {
                     freeBed = hospitalBed;
+                    break;
                 }
             }
 
@@ -154,7 +156,7 @@ public class ACRelocateFaintedNPC : AIActivity {
         if (executedSuccessfuly && AIAgent.reservedPartner != null) {
 
             ActiveNPC activeNPC = AIAgent.reservedPartner.AIAgentType as ActiveNPC;
-            if (activeNPC.GetBed() != null && activityExecutionTarget != null && !activityExecutionTarget.Equals(null)) {
+            if (activityExecutionTarget != null && !activityExecutionTarget.Equals(null)) {
                 Structure structure = activityExecutionTarget as Structure;
                 if (structure != null) {
                     StructureBehavior.BedBehavior bedBehavior = structure.GetStructureBehavior() as StructureBehavior.BedBehavior;
