@@ -149,7 +149,8 @@ public class ACRelocateResourceByPriority : AIActivity
                     int dumpAmount = 0;
                     foreach (IAITargetable target in zone.storageCollection.GetTargets())
                     {
-                        dumpAmount += GetPossibleDumpAmount(target, firstResource);
+                        int possibleAmount = GetPossibleDumpAmount(target, firstResource);
+                        dumpAmount = possibleAmount > int.MaxValue - dumpAmount ? int.MaxValue : dumpAmount + possibleAmount;
                     }
                     if (dumpAmount * resourceWeight >= minWeight || dumpAmount >= minAmount)
                     {
