@@ -75,11 +75,11 @@ public abstract class ACTendByDoctor : AICooperativeActivity
         {
             return false;
         }
-        // The amount recorded is a tend count, capped by maxRequired, not a resource quantity;
-        // e.g. 2 possible tends against 5 required gives 2.
+        // The amount recorded is the resource quantity for the tend count capped by maxRequired;
+        // e.g. 2 possible tends against 5 required gives 2 tends' worth.
         transaction = new List<ResourceCostTuple>()
         {
-            new ResourceCostTuple(tendCost.first, Mathf.Min(possibleWithCostF, maxRequired))
+            new ResourceCostTuple(tendCost.first, Mathf.Min(possibleWithCostF, maxRequired) * tendCost.second)
         };
         return true;
     }
