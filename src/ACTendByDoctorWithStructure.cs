@@ -69,6 +69,10 @@ public class ACTendByDoctorWithStructure : ACTendByDoctor
             IEnumerable<ActiveNPC> suitableMembers = activeClergyFamily.GetActiveMembersInAllWorkGroupsWithName(WorkGroupName.Nurses);
             foreach (ActiveNPC member in suitableMembers)
             {
+                if (member == npc)
+                {
+                    continue;
+                }
                 float priorityScore;
                 if (member.AIAgent.TestCooperativePriority(node.GetGoal(), this, out priorityScore, this.AIAgent))
                 {
