@@ -76,6 +76,7 @@ public class ACCookIngredientInCauldron : AIActivity
 		// The consumption copy is passed by ref so target selection can adjust it for this node
 		// without changing the shared transaction.
 		IAITargetable iAITargetable = TryGetBestTargetByInventory(list2, ref consumption, node);
+		if (iAITargetable == null) return null;
 		return new GOAPPlanner.GOAPEdge(this, iAITargetable, consumption, transaction.production, stateEffects, statePreconditions, node, weight);
 	}
 

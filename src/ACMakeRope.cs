@@ -55,6 +55,7 @@ public class ACMakeRope : AIActivity
         // shared recipe.
         var consumption = DeepCopyConsumption();
         var target = TryGetBestTargetByInventory(this.activityTargets, ref consumption, node, false);
+        if (target == null) return null;
         return new GOAPPlanner.GOAPEdge(this, target, consumption, transaction.production, stateEffects, statePreconditions, node, weight);
     }
 

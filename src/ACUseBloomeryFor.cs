@@ -45,13 +45,14 @@ public class ACUseBloomeryFor : AIActivity
     }
 
     /// <summary>
-    /// The target returned by the inventory search is used even when it is null.
+    /// No edge is built when the inventory search returns no target.
     /// </summary>
     protected override GOAPPlanner.GOAPEdge TryCalculateContext(GOAPPlanner.GOAPNode node)
     {
         if (activityTargets.Count == 0) return null;
         List<ResourceCostTuple> transactionCost = DeepCopyConsumption();
         IAITargetable target = this.TryGetBestTargetByInventory(activityTargets, ref transactionCost, node, false);
+        if (target == null) return null;
         return new GOAPPlanner.GOAPEdge(this, target, transactionCost, transaction.production, stateEffects, statePreconditions, node, weight);
     }
 

@@ -66,6 +66,7 @@ public class ACUseCauldron : AIActivity
 
 		var transactionCost = DeepCopyConsumption();
 		IAITargetable target = this.TryGetBestTargetByInventory(cauldrons, ref transactionCost, node, false);
+		if (target == null) return null;
 		return new GOAPPlanner.GOAPEdge(this, target, transactionCost, transaction.production, stateEffects, statePreconditions, node, weight);
     }
 
