@@ -308,7 +308,7 @@ public abstract class AIActivity : ISerializable
         if (requiresProfession)
         {
             var npc = AIAgent.AIAgentType as ActiveNPC;
-            if (npc != null)
+            if (npc != null && npc.professions.ContainsKey(requiredProfession))
                 npc.professions[requiredProfession].GainExperience(totalTime, AIAgent.AIAgentType as ActiveNPC);
         }
     }
@@ -978,6 +978,7 @@ public abstract class AIActivity : ISerializable
         }
 
         float startTime = timePassed;
+        float executionTime = startTime;
         int nextEventIndex = 0;
         if (checkpoints != null && checkpoints.Count > 0)
         {
@@ -998,6 +999,7 @@ public abstract class AIActivity : ISerializable
         while (!executionInterrupted)
         {
             timePassed += GameManager.instance.GetGameTimeSecondsDelta();
+            executionTime = timePassed;
 
             // At most one checkpoint fires per frame, so several crossed in one large delta fire
             // over the following frames.
@@ -1026,9 +1028,8 @@ public abstract class AIActivity : ISerializable
             activityExecutionTarget.SetTimePassed(timePassed);
         }
 
-        float executionTime = timePassed;
-        // On completion timePassed is already 0, so the labour duration passed on is 0 minus
-        // startTime rather than the time worked.
+        // executionTime holds the last elapsed value, as timePassed is already 0 on completion,
+        // so the labour duration passed on is the time worked in this run.
         DebuffManager.instance.TryApplyLaborDebuffs(AIAgent, executionTime - startTime, activityLaborCategory);
 
         if (AIAgent.progressBar != null & showBar)
