@@ -852,6 +852,10 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 		if (saveData.CAPlanStep != -1)
 		{
 			CAPlanStep = AIManager.instance.activityPlanStepDB.GetItemByID(saveData.CAPlanStep);
+		}
+
+		if (CAPlanStep != null)
+		{
 			CAPlanStep.AIAgent = this;
 
 			string activityName = VersionPatchUtilities.ValidateActivityName(CAPlanStep.activityNameID);
@@ -1108,7 +1112,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 				break;
 			
 			case ExecutePlanFSMState.GetStepTargets:
-				if (currentGoal == null || CAPlan == null || CAStepProduction == null)
+				if (currentGoal == null || CAPlan == null || CAStepProduction == null || CAPlanStep == null)
 				{
 					return false;
 				}
