@@ -4,6 +4,7 @@ using System.Collections.Generic;
 /// Plain data holder for one agent's combat state; agents and fighting states are stored by ID
 /// string and re-resolved when loading.
 /// </summary>
+[System.Serializable]
 public class AIAgentFightingSaveData
 {
     public bool penalizeNextAttack;
