@@ -110,7 +110,7 @@ namespace Achievements
 
         /// <summary>
         /// Runs once per frame. The first frame in which stats can be changed only reads the stored
-        /// version, and the next such frame adds the current game version.
+        /// version, and the next such frame stores the current game version.
         /// </summary>
         private void ValidateAndUpdateVersion()
         {
@@ -132,11 +132,10 @@ namespace Achievements
         private void UpdateAchievementVersion()
         {
             var currentGameVersion = LoadingManager.instance.GetCurrentVersion();
-            // ChangeIntStat adds to the value instead of setting it, so the stored version is the
-            // previous value plus the current version.
-            ChangeIntStat(StatAPIName.VersionMajor, currentGameVersion.x);
-            ChangeIntStat(StatAPIName.VersionMinor, currentGameVersion.y);
-            ChangeIntStat(StatAPIName.VersionPatch, currentGameVersion.z);
+            // SetIntStat replaces the value, so the stored version is the current version.
+            SetIntStat(StatAPIName.VersionMajor, currentGameVersion.x);
+            SetIntStat(StatAPIName.VersionMinor, currentGameVersion.y);
+            SetIntStat(StatAPIName.VersionPatch, currentGameVersion.z);
         }
 
         private void Update()
