@@ -765,6 +765,9 @@ public class ActiveAnimal : IAIAgentType, IAITargetable, IGridObject, IAIResourc
             }
 
             bool isKilledWithTheirOrganization = false;
+            ActiveOrganization organizationBeforeRemoval = ActiveOrganization;
+            // Removal also takes the animal off the butchering sell list, so that is read first.
+            bool wasSoldForButchering = organizationBeforeRemoval != null && organizationBeforeRemoval.butcherAnimalSellDict.TryGetValue(animalName, out List<ActiveAnimal> animals) && animals.Contains(this);
             if (ActiveOrganization != null)
             {
                 // The inventory is dropped while the animal is still a member, because removal on
@@ -788,18 +791,12 @@ public class ActiveAnimal : IAIAgentType, IAITargetable, IGridObject, IAIResourc
             }
 
             // By this point the animal has already been removed from its organisation, so this
-            // block depends on ActiveOrganization no longer returning it.
-            if (ActiveOrganization != null)
+            // block uses the organisation and sell listing recorded before the removal.
+            if (wasSoldForButchering)
             {
-                if (corpse.GetOwningActiveOrganization() == ActiveOrganization)
+                if (corpse.GetOwningActiveOrganization() == organizationBeforeRemoval)
                 {
-                    if (ActiveOrganization.butcherAnimalSellDict.TryGetValue(animalName, out List<ActiveAnimal> animals))
-                    {
-                        if (animals.Contains(this))
-                        {
-                            ActiveOrganization.AddCorpseToSellDictOutsideMarketTick(corpse);
-                        }
-                    }
+                    organizationBeforeRemoval.AddCorpseToSellDictOutsideMarketTick(corpse);
                 }
             }
 
@@ -1706,7 +1703,7 @@ public class ActiveAnimal : IAIAgentType, IAITargetable, IGridObject, IAIResourc
 
     public bool IsCurrentlySoldForButchering()
     {
-        if (ActiveOrganization == null || AvailableForButchering())
+        if (ActiveOrganization == null || !AvailableForButchering())
         {
             return false;
         }
