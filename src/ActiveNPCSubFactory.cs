@@ -57,13 +57,13 @@ public class ActiveNPCSubFactory
         Texture2D horseNakedTexture = null;
         Texture2D horseOnlyTexture = null;
         // Horse clips are built only when the NPC already has horse textures or the caller forces
-        // them. The two "false" builds reuse the full and no-helmet textures with the flag off, so
-        // the naked and horse-only sets both derive from them.
+        // them. The two "false" builds use the naked and no-helmet textures with the flag off, so
+        // the naked set derives from the naked texture and the horse-only set from the no-helmet one.
         if (forceAnimalWithoutRefresh || npc.HasHorseAnimationTextures())
         {
             allHorseAnimationForTexture = AnimalManager.instance.animalFactory.baseAnimalSubFactory.CreateAnimationClipsForNPC(fullVisualTexture, AnimalName.Horse, true, out horseFullTexture);
             noHelmetHorseAnimationForTexture = AnimalManager.instance.animalFactory.baseAnimalSubFactory.CreateAnimationClipsForNPC(noHelmetTexture, AnimalName.Horse, true, out horseNoHelmetTexture);
-            nakedHorseAnimationForTexture = AnimalManager.instance.animalFactory.baseAnimalSubFactory.CreateAnimationClipsForNPC(fullVisualTexture, AnimalName.Horse, false, out horseNakedTexture);
+            nakedHorseAnimationForTexture = AnimalManager.instance.animalFactory.baseAnimalSubFactory.CreateAnimationClipsForNPC(nakedTexture, AnimalName.Horse, false, out horseNakedTexture);
             onlyHorseAnimationForTexture = AnimalManager.instance.animalFactory.baseAnimalSubFactory.CreateAnimationClipsForNPC(noHelmetTexture, AnimalName.Horse, false, out horseOnlyTexture);
         }
 
