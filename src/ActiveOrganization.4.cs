@@ -344,7 +344,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
                 }
 
                 if (aliveAnimalsList.Count > 0) {
-                    if (IsRulingOrganization()) {
+                    if (decidedToLeaveVillage) {
                         AnimalManager.instance.CreateNewHerd(aliveAnimalsList, decidedToLeaveVillage ? entryPosition : aliveAnimalsList[0].GetPosInGrid(), decidedToLeaveVillage);
                     } else {
                         foreach  (ActiveAnimal activeAnimal in aliveAnimalsList) {
