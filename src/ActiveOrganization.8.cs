@@ -434,9 +434,8 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         List<ResourceCostTuple> zoneProductionListAdjusted;
         if (worldOrganization.IsClergyOrganization())
         {
-            // Clergy pass idealConsumedStockDict, which is still empty at this point, as
-            // consumption, so the ratio is zero and demand decays toward its floor.
-            zoneProductionListAdjusted = CalculateWorkGroupZoneDemand(idealConsumedStockDict, zoneRawProductionDict);
+            // Clergy pass yesterday's owned consumption, measured against raw production.
+            zoneProductionListAdjusted = CalculateWorkGroupZoneDemand(ownedConsumedStockYesterdayDict, zoneRawProductionDict);
         }
         else
         {
@@ -728,7 +727,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
                     {
                         int resourcePrice = MarketManager.instance.GetMarketPrice(resourceName);
                         // The units needed to cover the gap at this price. Example: a gap of 25 at
-                        // price 10 gives 3. The gap itself is not reduced between resources.
+                        // price 10 gives 3. The gap is reduced by each planned sale.
                         int sellPriceOffset = Mathf.CeilToInt(-moneyToSpend / (float)resourcePrice);
                         
                         int sellAmountTotalClamped = Mathf.Min(totalOwnedAndFreeProduction, sellPriceOffset);
@@ -750,6 +749,12 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
                         else
                         {
                             remainingSellDict.Add(resourceName, sellAmountTotalClamped);
+                        }
+
+                        moneyToSpend += sellAmountTotalClamped * resourcePrice;
+                        if (moneyToSpend >= 0)
+                        {
+                            break;
                         }
                     }
                     
