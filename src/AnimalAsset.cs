@@ -144,17 +144,17 @@ public class AnimalAsset : ScriptableObject
     }
 
     /// <summary>
-    /// Splits a zone cap into (male, female), with x as males. The ratio is females per male, so
-    /// males = cap / (1 + 1/ratio). Cap 10 with ratio 4 gives 2 males and 8 females. A ratio of 0
-    /// gives 0 males.
+    /// Splits a zone cap into (female, male), with x as females. The ratio is females per male, so
+    /// females = cap / (1 + 1/ratio). Cap 10 with ratio 4 gives 2 males and 8 females. A ratio of 0
+    /// gives 0 females.
     /// </summary>
     public Vector2Int GetTargetFemaleToMaleDistribution(int maxInZone)
     {
         float ratio = GetFemaleToMaleRatio();
 
-        int targetNumberOfMale = Mathf.RoundToInt(maxInZone / (1 + (1 / ratio)));
-        int targetNumberOfFemale = maxInZone - targetNumberOfMale;
-        return new Vector2Int(targetNumberOfMale, targetNumberOfFemale);
+        int targetNumberOfFemale = Mathf.RoundToInt(maxInZone / (1 + (1 / ratio)));
+        int targetNumberOfMale = maxInZone - targetNumberOfFemale;
+        return new Vector2Int(targetNumberOfFemale, targetNumberOfMale);
     }
 
     public uint GetAgeThresholdInDays()
@@ -194,9 +194,8 @@ public class AnimalAsset : ScriptableObject
             // 10.
             float pregnancyPeriod = averagePreocreateCooldown / pregnancyChance;
             float waitingTime = averagePreocreateCooldown / pregnancyChance;
-            // This mean is taken from hour values but is then added to and divided by day-based
-            // values.
-            float averagePregnancyDuration = 0.5f * (minMaxHoursToGiveBirth.x + minMaxHoursToGiveBirth.y);
+            // This mean is taken from hour values and converted to days.
+            float averagePregnancyDuration = 0.5f * (minMaxHoursToGiveBirth.x + minMaxHoursToGiveBirth.y) / 24f;
 
             // Kids per day per female: litter ÷ (wait + pregnancy), rounded to 3 decimals.
             averageMaxBirthByFemalePerspectivePerDay = Mathf.Round(averageKidsOBirth / (pregnancyPeriod + averagePregnancyDuration) * 1000f) / 1000f;
@@ -208,9 +207,8 @@ public class AnimalAsset : ScriptableObject
 
             femaleMaleRatioVector = new Vector2(1f * femaleMaleRatio, 1f);
 
-            // Unsigned subtraction wraps to a very large value if the butchering age is below the
-            // adult threshold.
-            uint butcheringAgeDuration = WorldTime.daysInSeason * (ageOnlySoldForButcheringInSeasons - ageAdultThresholdInSeasons);
+            // Zero if the butchering age is not above the adult threshold.
+            uint butcheringAgeDuration = ageOnlySoldForButcheringInSeasons > ageAdultThresholdInSeasons ? WorldTime.daysInSeason * (ageOnlySoldForButcheringInSeasons - ageAdultThresholdInSeasons) : 0;
             // maxAge is multiplied by seasons per year, so it is read as years, while the adult
             // threshold is in seasons.
             uint lifeDuration = WorldTime.daysInSeason * (maxAge * WorldTime.seasonsInYear - ageAdultThresholdInSeasons);
