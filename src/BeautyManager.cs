@@ -378,9 +378,11 @@ public class BeautyManager : MonoBehaviour, ISerializable
         // one without removing and re-adding. Example: going from None with base 5 to Low with
         // penalty -2 gives a delta of -7.
         int delta = newBeauty - oldBeauty;
-        Vector3Int pos = deteriorable.GetPosInGrid();
         int radius = asset.GetBeautyRadius();
-        ChangeBeautyFromCircle(pos, radius, delta, false);
+        foreach (Vector3Int pos in deteriorable.GetCollisionMask())
+        {
+            ChangeBeautyFromCircle(pos, radius, delta, false);
+        }
         dirty = true;
     }
 
