@@ -156,6 +156,8 @@ public abstract class BuildBlueprint : AIActivity
         {
             startedBlueprints_WithResources = AIActivity.SortTargetsByDistance(startedBlueprints_WithResources, startedBlueprints_WithResources[0].GetPosInGrid());
 
+            if (startedBlueprints_WithResources.Count <= builtBlueprintsInPath.Count) { return null; }
+
             // Indexing by path depth assumes the sorted list is longer than the number of builds
             // already planned.
             Blueprint targetBlueprint = startedBlueprints_WithResources[builtBlueprintsInPath.Count] as Blueprint;
@@ -200,7 +202,7 @@ public abstract class BuildBlueprint : AIActivity
             availableBlueprints = GetBlueprintToBuildFromPriorityQue(availableBlueprintsModule, activeOrganization, familyInventory, BuildBlueprint.maxBuildRadius, limitedByWorkGroup, npcWorkGroupName, BuildBlueprint.maxReserveBlueprints);
         }
 
-        if (availableBlueprints.Count > 0)
+        if (availableBlueprints.Count > builtBlueprintsInPath.Count)
         {
             // Sorted by distance from the first candidate rather than from the NPC, keeping the
             // chain clustered.
