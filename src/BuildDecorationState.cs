@@ -201,7 +201,7 @@ public class BuildDecorationState : StateMachineState<PlayerManagerState, Player
             SwitchBuildMode(BuildMode.Place);
         }
 
-        if (brushModeAction.phase == InputActionPhase.Performed) //brushMode is clicked and held
+        if (brushModeAction.phase == InputActionPhase.Performed || paintWasTriggered) //brushMode is clicked and held, or painting
         {
             // Brush and drag are allowed for removal even when the asset can't be built with drag.
             if (buildMode == BuildMode.Remove || canHaveBonuseModes)

@@ -116,7 +116,7 @@ public class BuildFloorState : StateMachineState<PlayerManagerState, PlayerManag
         }
 
         // Unlike decorations, floors always allow brush and drag, in both place and remove mode.
-        if (brushModeAction.phase == InputActionPhase.Performed) //brushMode is clicked and held
+        if (brushModeAction.phase == InputActionPhase.Performed || paintWasTriggered) //brushMode is clicked and held, or painting
         {
             SwitchDrawMode(DrawMode.Brush);
             return;

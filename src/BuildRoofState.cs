@@ -169,7 +169,7 @@ public class BuildRoofState : StateMachineState<PlayerManagerState, PlayerManage
 
 
         // check brush mode
-        if (brushModeAction.phase == InputActionPhase.Performed)
+        if (brushModeAction.phase == InputActionPhase.Performed || paintWasTriggered)
         {
             SwitchDrawMode(DrawMode.Brush);
         }

@@ -220,7 +220,7 @@ public class BuildStructureState : StateMachineState<PlayerManagerState, PlayerM
 
 
         // check brush mode
-        if (brushModeAction.phase == InputActionPhase.Performed)
+        if (brushModeAction.phase == InputActionPhase.Performed || paintWasTriggered)
         {
             // When placing an asset without drag support, holding brush does not return, and
             // evaluation falls through to the drag check and then to Standard.
