@@ -51,9 +51,8 @@ public class BuildItemZoneHover : MonoBehaviour, IUIHoverItem
 		consumesMaxRows = consumesTable.gameObject.GetComponent<GridLayoutGroup>().constraintCount;
 		producesMaxRows = producesTable.gameObject.GetComponent<GridLayoutGroup>().constraintCount;
 		structuresMaxRows = structuresTable.gameObject.GetComponent<GridLayoutGroup>().constraintCount;
-		// Storage row limit is read from the structures grid, so the storages grid's own
-		// constraint count is not used.
-		storagesMaxRows = structuresTable.gameObject.GetComponent<GridLayoutGroup>().constraintCount;
+		// Storage row limit is read from the storages grid's own constraint count.
+		storagesMaxRows = storagesTable.gameObject.GetComponent<GridLayoutGroup>().constraintCount;
 		// The shared row spacing is the largest vertical grid spacing among the tables, so no
 		// table is clipped by the height computed below.
 		allTablesSpacing = structuresTable.gameObject.GetComponent<GridLayoutGroup>().spacing.y;
