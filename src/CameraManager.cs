@@ -325,9 +325,8 @@ public class CameraManager : MonoBehaviour, ISerializable
         }
 
         this.baseCamera.orthographicSize = Mathf.SmoothDamp(this.baseCamera.orthographicSize, targetOrtho, ref velocity, smoothTime);
-        // Shares the velocity with the previous SmoothDamp, starting from the base camera's
-        // already-updated size.
-        this.worldUICamera.orthographicSize = Mathf.SmoothDamp(this.baseCamera.orthographicSize, targetOrtho, ref velocity, smoothTime);
+        // Copies the base camera's already-updated size so both views match.
+        this.worldUICamera.orthographicSize = this.baseCamera.orthographicSize;
 
         // Lets the view extend a third of a half-extent past the map edge. If the view would still
         // be wider than the map, the camera is pinned to the map centre.
