@@ -413,9 +413,9 @@ public class CriminalityManager : MonoBehaviour, ISerializable
 
     public void RemoveScheduleForExecution(ActiveNPC activeNpc)
     {
-        // Short-circuit: when the NPC was in executionScheduledPrisoners, it is not also removed
+        // Both lists are always updated: the NPC is removed from executionScheduledPrisoners and
         // from todayScheduledPrisoners.
-        if (executionScheduledPrisoners.Remove(activeNpc) || todayScheduledPrisoners.Remove(activeNpc))
+        if (executionScheduledPrisoners.Remove(activeNpc) | todayScheduledPrisoners.Remove(activeNpc))
         {
             activeNpc.OnScheduledForExecutionChanged(false);
         }
