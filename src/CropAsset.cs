@@ -96,8 +96,8 @@ public class CropAsset : ScriptableObject {
             int maxHarvestsPerSeason = (int)(WorldTime.GetSeasonLengthInDays() / (daysToFullyGrow * growingTimeRateAverage));
             estimatedAmountOfHarvestsPerYear = maxHarvestsPerSeason * Utils.BitCount((int)GetPlantableSeasons());
             // Integer division; a zero harvests-per-year count, from a long grow time or no
-            // plantable season, throws here.
-            harvestedQuantity = totalYearlyResourceAmount / estimatedAmountOfHarvestsPerYear;
+            // plantable season, is treated as one harvest.
+            harvestedQuantity = totalYearlyResourceAmount / Mathf.Max(1, estimatedAmountOfHarvestsPerYear);
             resourceFromHarvest.estimatedProduceAmountPerYear = totalYearlyResourceAmount;
             return;
         }
@@ -118,8 +118,8 @@ public class CropAsset : ScriptableObject {
         //Calculate the amount of crop that we'd need to generate that amount:
         int maxHarvestsPerSeason2 = (int)(WorldTime.GetSeasonLengthInDays() / (daysToFullyGrow * growingTimeRateAverage));
         // Dividing by harvests per season spreads that target over the harvests; zero harvests
-        // gives infinity here rather than an exception.
-        float numberOfHarvestsPerDayMinmumForPriceCalculation = oneCarryTripMoneyPerDay / maxHarvestsPerSeason2;
+        // is treated as one harvest.
+        float numberOfHarvestsPerDayMinmumForPriceCalculation = oneCarryTripMoneyPerDay / Mathf.Max(1, maxHarvestsPerSeason2);
         estimatedAmountOfHarvestsPerYear = (maxHarvestsPerSeason2 * Utils.BitCount((int)GetPlantableSeasons()));
         // Truncated to int, so a heavy resource can round the quantity down to 0.
         harvestedQuantity = (int)(numberOfHarvestsPerDayMinmumForPriceCalculation / resourceFromHarvest.weightPerUnit);
