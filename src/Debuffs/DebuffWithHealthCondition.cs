@@ -51,8 +51,9 @@ namespace Debuffs
         {
             // Pulls the end time earlier by a random whole number of hours from the min/max range.
             // The int overload of Random.Range excludes the max value. If the result would fall
-            // below zero, the uint subtraction wraps around.
-            endTimeSeconds -= (uint)(Random.Range(healthConditionDebuffDefinition.perTendingHourReductionMinMax.x,  healthConditionDebuffDefinition.perTendingHourReductionMinMax.y) * 60 * 60);
+            // below zero, the end time is set to zero.
+            uint reductionSeconds = (uint)(Random.Range(healthConditionDebuffDefinition.perTendingHourReductionMinMax.x,  healthConditionDebuffDefinition.perTendingHourReductionMinMax.y) * 60 * 60);
+            endTimeSeconds = endTimeSeconds > reductionSeconds ? endTimeSeconds - reductionSeconds : 0;
             lastTendedTimestamp = worldTime;
         }
 
