@@ -267,9 +267,9 @@ public class Decoration :
       BuildManager.instance.decorationDB.RemoveFromDB(id);
     }
 
-    // A Destruction request is refused when the mark came from a Blueprint, so such a mark can
-    // stay registered after Remove.
+    // The stored initiator is reset first, so a mark that came from a Blueprint is cleared too.
     if (isMarkedToBeRemoved && BuildManager.instance != null) {
+      removeStructureInitiatorName = RemoveStructureInitiatorName.Destruction;
       TryRemoveMarkForRemoval(RemoveStructureInitiatorName.Destruction);
     }
 
@@ -302,10 +302,16 @@ public class Decoration :
       owner = PlayerManager.instance.GetActiveRulingOrganization();
     }
 
-    collisionMask = new List<Vector3Int>();
-    if (zone != null) {
-      zone.RemoveIAITargetable(this);
+    List<Zone> targetZones = new List<Zone>();
+    foreach (Vector3Int tilePos in collisionMask) {
+      Zone tileZone = WorldManager.instance.mapData[tilePos.x, tilePos.y].zone;
+      if (tileZone != null && !targetZones.Contains(tileZone)) {
+        targetZones.Add(tileZone);
+        tileZone.RemoveIAITargetable(this);
+      }
     }
+
+    collisionMask = new List<Vector3Int>();
 
     if (PlayerManager.instance.GetHighlightedObject() == (ISelectable)this) {
       PlayerManager.instance.SetHighlightedObject(null);
