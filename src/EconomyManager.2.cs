@@ -581,9 +581,8 @@ public class EconomyManager : MonoBehaviour, ISerializable
         }
 
 
-        // If only removed resources were given, nothing is dropped, even when equipment was
-        // passed.
-        if(resourcesToDrop.Count == 0)
+        // With no resources and no equipment left to place, nothing is dropped.
+        if(resourcesToDrop.Count == 0 && (equipmentToDrop == null || equipmentToDrop.Count == 0))
         {
             return outTrashpiles;
         }
