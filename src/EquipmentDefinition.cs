@@ -69,10 +69,10 @@ public class EquipmentDefinition : ScriptableObject
         {
             float numberOfAttacksPerMinuteLvl5SpeedStat = 4.1f;
             float minutesFightDay = 60 * 9;
-            // 540 fighting minutes a day at 4.1 attacks per minute is about 131.7 attacks per
+            // 540 fighting minutes a day at 4.1 attacks per minute is about 2214 attacks per
             // training day.
-            float attacksPerTrainingDayLvl5SpeedStat = minutesFightDay / numberOfAttacksPerMinuteLvl5SpeedStat;
-            // Example: 2 days gives round(263.4) = 263 attacks, so each hit adds 1/263 of skill
+            float attacksPerTrainingDayLvl5SpeedStat = minutesFightDay * numberOfAttacksPerMinuteLvl5SpeedStat;
+            // Example: 2 days gives round(4428) = 4428 attacks, so each hit adds 1/4428 of skill
             // progress.
             attacksToTrainASkill = Mathf.RoundToInt(daysToTrainASkill * attacksPerTrainingDayLvl5SpeedStat);
             relatedSkillOnHitProgressPercentage = attacksToTrainASkill == 0 ? 0 : (1f / attacksToTrainASkill);
