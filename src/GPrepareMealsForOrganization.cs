@@ -219,7 +219,11 @@ public class GPrepareMeals : AIGoal
 				}
 			}
 
-			int ministryMemberCount = worldOrganization.GetWorkGroups()[WorkGroupName.Ministry][0].GetMemberCount();
+			int ministryMemberCount = 0;
+			if (worldOrganization.GetWorkGroups().ContainsKey(WorkGroupName.Ministry))
+			{
+				ministryMemberCount = worldOrganization.GetWorkGroups()[WorkGroupName.Ministry][0].GetMemberCount();
+			}
 
 			familyRequiredOrderedMeals = (int)((ministryMemberCount + Mathf.RoundToInt((float)artisanFamilyBusinessCount * 0.1f)) * NPCManager.instance.npcData.dailyMealConsumption * NPCManager.instance.npcData.mealsCookingStockDaysAmount);
 			familyRequiredOppositeOrderedMeals = (int)((memberCount - ministryMemberCount) * NPCManager.instance.npcData.dailyMealConsumption * NPCManager.instance.npcData.mealsCookingStockDaysAmount);
