@@ -25,7 +25,7 @@ public class GRelocateAnimalPrioritized : AICooperativeGoal
             return 0;
 
         ActiveNPC npc = aiAgent.AIAgentType as ActiveNPC;
-        if (npc.worldNPC.IsNonLabourerOrStablehandOfDemesne())
+        if (npc != null && npc.worldNPC.IsNonLabourerOrStablehandOfDemesne())
             return -1;
 
         // The zone behaviour is assumed to implement IAnimalZone. Any other behaviour makes this
