@@ -45,7 +45,7 @@ public class GTrainHorseRidingSkill : AICooperativeGoal
     private static bool ShouldPrioritizeForLeisure(AIAgent aiAgent, uint hourOfDay)
     {
         ActiveNPC activeNPC = aiAgent.AIAgentType as ActiveNPC;
-        if (activeNPC.IsRulingMember() && activeNPC.worldNPC.HasSkill(Skills.SkillName.HorseRiding) && !activeNPC.worldNPC.HasSkill(Skills.SkillName.HorseRiding))
+        if (activeNPC.IsRulingMember() && activeNPC.worldNPC.HasSkill(Skills.SkillName.HorseRiding))
         {
             if (hourOfDay >= DemesneManager.instance.demesneData.horseRidingLeisureStartHour)
             {
