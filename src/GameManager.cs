@@ -331,12 +331,15 @@ public class GameManager : MonoBehaviour, ISerializable
 
                 string[] splitData = saveDataT.markedCompletedGoalNames[i].Split("_", StringSplitOptions.None);
 
-                // The parse results are not checked. A malformed key leaves Undefined or -1, which
-                // are used as indexes directly.
+                // The parse results are not checked. Keys whose group or goal index is not in the
+                // current library are skipped.
                 Enum.TryParse(splitData[0], out goalGroupName);
                 int.TryParse(splitData[1], out goalListCounter);
 
-                goalGroupLibrary[goalGroupName].GetGroupGoals()[goalListCounter].completionTime = saveDataT.markedCompletedGoalTimestamps[i];
+                if (goalGroupLibrary.ContainsKey(goalGroupName) && goalListCounter >= 0 && goalListCounter < goalGroupLibrary[goalGroupName].GetGroupGoals().Count())
+                {
+                    goalGroupLibrary[goalGroupName].GetGroupGoals()[goalListCounter].completionTime = saveDataT.markedCompletedGoalTimestamps[i];
+                }
             }
         }
 
@@ -357,7 +360,7 @@ public class GameManager : MonoBehaviour, ISerializable
                 }
 
                 bool dataGoalGroupOnStartFamilySpawned = saveDataT.goalGroupOnStartFamilySpawned[i];
-                if (dataGoalGroupOnStartFamilySpawned == true)
+                if (dataGoalGroupOnStartFamilySpawned == true && goalGroupLibrary.ContainsKey(dataGroupName))
                 {
                     goalGroupLibrary[dataGroupName].MarkFamilyAsSpawned();
                 }
