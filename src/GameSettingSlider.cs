@@ -206,8 +206,8 @@ public class GameSettingSlider : MonoBehaviour
             // position.
             float val = (divider - minTimeMultiplier) / (maxTimeMultiplier - minTimeMultiplier);
             slider.SetValueWithoutNotify(val);
-            // The label reads the config's divider, not the local divider chosen above.
-            int percentage = Mathf.RoundToInt(LoadingManager.instance.lastGameConfig.realTimeDivider * 100f);
+            // The label reads the local divider chosen above.
+            int percentage = Mathf.RoundToInt(divider * 100f);
             valueLabel.text = percentage.ToString() + "%";
         }
         else if (mode == GameSettingSliderMode.SeasonLength)
@@ -225,7 +225,7 @@ public class GameSettingSlider : MonoBehaviour
             // of going negative.
             float val = (float)(length - minDaysInSeason) / (float)(maxDaysInSeason - minDaysInSeason);
             slider.SetValueWithoutNotify(val);
-            valueLabel.text = LoadingManager.instance.lastGameConfig.daysInSeason.ToString() + " " + LocalizationManager.GetUIText("UI_Days");
+            valueLabel.text = length.ToString() + " " + LocalizationManager.GetUIText("UI_Days");
         }
         else if (mode == GameSettingSliderMode.LengthOfLife)
         {
@@ -241,7 +241,7 @@ public class GameSettingSlider : MonoBehaviour
             float val = (float)(length - minMaxAge) / (float)(maxMaxAge - minMaxAge);
             onHoverTooltip.amountValue = (int)length;
             slider.SetValueWithoutNotify(val);
-            valueLabel.text = LoadingManager.instance.lastGameConfig.NPCMaxAge.ToString() + " " + LocalizationManager.GetUIText("UI_Years");
+            valueLabel.text = length.ToString() + " " + LocalizationManager.GetUIText("UI_Years");
         }
     }
 
