@@ -46,9 +46,10 @@ public static class GridObjectUtils
         int maxIterations = 0;
         var worldSize = WorldManager.instance.GetWorldSize();
         var totalMapSize = worldSize.x * worldSize.y;
-        // Twice the map area in steps is enough for the spiral to pass every tile wherever the
-        // start lies inside the map.
-        maxIterations = totalMapSize * 2;
+        // A square of side twice the longer map edge plus one, in steps, is enough for the spiral
+        // to pass every tile wherever the start lies inside the map.
+        var spiralSide = 2 * Mathf.Max(worldSize.x, worldSize.y) + 1;
+        maxIterations = Mathf.Max(totalMapSize * 2, spiralSide * spiralSide);
 
         while (maxIterations > 0)
         {
@@ -103,7 +104,8 @@ public static class GridObjectUtils
         int maxIterations = 0;
         var worldSize = WorldManager.instance.GetWorldSize();
         var totalMapSize = worldSize.x * worldSize.y;
-        maxIterations = totalMapSize * 2;
+        var spiralSide = 2 * Mathf.Max(worldSize.x, worldSize.y) + 1;
+        maxIterations = Mathf.Max(totalMapSize * 2, spiralSide * spiralSide);
 
         while (maxIterations > 0)
         {
