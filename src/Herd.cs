@@ -356,7 +356,7 @@ public class Herd : IDBItem, ISerializable
             else
             {
                 // Calculate the probability of leaving at least once in the remaining days a good idea
-                float hourlyProbability = 1.0f / (daysToLeave - dayOfSeason);
+                float hourlyProbability = 1.0f / ((daysToLeave - dayOfSeason) * 24 * 60);
 
                 // Adjust the probability for the minutes that have passed
                 float adjustedProbability = Mathf.Pow(1 - hourlyProbability, deltaMinutes);
@@ -373,11 +373,11 @@ public class Herd : IDBItem, ISerializable
             // Past the point where (next season inactive) and (days left in season < daysToLeave),
             // this counts days until the deadline 2*daysToLeave - daysInSeason. Example:
             // daysInSeason 20, daysToLeave 15 gives deadline day 10; on day 7 that leaves 3 days,
-            // so the per-step chance is 1/3.
+            // so the chance is 1/3 per day.
             float daysLeftUntilLeaving = (daysToLeave + daysToLeave - WorldTime.daysInSeason) - dayOfSeason;
 
             // Calculate the probability of leaving at least once in the remaining days a good idea
-            float hourlyProbability = 1.0f / daysLeftUntilLeaving;
+            float hourlyProbability = daysLeftUntilLeaving > 0 ? 1.0f / (daysLeftUntilLeaving * 24 * 60) : 1.0f;
 
             // Adjust the probability for the minutes that have passed
             float adjustedProbability = Mathf.Pow(1 - hourlyProbability, deltaMinutes);
