@@ -1087,7 +1087,7 @@ public class Inventory : IInventoryView, ISerializable
     }
     /// <summary>
     /// Drops everything as trash piles. Each reserved ticket becomes its own pile for its reserver
-    /// and is spent. The remaining contents then go into one pile for activeOrganization, and the
+    /// and is spent. The remaining free contents then go into one pile for activeOrganization, and the
     /// resources and equipment are removed from the inventory.
     /// </summary>
     public void DropFullInventory(ActiveOrganization activeOrganization, Vector3Int posInGrid, bool excludePosition = false)
@@ -1163,8 +1163,8 @@ public class Inventory : IInventoryView, ISerializable
 
         foreach (KeyValuePair<ResourceName, Resource> pair in this.existingResourceContent)
         {
-            if (pair.Value.GetAmount() > 0)
-                resourcesList.Add(new ResourceCostTuple(pair.Key, pair.Value.GetAmount()));
+            if (pair.Value.GetFreeAmount() > 0)
+                resourcesList.Add(new ResourceCostTuple(pair.Key, pair.Value.GetFreeAmount()));
         }
 
         foreach (KeyValuePair<int, Equipment> pair in this.equipmentContent)
@@ -1180,8 +1180,8 @@ public class Inventory : IInventoryView, ISerializable
             EconomyManager.instance.DropTrashpile(resourcesList, equipmentList, posInGrid, activeOrganization, excludePosition, false);
         if (moveCopyList.Count != 0)
         {
-            // Everything left is free at this point because all tickets were spent above, so this
-            // reservation covers the full remaining amounts.
+            // Only free amounts were listed and all tickets were spent above, so this reservation
+            // covers the listed amounts. Amounts still reserved stay in the inventory.
             ResourceTicket ticket = this.ReserveResources(moveCopyList, activeOrganization);
             this.SpendResources(ticket);
 
