@@ -96,6 +96,7 @@ public class InventoryProxy : IInventoryView
             // Content is replayed before reservations and blocks, so reserved or blocked amounts
             // never exceed what has already been added.
             OnResourcesAddedEvent(view.GetExistingResourceContentAsList());
+            OnEquipmentAddedEvent(view.GetEquipmentContentAsList());
             OnResourcesReservedEvent(view.GetAllReservedResources());
             OnResourcesBlockedEvent(view.GetAllBlockedResources());
             OnCapacityChangedEvent(view.GetCapacity());
@@ -126,6 +127,7 @@ public class InventoryProxy : IInventoryView
             OnResourcesUnblockedEvent(view.GetAllBlockedResourcesAsDict());
             OnResourcesFreedEvent(view.GetAllReservedResourcesAsDict());
             OnResourcesRemovedEvent(view.GetExistingResourceContentAsList());
+            OnEquipmentRemovedEvent(view.GetEquipmentContentAsList());
             // Capacity is taken back by sending the negated value, for example a 50 capacity store
             // sends -50.
             OnCapacityChangedEvent(-view.GetCapacity());
