@@ -138,11 +138,12 @@ public class LightAnimator : ISerializable
         }
         else if (id == SpritesheetAnimation.STARTING)
         {
-            // Each fade starts its alpha from 0, and its length follows the animation length.
+            // The start fade begins its alpha from 0, and each fade's length follows the animation length.
             activeAlpha = 0;
 
             light.gameObject.SetActive(true);
             isAlive = true;
+            isStopping = false;
             animatorObject.SetSetID(SpritesheetAnimation.STARTING);
             startSeconds = animator.GetAnimationLength();
             isLooping = false;
@@ -156,7 +157,7 @@ public class LightAnimator : ISerializable
         }
         else if (id == SpritesheetAnimation.STOPING_FAST)
         {
-            activeAlpha = 0;
+            activeAlpha = Mathf.Clamp01(activeAlpha);
 
             isStopping = true;
             animatorObject.SetSetID(SpritesheetAnimation.STOPING_FAST);
