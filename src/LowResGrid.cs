@@ -146,11 +146,17 @@ public class LowResGrid
         {
             for (int y = 0; y < downscale; y++)
             {
+                if (fromX * downscale + x >= WorldManager.instance.mapData.GetLength(0) ||
+                    fromY * downscale + y >= WorldManager.instance.mapData.GetLength(1))
+                {
+                    continue;
+                }
+
                 switch (gridType)
                 {
                     case LowResGridType.Terrain:
-                        // Edge cells of a map whose size is not a multiple of scale read past the
-                        // map here, since the grid size is rounded up.
+                        // Edge cells of a map whose size is not a multiple of scale skip tiles past
+                        // the map above, since the grid size is rounded up.
                         if ((WorldManager.instance.mapData[fromX * downscale + x, fromY * downscale + y].terrainType & terrainMask) != 0)
                         {
                             rowInfluence += 1;
