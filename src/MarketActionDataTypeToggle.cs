@@ -91,9 +91,9 @@ public class MarketActionDataTypeToggle : MonoBehaviour
         if (selected == true)
         {
             selected = false;
-            // This path restores interactable, not enabled, so a button disabled by
-            // HighlightItemOn stays disabled here.
-            button.interactable = true;
+            // This path restores enabled, so a button disabled by
+            // HighlightItemOn can be clicked again.
+            button.enabled = true;
             animationProggress = 0.0f;
             animating = false;
             currentState = UIBookDialogueListItemAnimationState.closed;
