@@ -90,7 +90,7 @@ public class MarketData : ScriptableObject {
         // * 1.2 = 0.52.
         familySellStockDecreaseMaxRate = Mathf.Min(familySellStockDecreaseMaxRate, 1f - (familyDesiredSoldStockPercentage.x * (1f + (1f - familyDesiredSoldStockPercentage.y))));
         // The same bound applied to zone demand. With x = 0.5 and y = 0.9 it gives 1 - 0.5 * 1.1 =
-        // 0.45. Here the per-percentage rate is capped, not the max rate.
-        zoneDemandDecreaseRatePerPercentage = Mathf.Min(zoneDemandDecreaseRatePerPercentage, 1f - (zoneDesiredConsumedStockPercentage.x * (1f + (1f - zoneDesiredConsumedStockPercentage.y))));
+        // 0.45. Here the max rate is capped, as for family supply.
+        zoneDemandDecreaseMaxRate = Mathf.Min(zoneDemandDecreaseMaxRate, 1f - (zoneDesiredConsumedStockPercentage.x * (1f + (1f - zoneDesiredConsumedStockPercentage.y))));
     }
 }
