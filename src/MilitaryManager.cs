@@ -268,6 +268,7 @@ public class MilitaryManager : MonoBehaviour, ISerializable {
             : OppositionGroupTypes.Undefined;
         assassinatedOppositionGroupLevel = OppositionManager.instance.GetMemberInvolvementLevel(assassinationTarget);
         assassinationTargetedOrganization = assassinationTarget.GetActiveOrganization();
+        assasinationTargetBaseNPC = assassinationTarget.baseNPC;
         assassinationTarget = null;
         performedAssassinationTonight = true;
 
@@ -306,8 +307,8 @@ public class MilitaryManager : MonoBehaviour, ISerializable {
                 assassinationTargetedOrganization.worldOrganization.ChangeRelationship(PlayerManager.instance.GetWorldRulingOrganization(), 
                     militaryData.peasantAssassinationUncoverPenalty);
             } else if (assassinationTargetedOrganization.IsRulingOrganization()) {
-                // assasinationTargetBaseNPC is only ever set from saved data here, so this branch
-                // depends on a value restored by BindSaveData.
+                // assasinationTargetBaseNPC is recorded when the assassination is performed and
+                // restored by BindSaveData after a load.
                 if (assasinationTargetBaseNPC != null) {
                     if (assasinationTargetBaseNPC.IsServant()) { //Target is servant, all other servants get a debuff
                         foreach (ActiveNPC member in assassinationTargetedOrganization.GetActiveMembers()) {
