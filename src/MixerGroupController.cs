@@ -21,7 +21,7 @@ public class MixerGroupController
         this.controlGroup = controlGroup;
         // The starting volume is read back from the mixer, so the exposed parameter must already
         // exist when this runs.
-        baseVolume = GetVolumeNormalized();
+        baseVolume = GetVolumeAbsolute();
     }
 
     public string GetNamePrefix()
