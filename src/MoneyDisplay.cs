@@ -49,6 +49,12 @@ public class MoneyDisplay : MonoBehaviour {
             copperInput.onValueChanged.AddListener(OnInputValueChanged);
         }
     }
+    private void OnDestroy() {
+        if(PlayerManager.instance != null && PlayerManager.instance.GetMainInputActions() != null){
+            PlayerManager.instance.GetMainInputActions().UI.Next.performed -= OnNextActionPerformed;
+        }
+    }
+
     //Money val is always positive
     public void SetMoney(int moneyVal, bool withSign = false, bool canEditAmount = false, OnMoneyValueConfirmed callback = null){
         onMoneyValueConfirmedCallback = callback;
@@ -107,8 +113,8 @@ public class MoneyDisplay : MonoBehaviour {
         }
         if(!int.TryParse(copperVal, out newCopperVal) || newCopperVal < 0){
             copperInput.Select();
-            // Only an invalid copper field also zeroes the shown and edited value.
-            UpdateMoneyValue(0);
+            // Only an invalid copper field also zeroes the edited value.
+            editedMoneyValue = 0;
             return false;
         }
 
@@ -199,8 +205,8 @@ public class MoneyDisplay : MonoBehaviour {
     }
 
     /// <summary>
-    /// Subscribing more than once adds the handler again, so repeated true calls make one Next
-    /// press move focus several times.
+    /// The handler is removed before it is added, so repeated true calls keep a single Next
+    /// subscription.
     /// </summary>
     public void ToggleCanEditAMount(bool val) {
         if(editAmount != null){
@@ -208,6 +214,7 @@ public class MoneyDisplay : MonoBehaviour {
         }
     
         if(val){
+            PlayerManager.instance.GetMainInputActions().UI.Next.performed -= OnNextActionPerformed;
             PlayerManager.instance.GetMainInputActions().UI.Next.performed += OnNextActionPerformed;
         } else {
             PlayerManager.instance.GetMainInputActions().UI.Next.performed -= OnNextActionPerformed;
