@@ -45,7 +45,7 @@ public class MoodBar : MonoBehaviour
 		{
 			bar.sizeDelta = new Vector2(0, bar.sizeDelta.y);
 		}
-		else if (moodLvl < 0)
+		else if (moodLvl < 0.5f)
 		{
 			float width = (1 - (moodLvl * 2)) * maxWidth;
 			bar.anchoredPosition = new Vector2(-width, 0);
