@@ -161,8 +161,14 @@ public class MovingAverage : ISerializable
         switch (movingAverageType)
         {
             case MovingAverageType.Weighted:
-                totalValue = CalculateInitialTotalValue(currentValues.Count, this.averageValue);
-                numeratorValue = CalculateInitialNumeratorValue(currentValues.Count, this.averageValue);
+                totalValue = 0.0f;
+                numeratorValue = 0.0f;
+                for (int k = 0; k < currentValues.Count; k++)
+                {
+                    float value = currentValues[(nextIndex + k) % currentValues.Count];
+                    totalValue += value;
+                    numeratorValue += (k + 1) * value;
+                }
                 break;
         }
     }
@@ -197,13 +203,18 @@ public class MovingAverage : ISerializable
     }
 
     /// <summary>
-    /// Adjusts only averageValue by change/count, e.g. +4 on a 4-slot buffer raises the average by
-    /// 1.
+    /// Adjusts averageValue by change/count, e.g. +4 on a 4-slot buffer raises the average by
+    /// 1; the weighted mode also keeps its running sum and numerator in step.
     /// </summary>
     public void ChangeAtIndex(int targetIndex, float change)
     {
         currentValues[targetIndex] += change;
         averageValue += change / currentValues.Count;
+        if (movingAverageType == MovingAverageType.Weighted)
+        {
+            totalValue += change;
+            numeratorValue += (((targetIndex - nextIndex + currentValues.Count) % currentValues.Count) + 1) * change;
+        }
     }
 
     public float GetAverageValue()
