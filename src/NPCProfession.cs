@@ -209,6 +209,7 @@ public class NPCProfession : ISerializable
                 else
                 {
                     xp = 0;
+                    waitingForRemoval = true;
                 }
             }
         }
