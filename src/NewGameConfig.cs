@@ -482,6 +482,11 @@ public class NewGameConfig
                     {
                         // This is not the first character, it is a value separated by X
 
+                        if (index >= mapTypeOptions.Count)
+                        {
+                            return false;
+                        }
+
                         var option = mapTypeOptions[index];
 
                         // The parsed number is passed on as the value despite its name.
@@ -755,6 +760,11 @@ public class NewGameConfig
                         var value = version / 100f;
 
                         if(value<0 || value > 1)
+                        {
+                            return false;
+                        }
+
+                        if (index >= valueMappingList.Count)
                         {
                             return false;
                         }
