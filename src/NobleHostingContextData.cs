@@ -46,9 +46,8 @@ public class NobleHostingContextData : INotificationContextData, IStringSerializ
         data.noBishopOrChapel = this.noBishopOrChapel;
         data.endedEarly = this.endedEarly;
         data.change = this.change;
-        // Unlike the other records there is no -1 fallback, so the organization must be set before
-        // saving.
-        data.worldOrganizationID = worldOrganization.GetNumID();
+        // Like the other records, falls back to -1 when the organization is not set.
+        data.worldOrganizationID = worldOrganization != null ? worldOrganization.GetNumID() : -1;
         data.worldOrganizationName = worldOrganizationName;
         return JsonUtility.ToJson(data);
     }
@@ -73,8 +72,10 @@ public class NobleHostingContextData : INotificationContextData, IStringSerializ
 
     public void BindSaveData(string data) {
         NobleHostingContextDataSaveData saveData = JsonUtility.FromJson<NobleHostingContextDataSaveData>(data);
-        // Looks up the ID with no -1 check, because saving always writes a real ID.
-        this.worldOrganization = NPCManager.instance.worldOrganizationDB.GetItemByID(saveData.worldOrganizationID);
+        // Looks up the ID only when saving wrote a real one.
+        if (saveData.worldOrganizationID != -1) {
+            this.worldOrganization = NPCManager.instance.worldOrganizationDB.GetItemByID(saveData.worldOrganizationID);
+        }
     }
 
     public void AfterLoadingFinished() {
