@@ -7,6 +7,7 @@ using ZoneBehaviors;
 public class NotificationManager : MonoBehaviour, ISerializable
 {
     private List<Notification> activeNotifications;
+    private List<Notification> loadedNotifications;
 
     private Dictionary<NotificationName, NotificationDefinition> notificationDefinitions;
 
@@ -114,6 +115,7 @@ public class NotificationManager : MonoBehaviour, ISerializable
         NotificationManagerSaveData data = (NotificationManagerSaveData)saveData;
         if (data.inGameNotificationSaveData != null)
         {
+            loadedNotifications = new List<Notification>();
             for (int i = 0; i < data.inGameNotificationSaveData.Count; i++)
             {
                 Notification notification = new Notification();
@@ -121,6 +123,7 @@ public class NotificationManager : MonoBehaviour, ISerializable
                 // Only the first step of each per-notification enumerator runs here, so all of its
                 // work has to come before its first yield.
                 notificationEnumerator.MoveNext();
+                loadedNotifications.Add(notification);
 
                 // Saved notifications whose name contains "obsolete" are dropped on load, using
                 // the same name test that TriggerNotification uses to refuse them.
@@ -141,10 +144,10 @@ public class NotificationManager : MonoBehaviour, ISerializable
         {
             for (int i = 0; i < data.inGameNotificationSaveData.Count; i++)
             {
-                // Entries are matched to activeNotifications by index, so this relies on
-                // LoadSaveData having kept every saved entry in order. If LoadSaveData drops an
-                // "obsolete" entry, the two lists no longer line up.
-                System.Collections.IEnumerator notificationEnumerator = activeNotifications[i].BindSaveData(data.inGameNotificationSaveData[i]);
+                // Entries are matched by index to every notification LoadSaveData created, and
+                // those it dropped as "obsolete" are skipped.
+                if (!activeNotifications.Contains(loadedNotifications[i])) continue;
+                System.Collections.IEnumerator notificationEnumerator = loadedNotifications[i].BindSaveData(data.inGameNotificationSaveData[i]);
                 notificationEnumerator.MoveNext();
             }
         }
@@ -483,11 +486,10 @@ public class NotificationManager : MonoBehaviour, ISerializable
                 }
             }
 
-            // When nothing was merged this is called with null, and it then removes only a UI item
-            // whose linkedNotification is null, if one exists. When a merge did happen, the old
-            // notification and its UI item are replaced by the new one, which carries the combined
-            // data.
-            RemoveNotification(notificationToMergeWith);
+            // When a merge did happen, the old notification and its UI item are replaced by the
+            // new one, which carries the combined data.
+            if (notificationToMergeWith != null)
+                RemoveNotification(notificationToMergeWith);
         }
 
         Notification newNotification = new Notification(notificationDef, targets, contextType, contextData, hasMerged);
@@ -501,7 +503,7 @@ public class NotificationManager : MonoBehaviour, ISerializable
 
     private void OnNotificationTargetRemoved(INotificationTarget removedTarget)
     {
-        foreach (Notification notification in activeNotifications)
+        foreach (Notification notification in activeNotifications.ToList())
         {
             if(notification.targets != null)
             {
@@ -518,10 +520,9 @@ public class NotificationManager : MonoBehaviour, ISerializable
                             RemoveNotification(notification);
                         }
 
-                        // The method returns after the first match, so only one notification loses
-                        // the target per call. Returning also avoids going on iterating after the
-                        // lists were modified.
-                        return;
+                        // Stop scanning this notification's targets after the match, which also
+                        // avoids going on iterating after its target list was modified.
+                        break;
                     }
                 }
             }
