@@ -347,9 +347,10 @@ public class OfflineStatsAndAchievementsModule : IStatsAndAchievementsModule
                             if (avgData != null)
                             {
                                 string statAPIName = stat.GetStatAPINameStr();
-                                var storedValues = cachedStoredAverageStats[statAPIName];
-                                // Only the shown value of an average is refreshed; the cached sum
-                                // and count are left unchanged here.
+                                (float nominator, double denominator) storedValues = (avgData.GetNominatorValue(), avgData.GetDenominatorValue());
+                                cachedStoredAverageStats[statAPIName] = storedValues;
+                                // The cached sum and count are copied from the live stat, and the
+                                // shown value is refreshed from them.
                                 avgData.value = storedValues.denominator > 0 ? (float)(storedValues.nominator / storedValues.denominator) : 0f;
                             }
                         }
