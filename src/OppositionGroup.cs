@@ -267,9 +267,10 @@ public class OppositionGroup : ISerializable
     }
 
     /// <summary>
-    /// Clears level 1, including the old leader, then promotes the first member of the first
-    /// non-empty level. Level 1 is scanned too and is already empty, so the new leader comes from
-    /// level 2 or lower. When no members are left, the group stays leaderless.
+    /// Clears level 1, including the old leader, then promotes the first ranked NPC that is still
+    /// a member. Level 1 is scanned too and is already empty, so the new leader comes from
+    /// level 2 or lower, or from any member when none is ranked. When no members are left, the
+    /// group stays leaderless.
     /// </summary>
     private void FindNewLeader()
     {
@@ -280,12 +281,21 @@ public class OppositionGroup : ISerializable
         {
             //NOTE - A bit questionable on how we do it. Its the most efficient way, but the behaviour expectation is that the leader moves to the end of the line if re-elected later. 
             // To make it work we would need to move the members into a list. Not sure if slower than future algorithm redistribution
-            if (oppositionHierarchyLevels[i].levelMembers.Count > 0)
+            for (int j = 0; j < oppositionHierarchyLevels[i].levelMembers.Count; j++)
             {
-                oppositionHierarchyLevels[0].levelMembers.Add(oppositionHierarchyLevels[i].levelMembers[0]);
-                oppositionHierarchyLevels[i].levelMembers.RemoveAt(0);
-                return;
+                if (oppositionMembersSet.Contains(oppositionHierarchyLevels[i].levelMembers[j]))
+                {
+                    oppositionHierarchyLevels[0].levelMembers.Add(oppositionHierarchyLevels[i].levelMembers[j]);
+                    oppositionHierarchyLevels[i].levelMembers.RemoveAt(j);
+                    return;
+                }
             }
+        }
+
+        foreach (var member in oppositionMembersSet)
+        {
+            oppositionHierarchyLevels[0].levelMembers.Add(member);
+            return;
         }
     }
 
@@ -350,10 +360,14 @@ public class OppositionGroup : ISerializable
 
         membersList.Sort((OppositionNPCSortData npcA, OppositionNPCSortData npcB) =>
         {
-            // When both members are, or both are not, in the leader's family, earlier joiners rank
-            // first; otherwise order falls back to birth time. The uint differences are cast to
-            // int, so the sign depends on that cast.
-            return (npcA.isLeaderFamily == npcB.isLeaderFamily) ? (int)(npcA.joinTimestamp - npcB.joinTimestamp) : (int)(npcA.birthTime - npcB.birthTime);
+            // Members of the leader's family rank first; within the same group earlier joiners
+            // rank first, and equal join times fall back to birth time.
+            if (npcA.isLeaderFamily != npcB.isLeaderFamily)
+            {
+                return npcB.isLeaderFamily.CompareTo(npcA.isLeaderFamily);
+            }
+            int joinCompare = npcA.joinTimestamp.CompareTo(npcB.joinTimestamp);
+            return joinCompare != 0 ? joinCompare : npcA.birthTime.CompareTo(npcB.birthTime);
         });
 
         // Filling starts at level 2 (index 1), since index 0 holds the leader.
