@@ -686,15 +686,15 @@ public class OrganizationAIOrchestrator : ISerializable
                 }
 
                 // Orders by each key in turn, higher value first: current goal matches the role,
-                // then isSick, then prioritized work group, then teen priority, then stay in the
-                // last role. Sick members rank ahead of healthy ones on equal goal match.
+                // then isSick (lower first), then prioritized work group, then teen priority, then stay in the
+                // last role. Healthy members rank ahead of sick ones on equal goal match.
                 // Reordering the keys changes who wins ties across the whole family.
                 roleSortDataList.Sort((itemA, itemB) =>
                     itemA.currentGoalMatch == itemB.currentGoalMatch ? (
                         itemA.isSick == itemB.isSick ? (
                             itemA.prioritizedWorkGroup == itemB.prioritizedWorkGroup ? (
                                 itemA.isTeenPrioritized == itemB.isTeenPrioritized ) ? itemB.stay - itemA.stay : itemB.isTeenPrioritized - itemA.isTeenPrioritized : itemB.prioritizedWorkGroup - itemA.prioritizedWorkGroup
-                        ) : itemB.isSick - itemA.isSick
+                        ) : itemA.isSick - itemB.isSick
                     ) : itemB.currentGoalMatch - itemA.currentGoalMatch
                 );
 
