@@ -251,6 +251,7 @@ public class OrganizationTemplateData
     public OrganizationTemplateData(OrganizationTemplateData o)
     {
         surname = o.surname;
+        startingProfessionLvl = o.startingProfessionLvl;
 
         organizationHeadData = o.organizationHeadData != null ? new NPCTemplateData(o.organizationHeadData) : null;
         organizationHeadPartnerData = o.organizationHeadPartnerData != null ? new NPCTemplateData(o.organizationHeadPartnerData) : null;
