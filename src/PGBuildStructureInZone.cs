@@ -256,7 +256,7 @@ public class PGBuildStructureInZone : PlayerGoal
                 }
                 else
                 {
-                    counter += incrementVal;
+                    counter += targetIsDifferentZones ? 1 : incrementVal;
                     affectedZones.Add(zone, 1);
                 }
         }
@@ -294,10 +294,8 @@ public class PGBuildStructureInZone : PlayerGoal
                 affectedZones.Remove(zone);
                 if (targetIsDifferentZones)
                 {
-                    // In distinct-zone mode a zone counted on a large bed adds 1 when its first
-                    // item is small but subtracts 2 if its last item is large, so the counter
-                    // could go negative.
-                    counter -= incrementVal;
+                    // In distinct-zone mode each zone counts once, whatever the size of its items.
+                    counter--;
                 }
             }
 
