@@ -79,11 +79,12 @@ public class PGDonate : PlayerGoal
     // we must filter the donation here and see if it matches the TARGET of the PGDonate goal.
     public void OnResourceDonated(ResourceName resource, int amount, ActiveOrganization activeOrganization) {
 
-        // A donation counts either when the resource and organization type both match, or when the
-        // receiving family has the target profession; the profession branch does not check the
-        // resource.
+        // A donation counts when the resource and organization type both match, when the
+        // receiving family has the target profession, or when the resource matches and no
+        // recipient is specified; the profession branch does not check the resource.
         if((resource == resourceName && organizationType != OrganizationType.Undefined && activeOrganization.GetOrganizationType() == organizationType) ||
-            (toProfession != NPCProfessionName.Undefined && activeOrganization.GetFamilyProfession() == toProfession)) {
+            (toProfession != NPCProfessionName.Undefined && activeOrganization.GetFamilyProfession() == toProfession) ||
+            (resource == resourceName && organizationType == OrganizationType.Undefined && toProfession == NPCProfessionName.Undefined)) {
             
             // The counter keeps adding even after completion, so the on-screen progress can exceed
             // the target.
