@@ -21,6 +21,8 @@ public class PGTameAnimalInZone : PlayerGoal
     {
         // Listener is added before counting animals the player's families already own, so earlier
         // tamings count on activation.
+        this.counter = 0;
+        UpdateUIText();
         WorldManager.instance.animalTamedEvent.AddListener(OnAnimalTamed);
         foreach (ActiveOrganization activeFamily in NPCManager.instance.activeOrganizationDB.GetAllItems())
         {
@@ -30,8 +32,8 @@ public class PGTameAnimalInZone : PlayerGoal
                 // OnAnimalTamed filters the results.
                 foreach (ActiveAnimal activeAnimal in activeFamily.GetActiveFamilyAnimals(AnimalName.Undefined))
                 {
-                    // Existing animals are replayed as tamings; reactivation counts them again,
-                    // since counter is not reset.
+                    // Existing animals are replayed as tamings; counter is reset on activation,
+                    // so reactivation counts them once.
                     OnAnimalTamed(activeAnimal);
                 }
             }
