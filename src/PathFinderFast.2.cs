@@ -211,8 +211,9 @@ public class PathFinderFast : MonoBehaviour
         {
             FindPathRequest pathRequest = pathRequestsQueueNPC[0];
             pathRequestsQueueNPC.RemoveAt(0);
+            Tuple<PathfindingMapType, int> key = new Tuple<PathfindingMapType, int>(pathRequest.mapType, pathRequest.mapID);
             //deprecates requests, which should be deleted from queue and destroys them, in order to avoid memory overflow
-            if (!pathRequest.IsDeprecated())
+            if (!pathRequest.IsDeprecated() && pathfindersRegistry.ContainsKey(key))
             {
                 validPathRequests.Add(pathRequest);
                 totalCount += 1;
@@ -354,7 +355,11 @@ public class PathFinderFast : MonoBehaviour
     private void OnNPCFamilyRemoved(ActiveOrganization activeOrganization)
     {
         int keyNum = activeOrganization.GetNumID();
-        // Removes the maps without disposing their native grids.
+        // Removes the maps and disposes their native grids.
+        if (pathfindersRegistry.TryGetValue(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyNormal, keyNum), out PathFinderMap normalMap))
+            normalMap.grid.Dispose();
+        if (pathfindersRegistry.TryGetValue(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyCriminal, keyNum), out PathFinderMap criminalMap))
+            criminalMap.grid.Dispose();
         pathfindersRegistry.Remove(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyNormal, keyNum));
         pathfindersRegistry.Remove(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyCriminal, keyNum));
     }
@@ -532,8 +537,11 @@ public class PathFinderFast : MonoBehaviour
                 return pathfindersRegistry[foundInMap].TryToGetPath(key);
             case PathfindingPattern.CriminalPassFamilyDoors:
                 foundInMap = new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyCriminal, family.GetNumID());
-                // No presence check here, so a family without a criminal map throws
-                // KeyNotFoundException.
+                // A family without a criminal map gives no path.
+                if (!pathfindersRegistry.ContainsKey(foundInMap))
+                {
+                    return null;
+                }
                 return pathfindersRegistry[foundInMap].TryToGetPath(key);
             case PathfindingPattern.PassAllDoorsFencesAnimal:
                 foundInMap = new Tuple<PathfindingMapType, int>(PathfindingMapType.AnimalAllowFencesAndDoors, 0);
