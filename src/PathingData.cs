@@ -29,9 +29,8 @@ public class PathingData : ScriptableObject {
         // Starting from 0 means a list with no eligible terrain falls back to the floor speed.
         float bestSpeed = 0f;
         for (int i = 0; i < this.npcTerrainPathingData.Count; i++) {
-            // Here the list index is read as the terrain type, which assumes entries are in enum
-            // order; the worst-speed search reads terrainName instead.
-            TerrainTypeName terrainType = (TerrainTypeName)i;
+            // The terrain type is read from each entry's terrainName, as in the worst-speed search.
+            TerrainTypeName terrainType = this.npcTerrainPathingData[i].terrainName;
             if (terrainType != TerrainTypeName.Mountain && terrainType != TerrainTypeName.Water && terrainType != TerrainTypeName.Undefined) {
                 bestSpeed = Mathf.Max(this.npcTerrainPathingData[i].pathingSpeed, bestSpeed);
             }
