@@ -49,7 +49,7 @@ public abstract class PlantTree : AIActivity
         {
             // A species-less planter may not use spots in zones whose behaviour is
             // ITreePlantingZone. A planter with a set species may use any TreeSpot.
-            if (!(treeToPlant == TreeName.Undefined && s.GetOwningZone().GetZoneBehaviour() is ITreePlantingZone))
+            if (!(treeToPlant == TreeName.Undefined && s.GetOwningZone()?.GetZoneBehaviour() is ITreePlantingZone))
             {
                 return true;
             }
