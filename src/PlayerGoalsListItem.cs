@@ -16,11 +16,12 @@ public class PlayerGoalsListItem : MonoBehaviour
     TutorialSequenceLinkedData tutorialSequenceLinkedData;
 
     /// <summary>
-    /// The text-only overload hides the help button and never sets the label or subscribes to UI
+    /// The text-only overload sets the label, hides the help button and never subscribes to UI
     /// events.
     /// </summary>
     public void Init(string text)
     {
+        SetLabel(text);
         howToButton.gameObject.SetActive(false);
     }
 
