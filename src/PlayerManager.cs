@@ -619,7 +619,7 @@ public class PlayerManager : MonoBehaviour, ISerializable
             TutorialSequenceManager.instance.TestBuildSequences();
 
             // stateMachine can still be null when this runs before BindInputActions. The non-null
-            // branch below dereferences it, and so does the switch after it.
+            // branch below dereferences it, and the switch after it skips a null one.
             if (stateMachine != null)
             {
                 if (UIManager.instance.IsZoneVisible())
@@ -647,7 +647,7 @@ public class PlayerManager : MonoBehaviour, ISerializable
         // Zone and roof toggle hotkeys are disabled while their build state is active.
         // OnZoneToggleValueChanged and OnRoofToggleValueChanged re-enable them when the toggles
         // turn off.
-        switch (stateMachine.currentStateName)
+        switch (stateMachine?.currentStateName)
         {
             case PlayerManagerState.BuildZone:
                 {
