@@ -656,7 +656,7 @@ public abstract class PurchaseBuildService : AIActivity
         foreach (var store_behavior in MarketManager.instance.villageOpenStores)
         {
             ActiveOrganization owner = store_behavior.GetOwningOrganization();
-            if (!owner.CanBuildBuildableTier(buildableTierName))
+            if (owner == null || !owner.CanBuildBuildableTier(buildableTierName))
                 continue;
             int active_members = owner.GetActiveMembers().Count;
             sumCapByAllOrganizations += maxCapPerMember * active_members;
