@@ -51,6 +51,10 @@ public class QuestDeliveryItem : MonoBehaviour
         }
 
         resourceItems = new List<QuestDeliveryResourceItem>();
+        if (linkedQuest != null)
+        {
+            linkedQuest.parent.onQuestRemoved.RemoveListener(OnQuestRemoved);
+        }
         linkedQuest = deliveryQuest;
         this.removeCallback = removeCallback;
 
