@@ -430,8 +430,9 @@ public class ACRemoveStructureClergy : RemoveStructure
                 WorkGroupName currentWorkGroupName = npc.GetAssignedWorkGroupName();
 
                 // && binds tighter than ||, so the work-group check applies only to clergy outside
-                // Monks and Novitiate while the other checks apply to everyone.
-                if (!doesntRequireSpecificWorkgroup && !IsValidTargetForClergyOrder(buildableObject, currentWorkGroupName) || !buildableObject.IsMarkedForRemoval() ||
+                // Monks and Novitiate outside the secondary-clergy goal, while the other
+                // checks apply to everyone.
+                if (!doesntRequireSpecificWorkgroup && !(AIAgent.currentGoal is GRemoveStructureSecondaryClergy) && !IsValidTargetForClergyOrder(buildableObject, currentWorkGroupName) || !buildableObject.IsMarkedForRemoval() ||
                     !buildableObject.CanBeRemoved() || buildableObject.IsOrHasPlannedReservers(AIAgent))
                 {
                     return null;
