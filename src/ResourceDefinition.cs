@@ -164,7 +164,7 @@ public class ResourceDefinition : ScriptableObject
         hoursToProduceRecipe = (float)productionTime / 60f / 60f;
         hoursToProduceItem = hoursToProduceRecipe / amountPerProduction;
 
-        hourlyProductionWithProcessing = amountPerProduction / hoursToProduceItemWithProcessing;
+        hourlyProductionWithProcessing = amountPerProduction / hoursToProduceRecipeWithProcessing;
         hourlyProduction = amountPerProduction / hoursToProduceRecipe;
 
         // 400 is the assumed number of working hours per year. A zero item time is mapped to 0
@@ -297,7 +297,7 @@ public class ResourceDefinition : ScriptableObject
             return amountPerProduction;
 
         // Money is its own price unit, so its gain is just the produced amount.
-        return MarketManager.instance.GetMarketPrice(resourceName) * amountPerProduction;
+        return MarketManager.instance.GetMarketPrice(resourceName);
     }
 
     public int GetResourceProductionCostInMoney()
