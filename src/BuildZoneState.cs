@@ -300,7 +300,7 @@ public class BuildZoneState : StateMachineState<PlayerManagerState, PlayerManage
             {
                 // In highlight mode a click on a zoned cell selects that zone and makes its asset
                 // the build selection.
-                if (WorldManager.instance.mapData[cursorScript.GetCursorPos().x, cursorScript.GetCursorPos().y].zone != null)
+                if (WorldManager.IsWithinMapBoundaries(cursorScript.GetCursorPos()) && WorldManager.instance.mapData[cursorScript.GetCursorPos().x, cursorScript.GetCursorPos().y].zone != null)
                 {
                     Vector3Int cursorPos = cursorScript.GetCursorPos();
                     PlayerManager.instance.SetZoneSelection(WorldManager.instance.mapData[cursorPos.x, cursorPos.y].zone, true);

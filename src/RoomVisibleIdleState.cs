@@ -67,8 +67,8 @@ public class RoomVisibleIdleState : StateMachineState<PlayerManagerState, Player
         {
             if (highlightModeAction.phase == InputActionPhase.Performed)
             {
-                // Unlike the branch below, this path does not check map bounds before indexing.
-                if (WorldManager.instance.mapData[cursorScript.GetCursorPos().x, cursorScript.GetCursorPos().y].zone != null)
+                // Like the branch below, this path checks map bounds before indexing.
+                if (WorldManager.IsWithinMapBoundaries(cursorScript.GetCursorPos()) && WorldManager.instance.mapData[cursorScript.GetCursorPos().x, cursorScript.GetCursorPos().y].zone != null)
                 {
                     Vector3Int cursorPos = cursorScript.GetCursorPos();
                     PlayerManager.instance.SetZoneSelection(WorldManager.instance.mapData[cursorPos.x, cursorPos.y].zone, true);
