@@ -518,7 +518,7 @@ public class RoyaltyManager : MonoBehaviour, ISerializable
 					SoundManager.instance.sfxSoundGroup.PlayClip(SFXName.Notify_KingFailure);
 				}
 			}
-			else if (System.Math.Abs(taxEvaluation - 1f) < 0.01f)
+			else if (taxEvaluation - 1f > -0.01f)
 			{
 				ChangeReputation(0.25f);
 				SoundManager.instance.sfxSoundGroup.PlayClip(SFXName.Notify_KingSuccess);
