@@ -14,13 +14,13 @@ public class SVImageControl:MonoBehaviour, IBeginDragHandler, IDragHandler, IPoi
     public RectTransform pickerTransform;
 
 	/// <summary>
-	/// The position is computed from the rect's lower-left corner, while pointer input works around
-	/// its centre.
+	/// The position is computed around the rect's centre, the same way pointer input
+	/// works.
 	/// </summary>
 	public void MovePickerToMatchColor(float saturation, float value) 
 	{
-		float newX = rectTransform.sizeDelta.x * saturation;
-		float newY = rectTransform.sizeDelta.y * (value);
+		float newX = rectTransform.sizeDelta.x * (saturation - 0.5f);
+		float newY = rectTransform.sizeDelta.y * (value - 0.5f);
 		pickerTransform.localPosition = new Vector3(newX,newY,pickerTransform.localPosition.z);
 
         //change texture style based on value
