@@ -393,9 +393,11 @@ public class SeasonedTaxData : ISerializable
             data.goldToBeReceived -= amountToDeduct;
             if (landTaxedAmount[ResourceName.Money] <= 0)
             {
-                // Only the amount entry is removed; the matching landTaxedReceived and
-                // maliciousAmount entries for Money stay behind.
+                // The amount entry is removed together with the matching landTaxedReceived and
+                // maliciousAmount entries for Money.
                 landTaxedAmount.Remove(ResourceName.Money);
+                landTaxedReceived.Remove(ResourceName.Money);
+                maliciousAmount.Remove(ResourceName.Money);
             }
         }
     }
