@@ -133,14 +133,15 @@ public class SelectedItemText : MonoBehaviour {
     }
 
     void OnWildAnimalOptionChanged(int value) {
-        // Ignore clears both marks; leash and kill set only their own flag and leave the other as
-        // it was.
+        // Ignore clears both marks; leash and kill set their own flag and clear the other.
         if (value == 0) {
             highlightedAnimal.activeAnimal.MarkWildAnimalToBeLeashed(false);
             highlightedAnimal.activeAnimal.MarkWildAnimalToBeKilled(false);
         } else if (value == 1) {
+            highlightedAnimal.activeAnimal.MarkWildAnimalToBeKilled(false);
             highlightedAnimal.activeAnimal.MarkWildAnimalToBeLeashed(true);
         }else if (value == 2) {
+            highlightedAnimal.activeAnimal.MarkWildAnimalToBeLeashed(false);
             highlightedAnimal.activeAnimal.MarkWildAnimalToBeKilled(true);
         }
     }
