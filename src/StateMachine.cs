@@ -44,12 +44,12 @@ public class StateMachine<TEnum, P>
             return true;
         }
 
-        currentStateName = toState;
-
         if(stateDefinitions.ContainsKey(toState))
         {
             // The old state stops before the new one starts, and listeners hear of the change
-            // last.
+            // last. The name changes first, so a state that switches again while stopping or
+            // starting sees the new name.
+            currentStateName = toState;
             currentStateDefinition.Stop();
             currentStateDefinition = stateDefinitions[toState];
             currentStateDefinition.Invoke();
