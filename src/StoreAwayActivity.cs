@@ -76,7 +76,7 @@ public abstract class StoreAwayActivity : AIActivity
 
                     foreach (ResourceCostTuple tuple in production)
                     {
-                        if (storageContent.ContainsKey(tuple.first))
+                        if (storageContent.ContainsKey(tuple.first) && SatisfiesZoneStorage(target, tuple.first))
                         {
                             int resourceWeight = EconomyManager.instance.GetResourceWeight(tuple.first);
 
@@ -118,7 +118,7 @@ public abstract class StoreAwayActivity : AIActivity
 
                     foreach (ResourceCostTuple tuple in production)
                     {
-                        if (tuple.first == restrictedResource)
+                        if (tuple.first == restrictedResource && SatisfiesZoneStorage(target, tuple.first))
                         {
                             int resourceWeight = EconomyManager.instance.GetResourceWeight(tuple.first);
                             int dump = tuple.second;
@@ -147,7 +147,7 @@ public abstract class StoreAwayActivity : AIActivity
 
         foreach (ResourceCostTuple tuple2 in production)
         {
-            if (storageContent2.ContainsKey(tuple2.first))
+            if (storageContent2.ContainsKey(tuple2.first) && SatisfiesZoneStorage(target, tuple2.first))
             {
                 int resourceWeight2 = EconomyManager.instance.GetResourceWeight(tuple2.first);
                 int dump2 = tuple2.second;
