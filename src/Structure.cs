@@ -175,9 +175,9 @@ public class Structure : MonoBehaviour, ISelectable, IAITargetable, IGridObject,
         }
 
         variationID = data.variationID;
-        // The set ID applied here is the current field, not data.setID. The behaviour load that
+        // The set ID applied here is the saved data.setID. The behaviour load that
         // follows may change it.
-        SetSetID(activeAnimationSetID);
+        SetSetID(data.setID);
         structureBehavior.LoadSaveData(data.behaviorSaveData).MoveNext();
         SetRotation(data.rotation);
         timePassed = data.timePassed;
