@@ -90,8 +90,8 @@ namespace StructureBehavior
             this.parent.PlaySFX(new SFXData(SFXName.Bloomery_Start, 0, 0, false));
             this.RefreshSprite();
 
-            // Listeners must be told because IsHeatSourceActive changes with the state; Open does
-            // not invoke it even though it also leaves Blooming.
+            // Listeners must be told because IsHeatSourceActive changes with the state; Open and
+            // Clear invoke it as well.
             this.heatSourceChanged.Invoke(this);
         }
 
@@ -99,6 +99,8 @@ namespace StructureBehavior
         {
             this.state = BloomeryState.Open;
             this.RefreshSprite();
+
+            this.heatSourceChanged.Invoke(this);
         }
 
         public void Clear()
