@@ -214,6 +214,7 @@ namespace StructureBehavior
             }
 
             this.state = BrewingStationState.EmptyBarrel;
+            this.amount = 0;
             this.RefreshSprite();
         }
 
