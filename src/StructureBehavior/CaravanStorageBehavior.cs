@@ -241,7 +241,12 @@ namespace StructureBehavior
         /// </summary>
         public void RefreshSprite()
         {
-            float ratio = (parent.GetInventory() as Inventory).GetContentToCapacityRatio();
+            Inventory inventory = parent.GetInventory() as Inventory;
+            if (inventory == null)
+            {
+                return;
+            }
+            float ratio = inventory.GetContentToCapacityRatio();
             // A negative ratio is clamped to 0.
             if (ratio < 0.0f)
             {
