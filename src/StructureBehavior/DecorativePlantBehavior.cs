@@ -116,7 +116,7 @@ namespace StructureBehavior
         /// </summary>
         public void OnMinuteTickAction(uint minutes, uint minutesPassed)
         {
-            if (growthLvl == 0)
+            if (growthLvl == 0 && !sick)
             {
                 return;
             }
@@ -192,7 +192,7 @@ namespace StructureBehavior
 
         public void RemovePlant()
         {
-            if (growthLvl == 0)
+            if (growthLvl == 0 && !sick)
             {
                 return;
             }
