@@ -273,7 +273,7 @@ namespace StructureBehavior
         }
 
         /// <summary>
-        /// The jailor is never cleared here, so the reference stays until it is overwritten.
+        /// Clears whichever slot the leaving NPC holds.
         /// </summary>
         public void Leave(AIAgent AIAgent)
         {
@@ -286,6 +286,11 @@ namespace StructureBehavior
             if (this.criminal == activeNPC)
             {
                 criminal = null;
+            }
+
+            if (this.jailor == activeNPC)
+            {
+                jailor = null;
             }
             RefreshSprite();
         }
