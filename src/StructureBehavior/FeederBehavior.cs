@@ -232,7 +232,7 @@ namespace StructureBehavior
                         maxAnimal = animalName;
                     }
                 }
-                assignedAnimalName = maxAnimal;
+                SetAssignedAnimal(maxAnimal);
             }
 
             if (animalZone.zoneAnimalData.TryGetValue(assignedAnimalName, out var animalZoneItemData))
@@ -552,7 +552,7 @@ namespace StructureBehavior
                     {
                         if (eatenWeightPart > weightPerKg)
                         {
-                            int extraEaten = eatenWeightPart % weightPerKg;
+                            int extraEaten = eatenWeightPart / weightPerKg;
                             extraEaten = Mathf.Min(extraEaten, freeAmount);
                             var ticket = IInventoryView.ReserveResource(res.GetResourceName(), extraEaten, activeAnimal);
                             IInventoryView.SpendResources(ticket);
