@@ -55,8 +55,12 @@ namespace StructureBehavior
 		
 		public IEnumerator AfterLoadingFinished()
 		{
-			// After loading, only the animation is restored from isActive; set ID and sound are
-			// changed only through Toggle.
+			// After loading, the animation, set ID and looping sound are restored from isActive.
+			if (isActive)
+			{
+				parent.SetSetID(1);
+				parent.PlaySFX(new SFXData(SFXName.GrindingStoneLoop, 0, 0, true));
+			}
 			parent.ToggleAnimation(isActive);
 			yield break;
 		}
