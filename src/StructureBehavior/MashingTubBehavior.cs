@@ -60,16 +60,17 @@ namespace StructureBehavior
             state = (MashingTubState)loadSaveData.state;
             pouredAmount = loadSaveData.amount;
             contentResource = (ResourceName)loadSaveData.contentResourceID;
+            yield break;
+        }
+        public System.Collections.IEnumerator BindSaveData(ISerializableItem saveData)
+        {
+            MashingTubBehaviorSaveData loadSaveData = (MashingTubBehaviorSaveData)JsonUtility.FromJson(((StructureBehaviorSaveData)saveData).behaviorSaveDataAsJSON, typeof(MashingTubBehaviorSaveData));
             // The NPC is only resolved here; it is placed in AfterLoadingFinished, once loading is
             // done.
             if (loadSaveData.occuypingNPCID > 0)
             {
                 occupyingNPC = NPCManager.instance.activeNPCDB.GetItemByID(loadSaveData.occuypingNPCID);
             }
-            yield break;
-        }
-        public System.Collections.IEnumerator BindSaveData(ISerializableItem saveData)
-        {
             yield break;
         }
 
