@@ -149,10 +149,12 @@ namespace StructureBehavior {
                 this.occupyingNPC = activeNPC;
                 int rotation = this.parent.GetRotation();
                 SetNPCVisualsInside(activeNPC, rotation);
-                // Detection is raised on every occupy, whether or not this is a guard post. A
+                // Detection is raised only when this is a guard post. A
                 // second resident arriving while the post is taken is ignored and gets no
                 // placement.
-                UpdateMapGuardDetectValue(this.parent.GetPosInGrid(), true);
+                if (this.isGuardPost) {
+                    UpdateMapGuardDetectValue(this.parent.GetPosInGrid(), true);
+                }
             }
         }
         public void SetNPCVisualsInside(ActiveNPC NPCScript, int rot) {
@@ -207,7 +209,9 @@ namespace StructureBehavior {
             // nothing.
             if (this.occupyingNPC == AIAgent.AIAgentType) {
                 this.occupyingNPC = null;
-                UpdateMapGuardDetectValue(this.parent.GetPosInGrid(), false);
+                if (this.isGuardPost) {
+                    UpdateMapGuardDetectValue(this.parent.GetPosInGrid(), false);
+                }
             }
         }
         public void OnAddedToFamily(ActiveOrganization activeOrganization) {
@@ -234,8 +238,12 @@ namespace StructureBehavior {
         public void OnUpdate() { }
         public void OnDestroy() {
             if (this.isGuardPost) {
-                // Only the regular list is deregistered here.
-                MilitaryManager.instance.DeregisterGuardPost(this.parent);
+                // The post is deregistered from the list it was registered in.
+                if (this.parent.GetOwningZone() != null && this.parent.GetOwningZone().GetZoneBehaviour() is ZoneBehaviors.JailBehavior) {
+                    MilitaryManager.instance.DeregisterJailGuardPost(this.parent);
+                } else {
+                    MilitaryManager.instance.DeregisterGuardPost(this.parent);
+                }
             }
         }
 
