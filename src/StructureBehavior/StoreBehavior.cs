@@ -94,8 +94,8 @@ namespace StructureBehavior
                 occupier = NPCManager.instance.activeNPCDB.GetItemByID(interBehaviorSaveData.occupierID);
                 if (occupier == null)
                 {
-                    // If the ID is not an NPC, the current open caravan is tried instead.
-                    occupier = GetCaravanManager().currentOpenCaravan;
+                    // If the ID is not an NPC, the caravan manager is tried instead.
+                    occupier = GetCaravanManager();
                 }
 
                 // An occupier without a RunStorefront errand is dropped, so the store loads
