@@ -144,7 +144,10 @@ public class TrapBehavior : IStructureBehavior, ISerializable
 		{
 			WorldAnimal worldAnimal = AnimalManager.instance.GenerateAnimal(AnimalName.Rabbit, false, false, false);
 			ActiveAnimal activeAnimal = AnimalManager.instance.TrySpawnAnimal(worldAnimal, positionInGrid, true);
-			Trigger(activeAnimal);
+			if (activeAnimal != null)
+			{
+				Trigger(activeAnimal);
+			}
 			return;
 		}
 		if (triggered && trappedActiveAnimal != null)
@@ -173,6 +176,7 @@ public class TrapBehavior : IStructureBehavior, ISerializable
 
 	public void OnDestroy()
 	{
+		GameManager.instance.onMinuteTick.RemoveListener(new UnityAction<uint, uint>(OnMinuteTickAction));
 	}
 
 	public void Occupy(AIAgent AIAgent)
