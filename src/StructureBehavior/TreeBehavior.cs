@@ -391,6 +391,8 @@ namespace StructureBehavior
             // yield both read it.
             List<ResourceCostTuple> resourceCostTuple = GetResourcesFromRemoving();
 
+            if (IsFullyGrown())
+                WorldManager.instance.UnregisterSpreadingTree(parent.GetPosInGrid(), treeAsset.treeName);
             UpdateZoneTracker(false);
             treeAsset = null;
             growthLvl = -1;
@@ -597,7 +599,7 @@ namespace StructureBehavior
                         fruitsDegradeTimer -= (int)minutesPassed;
                         if (fruitsDegradeTimer <= 0)
                         {
-                            fruitsOnGround--;
+                            fruitsOnGround = Mathf.Max(0, fruitsOnGround - 1);
                             if (fruitsOnGround > 0)
                                 fruitsDegradeTimer = degradeTime;
                             needsSpriteRefresh = true;
@@ -727,7 +729,7 @@ namespace StructureBehavior
             if (fruitsOnGround > 0)
             {
                 ResourceCostTuple fruitsReadyForHarvest =
-                    new ResourceCostTuple(treeAsset.fruitHarvestRecipe.production[0].first.resourceName, treeAsset.fruitHarvestRecipe.production[0].second / fruitsOnGround);
+                    new ResourceCostTuple(treeAsset.fruitHarvestRecipe.production[0].first.resourceName, treeAsset.fruitHarvestRecipe.production[0].second / treeAsset.fruitsOnTheGround.Length);
 
                 fruitsOnGround--;
                 RefreshSprite();
