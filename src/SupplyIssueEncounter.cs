@@ -58,9 +58,8 @@ public class SupplyIssueEncounter : PublicHearingEncounterDefinition
 
             if (availableResources > minResourceAmountPerWealthThreshold)
             {
-                // The full remaining buy amount is requested, not the capped available amount, so
-                // CanResolveEncounter can still fail for lack of stock.
-                transaction.Add(new ResourceCostTuple(resourcePair.Key, resourcePair.Value));
+                // The capped available amount is requested, not the full remaining buy amount.
+                transaction.Add(new ResourceCostTuple(resourcePair.Key, availableResources));
             }
         }
 
