@@ -300,7 +300,7 @@ public static class TargetableUtils
             i++;
         }
 
-        i = 0;
+        if (maxPosTaken < maxSize) i = 0;
         while (i < nextRandomListIndex && maxPosTaken < maxSize)
         {
             maxPosTaken++;
@@ -315,7 +315,8 @@ public static class TargetableUtils
         }
 
 
-        // After the wrap pass, i is where the wrap scan stopped, or 0 when it did not run.
+        // After the wrap pass, i is where the wrap scan stopped, or where the first scan stopped
+        // when the cap was reached there.
         WorldManager.instance.nextRandomIntelligenceListOfCircleIndex = i;
         return targets;
     }
@@ -346,7 +347,7 @@ public static class TargetableUtils
             i++;
         }
 
-        i = 0;
+        if (maxPosTaken < maxSize) i = 0;
         while (i < nextRandomListIndex && maxPosTaken < maxSize)
         {
             maxPosTaken++;
