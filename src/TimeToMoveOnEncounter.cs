@@ -12,7 +12,8 @@ public class TimeToMoveOnEncounter : PublicHearingEncounterDefinition
     {
         // The last owner change must be at least seasonsBeforeRequest seasons old; the product
         // converts seasons to seconds, so 2 seasons of 30 days gives 2*30*86400 = 5184000.
-        return WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), activeOrganization.worldOrganization.GetLastSetOrganizationOwnerTimestamp(), seasonsBeforeRequest* WorldTime.daysInSeason*24*60*60);
+        return activeOrganization.worldOrganization.GetOrganizationOwner() == OrganizationOwner.Settlement
+            && WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), activeOrganization.worldOrganization.GetLastSetOrganizationOwnerTimestamp(), seasonsBeforeRequest* WorldTime.daysInSeason*24*60*60);
     }
 
     public override PublicHearingEncounterContextData CalculateEncounterContextData(ActiveNPC activeNpc, ActiveOrganization activeOrganization)
