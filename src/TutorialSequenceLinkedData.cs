@@ -173,6 +173,7 @@ public class TutorialSequenceLinkedData
             && LinkedZone == currentSequenceData.LinkedZone
             && LinkedStructure == currentSequenceData.LinkedStructure
             && LinkedResource == currentSequenceData.LinkedResource
+            && LinkedResourceType == currentSequenceData.LinkedResourceType
             && LinkedCrop == currentSequenceData.LinkedCrop
             && LinkedAnimal == currentSequenceData.LinkedAnimal
             && LinkedProfession == currentSequenceData.LinkedProfession
