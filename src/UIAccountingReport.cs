@@ -510,9 +510,23 @@ public class UIAccountingReport : MonoBehaviour, IUIDialogue
         currentSeasonButton.gameObject.SetActive(!currentSeasonActive);
 
         // This rebuilds the family list so that families that died, left or changed owner
-        // disappear. It does not change the current dropdown value, so that index may now point to
-        // a different family.
+        // disappear. The dropdown value is then set again to the selected family, or to the
+        // unowned-zones entry if that family is gone.
+        ActiveOrganization previousOrganization = selectedOrganization;
         RefreshContextSelector();
+
+        int indexInDropdown = previousOrganization == null ? 0 : familiesInDropdown.IndexOf(previousOrganization) + 1;
+        familyDropdown.SetValueWithoutNotify(indexInDropdown);
+        familyDropdown.RefreshShownValue();
+
+        familyDLeft.interactable = (familyDropdown.value > 0);
+        familyDRight.interactable = (familyDropdown.value < familyDropdown.options.Count - 1);
+
+        if (indexInDropdown == 0 && previousOrganization != null)
+        {
+            SelectFamily(null);
+            SelectZoneViaContext(null);
+        }
     }
 
     public void OnPrevSeasonClick()
