@@ -302,8 +302,8 @@ public class UIAccountingReportFinancesTab : MonoBehaviour, IUITab {
     }
 
     /// <summary>
-    /// Sibling index sets the on-screen order. Descending places the reversed order one index
-    /// later, starting at Count, which Unity clamps to the last position.
+    /// Sibling index sets the on-screen order. Descending places the reversed order, starting at
+    /// the last position.
     /// </summary>
     private void SortItems(List<KeyValuePair<ResourceName, UIAccountingReportCashflowItem>> order, bool asc) {
         if (asc) {
@@ -313,7 +313,7 @@ public class UIAccountingReportFinancesTab : MonoBehaviour, IUITab {
         }
         else {
             for (int i = 0; i < order.Count; i++) {
-                order[i].Value.gameObject.transform.SetSiblingIndex(order.Count - i);
+                order[i].Value.gameObject.transform.SetSiblingIndex(order.Count - 1 - i);
             }
         }
     }
