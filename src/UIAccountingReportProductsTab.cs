@@ -473,8 +473,8 @@ public class UIAccountingReportProductsTab : MonoBehaviour, IUITab
     }
 
     /// <summary>
-    /// Writes the order as sibling indices under reportItemParent. Descending uses Count - i, so
-    /// the first item goes to the highest index; any non-row sibling ends up before the rows.
+    /// Writes the order as sibling indices under reportItemParent. Descending uses Count - 1 - i, so
+    /// the first item goes to the highest row index.
     /// </summary>
     private void SortItems(List<KeyValuePair<ResourceName, UIAccountingResourcesReportItem>> order, bool asc)
     {
@@ -494,7 +494,7 @@ public class UIAccountingReportProductsTab : MonoBehaviour, IUITab
             {
                 for(int i = 0; i<order.Count; i++)
                 {
-                    order[i].Value.gameObject.transform.SetSiblingIndex(order.Count-i);
+                    order[i].Value.gameObject.transform.SetSiblingIndex(order.Count-1-i);
                 }
             }       
         }
