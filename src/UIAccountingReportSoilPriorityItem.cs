@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using UnityEngine.Events;
 
 /// <summary>
 /// Sets how much a zone favours planting one crop, with a hint when the crop is out of season.
@@ -20,6 +21,8 @@ public class UIAccountingReportSoilPriorityItem : MonoBehaviour
         private ZoneBehaviors.ZoneSoilPlantingTracker soilTracker;
 
         private CropName cropName;
+
+        private UnityAction<uint, uint> onSeasonTickAction;
 
         public void SetZoneSoilPlantingTracker(ZoneBehaviors.ZoneSoilPlantingTracker soilTracker)
         {
@@ -69,12 +72,12 @@ public class UIAccountingReportSoilPriorityItem : MonoBehaviour
                 }
                 GameManager.instance.OnGameOverTriggered.AddListener(OnGameOver);
 
-                // The lambda is never removed, unlike the game-over listener, so it stays
-                // registered after this row is destroyed.
-                GameManager.instance.onSeasonTick.AddListener((_, _) =>
+                // The lambda is removed in OnDestroy, like the game-over listener.
+                onSeasonTickAction = (_, _) =>
                 {
                         TestSeason();
-                });
+                };
+                GameManager.instance.onSeasonTick.AddListener(onSeasonTickAction);
                 TestSeason();
 
                 // Starts hidden until a tracker is set and shows this crop.
@@ -90,6 +93,7 @@ public class UIAccountingReportSoilPriorityItem : MonoBehaviour
         private void OnDestroy()
         {
                 GameManager.instance.OnGameOverTriggered.RemoveListener(OnGameOver);
+                GameManager.instance.onSeasonTick.RemoveListener(onSeasonTickAction);
         }
 
         public void Increase()
