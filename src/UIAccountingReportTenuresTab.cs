@@ -18,7 +18,7 @@ public class UIAccountingReportTenuresTab : MonoBehaviour, IUITab
     }
 
     /// <summary>
-    /// Only the matching row is reinitialised; the totals are recomputed only on a full repopulate.
+    /// The matching row is reinitialised, then the list is repopulated so the totals are recomputed.
     /// </summary>
     public void OnZoneTenureChanged(Zone zone, ActiveOrganization owner)
     {
@@ -28,9 +28,10 @@ public class UIAccountingReportTenuresTab : MonoBehaviour, IUITab
             if (i.zone == zone)
             {
                 i.Init(zone);
-                return;
+                break;
             }
         }
+        RepopulateList();
     }
 
     public void OnZoneDBChanged(Zone zone)
