@@ -156,7 +156,7 @@ public class UIAccountingReportTradingTab : UnityEngine.MonoBehaviour, IUITab
             if (kvp.Value > 0)
             {
                 UIMarketListItem listItem = Instantiate(marketListItem.gameObject, sellList).GetComponent<UIMarketListItem>();
-                listItem.Init(kvp.Key, kvp.Value, false);
+                listItem.Init(kvp.Key, kvp.Value, true);
                 listItem.gameObject.SetActive(true);
                 sellListItems.Add(listItem);
             }
@@ -166,7 +166,7 @@ public class UIAccountingReportTradingTab : UnityEngine.MonoBehaviour, IUITab
             if (sellFemale[kvp.Key] > 0)
             {
                 UIMarketListItem listItem = Instantiate(marketListItem.gameObject, sellList).GetComponent<UIMarketListItem>();
-                listItem.Init(kvp.Key, sellFemale[kvp.Key], true);
+                listItem.Init(kvp.Key, sellFemale[kvp.Key], false);
                 listItem.gameObject.SetActive(true);
                 sellListItems.Add(listItem);
             }
@@ -315,6 +315,7 @@ public class UIAccountingReportTradingTab : UnityEngine.MonoBehaviour, IUITab
     private bool OnClose()
     {
         RemoveListenersFromOrganization();
+        activeOrganization = null;
         gameObject.SetActive(false);
         return true;
     }
