@@ -995,6 +995,8 @@ public class UICharacterSelectionScreen : MonoBehaviour, IUIDialogue, IUITab
     {
         currentlyEditedFamilyMember.ageGroupID = (int)ageGroup;
 
+        UpdateLibrariesAndValidateIndexes();
+
         Refresh();
     }
 
@@ -1034,6 +1036,8 @@ public class UICharacterSelectionScreen : MonoBehaviour, IUIDialogue, IUITab
         {
             currentlyEditedFamilyMember.sexID = (int)Gender.Male;
 
+            UpdateLibrariesAndValidateIndexes();
+
             Refresh();
         }
     }
@@ -1043,6 +1047,8 @@ public class UICharacterSelectionScreen : MonoBehaviour, IUIDialogue, IUITab
         if (val)
         {
             currentlyEditedFamilyMember.sexID = (int)Gender.Female;
+
+            UpdateLibrariesAndValidateIndexes();
 
             Refresh();
         }
