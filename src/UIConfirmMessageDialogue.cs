@@ -65,12 +65,8 @@ public class UIConfirmMessageDialogue : MonoBehaviour, IUIDialogue
 
         confirmAction = messageConfirmed;
         cancelAction = messageCanceled;
-        // Cancel is only ever hidden here, never shown again, so a reused instance keeps it
-        // hidden.
-        if (disableCancelButton)
-        {
-            cancelButton.gameObject.SetActive(false);
-        }
+        // Cancel visibility is set on every init, so a reused instance follows the latest call.
+        cancelButton.gameObject.SetActive(!disableCancelButton);
 
         // Listeners are cleared in Close, so each init pairs with one close.
         okButton.onClick.AddListener(OnConfirm);
@@ -87,8 +83,8 @@ public class UIConfirmMessageDialogue : MonoBehaviour, IUIDialogue
         {
             cancelButton.gameObject.SetActive(false);
         }
-        // disableCancelButton is not passed on; the hiding done just above covers it.
-        return InitWithText(message, note, tinyNote, messageConfirmed, messageCanceled);
+        // disableCancelButton is passed on so InitWithText sets the cancel button's visibility.
+        return InitWithText(message, note, tinyNote, messageConfirmed, messageCanceled, disableCancelButton);
     }
 
     public void Open()
@@ -117,7 +113,9 @@ public class UIConfirmMessageDialogue : MonoBehaviour, IUIDialogue
         okButton.onClick.RemoveAllListeners();
         cancelButton.onClick.RemoveAllListeners();
 
-        if (confirmed)
+        bool wasConfirmed = confirmed;
+        confirmed = false;
+        if (wasConfirmed)
         {
             confirmAction?.Invoke();
         }
