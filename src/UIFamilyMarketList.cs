@@ -54,7 +54,7 @@ public class UIFamilyMarketList : MonoBehaviour, IUIDialogue {
         rulingFamilyLabel.gameObject.SetActive(isRulingFamily);
         lookingToSellLabel.gameObject.SetActive(!isRulingFamily);
         lookingToBuyLabel.gameObject.SetActive(!isRulingFamily);
-        // These manager listeners are added on each Init and are not removed in Close.
+        // These manager listeners are added on each Init and removed in Close.
         NPCManager.instance.OnWorldOrganizationOwnerChanged.AddListener(OnNPCFamilyControllerChanged);
         NPCManager.instance.OnActiveOrganizationRemoved.AddListener(OnNPCFamilyDiedOrLeft);
         closeButton.onClick.AddListener(() => UIManager.instance.CloseUIDialogue(this, false));
@@ -134,8 +134,7 @@ public class UIFamilyMarketList : MonoBehaviour, IUIDialogue {
 
             if (item.Value > 0) {
                 UIMarketListItem newPurchaseItem = GameObject.Instantiate(marketListItem.gameObject, buyList).GetComponent<UIMarketListItem>();
-                // On the buy side true means male; the sell list below passes the flag the other
-                // way round.
+                // On the buy side true means male; the sell list below uses the same convention.
                 newPurchaseItem.Init(item.Key, item.Value, true);
                 newPurchaseItem.gameObject.SetActive(true);
                 purchaseListItems.Add(newPurchaseItem);
@@ -204,9 +203,8 @@ public class UIFamilyMarketList : MonoBehaviour, IUIDialogue {
 
             if (item.Value > 0) {
                 UIMarketListItem newMarketItem = GameObject.Instantiate(marketListItem.gameObject, sellList).GetComponent<UIMarketListItem>();
-                // On the sell side false is passed for males and true for females, opposite to the
-                // buy list.
-                newMarketItem.Init(item.Key, item.Value, false);
+                // As on the buy list, true means male and false means female.
+                newMarketItem.Init(item.Key, item.Value, true);
                 newMarketItem.gameObject.SetActive(true);
                 sellListItems.Add(newMarketItem);
             }
@@ -214,7 +212,7 @@ public class UIFamilyMarketList : MonoBehaviour, IUIDialogue {
             // Same key rule as the buy list: the female dictionary needs every male key.
             if (sellFemaleAnimals[item.Key] > 0) {
                 UIMarketListItem newMarketItem = GameObject.Instantiate(marketListItem.gameObject, sellList).GetComponent<UIMarketListItem>();
-                newMarketItem.Init(item.Key, sellFemaleAnimals[item.Key], true);
+                newMarketItem.Init(item.Key, sellFemaleAnimals[item.Key], false);
                 newMarketItem.gameObject.SetActive(true);
                 sellListItems.Add(newMarketItem);
             }
@@ -285,6 +283,8 @@ public class UIFamilyMarketList : MonoBehaviour, IUIDialogue {
         UIDeskScreenScript.Render();
     }
     public bool Close(bool forceClose) {
+        NPCManager.instance.OnWorldOrganizationOwnerChanged.RemoveListener(OnNPCFamilyControllerChanged);
+        NPCManager.instance.OnActiveOrganizationRemoved.RemoveListener(OnNPCFamilyDiedOrLeft);
         // Close can run before Init sets a family, so the null check guards the unsubscribes.
         if (activeOrganization != null) {
             activeOrganization.onMarketUpdated.RemoveListener(RegenPurchaseList);
