@@ -119,6 +119,7 @@ public class UIInventoryContextMenu : MonoBehaviour, IUIDialogue {
         buyButton.gameObject.SetActive(
             storefrontBehavior != null &&
             storefrontBehavior.IsOpen() &&
+            storefrontBehavior.GetOwningOrganization() != null &&
             !storefrontBehavior.GetOwningOrganization().IsRulingOrganization());
         buyButton.onClick.AddListener(OnBuyButtonClick);
 
@@ -268,6 +269,10 @@ public class UIInventoryContextMenu : MonoBehaviour, IUIDialogue {
             inventoryResourcesItems[ResourceName.CopperCoins].SetResourceAmount(moneyDistribution.copper);
             inventoryResourcesItems[ResourceName.SilverCoins].SetResourceAmount(moneyDistribution.silver);
             inventoryResourcesItems[ResourceName.GoldCoins].SetResourceAmount(moneyDistribution.gold);
+        } else {
+            inventoryResourcesItems[ResourceName.CopperCoins].SetResourceAmount(0);
+            inventoryResourcesItems[ResourceName.SilverCoins].SetResourceAmount(0);
+            inventoryResourcesItems[ResourceName.GoldCoins].SetResourceAmount(0);
         }
 
         // The coin rows were set from the money split above, and the Money row itself is never
