@@ -68,7 +68,7 @@ public class UIInventoryDetail : MonoBehaviour, IUIDialogue
 	{
 		this.inventoryOwner = inventoryOwner;
 
-		// Open adds this same close listener again, so the button ends up with more than one close
+		// Open replaces this close listener with its own, so the button keeps a single close
 		// callback.
 		closeButton.onClick.AddListener(delegate { UIManager.instance.CloseUIDialogue(this); });
 
@@ -111,6 +111,7 @@ public class UIInventoryDetail : MonoBehaviour, IUIDialogue
 
 	public void Open()
 	{
+		closeButton.onClick.RemoveAllListeners();
 		closeButton.onClick.AddListener(delegate { UIManager.instance.CloseUIDialogue(this); });
 
 		// Close removes these exact handlers, so Open and Close must use the same paysTaxes and
@@ -284,6 +285,12 @@ public class UIInventoryDetail : MonoBehaviour, IUIDialogue
 		// dictionary.
 		RemoveInvalidResources(resInv);
 		RemoveInvalidEquipmentItems(eqInv);
+
+		foreach (UIResourceTupleItem taxedItem in taxedResourcesItems.Values)
+		{
+			Destroy(taxedItem.gameObject);
+		}
+		taxedResourcesItems.Clear();
 
 		// A capacity of zero means there is no storage at all, so the whole content area is
 		// hidden.
