@@ -91,14 +91,14 @@ public class UILabel : MonoBehaviour
 
     /// <summary>
     /// Runs whenever the inspector changes a value. Ticking useKeyAsPrefix switches labelMode to
-    /// TutorialBook each time validation runs, so the mode cannot be left on anything else while
+    /// LabelKey each time validation runs, so the mode cannot be left on anything else while
     /// the box is ticked.
     /// </summary>
     public void OnValidate()
     {
         if (useKeyAsPrefix == true)
         {
-            labelMode = UILabelMode.TutorialBook;
+            labelMode = UILabelMode.LabelKey;
         }
     }
 
