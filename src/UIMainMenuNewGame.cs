@@ -174,9 +174,13 @@ public class UIMainMenuNewGame : MonoBehaviour, IUIDialogue {
             UINewGameTabItem uiNewGameTabItem = item as UINewGameTabItem;
             newGameTabs.Add(uiNewGameTabItem.tabName, uiNewGameTabItem);
         }
+        closeButton.onClick.RemoveListener(OnCloseClick);
         closeButton.onClick.AddListener(OnCloseClick);
+        previousButton.onClick.RemoveListener(OnBackClick);
         previousButton.onClick.AddListener(OnBackClick);
+        nextButton.onClick.RemoveListener(OnNextClick);
         nextButton.onClick.AddListener(OnNextClick);
+        startGameButton.onClick.RemoveListener(OnQuickStartClick);
         startGameButton.onClick.AddListener(OnQuickStartClick);
         previousButton.gameObject.SetActive(false);
         nextButton.gameObject.SetActive(!singlePageMode);
