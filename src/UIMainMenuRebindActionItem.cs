@@ -162,6 +162,7 @@ public class UIMainMenuRebindActionItem : MonoBehaviour
     private void PerformInteractiveRebind(InputAction action, int bindingIndex, bool allCompositeParts = false)
     {
         m_RebindOperation?.Cancel(); // Will null out m_RebindOperation.
+        var oldBindingPath = action.bindings[bindingIndex].overridePath;
 
         m_RebindOperation = action.PerformInteractiveRebinding(bindingIndex)
                 .OnCancel(operation =>
@@ -175,7 +176,7 @@ public class UIMainMenuRebindActionItem : MonoBehaviour
                 {
                     if (IsDuplicateBinding(action.bindings[bindingIndex]))
                     {
-                        UIManager.instance.rebindOverlay.TriggerConflict(delegate { OnConfirm(action, bindingIndex, allCompositeParts, operation); }, delegate { PerformInteractiveRebind(action, bindingIndex, allCompositeParts); });
+                        UIManager.instance.rebindOverlay.TriggerConflict(delegate { OnConfirm(action, bindingIndex, allCompositeParts, operation); }, delegate { if (oldBindingPath == null) action.RemoveBindingOverride(bindingIndex); else action.ApplyBindingOverride(bindingIndex, oldBindingPath); PerformInteractiveRebind(action, bindingIndex, allCompositeParts); });
                         return;
                     }
 
