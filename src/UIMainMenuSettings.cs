@@ -135,7 +135,7 @@ public class UIMainMenuSettings : MonoBehaviour, IUIDialogue {
         mouseLock.onValueChanged.AddListener(ToggleMouseLock);
         vegetationWindShader.onValueChanged.AddListener(ToggleVegetationWindShader);
         displayWeatherEffect.onValueChanged.AddListener(ToggleDisplayWeatherEffectsShader);
-        // This static event is subscribed in Init and never unsubscribed in this class.
+        // This static event is subscribed in Init and unsubscribed in OnDestroy.
         Display.onDisplaysUpdated += OnDisplayUpdated;
         
         
@@ -220,6 +220,10 @@ public class UIMainMenuSettings : MonoBehaviour, IUIDialogue {
     private void OnEnable() {
         RefreshMonitorSettings();
         RefreshFontOptions();
+    }
+
+    private void OnDestroy() {
+        Display.onDisplaysUpdated -= OnDisplayUpdated;
     }
 
     /// <summary>
@@ -467,8 +471,8 @@ public class UIMainMenuSettings : MonoBehaviour, IUIDialogue {
     /// <summary>
     /// An index past the current layout ends the coroutine without moving, because displays can be
     /// removed between the dropdown being filled and the selection being made. Outside
-    /// FullScreenWindow, the window is placed at the centre of the target display, for example at
-    /// (960, 540) on a 1920x1080 display.
+    /// FullScreenWindow, the window is centred on the target display, for example at (560, 300)
+    /// for an 800x480 window on a 1920x1080 display.
     /// </summary>
     private IEnumerator MoveToDisplay(int index) {
         List<DisplayInfo> displayLayout = new List<DisplayInfo>();
@@ -479,8 +483,8 @@ public class UIMainMenuSettings : MonoBehaviour, IUIDialogue {
         DisplayInfo displayInfo = displayLayout[index];
         Vector2Int position = new Vector2Int(0, 0);
         if (Screen.fullScreenMode != FullScreenMode.FullScreenWindow) {
-            position.x += displayInfo.width / 2;
-            position.y += displayInfo.height / 2;
+            position.x += (displayInfo.width - Screen.width) / 2;
+            position.y += (displayInfo.height - Screen.height) / 2;
         }
         AsyncOperation operation = Screen.MoveMainWindowTo(ref displayInfo, position);
         yield return operation;
