@@ -22,17 +22,25 @@ public class UIMarketPriceListAnimalTab : MonoBehaviour, IUITab {
     }
 
     private void OnDayTick(uint day, uint deltaDays) {
+        if (!gameObject.activeSelf) {
+            return;
+        }
         Refresh();
     }
 
     public void Refresh() {
         priceListScript.SetActiveTab(this);
         List<AnimalName> activeAnimalTypes = AnimalManager.instance.GetAllActiveAnimalTypes();
-        // Rows are built only once, so an animal type that becomes active later has no row, and
-        // the indexer below would throw for it.
+        // Rows are built on first refresh, and a row is added for any animal type that becomes
+        // active later.
         if (priceListItems == null) {
             priceListItems = new Dictionary<AnimalName, UIMarketPriceListAnimalItem>();
+        }
+        {
             foreach (AnimalName animalName in activeAnimalTypes) {
+                if (priceListItems.ContainsKey(animalName)) {
+                    continue;
+                }
                 UIMarketPriceListAnimalItem priceListItem = Object.Instantiate(listItemGO, contentParent.transform);
                 priceListItems.Add(animalName, priceListItem);
                 priceListItem.gameObject.SetActive(true);
