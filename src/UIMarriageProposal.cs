@@ -310,6 +310,7 @@ public class UIMarriageProposal : MonoBehaviour, IUIDialogue
 	public bool Close(bool forceClose)
 	{
 		UIDeskScreenScript.SetAnimationState(UIDeskScreenAnimationState.Closed);
+		UnhookListeners();
 		return true;
 	}
 
