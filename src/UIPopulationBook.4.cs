@@ -670,10 +670,10 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
 		bool isMilitaryMember = selectedNPC.IsMilitaryOfDemesne();
 		bool canConductPublicHearing = PublicHearingManager.instance.HasStructuresForPublicHearing();
 
-		// This reads the page's selected NPC through "this", not the selectedNPC parameter, to
-		// decide whether that NPC has an active NPC. Loops that validate other NPCs therefore
-		// still depend on the page's current selection here.
-		bool isCurrentNPCPrisoner = this.selectedNPC.HasActiveNPC() && selectedNPC.activeNPC.IsInJail();
+		// This reads the selectedNPC parameter, not the page's selected NPC, to decide whether
+		// that NPC has an active NPC. Loops that validate other NPCs therefore do not depend on
+		// the page's current selection here.
+		bool isCurrentNPCPrisoner = selectedNPC.HasActiveNPC() && selectedNPC.activeNPC.IsInJail();
 		if (action == PopulationBookPersonAction.ProposeMarriage)
 		{
 			interactableBtn = isNoble;
