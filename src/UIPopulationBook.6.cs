@@ -451,6 +451,10 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
         // Set the value without notifying, so OnCelebrationZoneSelected does not run and reset
         // celebratoryZone during the rebuild.
         celebrationArea.SetValueWithoutNotify(currentCelebratoryZoneIndex);
+        if (currentCelebratoryZoneIndex == 0)
+        {
+            celebratoryZone = null;
+        }
 
         //Catering family
         cateringFamily.ClearOptions();
@@ -498,6 +502,10 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
         // Set the value without notifying, so OnCateringSelected does not run while the options
         // are being rebuilt.
         cateringFamily.SetValueWithoutNotify(currentCatererIndex);
+        if (currentCatererIndex == 0)
+        {
+            selectedCateringFamily = null;
+        }
 
         //Create the little toggles
         foreach(Toggle toggle in schedulingToggles)
