@@ -113,11 +113,10 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
         familyAccountingReportButton.gameObject.SetActive(familyAction.accountingReport);
         changeFamilyNameButton.gameObject.SetActive(familyAction.changeName);
         marketPresenceButton.gameObject.SetActive(familyAction.marketPresence);
-        // The send-to-war button and the in-war indicator are never shown together. Both read
-        // selectedWorkGroup before the null check below, so these lines need a work group to be
-        // selected.
-        sendToWarButton.gameObject.SetActive(familyAction.sendToWar && !selectedWorkGroup.IsInWar());
-        isInWarIndicator.gameObject.SetActive(selectedWorkGroup.IsInWar());
+        // The send-to-war button and the in-war indicator are never shown together. Both stay
+        // hidden when no work group is selected.
+        sendToWarButton.gameObject.SetActive(familyAction.sendToWar && selectedWorkGroup != null && !selectedWorkGroup.IsInWar());
+        isInWarIndicator.gameObject.SetActive(selectedWorkGroup != null && selectedWorkGroup.IsInWar());
 
         // Interactable state is only refreshed when a work group exists. Otherwise the buttons
         // keep their last state.
@@ -624,9 +623,9 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
     {
         if (worldOrganization == selectedWorldOrganization)
         {
-            // This reads selectedNPC without a null check, so it needs an NPC to be selected. If
-            // that NPC married out, the head of the family is selected instead.
-            if(selectedNPC.GetWorldOrganization() != selectedWorldOrganization)
+            // If no NPC is selected, or the selected NPC married out, the head of the family is
+            // selected instead.
+            if(selectedNPC == null || selectedNPC.GetWorldOrganization() != selectedWorldOrganization)
             {
                 LoadLeftPageData(selectedWorldOrganization, selectedWorldOrganization.GetHeadOfOrganization(), null, null, UIPopulationBookSubTypeType.Undefined);
             } else
