@@ -49,6 +49,7 @@ public class UIPopulationBookMainTypeToggleGroup : MonoBehaviour {
                     false);
 
                 dialogue.Open();
+                return;
             }
 
             // Cancel current highlighted item
@@ -89,6 +90,8 @@ public class UIPopulationBookMainTypeToggleGroup : MonoBehaviour {
         currentState = FamilyTypeToggleGroupAnimationState.closed;
         targetState = FamilyTypeToggleGroupAnimationState.closed;
         currentAnimation = FamilyTypeToggleGroupAnimation.None;
+        animating = false;
+        animationProggress = 0;
         gameObject.SetActive(true);
         // Both states were reset to closed above, so this call always differs from targetState and
         // the opening slide starts on the next Update.
