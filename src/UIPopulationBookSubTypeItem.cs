@@ -61,15 +61,15 @@ public class UIPopulationBookSubTypeItem : MonoBehaviour
         }
     }
     /// <summary>
-    /// This sets interactable, not enabled, so a button disabled by HighlightItemOn stays disabled
-    /// after this runs.
+    /// This sets enabled, like HighlightItemOff, so a button disabled by HighlightItemOn is enabled
+    /// again after this runs.
     /// </summary>
     public void HighlightItemOffImmediate()
     {
         if (selected)
         {
             selected = false;
-            button.interactable = true;
+            button.enabled = true;
             animationProggress = 0f;
             animating = false;
             currentState = UIBookDialogueListItemAnimationState.closed;
