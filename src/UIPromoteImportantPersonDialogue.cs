@@ -56,7 +56,11 @@ public class UIPromoteImportantPersonDialogue : MonoBehaviour, IUIDialogue
         if (messageCanceled != null)
         {
             messagecancelCallback = messageCanceled;
-            cancelButton.onClick.AddListener(messageCanceled);
+            cancelButton.onClick.AddListener(delegate
+            {
+                messagecancelCallback = null;
+                messageCanceled();
+            });
         }
         messageLabel.text = LocalizationManager.GetUIText("UI_PromoteToGeneralMain");
         fullInformationLabel.text = LocalizationManager.GetUIText("UI_AllRegimentsGeneralAssigned");
