@@ -40,6 +40,16 @@ public class UIRelationshipDetail : MonoBehaviour, IUIDialogue
         npcIcon.sprite = npc.GetPreviewSprite();
         npcName.text = npc.GetFullName();
         npcLikes.text = "Likes: " + (npc.likeFemale && npc.likeMale ? "Both" : npc.likeFemale ? "Female" : npc.likeMale ? "Male" : "None");
+        if (items != null)
+        {
+            foreach (var item in items.Values)
+            {
+                if (item != null)
+                {
+                    Destroy(item.gameObject);
+                }
+            }
+        }
         items = new Dictionary<BaseNPC, UIRelationshipItemDetail>();
         RefreshContent();
     }
