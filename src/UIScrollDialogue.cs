@@ -37,6 +37,7 @@ public class UIScrollDialogue : MonoBehaviour {
         this.bottomTransform.anchoredPosition = new Vector2(0, this.bottomMinY);
         this.scrollRectTransform.localScale = new Vector3(0f, 0f, 1);
         this.scrollRectTransform.eulerAngles = new Vector3(0f, 0f, this.startingAngle);
+        this.currentState = UIScrollAnimationState.hidden;
 
         this.SetState(UIScrollAnimationState.open);
     }
