@@ -118,7 +118,7 @@ public class UISpendingLabel : MonoBehaviour
         {
             rate += Time.deltaTime / maxTime;
 
-            float a = uiLabel.color.a - rate;
+            float a = uiLabel.color.a - rate * Time.deltaTime;
 
             if (a <= 0f)
             {
@@ -144,7 +144,7 @@ public class UISpendingLabel : MonoBehaviour
                 }
                 else
                 {
-                    parent.position = new Vector3(originalPos.x, originalPos.y + distance * rate, 0f);
+                    parent.position = new Vector3(originalPos.x, originalPos.y + distance * rate, parent.position.z);
                 }
             }
         }
