@@ -153,7 +153,7 @@ public class UITabController : MonoBehaviour {
         if (this.vertical) {
             tabItem.GetAnimatedRectTransform().localPosition = new Vector3((withDefaultPos ? defaultPos : animatedDistance), 0, 0);
         } else {
-            tabItem.GetAnimatedRectTransform().localPosition = new Vector3((withDefaultPos ? defaultPos : animatedDistance), defaultPos, 0);
+            tabItem.GetAnimatedRectTransform().localPosition = new Vector3(0, (withDefaultPos ? defaultPos : animatedDistance), 0);
         }
 
         return tabItem;
