@@ -90,9 +90,11 @@ public class UITutorialElementGlow : MonoBehaviour, IPointerClickHandler
     {
         this.ToggleGlow(false);
 
-        // Unlike Register, this does not check the manager instance for null, so it runs only
-        // while the manager exists.
-        TutorialSequenceManager.instance.DeregisterGlowElement(this);
+        // Like Register, this only reaches the manager while the manager instance exists.
+        if (TutorialSequenceManager.instance != null)
+        {
+            TutorialSequenceManager.instance.DeregisterGlowElement(this);
+        }
     }
 
     private void OnEnable()
@@ -120,7 +122,7 @@ public class UITutorialElementGlow : MonoBehaviour, IPointerClickHandler
     {
         // Elements with triggerOnDestroy count as activated when destroyed, for example when a
         // dialog closes.
-        if (this.active && this.triggerOnDestroy && !this.evaluatedInCallback)
+        if (this.active && this.triggerOnDestroy && !this.evaluatedInCallback && TutorialSequenceManager.instance != null)
         {
             TutorialSequenceManager.instance.OnGlowElementActivated(this);
         }
