@@ -80,5 +80,26 @@ namespace Game.Tests
             Assert.True(Has(couple[1], AgentHealthConditionDebuffType.ArmFracture));
             world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void HeavyWorkDoneToItsEndSwellsAJointAtTheConditionsDefinedChance()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            HealthConditionDebuffDefinition swelling = Condition(AgentHealthConditionDebuffType.Swelling, HealthConditionType.Injury);
+            swelling.developsInActivityLaborCategories = ActivityLaborCategory.Heavy;
+            swelling.probabilityPerHour = 1f;
+            world.npcs.npcData.receivableHealthConditionDebuffs.Add(swelling);
+            ActiveNPC worker = SocietyTown.NewGameWithFamily(world, 1).GetActiveMembers()[0];
+            // A minute of one of the worker's activities, done as heavy work and run to its end.
+            AIActivity work = worker.AIAgent.availableActivities.Values.First(activity => activity != worker.AIAgent.CAPlanStep?.activity);
+            AIWorld.SetField(work, "activityLaborCategory", ActivityLaborCategory.Heavy);
+            System.Collections.IEnumerator run = work.ExecuteForTime(60f, showBar: false);
+            for (int frame = 0; frame < 1000 && run.MoveNext(); frame++)
+                WorldScene.Frame();
+
+            Assert.True(worker.worldNPC.healthConditionDebuffModule.HasDebuff(AgentHealthConditionDebuffType.Swelling));
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
