@@ -132,6 +132,27 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void TheFamilysCowOfferedForButcheringDiesAndHerCarcassIsOfferedInstead()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            var (family, cow, _) = StablehandsAndWildCattle(world);
+            Zone stables = OwnedZone(ZoneName.Stables, new RectInt(2, 2, 4, 4), family, ResourceName.Butter, ResourceName.Cheese);
+            ((ZoneBehaviors.StablesBehavior)stables.GetZoneBehaviour()).GetAnimalZone().zoneAnimalData[AnimalName.Cow].SetMaxAnimalsInZone(1);
+            ActiveNPC stablehand = family.GetActiveMembers().First(n => n.GetAssignedWorkGroupName() == WorkGroupName.Stablehands);
+            Assert.True(cow.TameAttempt(stablehand.AIAgent, family));
+            family.butcherAnimalSellDict[AnimalName.Cow].Add(cow);
+
+            AnimalManager.instance.activeAnimalDB.MarkItemToBeDestroyed(cow);
+
+            Corpse carcass = Assert.Single(world.corpses.CorpseDB.GetAllItems());
+            Assert.Same(family, carcass.GetOwningActiveOrganization());
+            Assert.Contains(carcass, family.corpseAnimalSellDict[AnimalName.Cow]);
+            Assert.DoesNotContain(cow, family.butcherAnimalSellDict[AnimalName.Cow]);
+            world.AssertNoExceptionsLogged();
+        }
+    
+        [Fact]
         public void TheFamilysBullAndCowMateInTheStablesAndTheCalfIsBornIntoTheFamily()
         {
             using var scene = new WorldScene();
