@@ -55,6 +55,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASpiralSearchFromACornerReachesEveryCellOfTheMap()
+        {
+            using var scene = new WorldScene();
+            WorldScene.NewGrassWorld(32, 16);
+            var cells = new HashSet<Vector3Int>();
+            GridObjectUtils.SearchWalkablePositionsInCircle(new Vector2Int(0, 0), cell => cells.Add(cell) || true, ignoreFriction: true);
+            Assert.Equal(32 * 16, cells.Count);
+        }
+
+        [Fact]
         public void StoredPathAnswersTheWayBackUntilTheWorldChangesAndAWalledInCellHasNone()
         {
             using var scene = new WorldScene();
