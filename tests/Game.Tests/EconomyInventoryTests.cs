@@ -86,5 +86,26 @@ namespace Game.Tests
             inventory.SpendResources(spent);
             Assert.Equal(1, inventory.GetBlockedResourceAmount(ResourceName.Stone));
         }
+
+        [Fact]
+        public void ASwordAlreadyOnARackCountsInTheWarehouseWeightUntilTheRackLeaves()
+        {
+            using var world = new EconomyWorld(w =>
+            {
+                w.inventories[InventoryType.WeaponRack].canHaveEquipment = true;
+                w.inventories[InventoryType.WeaponRack].maxCapacity = 5000;
+            });
+            ActiveOrganization ruler = world.Ruler();
+            var rack = new Crate(InventoryType.WeaponRack);
+            Assert.True(rack.inventory.AddEquipment(EconomyManager.instance.CreateEquipment(ResourceName.Sword)));
+            IInventoryView warehouse = world.player.playerInventory.GetInventory();
+
+            ruler.storageInventoryCollection.AddTargetable(rack);
+            Assert.True(rack.inventory.GetTotalWeight() > 0);
+            Assert.Equal(rack.inventory.GetTotalWeight(), warehouse.GetTotalWeight());
+
+            ruler.storageInventoryCollection.RemoveTargetable(rack);
+            Assert.Equal(0, warehouse.GetTotalWeight());
+        }
     }
 }

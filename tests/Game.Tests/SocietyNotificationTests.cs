@@ -79,5 +79,16 @@ namespace Game.Tests
             manager.TriggerNotification(NotificationName.CaravanArrived);
             Assert.Equal(3, Titles(manager).Count);
         }
+
+        [Fact]
+        public void AShownTipStaysWhenAFirstDeathIsPosted()
+        {
+            using var scene = new SocietyTestScene();
+            NotificationManager manager = Notifications(scene);
+
+            manager.TriggerTutorialTip(TutorialTipTrigger.TaxPaymentDay);
+            manager.TriggerNotification(NotificationName.VillagerDied, contextData: new DeathNotificationContextData { lastDamageType = AIAgentDamageType.Sickness });
+            Assert.Equal(new[] { "A villager died of sickness", "Taxes are due" }, Titles(manager).OrderBy(t => t));
+        }
     }
 }
