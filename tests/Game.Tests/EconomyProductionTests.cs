@@ -37,5 +37,22 @@ namespace Game.Tests
             Assert.Equal(2, tracker.GetTaxedAmount(ResourceName.Glass));
             town.world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void ABarrelClearedOfItsBrewTakesAWholeFillAgain()
+        {
+            using var town = new EconomyTown();
+            town.NewGame(w => { });
+            var station = (StructureBehavior.BrewingStationBehavior)town.Build(StructureName.BrewingStation, new Vector3Int(5, 5, 0)).GetStructureBehavior();
+            Assert.True(station.CreateBarrel());
+            Assert.True(station.Fill(ResourceName.MeadBarrel, 3));
+
+            // Emptied of its brew, one unit of a new one does not fill it: it takes four.
+            station.ClearBarrel();
+            Assert.True(station.Fill(ResourceName.WineBarrel, 1));
+            Assert.False(station.IsFull());
+            Assert.False(station.Cover());
+            town.world.AssertNoExceptionsLogged();
+        }
     }
 }

@@ -76,5 +76,20 @@ namespace Game.Tests
             Assert.Empty(family.GetCurrentTaxesToPay());
             town.world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void MoneyOwedThatTheGoldDueCancelsOutCanBeOwedAgainInTheSameRecord()
+        {
+            // 50 Money owed against 80 gold due: the Money is cancelled and 30 stays due.
+            var books = new SeasonedTaxData(1, SeasonName.Spring);
+            books.AddResourceTaxes(ResourceName.Money, 50);
+            var zoneBooks = new SeasonedTaxData(1, SeasonName.Spring) { goldToBeReceived = 80 };
+            books.DeductGoldToBeReceived(zoneBooks);
+            Assert.Equal(30, zoneBooks.goldToBeReceived);
+            Assert.Equal(0, books.GetTaxedRemainingAmount(ResourceName.Money));
+
+            books.AddResourceTaxes(ResourceName.Money, 10);
+            Assert.Equal(10, books.GetTaxedRemainingAmount(ResourceName.Money));
+        }
     }
 }
