@@ -137,6 +137,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AccountingReportsFinancesSortedByMadeDescendingShowTheBiggestSaleFirst()
+        {
+            using StartGame game = StartGame.NewGame();
+            ActiveOrganization ruler = PlayerManager.instance.GetActiveRulingOrganization();
+            ruler.OnRulerResourcesSold(ResourceName.NormalMeal, 10);
+            ruler.OnRulerResourcesSold(ResourceName.Bread, 20);
+            ruler.OnRulerResourcesSold(ResourceName.Butter, 30);
+
+            StartGame.Click(Object.FindObjectOfType<AccountingReportsButton>().button);
+            var report = StartGame.Open<UIAccountingReport>();
+            var finances = report.GetComponentInChildren<UIAccountingReportFinancesTab>();
+            report.familyDropdown.value = 1;
+            // The made switch's first step (1) sorts descending.
+            finances.madeSortSwitch.GetOnSwitchChangedEvent().Invoke(1);
+            Assert.Equal(new[] { 30, 20, 10 }, finances.reportItemParent.GetComponentsInChildren<UIAccountingReportCashflowItem>().Select(row => (int)row.made));
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void CheatScreenOpensTheCombatSimulatorWhichRunsAFight()
         {
             using StartGame game = StartGame.NewGame();
