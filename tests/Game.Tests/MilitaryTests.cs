@@ -202,6 +202,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SomeoneInAHideoutRaisesNoGuardDetection()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = SocietyTown.NewGameWithFamily(world, 0);
+            // A guard post would raise the detection within five cells of it.
+            WorldManager.instance.pathingData.criminalGuardPostRadius = 5;
+            WorldManager.instance.criminalGuardPostCircleAreaList = Utils.CreateCircleMaskList(5, false);
+            Structure hideout = SocietyTown.Build(scene, StructureName.Hideout, new Vector3Int(8, 4, 0));
+            var station = (StructureBehavior.ObservingStationBehavior)hideout.GetStructureBehavior();
+            Vector3Int at = hideout.GetPosInGrid();
+
+            station.Occupy(family.GetActiveMembers()[0].AIAgent);
+            Assert.True(station.HasOccupier());
+            Assert.Equal(0, WorldManager.instance.mapData[at.x, at.y].guardDetectValue);
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void ADayGuardHoldsTheGuardPostFromTheDayWatchUntilTheNightWatch()
         {
             using var scene = new WorldScene();
