@@ -87,6 +87,27 @@ namespace Game.Tests
             game.Frames(30);
             game.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void ACancelledConflictGivesTheActionBackItsOwnKey()
+        {
+            StartGame.Click(StartGame.MenuButtons.settingsButton);
+            StartGame.Click(StartGame.Open<UIMainMenuSettings>().rebindKeysButton);
+            UIMainMenuKeybinding keyBindings = StartGame.Open<UIMainMenuKeybinding>();
+            InputAction speed = PlayerManager.instance.mainInputActions.Global.SpeedI;
+            UIMainMenuRebindActionItem item = keyBindings.GetComponentsInChildren<UIMainMenuRebindActionItem>().First(i => i.GetAction() == speed);
+            Assert.True(item.ResolveActionAndBinding(out _, out int bindingIndex));
+            string ownKey = speed.bindings[bindingIndex].effectivePath;
+            StartGame.Click(item.GetComponentInChildren<Button>());
+            game.Frames(1);
+            InputActionRebindingExtensions.RebindingOperation.current.SelectControl("<Keyboard>/3");
+            StartGame.Click(UIManager.instance.rebindOverlay.cancelConflictingButton);
+            InputActionRebindingExtensions.RebindingOperation.current.SelectControl("<Keyboard>/escape");
+            Assert.Equal(ownKey, speed.bindings[bindingIndex].effectivePath);
+            StartGame.Click(keyBindings.goBackButton);
+            game.Frames(30);
+            game.AssertNoExceptionsLogged();
+        }
     }
 
     /// <summary>The controls of the game's screens in a standard game: the zone menu's edit and erase
