@@ -55,6 +55,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MarketPriceListKeepsTheGoodsTabsSwitchesOverADay()
+        {
+            using StartGame game = StartGame.NewGame();
+            StartGame.Click(Object.FindObjectOfType<MarketPriceListButton>().GetComponentInChildren<Button>());
+            var list = StartGame.Open<UIMarketPriceList>();
+            Assert.True(list.toggleCaravanBuyOnAll.gameObject.activeSelf);
+
+            // The hidden animals' tab hears the new day too; the goods tab stays the one shown, with its switches.
+            UIMarketPriceListAnimalTab animals = list.tabController.tabItems.Cast<UIMarketPriceListTabItem>().Single(tab => tab.isAnimalType).linkedAnimalTab;
+            typeof(UIMarketPriceListAnimalTab).GetMethod("OnDayTick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(animals, new object[] { 0u, 1u });
+            Assert.True(list.toggleCaravanBuyOnAll.gameObject.activeSelf);
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void AccountingReportListsTheFamiliesAndEachTabReportsOnTheChosenFamilyAndZone()
         {
             using StartGame game = StartGame.NewGame();
