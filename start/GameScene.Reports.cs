@@ -52,6 +52,9 @@ namespace Start
                     tab.reportItemPrefab = Part<UIAccountingReportCashflowItem>(tab, null, true).gameObject);
                 UIAccountingReportTabItem products = Tab<UIAccountingReportProductsTab>(report, AccountingReportTabName.Products, tab =>
                     tab.reportItemPrefab = Part<UIAccountingResourcesReportItem>(tab, null, true).gameObject);
+                // The two reports' sort switches cycle through off, descending and ascending: a blank sprite a state.
+                foreach (UISwitch sortSwitch in report.GetComponentsInChildren<UISwitch>(true))
+                    sortSwitch.switchSprites = new[] { BlankSprite(), BlankSprite(), BlankSprite() };
                 Tab<UIAccountingReportTenuresTab>(report, AccountingReportTabName.Overview);
                 // The tabs and controls that a guided sequence steps to glow: a row's increase for the row asked for.
                 TutorialKit.Glow(Tab<UIAccountingReportPrioritiesTab>(report, AccountingReportTabName.Priorities, tab =>

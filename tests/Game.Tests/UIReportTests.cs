@@ -164,8 +164,8 @@ namespace Game.Tests
             var report = StartGame.Open<UIAccountingReport>();
             var finances = report.GetComponentInChildren<UIAccountingReportFinancesTab>();
             report.familyDropdown.value = 1;
-            // The made switch's first step (1) sorts descending.
-            finances.madeSortSwitch.GetOnSwitchChangedEvent().Invoke(1);
+            // The made switch's first click sorts descending.
+            StartGame.Click(finances.madeSortSwitch.buttonComponent);
             Assert.Equal(new[] { 30, 20, 10 }, finances.reportItemParent.GetComponentsInChildren<UIAccountingReportCashflowItem>().Select(row => (int)row.made));
             game.AssertNoExceptionsLogged();
         }
