@@ -145,6 +145,37 @@ namespace Game.Tests
             world.AssertNoExceptionsLogged();
         }
 
+        [Fact]
+        public void ACoupleWithTwoChildrenMoreThanTheLifetimeShareIsNotCertainToConceive()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveNPC[] couple = RulerAndWife(world);
+            ActiveNPC ruler = couple[0], wife = couple[1];
+            // Their manor's double bed, as above, and 22:00 of the first day.
+            StructureAsset bed = scene.Structure(StructureName.StrawDoubleBed, 2, 1);
+            bed.maxUsers = 2;
+            bed.accessPointsWithDirection = new[] { new AccessPointPosition { relativePosition = new Vector2Int(0, -1) }, new AccessPointPosition { relativePosition = new Vector2Int(1, -1) } };
+            bed.CreateInstanceOf(new Vector3Int(10, 10, 0), new List<Vector3Int>());
+            Zone(WorldScene.Zone(ZoneName.Manor), new RectInt(9, 9, 4, 4)).SetTenure(new ZoneTenure(new ZoneTenureSaveData(), ruler.GetActiveOrganization()));
+            // The ruling family starts with two children, two more than a lifetime share of none; the base chance is tiny.
+            Assert.Equal(2, wife.baseNPC.children.Count(c => c.HasActiveNPC()));
+            world.npcs.npcData.lifetimeKids = 0;
+            world.npcs.npcData.pregnancyChance = 1e-6f;
+            var love = (Needs.ProcreateNeedNPCDefinition)ruler.AIAgent.needs[Needs.AgentNeedName.Procreate].GetNeedDefinition();
+            love.procreationHaveSexThreshold.percentage = 0.5f;
+            ruler.AIAgent.SetNeed(Needs.AgentNeedName.Procreate, 0.9f);
+            wife.AIAgent.SetNeed(Needs.AgentNeedName.Procreate, 0.9f);
+            world.game.SetWorldTime(world.game.GetWorldTime() + 16 * 3600);
+
+            Dictionary<AIAgent, HashSet<string>> seen = Run(world, 900, () => couple.All(n => n.AIAgent.needs[Needs.AgentNeedName.Procreate].GetValue() == 0f));
+
+            Assert.All(couple, n => Assert.Contains("ACNPCHaveSex", seen[n.AIAgent]));
+            // A quarter of the tiny chance (one over 2 - 0 + 2), not a certain pregnancy.
+            Assert.False(wife.isPregnant);
+            world.AssertNoExceptionsLogged();
+        }
+
         /// <summary>Two people who get to like each other and fall in love, as their talks lead them to.</summary>
         static PersonalRelationship Lovers(AIWorld world, ActiveNPC one, ActiveNPC other)
         {
