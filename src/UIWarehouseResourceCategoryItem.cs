@@ -220,7 +220,7 @@ public class UIWarehouseResourceCategoryItem : MonoBehaviour
         {
             // These checks must run before the row is updated, as they compare the old amounts
             // with the new one to move nonZeroItems up or down by one.
-            if (categoryResourceItems[res].resAmount == 0 && categoryResourceItems[res].contractedAmount == 0 && amount > 0)
+            if (categoryResourceItems[res].resAmount == 0 && categoryResourceItems[res].contractedAmount == 0 && amount != 0)
             {
                 nonZeroItems++;
             }
