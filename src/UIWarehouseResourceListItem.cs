@@ -248,7 +248,10 @@ public class UIWarehouseResourceListItem : MonoBehaviour
 		animalGender.gameObject.SetActive(isAnimalType);
 		animalAge.gameObject.SetActive(isAnimalType);
 		// Unlike SetMarketPresence, this line does not hide the marker in Remove mode.
-		wantsToSellOrBuy.gameObject.SetActive(mode != WarehouseResourceMode.Send && marketPresence != 0);
+		if (wantsToSellOrBuy != null)
+		{
+			wantsToSellOrBuy.gameObject.SetActive(mode != WarehouseResourceMode.Send && marketPresence != 0);
+		}
 	}
 
 	public int GetAmountInputValue()
