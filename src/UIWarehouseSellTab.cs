@@ -276,6 +276,9 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
             return;
         }
 
+        rightPageContentTransform.gameObject.SetActive(true);
+        rightPageError.gameObject.SetActive(false);
+
         if (item.resource != null)
         {
             this.activeResource = item.resource;
