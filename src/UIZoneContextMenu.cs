@@ -201,7 +201,7 @@ public class UIZoneContextMenu : MonoBehaviour, IUIDialogue {
             // Setting the value without notify keeps OnNobleFamilySelected from firing during
             // setup, so selectedNobleFamily is assigned directly on the next line.
             nobleFamiliesDropdown.SetValueWithoutNotify(selectedFamilyIndex);
-            selectedNobleFamily = nobleFamiliesInList[selectedFamilyIndex];
+            selectedNobleFamily = nobleFamiliesInList.Count > 0 ? nobleFamiliesInList[selectedFamilyIndex] : null;
             RefreshHost();
         }
 
@@ -357,7 +357,7 @@ public class UIZoneContextMenu : MonoBehaviour, IUIDialogue {
             if (!isBeingVisited) {
                 // Inviting is allowed only when the family's relationship with the ruler is above
                 // zero.
-                inviteButton.interactable = selectedNobleFamily.GetFamilyRulerRelationshipStandard() > 0f;
+                inviteButton.interactable = selectedNobleFamily != null && selectedNobleFamily.GetFamilyRulerRelationshipStandard() > 0f;
             } else {
                 if (villaBehavior.invitedOrganization.HasActiveOrganization()) {
                     // hostedInVillaTimestamp and the world time are in seconds, so the day counts
@@ -568,7 +568,7 @@ public class UIZoneContextMenu : MonoBehaviour, IUIDialogue {
         // and the selection are both reset to the first entry so they agree.
         villa.invitedOrganization.hostingImpact.endedEarly = true;
         villa.invitedOrganization.EndNobleFamilyVisit();
-        selectedNobleFamily = nobleFamiliesInList[0];
+        selectedNobleFamily = nobleFamiliesInList.Count > 0 ? nobleFamiliesInList[0] : null;
         nobleFamiliesDropdown.SetValueWithoutNotify(0);
         contentZone.SetZoneIconOwner(contentZone.GetZoneOwner().worldOrganization);
         RefreshHost();
