@@ -813,9 +813,9 @@ public class UIZoneTenure : MonoBehaviour, IUIDialogue
             negativeInputDetected = true;
             return;
         }
-        // An unparsable copper field, or an all-zero amount, stores a fee of 0. The flag stays set
-        // so that zero can't be approved.
-        if (!int.TryParse(copperStr, out copper) || (gold <= 0 && silver <= 0 && copper <= 0))
+        // An unparsable or negative copper field, or an all-zero amount, stores a fee of 0. The flag
+        // stays set so that zero can't be approved.
+        if (!int.TryParse(copperStr, out copper) || copper < 0 || (gold <= 0 && silver <= 0 && copper <= 0))
         {
             feeFarmCopperInput.Select();
             SetFeeFarmFee(0, true);
@@ -858,7 +858,7 @@ public class UIZoneTenure : MonoBehaviour, IUIDialogue
             negativeInputDetected = true;
             return;
         }
-        if (!int.TryParse(copperStr, out copper) || (gold <= 0 && silver <= 0 && copper <= 0))
+        if (!int.TryParse(copperStr, out copper) || copper < 0 || (gold <= 0 && silver <= 0 && copper <= 0))
         {
             feeFarmClergyCopperInput.Select();
             SetFeeFarmClergyFee(0, true);
@@ -900,7 +900,7 @@ public class UIZoneTenure : MonoBehaviour, IUIDialogue
             negativeInputDetected = true;
             return;
         }
-        if (!int.TryParse(copperStr, out copper) || (gold <= 0 && silver <= 0 && copper <= 0))
+        if (!int.TryParse(copperStr, out copper) || copper < 0 || (gold <= 0 && silver <= 0 && copper <= 0))
         {
             stewardryCopperInput.Select();
             SetStewardrySalary(0, true);
