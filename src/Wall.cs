@@ -784,7 +784,7 @@ public class Wall : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 			Wall wall = WorldManager.instance.mapData[nextPosition.x, nextPosition.y].wall;
 			if (wall != null)
 			{
-				BuildManager.instance.TryMarkObjectsForRemoval(16, new List<Vector3Int>() { positionInGrid }, removeStructureInitiatorName, Dictionaries.placementIndicies[j]);
+				BuildManager.instance.TryMarkObjectsForRemoval(16, new List<Vector3Int>() { nextPosition }, removeStructureInitiatorName, Dictionaries.placementIndicies[j]);
 			}
 		}
 		
@@ -838,7 +838,7 @@ public class Wall : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 			Wall wall = WorldManager.instance.mapData[nextPosition.x, nextPosition.y].wall;
 			if (wall != null)
 			{
-				BuildManager.instance.TryRemoveMarkedObjectsForRemoval(16, new List<Vector3Int>() { positionInGrid }, removeStructureInitiatorName, Dictionaries.placementIndicies[j]);
+				BuildManager.instance.TryRemoveMarkedObjectsForRemoval(16, new List<Vector3Int>() { nextPosition }, removeStructureInitiatorName, Dictionaries.placementIndicies[j]);
 			}
 		}
 
