@@ -605,6 +605,7 @@ public class WorkGroup : IDBItem, ISerializable, IAgentFilter
                     Vector3Int tilePos = meetupGround[UnityEngine.Random.Range(0, count)];
                     if (WorldManager.instance.mapData[tilePos.x, tilePos.y].IsNPCWalkable()) {
                         worldInteractPosition = tilePos;
+                        NPCManager.instance.onWorkGroupChanged.Invoke(this);
                         return;
                     }
                 }
@@ -618,6 +619,7 @@ public class WorkGroup : IDBItem, ISerializable, IAgentFilter
                     Vector3Int tilePos = meetupGround[UnityEngine.Random.Range(0, count)];
                     if (WorldManager.instance.mapData[tilePos.x, tilePos.y].IsNPCWalkable()) {
                         worldInteractPosition = tilePos;
+                        NPCManager.instance.onWorkGroupChanged.Invoke(this);
                         return;
                     }
                 }
