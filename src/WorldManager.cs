@@ -2971,14 +2971,14 @@ public class WorldManager : MonoBehaviour, ISerializable
         /// </summary>
         public void SetTerrainType(TerrainTypeName terrainType)
         {
-            if (this.terrainType == TerrainTypeName.Forest)
+            if (this.terrainType == TerrainTypeName.Clay)
             {
                 WorldManager.instance.cachedClayLocations.Remove(this);
             }
 
             this.terrainType = terrainType;
             
-            if (this.terrainType == TerrainTypeName.Forest)
+            if (this.terrainType == TerrainTypeName.Clay)
             {
                 WorldManager.instance.cachedClayLocations.Add(this);
             }
