@@ -1222,7 +1222,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
             {
                 // Only money is partly lost. Between 0% and 25% of it is removed. Every other
                 // stored resource is removed in full.
-                storedResource.second = Mathf.RoundToInt(storedResource.second * UnityEngine.Random.Range(0.75f, 1));
+                storedResource.second = Mathf.RoundToInt(storedResource.second * UnityEngine.Random.Range(0f, 0.25f));
 
                 if (storedResource.second == 0)
                 {
