@@ -65,7 +65,7 @@ public class WorldNPCSubFactory
         if (hasParents)
         {
             //Notice that both parents are inheriting professions from the other
-            if (parent1.worldNPC != null)
+            if (parent1 != null && parent1.worldNPC != null)
             {
                 foreach (var pair in parent1.worldNPC.professions)
                 {
@@ -94,7 +94,7 @@ public class WorldNPCSubFactory
                     if (!worldNPC.professions.ContainsKey(pair.Key))
                     {
                         int levelModifier = pair.Value.GetProfessionLvl();
-                        if (parent1.worldNPC != null)
+                        if (parent1 != null && parent1.worldNPC != null)
                         {
                             if (parent1.worldNPC.professions.TryGetValue(pair.Key, out NPCProfession otherParentProfession))
                             {
