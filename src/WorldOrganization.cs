@@ -1872,10 +1872,9 @@ public class WorldOrganization : ISerializable, IDBItem
                         // with a span of 34 years the chance is 3/34, about 0.088.
                         float chance = 3f / ((float)adultMax - youngMax);
                         if (chance < 1f) { //only run nth root if it is under 1, e.g not at adultMidPoint
-                            // This takes the root of chance itself, not of 1 - chance as in the
-                            // partner branch above. The resulting daily chance is therefore 1
-                            // minus the daysInYear-th root of the yearly value.
-                            chance = 1f - MathUtils.NthRoot(chance, WorldTime.daysInYear); //nth root as chance stacks over nth days
+                            // As in the partner branch above, the daysInYear-th root of the miss
+                            // chance turns the yearly value into a daily chance.
+                            chance = 1f - MathUtils.NthRoot(1f - chance, WorldTime.daysInYear); //nth root as chance stacks over nth days
                         }
 
                         // An old member may still get a child only if they have none yet. Either
