@@ -31,7 +31,7 @@ public class WorldOrganizationSubFactory{
         
         // Twelve floats hold the three Vector4 colours of CS_SIGIL_GENERATE_DATA; a change to that
         // struct needs matching changes to both size arguments.
-        sigilComputeBuffer = new ComputeBuffer(1, sizeof(float) * 12, ComputeBufferType.Constant, ComputeBufferMode.Immutable);
+        sigilComputeBuffer = new ComputeBuffer(1, sizeof(float) * 12, ComputeBufferType.Constant, ComputeBufferMode.Dynamic);
         visualComputeShader.SetConstantBuffer("CS_SIGIL_GENERATE_DATA", sigilComputeBuffer, 0, sizeof(float) * 12);
 
         textureWidth = 250;

@@ -16,6 +16,7 @@ namespace UnityEngine
     public enum ComputeBufferMode
     {
         Immutable = 0,
+        Dynamic = 1,
     }
 
     public sealed class ComputeBuffer
