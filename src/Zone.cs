@@ -456,7 +456,7 @@ public class Zone : ISerializable, IHasInventory, IDBItem
             zoneSaveData.unassignedTaxesToPayIDs.Add((int)entry.Key);
             zoneSaveData.unassignedTaxesToPayAmounts.Add(entry.Value);
         }
-        if(zoneSaveData.unassignedClergyTaxesToPayIDs != null)
+        if(unassignedClergyTaxesToPay != null)
         {
             zoneSaveData.unassignedClergyTaxesToPayIDs = new List<int>();
             zoneSaveData.unassignedClergyTaxesToPayAmounts = new List<int>();
