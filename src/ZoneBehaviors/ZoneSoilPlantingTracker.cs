@@ -187,7 +187,7 @@ namespace ZoneBehaviors
 
         public int GetAmountPlantedInSeason(CropName productionKey)
         {
-            return currentlyPlantedTracker.GetAmount(productionKey);
+            return plantedOverSeasonTracker.GetAmount(productionKey);
         }
 
         public float GetIgnoreSoilPercentage()
