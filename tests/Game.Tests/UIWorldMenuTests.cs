@@ -376,6 +376,24 @@ namespace Game.Tests
             world.AssertNoExceptionsLoggedSince(logFrom);
         }
 
+        /// <summary>A villa's menu, while each of the player's noble houses is a guest, opens with no one to invite.</summary>
+        [Fact]
+        public void AVillasMenuWithEveryNobleHouseAGuestOpensWithNoOneToInvite()
+        {
+            Vector3Int at = WorldMenuGame.FreeGround(3, 3, bare: false);
+            WorldMenuGame.Build(Resources.Load<ZoneAsset>("ScriptableObjects/Zones/Manor/Villa"), at, at + new Vector3Int(2, 2, 0));
+            var houses = NPCManager.instance.worldOrganizationDB.GetAllOrganizationsOfOwnerAndType(OrganizationOwner.Self, OrganizationType.NobleHouse);
+            houses.ForEach(house => house.hostedInVilla = (ZoneBehaviors.VillaBehavior)WorldManager.instance.mapData[at.x, at.y].zone.GetZoneBehaviour());
+            WorldMenuGame.ClickAt(at + Vector3Int.one);
+            houses.ForEach(house => house.hostedInVilla = null);
+            var menu = WorldMenuGame.Menu<UIZoneContextMenu>();
+            Assert.Empty(menu.nobleFamiliesDropdown.options);
+            Assert.True(menu.hostVisitParent.activeSelf);
+            Assert.False(menu.inviteButton.interactable);
+            StartGame.Click(menu.contextMenuCloseButton);
+            world.AssertNoExceptionsLoggedSince(logFrom);
+        }
+
         [Fact]
         public void AFamilyAskingToSettleIsShownAndAcceptedComesInAndRefusedLeaves()
         {
