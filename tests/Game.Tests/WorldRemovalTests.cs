@@ -53,5 +53,32 @@ namespace Game.Tests
             Assert.Null(Cell(4, 3).decoration[1]);
             Assert.Empty(BuildManager.instance.decorationDB.GetAllItems());
         }
+
+        [Fact]
+        public void MarkingAWallMarksThePaintingOnTheNextWallThatFacesItAndWithdrawingTakesItBack()
+        {
+            using var scene = new WorldScene();
+            WorldScene.NewGrassWorld(32, 32);
+            PlayerManager player = scene.Player();
+            WallAsset wallAsset = scene.Wall();
+            wallAsset.CreateInstanceOf(new Vector3Int(4, 4, 0));
+            wallAsset.CreateInstanceOf(new Vector3Int(4, 5, 0));
+            // Unturned, the painting hangs on the upper wall's side that faces the lower wall.
+            scene.WallDecoration().ConstructObject(new Vector3Int(4, 5, 0), 0);
+            Decoration painting = Cell(4, 5).decoration[1];
+            Assert.False(Cell(4, 4).wall.CanBeRemoved());
+
+            player.removalToolMask = RemovalLayer.Walls;
+            player.removalToolMode = RemovalToolMode.Constructions;
+            player.SetBuildSelection(WorldScene.Tool(ToolName.RemovalTool));
+            WorldScene.Drag(new Vector3Int(4, 4, 0), new Vector3Int(4, 4, 0));
+            Assert.True(Cell(4, 4).wall.IsMarkedForRemoval());
+            Assert.True(painting.IsMarkedForRemoval());
+
+            player.removalToolMode = RemovalToolMode.Commands;
+            WorldScene.Drag(new Vector3Int(4, 4, 0), new Vector3Int(4, 4, 0));
+            Assert.False(Cell(4, 4).wall.IsMarkedForRemoval());
+            Assert.False(painting.IsMarkedForRemoval());
+        }
     }
 }
