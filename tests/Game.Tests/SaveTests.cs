@@ -134,6 +134,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheClergyTaxesLeftOnAZoneAreOwedStillAfterALoad()
+        {
+            using StartGame game = StartGame.NewGame();
+            Zone zone = BuildManager.instance.zoneDB.GetAllItems().First();
+            zone.unassignedClergyTaxesToPay[ResourceName.Wheat] = 3;
+            Assert.True(game.loading.SaveGame("slot", false));
+            game.loading.LoadGame("slot.sgz");
+            game.FramesWhileLoading();
+            Zone loaded = BuildManager.instance.zoneDB.GetAllItems().Single(z => z.GetNumID() == zone.GetNumID());
+            Assert.Equal(3, loaded.unassignedClergyTaxesToPay.GetValueOrDefault(ResourceName.Wheat));
+        }
+
+        [Fact]
         public void SavingKeepsExistingSavesUnlessOverwrittenAndTheOldSaveWhenWritingFails()
         {
             using StartGame game = StartGame.First();
