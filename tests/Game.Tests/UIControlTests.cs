@@ -235,6 +235,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheTenureScrollDoesNotApproveAFeeFarmWithANegativeCopperAmount()
+        {
+            Zone zone = Inn(out Vector3Int at);
+            WorldMenuGame.ClickAt(at);
+            StartGame.Click(WorldMenuGame.Menu<UIZoneContextMenu>().zoneDetailButton);
+            WorldMenuGame.Frame();
+            UIZoneTenure tenure = StartGame.Open<UIZoneTenure>();
+            tenure.tenureTypeDropdown.value = tenure.tenureTypeDropdown.options.FindIndex(o => o.text == LocalizationManager.GetUIText("Tenancy_FF"));
+            tenure.feeFarmGoldInput.text = "0";
+            tenure.feeFarmSilverInput.text = "1";
+            tenure.feeFarmCopperInput.text = "-500";
+            StartGame.Click(tenure.approveButton);
+            Assert.Null(zone.GetZoneTenure());
+            StartGame.Click(tenure.closeScrollButton);
+            StartGame.Click(StartGame.Open<UIConfirmMessageDialogue>().okButton);
+            for (int i = 0; i < 120 && tenure; i++)
+                WorldMenuGame.Frame();
+            world.AssertNoExceptionsLoggedSince(logFrom);
+        }
+
+        [Fact]
         public void TheCheatScreensResourceListFiltersByTheTypedText()
         {
             StartGame.Click(GameObject.Find("Cheat Screen Button").GetComponent<Button>());
