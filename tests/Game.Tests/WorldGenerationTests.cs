@@ -52,5 +52,19 @@ namespace Game.Tests
             Assert.Equal(first, NewWorld(7));
             Assert.NotEqual(first, NewWorld(8));
         }
+
+        [Fact]
+        public void ClayRocksOfANewWorldAreRolledOnItsClayCells()
+        {
+            using var scene = new WorldScene();
+            NewGameConfig config = WorldScene.Config(7, 48, 32);
+            // The new game's world editor lays clay over half the land.
+            config.overlayTerrainType = TerrainTypeName.Clay;
+            config.overlayTerrainIntensity = 0.5f;
+            WorldManager.instance.InitNewGameData(config);
+            var clay = WorldManager.instance.mapData.Cast<WorldManager.MapData>().Where(cell => cell.terrainType == TerrainTypeName.Clay).ToList();
+            Assert.NotEmpty(clay);
+            Assert.Equal(clay.ToHashSet(), WorldManager.instance.cachedClayLocations.ToHashSet());
+        }
     }
 }
