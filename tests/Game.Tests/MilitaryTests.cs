@@ -126,6 +126,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASoldierBackFromWarLosesAtMostAQuarterOfTheMoneyHeCarried()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            WorkGroup regiment = SendRegimentToWar(world, 0f, out List<WorldNPC> soldiers);
+            RunUntil(world, regiment, WorkGroup.WorkGroupState.Left, 24);
+            soldiers[0].inventory.AddResource(ResourceName.Money, 100);
+
+            RunUntil(world, regiment, WorkGroup.WorkGroupState.Returning, 12);
+            Assert.InRange(soldiers[0].inventory.GetResourceAmount(ResourceName.Money), 75, 100);
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void ARegimentThatAllDiesInTheWarDoesNotComeBack()
         {
             using var scene = new WorldScene();
