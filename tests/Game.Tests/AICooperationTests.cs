@@ -176,6 +176,28 @@ namespace Game.Tests
             world.AssertNoExceptionsLogged();
         }
 
+        [Fact]
+        public void NobleCouplesHaveChildrenAtTheYearlyChanceOfTheirAdultYears()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            world.OpenWorkGroup(WorkGroupName.NobleFamily, WorkGroupCategory.Noble, OrganizationType.NobleHouse);
+            Random.InitState(1);
+            // Twenty houses of a married head with no children, as a new world makes them, a year on.
+            WorldOrganization[] houses = null;
+            world.NewGame(16, 16, w => houses = Enumerable.Range(0, 20).Select(_ => w.npcs.GenerateRandomNobleHouse(1, 1)).ToArray());
+            WorldNPC[] heads = houses.Select(house => house.GetMembers().Single(n => n.baseNPC.IsDirectLineageMember(house.baseOrganization))).ToArray();
+            world.game.SetWorldTime(world.game.GetWorldTime() + WorldTime.daysInYear * (uint)WorldTime.SecondsPerDay);
+            Assert.All(heads, n => Assert.True(n.baseNPC.GetAgeInYears() > world.npcs.GetAdulthoodStartAge() && n.baseNPC.ageGroup == NPCAgeGroup.Adult));
+
+            // Three years of days: three children over the adult years from 4 to 15 make about one a couple, twenty in all, not sixty.
+            for (int day = 0; day < 3 * WorldTime.daysInYear; day++)
+                foreach (WorldNPC head in heads)
+                    head.GetWorldOrganization().NobelFamilyOnDayTick();
+            Assert.InRange(heads.Sum(n => n.baseNPC.children.Count), 1, 39);
+            world.AssertNoExceptionsLogged();
+        }
+
         /// <summary>Two people who get to like each other and fall in love, as their talks lead them to.</summary>
         static PersonalRelationship Lovers(AIWorld world, ActiveNPC one, ActiveNPC other)
         {
