@@ -47,10 +47,10 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 	{
 		foreach (KeyValuePair<NPCProfessionName, NPCProfession> profession in worldNPC.professions)
 		{
-			List<AIActivity> list = NPCManager.instance.CreateActivitiesForProfession(this, profession.Key);
-			for (int i = 0; i < list.Count; i++)
+			List<AIActivity> activities = NPCManager.instance.CreateActivitiesForProfession(this, profession.Key);
+			for (int i = 0; i < activities.Count; i++)
 			{
-				AIAgent.AddActivity(list[i]);
+				AIAgent.AddActivity(activities[i]);
 			}
 		}
 	}
@@ -59,10 +59,10 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 	{
 		foreach (Skills.SkillName aquiredSkill in worldNPC.aquiredSkills)
 		{
-			List<AIActivity> list = NPCManager.instance.CreateActivitiesForSkill(this, aquiredSkill);
-			for (int i = 0; i < list.Count; i++)
+			List<AIActivity> activities = NPCManager.instance.CreateActivitiesForSkill(this, aquiredSkill);
+			for (int i = 0; i < activities.Count; i++)
 			{
-				AIAgent.AddActivity(list[i]);
+				AIAgent.AddActivity(activities[i]);
 			}
 		}
 	}
@@ -324,15 +324,15 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 		bool isUprisingOpponent = false;
 		bool isCoupOpponent = false;
 		bool targetIsCoupOpponentOfAgent = false;
-		if (agent.AIAgentType is ActiveNPC activeNPC2)
+		if (agent.AIAgentType is ActiveNPC attackerNPC)
 		{
 			if (OppositionManager.instance.IsOppositionEventActive(OppositionGroupTypes.Resistance))
 			{
 				bool shouldParticipateInUprisingInDefence = OppositionManager.instance.ShouldParticipateInUprisingInDefence(this);
 				bool shouldParticipateInUprisingInOffence = OppositionManager.instance.ShouldParticipateInUprisingInOffence(this);
-				bool shouldParticipateInUprisingInDefence2 = OppositionManager.instance.ShouldParticipateInUprisingInDefence(activeNPC2);
-				bool shouldParticipateInUprisingInOffence2 = OppositionManager.instance.ShouldParticipateInUprisingInOffence(activeNPC2);
-				if ((shouldParticipateInUprisingInDefence && shouldParticipateInUprisingInOffence2) || (shouldParticipateInUprisingInOffence && shouldParticipateInUprisingInDefence2))
+				bool attackerShouldParticipateInUprisingInDefence = OppositionManager.instance.ShouldParticipateInUprisingInDefence(attackerNPC);
+				bool attackerShouldParticipateInUprisingInOffence = OppositionManager.instance.ShouldParticipateInUprisingInOffence(attackerNPC);
+				if ((shouldParticipateInUprisingInDefence && attackerShouldParticipateInUprisingInOffence) || (shouldParticipateInUprisingInOffence && attackerShouldParticipateInUprisingInDefence))
 				{
 					isUprisingOpponent = true;
 				}
@@ -341,9 +341,9 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 			{
 				bool shouldParticipateInCoupInDefence = OppositionManager.instance.ShouldParticipateInCoupInDefence(this);
 				bool shouldParticipateInCoupInOffence = OppositionManager.instance.ShouldParticipateInCoupInOffence(this);
-				bool shouldParticipateInCoupInDefence2 = OppositionManager.instance.ShouldParticipateInCoupInDefence(activeNPC2);
-				bool shouldParticipateInCoupInOffence2 = OppositionManager.instance.ShouldParticipateInCoupInOffence(activeNPC2);
-				if ((shouldParticipateInCoupInDefence && shouldParticipateInCoupInOffence2) || (shouldParticipateInCoupInOffence && shouldParticipateInCoupInDefence2))
+				bool attackerShouldParticipateInCoupInDefence = OppositionManager.instance.ShouldParticipateInCoupInDefence(attackerNPC);
+				bool attackerShouldParticipateInCoupInOffence = OppositionManager.instance.ShouldParticipateInCoupInOffence(attackerNPC);
+				if ((shouldParticipateInCoupInDefence && attackerShouldParticipateInCoupInOffence) || (shouldParticipateInCoupInOffence && attackerShouldParticipateInCoupInDefence))
 				{
 					isCoupOpponent = true;
 				}
@@ -351,9 +351,9 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 				// excuses the attack from defenders.
 				if (npc != null)
 				{
-					bool shouldParticipateInCoupInDefence3 = OppositionManager.instance.ShouldParticipateInCoupInDefence(npc);
-					bool shouldParticipateInCoupInOffence3 = OppositionManager.instance.ShouldParticipateInCoupInOffence(npc);
-					if ((shouldParticipateInCoupInDefence3 && shouldParticipateInCoupInOffence2) || (shouldParticipateInCoupInOffence3 && shouldParticipateInCoupInDefence2))
+					bool targetShouldParticipateInCoupInDefence = OppositionManager.instance.ShouldParticipateInCoupInDefence(npc);
+					bool targetShouldParticipateInCoupInOffence = OppositionManager.instance.ShouldParticipateInCoupInOffence(npc);
+					if ((targetShouldParticipateInCoupInDefence && attackerShouldParticipateInCoupInOffence) || (targetShouldParticipateInCoupInOffence && attackerShouldParticipateInCoupInDefence))
 					{
 						targetIsCoupOpponentOfAgent = true;
 					}
@@ -388,15 +388,15 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 			}
 		}
 		bool targetIsCoupOpponentOfAgent = false;
-		if (agent.AIAgentType is ActiveNPC activeNPC2 && OppositionManager.instance.IsOppositionEventActive(OppositionGroupTypes.Coup))
+		if (agent.AIAgentType is ActiveNPC attackerNPC && OppositionManager.instance.IsOppositionEventActive(OppositionGroupTypes.Coup))
 		{
-			bool shouldParticipateInCoupInDefence = OppositionManager.instance.ShouldParticipateInCoupInDefence(activeNPC2);
-			bool shouldParticipateInCoupInOffence = OppositionManager.instance.ShouldParticipateInCoupInOffence(activeNPC2);
+			bool attackerShouldParticipateInCoupInDefence = OppositionManager.instance.ShouldParticipateInCoupInDefence(attackerNPC);
+			bool attackerShouldParticipateInCoupInOffence = OppositionManager.instance.ShouldParticipateInCoupInOffence(attackerNPC);
 			if (npc != null)
 			{
-				bool shouldParticipateInCoupInDefence2 = OppositionManager.instance.ShouldParticipateInCoupInDefence(npc);
-				bool shouldParticipateInCoupInOffence2 = OppositionManager.instance.ShouldParticipateInCoupInOffence(npc);
-				if ((shouldParticipateInCoupInDefence2 && shouldParticipateInCoupInOffence) || (shouldParticipateInCoupInOffence2 && shouldParticipateInCoupInDefence))
+				bool targetShouldParticipateInCoupInDefence = OppositionManager.instance.ShouldParticipateInCoupInDefence(npc);
+				bool targetShouldParticipateInCoupInOffence = OppositionManager.instance.ShouldParticipateInCoupInOffence(npc);
+				if ((targetShouldParticipateInCoupInDefence && attackerShouldParticipateInCoupInOffence) || (targetShouldParticipateInCoupInOffence && attackerShouldParticipateInCoupInDefence))
 				{
 					targetIsCoupOpponentOfAgent = true;
 				}
@@ -508,7 +508,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 		// since the last act.
 		if (canCommitCrime && criminalActState == CriminalActState.None && !AIAgent.IsCurrentGoalFightingOrFleeing() && WorldTime.TimestampIsDeltaTimeAgo(worldTime, lastCriminalActTimestamp, CriminalityManager.instance.criminalityData.criminalActCooldownDays * 24 * 60 * 60))
 		{
-			List<CriminalActDefinition> list = new List<CriminalActDefinition>();
+			List<CriminalActDefinition> succeededRolls = new List<CriminalActDefinition>();
 			float happinessThreshold = CriminalityManager.instance.criminalityData.criminalActHappinessThreshold;
 			float recidivismCooldownMinutes = CriminalityManager.instance.criminalityData.criminalActRecidivismCooldownLengthMinutes;
 			float executionFearBase = CriminalityManager.instance.criminalityData.executionFearBase;
@@ -554,13 +554,13 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 					}
 					if (MathUtils.RollChance(chance))
 					{
-						list.Add(criminalActDefinition.Value);
+						succeededRolls.Add(criminalActDefinition.Value);
 					}
 				}
 			}
 			// Each successful roll is a candidate, and at most one is picked. An empty list
 			// changes nothing.
-			TrySetNewCriminalAct(list);
+			TrySetNewCriminalAct(succeededRolls);
 		}
 	}
 

@@ -62,9 +62,9 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
     /// </summary>
     private void CheckForProfessionRemoval() {
         List<NPCProfessionName> toRemove = new List<NPCProfessionName>();
-        foreach (KeyValuePair<NPCProfessionName, NPCProfession> item in worldNPC.professions) {
-            if(item.Value.ShouldRemove()) {
-                toRemove.Add(item.Key);
+        foreach (KeyValuePair<NPCProfessionName, NPCProfession> profession in worldNPC.professions) {
+            if(profession.Value.ShouldRemove()) {
+                toRemove.Add(profession.Key);
             }
         }
         for (int i = 0; i < toRemove.Count; i++) {
