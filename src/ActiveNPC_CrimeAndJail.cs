@@ -541,7 +541,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 					if (lastPrisonedCriminalAct != 0)
 					{
 						uint worldTimeInMinutes = WorldTime.GetWorldTimeInMinutes(worldTime - lastPrisonReleaseTimestamp);
-						float recidivismCooldownRatio = Mathf.Min(1f, (float)worldTimeInMinutes / (float)recidivismCooldownMinutes);
+						float recidivismCooldownRatio = Mathf.Min(1f, (float)worldTimeInMinutes / recidivismCooldownMinutes);
 						// Served time is measured against the target sentence of the last jailed
 						// act, capped at 1. The definitions dictionary must contain that act, or
 						// the indexer throws.

@@ -154,7 +154,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         }
         // Descending sort: the highest priority comes first, e.g. a work-group item at 100 comes
         // before clothes at 29.
-        equipmentPriorities.Sort((Comparison<EquipmentPriority>)((itemA, itemB) => itemB.priority - itemA.priority));
+        equipmentPriorities.Sort((itemA, itemB) => itemB.priority - itemA.priority);
         equipmentPrioritiesLookup = new Dictionary<EquipmentName, int>();
         foreach (var item in equipmentPriorities) {
             // Dictionary.Add throws on a repeated name, so each equipment name must appear at most

@@ -112,7 +112,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         AIAgent.OnDraggableChanged.RemoveListener(TestCartOnInventoryChange);
         if (dragged && draggingAgent != null)
         {
-            draggingAgent.StopDraggingObject((IAIDraggable)this);
+            draggingAgent.StopDraggingObject(this);
         }
         AIAgent.LeaveTargetable();
         AIAgent.StopDraggingObject();
