@@ -158,18 +158,18 @@ public partial class ActiveOrganization : ISerializable
         {
             if (deterirableByBuildableTierPair.Value > 0)
             {
-                float num = 2;
+                float repairMaterialAmount = 2;
                 // Integer division applies before the float add, so each full 20 deteriorating
                 // buildables of a tier adds one repair unit on top of 2. A count of 45 gives 2 + 2
                 // = 4.
-                num += deterirableByBuildableTierPair.Value / 20;
+                repairMaterialAmount += deterirableByBuildableTierPair.Value / 20;
 
                 BuildableTierDefinition buildableTierDefinition = BuildManager.instance.GetBuildableTierDefinitions()[deterirableByBuildableTierPair.Key];
                 // Tiers without a repair material add no cost even if their buildings are
                 // deteriorating.
                 if (buildableTierDefinition.repairMaterial != null)
                 {
-                    artificialCosts.Add(new ResourceCostTuple(buildableTierDefinition.repairMaterial.resourceName, (int)num));
+                    artificialCosts.Add(new ResourceCostTuple(buildableTierDefinition.repairMaterial.resourceName, (int)repairMaterialAmount));
                 }
             }
         }
@@ -177,12 +177,12 @@ public partial class ActiveOrganization : ISerializable
      
         if (totalFishingNets > 0)
         {
-            float num2 = 3;
+            float yarnAmount = 3;
             // Yarn follows the same stepping: 3 plus one unit per full 3 fishing nets, so 7 nets
             // give 5 Yarn.
-            num2 += totalFishingNets / 3;
+            yarnAmount += totalFishingNets / 3;
 
-            artificialCosts.Add(new ResourceCostTuple(ResourceName.Yarn, (int)num2));
+            artificialCosts.Add(new ResourceCostTuple(ResourceName.Yarn, (int)yarnAmount));
         }
 
         return artificialCosts;

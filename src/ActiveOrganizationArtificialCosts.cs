@@ -596,23 +596,23 @@ public partial class ActiveOrganization {
 		}
 		var isAutumn = GameManager.instance.GetCurrentSeasonName() == SeasonName.Autumn;
 
-		var dict = new Dictionary<int, EquipmentToCheck>();
+		var equipmentToCheckByHash = new Dictionary<int, EquipmentToCheck>();
 		foreach(var npc in activeFamilyMembers) {
 			foreach(var pr in npc.equipmentPurchaseAndPriorityData) {
 
 				// Entries with the same hash are merged. The bonus and slot list come from the
 				// first member seen, and later members only raise the count.
-				if(dict.TryGetValue(pr.hash, out var pair)) {
-					pair.accumulatedAmount++;
+				if(equipmentToCheckByHash.TryGetValue(pr.hash, out var existingEquipmentToCheck)) {
+					existingEquipmentToCheck.accumulatedAmount++;
 				} else {
-					var pair2 = new EquipmentToCheck();
-					pair2.equipmentSlotPriorities = new List<Tuple<EquipmentName, bool>>();
-					pair2.bonus = pr.basePercentage + (pr.buyExtraAutumn && isAutumn ? pr.autumnExtraPercentage : 0);
-					pair2.accumulatedAmount = 1;
+					var newEquipmentToCheck = new EquipmentToCheck();
+					newEquipmentToCheck.equipmentSlotPriorities = new List<Tuple<EquipmentName, bool>>();
+					newEquipmentToCheck.bonus = pr.basePercentage + (pr.buyExtraAutumn && isAutumn ? pr.autumnExtraPercentage : 0);
+					newEquipmentToCheck.accumulatedAmount = 1;
 
 					foreach(var data in pr.equipmentData) {
 						if(data.accountForPurchase) {
-							pair2.equipmentSlotPriorities.Add(
+							newEquipmentToCheck.equipmentSlotPriorities.Add(
 								new Tuple<EquipmentName, bool>(
 									data.equipmentName,
 									data.purchase && (!data.canPayRentRequirement || canPayRentWithCurrentGold) && (!data.isWealthyRequirement || IsSubjectivelyWealthy())
@@ -621,16 +621,16 @@ public partial class ActiveOrganization {
 						}
 					}
 
-					dict.Add(pr.hash, pair2);
+					equipmentToCheckByHash.Add(pr.hash, newEquipmentToCheck);
 				}
 			}
 		}
 
 
-		foreach(var pair in dict.Values) {
+		foreach(var equipmentToCheck in equipmentToCheckByHash.Values) {
 			// Count times bonus, rounded. E.g. 3 members with bonus 1.5 gives 4.5, which
 			// Mathf.RoundToInt rounds to 4.
-			pair.amount = Mathf.RoundToInt(pair.accumulatedAmount * pair.bonus);
+			equipmentToCheck.amount = Mathf.RoundToInt(equipmentToCheck.accumulatedAmount * equipmentToCheck.bonus);
 		}
 
 		//let's to get how many pieces are being used
@@ -651,7 +651,7 @@ public partial class ActiveOrganization {
 		}
 
 		buyEquipmentList.Clear();
-		foreach(var sup in dict.Values) {
+		foreach(var sup in equipmentToCheckByHash.Values) {
 			var priorityConditionedOrder = new List<ResourceCostTuple>();
 			var accountedForEquipmentBonus = 0;
 			foreach(var equipment in sup.equipmentSlotPriorities) {

@@ -679,11 +679,11 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
 
     public List<ResourceCostTuple> GetCompletePurchaseList()
     {
-        var list = new List<ResourceCostTuple>();
-        list.AddRange(buyDrinksList);
-        list.AddRange(buyCommodityList);
-        list.AddRange(buyMaterialsList);
-        list.AddRange(buyPotionsList);
+        var completePurchaseList = new List<ResourceCostTuple>();
+        completePurchaseList.AddRange(buyDrinksList);
+        completePurchaseList.AddRange(buyCommodityList);
+        completePurchaseList.AddRange(buyMaterialsList);
+        completePurchaseList.AddRange(buyPotionsList);
         // Equipment lists keep only entries with a positive amount. The other lists are added
         // unfiltered.
         foreach (var priority in buyEquipmentList)
@@ -692,11 +692,11 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
             {
                 if (amount.second > 0)
                 {
-                    list.Add(amount);
+                    completePurchaseList.Add(amount);
                 }
             }
         }
-        return list;
+        return completePurchaseList;
     }
 
     public Dictionary<CookingIngredient, int> GetCookingPurchaseListMaximized()

@@ -31,22 +31,22 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
     /// nothing is added.
     /// </summary>
     public void OnDayTickMarket(uint day, uint deltaDays) {
-        foreach (KeyValuePair<ResourceName, int> t in nonZoneGoalConsumedResources) {
-            int consumedAmount = t.Value;
-            nonZoneGoalTransactedResources.TryGetValue(t.Key, out int transactedAmount);
+        foreach (KeyValuePair<ResourceName, int> consumedPair in nonZoneGoalConsumedResources) {
+            int consumedAmount = consumedPair.Value;
+            nonZoneGoalTransactedResources.TryGetValue(consumedPair.Key, out int transactedAmount);
             int forConsumption = consumedAmount - transactedAmount;
             if (forConsumption > 0) {
-                if (nonZoneGoalSeasonalConsumedResources.ContainsKey(t.Key))
-                    nonZoneGoalSeasonalConsumedResources[t.Key] += forConsumption;
+                if (nonZoneGoalSeasonalConsumedResources.ContainsKey(consumedPair.Key))
+                    nonZoneGoalSeasonalConsumedResources[consumedPair.Key] += forConsumption;
                 else
-                    nonZoneGoalSeasonalConsumedResources.Add(t.Key, forConsumption);
+                    nonZoneGoalSeasonalConsumedResources.Add(consumedPair.Key, forConsumption);
             }
         }
-        foreach (KeyValuePair<ResourceName, int> t in nonZoneGoalProducedResources) {
-            if (nonZoneGoalSeasonalProducedResources.ContainsKey(t.Key))
-                nonZoneGoalSeasonalProducedResources[t.Key] += t.Value;
+        foreach (KeyValuePair<ResourceName, int> producedPair in nonZoneGoalProducedResources) {
+            if (nonZoneGoalSeasonalProducedResources.ContainsKey(producedPair.Key))
+                nonZoneGoalSeasonalProducedResources[producedPair.Key] += producedPair.Value;
             else
-                nonZoneGoalSeasonalProducedResources.Add(t.Key, t.Value);
+                nonZoneGoalSeasonalProducedResources.Add(producedPair.Key, producedPair.Value);
         }
 
         // Clearing must come after both seasonal loops. Otherwise that day's amounts would be
@@ -107,9 +107,9 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         }
     }
     public void AddDonationBuff(ResourceName resName, int amount) {
-        List<ResourceCostTuple> tmp = new List<ResourceCostTuple>();
-        tmp.Add(new ResourceCostTuple(resName, amount));
-        AddDonationBuff(tmp);
+        List<ResourceCostTuple> donatedResources = new List<ResourceCostTuple>();
+        donatedResources.Add(new ResourceCostTuple(resName, amount));
+        AddDonationBuff(donatedResources);
     }
     /// <summary>
     /// The ruling family neither gets goodwill debuffs nor changes its own relationship through
@@ -248,9 +248,9 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         return false;
     }
     public void AddSeizureBuff(ResourceName resName, int amount) {
-        List<ResourceCostTuple> tmp = new List<ResourceCostTuple>();
-        tmp.Add(new ResourceCostTuple(resName, amount));
-        AddSeizureBuff(tmp);
+        List<ResourceCostTuple> seizedResources = new List<ResourceCostTuple>();
+        seizedResources.Add(new ResourceCostTuple(resName, amount));
+        AddSeizureBuff(seizedResources);
     }
 
     /// <summary>
