@@ -200,7 +200,7 @@ public partial class ActiveOrganization : ISerializable
                 {
                     // Each listed blueprint adds the full building cost, so the cost scales
                     // linearly with the number of queued blueprints per entry.
-                    artificialCosts.Add(new ResourceCostTuple(cost.first.resourceName, (int)(cost.second * blueprintsCount)));
+                    artificialCosts.Add(new ResourceCostTuple(cost.first.resourceName, cost.second * blueprintsCount));
                 }
             }
         }
