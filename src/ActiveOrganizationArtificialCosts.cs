@@ -278,7 +278,7 @@ public partial class ActiveOrganization {
 
 	public int TryGetExtraEstimatedMealsFromInnOrTavern() {
 		if(IsInnFamily()) {
-			return Mathf.RoundToInt(familyStockData[31].currentMaxAmount) + Mathf.RoundToInt(familyStockData[34].currentMaxAmount)+ Mathf.RoundToInt(familyStockData[40].currentMaxAmount) + Mathf.RoundToInt(familyStockData[109].currentMaxAmount);
+			return Mathf.RoundToInt(familyStockData[(int)ResourceName.ExcellentMeal].currentMaxAmount) + Mathf.RoundToInt(familyStockData[(int)ResourceName.GoodMeal].currentMaxAmount)+ Mathf.RoundToInt(familyStockData[(int)ResourceName.NormalMeal].currentMaxAmount) + Mathf.RoundToInt(familyStockData[(int)ResourceName.SimpleMeal].currentMaxAmount);
 		}
 		return 0;
 	}

@@ -876,7 +876,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         }
         // Returns days left in the settling-decision window, rounded to one decimal. With a
         // 2880-minute window and the timer at -720, (−720 + 2880) / 1440 = 1.5 days.
-        return Mathf.RoundToInt((leaveVillageTimer - hourTimer) / (float)(24 * 60) * 10f) / 10f;
+        return Mathf.RoundToInt((leaveVillageTimer - hourTimer) / (float)(WorldTime.hoursInDay * 60) * 10f) / 10f;
     }
 
     public float GetPercentageToEncounterExpiration()
@@ -1042,7 +1042,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         // The timer is counted from now, so the current minute of the hour is added before
         // converting it into an hour of the day.
         long newMinutes = currentMinutes + leaveVillageTimer;
-        long newHour = (currentHour + (newMinutes / 60)) % 24;
+        long newHour = (currentHour + (newMinutes / 60)) % WorldTime.hoursInDay;
         // ensure they dont leave at night, instead move the timer to 8 a.m. and add additional random jitter
         if (newHour < 8)
         {
@@ -1055,7 +1055,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         {
             // A departure at 21:00 or later goes to 8:00 the next day. For example, hour 22
             // becomes 24 - 22 + 8 = 10 hours later, plus up to ten hours of jitter.
-            long hourOff = 24 - newHour + 8;
+            long hourOff = WorldTime.hoursInDay - newHour + 8;
             long minuteOff = hourOff * 60 + UnityEngine.Random.Range(0, 600);
             leaveVillageTimer += (int)minuteOff;
         }
