@@ -486,8 +486,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         // corpses.
         for (int i = 0; i < organizationSaveData.corpseAnimalSellIDs.Count; i++)
         {
-            Corpse coprse = CorpseManager.instance.CorpseDB.GetItemByID(organizationSaveData.corpseAnimalSellIDs[i]);
-            loadedSellAnimalCorpsesToAdd.Add(coprse);
+            loadedSellAnimalCorpsesToAdd.Add(CorpseManager.instance.CorpseDB.GetItemByID(organizationSaveData.corpseAnimalSellIDs[i]));
         }
 
         // Indexes seasonedTaxData by position, which relies on LoadSaveData having appended

@@ -820,8 +820,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
 
     private void CalculateMaxAllowedCarryAmount()
     {
-        NPCData npc = NPCManager.instance.npcData;
-        int cornerBuyMoneyReserved = Mathf.RoundToInt(GetTotalBuyListsValue() * npc.moneyBufferBuyListMultiplierForCarrying);
+        int cornerBuyMoneyReserved = Mathf.RoundToInt(GetTotalBuyListsValue() * NPCManager.instance.npcData.moneyBufferBuyListMultiplierForCarrying);
         int freeMoneyAmount = allInventoryCollection.GetInventory().GetFreeResourceAmount(ResourceName.Money);
         int reservedMoney = cornerBuyMoneyReserved;
         reservedMoney += GetSurvivalMoneyAmount();
