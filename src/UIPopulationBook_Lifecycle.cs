@@ -490,10 +490,10 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue {
             int.TryParse(copperInput, out int copperAmount);
             // All three parts are converted to copper and summed, e.g. 1 gold, 2 silver and 3
             // copper become GetGoldAsCopper(1) + GetSilverAsCopper(2) + 3.
-            int intAmount = Utils.GetGoldAsCopper(goldAmount) + Utils.GetSilverAsCopper(silverAmount) + copperAmount;
+            int payInCopper = Utils.GetGoldAsCopper(goldAmount) + Utils.GetSilverAsCopper(silverAmount) + copperAmount;
 
             // The pay is stored on the selected work group, so that group must not be null here.
-            selectedWorkGroup.SetIndividualPayAmount(intAmount);
+            selectedWorkGroup.SetIndividualPayAmount(payInCopper);
             OnSeasonalPayChangeToggled(true);
         }
     }

@@ -457,20 +457,20 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
 		/// Also update the countdown timer below the picture
 		UpdateDaysUntilReturnFromDelivery();
 
-		TutorialSequenceLinkedData data = TutorialSequenceManager.instance.GetTutorialSequenceData();
-		WorkGroupName rulingWGName = data.LinkedWorkGroup;
-		if (data.mainSequence == GlowSequenceID.MakeImportantPerson && selectedWorldOrganization.IsArtisanFamilyBusiness())
+		TutorialSequenceLinkedData linkedData = TutorialSequenceManager.instance.GetTutorialSequenceData();
+		WorkGroupName rulingWGName = linkedData.LinkedWorkGroup;
+		if (linkedData.mainSequence == GlowSequenceID.MakeImportantPerson && selectedWorldOrganization.IsArtisanFamilyBusiness())
 		{
 			// If the tutorial's required role cannot be assigned by the family, the glow targets
 			// the BusinessOwner group instead.
-			if (!CanFamilyAssignRole(PlayerManager.instance.GetActiveRulingOrganization(), data.LinkedImportantPersonType))
+			if (!CanFamilyAssignRole(PlayerManager.instance.GetActiveRulingOrganization(), linkedData.LinkedImportantPersonType))
 			{
 				rulingWGName = WorkGroupName.BusinessOwner;
 			}
 		}
 
 		/// Glow element check
-		if (TutorialSequenceManager.instance.IsCurrentSequenceOfType(GlowSequenceType.PopulationBook) && (data.mainSequence != GlowSequenceID.MarkRegimentAsCavalry))
+		if (TutorialSequenceManager.instance.IsCurrentSequenceOfType(GlowSequenceType.PopulationBook) && (linkedData.mainSequence != GlowSequenceID.MarkRegimentAsCavalry))
 		{
 			if (rulingWGName == WorkGroupName.Undefined || (selectedWorkGroup != null && selectedWorkGroup.GetWorkGroupName() == rulingWGName))
 			{
@@ -536,10 +536,10 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
 					}
 
                     /// Glow on active btns
-                    Tuple<bool, bool> nonEligibleBtns = ValidateRulingAction(selectedNPC, action, selectedWorldOrganization, selectedWorkGroup);
+                    Tuple<bool, bool> selectedNPCEligibleBtns = ValidateRulingAction(selectedNPC, action, selectedWorldOrganization, selectedWorkGroup);
 					// NPC items are glowed only when the selected NPC cannot already take the
 					// action. If the selected NPC can take it, nothing glows and no hint is set.
-					if(!nonEligibleBtns.first || !nonEligibleBtns.second)
+					if(!selectedNPCEligibleBtns.first || !selectedNPCEligibleBtns.second)
 					{
 						/// Glow on rulingBtns of "active npcs" only
 						bool anyNPCGlowing = false;

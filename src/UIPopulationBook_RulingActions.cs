@@ -450,9 +450,9 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
                     handledNPCs.Add(spouse);
                 }
 
-                foreach (BaseNPC children in currentNPC.baseNPC.children)
+                foreach (BaseNPC childBase in currentNPC.baseNPC.children)
                 {
-                    WorldNPC childWorldNPC = children?.worldNPC;
+                    WorldNPC childWorldNPC = childBase?.worldNPC;
                     // Children are skipped when they have no world NPC, are not in this family, or
                     // were already placed. A child reachable through both parents is therefore
                     // queued only once.

@@ -77,12 +77,12 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
             //Romantic relationships
             noRomanticRelationshipsFoundLabel.gameObject.SetActive(organizationIntelligenceReport.romanticRelationships.Count == 0);
             romanticRelationshipsContent.gameObject.SetActive(organizationIntelligenceReport.romanticRelationships.Count > 0);
-            foreach(PersonalRelationship pr in organizationIntelligenceReport.romanticRelationships)
+            foreach(PersonalRelationship relationship in organizationIntelligenceReport.romanticRelationships)
             {
                 // A pair is shown only when both partners have a world NPC.
-                if(pr.participantA.HasWorldNPC() && pr.participantB.HasWorldNPC())
+                if(relationship.participantA.HasWorldNPC() && relationship.participantB.HasWorldNPC())
                 {
-                    CreateRelationshipPairItem(pr.participantA.worldNPC, pr.participantB.worldNPC, romanticRelationshipsContent);
+                    CreateRelationshipPairItem(relationship.participantA.worldNPC, relationship.participantB.worldNPC, romanticRelationshipsContent);
                 }
             }
 
@@ -372,7 +372,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
         riskOfPropagandaFailureLabel.text = LocalizationManager.GetUIText("UI_RiskOfFailure") + ": " + riskString;
 
         //Cost
-        float clergyReward = ClergyManager.instance.clergyData.propagandaRelationshipCost;
+        float propagandaCost = ClergyManager.instance.clergyData.propagandaRelationshipCost;
         ongoingPropagandaLabel.gameObject.SetActive(propagandaActive);
         propagandaCostLabel.transform.parent.gameObject.SetActive(!propagandaActive);
 
@@ -382,7 +382,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
         }
         else
         {
-            propagandaCostLabel.text = LocalizationManager.GetUIText("UI_PropagandaWillCost") + ": " + clergyReward.ToString();
+            propagandaCostLabel.text = LocalizationManager.GetUIText("UI_PropagandaWillCost") + ": " + propagandaCost.ToString();
         }
     }
     private void OnOrderPropagandaButtonClicked()
@@ -519,13 +519,13 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
         // With maxScheduledDays = 7 this creates toggles for days 1 through 7.
         for (int i = 1; i < maxScheduledDays + 1; ++i)
         {
-            GameObject gameObj = Instantiate(celebrationSchedulingToggle, celebrationTogglesContent);
-            Toggle toggle = gameObj.GetComponent<Toggle>();
-            TMP_Text text = gameObj.GetComponentInChildren<TMP_Text>();
-            UIOnHoverTooltip tooltip = gameObj.GetComponent<UIOnHoverTooltip>();
+            GameObject toggleObject = Instantiate(celebrationSchedulingToggle, celebrationTogglesContent);
+            Toggle toggle = toggleObject.GetComponent<Toggle>();
+            TMP_Text dayLabel = toggleObject.GetComponentInChildren<TMP_Text>();
+            UIOnHoverTooltip tooltip = toggleObject.GetComponent<UIOnHoverTooltip>();
 
             //Set the label
-            text.text = i.ToString();
+            dayLabel.text = i.ToString();
             tooltip.SetAmountValue(i);
 
             //Activeness - set non-interactable if it's too early
@@ -546,7 +546,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
 
             //Set the listener
             int currentIndex = i;
-            toggle.onValueChanged.AddListener((bool a) => { OnCelebrationDayToggled(currentIndex); });
+            toggle.onValueChanged.AddListener((bool isOn) => { OnCelebrationDayToggled(currentIndex); });
 
             //Set toggle state by value
             if(i == celebrationScheduledDaysFromNow)
@@ -559,7 +559,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue
             }
 
             //Activate
-            gameObj.gameObject.SetActive(true);
+            toggleObject.gameObject.SetActive(true);
 
             //And add to the list
             schedulingToggles.Add(toggle);
