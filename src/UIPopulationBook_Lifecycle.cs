@@ -480,14 +480,11 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue {
     /// </summary>
     public void OnSeasonalPayConfirmTriggered() {
         if (ValidateSeasonalPayInput()) {
-            string goldInput = seasonalPayGoldInput.text;
-            string silverInput = seasonalPaySilverInput.text;
-            string copperInput = seasonalPayCopperInput.text;
             // TryParse leaves 0 in any field that is empty or does not parse, so a blank field
             // adds nothing to the total.
-            int.TryParse(goldInput, out int goldAmount);
-            int.TryParse(silverInput, out int silverAmount);
-            int.TryParse(copperInput, out int copperAmount);
+            int.TryParse(seasonalPayGoldInput.text, out int goldAmount);
+            int.TryParse(seasonalPaySilverInput.text, out int silverAmount);
+            int.TryParse(seasonalPayCopperInput.text, out int copperAmount);
             // All three parts are converted to copper and summed, e.g. 1 gold, 2 silver and 3
             // copper become GetGoldAsCopper(1) + GetSilverAsCopper(2) + 3.
             int payInCopper = Utils.GetGoldAsCopper(goldAmount) + Utils.GetSilverAsCopper(silverAmount) + copperAmount;
