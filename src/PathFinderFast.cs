@@ -258,14 +258,14 @@ public class PathFinderFast : MonoBehaviour
             foreach (FindPathRequest pathRequest in validPathRequests)
             {
                 NativeArray<float> grid = pathfindersRegistry[new Tuple<PathfindingMapType, int>(pathRequest.mapType, pathRequest.mapID)].grid;
-                NativeList<Vector3Int> results_0 = new NativeList<Vector3Int>(0, Allocator.TempJob);
+                NativeList<Vector3Int> jobPath = new NativeList<Vector3Int>(0, Allocator.TempJob);
                 PathFinderMap usedMap = pathfindersRegistry[new Tuple<PathfindingMapType, int>(pathRequest.mapType, pathRequest.mapID)];
 
                 //add the result that is now created and the used map, so that we can store the result in the correct map later.
                 usedMaps.Add(usedMap);
-                results.Add(results_0);
+                results.Add(jobPath);
 
-                FindPathJob jobData = new FindPathJob(mGridYLog2,mGridX,mGridY,mHEstimate,mGridXMinus1,grid,new int2(pathRequest.start.x, pathRequest.start.y), new int2(pathRequest.end.x, pathRequest.end.y), results_0);
+                FindPathJob jobData = new FindPathJob(mGridYLog2,mGridX,mGridY,mHEstimate,mGridXMinus1,grid,new int2(pathRequest.start.x, pathRequest.start.y), new int2(pathRequest.end.x, pathRequest.end.y), jobPath);
                 JobHandle handle = jobData.Schedule();
                 handles.Add(handle);
             }
@@ -284,10 +284,10 @@ public class PathFinderFast : MonoBehaviour
                 {
                     //Converts the Vector3Int covering Native.List into a normal List
                     List<Vector3Int> convertedResults = new List<Vector3Int>();
-                    foreach (Vector3Int convPoint in results[index])
+                    foreach (Vector3Int point in results[index])
                     {
                         // Any z value coming from the job is reset to 0.
-                        convertedResults.Add(new Vector3Int(convPoint.x, convPoint.y, 0));
+                        convertedResults.Add(new Vector3Int(point.x, point.y, 0));
                     }
 
                     usedMaps[index].storedPaths.Add(pathRequest.storedPathKey, convertedResults);
@@ -354,14 +354,14 @@ public class PathFinderFast : MonoBehaviour
     /// <param name="activeOrganization">The organization that was removed</param>
     private void OnNPCFamilyRemoved(ActiveOrganization activeOrganization)
     {
-        int keyNum = activeOrganization.GetNumID();
+        int familyID = activeOrganization.GetNumID();
         // Removes the maps and disposes their native grids.
-        if (pathfindersRegistry.TryGetValue(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyNormal, keyNum), out PathFinderMap normalMap))
+        if (pathfindersRegistry.TryGetValue(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyNormal, familyID), out PathFinderMap normalMap))
             normalMap.grid.Dispose();
-        if (pathfindersRegistry.TryGetValue(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyCriminal, keyNum), out PathFinderMap criminalMap))
+        if (pathfindersRegistry.TryGetValue(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyCriminal, familyID), out PathFinderMap criminalMap))
             criminalMap.grid.Dispose();
-        pathfindersRegistry.Remove(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyNormal, keyNum));
-        pathfindersRegistry.Remove(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyCriminal, keyNum));
+        pathfindersRegistry.Remove(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyNormal, familyID));
+        pathfindersRegistry.Remove(new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyCriminal, familyID));
     }
 
     /// <summary>
@@ -374,8 +374,8 @@ public class PathFinderFast : MonoBehaviour
         if (activeOrganization.GetOrganizationOwner() != OrganizationOwner.Settlement)
             return;
 
-        int keyNum = activeOrganization.GetNumID();
-        Tuple<PathfindingMapType, int> key = new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyNormal, keyNum);
+        int familyID = activeOrganization.GetNumID();
+        Tuple<PathfindingMapType, int> key = new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyNormal, familyID);
         // Checked so a repeated add event cannot throw a duplicate-key error. The new map is built
         // in full right away, since it would otherwise be empty until the next full rebuild.
         if (!pathfindersRegistry.ContainsKey(key))
@@ -384,7 +384,7 @@ public class PathFinderFast : MonoBehaviour
             pathfindersRegistry.Add(key, pathFinderMap);
             pathfindersRegistry[key].RebuildGridFull();
         }
-        key = new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyCriminal, keyNum);
+        key = new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyCriminal, familyID);
         if (!pathfindersRegistry.ContainsKey(key))
         {
             var pathFinderMap = new PathFinderMap(key.first, key.second, actualWorldSize);
@@ -560,29 +560,29 @@ public class PathFinderFast : MonoBehaviour
                 return result;
             case PathfindingPattern.TryPassFamilyThenPassAllDoorsNPC:
                 foundInMap = new Tuple<PathfindingMapType, int>(PathfindingMapType.FamilyNormal, family.GetNumID());
-                List<Vector3Int> pathfound = null;
+                List<Vector3Int> familyOrNPCPath = null;
                 if (pathfindersRegistry.ContainsKey(foundInMap))
                 {
-                    pathfound = pathfindersRegistry[foundInMap].TryToGetPath(key);
+                    familyOrNPCPath = pathfindersRegistry[foundInMap].TryToGetPath(key);
                 }
 
-                if (pathfound == null)
+                if (familyOrNPCPath == null)
                 {
                     foundInMap = new Tuple<PathfindingMapType, int>(PathfindingMapType.NPCPassAllDoors, 0);
-                    pathfound = pathfindersRegistry[foundInMap].TryToGetPath(key);
+                    familyOrNPCPath = pathfindersRegistry[foundInMap].TryToGetPath(key);
                 }
 
-                return pathfound;
+                return familyOrNPCPath;
             case PathfindingPattern.TryPassVisitorThenPassAllDoorsNPC:
                 foundInMap = new Tuple<PathfindingMapType, int>(PathfindingMapType.Visitor, 0);
-                List<Vector3Int> pathfound_1 = pathfindersRegistry[foundInMap].TryToGetPath(key);
-                if (pathfound_1 == null)
+                List<Vector3Int> visitorOrNPCPath = pathfindersRegistry[foundInMap].TryToGetPath(key);
+                if (visitorOrNPCPath == null)
                 {
                     foundInMap = new Tuple<PathfindingMapType, int>(PathfindingMapType.NPCPassAllDoors, 0);
-                    pathfound_1 = pathfindersRegistry[foundInMap].TryToGetPath(key);
+                    visitorOrNPCPath = pathfindersRegistry[foundInMap].TryToGetPath(key);
                 }
 
-                return pathfound_1;
+                return visitorOrNPCPath;
             default:
                 throw new ArgumentOutOfRangeException(nameof(pathPattern), pathPattern, null);
         }
@@ -738,13 +738,13 @@ public class PathFinderFast : MonoBehaviour
     public static List<Vector3Int> RevertPath(List<Vector3Int> path)
     {
         int i;
-        List<Vector3Int> newList = new List<Vector3Int>();
+        List<Vector3Int> revertedPath = new List<Vector3Int>();
         for (i = path.Count - 1; i >= 0; i--)
         {
-            newList.Add(path[i]);
+            revertedPath.Add(path[i]);
         }
 
-        return newList;
+        return revertedPath;
     }
 
     /// <summary>

@@ -99,15 +99,15 @@ public struct FindPathRequest
     /// </summary>
     public override int GetHashCode()
     {
-        int a = start.GetHashCode();
-        int b = end.GetHashCode();
+        int startHash = start.GetHashCode();
+        int endHash = end.GetHashCode();
 
         return new Vector4
         (
             (int)mapType,
             mapID,
-            a <= b ? a : b,
-            a <= b ? b : a
+            startHash <= endHash ? startHash : endHash,
+            startHash <= endHash ? endHash : startHash
         ).GetHashCode();
     }
 }
@@ -224,34 +224,34 @@ public struct FindPathJob : IJob
 
         if (routeFound)
         {
-            NativeList<Vector3Int> tempStack = new NativeList<Vector3Int>(Allocator.TempJob);
-            PathFinderCalcGridNode f = mCalcGrid[(end.y << mGridYLog2) + end.x];
+            NativeList<Vector3Int> reversedPath = new NativeList<Vector3Int>(Allocator.TempJob);
+            PathFinderCalcGridNode node = mCalcGrid[(end.y << mGridYLog2) + end.x];
             Vector3Int endposition = new Vector3Int(end.x, end.y, 0);
 
             // Parents are followed from the end until a cell is reached whose parent is itself,
-            // which is only the start cell. tempStack therefore holds the route from end back to
+            // which is only the start cell. reversedPath therefore holds the route from end back to
             // start.
-            while (endposition.x != f.PX || endposition.y != f.PY)
+            while (endposition.x != node.PX || endposition.y != node.PY)
             {
-                tempStack.Add(ref endposition);
-                int pX = f.PX;
-                int pY = f.PY;
-                f = mCalcGrid[(pY << mGridYLog2) + pX];
+                reversedPath.Add(ref endposition);
+                int pX = node.PX;
+                int pY = node.PY;
+                node = mCalcGrid[(pY << mGridYLog2) + pX];
 
                 endposition.x = pX;
                 endposition.y = pY;
             }
 
             // The start cell ends the walk and never enters the loop body, so it is added here.
-            tempStack.Add(ref endposition);
+            reversedPath.Add(ref endposition);
 
             // Copying backwards writes the route into storedPath in start-to-end order, with both
             // ends included.
-            for (int i = 0; i < tempStack.Length; i++)
+            for (int i = 0; i < reversedPath.Length; i++)
             {
-                storedPath.Add(tempStack[tempStack.Length - 1 - i]);
+                storedPath.Add(reversedPath[reversedPath.Length - 1 - i]);
             }
-            tempStack.Dispose();
+            reversedPath.Dispose();
         }
 
         mCalcGrid.Dispose();
@@ -339,24 +339,24 @@ public class PathFinderMap : ISerializable
     /// </summary>
     public List<Vector3Int> TryToGetPath(Vector2Int pathKey)
     {
-        List<Vector3Int> s;
-        storedPaths.TryGetValue(pathKey, out s); // Example: Path calculated from 5 to 10
+        List<Vector3Int> path;
+        storedPaths.TryGetValue(pathKey, out path); // Example: Path calculated from 5 to 10
 
-        if(s == null)
+        if(path == null)
         {
             Vector2Int oppositePathKey = new Vector2Int(pathKey.y, pathKey.x);
             if(storedPaths.TryGetValue(oppositePathKey, out List<Vector3Int> oppositePath)) // Example: 10 to 5, reversed can be used
             {
-                s = new List<Vector3Int>();
+                path = new List<Vector3Int>();
                 for(int i = oppositePath.Count - 1; i >= 0; i--)
                 {
-                    s.Add(oppositePath[i]);
+                    path.Add(oppositePath[i]);
                 }
             }
         }
 
         // Empty lists are stored for failed searches and are reported here as null.
-        return (s != null && s.Count > 0) ? s : null;
+        return (path != null && path.Count > 0) ? path : null;
     }
 
     /// <summary>
