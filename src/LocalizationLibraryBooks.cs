@@ -83,9 +83,9 @@ public class LocalizationLibraryBook<T> : ILocalizationLibraryBook
     public int GetWordCount()
     {
         int count = 0;
-        foreach(KeyValuePair<T, string> v in bookData)
+        foreach(KeyValuePair<T, string> entry in bookData)
         {
-            count += v.Value.Split().Length;
+            count += entry.Value.Split().Length;
         }
 
         return count;
@@ -130,19 +130,19 @@ public class LocalizationLibraryBook<T> : ILocalizationLibraryBook
             return;
         }
 
-        foreach(T val in Enum.GetValues(typeof(T)))
+        foreach(T member in Enum.GetValues(typeof(T)))
         {
-            if(val.ToString().ToLower().Contains("obsolete"))
+            if(member.ToString().ToLower().Contains("obsolete"))
             {
                 continue;
             }
 
-            if(bookData.ContainsKey(val))
+            if(bookData.ContainsKey(member))
             {
                 continue;
             }
 
-            if (IsKeyWithoutLocale(val.ToString()))
+            if (IsKeyWithoutLocale(member.ToString()))
             {
                 continue;
             }
@@ -201,9 +201,9 @@ public class LocalizationLibraryInputActionBook : ILocalizationLibraryBook
     public int GetWordCount()
     {
         int count = 0;
-        foreach (KeyValuePair<string, string> v in bookData)
+        foreach (KeyValuePair<string, string> entry in bookData)
         {
-            count += v.Value.Split().Length;
+            count += entry.Value.Split().Length;
         }
 
         return count;
@@ -220,11 +220,11 @@ public class LocalizationLibraryInputActionBook : ILocalizationLibraryBook
     /// </summary>
     public void UnitTest()
     {
-        MainInputActions ia = PlayerManager.instance.mainInputActions;
+        MainInputActions inputActions = PlayerManager.instance.mainInputActions;
 
-        for (int i = 0; i < ia.asset.actionMaps.Count; i++)
+        for (int i = 0; i < inputActions.asset.actionMaps.Count; i++)
         {
-            string actionMapName = ia.asset.actionMaps[i].name;
+            string actionMapName = inputActions.asset.actionMaps[i].name;
 
             if (actionMapName == "UI")
             {
@@ -238,7 +238,7 @@ public class LocalizationLibraryInputActionBook : ILocalizationLibraryBook
 
             bookData.ContainsKey(actionMapName);
 
-            foreach (InputAction action in ia.asset.actionMaps[i].actions)
+            foreach (InputAction action in inputActions.asset.actionMaps[i].actions)
             {
                 if (action.name == "Drag and Drop Mode")
                 {
@@ -316,9 +316,9 @@ public class LocalizationLibraryBookIntTuple<T> : ILocalizationLibraryBook
     public int GetWordCount()
     {
         int count = 0;
-        foreach (KeyValuePair<Tuple<int, T>, string> v in bookData)
+        foreach (KeyValuePair<Tuple<int, T>, string> entry in bookData)
         {
-            count += v.Value.Split().Length;
+            count += entry.Value.Split().Length;
         }
 
         return count;
@@ -340,19 +340,19 @@ public class LocalizationLibraryBookIntTuple<T> : ILocalizationLibraryBook
             return;
         }
 
-        foreach (T val in Enum.GetValues(typeof(T)))
+        foreach (T member in Enum.GetValues(typeof(T)))
         {
-            if (val.ToString().ToLower().Contains("obsolete"))
+            if (member.ToString().ToLower().Contains("obsolete"))
             {
                 continue;
             }
 
-            if (bookData.ContainsKey(new Tuple<int, T>(0, val)))
+            if (bookData.ContainsKey(new Tuple<int, T>(0, member)))
             {
                 continue;
             }
 
-            if (bookData.ContainsKey(new Tuple<int, T>(1, val)))
+            if (bookData.ContainsKey(new Tuple<int, T>(1, member)))
             {
                 continue;
             }
