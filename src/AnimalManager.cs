@@ -346,13 +346,13 @@ public class AnimalManager : MonoBehaviour, ISerializable
     public List<ResourceCostTuple> GetResourceProductionFromButchery(AnimalName animalName)
     {
         AnimalAsset animalAsset = animalFactory.GetAnimalAsset(animalName);
-        List<ResourceCostTuple> res = new List<ResourceCostTuple>();
+        List<ResourceCostTuple> butcheryProduction = new List<ResourceCostTuple>();
         foreach(ResourceLinkWithAmount resourceLinkWithAmount in animalAsset.butcheryProductionLinked)
         {
-            res.Add(new ResourceCostTuple(resourceLinkWithAmount.resource.resourceName, resourceLinkWithAmount.amount));
+            butcheryProduction.Add(new ResourceCostTuple(resourceLinkWithAmount.resource.resourceName, resourceLinkWithAmount.amount));
         }
 
-        return res;
+        return butcheryProduction;
     }
     #endregion
     #region getter
@@ -361,7 +361,7 @@ public class AnimalManager : MonoBehaviour, ISerializable
     /// </summary>
     public List<AnimalAsset> GetAllTradeableAnimals()
     {
-        List<AnimalAsset> tmp = new List<AnimalAsset>();
+        List<AnimalAsset> tradeableAnimals = new List<AnimalAsset>();
         foreach (KeyValuePair<AnimalName, AnimalAsset> animalAsset in animalFactory.GetAnimalAssets())
         {
             if (animalAsset.Value.animalName == AnimalName.Undefined)
@@ -372,10 +372,10 @@ public class AnimalManager : MonoBehaviour, ISerializable
             {
                 continue;
             }
-            tmp.Add(animalAsset.Value);
+            tradeableAnimals.Add(animalAsset.Value);
         }
 
-        return tmp;
+        return tradeableAnimals;
     }
 
     public int GetAnimalEatWeightPerDay(AnimalName animalName)
@@ -414,8 +414,8 @@ public class AnimalManager : MonoBehaviour, ISerializable
         // Carnivore score: half the biome value, plus herbivore density as attraction, minus other
         // carnivores, settlements and NPCs. It is floored at 0.05 so every border cell keeps some
         // weight.
-        float v = biomMultiplier * biomGrid.GetValue(cellID) + herbivoreGrid.GetValue(cellID) * sameRuleMultiplier + carnivoreGrid.GetValue(cellID) * enemyRuleMultiplier + settlementGrid.GetValue(cellID) * settlementMultiplier + npcGrid.GetValue(cellID) * npcMultiplier;
-        return Mathf.Max(0.05f, v);
+        float cellValue = biomMultiplier * biomGrid.GetValue(cellID) + herbivoreGrid.GetValue(cellID) * sameRuleMultiplier + carnivoreGrid.GetValue(cellID) * enemyRuleMultiplier + settlementGrid.GetValue(cellID) * settlementMultiplier + npcGrid.GetValue(cellID) * npcMultiplier;
+        return Mathf.Max(0.05f, cellValue);
     }
 
     public static float CalculateRelocationCellValueForHerbivore(Vector2Int cellID, LowResGrid biomGrid, LowResGrid settlementGrid, LowResGrid herbivoreGrid, LowResGrid carnivoreGrid, LowResGrid npcGrid)
@@ -425,12 +425,12 @@ public class AnimalManager : MonoBehaviour, ISerializable
         float sameRuleMultiplier = -0.5f;
         float settlementMultiplier = -1.0f;
         float npcMultiplier = -0.1f;
-        float v = biomMultiplier * biomGrid.GetValue(cellID) + herbivoreGrid.GetValue(cellID) * sameRuleMultiplier + carnivoreGrid.GetValue(cellID) * enemyRuleMultiplier + settlementGrid.GetValue(cellID) * settlementMultiplier;
+        float cellValue = biomMultiplier * biomGrid.GetValue(cellID) + herbivoreGrid.GetValue(cellID) * sameRuleMultiplier + carnivoreGrid.GetValue(cellID) * enemyRuleMultiplier + settlementGrid.GetValue(cellID) * settlementMultiplier;
                 // Herbivore score: NPC presence is not summed. Its scaled value takes part in the
                 // max with the 0.05 floor, so it can only raise or equal the result, never lower
                 // it.
-                v = Mathf.Max(new[] { 0.05f, v, npcGrid.GetValue(cellID) * npcMultiplier });
-        return v;
+                cellValue = Mathf.Max(new[] { 0.05f, cellValue, npcGrid.GetValue(cellID) * npcMultiplier });
+        return cellValue;
     }
     #endregion
 

@@ -1022,14 +1022,14 @@ public class NPCManager : MonoBehaviour, ISerializable {
         int x2 = Mathf.Clamp(cellID.x + 1, 0, maxX - 1);
         int y1 = Mathf.Clamp(cellID.y - 1, 0, maxY - 1);
         int y2 = Mathf.Clamp(cellID.y + 1, 0, maxY - 1);
-        List<ActiveNPC> retResult = new List<ActiveNPC>();
+        List<ActiveNPC> npcsInArea = new List<ActiveNPC>();
         for (int x = x1; x <= x2; x++) {
             for (int y = y1; y <= y2; y++) {
                 Vector3Int currGridCell = new Vector3Int(x, y, 0);
-                retResult.AddRange(interactionNPCGrid.GetTargets(currGridCell));
+                npcsInArea.AddRange(interactionNPCGrid.GetTargets(currGridCell));
             }
         }
-        return retResult;
+        return npcsInArea;
     }
 
 	/// <summary>
@@ -1047,14 +1047,14 @@ public class NPCManager : MonoBehaviour, ISerializable {
 		int x2 = Mathf.Clamp(cellID.x + gridOffset, 0, maxX - 1);
 		int y1 = Mathf.Clamp(cellID.y - gridOffset, 0, maxY - 1);
 		int y2 = Mathf.Clamp(cellID.y + gridOffset, 0, maxY - 1);
-		List<ActiveNPC> retResult = new List<ActiveNPC>();
+		List<ActiveNPC> npcsInArea = new List<ActiveNPC>();
 		for (int x = x1; x <= x2; x++) {
 			for (int y = y1; y <= y2; y++) {
 				Vector3Int currGridCell = new Vector3Int(x, y, 0);
-				retResult.AddRange(interactionNPCGrid.GetTargets(currGridCell));
+				npcsInArea.AddRange(interactionNPCGrid.GetTargets(currGridCell));
 			}
 		}
-		return retResult;
+		return npcsInArea;
 	}
 	#endregion
 
@@ -1182,12 +1182,12 @@ public class NPCManager : MonoBehaviour, ISerializable {
 				IDBItem item = membersToSpawn[membersToSpawn.Count - 1];
 				membersToSpawn.RemoveAt(membersToSpawn.Count - 1);
 				if (item is WorldNPC) {
-					WorldNPC m = (WorldNPC)item;
-					instance.SpawnNPCWithMount(m, x, false);
+					WorldNPC npc = (WorldNPC)item;
+					instance.SpawnNPCWithMount(npc, x, false);
 					return true;
 				} else if (item is WorldAnimal) {
-					WorldAnimal a = (WorldAnimal)item;
-					AnimalManager.instance.TrySpawnAnimal(a, x, false);
+					WorldAnimal animal = (WorldAnimal)item;
+					AnimalManager.instance.TrySpawnAnimal(animal, x, false);
 					return true;
 				}
 			}
@@ -1195,8 +1195,8 @@ public class NPCManager : MonoBehaviour, ISerializable {
 		};
 		// A random 0 or 1 is passed as the search offset so repeated spawns at one point do not
 		// always lay agents out the same way.
-		int mod = Random.Range(0, 2);
-		GridObjectUtils.SearchWalkablePositionsInCircle(new Vector2Int(spawnPoint.x, spawnPoint.y), processTile, false, mod, 2, false);
+		int searchOffset = Random.Range(0, 2);
+		GridObjectUtils.SearchWalkablePositionsInCircle(new Vector2Int(spawnPoint.x, spawnPoint.y), processTile, false, searchOffset, 2, false);
 
 	}
 	#region Family Immediate
@@ -1222,11 +1222,11 @@ public class NPCManager : MonoBehaviour, ISerializable {
 	public ActiveOrganization SpawnFamilyAtBorderWithDelay(WorldOrganization worldOrganization, Vector3Int position, bool canCarryDisease, int firstDelay = 0) {
 		
 		
-		ActiveOrganization g = npcFactory.GenerateActiveOrganization(worldOrganization);
-		g.Spawn(position);
+		ActiveOrganization activeOrganization = npcFactory.GenerateActiveOrganization(worldOrganization);
+		activeOrganization.Spawn(position);
 		// The active organization is made ready at once even though its members arrive over time
 		// through the delayed spawn list.
-		g.AfterLoadingFinished().MoveNext();
+		activeOrganization.AfterLoadingFinished().MoveNext();
 
 		AgentDelayedSpawnData data = new AgentDelayedSpawnData();
 
@@ -1253,7 +1253,7 @@ public class NPCManager : MonoBehaviour, ISerializable {
 			Debuffs.DebuffManager.instance.TryApplyDiseaseToSpawningFamily(worldOrganization);
 		}
 		delayedSpawns.Add(data);
-		return g;
+		return activeOrganization;
 	}
 	#endregion
 
@@ -1285,34 +1285,34 @@ public class NPCManager : MonoBehaviour, ISerializable {
 
 	private void DelayedSpawnOnMinuteTick(uint minute, uint deltaMinutes) {
 		for (int i = 0; i < delayedSpawns.Count; i++) {
-			AgentDelayedSpawnData val = delayedSpawns[i];
+			AgentDelayedSpawnData spawnData = delayedSpawns[i];
 
-			val.minuteTimerToNextSpawn -= (int)deltaMinutes;
+			spawnData.minuteTimerToNextSpawn -= (int)deltaMinutes;
 			// Spawns several queued agents in one tick when deltaMinutes exceeds the per-agent
 			// delay, e.g. a timer of 3 hit by a delta of 20 spawns agents until the added random
 			// delays lift it above zero again.
-			while (val.minuteTimerToNextSpawn <= 0) {
+			while (spawnData.minuteTimerToNextSpawn <= 0) {
 				Vector3Int spawnPos = Vector3Int.zero;
 				// The callback returns false on the first walkable cell, so the search stops there
 				// and spawnPos holds it; if nothing is found the agent spawns at the zero cell.
-				GridObjectUtils.SearchWalkablePositionsInCircle(new Vector2Int(val.spawnPosition.x, val.spawnPosition.y), (Vector3Int x) => {
+				GridObjectUtils.SearchWalkablePositionsInCircle(new Vector2Int(spawnData.spawnPosition.x, spawnData.spawnPosition.y), (Vector3Int x) => {
 					spawnPos = x;
 					return false;
 				}, false, 0, 1, false);
 				// Agents are taken from the front, so the order they were added in is the order
 				// they arrive; for families the animals come first, then the members.
-				IDBItem member = val.remainingAgents[0];
-				val.remainingAgents.RemoveAt(0);
+				IDBItem member = spawnData.remainingAgents[0];
+				spawnData.remainingAgents.RemoveAt(0);
 				if (member is WorldNPC) {
-					WorldNPC m = (WorldNPC)member;
-					SpawnNPCWithMount(m, spawnPos, true);
+					WorldNPC npc = (WorldNPC)member;
+					SpawnNPCWithMount(npc, spawnPos, true);
 
 				} else if (member is WorldAnimal) {
-					WorldAnimal a = (WorldAnimal)member;
-					AnimalManager.instance.TrySpawnAnimal(a, spawnPos, true);
+					WorldAnimal animal = (WorldAnimal)member;
+					AnimalManager.instance.TrySpawnAnimal(animal, spawnPos, true);
 				}
-				val.minuteTimerToNextSpawn += Random.Range(instance.npcData.minMaxRandomDelayBeteweenIndividualSpawn.x, instance.npcData.minMaxRandomDelayBeteweenIndividualSpawn.y);
-				if (val.remainingAgents.Count == 0) {
+				spawnData.minuteTimerToNextSpawn += Random.Range(instance.npcData.minMaxRandomDelayBeteweenIndividualSpawn.x, instance.npcData.minMaxRandomDelayBeteweenIndividualSpawn.y);
+				if (spawnData.remainingAgents.Count == 0) {
 					// Removing at i and stepping i back keeps the loop from skipping the entry
 					// that slides into this slot; the break leaves the while, since this data is
 					// no longer in the list.

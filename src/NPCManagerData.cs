@@ -260,7 +260,7 @@ public class ProfessionGroup : ISerializable
             return NPCProfessionName.Undefined;
         }
 
-        NPCProfessionName returnVal = professionStack[0].first;
+        NPCProfessionName poppedProfession = professionStack[0].first;
         professionStack.RemoveAt(0);
 
 
@@ -273,12 +273,12 @@ public class ProfessionGroup : ISerializable
 
         // The popped profession goes back in with a fresh score drawn from its tier's range.
         // Random.Range with ints excludes the maximum, so Basic draws from 90 to 99 and usually
-        // returns near the front, while Luxury draws from 0 to 99. This throws if returnVal is not
+        // returns near the front, while Luxury draws from 0 to 99. This throws if poppedProfession is not
         // in professions.
-        Vector2Int range = tierMinMaxRanges[professions[returnVal].tier];
-        Insert(returnVal, UnityEngine.Random.Range(range.x, range.y));
+        Vector2Int range = tierMinMaxRanges[professions[poppedProfession].tier];
+        Insert(poppedProfession, UnityEngine.Random.Range(range.x, range.y));
 
-        return returnVal;
+        return poppedProfession;
     }
 
     public NPCProfessionName GetRandomProfessionOutOfStack(NPCProfessionTier tier, bool onlySuppliedByFavors = false)
