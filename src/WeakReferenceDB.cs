@@ -30,9 +30,9 @@ public abstract class WeakReferenceDB<T, D> : ISerializable where T : class,IDBI
     public bool ContainsKey(string id) {
         // Accepts IDs with a text prefix: the number after the last underscore is used, so
         // "guard_12" looks up 12. A string without underscores is parsed whole.
-        string[] numID = id.Split('_',System.StringSplitOptions.None);
-        int id2;
-        if (int.TryParse(numID[numID.Length-1],out id2) && db.ContainsKey(id2)) {
+        string[] idParts = id.Split('_',System.StringSplitOptions.None);
+        int numericID;
+        if (int.TryParse(idParts[idParts.Length-1],out numericID) && db.ContainsKey(numericID)) {
             return true;
         }
         return false;
@@ -51,19 +51,19 @@ public abstract class WeakReferenceDB<T, D> : ISerializable where T : class,IDBI
     public List<T> GetAllItems() {
         List<T> retVal = new List<T>();
         foreach (var item in db) {
-            T temp;
-            if(item.Value.TryGetTarget(out temp)) {
-                retVal.Add(temp);
+            T liveItem;
+            if(item.Value.TryGetTarget(out liveItem)) {
+                retVal.Add(liveItem);
             }                
         }
         return retVal;
     }
     public T GetItemByID(string id) {
-        string[] numID = id.Split('_', System.StringSplitOptions.None);
-        int id2;
-        if (int.TryParse(numID[numID.Length - 1], out id2) && db.ContainsKey(id2)) {
+        string[] idParts = id.Split('_', System.StringSplitOptions.None);
+        int numericID;
+        if (int.TryParse(idParts[idParts.Length - 1], out numericID) && db.ContainsKey(numericID)) {
             T retVal;
-            if (db[id2].TryGetTarget(out retVal)) {
+            if (db[numericID].TryGetTarget(out retVal)) {
                 return retVal;
             }
         }
@@ -91,13 +91,13 @@ public abstract class WeakReferenceDB<T, D> : ISerializable where T : class,IDBI
         OnElementAdded.Invoke(item);
     }
     public bool RemoveFromDB(int id) {
-        System.WeakReference<T> item;
+        System.WeakReference<T> reference;
         // The removed event fires only if the item is still alive, but removal still returns true
         // for a collected item.
-        if (db.TryGetValue(id, out item) && db.Remove(id)) {
-            T temp;
-            if (item.TryGetTarget(out temp)) {
-                OnElementRemoved.Invoke(temp);
+        if (db.TryGetValue(id, out reference) && db.Remove(id)) {
+            T removedItem;
+            if (reference.TryGetTarget(out removedItem)) {
+                OnElementRemoved.Invoke(removedItem);
             }
             return true;
         } else {
@@ -124,9 +124,9 @@ public abstract class WeakReferenceDB<T, D> : ISerializable where T : class,IDBI
         // Live items are saved and collected entries are noted for removal; the dictionary cannot
         // be modified while it is being enumerated.
         foreach (var item in db) {
-            T temp;
-            if(item.Value.TryGetTarget(out temp)) {
-                saveData.dbContent.Add((D)temp.Serialize());
+            T liveItem;
+            if(item.Value.TryGetTarget(out liveItem)) {
+                saveData.dbContent.Add((D)liveItem.Serialize());
             } else {
                 keyToRemove.Add(item.Key);
             }
@@ -169,10 +169,10 @@ public abstract class WeakReferenceDB<T, D> : ISerializable where T : class,IDBI
     }
     public IEnumerator AfterLoadingFinished() {
         foreach (var item in db) {
-            T temp;
-            if (item.Value.TryGetTarget(out temp)) {
+            T liveItem;
+            if (item.Value.TryGetTarget(out liveItem)) {
                 // As with binding, only the first step of each item's coroutine runs.
-                temp.AfterLoadingFinished().MoveNext();
+                liveItem.AfterLoadingFinished().MoveNext();
             }
         }
         // Drops the load-time strong references so the registry goes back to weak references only.
