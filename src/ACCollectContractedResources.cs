@@ -79,13 +79,13 @@ public abstract class ACCollectContractedResources : AIActivity
         {
             return null;
         }
-        var list = new List<IAITargetable>();
+        var targets = new List<IAITargetable>();
         foreach (var kv in contracts)
         {
-            list.Add(kv.Value.target);
+            targets.Add(kv.Value.target);
         }
 
-        return SortTargetsByDistance(list, AIAgent.GetPosInGrid());
+        return SortTargetsByDistance(targets, AIAgent.GetPosInGrid());
     }
 
     /// <summary>
@@ -132,11 +132,11 @@ public abstract class ACCollectContractedResources : AIActivity
     public override List<ResourceCostTuple> GetExecutionCost(IAITargetable target)
     {
         var contract = AIAgent.CAPlanStep.contracts[target];
-        var list = new List<ResourceCostTuple>();
+        var cost = new List<ResourceCostTuple>();
         foreach (var resource in contract.ticket.reservedResources)
         {
-            list.Add(new ResourceCostTuple(resource.Key, resource.Value));
+            cost.Add(new ResourceCostTuple(resource.Key, resource.Value));
         }
-        return list;
+        return cost;
     }
 }

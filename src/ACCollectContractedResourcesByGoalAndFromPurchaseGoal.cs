@@ -350,7 +350,7 @@ public class ACCollectContractedResourcesFromPurchaseGoal : ACCollectContractedR
             }
 
 
-            resourcePurchaseDict.TryGetValue(option.resourceName, out var qnt);
+            resourcePurchaseDict.TryGetValue(option.resourceName, out var wantedAmount);
 
             totalResourcesToBuyDict.TryGetValue(option.resourceName, out var alreadyBoughtThisRun);
 
@@ -358,7 +358,7 @@ public class ACCollectContractedResourcesFromPurchaseGoal : ACCollectContractedR
             // This is the amount still wanted from this option. For example, a wanted amount of 5,
             // with 2 bought earlier in the plan and 1 taken this run from a cheaper seller, leaves
             // 2.
-            var toBuy = qnt - alreadyBought - alreadyBoughtThisRun;
+            var toBuy = wantedAmount - alreadyBought - alreadyBoughtThisRun;
             
             int limit = 0;
 
@@ -740,37 +740,37 @@ public class ACCollectContractedResourcesFromPurchaseGoalEquipment : ACCollectCo
                     if (EconomyManager.instance.resourceMarketPolicies[priorityOption.first]
                             .caravansAllowedToSell == true)
                     {
-                        var remaining2 = priorityOption.second - equipAlreadyBought;
+                        var caravanRemaining = priorityOption.second - equipAlreadyBought;
 
-                        if (remaining2 > 0) //need to buy from caravans
+                        if (caravanRemaining > 0) //need to buy from caravans
                         {
-                            int maxItemsRemaining2 = int.MaxValue;
+                            int caravanMaxItemsRemaining = int.MaxValue;
 
                             if (weightOfResource != 0)
                             {
-                                maxItemsRemaining2 = remainingCarryWeight / weightOfResource;
+                                caravanMaxItemsRemaining = remainingCarryWeight / weightOfResource;
                             }
 
                             // The caravan import price limits the count by coins.
                             int limitCaravan = nonReservedCurrency / price; //number of items
 
-                            int countWithoutNonBonusDictLimit2 =
-                                Mathf.Min(maxItemsRemaining2,
-                                    Mathf.Min(remaining2, caravanNoBonusDict[priorityOption.first]));
+                            int caravanCountWithoutNonBonusDictLimit =
+                                Mathf.Min(caravanMaxItemsRemaining,
+                                    Mathf.Min(caravanRemaining, caravanNoBonusDict[priorityOption.first]));
 
-                            remaining2 = Mathf.Min(limitCaravan, countWithoutNonBonusDictLimit2);
+                            caravanRemaining = Mathf.Min(limitCaravan, caravanCountWithoutNonBonusDictLimit);
                         }
 
-                        int finalRemaining2 = remaining2;
+                        int caravanFinalRemaining = caravanRemaining;
 
-                        if (finalRemaining2 > 0)
+                        if (caravanFinalRemaining > 0)
                         {
-                            caravanCostList.Add(new ResourceCostTuple(priorityOption.first, finalRemaining2));
-                            nonReservedCurrency -= (finalRemaining2) * price;
-                            totalAmountBought += finalRemaining2;
+                            caravanCostList.Add(new ResourceCostTuple(priorityOption.first, caravanFinalRemaining));
+                            nonReservedCurrency -= (caravanFinalRemaining) * price;
+                            totalAmountBought += caravanFinalRemaining;
 
-                            remainingCarryWeight -= (finalRemaining2) * weightOfResource; //reduce remaining carry weight
-                            equipAlreadyBought += finalRemaining2;
+                            remainingCarryWeight -= (caravanFinalRemaining) * weightOfResource; //reduce remaining carry weight
+                            equipAlreadyBought += caravanFinalRemaining;
 
                             if (equipAlreadyBought >= priorityOption.second)
                             {
