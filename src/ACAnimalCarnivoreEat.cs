@@ -10,7 +10,7 @@ public class ACAnimalCarnivoreEat : AIActivity
     {
         AddStateEffect("Agent_isHungry", false);
         AddStateEffect("Agent_isHungryPatient", false);
-        weight = (byte)5;
+        weight = 5;
         requiresProfession = false;
         baseExecutionTime = 2000f;
     }
@@ -194,7 +194,7 @@ public class ACAnimalCarnivoreEat : AIActivity
             // The animal eats as much as its current hunger calls for, capped at what the corpse
             // still holds, so it never eats more than is there and hunger drops only by the amount
             // actually eaten.
-            int consumeWeight = (int)animal.GetWeightByHungerReduction(AIAgent.needs[Needs.AgentNeedName.Eat].GetValue());
+            int consumeWeight = animal.GetWeightByHungerReduction(AIAgent.needs[Needs.AgentNeedName.Eat].GetValue());
             int availableWeight = corpse.GetAvailableWeight();
             consumeWeight = Mathf.Min(consumeWeight, availableWeight);
             corpse.EatFromCorpse(consumeWeight);

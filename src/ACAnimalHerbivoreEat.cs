@@ -457,7 +457,7 @@ public class ACAnimalHerbivoreEat : AIActivity
                     // The requested weight covers the full hunger, and ConsumeFood may lower it
                     // through ref to what was actually taken. Hunger then drops only by that
                     // amount.
-                    int weight = (int)animal.GetWeightByHungerReduction(AIAgent.needs[Needs.AgentNeedName.Eat].GetValue());
+                    int weight = animal.GetWeightByHungerReduction(AIAgent.needs[Needs.AgentNeedName.Eat].GetValue());
                     feederBehavior.ConsumeFood(ref weight, animal);
                     float hungerReduction = animal.GetHungerReductionByWeight(weight);
                     AIAgent.DecreaseNeed(Needs.AgentNeedName.Eat, hungerReduction);
@@ -466,7 +466,7 @@ public class ACAnimalHerbivoreEat : AIActivity
                 {
                     StructureBehavior.ForestFeederBehavior forestFeederBehavior = behavior as StructureBehavior.ForestFeederBehavior;
 
-                    int weight = (int)animal.GetWeightByHungerReduction(AIAgent.needs[Needs.AgentNeedName.Eat].GetValue());
+                    int weight = animal.GetWeightByHungerReduction(AIAgent.needs[Needs.AgentNeedName.Eat].GetValue());
                     forestFeederBehavior.ConsumeFood(ref weight, animal);
                     float hungerReduction = animal.GetHungerReductionByWeight(weight);
                     AIAgent.DecreaseNeed(Needs.AgentNeedName.Eat, hungerReduction);

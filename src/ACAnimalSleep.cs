@@ -52,7 +52,7 @@ public class ACAnimalSleep : AIActivity
         if (activityTargets.Count == 0)
         {
             List<IAITargetable> tgs = new List<IAITargetable>();
-            tgs.Add((IAITargetable)WorldManager.instance.mapData[AIAgent.posInGrid.x, AIAgent.posInGrid.y].locationTargetable);
+            tgs.Add(WorldManager.instance.mapData[AIAgent.posInGrid.x, AIAgent.posInGrid.y].locationTargetable);
             return tgs;
         }
         else
@@ -113,7 +113,7 @@ public class ACAnimalSleep : AIActivity
                 }
             }
             // The current cell is always appended last as a fallback, so the list is never empty.
-            tempActivityTargets.Add((IAITargetable)WorldManager.instance.mapData[AIAgent.posInGrid.x, AIAgent.posInGrid.y].locationTargetable);
+            tempActivityTargets.Add(WorldManager.instance.mapData[AIAgent.posInGrid.x, AIAgent.posInGrid.y].locationTargetable);
             return tempActivityTargets;
         }
     }

@@ -105,7 +105,7 @@ public class ACArrest : AICooperativeActivity
         {
             Vector3Int agentPos = this.AIAgent.GetPosInGrid();
             List<IAITargetable> tgs = new List<IAITargetable>();
-            tgs.Add((IAITargetable)WorldManager.instance.mapData[agentPos.x, agentPos.y].locationTargetable);
+            tgs.Add(WorldManager.instance.mapData[agentPos.x, agentPos.y].locationTargetable);
             return tgs;
         }
     }

@@ -97,7 +97,7 @@ public class ACCollectContractedMealFromBar : ACCollectContractedResources
 
     private bool IsOwnedByOwnOrganization(BarStorageStructureBehavior bar, ActiveOrganization activeOrganization)
     {
-        Zone zone = (bar.GetStructure() as Structure).GetOwningZone();
+        Zone zone = bar.GetStructure().GetOwningZone();
         return zone != null && zone.GetZoneOwner() == activeOrganization;
     }
 

@@ -205,7 +205,7 @@ public class ACCollectContractedResourcesFromPurchaseGoalAnimalFood : ACCollectC
             }
             // Rounded up so a partial unit still covers the need; need weight 25 with unit weight
             // 10 asks for 3 units.
-            int remainingAmount = Mathf.CeilToInt((float)remainingFoodWeight / (float)unitWeight);
+            int remainingAmount = Mathf.CeilToInt(remainingFoodWeight / (float)unitWeight);
             int availableAmount = 0;
 
             // A resource with neither need nor earlier purchases is skipped and also stays out of

@@ -32,7 +32,7 @@ public class ACCommitTheft : ACCommitCrime
             return MarketManager.instance.GetPricePerWeight(resourceB.first) - MarketManager.instance.GetPricePerWeight(resourceA.first);
         });
 
-        IInventoryView agentInventory = AIAgent.GetInventory() as IInventoryView;
+        IInventoryView agentInventory = AIAgent.GetInventory();
         // Carry limit is the cart threshold fraction of capacity, less one, so the load stays
         // below that threshold. For example, capacity 100 with threshold 0.5 gives 49.
         int weightLeft = (int)(AIAgent.GetInventory().GetCapacity() * GameManager.instance.gameSettings.inventoryCartThreshold) - 1;
@@ -71,7 +71,7 @@ public class ACCommitTheft : ACCommitCrime
             }
 
             // stolen more than need minimum wealth stolen
-            int resourceAmountToSteal = Mathf.Min(tuple.second, Mathf.CeilToInt((float)wealthLeft / (float)tuplePrice));
+            int resourceAmountToSteal = Mathf.Min(tuple.second, Mathf.CeilToInt(wealthLeft / (float)tuplePrice));
 
             // Weightless goods are limited only by stock and wealth, and this also avoids dividing
             // by zero.

@@ -56,7 +56,7 @@ public class ACConsumeAlcohol : AIActivity
         // Every stack of market price adds 1000 to the weight, so pricier alcohol is planned far
         // less readily. For example, price 250 with a stack size of 100 gives 3 stacks, adding
         // 3000.
-        int stacks = Mathf.CeilToInt((float)MarketManager.instance.GetMarketPrice(stackname) / (float)VisitorManager.instance.GetAlcoholStackSize());
+        int stacks = Mathf.CeilToInt(MarketManager.instance.GetMarketPrice(stackname) / (float)VisitorManager.instance.GetAlcoholStackSize());
         return new GOAPPlanner.GOAPEdge(
             this,
             AIAgent,

@@ -51,7 +51,7 @@ public class ACContinueFillBrewingBarrel : AIActivity
         this.weight = weight;
         this.requiredProfession = requiredProfession;
         // NPCProfessionName.Undefined is treated as value 0, meaning any NPC may take the job.
-        requiresProfession = (int)requiredProfession != 0;
+        requiresProfession = requiredProfession != 0;
         this.structureName = structureName;
 
     }

@@ -95,7 +95,7 @@ public class ACCoolDown : AIActivity
 		Needs.StableTemperatureAgentNeedDefinition temperatureDefinition = AIAgent.needs[Needs.AgentNeedName.StableTemperature].GetNeedDefinition() as Needs.StableTemperatureAgentNeedDefinition;
 		// The estimate for the progress bar is 60 × (excess temperature) × recovery minutes. For
 		// example, an excess of 2 with 5 minutes gives 600.
-		float num = 60f * (npc.AIAgent.bodyTemperature - temperatureDefinition.stopRegulateBodyTempAbsThreshold) * (float)temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes;
+		float num = 60f * (npc.AIAgent.bodyTemperature - temperatureDefinition.stopRegulateBodyTempAbsThreshold) * temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes;
 		float totalTime = num;
 		if (AIAgent.progressBar != null)
 		{
@@ -111,7 +111,7 @@ public class ACCoolDown : AIActivity
 			float num2 = GameManager.instance.GetGameTimeSecondsDelta() / 60f;
 			// Each frame changes the temperature by at most delta-minutes ÷ recovery minutes in
 			// either direction, and never by more than returns it to 0.
-			float value = Mathf.Clamp(-npc.AIAgent.bodyTemperature, (0f - num2) / (float)temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes, num2 / (float)temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes);
+			float value = Mathf.Clamp(-npc.AIAgent.bodyTemperature, (0f - num2) / temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes, num2 / temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes);
 			npc.AIAgent.bodyTemperature += value;
 		}
 		if (AIAgent.progressBar != null)

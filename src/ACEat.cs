@@ -75,7 +75,7 @@ public class ACEat : AIActivity
             mealQuality = 0.7f;
         }
 
-        return 1 / (mealQuality * (float) baseMealCost);
+        return 1 / (mealQuality * baseMealCost);
     }
 
     protected override bool ValidateTargetable(IAITargetable targetable)
@@ -110,7 +110,7 @@ public class ACEat : AIActivity
         }
         else
         {
-            return (int)(this.eatingTaxedResourcesAddedWeight + Mathf.RoundToInt((float)eatingTaxedResourcesAddedScaledWeight * Mathf.Clamp01((float)taxedAmount / freeAmount)));            
+            return this.eatingTaxedResourcesAddedWeight + Mathf.RoundToInt(eatingTaxedResourcesAddedScaledWeight * Mathf.Clamp01((float)taxedAmount / freeAmount));            
         }
     }
 

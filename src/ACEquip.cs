@@ -152,7 +152,7 @@ public class ACEquip : AIActivity
     {
         var targets = new List<IAITargetable>();
         // The target is the agent's own tile, so it equips in place.
-        targets.Add((IAITargetable)WorldManager.instance.mapData[AIAgent.posInGrid.x, AIAgent.posInGrid.y].locationTargetable);
+        targets.Add(WorldManager.instance.mapData[AIAgent.posInGrid.x, AIAgent.posInGrid.y].locationTargetable);
         return targets;
     }
     protected override IEnumerator ExecuteActivitySteps()

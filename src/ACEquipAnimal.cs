@@ -114,7 +114,7 @@ public class ACEquipAnimal : AICooperativeActivity
         {
             Vector3Int pos = AIAgent.GetPosInGrid();
             var targets = new List<IAITargetable>();
-            targets.Add((IAITargetable)WorldManager.instance.mapData[pos.x, pos.y].locationTargetable);
+            targets.Add(WorldManager.instance.mapData[pos.x, pos.y].locationTargetable);
             return targets;
         }
         return null;

@@ -44,7 +44,7 @@ public class ACFillMashingTub : AIActivity
 
         this.weight = weight;
         this.requiredProfession = requiredProfession;
-        requiresProfession = (int)requiredProfession != 0;
+        requiresProfession = requiredProfession != 0;
         this.filledContentResource = filledContentResource;
         this.structureName = structureName;
     }

@@ -92,7 +92,7 @@ public class ACHarvestGround : AIActivity
             return null;
         }
 
-        ActivityTransaction production = new ActivityTransaction((List<ResourceCostTuple>)null, new List<ResourceCostTuple>() { new ResourceCostTuple(resourceName, totalClay) });
+        ActivityTransaction production = new ActivityTransaction(null, new List<ResourceCostTuple>() { new ResourceCostTuple(resourceName, totalClay) });
         return new GOAPPlanner.GOAPEdge(this, AIAgent, null, production.production, stateEffects, statePreconditions, node, weight);
     }
 

@@ -193,7 +193,7 @@ public class ACMine : MineActivity
             neededCost.Add(new ResourceCostTuple(itemNeed.Key, itemNeed.Value));
         }
 
-        ActivityTransaction trans = new ActivityTransaction((List<ResourceCostTuple>)null, neededCost);
+        ActivityTransaction trans = new ActivityTransaction(null, neededCost);
 
         return new GOAPPlanner.GOAPEdge(this, this.AIAgent, trans.consumption, trans.production, stateEffects, statePreconditions, node, weight);
     }

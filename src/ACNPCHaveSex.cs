@@ -229,7 +229,7 @@ public class ACNPCHaveSex : AICooperativeActivity
         if (aliveChildren < NPCManager.instance.npcData.lifetimeKids)
         {
             // the fewer alive kids the active npc has, the higher the chance, up to 2* of the base chance
-            pregnancyChance = 1.0f + (1 - aliveChildren / (float)NPCManager.instance.npcData.lifetimeKids);
+            pregnancyChance = 1.0f + (1 - aliveChildren / NPCManager.instance.npcData.lifetimeKids);
             // The number of attempts expected per success; with a base chance of 0.2 this is 5
             // attempts.
             float triesChencePortion = 1.0f / NPCManager.instance.npcData.pregnancyChance;

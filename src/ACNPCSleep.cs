@@ -71,7 +71,7 @@ public abstract class ACNPCSleep : AIActivity
         Needs.SleepNeedAgentDefinition sleepNeedDef = tiredNeedDef as Needs.SleepNeedAgentDefinition;
         // Fraction of the sleep need restored per minute, e.g. a 480-minute regen time gives
         // 1/480.
-        float sleepRegenRate = (1f / (float)sleepNeedDef.moodBufferRegenTime.durationMinutes);
+        float sleepRegenRate = (1f / sleepNeedDef.moodBufferRegenTime.durationMinutes);
         // A positive targetTime is kept from an earlier, unfinished sleep; it is reset to zero at
         // the end.
         if (targetTime <= 0f) {
@@ -119,10 +119,10 @@ public abstract class ACNPCSleep : AIActivity
         // An elapsed time of zero counts as the full planned duration, so the need is still
         // reduced.
         if (timePassed == 0) {
-            minutes = targetTime / (float) Constants.TimeInSeconds.oneMinute;
+            minutes = targetTime / Constants.TimeInSeconds.oneMinute;
         }
         else {
-            minutes = timePassed / (float) Constants.TimeInSeconds.oneMinute;
+            minutes = timePassed / Constants.TimeInSeconds.oneMinute;
         }
         
         // Recovery uses the actual minutes slept, so an interrupted sleep only restores part of
@@ -140,7 +140,7 @@ public abstract class ACNPCSleep : AIActivity
             }
         }
         else {
-            AIAgent.DecreaseNeed(Needs.AgentNeedName.Comfort, minutes/sleepingMultiplier * (1f/(float)(AIAgent.needs[Needs.AgentNeedName.Comfort].GetNeedDefinition() as Needs.AgentNeedWithRegenDefinition).moodBufferRegenTime.durationMinutes));
+            AIAgent.DecreaseNeed(Needs.AgentNeedName.Comfort, minutes/sleepingMultiplier * (1f/(AIAgent.needs[Needs.AgentNeedName.Comfort].GetNeedDefinition() as Needs.AgentNeedWithRegenDefinition).moodBufferRegenTime.durationMinutes));
 
             BeautyRating bedComfort = bed.GetStructure().GetStructureAsset().beautyRating;
             // Artisan classes outside the clergy also get the debuff in a bed below Average beauty.

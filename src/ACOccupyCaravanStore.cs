@@ -66,7 +66,7 @@ public class ACOccupyCaravanStore : OccupyStoreActivity {
             return null;
         }
         
-        ActiveOrganization activeOrganization = (ActiveOrganization) ((ActiveNPC) AIAgent.AIAgentType).GetActiveOrganization();
+        ActiveOrganization activeOrganization = ((ActiveNPC) AIAgent.AIAgentType).GetActiveOrganization();
         StructureBehavior.StoreBehavior planTarget = activeOrganization.GetCaravanStore();
         
         if (planTarget == null) {

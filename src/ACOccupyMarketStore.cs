@@ -17,7 +17,7 @@ public class ACOccupyMarketStore : ACOccupyStoreByVillageOrganization {
         if (!MarketManager.instance.IsValidVillageOpeningHours()) {
             return null;
         }
-        ActiveOrganization activeOrganization = (ActiveOrganization) ((ActiveNPC) AIAgent.AIAgentType).GetActiveOrganization();
+        ActiveOrganization activeOrganization = ((ActiveNPC) AIAgent.AIAgentType).GetActiveOrganization();
         if (activeOrganization.IsRulingOrganization()) {
             // Ruling organization cannot occupy target
             return null;

@@ -150,7 +150,7 @@ public class ACOccupyPrivateStore : ACOccupyStoreByVillageOrganization {
             return null;
         }
         
-        ActiveOrganization activeOrganization = (ActiveOrganization) ((ActiveNPC) AIAgent.AIAgentType).GetActiveOrganization();
+        ActiveOrganization activeOrganization = ((ActiveNPC) AIAgent.AIAgentType).GetActiveOrganization();
         if (activeOrganization.IsRulingOrganization()) {
             // Ruling household cannot sell
             return null;

@@ -40,9 +40,9 @@ public class ACPurchaseNormalAnimal : ACPurchaseAnimal
 
                 // Three options per type; e.g. base price 100 and stall price 120 give 1.2,
                 // caravan 90 gives 0.9, so the caravan option sorts first.
-                purchaseOptions.Add(new PurchaseOption{animalName = animalName, fromCaravan = 0, fromWarehouse = 0, price = localMarketPrice, pricePercentageDiff = ((float)localMarketPrice / (float)actualPrice), wantsMale = wantsMale, wantsFemale = wantsFemale});
-                purchaseOptions.Add(new PurchaseOption{animalName = animalName, fromCaravan = 1, fromWarehouse = 0, price = caravanMarketPrice, pricePercentageDiff = ((float)caravanMarketPrice / (float)actualPrice), wantsMale = wantsMale, wantsFemale = wantsFemale});
-                purchaseOptions.Add(new PurchaseOption{animalName = animalName, fromCaravan = 0, fromWarehouse = 1, price =  localWarehousePrice, pricePercentageDiff = ((float)localWarehousePrice / (float)actualPrice), wantsMale = wantsMale, wantsFemale = wantsFemale});
+                purchaseOptions.Add(new PurchaseOption{animalName = animalName, fromCaravan = 0, fromWarehouse = 0, price = localMarketPrice, pricePercentageDiff = (localMarketPrice / (float)actualPrice), wantsMale = wantsMale, wantsFemale = wantsFemale});
+                purchaseOptions.Add(new PurchaseOption{animalName = animalName, fromCaravan = 1, fromWarehouse = 0, price = caravanMarketPrice, pricePercentageDiff = (caravanMarketPrice / (float)actualPrice), wantsMale = wantsMale, wantsFemale = wantsFemale});
+                purchaseOptions.Add(new PurchaseOption{animalName = animalName, fromCaravan = 0, fromWarehouse = 1, price =  localWarehousePrice, pricePercentageDiff = (localWarehousePrice / (float)actualPrice), wantsMale = wantsMale, wantsFemale = wantsFemale});
             }
         }
 

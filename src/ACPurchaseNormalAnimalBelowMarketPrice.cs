@@ -40,12 +40,12 @@ public class ACPurchaseNormalAnimalBelowMarketPrice : ACPurchaseAnimal
             // Both ratios must be under the threshold, e.g. a threshold of 0.8 admits 0.75 but not
             // 0.8.
             if(localPricePercentageDifference < purchaseThreshold && allowedCaravanPurchaseAmount > 0){
-                purchaseOptions.Add(new PurchaseOption{animalName = animalName, fromCaravan = 0, fromWarehouse = 0, price = localMarketPrice, pricePercentageDiff = ((float)localMarketPrice / (float)actualPrice)});
+                purchaseOptions.Add(new PurchaseOption{animalName = animalName, fromCaravan = 0, fromWarehouse = 0, price = localMarketPrice, pricePercentageDiff = (localMarketPrice / (float)actualPrice)});
             }
 
             float warehousePricePercentageDifference = MarketManager.instance.GetWarehouseNormalAnimalBasePricePercentageDifference(animalName);
             if(warehousePricePercentageDifference < purchaseThreshold && MarketManager.instance.IsWarehouseAnimalTypeOfferedToCaravan(animalName)){
-                purchaseOptions.Add(new PurchaseOption{animalName = animalName, fromCaravan = 0, fromWarehouse = 1, price = caravanMarketPrice, pricePercentageDiff = ((float)caravanMarketPrice / (float)actualPrice)});
+                purchaseOptions.Add(new PurchaseOption{animalName = animalName, fromCaravan = 0, fromWarehouse = 1, price = caravanMarketPrice, pricePercentageDiff = (caravanMarketPrice / (float)actualPrice)});
             }
         }
         

@@ -136,7 +136,7 @@ public class ACReadBook : AIActivity
 			this.timePassed += GameManager.instance.GetGameTimeSecondsDelta();
 			// Each tick removes delta / regenMinutes / 60 of the need. Example: regen time 10
 			// minutes, delta 1 s gives 1/600 per second, so a full bar empties in 600 s.
-			this.AIAgent.DecreaseNeed(AgentNeedName.Comfort, GameManager.instance.GetGameTimeSecondsDelta() * (1f / (float)(this.AIAgent.needs[AgentNeedName.Comfort].GetNeedDefinition() as AgentNeedWithRegenDefinition).moodBufferRegenTime.durationMinutes) / 60f);
+			this.AIAgent.DecreaseNeed(AgentNeedName.Comfort, GameManager.instance.GetGameTimeSecondsDelta() * (1f / (this.AIAgent.needs[AgentNeedName.Comfort].GetNeedDefinition() as AgentNeedWithRegenDefinition).moodBufferRegenTime.durationMinutes) / 60f);
 			yield return 0;
 		}
 		((ActiveNPC)this.AIAgent.AIAgentType).ToggleReadingBook(false);

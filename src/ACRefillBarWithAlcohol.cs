@@ -44,7 +44,7 @@ public abstract class ACRefillBarWithAlcohol : ACRefillBar
 		this.alcoholSplitResource = recipe.production[0].first.resourceName;
 		this.alcoholContainerResource = recipe.cost[0].first.resourceName;
 		this.recipe = recipe;
-		this.baseExecutionTime = (float)recipe.recipeTimeTotalInSeconds;
+		this.baseExecutionTime = recipe.recipeTimeTotalInSeconds;
 	}
 
 	protected override GOAPPlanner.GOAPEdge TryCalculateContext(GOAPPlanner.GOAPNode node)

@@ -50,7 +50,7 @@ public class ACRemainFainted : AIActivity
             }
             else
             {
-                AIAgent.needs[Needs.AgentNeedName.Sleep].DecreaseNeed(GameManager.instance.GetGameTimeSecondsDelta() / (float)(AIAgent.needs[Needs.AgentNeedName.Sleep].GetNeedDefinition() as Needs.SleepNeedAgentDefinition).moodBufferRegenTime.durationMinutes);
+                AIAgent.needs[Needs.AgentNeedName.Sleep].DecreaseNeed(GameManager.instance.GetGameTimeSecondsDelta() / (AIAgent.needs[Needs.AgentNeedName.Sleep].GetNeedDefinition() as Needs.SleepNeedAgentDefinition).moodBufferRegenTime.durationMinutes);
             }
         }
         AIAgent.ToggleNeed(Needs.AgentNeedName.Sleep, true);

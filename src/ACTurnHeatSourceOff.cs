@@ -37,11 +37,11 @@ public class ACTurnHeatSourceOff : ManageHeatSourceActivity
                 demesneTargets = new List<IAITargetable>();
 
                 ZoneAsset.DemesneHeatManagementGroup demesneHeatManagementGroup;
-                if (activeNPC.IsRulingMember() && worldOrg.GetWorkGroups()[WorkGroupName.Labourers].Count == 0 || ((WorldNPC)activeNPC.worldNPC).IsLabourerOfDemesne())
+                if (activeNPC.IsRulingMember() && worldOrg.GetWorkGroups()[WorkGroupName.Labourers].Count == 0 || activeNPC.worldNPC.IsLabourerOfDemesne())
                     demesneHeatManagementGroup = ZoneAsset.DemesneHeatManagementGroup.Laborer;
-                else if (((WorldNPC)activeNPC.worldNPC).IsJailorOfDemesne())
+                else if (activeNPC.worldNPC.IsJailorOfDemesne())
                     demesneHeatManagementGroup = ZoneAsset.DemesneHeatManagementGroup.Jailor;
-                else if (((WorldNPC)activeNPC.worldNPC).GetAssignedWorkGroupName() == WorkGroupName.Soldiers)
+                else if (activeNPC.worldNPC.GetAssignedWorkGroupName() == WorkGroupName.Soldiers)
                     demesneHeatManagementGroup = ZoneAsset.DemesneHeatManagementGroup.Soldier;
                 else
                     return null;

@@ -48,11 +48,11 @@ public class ACTurnHeatSourceOn : ManageHeatSourceActivity
                 ZoneAsset.DemesneHeatManagementGroup demesneHeatManagementGroup;
                 // Ruling members act as laborers when the organization has no laborers. && binds
                 // tighter than ||, so demesne laborers also qualify.
-                if (activeNPC.IsRulingMember() && worldOrg.GetWorkGroups()[WorkGroupName.Labourers].Count == 0 || ((WorldNPC)activeNPC.worldNPC).IsLabourerOfDemesne())
+                if (activeNPC.IsRulingMember() && worldOrg.GetWorkGroups()[WorkGroupName.Labourers].Count == 0 || activeNPC.worldNPC.IsLabourerOfDemesne())
                     demesneHeatManagementGroup = ZoneAsset.DemesneHeatManagementGroup.Laborer;
-                else if (((WorldNPC)activeNPC.worldNPC).IsJailorOfDemesne())
+                else if (activeNPC.worldNPC.IsJailorOfDemesne())
                     demesneHeatManagementGroup = ZoneAsset.DemesneHeatManagementGroup.Jailor;
-                else if (((WorldNPC)activeNPC.worldNPC).GetAssignedWorkGroupName() == WorkGroupName.Soldiers)
+                else if (activeNPC.worldNPC.GetAssignedWorkGroupName() == WorkGroupName.Soldiers)
                     demesneHeatManagementGroup = ZoneAsset.DemesneHeatManagementGroup.Soldier;
                 else
                     return null;

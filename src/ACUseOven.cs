@@ -126,7 +126,7 @@ public class ACUseOven : AIActivity
         {
             // Converts seconds to minutes: a recipe time of 300 seconds gives 5. StartWorking runs
             // only after an uninterrupted load, so an interrupted attempt never starts baking.
-            structureBehavior.StartWorking((float)bakingRecipe.recipeTimeTotalInSeconds / 60f, product, ovenContext);
+            structureBehavior.StartWorking(bakingRecipe.recipeTimeTotalInSeconds / 60f, product, ovenContext);
             executedSuccessfuly = true;
         }
         else

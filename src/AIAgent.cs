@@ -3845,7 +3845,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 					// is then capped by the surplus, by the accessible stock and by the incoming
 					// amount itself.
 					int dumpAmount = Mathf.Min(
-						Mathf.CeilToInt((float) weightRequired /
+						Mathf.CeilToInt(weightRequired /
 						                (float) resourceWeight),							// Amount of resources required
 						Mathf.Min(
 							amount,												// Amount of resources not required
@@ -3920,7 +3920,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 					if (resourceWeight != 0)
 					{
 						int dumpAmount =
-							Mathf.Min(Mathf.CeilToInt((float) weightRequired / (float) resourceWeight), Mathf.Min(amount, inventory.GetUnblockedResourceAmount(resourceName)));
+							Mathf.Min(Mathf.CeilToInt(weightRequired / (float) resourceWeight), Mathf.Min(amount, inventory.GetUnblockedResourceAmount(resourceName)));
 
 						if (dumpAmount > 0)
 						{
@@ -4080,7 +4080,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 					}
 
 					int dumpAmount = Mathf.Min(
-						Mathf.CeilToInt((float) weightRequired /
+						Mathf.CeilToInt(weightRequired /
 						                (float) resourceWeight),							// Amount of resources required
 						Mathf.Min(
 							amount,												// Amount of resources not required
@@ -4152,7 +4152,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 					if (resourceWeight != 0)
 					{
 						int dumpAmount =
-							Mathf.Min(Mathf.CeilToInt((float) weightRequired / (float) resourceWeight), Mathf.Min(amount, inventory.GetUnblockedResourceAmount(resourceName)));
+							Mathf.Min(Mathf.CeilToInt(weightRequired / (float) resourceWeight), Mathf.Min(amount, inventory.GetUnblockedResourceAmount(resourceName)));
 
 						if (dumpAmount > 0)
 						{

@@ -194,7 +194,7 @@ public abstract class AIGoal : ISerializable
         // -1 is the marker written by Serialize for "no zone", so zone stays null.
         if (data.zoneID != -1)
         {
-            zone = (Zone)BuildManager.instance.zoneDB.GetItemByID(data.zoneID);
+            zone = BuildManager.instance.zoneDB.GetItemByID(data.zoneID);
         }
 
         yield break;

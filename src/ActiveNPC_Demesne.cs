@@ -51,7 +51,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 
 			// The fraction is clamped to 0..1. For example, 7 days worked in a 28-day season gives
 			// 0.25, so a pay of 100 becomes 25.
-			float percentageOfWorkDone = Mathf.Clamp01((float)(currentTime - createdTime) / (float)WorldTime.daysInSeason);
+			float percentageOfWorkDone = Mathf.Clamp01((currentTime - createdTime) / (float)WorldTime.daysInSeason);
 			demesnePaymentToCollect = Mathf.RoundToInt(WorkGroup.GetIndividualPayAmount() * percentageOfWorkDone);
 		}
 	}
@@ -66,7 +66,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 			uint createdTime = WorldTime.GetWorldTimeInDays(baseNPC.GetWorkGroupCategorySetTime());
 			// The minus 1 measures work up to pay day, which was yesterday. The long cast keeps a
 			// negative result from wrapping before the clamp.
-			float percentageOfWorkDone = Mathf.Clamp01((float)((long)WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime()) - 1 - createdTime) / (float)WorldTime.daysInSeason);
+			float percentageOfWorkDone = Mathf.Clamp01(((long)WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime()) - 1 - createdTime) / (float)WorldTime.daysInSeason);
 
 			// No work was done, so the distance is neutral. Returning early also avoids dividing
 			// by zero below.
@@ -82,7 +82,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 			{
 				// Underpaid gives a value from -1 to 0. For example, receiving 10 against a min of
 				// 40 at 0.5 work gives 10/20 - 1 = -0.5.
-				demesnePayTargetDistance = Mathf.Clamp01((float)demesnePaymentReceived / (float)(targetMin * percentageOfWorkDone)) - 1;
+				demesnePayTargetDistance = Mathf.Clamp01(demesnePaymentReceived / (float)(targetMin * percentageOfWorkDone)) - 1;
 			}
 			else
 			{

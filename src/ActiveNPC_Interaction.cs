@@ -244,7 +244,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 		}
 
 		// need changes on interaction
-		float interactionNeedSatisfaction = 360.0f * (1.0f / (float)(AIAgent.needs[Needs.AgentNeedName.Social].GetNeedDefinition().moodBufferTime.durationMinutes)) / 2.0f; // half the mood buffer time to make a bit more sense overall
+		float interactionNeedSatisfaction = 360.0f * (1.0f / AIAgent.needs[Needs.AgentNeedName.Social].GetNeedDefinition().moodBufferTime.durationMinutes) / 2.0f; // half the mood buffer time to make a bit more sense overall
 
 		if (guaranteedExtreme || wasExtremeInteraction)
 		{

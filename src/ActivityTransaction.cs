@@ -65,7 +65,7 @@ public class ActivityTransaction
                     {
                         // Example: demand 7 of a resource made 3 at a time gives 2.33, so the
                         // factor is 3 before the cap.
-                        float quotient = (float)demandResource.Value / (float)outcome.second;
+                        float quotient = demandResource.Value / (float)outcome.second;
 
                         if (quotient > biggestQuotient)
                             biggestQuotient = quotient;

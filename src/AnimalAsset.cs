@@ -187,8 +187,8 @@ public class AnimalAsset : ScriptableObject
         {
             float averagePreocreateCooldown = 0.5f * (procreateAnimalNeeds[0].procreationHaveSexMinThreshold.durationDays + procreateAnimalNeeds[0].procreationHaveSexThreshold.durationDays);
             // One success in pregnancyMaxRoll rolls. 5 gives a 0.2 chance, and 0 divides by zero.
-            float pregnancyChance = 1f / (float)pregnancyMaxRoll;
-            float averageKidsOBirth = ((float)minMaxKidsWhenBirth.x + (float)minMaxKidsWhenBirth.y)*0.5f;
+            float pregnancyChance = 1f / pregnancyMaxRoll;
+            float averageKidsOBirth = (minMaxKidsWhenBirth.x + (float)minMaxKidsWhenBirth.y)*0.5f;
 
             // Expected days to conceive: cooldown ÷ chance. A cooldown of 2 at chance 0.2 gives
             // 10.
@@ -221,14 +221,14 @@ public class AnimalAsset : ScriptableObject
             }
 
             // The per-year values are rounded to 2 decimals.
-            averageMaxBirthsByFemalePerspectivePerYear = Mathf.Round((float)WorldTime.daysInYear * averageMaxBirthByFemalePerspectivePerDay * 100f) / 100;
-            averageMaxBirthsByMalePerspectivePerYear = Mathf.Round((float)WorldTime.daysInYear * averageMaxBirthByMalePerspectivePerDay * 100f) / 100;
+            averageMaxBirthsByFemalePerspectivePerYear = Mathf.Round(WorldTime.daysInYear * averageMaxBirthByFemalePerspectivePerDay * 100f) / 100;
+            averageMaxBirthsByMalePerspectivePerYear = Mathf.Round(WorldTime.daysInYear * averageMaxBirthByMalePerspectivePerDay * 100f) / 100;
             
-            maxBirthByMalePerspectiveBeforeButchering = Mathf.Round((float)butcheringAgeDuration * averageMaxBirthByMalePerspectivePerDay * 100f) / 100f;
-            maxBirthByMalePerspectiveIncludingButchering = Mathf.Round((float)lifeDuration * averageMaxBirthByMalePerspectivePerDay * 100f) / 100f;
+            maxBirthByMalePerspectiveBeforeButchering = Mathf.Round(butcheringAgeDuration * averageMaxBirthByMalePerspectivePerDay * 100f) / 100f;
+            maxBirthByMalePerspectiveIncludingButchering = Mathf.Round(lifeDuration * averageMaxBirthByMalePerspectivePerDay * 100f) / 100f;
 
-            maxBirthByFemalePerspectiveBeforeButchering = Mathf.Round((float)butcheringAgeDuration * averageMaxBirthByFemalePerspectivePerDay * 100f) / 100f;
-            maxBirthByFemalePerspectiveIncludingButchering = Mathf.Round((float)lifeDuration * averageMaxBirthByFemalePerspectivePerDay * 100f) / 100f;
+            maxBirthByFemalePerspectiveBeforeButchering = Mathf.Round(butcheringAgeDuration * averageMaxBirthByFemalePerspectivePerDay * 100f) / 100f;
+            maxBirthByFemalePerspectiveIncludingButchering = Mathf.Round(lifeDuration * averageMaxBirthByFemalePerspectivePerDay * 100f) / 100f;
         }
 
         // Test preview: the birth rate uses testRatioByCap.x, the male count from

@@ -52,7 +52,7 @@ public class AnimalData : ScriptableObject
 
     public float minHerdPercentageAtHungerThresholdForAction = 0.25f;
     public int pathfinderAttemptsPerAnimalBeforeAllowingFences = 10;
-    public uint scareAwayCooldownMinutes = (uint)(12 * 60);
+    public uint scareAwayCooldownMinutes = 12 * 60;
 
 
     [Header("Leashing")]

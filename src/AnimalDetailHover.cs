@@ -49,8 +49,8 @@ public class AnimalDetailHover : MonoBehaviour, IUIHoverItem
         maximumAge.text = LocalizationManager.GetUIText("UI_MaximumAge") + " " + animalAsset.maxAge.ToString();
         // Ages are stored in seasons and shown in years at four seasons per year, so 6 seasons
         // shows as "1.50". The en-US culture keeps a dot as decimal separator in every locale.
-        adultAge.text = LocalizationManager.GetUIText("UI_AdultAge") + " " + ((float)animalAsset.ageAdultThresholdInSeasons / 4f).ToString("F2", CultureInfo.CreateSpecificCulture("en-US"));
-        ageToButcher.text = LocalizationManager.GetUIText("UI_AgeToButcher") + " " + ((float)animalAsset.ageOnlySoldForButcheringInSeasons / 4f).ToString("F2", CultureInfo.CreateSpecificCulture("en-US"));
+        adultAge.text = LocalizationManager.GetUIText("UI_AdultAge") + " " + (animalAsset.ageAdultThresholdInSeasons / 4f).ToString("F2", CultureInfo.CreateSpecificCulture("en-US"));
+        ageToButcher.text = LocalizationManager.GetUIText("UI_AgeToButcher") + " " + (animalAsset.ageOnlySoldForButcheringInSeasons / 4f).ToString("F2", CultureInfo.CreateSpecificCulture("en-US"));
 
         // Yields from butchering
         yieldsFromButchering.text = LocalizationManager.GetUIText("UI_YieldsFromButchering");
@@ -90,10 +90,10 @@ public class AnimalDetailHover : MonoBehaviour, IUIHoverItem
         {
             case AnimalName.Cow:
                 // Minutes are turned into days, so 2160 minutes shows as "1.50" days.
-                animalSpecific.text = "1 " + LocalizationManager.GetDisplayName(ResourceName.Milk) + " / " + ((float)animalAsset.minutesToProduceMilk / 60f / 24f).ToString("F2", CultureInfo.CreateSpecificCulture("en-US")) + " " + LocalizationManager.GetUIText("UI_Days");
+                animalSpecific.text = "1 " + LocalizationManager.GetDisplayName(ResourceName.Milk) + " / " + (animalAsset.minutesToProduceMilk / 60f / 24f).ToString("F2", CultureInfo.CreateSpecificCulture("en-US")) + " " + LocalizationManager.GetUIText("UI_Days");
                 break;
             case AnimalName.Sheep:
-                animalSpecific.text = "1 " + LocalizationManager.GetDisplayName(ResourceName.Wool) + " / " + ((float)animalAsset.minutesToProduceWool / 60f / 24f).ToString("F2", CultureInfo.CreateSpecificCulture("en-US")) + " " + LocalizationManager.GetUIText("UI_Days");
+                animalSpecific.text = "1 " + LocalizationManager.GetDisplayName(ResourceName.Wool) + " / " + (animalAsset.minutesToProduceWool / 60f / 24f).ToString("F2", CultureInfo.CreateSpecificCulture("en-US")) + " " + LocalizationManager.GetUIText("UI_Days");
                 break;
             case AnimalName.Chicken:
                 // For chickens the egg interval comes from the upper end of the birth hour range
