@@ -553,14 +553,14 @@ public class BaseAnimalSubFactory {
             switch (baseAnimal.animalAgeGroup) {
                 case AnimalAgeGroup.Kid:
                     // Kids get an age between zero and the adult threshold.
-                    baseAnimal.birthTime = GameManager.instance.GetWorldTime() - (uint)Random.Range(0f, (float)(WorldTime.GetSeasonLengthInSeconds() * baseAnimal.animalAsset.ageAdultThresholdInSeasons));
+                    baseAnimal.birthTime = GameManager.instance.GetWorldTime() - (uint)Random.Range(0f, WorldTime.GetSeasonLengthInSeconds() * baseAnimal.animalAsset.ageAdultThresholdInSeasons);
                     // set birth time to be adult threshold - current time
                     break;
                 case AnimalAgeGroup.Adult:
                     // Adults get an age between the adult threshold and maxAge years.
                     baseAnimal.birthTime = GameManager.instance.GetWorldTime() - (uint)Random.Range(
-                        (float)(WorldTime.GetSeasonLengthInSeconds() * baseAnimal.animalAsset.ageAdultThresholdInSeasons),
-                        (float)(WorldTime.GetYearLengthInSeconds() * maxAge)
+                        WorldTime.GetSeasonLengthInSeconds() * baseAnimal.animalAsset.ageAdultThresholdInSeasons,
+                        WorldTime.GetYearLengthInSeconds() * maxAge
                         );
                     // set birth time to be death time - current time
                     break;

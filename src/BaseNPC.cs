@@ -381,11 +381,11 @@ public class BaseNPC : ISerializable, IMortalObject, IDBItem
     /// </summary>
     public static NPCAgeGroup GetAgeGroupFromAge(uint age)
     {
-        if (age < Mathf.RoundToInt((float)NPCManager.instance.NPCMaxAge * 0.2f))
+        if (age < Mathf.RoundToInt(NPCManager.instance.NPCMaxAge * 0.2f))
         {
             return NPCAgeGroup.Young;
         }
-        else if (age < Mathf.RoundToInt((float)NPCManager.instance.NPCMaxAge * 0.75f))
+        else if (age < Mathf.RoundToInt(NPCManager.instance.NPCMaxAge * 0.75f))
         {
             return NPCAgeGroup.Adult;
         }

@@ -234,7 +234,7 @@ public class BeautyManager : MonoBehaviour, ISerializable
                         // SetPixel only stages the change. Upload is deferred to Update through
                         // the dirty flag.
                         beautyTexture.SetPixel(maskPos.x, maskPos.y,
-                            new Color((float)beautyGrid[maskPos.x, maskPos.y], 0, 0));
+                            new Color(beautyGrid[maskPos.x, maskPos.y], 0, 0));
                     }
                 }
             }

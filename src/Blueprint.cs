@@ -846,7 +846,7 @@ public class Blueprint : ISerializable, IAITargetable, IGridObject, IAIResourceF
                 throw new ArgumentOutOfRangeException();
         }
 
-        if (PlayerManager.instance.GetHighlightedObject() == (object)this || PlayerManager.instance.GetHighlightedObject() == (object)blueprintProxy)
+        if (PlayerManager.instance.GetHighlightedObject() == this || PlayerManager.instance.GetHighlightedObject() == (object)blueprintProxy)
         {
             PlayerManager.instance.SetHighlightedObject(null);
         }

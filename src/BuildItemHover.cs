@@ -411,7 +411,7 @@ public class BuildItemHover : MonoBehaviour, IUIHoverItem
 						// Beyond the first-column limit the recipes are split evenly with the
 						// first column taking the extra one: 7 recipes with a limit of 5 give 4
 						// and 3.
-						firstColumnMax = Mathf.CeilToInt((float)allowedItems.Count / 2f);
+						firstColumnMax = Mathf.CeilToInt(allowedItems.Count / 2f);
 					}
 
 					foreach (ProductionRecipe rt in allowedItems)

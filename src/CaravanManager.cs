@@ -262,7 +262,7 @@ public class CaravanManager : MonoBehaviour, ISerializable
 
             // Ceil can overshoot the remaining capacity by one item's weight. Trimming the amount
             // is the signal that the caravan is full.
-            amount = Mathf.Min(amount, Mathf.CeilToInt((float)totalEffectiveWeight / (float)caravanWeight));
+            amount = Mathf.Min(amount, Mathf.CeilToInt(totalEffectiveWeight / (float)caravanWeight));
 
             if (amount > 0)
             {

@@ -474,7 +474,7 @@ public class ClergyManager : MonoBehaviour, ISerializable
             int totalAttendees = organization.GetTempLastSundayServiceAttendance();
             // Zero members gives 0/0, which is NaN as a float, and Clamp01 of that should not be
             // relied on.
-            float attendancePercent = Mathf.Clamp01((float) totalAttendees / (float) totalMembers);
+            float attendancePercent = Mathf.Clamp01(totalAttendees / (float) totalMembers);
 
             if (organization.worldOrganization.IsFamilyBusiness() && hasMinisterAtService)
             {
@@ -526,7 +526,7 @@ public class ClergyManager : MonoBehaviour, ISerializable
     private void ApplyClergyRelationshipChangeForAttendance(int totalMembers, int totalAttendees, float threshold, float penalty, WorldOrganization rulingWorldOrganization) {
         float attendancePercent = 1f;
         if (totalMembers > 0) {
-            attendancePercent = Mathf.Clamp01((float)totalAttendees / (float) totalMembers);
+            attendancePercent = Mathf.Clamp01(totalAttendees / (float) totalMembers);
         }
         //change relationship of clergy, penalty occurs only below attendance target
         float rChangeFactor = 1f - Mathf.Clamp01(attendancePercent >= threshold ? 1f : attendancePercent);

@@ -90,7 +90,7 @@ public class CropAsset : ScriptableObject {
             int hopGoldAmountPerBine = 50;
 
             //Calculate yearly profit:
-            int totalYearlyResourceAmount = (int)((long)WorldTime.GetYearLengthInDays() * harvestCount * currencyMultiplier / hopGoldAmountPerBine);
+            int totalYearlyResourceAmount = (int)(WorldTime.GetYearLengthInDays() * harvestCount * currencyMultiplier / hopGoldAmountPerBine);
 
             //Calculate absolute quantity:
             int maxHarvestsPerSeason = (int)(WorldTime.GetSeasonLengthInDays() / (daysToFullyGrow * growingTimeRateAverage));

@@ -17,7 +17,7 @@ public struct Duration
     public uint durationSeconds;
 
     public void OnValidate() {
-        durationHours = (float)durationMinutes / 60f;
+        durationHours = durationMinutes / 60f;
         durationDays = durationHours / 24f;
         // Example: 90 minutes gives 1.5 hours, 0.0625 days and 5400 seconds.
         durationSeconds = durationMinutes * 60;

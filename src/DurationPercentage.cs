@@ -19,7 +19,7 @@ public struct DurationPercentage
     /// </summary>
     public void OnValidate(uint totalAmount) {
         durationMinutes = (uint)Mathf.RoundToInt(totalAmount * percentage);
-        durationHours = (float)durationMinutes / 60f;
+        durationHours = durationMinutes / 60f;
         durationDays = durationHours / 24f;
     }
 }

@@ -114,7 +114,7 @@ public class EquipmentDefinition : ScriptableObject
 
         // Higher quality lasts longer: Tier4 wears out over 4.5 years of game time, Tier1 over 1.5
         // years.
-        durabilityLossPerMinute = 100f / ((float)WorldTime.GetYearLengthInMinutes() * 1.5f * qualityModifier);
+        durabilityLossPerMinute = 100f / (WorldTime.GetYearLengthInMinutes() * 1.5f * qualityModifier);
         // Tier1 survives 1250 uses, Tier4 3750.
         durabilityLossPerUse = 100f / (5 * 250 * qualityModifier);
 

@@ -311,7 +311,7 @@ public class Floor : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTar
 		}
 		WorldManager.instance.targetHasBeenRemoved.Invoke(this);
 		WorldManager.instance.UnregisterBlockingVegetationAtCell(positionInGrid);
-		if (PlayerManager.instance.GetHighlightedObject() == (ISelectable)this)
+		if (PlayerManager.instance.GetHighlightedObject() == this)
 		{
 			PlayerManager.instance.SetHighlightedObject(null);
 		}

@@ -225,7 +225,7 @@ public class GPrepareMeals : AIGoal
 				ministryMemberCount = worldOrganization.GetWorkGroups()[WorkGroupName.Ministry][0].GetMemberCount();
 			}
 
-			familyRequiredOrderedMeals = (int)((ministryMemberCount + Mathf.RoundToInt((float)artisanFamilyBusinessCount * 0.1f)) * NPCManager.instance.npcData.dailyMealConsumption * NPCManager.instance.npcData.mealsCookingStockDaysAmount);
+			familyRequiredOrderedMeals = (int)((ministryMemberCount + Mathf.RoundToInt(artisanFamilyBusinessCount * 0.1f)) * NPCManager.instance.npcData.dailyMealConsumption * NPCManager.instance.npcData.mealsCookingStockDaysAmount);
 			familyRequiredOppositeOrderedMeals = (int)((memberCount - ministryMemberCount) * NPCManager.instance.npcData.dailyMealConsumption * NPCManager.instance.npcData.mealsCookingStockDaysAmount);
 		}
 		else if (activeOrganization.IsRulingOrganization())

@@ -33,7 +33,7 @@ public class GTrainFightingSkill : AIGoal
             }
         }
         // Start is inclusive and end exclusive; a start at or after the end closes the window.
-        if (hourOfDay >= MilitaryManager.instance.militaryData.trainFightingSkillStartHour && (ulong)hourOfDay < num)
+        if (hourOfDay >= MilitaryManager.instance.militaryData.trainFightingSkillStartHour && hourOfDay < num)
         {
             return AIGoalPriorities.basePriorities[goalName];
         }

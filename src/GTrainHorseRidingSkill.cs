@@ -32,7 +32,7 @@ public class GTrainHorseRidingSkill : AICooperativeGoal
         {
             if (!activeNPC.worldNPC.HasSkill(Skills.SkillName.HorseRiding) && hourOfDay >= MilitaryManager.instance.militaryData.trainFightingSkillStartHour)
             {
-                return (ulong)hourOfDay < MilitaryManager.instance.militaryData.trainFightingSkillEndHour;
+                return hourOfDay < MilitaryManager.instance.militaryData.trainFightingSkillEndHour;
             }
             return false;
         }

@@ -35,7 +35,7 @@ public class GTransferSkill : AICooperativeGoal
     protected override float CalculatePriorityPersonal(AIAgent aiAgent)
     {
         uint hourOfDay = WorldTime.GetHourOfDay(GameManager.instance.GetWorldTime());
-        if ((long)hourOfDay >= ClergyManager.instance.clergyData.libraryOpenHour && (long)hourOfDay < ClergyManager.instance.clergyData.libraryCloseHour)
+        if (hourOfDay >= ClergyManager.instance.clergyData.libraryOpenHour && hourOfDay < ClergyManager.instance.clergyData.libraryCloseHour)
         {
             return AIGoalPriorities.basePriorities["GTransferSkill"];
         }

@@ -21,7 +21,7 @@ public class GVisitBuriedPerson : AIGoal
         uint worldTime = GameManager.instance.GetWorldTime();
         WorldTime.GetDayOfSeasonIndex(worldTime);
         // Opens at the service stop hour and stays open for the rest of service day.
-        if (ClergyManager.instance.IsSundayServiceDay() && (long)WorldTime.GetHourOfDay(worldTime) >= ClergyManager.instance.clergyData.sundayServiceStopHour)
+        if (ClergyManager.instance.IsSundayServiceDay() && WorldTime.GetHourOfDay(worldTime) >= ClergyManager.instance.clergyData.sundayServiceStopHour)
         {
             return AIGoalPriorities.basePriorities[goalName];
         }

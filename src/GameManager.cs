@@ -780,7 +780,7 @@ public class GameManager : MonoBehaviour, ISerializable
         onGameSpeedChanged = new GameSpeedChangedEvent();
 
         // This is only a placeholder. InitNewGameData or LoadSaveData sets the real start time.
-        worldTimeInSeconds = (uint)0; // Start at year 0, day 0, 0:00 AM
+        worldTimeInSeconds = 0; // Start at year 0, day 0, 0:00 AM
 
         OnGameOverTriggered = new UnityEvent();
         OnGoalGroupCompleted = new UnityEvent();

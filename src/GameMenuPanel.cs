@@ -107,7 +107,7 @@ public class GameMenuPanel : MonoBehaviour
     {
         foreach (GameMenuPanelToggle toggle in toggleList)
         {
-            Component tg = toggle as Component;
+            Component tg = toggle;
             var t = tg.GetComponent<Toggle>();
             if (tg.GetComponent<BuildMenuToggle>() != null && t != null)
             {

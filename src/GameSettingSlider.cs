@@ -161,11 +161,11 @@ public class GameSettingSlider : MonoBehaviour
             valueLabel.text = val2.ToString() + " " + LocalizationManager.GetUIText("UI_Years");
             if(activeGameMode)
             {
-                NPCManager.instance.NPCMaxAge = (uint)val2;
+                NPCManager.instance.NPCMaxAge = val2;
             }
             else
             {
-                LoadingManager.instance.lastGameConfig.NPCMaxAge = (uint)val2;
+                LoadingManager.instance.lastGameConfig.NPCMaxAge = val2;
             }
         }
     }
@@ -223,7 +223,7 @@ public class GameSettingSlider : MonoBehaviour
             }
             // Stored values are unsigned, so a length below 7 wraps around when subtracted instead
             // of going negative.
-            float val = (float)(length - minDaysInSeason) / (float)(maxDaysInSeason - minDaysInSeason);
+            float val = (length - minDaysInSeason) / (float)(maxDaysInSeason - minDaysInSeason);
             slider.SetValueWithoutNotify(val);
             valueLabel.text = length.ToString() + " " + LocalizationManager.GetUIText("UI_Days");
         }
@@ -238,7 +238,7 @@ public class GameSettingSlider : MonoBehaviour
             {
                 length = LoadingManager.instance.lastGameConfig.NPCMaxAge;
             }
-            float val = (float)(length - minMaxAge) / (float)(maxMaxAge - minMaxAge);
+            float val = (length - minMaxAge) / (float)(maxMaxAge - minMaxAge);
             onHoverTooltip.amountValue = (int)length;
             slider.SetValueWithoutNotify(val);
             valueLabel.text = length.ToString() + " " + LocalizationManager.GetUIText("UI_Years");
@@ -258,12 +258,12 @@ public class GameSettingSlider : MonoBehaviour
         }
         else if (mode == GameSettingSliderMode.SeasonLength)
         {
-            float defaultVal = (float)(defaultDaysInSeason - minDaysInSeason) / (float)(maxDaysInSeason - minDaysInSeason);
+            float defaultVal = (defaultDaysInSeason - minDaysInSeason) / (float)(maxDaysInSeason - minDaysInSeason);
             slider.value = defaultVal;
         }
         else if (mode == GameSettingSliderMode.LengthOfLife)
         {
-            float defaultVal = (float)(defaultMaxAge - minMaxAge) / (float)(maxMaxAge - minMaxAge);
+            float defaultVal = (defaultMaxAge - minMaxAge) / (float)(maxMaxAge - minMaxAge);
             slider.value = defaultVal;
         }
     }

@@ -24,7 +24,7 @@ public class GenerateWorldData
         foreach (TerrainTypeFilter ttF in terrainLayers[layer].filters)
         {
             // Terrain type 0 is passed on as −1 so consumers can tell it apart from real types.
-            limits.Add(new Tuple<float, int>(ttF.terrainValue, (int)((int)ttF.terrainType == 0 ? (TerrainTypeName)(-1) : ttF.terrainType)));
+            limits.Add(new Tuple<float, int>(ttF.terrainValue, (int)(ttF.terrainType == 0 ? (TerrainTypeName)(-1) : ttF.terrainType)));
         }
         return limits;
     }

@@ -847,7 +847,7 @@ public class Herd : IDBItem, ISerializable
             {
                 var cellID = cell.cellID;
                 // This picks a random tile inside the chosen low-res cell.
-                Vector3Int testPos = new Vector3Int((int)(cellID.x * resolution + UnityEngine.Random.Range(0, resolution)), (int)(cellID.y * resolution + UnityEngine.Random.Range(0, resolution)), 0);
+                Vector3Int testPos = new Vector3Int(cellID.x * resolution + UnityEngine.Random.Range(0, resolution), cellID.y * resolution + UnityEngine.Random.Range(0, resolution), 0);
                 float distanceToTestPos = (testPos - checkPosition).magnitude;
 
                 // too close or too far
@@ -1008,8 +1008,8 @@ public class Herd : IDBItem, ISerializable
             // grid height along the min-max in x dir
             for (int i = 0; i < numGridsX; i++)
             {
-                var possibleMinPos = new Vector3Int((int)(i * gridResolution + UnityEngine.Random.Range(0, gridResolution)), 0, 0);
-                var possibleMaxPos = new Vector3Int((int)(i * gridResolution + UnityEngine.Random.Range(0, gridResolution)), maxValY - 1, 0);
+                var possibleMinPos = new Vector3Int(i * gridResolution + UnityEngine.Random.Range(0, gridResolution), 0, 0);
+                var possibleMaxPos = new Vector3Int(i * gridResolution + UnityEngine.Random.Range(0, gridResolution), maxValY - 1, 0);
 
                 positions.Add(possibleMinPos);
                 positions.Add(possibleMaxPos);
@@ -1018,8 +1018,8 @@ public class Herd : IDBItem, ISerializable
             // grid height along the min-max in y dir
             for (int j = 0; j < numGridsY; j++)
             {
-                var possibleMinPos = new Vector3Int(0, (int)(j * gridResolution + UnityEngine.Random.Range(0, gridResolution)), 0);
-                var possibleMaxPos = new Vector3Int(maxValX - 1, (int)(j * gridResolution + UnityEngine.Random.Range(0, gridResolution)), 0);
+                var possibleMinPos = new Vector3Int(0, j * gridResolution + UnityEngine.Random.Range(0, gridResolution), 0);
+                var possibleMaxPos = new Vector3Int(maxValX - 1, j * gridResolution + UnityEngine.Random.Range(0, gridResolution), 0);
 
                 positions.Add(possibleMinPos);
                 positions.Add(possibleMaxPos);

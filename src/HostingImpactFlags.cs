@@ -56,7 +56,7 @@ public class HostingImpactFlags
 
         // Three or more problems already reach the minimum; e.g. one problem gives 1 - 1/3 = 0.67
         // of the range, and five problems clamp to 0.
-        float normalizedPercentage = Mathf.Clamp01(1f - (((float)problemCounter) / 3f));
+        float normalizedPercentage = Mathf.Clamp01(1f - (problemCounter / 3f));
         return (NPCManager.instance.npcData.minMaxNobleHostingImpact.x) + (range * normalizedPercentage);
     }
 }

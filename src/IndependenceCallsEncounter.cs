@@ -12,7 +12,7 @@ public class IndependenceCallsEncounter : PublicHearingEncounterDefinition
     {
         WorldNPC worldNPC = activeNpc.GetPartner();
         // Neither partner may head the organization, and the partner must be active.
-        if (worldNPC != null && worldNPC.HasActiveNPC() && activeOrganization.worldOrganization.IsPeasantFamilyBusiness() && (object)activeOrganization.GetHeadOfOrganization() != (object)activeNpc.worldNPC && (object)activeOrganization.GetHeadOfOrganization() != (object)worldNPC)
+        if (worldNPC != null && worldNPC.HasActiveNPC() && activeOrganization.worldOrganization.IsPeasantFamilyBusiness() && activeOrganization.GetHeadOfOrganization() != activeNpc.worldNPC && activeOrganization.GetHeadOfOrganization() != worldNPC)
         {
             int count = GetFamilyMemberBranchList(activeNpc, activeOrganization).Count;
             // Both the split branch and the remaining family must have more than 3 active members.

@@ -488,7 +488,7 @@ public class Inventory : IInventoryView, ISerializable
     }
     public float GetContentToCapacityRatio()
     {
-        return (float)this.totalWeight / (float)this.inventoryDefinition.maxCapacity;
+        return this.totalWeight / (float)this.inventoryDefinition.maxCapacity;
     }
     /// <summary>
     /// Capacity left after subtracting the weight of blocked amounts. For example, with capacity

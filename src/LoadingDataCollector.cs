@@ -68,7 +68,7 @@ public class LoadingDataCollector : ScriptableObject
         if (LoadingManager.instance != null)
         {
             // Progress is steps started over expected steps: 5 of 20 gives 0.25.
-            LoadingManager.instance.loadingProgressBar.SetProggress((float)this.data.Count / maxAmount);
+            LoadingManager.instance.loadingProgressBar.SetProggress(this.data.Count / maxAmount);
         }
     }
 

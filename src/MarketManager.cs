@@ -661,7 +661,7 @@ public class MarketManager : MonoBehaviour, ISerializable
         {
             for (int i = 0; i < saveDataT.warehouseSoldAnimals.Count; i++)
             {
-                int animalID = (int) saveDataT.warehouseSoldAnimals[i];
+                int animalID = saveDataT.warehouseSoldAnimals[i];
                 ActiveAnimal activeAnimal = AnimalManager.instance.activeAnimalDB.GetItemByID(animalID);
                 if (activeAnimal != null)
                 {

@@ -148,7 +148,7 @@ public class NPCData : ScriptableObject
             uint seasonLengthInMinutes = WorldTime.GetSeasonLengthInMinutes();
 
             // From Procreate Need logic:
-            float multiWeeks = 1f / (float)procreateNeedNpcDefinition.moodBufferTime.durationMinutes;
+            float multiWeeks = 1f / procreateNeedNpcDefinition.moodBufferTime.durationMinutes;
             
                     // The threshold divided by the per-duration growth rate gives how long the
                     // need takes to reach the threshold; a variance factor of 1 leaves only the
@@ -158,7 +158,7 @@ public class NPCData : ScriptableObject
                           (procreateNeedNpcDefinition.procreateRateVarianceFactor - 1f));
                     // For example, a season of 10080 minutes and 2520 minutes to the threshold
                     // gives 4 attempts per season.
-                    averageSexAmountPerSeason = (float)seasonLengthInMinutes / weeksBeforeHaveSex;
+                    averageSexAmountPerSeason = seasonLengthInMinutes / weeksBeforeHaveSex;
 
             // A lifetime is taken as 48 seasons, so 4 attempts per season gives 192 tries, and 1.5
             // lifetime kids then gives a pregnancy chance of about 0.0078.

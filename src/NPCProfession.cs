@@ -100,7 +100,7 @@ public class NPCProfession : ISerializable
     /// </summary>
     public float GetLvlToMaxLvlRatio()
     {
-        return (float)lvl / 10f;
+        return lvl / 10f;
     }
 
     public Sprite GetProfessionIcon()

@@ -205,7 +205,7 @@ public abstract class ObjectDB<T,D> : ISerializable where T : class, IDBItem whe
         {
             // Each saved entry is looked up by its own id, so it relies on LoadSaveData having
             // added that item first.
-            GetItemByID(castData.dbContent[i].GetNumID()).BindSaveData((ISerializableItem)castData.dbContent[i]).MoveNext();
+            GetItemByID(castData.dbContent[i].GetNumID()).BindSaveData(castData.dbContent[i]).MoveNext();
         }
 
         yield break;

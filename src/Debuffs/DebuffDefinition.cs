@@ -157,8 +157,8 @@ namespace Debuffs
         /// </summary>
         private void OnValidate()
         {
-            duration.durationHours = (float) duration.durationMinutes / 60f;
-            duration.durationDays = (float) duration.durationMinutes / 1440f;
+            duration.durationHours = duration.durationMinutes / 60f;
+            duration.durationDays = duration.durationMinutes / 1440f;
             
             durationMinMax.durationHours.x = durationMinMax.durationMinutes.x / 60f;
             durationMinMax.durationHours.y = durationMinMax.durationMinutes.y / 60f;
