@@ -48,7 +48,7 @@ public class PathingData : ScriptableObject {
         // Starting at 1 caps the result at 1 even when every terrain and the floor is faster.
         float worstSpeed = 1f;
         for (int i = 0; i < this.npcTerrainPathingData.Count; i++) {
-            TerrainTypeName terrainType = (TerrainTypeName)this.npcTerrainPathingData[i].terrainName;
+            TerrainTypeName terrainType = this.npcTerrainPathingData[i].terrainName;
             if (terrainType != TerrainTypeName.Mountain && terrainType != TerrainTypeName.Water && terrainType != TerrainTypeName.Undefined) {
                 worstSpeed = Mathf.Min(this.npcTerrainPathingData[i].pathingSpeed, worstSpeed);
             }

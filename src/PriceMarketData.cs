@@ -301,7 +301,7 @@ public class PriceMarketData : ISerializable
         float targetSupplyForYear = MarketManager.instance.marketData.desiredSoldStockPercentage * supply;
 
         // This holds 1/year length, the inverse of the year length, not the year length itself.
-        float yearLengh = 1f / (float)WorldTime.GetYearLengthInDays();
+        float yearLengh = 1f / WorldTime.GetYearLengthInDays();
         int numberOfItemsCanAfford = Mathf.Max(0, Mathf.CeilToInt((targetSupplyForYear - (demand + dailyAccumulatedSold * yearLengh)) / yearLengh));
 
         return numberOfItemsCanAfford;

@@ -755,7 +755,7 @@ public class PublicHearingManager :MonoBehaviour, ISerializable
     }
     public float GetPercentageToEncounterExpiration()
     {
-        return (float) GetDaysUntilExpiration() / (float) publicHearingData.delayedEncounterExpirationDays;
+        return GetDaysUntilExpiration() / (float) publicHearingData.delayedEncounterExpirationDays;
     }
 
     /// <summary>

@@ -460,9 +460,9 @@ public abstract class PurchaseBuildService : AIActivity
     /// </summary>
     protected override GOAPEdge TryCalculateContext(GOAPNode node)
     {
-        int marketStart = (int)MarketManager.instance.marketData.marketsOpenHour;
-        int marketEnd = (int)MarketManager.instance.marketData.marketsCloseHour;
-        int purchaseDelay = (int)MarketManager.instance.marketData.marketWaitToPurchaseHour;
+        int marketStart = MarketManager.instance.marketData.marketsOpenHour;
+        int marketEnd = MarketManager.instance.marketData.marketsCloseHour;
+        int purchaseDelay = MarketManager.instance.marketData.marketWaitToPurchaseHour;
         uint currentHour = WorldTime.GetHourOfDay(GameManager.instance.GetWorldTime());
         if (currentHour < marketStart + purchaseDelay || currentHour >= marketEnd)
             return null;

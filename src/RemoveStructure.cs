@@ -61,7 +61,7 @@ public abstract class RemoveStructure : AIActivity
 					}
 				}
 
-				return new GOAPPlanner.GOAPEdge(this, this.AIAgent, null, null, this.stateEffects, customPrecondtions, node, weight, buildableObject as IAITargetable, null);
+				return new GOAPPlanner.GOAPEdge(this, this.AIAgent, null, null, this.stateEffects, customPrecondtions, node, weight, buildableObject, null);
             }
         }
 
@@ -394,7 +394,7 @@ public class ACRemoveStructureClergy : RemoveStructure
                     }
                 }
 
-                return new GOAPPlanner.GOAPEdge(this, this.AIAgent, null, null, this.stateEffects, customPrecondtions, node, weight, buildableObject as IAITargetable, null);
+                return new GOAPPlanner.GOAPEdge(this, this.AIAgent, null, null, this.stateEffects, customPrecondtions, node, weight, buildableObject, null);
             }
         }
 

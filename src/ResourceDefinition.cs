@@ -140,7 +140,7 @@ public class ResourceDefinition : ScriptableObject
         // Guarded only for startingPrice 0. In that case weightToPrice keeps its previous value.
         if (startingPrice != 0)
         {
-            weightToPrice = (float)weightPerUnit / (float)startingPrice;
+            weightToPrice = weightPerUnit / (float)startingPrice;
         }
 
         // The total is recomputed from entries that other resources write into this list during
@@ -161,7 +161,7 @@ public class ResourceDefinition : ScriptableObject
         amountPerProduction = GetResourceProductionCostR(this, 1, ref recipeBasedProductionCost, ref estimatedProductionStepsAmount, ref productionTime, ref productionTimeWithProcessing);
         hoursToProduceRecipeWithProcessing = (float)productionTimeWithProcessing / 60 / 60;
         hoursToProduceItemWithProcessing = hoursToProduceRecipeWithProcessing / amountPerProduction;
-        hoursToProduceRecipe = (float)productionTime / 60f / 60f;
+        hoursToProduceRecipe = productionTime / 60f / 60f;
         hoursToProduceItem = hoursToProduceRecipe / amountPerProduction;
 
         hourlyProductionWithProcessing = amountPerProduction / hoursToProduceRecipeWithProcessing;
@@ -209,14 +209,14 @@ public class ResourceDefinition : ScriptableObject
 
         averageIngredientWeight = averageDividend == 0 ? 0 : productionCostWeight / averageDividend;
         // Yields infinity when there are no ingredients or their weight is 0.
-        productionWasteWeightRatio = (float)weightPerUnit / productionCostWeight;
+        productionWasteWeightRatio = weightPerUnit / productionCostWeight;
 
         // The subtraction is done in int and floored at 0 before the uint cast, so a loss never
         // wraps around.
         profitPerUnit = (uint)Mathf.Max(startingPrice - estimatedBaseResourceCost, 0);
         // Per-hour profit uses item time. A zero hoursToProduceItem gives infinity, or NaN when
         // profit is also 0.
-        hourlySalaryFromProduction = (float)profitPerUnit / hoursToProduceItem;
+        hourlySalaryFromProduction = profitPerUnit / hoursToProduceItem;
 
         // The tier's enum index plus one is the price floor before the tier bonus.
         float minimumBase = ((int)productionTier + 1);

@@ -192,7 +192,7 @@ public class Roof : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 		
 		WorldManager.instance.targetHasBeenRemoved.Invoke(this);
 		WorldManager.instance.UnregisterBlockingVegetationAtCell(positionInGrid);
-		if (PlayerManager.instance.GetHighlightedObject() == (ISelectable)this)
+		if (PlayerManager.instance.GetHighlightedObject() == this)
 		{
 			PlayerManager.instance.SetHighlightedObject(null);
 		}

@@ -481,13 +481,13 @@ public class RoyaltyManager : MonoBehaviour, ISerializable
 		// When nothing was requested, or the module is off, this part counts as fully met (1).
 		if(taxData.resourceValueRequested > 0)
 		{
-			resourceEvaluationValue = (float)taxData.resourceValueDelivered / (float)taxData.resourceValueRequested;
+			resourceEvaluationValue = taxData.resourceValueDelivered / (float)taxData.resourceValueRequested;
 		}
 
 		float combatPowerEvaluationValue = 1f;
 		if(taxData.combatPowerRequested > 0)
 		{
-			combatPowerEvaluationValue = (float)taxData.combatPowerDelivered / (float)taxData.combatPowerRequested;
+			combatPowerEvaluationValue = taxData.combatPowerDelivered / (float)taxData.combatPowerRequested;
 		}
 
 		float taxEvaluation = (royaltyData.resourceDeliveryImpact * resourceEvaluationValue) + (royaltyData.soldiersDeliveryImpact * combatPowerEvaluationValue);
@@ -707,7 +707,7 @@ public class RoyaltyManager : MonoBehaviour, ISerializable
 		customFamilyOption.isWaitingForSpawn = true;
 		// Arrival is set between 1 and 2 in-game days from now. The sum is computed as a float
 		// before the cast, so very large timestamps lose precision.
-		customFamilyOption.spawnTimestamp = (uint)((float)GameManager.instance.GetWorldTime() + (WorldTime.GetDayLengthInSeconds() * Random.Range(1f, 2f)));
+		customFamilyOption.spawnTimestamp = (uint)(GameManager.instance.GetWorldTime() + (WorldTime.GetDayLengthInSeconds() * Random.Range(1f, 2f)));
 		OnFavorPointsChange.Invoke();
 		SoundManager.instance.sfxSoundGroup.PlayClip(SFXName.Notify_GoalComplete);
 
@@ -865,7 +865,7 @@ public class RoyaltyManager : MonoBehaviour, ISerializable
 				favorPoints -= price;
 
 				familyOptions[index].isWaitingForSpawn = true;
-				familyOptions[index].spawnTimestamp = (uint)((float)GameManager.instance.GetWorldTime() + (WorldTime.GetDayLengthInSeconds() * Random.Range(1f, 2f)));
+				familyOptions[index].spawnTimestamp = (uint)(GameManager.instance.GetWorldTime() + (WorldTime.GetDayLengthInSeconds() * Random.Range(1f, 2f)));
 				OnFavorPointsChange.Invoke();
 				OnFavorFamiliesRefreshed.Invoke();
 				SoundManager.instance.sfxSoundGroup.PlayClip(SFXName.Notify_GoalComplete);

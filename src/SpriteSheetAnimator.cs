@@ -264,7 +264,7 @@ public class SpritesheetAnimator : MonoBehaviour
 
         // Duration at nominal speed: 8 frames at 4 fps is 2 s. Speed control and game speed are
         // not applied.
-        return ((float)currentAnimation.keyFrames.Length / (float)currentAnimation.framesPerSecond);
+        return (currentAnimation.keyFrames.Length / (float)currentAnimation.framesPerSecond);
     }
     #endregion
 }

@@ -1864,6 +1864,6 @@ public class Structure : MonoBehaviour, ISelectable, IAITargetable, IGridObject,
             }
         }
         // A position the structure does not cover returns no floor type.
-        return (FloorType)0;
+        return 0;
     }
 }

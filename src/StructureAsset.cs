@@ -963,7 +963,7 @@ public class StructureAsset : ScriptableObject, IBuildableObjectAsset, IBuildMen
             }
         }
 
-        return (FloorType)0;
+        return 0;
     }
 
     #endregion

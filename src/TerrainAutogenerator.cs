@@ -205,14 +205,14 @@ public class TerrainAutogenerator: ISerializable
     // In order to not change the other params in the testing data
     float terrainStrengthByDifficulty = 
       this.TerrainGenerationData.terrainRegenerationData.growthIncreasePerHour * 
-      (float)this.targetHours * GameManager.instance.GetDifficultyOptionMultiplier(DifficultyOption.TerrainGrowth);
+      this.targetHours * GameManager.instance.GetDifficultyOptionMultiplier(DifficultyOption.TerrainGrowth);
 
       
     float terrainStrengthByNeighbour = this.TerrainGenerationData.terrainRegenerationData.neighbourForestIncreasePerHour * this.targetHours;
 
     float weakenTerrainByDifficutly = 
       this.TerrainGenerationData.terrainRegenerationData.growthDecreasePerHour *
-      (float)this.targetHours * GameManager.instance.GetDifficultyOptionMultiplier(DifficultyOption.TerrainGrowth);
+      this.targetHours * GameManager.instance.GetDifficultyOptionMultiplier(DifficultyOption.TerrainGrowth);
 
     float weakedTerrainByNeighbor = this.TerrainGenerationData.terrainRegenerationData.neighbourNonForestDecreasePerHour *
       this.targetHours;

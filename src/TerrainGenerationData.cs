@@ -106,14 +106,14 @@ public class TerrainGenerationData : UnityEngine.ScriptableObject
             
             // Per-hour rate that takes growth from 0 to 1 over the whole authored day count.
             growthIncreasePerHour = 1f / (averageDaysForFreshGrassToBecomeFullGrownForest * WorldTime.hoursInDay);
-            growthDecreasePerHour = 1f / (averageDaysForFullGrownForestToBecomeBadGrass * (float)WorldTime.hoursInDay);
+            growthDecreasePerHour = 1f / (averageDaysForFullGrownForestToBecomeBadGrass * WorldTime.hoursInDay);
             
             // Stored as the extra on top of the base rate, so base plus this equals the neighbour
             // rate. Example: 30 base days and 20 with a neighbour give 1/20 - 1/30 = 1/60 per day
             // extra. The decrease below works the same way. A neighbour day count larger than the
             // base makes the extra negative.
             neighbourForestIncreasePerHour = 1f / (averageDaysForFreshGrassToBecomeFullGrownForestWithForestNeighbour * WorldTime.hoursInDay) - growthIncreasePerHour;
-            neighbourNonForestDecreasePerHour = 1f / (averageDaysForFullGrownForestToBecomeBadGrassWithNonForestNeighbour * (float)WorldTime.hoursInDay) - growthDecreasePerHour;
+            neighbourNonForestDecreasePerHour = 1f / (averageDaysForFullGrownForestToBecomeBadGrassWithNonForestNeighbour * WorldTime.hoursInDay) - growthDecreasePerHour;
 
             walkOverRecoveryPerHour = 1f / (averageDaysForClayToBecomeGrass * WorldTime.hoursInDay);
             // Sized so that the given number of walks in one day outweighs a full day's recovery
@@ -138,7 +138,7 @@ public class TerrainGenerationData : UnityEngine.ScriptableObject
             }
             
             // The yearly amount spread evenly over every hour of every counted season.
-            sandRecoveryPerHour = ((float)sandRecoveredClosestTilePerYear / ((float)(seasonCount * WorldTime.daysInSeason * WorldTime.hoursInDay)));
+            sandRecoveryPerHour = (sandRecoveredClosestTilePerYear / ((float)(seasonCount * WorldTime.daysInSeason * WorldTime.hoursInDay)));
         }
     }
 
@@ -257,7 +257,7 @@ public class TerrainGenerationData : UnityEngine.ScriptableObject
         
         for (; currentFill < goal; currentFill++)
         {
-            double densityProgress = (float)currentFill / (float)vegetationSpreadArea;
+            double densityProgress = currentFill / (float)vegetationSpreadArea;
             double densityChance = worldManager.GetDensityChance((float)densityProgress, maximumDensity);
             
             // Chance that any of unrandomized tile will get randomized

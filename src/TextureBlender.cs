@@ -42,7 +42,7 @@ public static class TextureBlender
             Color Cb = new Color(destination[i].r, destination[i].g, destination[i].b, 1);
             Color Cs = new Color(source[i].r, source[i].g, source[i].b, 1);
             PorterDuffValues mode = PorterDuffModes.GetMode(compositMode, aB, aT);
-            Cs = (1 - aB) * Cs + (aB * (Color)B(Cb, Cs));
+            Cs = (1 - aB) * Cs + (aB * B(Cb, Cs));
             texture[i] = (aT * mode.Fa) * Cs + (aB * mode.Fb) * Cb;
         }
         return texture;

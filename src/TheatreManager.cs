@@ -411,7 +411,7 @@ public class TheatreManager : MonoBehaviour, ISerializable
                     sumActorSkill += actor.worldNPC.GetProfessionLevel(NPCProfessionName.Acting);
                 }
             }
-            return ((float)sumActorSkill)/((float)actors.Count);
+            return sumActorSkill/((float)actors.Count);
         }
         return 0f;
     }

@@ -28,7 +28,7 @@ public class TreeInfoHover : MonoBehaviour, IUIHoverItem
 		label.text = LocalizationManager.GetDisplayName(treeName);
 		// Growing time is stored in minutes and shown in days to two decimals; 2880 minutes shows
 		// "2.00".
-		daysToGrow.text = LocalizationManager.GetUIText("UI_DaysToGrow") + " " + ((float)treeAsset.GetFullGrowingTimeInMinutes() / 60f / 24f).ToString("F2");
+		daysToGrow.text = LocalizationManager.GetUIText("UI_DaysToGrow") + " " + (treeAsset.GetFullGrowingTimeInMinutes() / 60f / 24f).ToString("F2");
 
 		// Wood output is always listed; fruit output and its seasons follow only for fruit trees.
 		foreach(var production in treeAsset.woodCuttingRecipe.production)

@@ -202,10 +202,10 @@ public class UIAccountingReportCookingTab : MonoBehaviour, IUITab {
         if (activeMembers.Count > 0) {
             // Average = meals / days / members, e.g. 90 excellent meals over 30 days for 3 members
             // shows "1.0".
-            excellentMealTargetAVG.text = (((float)excellentMeals / (float)totalSeasonTime) / (float)activeMembers.Count).ToString("F1");
-            goodMealTargetAVG.text = (((float)goodMeals / (float)totalSeasonTime) / (float)activeMembers.Count).ToString("F1");
-            normalMealTargetAVG.text = (((float)normalMeals / (float)totalSeasonTime) / (float)activeMembers.Count).ToString("F1");
-            simpleMealTargetAVG.text = (((float)simpleMeals / (float)totalSeasonTime) / (float)activeMembers.Count).ToString("F1");
+            excellentMealTargetAVG.text = ((excellentMeals / (float)totalSeasonTime) / activeMembers.Count).ToString("F1");
+            goodMealTargetAVG.text = ((goodMeals / (float)totalSeasonTime) / activeMembers.Count).ToString("F1");
+            normalMealTargetAVG.text = ((normalMeals / (float)totalSeasonTime) / activeMembers.Count).ToString("F1");
+            simpleMealTargetAVG.text = ((simpleMeals / (float)totalSeasonTime) / activeMembers.Count).ToString("F1");
         }
     }
 

@@ -58,7 +58,7 @@ public class UIAccountingReportResourcePriorityItem : MonoBehaviour
                                 {
                                         // Rounded up, for example priority 3 of a sum of 7 gives
                                         // 42.86, shown as "43%", so shares can total over 100.
-                                        probabilityPercentage = Mathf.CeilToInt(((float)currVal / (float)currentPrioritySum) * 100);
+                                        probabilityPercentage = Mathf.CeilToInt((currVal / (float)currentPrioritySum) * 100);
                                 }
 
                                 productionRatio.text = probabilityPercentage + "%";
@@ -187,7 +187,7 @@ public class UIAccountingReportResourcePriorityItem : MonoBehaviour
                 
                 if (currentPrioritySum > 0)
                 {
-                        probabilityPercentage = Mathf.CeilToInt(((float)currVal / (float)currentPrioritySum) * 100);
+                        probabilityPercentage = Mathf.CeilToInt((currVal / (float)currentPrioritySum) * 100);
                 }
 
                 productionRatio.text = probabilityPercentage + "%";

@@ -228,7 +228,7 @@ public class UIInventoryContextMenu : MonoBehaviour, IUIDialogue {
         animalitems = new Dictionary<AnimalName, AnimalListItem>();
         // The enum value 0 gets no row, so refresh code must skip it before indexing animalitems.
         foreach (var animal in Enum.GetValues(typeof(AnimalName))) {
-            if ((AnimalName) animal != (AnimalName) 0) {
+            if ((AnimalName) animal != 0) {
                 var item = Instantiate(animalItem, resourcesItemsContent.transform)
                     .GetComponent<AnimalListItem>();
                 item.SetAnimal((AnimalName) animal);
@@ -335,7 +335,7 @@ public class UIInventoryContextMenu : MonoBehaviour, IUIDialogue {
 			bool hasAnimals = false;
 			foreach (var animalSold in storefrontOwner.GetActiveOrganization().GetAnimalsSold()) {
 				// Skips the enum value 0, which has no row in animalitems.
-				if (animalSold.Key != (AnimalName) 0) { // check does not cover null type animals
+				if (animalSold.Key != 0) { // check does not cover null type animals
 					animalitems[animalSold.Key].SetAnimalAmount(animalSold.Value);
 					animalitems[animalSold.Key].UpdateAnimal();
 					if (animalSold.Value > 0) {

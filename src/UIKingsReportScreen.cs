@@ -282,7 +282,7 @@ public class UIKingsReportScreen : MonoBehaviour, IUIDialogue
             // division by zero.
             if (moneyTaxRequested)
             {
-                resourcesPercentage = Mathf.Clamp01((float)data.resourceValueDelivered / (float)data.resourceValueRequested);
+                resourcesPercentage = Mathf.Clamp01(data.resourceValueDelivered / (float)data.resourceValueRequested);
             }
             
             resourcesCompletedBar.SetBarValue01(resourcesPercentage, false);
@@ -301,7 +301,7 @@ public class UIKingsReportScreen : MonoBehaviour, IUIDialogue
             {
                 // The ratio is clamped, so delivering more than requested still fills the bar to
                 // exactly 1.
-                regimentsPercentage = Mathf.Clamp01((float)data.combatPowerDelivered / (float) data.combatPowerRequested);
+                regimentsPercentage = Mathf.Clamp01(data.combatPowerDelivered / (float) data.combatPowerRequested);
             }
             
             combatPowerRequested.text = $"{LocalizationManager.GetUIText("UI_RequestedCombatPower")} {data.combatPowerDelivered} / {data.combatPowerRequested}";

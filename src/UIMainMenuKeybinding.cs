@@ -75,7 +75,7 @@ public class UIMainMenuKeybinding : MonoBehaviour, IUIDialogue {
             if(actionCollection.asset.actionMaps[i].name == "Options" || actionCollection.asset.actionMaps[i].name.Equals("UI") || actionCollection.asset.actionMaps[i].name.Equals("Debug")) {
                 continue;
             }
-            GameObject groupHeader = Instantiate(headerTemplate, contentTransform.transform) as GameObject;
+            GameObject groupHeader = Instantiate(headerTemplate, contentTransform.transform);
             groupHeader.SetActive(true);
             groupHeader.GetComponentInChildren<TMP_Text>().text = $"{LocalizationManager.GetInputActionNameValue(actionCollection.asset.actionMaps[i].name)}";
             var groupWrapperObj = Instantiate(groupWrapper.gameObject, contentTransform.transform);
@@ -99,7 +99,7 @@ public class UIMainMenuKeybinding : MonoBehaviour, IUIDialogue {
                         // are listed, and plain bindings are skipped.
                         if (ia.expectedControlType.Equals("Vector2")) {
                             if (ib.isPartOfComposite) {
-                                GameObject rebindObj = Instantiate(rebindItemTemplate, groupContent) as GameObject;
+                                GameObject rebindObj = Instantiate(rebindItemTemplate, groupContent);
                                 UIMainMenuRebindActionItem rebindScript = rebindObj.GetComponent<UIMainMenuRebindActionItem>();
                                 rebindScript.SetAction(ia, j);
                                 rebindScript.SetActionText(LocalizationManager.GetInputActionName(ia, Utils.ConvertBindingNameToEnum(ib.name), actionBindingCount > 1 ? true : false));
@@ -107,7 +107,7 @@ public class UIMainMenuKeybinding : MonoBehaviour, IUIDialogue {
                                 rebinds.Add(rebindScript);
                             }
                         } else {
-                            GameObject rebindObj = Instantiate(rebindItemTemplate, groupContent) as GameObject;
+                            GameObject rebindObj = Instantiate(rebindItemTemplate, groupContent);
                             UIMainMenuRebindActionItem rebindScript = rebindObj.GetComponent<UIMainMenuRebindActionItem>();
                             rebindScript.SetAction(ia, j);
                             rebindScript.SetActionText(LocalizationManager.GetInputActionName(ia, Utils.ConvertBindingNameToEnum(ib.name), actionBindingCount > 1 ? true : false));

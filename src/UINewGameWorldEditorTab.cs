@@ -186,13 +186,13 @@ public class UINewGameWorldEditorTab : MonoBehaviour, IUITab
 		overlayInverted.onValueChanged.AddListener(OnOverlayInvertedValueChanged);
 
         // The river slider holds whole-number indexes into the LineType enum, from 0 to count - 1.
-        riverTypesCount = (int)Enum.GetValues(typeof(LineType)).Length;
+        riverTypesCount = Enum.GetValues(typeof(LineType)).Length;
         riverTypeSlider.minValue = 0;
         riverTypeSlider.maxValue = riverTypesCount - 1;
         riverTypeSlider.wholeNumbers = true;
         riverTypeSlider.onValueChanged.AddListener(OnRiverTypeSliderChanged);
 
-        seaTypesCount = (int)Enum.GetValues(typeof(SideType)).Length;
+        seaTypesCount = Enum.GetValues(typeof(SideType)).Length;
         seaTypeSlider.minValue = 0;
         seaTypeSlider.maxValue = seaTypesCount - 1;
         seaTypeSlider.onValueChanged.AddListener(OnSeaTypeSliderChanged);

@@ -210,7 +210,7 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                         {
                             // Time left is in seconds; dividing by 60, 60 and 24 gives days, so
                             // 129600 seconds shows as 1.5.
-                            float timeLeft = (float)PlayerManager.instance.settlementDebuffModule.GetDebuffDict()[component5.displayedDebuff.settlementDebuffType][0].GetTimeLeft() / 60f / 60f / 24f;
+                            float timeLeft = PlayerManager.instance.settlementDebuffModule.GetDebuffDict()[component5.displayedDebuff.settlementDebuffType][0].GetTimeLeft() / 60f / 60f / 24f;
                             text += $" ({timeLeft.ToString("F1")} {LocalizationManager.GetUIText("UI_DaysUntilExpiration")})";
                         }
                     }

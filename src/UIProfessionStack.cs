@@ -145,7 +145,7 @@ public class UIProfessionStack : MonoBehaviour, IUIDialogue
             // Guards against division by zero before any draw; e.g. 3 of 10 draws shows 30%.
             if(totalSelectedCounter > 0)
             {
-                prob = ((float)selectedCount / (float)totalSelectedCounter) * 100f;
+                prob = (selectedCount / (float)totalSelectedCounter) * 100f;
             }
            
             stackItem.Init(stack[i].first, stack[i].second, selectedCount, Mathf.RoundToInt(prob));

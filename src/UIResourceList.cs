@@ -40,10 +40,10 @@ public class UIResourceList : MonoBehaviour
                         if (!EconomyManager.instance.GetResourceDefinition(res).uncountable
                             && GameManager.instance.gameSettings.IsResourceObtainable(res))
                         {
-                            if ((EconomyManager.instance.GetResourceType(res) & resourceTypeFilter) != (ResourceType)0
+                            if ((EconomyManager.instance.GetResourceType(res) & resourceTypeFilter) != 0
                                 || resourceTypeFilter == (ResourceType)(-1))
                             {
-                                if ((EconomyManager.instance.GetResourceIngredient(res) & ingredientTypeFilter) != (CookingIngredient)0
+                                if ((EconomyManager.instance.GetResourceIngredient(res) & ingredientTypeFilter) != 0
                                 || ingredientTypeFilter == (CookingIngredient)(-1))
                                 {
                                     GameObject resourceItem0 = Instantiate(resourceItem.gameObject, this.transform);
@@ -64,9 +64,9 @@ public class UIResourceList : MonoBehaviour
 
             // The combined pie entry needs the Food flag and the MadeProduct flag set explicitly.
             // Since -1 has all bits set, the default "no filter" values pass both tests.
-            if ((resourceTypeFilter & ResourceType.Food) != (ResourceType)0)
+            if ((resourceTypeFilter & ResourceType.Food) != 0)
             {
-                if ((ingredientTypeFilter & CookingIngredient.MadeProduct) != (CookingIngredient)0)
+                if ((ingredientTypeFilter & CookingIngredient.MadeProduct) != 0)
                 {
                     // num is not incremented here, because this is the last item that can be
                     // added.

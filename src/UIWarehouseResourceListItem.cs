@@ -113,7 +113,7 @@ public class UIWarehouseResourceListItem : MonoBehaviour
 		{
 			// Age is at least 0.1 years, so a newborn never shows 0.0. It is formatted with en-US
 			// rules, giving a dot as the decimal separator.
-			float ageInYears = Mathf.Max(0.1f, (float)animal.activeAnimal.GetAgeInDays() / (float)WorldTime.GetYearLengthInDays());
+			float ageInYears = Mathf.Max(0.1f, animal.activeAnimal.GetAgeInDays() / (float)WorldTime.GetYearLengthInDays());
 			animalAge.text = ageInYears.ToString("F1", CultureInfo.CreateSpecificCulture("en-US")) + " " + LocalizationManager.GetUIText("UI_AgeYears");
 			isPregnant.gameObject.SetActive(animal.activeAnimal.IsPregnant());
 		}

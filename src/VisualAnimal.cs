@@ -91,7 +91,7 @@ public class VisualAnimal : MonoBehaviour, ISelectable
             {
                 // Hours are clamped at zero, then turned into days: 36 h shows as 1.5. Egg layers
                 // get no countdown.
-                float daysUntilBirth = Mathf.Max((float) this.activeAnimal.hoursTillBirth, 0f) / 24f;
+                float daysUntilBirth = Mathf.Max(this.activeAnimal.hoursTillBirth, 0f) / 24f;
                 // The culture is fixed to en-US so the decimal separator is always a dot, whatever
                 // the player's locale.
                 result += "\r\n" + LocalizationManager.GetUIText("UI_NPCTooltip_Pregnant1") + ": " + daysUntilBirth.ToString("F1", System.Globalization.CultureInfo.CreateSpecificCulture("en-US")) + " " + LocalizationManager.GetUIText("UI_NPCTooltip_Pregnant2");

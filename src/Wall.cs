@@ -338,11 +338,11 @@ public class Wall : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 		{
 			if (WorldManager.instance.mapData[positionInGrid.x, positionInGrid.y].roof == null)
 			{
-				hp = hp - ((float)deltaMinutes * WeatherManager.instance.GetDeteriorationNoRoofSpeed() * GameManager.instance.GetDifficultyOptionMultiplier(DifficultyOption.StructureDegradation));
+				hp = hp - (deltaMinutes * WeatherManager.instance.GetDeteriorationNoRoofSpeed() * GameManager.instance.GetDifficultyOptionMultiplier(DifficultyOption.StructureDegradation));
 			}
 			else
 			{
-				hp = hp - ((float)deltaMinutes * WeatherManager.instance.GetDeteriorationSpeed() * GameManager.instance.GetDifficultyOptionMultiplier(DifficultyOption.StructureDegradation));
+				hp = hp - (deltaMinutes * WeatherManager.instance.GetDeteriorationSpeed() * GameManager.instance.GetDifficultyOptionMultiplier(DifficultyOption.StructureDegradation));
 			}
 			hp = Mathf.Max(hp, 0);
 			DamageLevel newDamageLevel = DeteriorationUtils.GetDamageLevel(this);

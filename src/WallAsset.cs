@@ -61,7 +61,7 @@ public class WallAsset : ScriptableObject, IBuildMenuAsset, IBuildableObjectAsse
 			{
 				result.color = buildableTierDefinition.blueprintUnassignedColor;
 			}
-			buildingTileCache.Add(cacheKey, result as Tile);
+			buildingTileCache.Add(cacheKey, result);
 		}
 		return buildingTileCache[cacheKey];
 	}

@@ -611,8 +611,8 @@ public class WeatherManager : MonoBehaviour, ISerializable
 
                     Vector2 minMaxRotation = wE.minMaxRotation;
                     activeWeatherEffect.burstAnimatedRotation = (Random.Range(0, 2) * 2 - 1) * Mathf.Lerp(minMaxRotation.x, minMaxRotation.y, Random.Range(0.0f, 1.0f));
-                    activeWeatherEffect.animatedBurstMagnitude = Random.Range((float)activeClimate.weatherEffectBurstMinMaxMagnitude.x, (float)activeClimate.weatherEffectBurstMinMaxMagnitude.y);
-                    activeWeatherEffect.animatedBurstLengthSeconds = Random.Range((float)activeClimate.weatherEffectBurstMinMaxLengthInMinutes.x, (float)activeClimate.weatherEffectBurstMinMaxLengthInMinutes.y) * 60;
+                    activeWeatherEffect.animatedBurstMagnitude = Random.Range(activeClimate.weatherEffectBurstMinMaxMagnitude.x, (float)activeClimate.weatherEffectBurstMinMaxMagnitude.y);
+                    activeWeatherEffect.animatedBurstLengthSeconds = Random.Range(activeClimate.weatherEffectBurstMinMaxLengthInMinutes.x, (float)activeClimate.weatherEffectBurstMinMaxLengthInMinutes.y) * 60;
                     activeWeatherEffect.burstAnimatedTimeSeconds = 0.0f;
                 }
             }

@@ -21,7 +21,7 @@ public class WeightlessWageEncounter : PublicHearingEncounterDefinition
     {
         // Two normal meals per active member per day over a season; 3 members, 30 days, meal price
         // 5 gives 3*30*2*5 = 900.
-        return organization.GetActiveMembers().Count * (int)WorldTime.daysInSeason * 2 * (int)EconomyManager.instance.GetResourceBasePrice(ResourceName.NormalMeal);
+        return organization.GetActiveMembers().Count * (int)WorldTime.daysInSeason * 2 * EconomyManager.instance.GetResourceBasePrice(ResourceName.NormalMeal);
     }
 
     public override bool CanRequestEncounter(ActiveNPC activeNpc, ActiveOrganization activeOrganization)
@@ -62,7 +62,7 @@ public class WeightlessWageEncounter : PublicHearingEncounterDefinition
                     zone = ownedZone;
                     // The offer is based on the required salary, not the current one, so it always
                     // at least meets the requirement when the range is non-negative.
-                    val = (int)Mathf.RoundToInt(seasonalStewardrySalary * (1 + Random.Range(randomMinMaxStewardryIncreasePercentage.x, randomMinMaxStewardryIncreasePercentage.y)));
+                    val = Mathf.RoundToInt(seasonalStewardrySalary * (1 + Random.Range(randomMinMaxStewardryIncreasePercentage.x, randomMinMaxStewardryIncreasePercentage.y)));
                     break;
                 }
             }

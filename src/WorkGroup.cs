@@ -551,7 +551,7 @@ public class WorkGroup : IDBItem, ISerializable, IAgentFilter
                 && workGroupDefinition.workGroupName == WorkGroupName.Soldiers
                 && members.Count != 0
                 && 
-                ((int)GameManager.instance.gameMode != (int)GameMode.Tutorial ||
+                (GameManager.instance.gameMode != (int)GameMode.Tutorial ||
                 GameManager.instance.IsGoalGroupActive(GoalGroupName.SendSoldierToWar))
                 ;
         }

@@ -2719,7 +2719,7 @@ public class WorldManager : MonoBehaviour, ISerializable
                 {
                     // This is the share of free cells in the area already taken by other
                     // vegetation. For example, 3 plants over 12 free cells gives 0.25.
-                    float percentageFilled = (float)spreadingMapSpot.otherVegetationWithinVegetationSpreadArea /
+                    float percentageFilled = spreadingMapSpot.otherVegetationWithinVegetationSpreadArea /
                                              (float)freeVegSpace;
                     var chanceByDensity =
                         GetDensityChance(percentageFilled,vegetationMaxFilledAreaPercentageByTerrainDict[terrainTypeName]);

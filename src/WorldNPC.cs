@@ -1114,7 +1114,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
             bool moneyIsImportant = ImportantPersonManager.instance.ImportantPersonExists(ImportantPersonType.MasterOfCoin);
             // The Master of Coin bonus multiplies the contributed value and is rounded up. Without
             // that person the multiplier is 1.
-            totalAmount = Mathf.CeilToInt((float)totalAmount * (moneyIsImportant ? RoyaltyManager.instance.royaltyData.masterOfCoinBonus : 1));
+            totalAmount = Mathf.CeilToInt(totalAmount * (moneyIsImportant ? RoyaltyManager.instance.royaltyData.masterOfCoinBonus : 1));
 
             deliveryContextData.valueContributed = totalAmount;
 
@@ -1123,7 +1123,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
             bool isForRoyalFamily = holdingDelivery.deliveryReceiver.IsRoyalFamily();
             if (holdingDelivery.linkedQuest?.questType is QuestTypeDelivery questTypeDelivery)
             {
-                int moneyBonus = Mathf.CeilToInt((float)questTypeDelivery.moneyReward * (moneyIsImportant ? RoyaltyManager.instance.royaltyData.masterOfCoinBonus : 1));
+                int moneyBonus = Mathf.CeilToInt(questTypeDelivery.moneyReward * (moneyIsImportant ? RoyaltyManager.instance.royaltyData.masterOfCoinBonus : 1));
                 deliveryContextData.moneyReward = moneyBonus;
                 if (isForRoyalFamily)
                 {
@@ -1152,7 +1152,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
                 // Outside a quest, a delivery improves the relationship in proportion to its base
                 // gold value. For example, 300 gold with a base amount of 100 and a bonus of 0.05
                 // per base amount gives +0.15.
-                relationshipChange = (((float)totalAmount) / NPCManager.instance.relationshipData.baseAmountForRelationshipChange) * NPCManager.instance.relationshipData.relationshipDonationBonusPerBaseAmountGold;
+                relationshipChange = (totalAmount / NPCManager.instance.relationshipData.baseAmountForRelationshipChange) * NPCManager.instance.relationshipData.relationshipDonationBonusPerBaseAmountGold;
             }
 
             deliveryContextData.relationshipBonus = relationshipChange;
@@ -1437,7 +1437,7 @@ public class WorldNPC : ISerializable, IInventoryOwner, IHasInventory, IDBItem, 
         uint worldAgeInYears = baseNPC.GetAgeInYears();
         if (worldAgeInYears < NPCManager.instance.GetAdulthoodStartAge())
         {
-            maxHPMultiplier = 0.6f + (0.3f * ((float)worldAgeInYears / (float)NPCManager.instance.GetAdulthoodStartAge()));
+            maxHPMultiplier = 0.6f + (0.3f * (worldAgeInYears / (float)NPCManager.instance.GetAdulthoodStartAge()));
         }
         else if (worldAgeInYears >= NPCManager.instance.GetOldStartAge())
         {

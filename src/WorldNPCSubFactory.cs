@@ -53,7 +53,7 @@ public class WorldNPCSubFactory
         {
             // For adults it rises by 0.05 per year past adulthood: 0.5 at the start and 1.0 ten
             // years later. It can pass 1 if old age begins later than that.
-            probabilityLikeParent = 0.5f + ((((float)age - (float)NPCManager.instance.GetAdulthoodStartAge()) / 10f) * 0.5f);
+            probabilityLikeParent = 0.5f + (((age - (float)NPCManager.instance.GetAdulthoodStartAge()) / 10f) * 0.5f);
         }
         else
         {

@@ -373,7 +373,7 @@ public class WorldOrganization : ISerializable, IDBItem
         // never reads as unhappy.
         float happinessValue = 1f;
         if (npcCount != 0) {
-            happinessValue = happinessTotal / (float)npcCount; 
+            happinessValue = happinessTotal / npcCount; 
         }
         
         return happinessValue;
@@ -585,7 +585,7 @@ public class WorldOrganization : ISerializable, IDBItem
         //Wealth
         this.wealthClass = (WealthClass)castedSaveData.wealthClass;
         // A class of 0 (none) is mapped to Poor so that every loaded organization has a usable wealth class.
-        if (this.wealthClass == (WealthClass)0) {
+        if (this.wealthClass == 0) {
             this.wealthClass = WealthClass.Poor;
         }
         this.totalLastDayFamilyWealth = castedSaveData.totalLastDayFamilyWealth;

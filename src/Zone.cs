@@ -1018,7 +1018,7 @@ public class Zone : ISerializable, IHasInventory, IDBItem
 
         if (tenure != null)
         {
-            if ((int)tenure.GetTenureType() == (int)ZoneTenure.TenureType.socage)
+            if (tenure.GetTenureType() == (int)ZoneTenure.TenureType.socage)
             {
                 NotificationManager.instance.TriggerTutorialTip(TutorialTipTrigger.SocageType);
 

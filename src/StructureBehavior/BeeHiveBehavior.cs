@@ -231,7 +231,7 @@ namespace StructureBehavior
             // in winter never fills.
             if (this.beesVisible && this.filledAmount < 1f)
             {
-                float fillAmount = this.increaseRatePerMinute * (float)deltaMinutes;
+                float fillAmount = this.increaseRatePerMinute * deltaMinutes;
 
                 switch (sesonName)
                 {

@@ -93,7 +93,7 @@ namespace StructureBehavior
                 return false;
             }
             filledLvl += amount;
-            parent.SetSetID(Mathf.CeilToInt(((float)filledLvl / (float)animationRate)));
+            parent.SetSetID(Mathf.CeilToInt((filledLvl / (float)animationRate)));
             return true;
         }
 
@@ -107,7 +107,7 @@ namespace StructureBehavior
                 return false;
             }
             filledLvl -= amount;
-            parent.SetSetID(Mathf.CeilToInt(((float)filledLvl / (float)animationRate)));
+            parent.SetSetID(Mathf.CeilToInt((filledLvl / (float)animationRate)));
             return true;
         }
 

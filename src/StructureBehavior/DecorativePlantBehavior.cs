@@ -141,7 +141,7 @@ namespace StructureBehavior
                     if (WorldTime.GetSeasonOfYearIndex(GameManager.instance.GetWorldTime()) == 3)
                     {
                         // Season index 3 halves growth, so a 10-minute tick adds 5 minutes.
-                        minutesGrowing += (uint)((float)minutesPassed * 0.5f); //slows during winter
+                        minutesGrowing += (uint)(minutesPassed * 0.5f); //slows during winter
                     }
                     else
                     {

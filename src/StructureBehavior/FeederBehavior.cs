@@ -471,7 +471,7 @@ namespace StructureBehavior
                 // A refill is requested below 25% of capacity by food weight. refillWeight counts
                 // only food, so non-food content still takes up space that this figure does not
                 // account for.
-                return (float)foodWeight / (float)IInventoryView.GetCapacity() < 0.25f;
+                return foodWeight / (float)IInventoryView.GetCapacity() < 0.25f;
             }
             refillWeight = 0;
             return false;

@@ -32,7 +32,7 @@ namespace StructureBehavior
 
             // Recipe time is stored in seconds but the timer counts in-game minutes, so this
             // divides by 60. For example, a 14400 second recipe gives 240 minutes.
-            totalFilteringTime = (int)((float)EconomyManager.instance.productionRecipesLibrary["FilterWort"].recipeTimeTotalInSeconds / 60f);
+            totalFilteringTime = (int)(EconomyManager.instance.productionRecipesLibrary["FilterWort"].recipeTimeTotalInSeconds / 60f);
         }
 
         // Serializing

@@ -148,7 +148,7 @@ namespace StructureBehavior
             {
                 // S4 shows the full stack of inventory parts; the count shown is then set by which
                 // parts are active.
-                animator.SetState("R" + rotation.ToString() + "S" + (int)4); //Set last frame to see how many inventory parts to display
+                animator.SetState("R" + rotation.ToString() + "S" + 4); //Set last frame to see how many inventory parts to display
             }
             // The minute tick is only subscribed after loading, so the shaft does not animate or
             // time before then.
@@ -313,7 +313,7 @@ namespace StructureBehavior
 
             // Bands: above 0.9 shows 4, above 0.6 shows 3, above 0.3 shows 2, any weight shows 1,
             // empty shows 0. A capacity of 0 gives NaN or infinity.
-            float weightMultiplier = ((float)inv.GetTotalWeight() / (float)inv.GetCapacity());
+            float weightMultiplier = (inv.GetTotalWeight() / (float)inv.GetCapacity());
             if (weightMultiplier > 0.9f)
             {
                 ToggleInventoryAnimators(4);
@@ -499,7 +499,7 @@ namespace StructureBehavior
 
             //If the inventory is at least 90% full, don't mine
             Inventory inv = (Inventory)parent.GetInventory();
-            float weightMultiplier = ((float)inv.GetTotalWeight() / (float)inv.GetCapacity());
+            float weightMultiplier = (inv.GetTotalWeight() / (float)inv.GetCapacity());
             // Stops at 90% full, the same threshold at which all four inventory parts show.
             if (weightMultiplier >= 0.9f)
             {

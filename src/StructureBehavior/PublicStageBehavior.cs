@@ -136,12 +136,12 @@ namespace StructureBehavior
         {
             ActiveNPC npc = AIAgent.AIAgentType as ActiveNPC;
             // The comparison is made as object so that it checks reference identity only.
-            if ((object)npc == demesneRepresentativeOccupier)
+            if (npc == demesneRepresentativeOccupier)
             {
                 demesneRepresentativeOccupier = null;
             }
 
-            if ((object)npc == executionerOccupier)
+            if (npc == executionerOccupier)
             {
                 executionerOccupier = null;
             }

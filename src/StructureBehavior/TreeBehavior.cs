@@ -116,10 +116,10 @@ namespace StructureBehavior
             behaviorSaveData.growthLvl = growthLvl;
             behaviorSaveData.minutesGrowing = minutesGrowing;
             behaviorSaveData.activeSeason = activeSeason;
-            behaviorSaveData.fruitsGrowingTimer = (int)fruitsGrowingTimer;
-            behaviorSaveData.fruitsFallTimer = (int)fruitsFallTimer;
-            behaviorSaveData.fruitsOnGround = (int)fruitsOnGround;
-            behaviorSaveData.fruitsDegradeTimer = (int)fruitsDegradeTimer;
+            behaviorSaveData.fruitsGrowingTimer = fruitsGrowingTimer;
+            behaviorSaveData.fruitsFallTimer = fruitsFallTimer;
+            behaviorSaveData.fruitsOnGround = fruitsOnGround;
+            behaviorSaveData.fruitsDegradeTimer = fruitsDegradeTimer;
 
             if (treeAsset != null)
                 behaviorSaveData.treeName = (int)treeAsset.treeName;
@@ -146,11 +146,11 @@ namespace StructureBehavior
             }
 
             minutesGrowing = behaviorSaveData.minutesGrowing;
-            activeSeason = (uint)behaviorSaveData.activeSeason;
-            fruitsGrowingTimer = (int)behaviorSaveData.fruitsGrowingTimer;
-            fruitsFallTimer = (int)behaviorSaveData.fruitsFallTimer;
-            fruitsOnGround = (int)behaviorSaveData.fruitsOnGround;
-            fruitsDegradeTimer = (int)behaviorSaveData.fruitsDegradeTimer;
+            activeSeason = behaviorSaveData.activeSeason;
+            fruitsGrowingTimer = behaviorSaveData.fruitsGrowingTimer;
+            fruitsFallTimer = behaviorSaveData.fruitsFallTimer;
+            fruitsOnGround = behaviorSaveData.fruitsOnGround;
+            fruitsDegradeTimer = behaviorSaveData.fruitsDegradeTimer;
 
             yield break;
         }
@@ -261,8 +261,8 @@ namespace StructureBehavior
                     growTime = treeAsset.GetFruitGrowTimeMinutes();
                     // Hanging time is half the growth time, and rotting time is half the hanging
                     // time. For example, a growth time of 1000 gives 500 and then 250.
-                    fallTime = (int)((float)growTime * 0.5f);
-                    degradeTime = (int)((float)fallTime * 0.5f);
+                    fallTime = (int)(growTime * 0.5f);
+                    degradeTime = (int)(fallTime * 0.5f);
                 }
 
                 // This simulates a tree that has been bearing fruit since the season began. The
@@ -271,13 +271,13 @@ namespace StructureBehavior
                 if (randomizeGrowingAndFruits && CanHaveFruitsNow())
                 {
                     int currSeasonProgress = (int)WorldTime.GetMinutesOfSeason(GameManager.instance.GetWorldTime());
-                    currSeasonProgress += Random.Range(0, (int)((float)WorldTime.GetSeasonLengthInMinutes() * 0.1f)); // cause then fruits are birthed and are direct growing
-                    fruitsGrowingTimer = Random.Range(growTime, (int)((float)growTime * 1.1f)) - currSeasonProgress;
+                    currSeasonProgress += Random.Range(0, (int)(WorldTime.GetSeasonLengthInMinutes() * 0.1f)); // cause then fruits are birthed and are direct growing
+                    fruitsGrowingTimer = Random.Range(growTime, (int)(growTime * 1.1f)) - currSeasonProgress;
                     // The growing stage has already passed, so the leftover time is carried into
                     // the hanging stage.
                     if (fruitsGrowingTimer <= 0)
                     {
-                        fruitsFallTimer = fruitsGrowingTimer + Random.Range(fallTime, (int)((float)fallTime * 1.1f));
+                        fruitsFallTimer = fruitsGrowingTimer + Random.Range(fallTime, (int)(fallTime * 1.1f));
                         // The hanging stage has also passed. One stage is picked at random,
                         // weighted by its length, and restarted with a random remaining time.
                         if (fruitsFallTimer <= 0)
@@ -289,12 +289,12 @@ namespace StructureBehavior
                             // falten
                             if (potentialGroundFruits > growTime)
                             {
-                                fruitsFallTimer = Random.Range(0, (int)((float)fallTime * 1.1f));
+                                fruitsFallTimer = Random.Range(0, (int)(fallTime * 1.1f));
                             }
                             // wachsen
                             else
                             {
-                                fruitsGrowingTimer = Random.Range(0, (int)((float)growTime * 1.1f));
+                                fruitsGrowingTimer = Random.Range(0, (int)(growTime * 1.1f));
                             }
 
                             // am boden
@@ -574,12 +574,12 @@ namespace StructureBehavior
                 if (seasonProgress >= 0.9f)
                 {
                     float progressChancePerMinute = 5
-                        / (144f * (float)WorldTime.GetSeasonLengthInDays());
+                        / (144f * WorldTime.GetSeasonLengthInDays());
 
-                    float inverseProgressChancePerMinute = Mathf.Pow(1 - progressChancePerMinute, (float)minutesPassed);
+                    float inverseProgressChancePerMinute = Mathf.Pow(1 - progressChancePerMinute, minutesPassed);
                     if (Random.value >= inverseProgressChancePerMinute)
                     {
-                        activeSeason = (uint)(calcActiveSeason + 1) % 4;
+                        activeSeason = (calcActiveSeason + 1) % 4;
                         needsSpriteRefresh = true;
                     }
                 }
@@ -623,14 +623,14 @@ namespace StructureBehavior
                         fruitsGrowingTimer -= (int)minutesPassed;
                         if (fruitsGrowingTimer <= 0)
                         {
-                            fruitsFallTimer = Random.Range(fallTime, (int)((float)fallTime * 1.1f));
+                            fruitsFallTimer = Random.Range(fallTime, (int)(fallTime * 1.1f));
                             needsSpriteRefresh = true;
                         }
                     }
 
                     // create fruits if birth condition is met an no skipTimer is going
                     if (CanHaveFruitsNow() && fruitsGrowingTimer <= 0 && fruitsFallTimer <= 0 && roof == null)
-                        fruitsGrowingTimer = Random.Range(growTime, (int)((float)growTime * 1.1f));
+                        fruitsGrowingTimer = Random.Range(growTime, (int)(growTime * 1.1f));
                 }
 
 

@@ -40,7 +40,7 @@ namespace StructureBehavior
             isFull = false;
             // Seconds are converted to game minutes and truncated. For example, 150 s gives 2
             // minutes. A recipe under 60 s gives 0, so it is finished as soon as it is inserted.
-            minutesForSingleCraft = (int)((float)recipe.recipeTimeTotalInSeconds / 60f);
+            minutesForSingleCraft = (int)(recipe.recipeTimeTotalInSeconds / 60f);
             this.requiresRunningForProgress = requiresRunningForProgress;
             this.hasSeparateRunningVisual = hasSeparateRunningVisual;
             this.onRunningSFX = onRunningSFX;

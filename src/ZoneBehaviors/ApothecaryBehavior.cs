@@ -168,7 +168,7 @@ namespace ZoneBehaviors {
                 return true;
             }
             // Example: 3 planted in 4 pots with ignore 0.25 gives 0.75 >= 0.75, so over the limit.
-            return ((float)soilPlantingZone.GetAmountPlanted() / (float)soilTargets.Count) >= (1f - soilPlantingZone.GetIgnoreSoilPercentage());
+            return (soilPlantingZone.GetAmountPlanted() / (float)soilTargets.Count) >= (1f - soilPlantingZone.GetIgnoreSoilPercentage());
         }
         public bool HarvestPlantedCrop(CropName cropName) {
             // Harvest, plant and remove all change the count by exactly one.

@@ -312,7 +312,7 @@ namespace ZoneBehaviors
 
             // For example, with 20 spots and an ignore percentage of 0.25, planting stops once 15
             // are planted, since 15/20 = 0.75 >= 1 - 0.25.
-            return (float)soilPlantingZone.GetAmountPlanted() / (float)soilTargets.Count >= 1.0f - soilPlantingZone.GetIgnoreSoilPercentage();
+            return soilPlantingZone.GetAmountPlanted() / (float)soilTargets.Count >= 1.0f - soilPlantingZone.GetIgnoreSoilPercentage();
         }
 
         public bool HarvestPlantedCrop(CropName cropName)

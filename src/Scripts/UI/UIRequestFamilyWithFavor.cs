@@ -201,7 +201,7 @@ namespace Scripts.UI
         void SetFamilyRefreshTimer()
         {
             // World time is in seconds, shown in days; e.g. 43200 seconds remaining shows "0.50".
-            float remainingTime = (float)(RoyaltyManager.instance.nextFamilyRefreshTimestamp - GameManager.instance.GetWorldTime()) / 86400f;
+            float remainingTime = (RoyaltyManager.instance.nextFamilyRefreshTimestamp - GameManager.instance.GetWorldTime()) / 86400f;
             // A fixed culture keeps the decimal point regardless of the player's locale.
             favorPointRefreshTimer.text = remainingTime.ToString("F2",
             CultureInfo.CreateSpecificCulture("en-US")) + " " + LocalizationManager.GetUIText("UI_timeBeforeRefresh");
@@ -333,7 +333,7 @@ namespace Scripts.UI
                     {
                         // Clamped at 0 so a passed spawn time never shows a negative countdown.
                         int timeLeft = Mathf.Max(0, (int)(generatedOption.spawnTimestamp - GameManager.instance.GetWorldTime()));
-                        float remainingTime = (float)timeLeft / 86400f;
+                        float remainingTime = timeLeft / 86400f;
                         familyArrivesIn.text = remainingTime.ToString("F2",
                         CultureInfo.CreateSpecificCulture("en-US")) + " " + LocalizationManager.GetUIText("UI_king_arrivingIn");
                         // Once the time is up the panel refreshes to reflect the spawn.
