@@ -67,7 +67,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         if (AIAgent.needs[AgentNeedName.Procreate].IsActive() && ageGroup == NPCAgeGroup.Adult)
         {
             ProcreateNeedNPCDefinition procreateNeedDefinition = AIAgent.needs[AgentNeedName.Procreate].GetNeedDefinition() as ProcreateNeedNPCDefinition;
-            float singleMinuteGain = 1.0f / (float)procreateNeedDefinition.moodBufferTime.durationMinutes;
+            float singleMinuteGain = 1.0f / procreateNeedDefinition.moodBufferTime.durationMinutes;
             AIAgent.needs[AgentNeedName.Procreate].IncreaseNeed(
                 minutesPassed * (MathUtils.RollChance(procreateNeedDefinition.multiplyProcreateChance) ? (singleMinuteGain * procreateNeedDefinition.procreateRateVarianceFactor) : singleMinuteGain));
         }
@@ -116,13 +116,13 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                 // to a rate between 1/x and 1/y of the scaled durations. Example: durations of 600
                 // and 120 minutes with a curve value of 0.5 give about 0.005 per minute, so 10
                 // minutes lowers body temperature by about 0.05.
-                temperatureChange = -minutesPassed * Mathf.Lerp(1.0f / (float)temperatureDurationMinMaxSensitive.x, 1.0f / (float)temperatureDurationMinMaxSensitive.y, NPCManager.instance.npcData.temperatureByDistanceChangeCurve.Evaluate(tempDistance));
+                temperatureChange = -minutesPassed * Mathf.Lerp(1.0f / temperatureDurationMinMaxSensitive.x, 1.0f / temperatureDurationMinMaxSensitive.y, NPCManager.instance.npcData.temperatureByDistanceChangeCurve.Evaluate(tempDistance));
             }
             else if (outsideTemperature > tempTolerance.y && AIAgent.bodyTemperature >= -0.01f)
             {
                 //Getting hot
                 float tempDistance = (outsideTemperature - tempTolerance.y) / NPCManager.instance.npcData.lowerUpperTemperatureRangeForBodyTemperatureChange.y;
-                temperatureChange = minutesPassed * Mathf.Lerp(1.0f / (float)temperatureDurationMinMaxSensitive.x, 1.0f / (float)temperatureDurationMinMaxSensitive.y, NPCManager.instance.npcData.temperatureByDistanceChangeCurve.Evaluate(tempDistance));
+                temperatureChange = minutesPassed * Mathf.Lerp(1.0f / temperatureDurationMinMaxSensitive.x, 1.0f / temperatureDurationMinMaxSensitive.y, NPCManager.instance.npcData.temperatureByDistanceChangeCurve.Evaluate(tempDistance));
             } else
             {
                 //Recovering temperature
@@ -136,11 +136,11 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 
             if (AIAgent.bodyTemperature >= 0.99f)
             {
-                AIAgent.ReceiveDamage((float)minutesPassed / (float)stableTemperatureDefinition.fullHPTemperatureDamageDuration.durationMinutes, AIAgentDamageType.Hyperthermia);
+                AIAgent.ReceiveDamage(minutesPassed / (float)stableTemperatureDefinition.fullHPTemperatureDamageDuration.durationMinutes, AIAgentDamageType.Hyperthermia);
             }
             else if (AIAgent.bodyTemperature <= -0.99f)
             {
-                AIAgent.ReceiveDamage((float)minutesPassed / (float)stableTemperatureDefinition.fullHPTemperatureDamageDuration.durationMinutes, AIAgentDamageType.Hypothermia);
+                AIAgent.ReceiveDamage(minutesPassed / (float)stableTemperatureDefinition.fullHPTemperatureDamageDuration.durationMinutes, AIAgentDamageType.Hypothermia);
             }
 
         }
@@ -244,7 +244,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         }
 
         //Should use a simple multiplier instaed
-        beautyChange = beautyChangeMultiplier * minutesPassed / (float)beautyNeedDefinition.moodBufferRegenTime.durationMinutes;
+        beautyChange = beautyChangeMultiplier * minutesPassed / beautyNeedDefinition.moodBufferRegenTime.durationMinutes;
 
         AIAgent.needs[AgentNeedName.Beauty].ChangeNeed(beautyChange);
 
@@ -316,7 +316,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
                 float relativeStatus = activeOrganization.GetRelativeStatus(worldTime);
                 // A positive relative status lowers the need and a negative one raises it, scaled
                 // so a status of 1 clears the buffer in moodBufferTime.
-                AIAgent.needs[AgentNeedName.Status].ChangeNeed((float)minutesPassed * -relativeStatus / (float)AIAgent.needs[AgentNeedName.Status].GetNeedDefinition().moodBufferTime.durationMinutes);
+                AIAgent.needs[AgentNeedName.Status].ChangeNeed(minutesPassed * -relativeStatus / AIAgent.needs[AgentNeedName.Status].GetNeedDefinition().moodBufferTime.durationMinutes);
             }
         }
 
@@ -339,7 +339,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
         // matches depends on how HasDebuff treats a combined flag value; health regenerates only
         // while it returns false.
         if (!worldNPC.debuffModule.HasDebuff(AgentDebuffType.Hypothermia | AgentDebuffType.Hyperthermia | AgentDebuffType.Starving)) {
-            AIAgent.RegenerateHealth((float)minutesPassed * GameManager.instance.gameSettings.healthRegenerationPerMinute);
+            AIAgent.RegenerateHealth(minutesPassed * GameManager.instance.gameSettings.healthRegenerationPerMinute);
         }
         
 

@@ -795,7 +795,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         }
         // Gives the attendance share of members. For example, 3 of 4 attending gives 0.75. With no
         // attendees it is 0, so an empty family never divides by zero.
-        float currentAttendancePercentage = currentAttendeceAmount > 0 ? (float)currentAttendeceAmount / (float)activeFamilyMembers.Count : 0f;
+        float currentAttendancePercentage = currentAttendeceAmount > 0 ? currentAttendeceAmount / (float)activeFamilyMembers.Count : 0f;
         // Trims the history to 3 entries before adding, so at most the last 4 services are
         // averaged.
         while (previousSundayServiceAttendence.Count > 3) {

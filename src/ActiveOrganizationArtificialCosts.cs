@@ -102,7 +102,7 @@ public partial class ActiveOrganization {
 				//Replace later with real calculation?
 				var weightPerMeal = NPCManager.instance.npcData.weightPerMeal;
 				// Meals rounded up from weight. E.g. 25 weight at 10 per meal prices 3 meals.
-				var totalMealsPlanned = Mathf.CeilToInt((float)(buyFoodInfo.normalAnyIngredientWeight + buyFoodInfo.normalNonMostIngredientWeight) / (float)weightPerMeal);
+				var totalMealsPlanned = Mathf.CeilToInt((buyFoodInfo.normalAnyIngredientWeight + buyFoodInfo.normalNonMostIngredientWeight) / (float)weightPerMeal);
 				goldValue += MarketManager.instance.GetMarketPrice(ResourceName.NormalMeal) * totalMealsPlanned;
 			} else {
 				var totalExcellentWeightLeft = 0;
@@ -111,7 +111,7 @@ public partial class ActiveOrganization {
 				}
 				//Replace later with real calculation?
 				var weightPerMeal = NPCManager.instance.npcData.weightPerMeal;
-				var totalMealsPlanned = Mathf.CeilToInt((float)(totalExcellentWeightLeft) / (float)weightPerMeal);
+				var totalMealsPlanned = Mathf.CeilToInt(totalExcellentWeightLeft / (float)weightPerMeal);
 				goldValue += MarketManager.instance.GetMarketPrice(ResourceName.ExcellentMeal) * totalMealsPlanned;
 			}
 
@@ -410,7 +410,7 @@ public partial class ActiveOrganization {
 					var unitWeight = EconomyManager.instance.GetResourceWeight(item.first);
 					// Whole units, rounded up and capped at what is held. E.g. 7 weight needed
 					// with unit weight 3 takes 3 units, or fewer if only fewer are held.
-					var numNeededConsume = Mathf.Min(Mathf.CeilToInt((float)volumeRequired / (float)unitWeight), item.second);
+					var numNeededConsume = Mathf.Min(Mathf.CeilToInt(volumeRequired / (float)unitWeight), item.second);
 					if(numNeededConsume > 0) {
 						suppliesList.Add(new ResourceCostTuple(item.first, numNeededConsume));
 						volumeRequired -= unitWeight * numNeededConsume;
@@ -498,7 +498,7 @@ public partial class ActiveOrganization {
 		if(forestFeedersCount != 0) {
 			// Rounded capacity weight is integer-divided by one straw unit's weight, so the
 			// fraction is dropped.
-			var forestFeederNeededStrawWeight = Mathf.RoundToInt((float)(forestFeedersCount * EconomyManager.instance.GetInventoryDefinition(InventoryType.Feeder).maxCapacity)) / EconomyManager.instance.GetResourceWeight(ResourceName.Straw);
+			var forestFeederNeededStrawWeight = Mathf.RoundToInt(forestFeedersCount * EconomyManager.instance.GetInventoryDefinition(InventoryType.Feeder).maxCapacity) / EconomyManager.instance.GetResourceWeight(ResourceName.Straw);
 			if(forestFeederNeededStrawWeight > 0) {
 				if(costDict.ContainsKey(ResourceName.Straw)) {
 					costDict[ResourceName.Straw] += forestFeederNeededStrawWeight;
@@ -547,7 +547,7 @@ public partial class ActiveOrganization {
 						var totalAmountBuyEstimate = invAmount + contractedAmount + Mathf.Min(0, yesterdayProducedAmount - costedAmount) - taxedAmount;
 						if(totalAmountUpdate > 0 && totalAmountBuyEstimate > 0) {
 							//Calculate the number of materials needed
-							var requiredMat = Mathf.CeilToInt((float)neededFeederWeight / (float)EconomyManager.instance.GetResourceWeight(resName));
+							var requiredMat = Mathf.CeilToInt(neededFeederWeight / (float)EconomyManager.instance.GetResourceWeight(resName));
 							var purchaseAmount = Mathf.Min(requiredMat, totalAmountBuyEstimate);
 							if(purchaseAmount > 0) {
 								if(costDict.ContainsKey(resName)) {

@@ -876,7 +876,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
         }
         // Returns days left in the settling-decision window, rounded to one decimal. With a
         // 2880-minute window and the timer at -720, (−720 + 2880) / 1440 = 1.5 days.
-        return Mathf.RoundToInt((leaveVillageTimer - hourTimer) / (float)(WorldTime.hoursInDay * 60) * 10f) / 10f;
+        return Mathf.RoundToInt((leaveVillageTimer - hourTimer) / (WorldTime.hoursInDay * 60) * 10f) / 10f;
     }
 
     public float GetPercentageToEncounterExpiration()

@@ -141,7 +141,7 @@ public partial class ActiveOrganization : ISerializable, IHasInventory, IResourc
             // member, over current per-person demand. Example: consumption 40, share 30/60 gives
             // 20; 2 members gives 10; demand 5 gives 2.0, meaning twice the demand was used.
             float percentageDemanded =
-                (float)zoneResourceConsumptionAmount *
+                zoneResourceConsumptionAmount *
                 ((float)(costTupleData.second * prioritizedResource.producedAmount) /
                  zoneProductionMaterialCostDict[costTupleData.first.resourceName])
                 / subMemberCount

@@ -339,7 +339,7 @@ public partial class UIPopulationBook : MonoBehaviour, IUIDialogue {
 			selectedEquipmentAvailableAmountInfo.text = LocalizationManager.GetUIText("UI_SelectedEquipmentAmountAvailable") + " " + PlayerManager.instance.GetActiveRulingOrganization().GetInventory().GetFreeResourceAmount(equipment.resourceConnection.resourceName);
 			// weightPerUnit is divided by 1000 to give kilograms with one decimal, and en-US
 			// forces a dot separator. For example, 2500 becomes "2.5".
-			weightInfo.text = LocalizationManager.GetUIText("UI_EquipmentWeight") + ": " + ((float)equipment.resourceConnection.weightPerUnit / 1000f).ToString("F1", CultureInfo.CreateSpecificCulture("en-US")) + " " + LocalizationManager.GetUIText("KilogramLabel");
+			weightInfo.text = LocalizationManager.GetUIText("UI_EquipmentWeight") + ": " + (equipment.resourceConnection.weightPerUnit / 1000f).ToString("F1", CultureInfo.CreateSpecificCulture("en-US")) + " " + LocalizationManager.GetUIText("KilogramLabel");
 			if (equipment.equipmentType == EquipmentType.RangedWeapon) {
 				// Bonuses are fractions shown as whole numbers. For example, 0.15 becomes 15,
 				// rounded.

@@ -240,7 +240,7 @@ public partial class UIPopulationBook : UnityEngine.MonoBehaviour, IUIDialogue
     {
         // Reference comparison is used, so only a different organization or work group object
         // counts as a change. Equipment edits survive reloads of the same selection.
-        bool selectionChanged = (object)worldOrganization != (object)selectedWorldOrganization || (object)workGroup != (object)selectedWorkGroup;
+        bool selectionChanged = worldOrganization != selectedWorldOrganization || workGroup != selectedWorkGroup;
         if (selectionChanged && prioritizedEquipmentWasModified)
         {
             // The deferred retry captures all the original arguments, so the same page load
