@@ -58,26 +58,26 @@ public class ACCookIngredientInCauldron : AIActivity
 		{
 			return null;
 		}
-		List<IAITargetable> list2 = new List<IAITargetable>();
+		List<IAITargetable> cauldronsWithIngredients = new List<IAITargetable>();
 		for (int i = 0; i < list.Count; i++)
 		{
 			// The "as Structure" result is dereferenced directly, so every entry in allTargets
 			// must be a Structure.
 			if ((list[i] as Structure).GetStructureBehavior() is StructureBehavior.CauldronBehavior cauldronBehavior && cauldronBehavior.HasMealIngredients() && !list[i].IsOrHasPlannedReservers(AIAgent))
 			{
-				list2.Add(list[i]);
+				cauldronsWithIngredients.Add(list[i]);
 			}
 		}
-		if (list2.Count == 0)
+		if (cauldronsWithIngredients.Count == 0)
 		{
 			return null;
 		}
 		List<ResourceCostTuple> consumption = DeepCopyConsumption();
 		// The consumption copy is passed by ref so target selection can adjust it for this node
 		// without changing the shared transaction.
-		IAITargetable iAITargetable = TryGetBestTargetByInventory(list2, ref consumption, node);
-		if (iAITargetable == null) return null;
-		return new GOAPPlanner.GOAPEdge(this, iAITargetable, consumption, transaction.production, stateEffects, statePreconditions, node, weight);
+		IAITargetable bestTarget = TryGetBestTargetByInventory(cauldronsWithIngredients, ref consumption, node);
+		if (bestTarget == null) return null;
+		return new GOAPPlanner.GOAPEdge(this, bestTarget, consumption, transaction.production, stateEffects, statePreconditions, node, weight);
 	}
 
 	/// <summary>
@@ -91,19 +91,19 @@ public class ACCookIngredientInCauldron : AIActivity
 		{
 			return null;
 		}
-		List<IAITargetable> list2 = new List<IAITargetable>();
+		List<IAITargetable> cauldronsWithIngredients = new List<IAITargetable>();
 		for (int i = 0; i < list.Count; i++)
 		{
 			if ((list[i] as Structure).GetStructureBehavior() is StructureBehavior.CauldronBehavior cauldronBehavior && cauldronBehavior.HasMealIngredients())
 			{
-				list2.Add(list[i]);
+				cauldronsWithIngredients.Add(list[i]);
 			}
 		}
-		if (list2.Count == 0)
+		if (cauldronsWithIngredients.Count == 0)
 		{
 			return null;
 		}
-		return SortTargetsByDistance(list2, AIAgent.posInGrid);
+		return SortTargetsByDistance(cauldronsWithIngredients, AIAgent.posInGrid);
 	}
 
 	protected override IEnumerator ExecuteActivitySteps()

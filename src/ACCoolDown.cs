@@ -29,26 +29,26 @@ public class ACCoolDown : AIActivity
 
 	protected override GOAPPlanner.GOAPEdge TryCalculateContext(GOAPPlanner.GOAPNode node)
 	{
-		ActiveNPC obj = AIAgent.AIAgentType as ActiveNPC;
+		ActiveNPC npc = AIAgent.AIAgentType as ActiveNPC;
 		// A body temperature of zero or below means the NPC is not overheated, so this activity
 		// does not apply.
-		if (obj.AIAgent.bodyTemperature <= 0f)
+		if (npc.AIAgent.bodyTemperature <= 0f)
 		{
 			return null;
 		}
 		Vector3Int posInGrid = AIAgent.GetPosInGrid();
 		// Tolerance is a min/max pair; y is the upper limit, and a spot counts as cool when its
 		// temperature is below y.
-		Vector2 vector = NPCManager.instance.npcData.defaultMinMaxTemperatureTolerance + obj.GetTemperatureToleranceChangeByEquipmentAndOccupation();
+		Vector2 temperatureTolerance = NPCManager.instance.npcData.defaultMinMaxTemperatureTolerance + npc.GetTemperatureToleranceChangeByEquipmentAndOccupation();
 		// If the agent already stands below the upper tolerance, moving would not help.
-		if (WeatherManager.instance.GetTemperatureAtPosition(posInGrid) < vector.y)
+		if (WeatherManager.instance.GetTemperatureAtPosition(posInGrid) < temperatureTolerance.y)
 		{
 			return null;
 		}
 		List<IAITargetable> validTargetsAroundAreaFireplace = TargetableUtils.GetValidTargetsAroundAreaFireplace(AIAgent.GetPosInGrid(), AIAgent);
 		for (int i = 0; i < validTargetsAroundAreaFireplace.Count; i++)
 		{
-			if (WeatherManager.instance.GetTemperatureAtPosition(validTargetsAroundAreaFireplace[i].GetPosInGrid()) < vector.y)
+			if (WeatherManager.instance.GetTemperatureAtPosition(validTargetsAroundAreaFireplace[i].GetPosInGrid()) < temperatureTolerance.y)
 			{
 				// One cooler nearby spot is enough to plan; the actual tile is picked later.
 				return new GOAPPlanner.GOAPEdge(this, AIAgent, null, null, stateEffects, statePreconditions, node, weight);
@@ -60,25 +60,25 @@ public class ACCoolDown : AIActivity
 	protected override List<IAITargetable> TryGetValidTargets(Dictionary<ResourceName, int> targetProduction)
 	{
 		List<IAITargetable> list = new List<IAITargetable>();
-		ActiveNPC obj = AIAgent.AIAgentType as ActiveNPC;
-		Vector2 vector = NPCManager.instance.npcData.defaultMinMaxTemperatureTolerance + obj.GetTemperatureToleranceChangeByEquipmentAndOccupation();
-		List<IAITargetable> list2 = new List<IAITargetable>();
+		ActiveNPC npc = AIAgent.AIAgentType as ActiveNPC;
+		Vector2 temperatureTolerance = NPCManager.instance.npcData.defaultMinMaxTemperatureTolerance + npc.GetTemperatureToleranceChangeByEquipmentAndOccupation();
+		List<IAITargetable> coolTargets = new List<IAITargetable>();
 		Vector3Int posInGrid = AIAgent.GetPosInGrid();
 		List<Vector3Int> randomFireplaceListOfCircle = WorldManager.instance.randomFireplaceListOfCircle;
 		for (int i = 0; i < randomFireplaceListOfCircle.Count; i++)
 		{
-			Vector3Int vector3Int = posInGrid + randomFireplaceListOfCircle[i];
+			Vector3Int cell = posInGrid + randomFireplaceListOfCircle[i];
 			// A tile qualifies when it is inside the map, walkable (friction not 0), reservable,
 			// and cooler than the upper tolerance.
-			if (WorldManager.IsWithinMapBoundaries(vector3Int) && WorldManager.instance.mapData[vector3Int.x, vector3Int.y].GetNPCFriction() != 0f && WorldManager.instance.mapData[vector3Int.x, vector3Int.y].locationTargetable.CanReserve() && WeatherManager.instance.GetTemperatureAtPosition(vector3Int) < vector.y)
+			if (WorldManager.IsWithinMapBoundaries(cell) && WorldManager.instance.mapData[cell.x, cell.y].GetNPCFriction() != 0f && WorldManager.instance.mapData[cell.x, cell.y].locationTargetable.CanReserve() && WeatherManager.instance.GetTemperatureAtPosition(cell) < temperatureTolerance.y)
 			{
-				list2.Add(WorldManager.instance.mapData[vector3Int.x, vector3Int.y].locationTargetable);
+				coolTargets.Add(WorldManager.instance.mapData[cell.x, cell.y].locationTargetable);
 			}
 		}
 		// Shuffling spreads agents over different cool tiles instead of all choosing the same
 		// first offset.
-		Utils.RandomizeList(list2);
-		list.AddRange(list2);
+		Utils.RandomizeList(coolTargets);
+		list.AddRange(coolTargets);
 		if (list.Count == 0)
 		{
 			return null;
@@ -95,8 +95,8 @@ public class ACCoolDown : AIActivity
 		Needs.StableTemperatureAgentNeedDefinition temperatureDefinition = AIAgent.needs[Needs.AgentNeedName.StableTemperature].GetNeedDefinition() as Needs.StableTemperatureAgentNeedDefinition;
 		// The estimate for the progress bar is 60 × (excess temperature) × recovery minutes. For
 		// example, an excess of 2 with 5 minutes gives 600.
-		float num = 60f * (npc.AIAgent.bodyTemperature - temperatureDefinition.stopRegulateBodyTempAbsThreshold) * temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes;
-		float totalTime = num;
+		float targetTime = 60f * (npc.AIAgent.bodyTemperature - temperatureDefinition.stopRegulateBodyTempAbsThreshold) * temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes;
+		float totalTime = targetTime;
 		if (AIAgent.progressBar != null)
 		{
 			AIAgent.progressBar.Begin(totalTime, timePassed);
@@ -108,10 +108,10 @@ public class ACCoolDown : AIActivity
 		while (!executionInterrupted && WeatherManager.instance.GetTemperatureAtPosition(pos) < temperatureTolerance.y && npc.AIAgent.bodyTemperature > temperatureDefinition.stopRegulateBodyTempAbsThreshold)
 		{
 			yield return null;
-			float num2 = GameManager.instance.GetGameTimeSecondsDelta() / 60f;
+			float deltaMinutes = GameManager.instance.GetGameTimeSecondsDelta() / 60f;
 			// Each frame changes the temperature by at most delta-minutes ÷ recovery minutes in
 			// either direction, and never by more than returns it to 0.
-			float value = Mathf.Clamp(-npc.AIAgent.bodyTemperature, (0f - num2) / temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes, num2 / temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes);
+			float value = Mathf.Clamp(-npc.AIAgent.bodyTemperature, (0f - deltaMinutes) / temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes, deltaMinutes / temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes);
 			npc.AIAgent.bodyTemperature += value;
 		}
 		if (AIAgent.progressBar != null)

@@ -128,7 +128,7 @@ public class ACCraft : AIActivity
 		{
 			return null;
 		}
-		List<IAITargetable> list2 = new List<IAITargetable>();
+		List<IAITargetable> validTargets = new List<IAITargetable>();
 		if (storeTimeInTarget)
 		{
 			foreach (IAITargetable item in list)
@@ -143,37 +143,37 @@ public class ACCraft : AIActivity
 				{
 					if (!item.IsOrHasPlannedReservers(AIAgent))
 					{
-						list2.Add(item);
+						validTargets.Add(item);
 					}
 				}
 				else
 				{
-					list2.Add(item);
+					validTargets.Add(item);
 				}
 			}
 		}
 		else
 		{
-			foreach (IAITargetable item2 in list)
+			foreach (IAITargetable target in list)
 			{
 				if (requireNonReserved)
 				{
-					if (!item2.IsOrHasPlannedReservers(AIAgent))
+					if (!target.IsOrHasPlannedReservers(AIAgent))
 					{
-						list2.Add(item2);
+						validTargets.Add(target);
 					}
 				}
 				else
 				{
-					list2.Add(item2);
+					validTargets.Add(target);
 				}
 			}
 		}
-		if (list2.Count == 0)
+		if (validTargets.Count == 0)
 		{
 			return null;
 		}
-		return SortTargetsByDistance(list2, AIAgent.posInGrid);
+		return SortTargetsByDistance(validTargets, AIAgent.posInGrid);
 	}
 
 	protected override IEnumerator ExecuteActivitySteps()

@@ -131,19 +131,19 @@ public class ACCraftFromAgent : AIActivity
 		}
 		if (storeTimeInTarget)
 		{
-			List<IAITargetable> list2 = new List<IAITargetable>();
+			List<IAITargetable> validTargets = new List<IAITargetable>();
 			foreach (IAITargetable item in list)
 			{
 				if ((item as Structure).GetStructureBehavior() is StructureBehavior.InteractiveStructureBehavior interactiveStructureBehavior && interactiveStructureBehavior.CanProduceContext(craftedResource))
 				{
-					list2.Add(item);
+					validTargets.Add(item);
 				}
 			}
-			if (list2.Count == 0)
+			if (validTargets.Count == 0)
 			{
 				return null;
 			}
-			return SortTargetsByDistance(list2, AIAgent.posInGrid);
+			return SortTargetsByDistance(validTargets, AIAgent.posInGrid);
 		}
 		// Without contexts, reservation is not filtered here, even when requireNonReserved is set.
 		return SortTargetsByDistance(list, AIAgent.posInGrid);
