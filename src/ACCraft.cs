@@ -74,38 +74,38 @@ public class ACCraft : AIActivity
 			{
 				// storeTimeInTarget targets must be able to take this product's context, so a
 				// partly crafted item can resume at the same workshop.
-				IAITargetable iAITargetable = TryGetBestTargetByContext(craftedResource, list, node, requireNonReserved);
-				if (iAITargetable == null)
+				IAITargetable targetByContext = TryGetBestTargetByContext(craftedResource, list, node, requireNonReserved);
+				if (targetByContext == null)
 				{
 					return null;
 				}
-				return new GOAPPlanner.GOAPEdge(this, iAITargetable, transaction.consumption, transaction.production, stateEffects, statePreconditions, node, weight);
+				return new GOAPPlanner.GOAPEdge(this, targetByContext, transaction.consumption, transaction.production, stateEffects, statePreconditions, node, weight);
 			}
-			IAITargetable iAITargetable2 = TryGetBestTarget(list, node, requireNonReserved);
-			if (iAITargetable2 == null)
+			IAITargetable bestTarget = TryGetBestTarget(list, node, requireNonReserved);
+			if (bestTarget == null)
 			{
 				return null;
 			}
-			return new GOAPPlanner.GOAPEdge(this, iAITargetable2, transaction.consumption, transaction.production, stateEffects, statePreconditions, node, weight);
+			return new GOAPPlanner.GOAPEdge(this, bestTarget, transaction.consumption, transaction.production, stateEffects, statePreconditions, node, weight);
 		}
 		// The consumption is copied so per-node adjustments made by target selection do not change
 		// the recipe's transaction.
 		List<ResourceCostTuple> consumption = DeepCopyConsumption();
 		if (storeTimeInTarget)
 		{
-			IAITargetable iAITargetable3 = TryGetBestTargetByContextAndInventory(craftedResource, list, ref consumption, node, requireNonReserved);
-			if (iAITargetable3 == null)
+			IAITargetable targetByContextAndInventory = TryGetBestTargetByContextAndInventory(craftedResource, list, ref consumption, node, requireNonReserved);
+			if (targetByContextAndInventory == null)
 			{
 				return null;
 			}
-			return new GOAPPlanner.GOAPEdge(this, iAITargetable3, consumption, transaction.production, stateEffects, statePreconditions, node, weight);
+			return new GOAPPlanner.GOAPEdge(this, targetByContextAndInventory, consumption, transaction.production, stateEffects, statePreconditions, node, weight);
 		}
-		IAITargetable iAITargetable4 = TryGetBestTargetByInventory(list, ref consumption, node, requireNonReserved);
-		if (iAITargetable4 == null)
+		IAITargetable targetByInventory = TryGetBestTargetByInventory(list, ref consumption, node, requireNonReserved);
+		if (targetByInventory == null)
 		{
 			return null;
 		}
-		return new GOAPPlanner.GOAPEdge(this, iAITargetable4, consumption, transaction.production, stateEffects, statePreconditions, node, weight);
+		return new GOAPPlanner.GOAPEdge(this, targetByInventory, consumption, transaction.production, stateEffects, statePreconditions, node, weight);
 	}
 
 	public override List<ResourceCostTuple> GetExecutionCost(IAITargetable target)

@@ -5303,11 +5303,11 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 	/// Only idle, unfainted agents react, with a chance based on distance. Fight-worthy agents are
 	/// also recorded as flee-worthy, so the agent can switch to fleeing.
 	/// </summary>
-	public void OnCombatInArea(Vector3Int vector3Int, List<AIAgent> fleeingAgents, List<AIAgent> fightingAgents)
+	public void OnCombatInArea(Vector3Int combatPos, List<AIAgent> fleeingAgents, List<AIAgent> fightingAgents)
 	{
 		if (!isFainted && combatState == CombatState.None)
 		{
-			float distance = (vector3Int - posInGrid).magnitude;
+			float distance = (combatPos - posInGrid).magnitude;
 
 			if (MathUtils.RollChance(AIManager.instance.fightingData.probabilityToResolveTriggeredCombatByDistance.Evaluate(distance)))
 			{
