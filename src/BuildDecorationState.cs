@@ -458,7 +458,7 @@ public class BuildDecorationState : StateMachineState<PlayerManagerState, Player
         //update preview offset
         cursorScript.UpdateOffestAndAccessPoints(translataToWorldSpace, buildObjectPrefab.GetRelativeAccessPoints());
     }
-    void OnChangeVisualActionPerformed(InputAction.CallbackContext obj)
+    void OnChangeVisualActionPerformed(InputAction.CallbackContext context)
     {
         // Variation changes are ignored in remove mode, where the cursor shows the erase tile.
         if (buildMode == BuildMode.Remove)

@@ -478,7 +478,7 @@ public class BuildStructureState : StateMachineState<PlayerManagerState, PlayerM
         cursorScript.UpdateOffestAndAccessPoints(translationVector, buildObjectPrefab.GetRelativeAccessPoints());
     }
 
-    private void OnChangeVisualActionPerformed(InputAction.CallbackContext obj)
+    private void OnChangeVisualActionPerformed(InputAction.CallbackContext context)
     {
         // Only the visual variation changes, so the offset and access points are not recomputed.
         if (buildMode == BuildMode.Remove) return;

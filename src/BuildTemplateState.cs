@@ -450,7 +450,7 @@ public class BuildTemplateState : StateMachineState<PlayerManagerState, PlayerMa
         UpdateCursorTilesByZoneVisibility(UIManager.instance.IsZoneVisible());
     }
 
-    void OnChangeVisualActionPerformed(InputAction.CallbackContext obj)
+    void OnChangeVisualActionPerformed(InputAction.CallbackContext context)
     {
     }
 

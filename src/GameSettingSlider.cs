@@ -140,32 +140,32 @@ public class GameSettingSlider : MonoBehaviour
         {
             // Rounded onto 7..30 days: 0.5 gives 7 + 11.5 = 18.5, which rounds to 18 because
             // RoundToInt rounds halves to even.
-            uint val2 = (uint)Mathf.RoundToInt(minDaysInSeason + val * (maxDaysInSeason - minDaysInSeason));
-            valueLabel.text = val2.ToString() + " " + LocalizationManager.GetUIText("UI_Days");
+            uint daysInSeason = (uint)Mathf.RoundToInt(minDaysInSeason + val * (maxDaysInSeason - minDaysInSeason));
+            valueLabel.text = daysInSeason.ToString() + " " + LocalizationManager.GetUIText("UI_Days");
             if(activeGameMode)
             {
-                WorldTime.UpdateDaysInSeason(val2);
+                WorldTime.UpdateDaysInSeason(daysInSeason);
             }
             else
             {
-                LoadingManager.instance.lastGameConfig.daysInSeason = val2;
+                LoadingManager.instance.lastGameConfig.daysInSeason = daysInSeason;
             }
         }
         else if (mode == GameSettingSliderMode.LengthOfLife)
         {
             // Rounded onto 5..50 years: 0.5 gives 5 + 22.5 = 27.5, which rounds to 28.
-            uint val2 = (uint)Mathf.RoundToInt(minMaxAge + val * (maxMaxAge - minMaxAge));
+            uint maxAge = (uint)Mathf.RoundToInt(minMaxAge + val * (maxMaxAge - minMaxAge));
             // The age tooltip reads this amount and refreshes every frame, so it follows the
             // slider as it is dragged.
-            onHoverTooltip.amountValue = (int)val2;
-            valueLabel.text = val2.ToString() + " " + LocalizationManager.GetUIText("UI_Years");
+            onHoverTooltip.amountValue = (int)maxAge;
+            valueLabel.text = maxAge.ToString() + " " + LocalizationManager.GetUIText("UI_Years");
             if(activeGameMode)
             {
-                NPCManager.instance.NPCMaxAge = val2;
+                NPCManager.instance.NPCMaxAge = maxAge;
             }
             else
             {
-                LoadingManager.instance.lastGameConfig.NPCMaxAge = val2;
+                LoadingManager.instance.lastGameConfig.NPCMaxAge = maxAge;
             }
         }
     }

@@ -250,7 +250,7 @@ public class PlayerManager : MonoBehaviour, ISerializable
 
     }
 
-    private void OnMutePerformed(InputAction.CallbackContext obj)
+    private void OnMutePerformed(InputAction.CallbackContext context)
     {
     }
 

@@ -169,28 +169,28 @@ public class QuestTypeDelivery : IQuestType
     /// </summary>
     public void LoadSaveData(string json)
     {
-        var obj = JsonUtility.FromJson<QuestTypeDeliverySaveData>(json);
+        var saveData = JsonUtility.FromJson<QuestTypeDeliverySaveData>(json);
         deliveryOrder = new Dictionary<ResourceName, int>();
-        difficultyVariant = obj.difficultyVariant;
+        difficultyVariant = saveData.difficultyVariant;
 
-        for (int i = 0; i < obj.deliverOrderID.Length; i++)
+        for (int i = 0; i < saveData.deliverOrderID.Length; i++)
         {
-            var deliverOrderModule = (ResourceName)obj.deliverOrderID[i];
+            var deliverOrderModule = (ResourceName)saveData.deliverOrderID[i];
             // Duplicate IDs in the save data would throw here, as Dictionary.Add rejects repeated
             // keys.
-            deliveryOrder.Add(deliverOrderModule, obj.deliveryOrderAmount[i]);
+            deliveryOrder.Add(deliverOrderModule, saveData.deliveryOrderAmount[i]);
         }
-        moneyReward = obj.moneyReward;
+        moneyReward = saveData.moneyReward;
     }
 
     public void BindSaveData(string json)
     {
-        var obj = JsonUtility.FromJson<QuestTypeDeliverySaveData>(json);
+        var saveData = JsonUtility.FromJson<QuestTypeDeliverySaveData>(json);
         // The delivery is looked up in the bind pass so it resolves only after all deliveries are
         // loaded.
-        if (obj.activeDeliveryID != -1)
+        if (saveData.activeDeliveryID != -1)
         {
-            activeDelivery = EconomyManager.instance.deliveryDB.GetItemByID(obj.activeDeliveryID);
+            activeDelivery = EconomyManager.instance.deliveryDB.GetItemByID(saveData.activeDeliveryID);
         }
         deliveryValue = 0;
         foreach (var deliverOrderModule in deliveryOrder)

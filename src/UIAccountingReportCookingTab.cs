@@ -62,29 +62,29 @@ public class UIAccountingReportCookingTab : MonoBehaviour, IUITab {
     /// unchanged, so clearing the field keeps the old value.
     /// </summary>
     public void OnExcellentMealChanged(string s) {
-        int num = 0;
-        if(int.TryParse(s, out num)) {
+        int mealsTarget = 0;
+        if(int.TryParse(s, out mealsTarget)) {
             // activeOrganization is only set in Refresh, so this assumes Refresh ran with an
             // organization before the field could be edited.
-            activeOrganization.excellentMealsTarget = num;
+            activeOrganization.excellentMealsTarget = mealsTarget;
         }
     }
     public void OnGoodMealChanged(string s) {
-        int num = 0;
-        if(int.TryParse(s, out num)) {
-            activeOrganization.goodMealsTarget = num;
+        int mealsTarget = 0;
+        if(int.TryParse(s, out mealsTarget)) {
+            activeOrganization.goodMealsTarget = mealsTarget;
         }
     }
     public void OnNormalMealChanged(string s) {
-        int num = 0;
-        if(int.TryParse(s, out num)) {
-            activeOrganization.normalMealsTarget = num;
+        int mealsTarget = 0;
+        if(int.TryParse(s, out mealsTarget)) {
+            activeOrganization.normalMealsTarget = mealsTarget;
         }
     }
     public void OnSimpleMealChanged(string s) {
-        int num = 0;
-        if(int.TryParse(s, out num)) {
-            activeOrganization.simpleMealsTarget = num;
+        int mealsTarget = 0;
+        if(int.TryParse(s, out mealsTarget)) {
+            activeOrganization.simpleMealsTarget = mealsTarget;
         }
     }
 

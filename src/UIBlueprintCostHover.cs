@@ -34,14 +34,14 @@ public class UIBlueprintCostHover : MonoBehaviour, IUIHoverItem
 	{
 		if (this.tooltip != null && this.tooltip.blueprint != null)
 		{
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
-			this.tooltip.blueprint.GetConstructionFeeParts(out num, out num2, out num3);
-			this.feeDisplay.SetMoney(num, false, false, null);
+			int fee = 0;
+			int cost = 0;
+			int discount = 0;
+			this.tooltip.blueprint.GetConstructionFeeParts(out fee, out cost, out discount);
+			this.feeDisplay.SetMoney(fee, false, false, null);
 			// Material cost shown is the second part minus the third, e.g. parts 100, 250 and 50
 			// display a fee of 100 and materials of 200.
-			this.materialCostDisplay.SetMoney(num2 - num3, false, false, null);
+			this.materialCostDisplay.SetMoney(cost - discount, false, false, null);
 		}
 	}
 

@@ -38,9 +38,9 @@ public class UIBlueprintSupplyHover : MonoBehaviour, IUIHoverItem
 			// would stack duplicates.
 			if (this.currentItems != null)
 			{
-				foreach (GameObject obj in this.currentItems)
+				foreach (GameObject item in this.currentItems)
 				{
-					UnityEngine.Object.Destroy(obj);
+					UnityEngine.Object.Destroy(item);
 				}
 			}
 			this.currentItems = new List<GameObject>();

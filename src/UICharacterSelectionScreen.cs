@@ -452,7 +452,7 @@ public class UICharacterSelectionScreen : MonoBehaviour, IUIDialogue, IUITab
         }
     }
 
-    private void OnContinuePerformed(InputAction.CallbackContext obj)
+    private void OnContinuePerformed(InputAction.CallbackContext context)
     {
         if (title.isFocused)
         {

@@ -396,9 +396,9 @@ public class UICheatDialogue : MonoBehaviour, IUIDialogue {
         // Rounds the share of members to a whole count after shuffling, so which members are hit
         // changes per click. Example: 7 members at a slider value of 0.5 gives RoundToInt(3.5) = 4
         // deprived members. A value of 0 deprives nobody, and a value of 1 deprives everyone.
-        int num = Mathf.RoundToInt(members.Count * percentage); 
+        int deprivedCount = Mathf.RoundToInt(members.Count * percentage); 
         int i = 0;
-        for (; i < num; i++) {
+        for (; i < deprivedCount; i++) {
             foreach (KeyValuePair<AgentNeedName, AgentNeed> kvp in members[i].AIAgent.needs) {
                 kvp.Value.SetNeedDeprevation(1f);
             }

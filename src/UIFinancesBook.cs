@@ -86,12 +86,12 @@ public class UIFinancesBook : MonoBehaviour, IUIDialogue
         NPCManager.instance.OnActiveNPCSpawn.AddListener(OnActiveNPCSpawn);
     }
 
-    private void OnActiveNPCSpawn(ActiveNPC arg0)
+    private void OnActiveNPCSpawn(ActiveNPC npc)
     {
         Refresh();
     }
 
-    private void OnWorldNPCDeathWithoutFamily(WorldNPC arg0, AIAgentDamageType arg1)
+    private void OnWorldNPCDeathWithoutFamily(WorldNPC npc, AIAgentDamageType aiAgentDamageType)
     {
         Refresh();
     }

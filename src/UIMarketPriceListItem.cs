@@ -74,7 +74,7 @@ public class UIMarketPriceListItem : MonoBehaviour {
         priceItem.SetItem(currentPrice);
         // Meals always show an unchanged trend (0); alcohol stacks use the per-glass change,
         // everything else the plain price change.
-        int num = ((!EconomyManager.instance.IsResourceMeal(res))
+        int priceChange = ((!EconomyManager.instance.IsResourceMeal(res))
       ? ((!EconomyManager.instance.IsAlcoholStackResource( res))
         ? MarketManager.instance.GetPriceChange( res)
         : MarketManager.instance.GetAlcoholGlassPriceChange( res)) : 0);
@@ -88,10 +88,10 @@ public class UIMarketPriceListItem : MonoBehaviour {
             profitableTooltip.GetComponent<Image>().sprite = notProfitable;
             variantValue2 += LocalizationManager.GetUIText("UI_notProfitable");
         }
-        if (num == 0) {
+        if (priceChange == 0) {
             priceDifferenceTooltip.GetComponent<Image>().sprite = priceStays;
             variantValue += LocalizationManager.GetUIText("UI_priceStayed");
-        } else if (num > 0) {
+        } else if (priceChange > 0) {
             priceDifferenceTooltip.GetComponent<Image>().sprite = priceIncreases;
             variantValue += LocalizationManager.GetUIText("UI_priceIncreased");
         } else {
@@ -104,8 +104,8 @@ public class UIMarketPriceListItem : MonoBehaviour {
 
         // The sign has already chosen the arrow sprite, so only the magnitude is shown, e.g. a
         // change of -12 displays as 12.
-        num = Mathf.Abs(num);
-        priceDiffItem.SetItem(num);
+        priceChange = Mathf.Abs(priceChange);
+        priceDiffItem.SetItem(priceChange);
 
         var marketPolicy = EconomyManager.instance.resourceMarketPolicies[res];
         // WithoutNotify keeps the row's own listeners from firing and writing the same policy back

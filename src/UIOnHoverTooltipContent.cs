@@ -133,19 +133,19 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                     UIBar component3 = tooltip.parentInfoGameObject.GetComponent<UIBar>();
                     if (component3 != null)
                     {
-                        float num = component3.currentPercentage;
+                        float percentage = component3.currentPercentage;
                         // Splits 0..1 into equal bands, one per variant. With 4 variants and 0.6,
                         // 0.6 / 0.25 = 2.4 gives band 2. Exactly 1 would give index 4, out of
                         // range, so it is clamped to the last band below; values above 1 are not
                         // clamped.
-                        int num2 = (int)(num / (1f / tooltip.variants.Count));
-                        if (Math.Abs(num - 1f) < 0.0001f)
+                        int variantIndex = (int)(percentage / (1f / tooltip.variants.Count));
+                        if (Math.Abs(percentage - 1f) < 0.0001f)
                         {
-                            num2 = tooltip.variants.Count - 1;
+                            variantIndex = tooltip.variants.Count - 1;
                         }
                         // The percent is floored, so 0.999 shows as 99% while still taking the top
                         // band.
-                        text = LocalizationManager.GetUIText(tooltip.variants[num2].key) + " (" + Mathf.Floor(num * 100f) + "%)";
+                        text = LocalizationManager.GetUIText(tooltip.variants[variantIndex].key) + " (" + Mathf.Floor(percentage * 100f) + "%)";
                     }
                 }
                 else if (tooltip.displayType == UIOnHoverTooltipDisplayType.ResourceName)

@@ -19,12 +19,12 @@ public class UIResourceList : MonoBehaviour
     private void Awake()
     {
         // parse all the resource names
-        int num = 0;
+        int shownItemCount = 0;
         if (null != resourceItem)
         {
-            foreach (object obj in Enum.GetValues(typeof(ResourceName)))
+            foreach (object enumValue in Enum.GetValues(typeof(ResourceName)))
             {
-                ResourceName res = (ResourceName)obj;
+                ResourceName res = (ResourceName)enumValue;
                 switch (res)
                 {
                     // Individual pies never get their own item; when the filters allow it they are
@@ -48,10 +48,10 @@ public class UIResourceList : MonoBehaviour
                                 {
                                     GameObject resourceItem0 = Instantiate(resourceItem.gameObject, this.transform);
                                     resourceItem0.GetComponent<UIIconWithLabelItem>().Setup(res);
-                                    num++;
+                                    shownItemCount++;
                                     // Returning here also skips the combined pie entry, so a list
                                     // that is full at maxItems never shows it.
-                                    if (num == maxItems)
+                                    if (shownItemCount == maxItems)
                                     {
                                         return;
                                     }
@@ -68,9 +68,9 @@ public class UIResourceList : MonoBehaviour
             {
                 if ((ingredientTypeFilter & CookingIngredient.MadeProduct) != 0)
                 {
-                    // num is not incremented here, because this is the last item that can be
+                    // shownItemCount is not incremented here, because this is the last item that can be
                     // added.
-                    if (num != maxItems)
+                    if (shownItemCount != maxItems)
                     {
                         GameObject resourceItem0 = Instantiate(resourceItem.gameObject, this.transform);
                         resourceItem0.GetComponent<UIIconWithLabelItem>().SetupPie();

@@ -1132,9 +1132,9 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
         {
             hashSet.Add(item.first);
         }
-        foreach (UIWarehouseResourceCategoryOptionsItem item2 in categoryOptionItems)
+        foreach (UIWarehouseResourceCategoryOptionsItem categoryOptionItem in categoryOptionItems)
         {
-            item2.RefreshItems(hashSet);
+            categoryOptionItem.RefreshItems(hashSet);
         }
 
         Refresh();
@@ -1147,9 +1147,9 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
         {
             hashSet.Add(item.Key);
         }
-        foreach (UIWarehouseResourceCategoryOptionsItem item2 in categoryOptionItems)
+        foreach (UIWarehouseResourceCategoryOptionsItem categoryOptionItem in categoryOptionItems)
         {
-            item2.RefreshItems(hashSet);
+            categoryOptionItem.RefreshItems(hashSet);
         }
 
         Refresh();
@@ -1162,9 +1162,9 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
         {
             hashSet.Add(item.first);
         }
-        foreach (UIWarehouseResourceCategoryOptionsItem item2 in categoryOptionItems)
+        foreach (UIWarehouseResourceCategoryOptionsItem categoryOptionItem in categoryOptionItems)
         {
-            item2.RefreshItems(hashSet);
+            categoryOptionItem.RefreshItems(hashSet);
         }
 
         Refresh();
@@ -1177,9 +1177,9 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
         {
             hashSet.Add(item.Key);
         }
-        foreach (UIWarehouseResourceCategoryOptionsItem item2 in categoryOptionItems)
+        foreach (UIWarehouseResourceCategoryOptionsItem categoryOptionItem in categoryOptionItems)
         {
-            item2.RefreshItems(hashSet);
+            categoryOptionItem.RefreshItems(hashSet);
         }
 
         Refresh();
