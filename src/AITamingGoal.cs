@@ -34,20 +34,20 @@ public abstract class AITamingGoal : AICooperativeGoal
         Vector2Int targetFemaleToMaleDistribution = AnimalManager.instance.GetAnimalAsset(animalName).GetTargetFemaleToMaleDistribution(maxInZone);
         int x = targetFemaleToMaleDistribution.x;
         int y = targetFemaleToMaleDistribution.y;
-        int num = 0;
-        int num2 = 0;
+        int femaleCount = 0;
+        int maleCount = 0;
         foreach (ActiveAnimal item in animalZone.GetAnimalsInZone(animalName))
         {
             if (item.baseAnimal.gender == Gender.Female)
             {
-                num++;
+                femaleCount++;
             }
             else
             {
-                num2++;
+                maleCount++;
             }
         }
-        return Mathf.Max(0, x - num) + Mathf.Max(0, y - num2);
+        return Mathf.Max(0, x - femaleCount) + Mathf.Max(0, y - maleCount);
     }
 
     protected override float CalculatePriorityPersonal(AIAgent aiAgent)
@@ -59,12 +59,12 @@ public abstract class AITamingGoal : AICooperativeGoal
                 return -1f;
             }
 
-            int num = GetNumMissingAnimals(animalName, zone);
+            int missingAnimals = GetNumMissingAnimals(animalName, zone);
             // Each reserved agent is counted as taming one animal.
-            num -= reservedAgents.Count;
+            missingAnimals -= reservedAgents.Count;
             // A reserved agent stays while the remaining gap is still zero or more, which covers
             // its own pending catch; others join only while a gap is left over.
-            if ((reservedAgents.Contains(aiAgent) && num >= 0) || num > 0)
+            if ((reservedAgents.Contains(aiAgent) && missingAnimals >= 0) || missingAnimals > 0)
             {
                 return AIGoalPriorities.basePriorities["AITamingGoal"];
             }

@@ -537,7 +537,7 @@ public class ClergyManager : MonoBehaviour, ISerializable
     /// Runs each early morning while the donations module is active. Donations decay only on
     /// service days, then a daily bonus or penalty is applied.
     /// </summary>
-    private void OnEarlyMorningStartTick(uint arg0, uint arg1)
+    private void OnEarlyMorningStartTick(uint day, uint deltaDays)
     {
         if (!GameManager.instance.IsGameModuleActive(GameModuleName.ClergyDonations)) {
             return;

@@ -34,12 +34,12 @@ public abstract class FireArrowFightingState : FightingStateBase
         // A null or unparsable payload leaves the current phase untouched.
         if (saveData == null)
             return;
-        FireArrowFightingStateSaveData obj = JsonUtility.FromJson<FireArrowFightingStateSaveData>(saveData);
-        if (obj == null)
+        FireArrowFightingStateSaveData loadedData = JsonUtility.FromJson<FireArrowFightingStateSaveData>(saveData);
+        if (loadedData == null)
             return;
         // The int is cast back without a range check; a value outside the enum reaches the default
         // case in RunState and throws.
-        state = (State)obj.state;
+        state = (State)loadedData.state;
     }
 
     protected override void OnBindSaveData(string saveData)

@@ -41,13 +41,13 @@ public class GStockOnFirewood : AIGoal
         ActiveOrganization activeOrganization = aiAgent.AIAgentType.GetActiveOrganization();
         int count = activeOrganization.GetActiveMembers().Count;
         int resourceAmount = activeOrganization.GetInventory().GetResourceAmount(ResourceName.Firewood);
-        int num = count * 4 - resourceAmount;
-        if (num > 0)
+        int missingFirewood = count * 4 - resourceAmount;
+        if (missingFirewood > 0)
         {
             // Each reserved agent is counted as bringing 3 firewood, so the goal closes to new
             // agents once reservations cover the shortfall.
-            int num2 = reservedAgents.Count * 3;
-            if (num - num2 > 0)
+            int reservedFirewood = reservedAgents.Count * 3;
+            if (missingFirewood - reservedFirewood > 0)
             {
                 return AIGoalPriorities.basePriorities[goalName];
             }

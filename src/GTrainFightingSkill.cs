@@ -22,18 +22,18 @@ public class GTrainFightingSkill : AIGoal
     public override float CalculatePriority(AIAgent aiAgent)
     {
         uint hourOfDay = WorldTime.GetHourOfDay(GameManager.instance.GetWorldTime());
-        ulong num = MilitaryManager.instance.militaryData.trainFightingSkillEndHour;
+        ulong endHour = MilitaryManager.instance.militaryData.trainFightingSkillEndHour;
         ActiveNPC activeNPC = aiAgent.AIAgentType as ActiveNPC;
         if (activeNPC != null)
         {
             Equipment equipment = activeNPC.equipments[EquipmentSlot.RightHand];
             if (((equipment == null || equipment.GetAssociatedSkill() == Skills.SkillName.Undefined) && activeNPC.worldNPC.aquiredSkills.Contains(Skills.SkillName.FistFighting)) || (equipment != null && activeNPC.worldNPC.aquiredSkills.Contains(equipment.GetAssociatedSkill())))
             {
-                num = MilitaryManager.instance.militaryData.trainFightingSkillEndHourIfKnown;
+                endHour = MilitaryManager.instance.militaryData.trainFightingSkillEndHourIfKnown;
             }
         }
         // Start is inclusive and end exclusive; a start at or after the end closes the window.
-        if (hourOfDay >= MilitaryManager.instance.militaryData.trainFightingSkillStartHour && hourOfDay < num)
+        if (hourOfDay >= MilitaryManager.instance.militaryData.trainFightingSkillStartHour && hourOfDay < endHour)
         {
             return AIGoalPriorities.basePriorities[goalName];
         }

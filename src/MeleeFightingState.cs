@@ -37,12 +37,12 @@ public abstract class MeleeFightingState : FightingStateBase
     {
         if (saveData == null)
             return;
-        MeleeFightingStateSaveData obj = JsonUtility.FromJson<MeleeFightingStateSaveData>(saveData);
-        if (obj == null)
+        MeleeFightingStateSaveData loadedData = JsonUtility.FromJson<MeleeFightingStateSaveData>(saveData);
+        if (loadedData == null)
             return;
         // An unknown saved phase throws in RunState's default case.
-        state = (State)obj.state;
-        distanceVector = obj.distanceVector;
+        state = (State)loadedData.state;
+        distanceVector = loadedData.distanceVector;
     }
 
     protected override void OnBindSaveData(string saveData)

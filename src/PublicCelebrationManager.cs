@@ -46,9 +46,9 @@ public class PublicCelebrationManager : MonoBehaviour, ISerializable
 		// structure's current owning zone.
 		foreach (KeyValuePair<Zone, List<Structure>> item in publicCelebrationBarsByZone)
 		{
-			foreach (Structure item2 in item.Value)
+			foreach (Structure bar in item.Value)
 			{
-				publicCelebrationManagerSaveData.publicCelebrationBar.Add(item2.GetNumID());
+				publicCelebrationManagerSaveData.publicCelebrationBar.Add(bar.GetNumID());
 			}
 		}
 		return publicCelebrationManagerSaveData;
@@ -118,7 +118,7 @@ public class PublicCelebrationManager : MonoBehaviour, ISerializable
 	/// Each early morning moves the countdown down by one. Scheduling 2 days ahead gives 1, then 0
 	/// (start), then -1 (finish). Reaching -1 is the only way the finish step runs.
 	/// </summary>
-	private void OnEarlyMorningTick(uint arg0, uint arg1)
+	private void OnEarlyMorningTick(uint day, uint deltaDays)
 	{
 		if (daysUntilNextCelebration != -1)
 		{

@@ -47,12 +47,12 @@ public class PublicHearingEncounterContextData : ISerializable
         {
             publicHearingEncounterContextDataSaveData.transactionIDs = new List<int>();
             publicHearingEncounterContextDataSaveData.transactionAmounts = new List<int>();
-            foreach (ResourceCostTuple item2 in transaction)
+            foreach (ResourceCostTuple resourceCost in transaction)
             {
                 // The resource enum is stored by its integer value, so renumbering the enum would
                 // change what older saves load as.
-                publicHearingEncounterContextDataSaveData.transactionIDs.Add((int)item2.first);
-                publicHearingEncounterContextDataSaveData.transactionAmounts.Add(item2.second);
+                publicHearingEncounterContextDataSaveData.transactionIDs.Add((int)resourceCost.first);
+                publicHearingEncounterContextDataSaveData.transactionAmounts.Add(resourceCost.second);
             }
         }
         publicHearingEncounterContextDataSaveData.zone = ((zone != null) ? zone.GetNumID() : 0);

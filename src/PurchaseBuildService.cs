@@ -290,13 +290,13 @@ public abstract class PurchaseBuildService : AIActivity
             {
                 int priceOfCertainBlueprintWithResources = GetPriceForBuildingBlueprintWithResources(buildableTierName, blueprintListItem.buildableObjectAsset);
 
-                int num = blueprintListItem.blueprints.Count;
+                int blueprintCount = blueprintListItem.blueprints.Count;
                 // A copy of the asset's full cost is used because unstarted blueprints still need
                 // all their materials. A copy also keeps the asset's own list unchanged.
                 List<ResourceCostTuple> missingResources = Utils.DeepCopyResourceList(blueprintListItem.buildableObjectAsset.GetResourceCost());
 
                 List<Blueprint> blueprints = new List<Blueprint>(blueprintListItem.blueprints);
-                for (int j = 0; j < num; j++)
+                for (int j = 0; j < blueprintCount; j++)
                 {
                     if (blueprints[j].IsInIgnoreMode())
                         continue;
@@ -401,11 +401,11 @@ public abstract class PurchaseBuildService : AIActivity
             {
                 int priceOfCertainBlueprintWithResources = GetPriceForBuildingBlueprintWithResources(buildableTierName, blueprintListItem.buildableObjectAsset);
 
-                int num = blueprintListItem.blueprints.Count;
+                int blueprintCount = blueprintListItem.blueprints.Count;
                 List<ResourceCostTuple> missingResources = Utils.DeepCopyResourceList(blueprintListItem.buildableObjectAsset.GetResourceCost());
 
                 List<Blueprint> blueprints = new List<Blueprint>(blueprintListItem.blueprints);
-                for (int j = 0; j < num; j++)
+                for (int j = 0; j < blueprintCount; j++)
                 {
                     if (blueprints[j].IsInIgnoreMode())
                         continue;
