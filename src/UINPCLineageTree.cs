@@ -184,17 +184,17 @@ public class UINPCLineageTree : MonoBehaviour, IUIDialogue
         // it.
         for (int i = 0; i < npc.siblings.Count; i++)
         {
-            UINPCLineageTreeItem treeItem = treeItemsPool.GetPooledObject();
-            treeItem.gameObject.transform.SetParent(siblingsTransform, worldPositionStays: false);
-            treeItem.SetNPC(npc.siblings[i], siblingsHoverTransform);
-            siblingsItems.Add(treeItem);
+            UINPCLineageTreeItem siblingItem = treeItemsPool.GetPooledObject();
+            siblingItem.gameObject.transform.SetParent(siblingsTransform, worldPositionStays: false);
+            siblingItem.SetNPC(npc.siblings[i], siblingsHoverTransform);
+            siblingsItems.Add(siblingItem);
         }
         for (int j = 0; j < npc.children.Count; j++)
         {
-            UINPCLineageTreeItem treeItem2 = treeItemsPool.GetPooledObject();
-            treeItem2.gameObject.transform.SetParent(childrenTransform, worldPositionStays: false);
-            treeItem2.SetNPC(npc.children[j], childrenHoverTransform);
-            childrenItems.Add(treeItem2);
+            UINPCLineageTreeItem childItem = treeItemsPool.GetPooledObject();
+            childItem.gameObject.transform.SetParent(childrenTransform, worldPositionStays: false);
+            childItem.SetNPC(npc.children[j], childrenHoverTransform);
+            childrenItems.Add(childItem);
         }
     }
 

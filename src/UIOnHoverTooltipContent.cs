@@ -107,21 +107,21 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                 }
                 else if (tooltip.displayType == UIOnHoverTooltipDisplayType.ZoneName)
                 {
-                    UIZoneNameDisplayItem component = tooltip.parentInfoGameObject.GetComponent<UIZoneNameDisplayItem>();
-                    if (component != null && component.zone != null)
+                    UIZoneNameDisplayItem zoneNameDisplayItem = tooltip.parentInfoGameObject.GetComponent<UIZoneNameDisplayItem>();
+                    if (zoneNameDisplayItem != null && zoneNameDisplayItem.zone != null)
                     {
-                        text = component.zone.GetZoneName();
+                        text = zoneNameDisplayItem.zone.GetZoneName();
                     }
                 }
                 else if (tooltip.displayType == UIOnHoverTooltipDisplayType.ZoneOwner)
                 {
-                    UIZoneOwnerDisplayItem component2 = tooltip.parentInfoGameObject.GetComponent<UIZoneOwnerDisplayItem>();
+                    UIZoneOwnerDisplayItem zoneOwnerDisplayItem = tooltip.parentInfoGameObject.GetComponent<UIZoneOwnerDisplayItem>();
                     // Unlike the zone-name case, neither the component nor its zone is
                     // null-checked; a missing one throws and is caught below, leaving the text
                     // empty.
-                    if (component2.zone.IsOwned())
+                    if (zoneOwnerDisplayItem.zone.IsOwned())
                     {
-                        text = component2.zone.GetZoneOwner().worldOrganization.GetFamilyHeadFullName();
+                        text = zoneOwnerDisplayItem.zone.GetZoneOwner().worldOrganization.GetFamilyHeadFullName();
                     }
                     else
                     {
@@ -130,10 +130,10 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                 }
                 else if (tooltip.displayType == UIOnHoverTooltipDisplayType.BarLabel)
                 {
-                    UIBar component3 = tooltip.parentInfoGameObject.GetComponent<UIBar>();
-                    if (component3 != null)
+                    UIBar uiBar = tooltip.parentInfoGameObject.GetComponent<UIBar>();
+                    if (uiBar != null)
                     {
-                        float percentage = component3.currentPercentage;
+                        float percentage = uiBar.currentPercentage;
                         // Splits 0..1 into equal bands, one per variant. With 4 variants and 0.6,
                         // 0.6 / 0.25 = 2.4 gives band 2. Exactly 1 would give index 4, out of
                         // range, so it is clamped to the last band below; values above 1 are not
@@ -181,10 +181,10 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                 }
                 else if (tooltip.displayType == UIOnHoverTooltipDisplayType.WantsToSellOrBuy)
                 {
-                    UIWarehouseResourceListItem component4 = tooltip.parentInfoGameObject.GetComponent<UIWarehouseResourceListItem>();
-                    if (component4 != null)
+                    UIWarehouseResourceListItem resourceListItem = tooltip.parentInfoGameObject.GetComponent<UIWarehouseResourceListItem>();
+                    if (resourceListItem != null)
                     {
-                        int mp = component4.marketPresence;
+                        int mp = resourceListItem.marketPresence;
                         // Positive market presence reads as wanting to buy, negative as wanting to
                         // sell, both shown as a magnitude; zero leaves the text empty.
                         if (mp > 0)
@@ -199,18 +199,18 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                 }
                 else if (tooltip.displayType == UIOnHoverTooltipDisplayType.Status)
                 {
-                    UIDebuffCounterDiplay component5 = tooltip.parentInfoGameObject.GetComponent<UIDebuffCounterDiplay>();
-                    if (component5.displayedDebuff != null)
+                    UIDebuffCounterDiplay debuffCounterDisplay = tooltip.parentInfoGameObject.GetComponent<UIDebuffCounterDiplay>();
+                    if (debuffCounterDisplay.displayedDebuff != null)
                     {
-                        text = component5.displayedDebuff.GetDisplayName();
+                        text = debuffCounterDisplay.displayedDebuff.GetDisplayName();
                         // Only a non-stacking settlement debuff whose duration is set by code shows a countdown, read
                         // from the first entry of its type in the settlement debuff dictionary; a
                         // missing key or empty list throws.
-                        if (component5.displayedDebuff.debuffContext == Debuffs.DebuffContext.Settlement && !component5.displayedDebuff.stacking && component5.displayedDebuff.durationType == Debuffs.DebuffDefinition.DurationType.SetByCode)
+                        if (debuffCounterDisplay.displayedDebuff.debuffContext == Debuffs.DebuffContext.Settlement && !debuffCounterDisplay.displayedDebuff.stacking && debuffCounterDisplay.displayedDebuff.durationType == Debuffs.DebuffDefinition.DurationType.SetByCode)
                         {
                             // Time left is in seconds; dividing by 60, 60 and 24 gives days, so
                             // 129600 seconds shows as 1.5.
-                            float timeLeft = PlayerManager.instance.settlementDebuffModule.GetDebuffDict()[component5.displayedDebuff.settlementDebuffType][0].GetTimeLeft() / 60f / 60f / 24f;
+                            float timeLeft = PlayerManager.instance.settlementDebuffModule.GetDebuffDict()[debuffCounterDisplay.displayedDebuff.settlementDebuffType][0].GetTimeLeft() / 60f / 60f / 24f;
                             text += $" ({timeLeft.ToString("F1")} {LocalizationManager.GetUIText("UI_DaysUntilExpiration")})";
                         }
                     }
@@ -304,25 +304,25 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                 }
                 else if (tooltip.displayType == UIOnHoverTooltipDisplayType.EquipmentSlotToggle)
                 {
-                    RestrictEquipmentSlotToggle component6 = tooltip.parentInfoGameObject.GetComponent<RestrictEquipmentSlotToggle>();
-                    if (component6 != null)
+                    RestrictEquipmentSlotToggle slotToggle = tooltip.parentInfoGameObject.GetComponent<RestrictEquipmentSlotToggle>();
+                    if (slotToggle != null)
                     {
                        
 
-                        if (component6.assignedEquipment == null)
+                        if (slotToggle.assignedEquipment == null)
                         {
                             text += LocalizationManager.GetUIText("UI_NoEquipmentRestriction");
                         }
                         else
                         {
-                            text += LocalizationManager.GetDisplayName(component6.assignedEquipment.equipmentName);
+                            text += LocalizationManager.GetDisplayName(slotToggle.assignedEquipment.equipmentName);
                         }
 
-                        if (component6.isFromTemplate)
+                        if (slotToggle.isFromTemplate)
                         {
                             text += "\r\n" + LocalizationManager.GetUIText("UI_CantModifyEquipmentTemplate");
                         }
-                        else if(component6.isTwoHandedLink)
+                        else if(slotToggle.isTwoHandedLink)
                         {
                             text += "\r\n" + LocalizationManager.GetUIText("UI_CantModifyEquipmentTwoHanded");
                         }
@@ -330,33 +330,33 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                 }
                 else if (tooltip.displayType == UIOnHoverTooltipDisplayType.EquipmentSlotDisplay)
                 {
-                    EquipmentSlotDisplay component7 = tooltip.parentInfoGameObject.GetComponent<EquipmentSlotDisplay>();
-                    if (component7 != null)
+                    EquipmentSlotDisplay slotDisplay = tooltip.parentInfoGameObject.GetComponent<EquipmentSlotDisplay>();
+                    if (slotDisplay != null)
                     {
-                        text += LocalizationManager.GetDisplayName(component7.equipmentSlotName);
-                        if (component7.equippedEquipment == null)
+                        text += LocalizationManager.GetDisplayName(slotDisplay.equipmentSlotName);
+                        if (slotDisplay.equippedEquipment == null)
                         {
                             text += "\r\n" + LocalizationManager.GetUIText("UI_EquipmentSlotEmpty");
                         }
                         else
                         {
-                            text += "\r\n" + LocalizationManager.GetDisplayName(component7.equippedEquipment.equipmentDefinition.equipmentName);
+                            text += "\r\n" + LocalizationManager.GetDisplayName(slotDisplay.equippedEquipment.equipmentDefinition.equipmentName);
                             // Integer-valued fields would divide as integers before rounding, so
                             // the percentage is only exact when durability or maxDurability is a
                             // float; a zero maximum breaks the value.
-                            text += "\r\n" + LocalizationManager.GetUIText("UI_EquipmentDurabilityLeft") + ": " + Mathf.RoundToInt(100 * component7.equippedEquipment.durability / component7.equippedEquipment.maxDurability) + "%";
+                            text += "\r\n" + LocalizationManager.GetUIText("UI_EquipmentDurabilityLeft") + ": " + Mathf.RoundToInt(100 * slotDisplay.equippedEquipment.durability / slotDisplay.equippedEquipment.maxDurability) + "%";
                         }
 
                        
 
-                        if (component7.prioritizedEquipment != null)
+                        if (slotDisplay.prioritizedEquipment != null)
                         {
                             // The prioritized item is listed by name only when it differs from
                             // what is equipped, or nothing is equipped; if it matches, a short
                             // "already equipped" line replaces it.
-                            if(component7.equippedEquipment == null || component7.prioritizedEquipment != component7.equippedEquipment.equipmentDefinition)
+                            if(slotDisplay.equippedEquipment == null || slotDisplay.prioritizedEquipment != slotDisplay.equippedEquipment.equipmentDefinition)
                             {
-                                text += "\r\n" + LocalizationManager.GetUIText("UI_PrioritizedEquipment") + ": " + LocalizationManager.GetDisplayName(component7.prioritizedEquipment.equipmentName);
+                                text += "\r\n" + LocalizationManager.GetUIText("UI_PrioritizedEquipment") + ": " + LocalizationManager.GetDisplayName(slotDisplay.prioritizedEquipment.equipmentName);
                             }
                             else
                             {
@@ -508,21 +508,21 @@ public class UIOnHoverTooltipContent : MonoBehaviour, IUIHoverItem
                 {
                     if(tooltip.parentInfoGameObject != null)
                     {
-                        TMP_Text component8 = tooltip.parentInfoGameObject.GetComponent<TMP_Text>();
-                        if(component8 != null)
+                        TMP_Text optionText = tooltip.parentInfoGameObject.GetComponent<TMP_Text>();
+                        if(optionText != null)
                         {
                             // The action is recognised by comparing the label against the
                             // localized option strings, so this only works while both use the same
                             // language table.
-                            if(component8.text == LocalizationManager.GetUIText("UI_wildAnimalOption_Ignore"))
+                            if(optionText.text == LocalizationManager.GetUIText("UI_wildAnimalOption_Ignore"))
                             {
                                 text = LocalizationManager.GetUIText("UI_IgnoreAnimalHint");
                             }
-                            else if(component8.text == LocalizationManager.GetUIText("UI_wildAnimalOption_Leash"))
+                            else if(optionText.text == LocalizationManager.GetUIText("UI_wildAnimalOption_Leash"))
                             {
                                 text = LocalizationManager.GetUIText("UI_LeashAnimalHint");
                             }
-                            else if(component8.text == LocalizationManager.GetUIText("UI_wildAnimalOption_Kill"))
+                            else if(optionText.text == LocalizationManager.GetUIText("UI_wildAnimalOption_Kill"))
                             {
                                 text = LocalizationManager.GetUIText("UI_KillAnimalHint");
                             }

@@ -1188,21 +1188,21 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
             }
             else
             {
-                foreach (KeyValuePair<ResourceName, UIWarehouseResourceListItem> keyValuePair2 in keyValuePair.Value.GetCategoryResourceItems())
+                foreach (KeyValuePair<ResourceName, UIWarehouseResourceListItem> resourceEntry in keyValuePair.Value.GetCategoryResourceItems())
                 {
                     int deliveredAmount = 0;
-                    if (selectedCustomDelivery.deliveredResources.ContainsKey(keyValuePair2.Key))
+                    if (selectedCustomDelivery.deliveredResources.ContainsKey(resourceEntry.Key))
                     {
-                        deliveredAmount = selectedCustomDelivery.deliveredResources[keyValuePair2.Key];
+                        deliveredAmount = selectedCustomDelivery.deliveredResources[resourceEntry.Key];
                     }
-                    keyValuePair.Value.SetResourceAmount(keyValuePair2.Key, deliveredAmount, false);
+                    keyValuePair.Value.SetResourceAmount(resourceEntry.Key, deliveredAmount, false);
 
                     if(deliveredAmount > 0)
                     {
                         isFull = true;
                     }
 
-                    keyValuePair2.Value.ToggleTutorialGlow(false);
+                    resourceEntry.Value.ToggleTutorialGlow(false);
                 }
             }
         }
@@ -1252,21 +1252,21 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
             }
             else
             {
-                foreach (KeyValuePair<ResourceName, UIWarehouseResourceListItem> keyValuePair2 in keyValuePair.Value.GetCategoryResourceItems())
+                foreach (KeyValuePair<ResourceName, UIWarehouseResourceListItem> resourceEntry in keyValuePair.Value.GetCategoryResourceItems())
                 {
-                    int resourceAmount = FreeAmount(keyValuePair2.Key, inventory);
-                    keyValuePair.Value.SetResourceAmount(keyValuePair2.Key, resourceAmount);
+                    int resourceAmount = FreeAmount(resourceEntry.Key, inventory);
+                    keyValuePair.Value.SetResourceAmount(resourceEntry.Key, resourceAmount);
 
                     int contractAmount;
                     if (ContractedAmount != null && contractOwner != null && contractTarget != null)
                     {
-                        contractAmount = ContractedAmount(keyValuePair2.Key, contractOwner, contractTarget);
+                        contractAmount = ContractedAmount(resourceEntry.Key, contractOwner, contractTarget);
                     }
                     else
                     {
                         contractAmount = 0;
                     }
-                    keyValuePair.Value.SetResourceAmount(keyValuePair2.Key, contractAmount, true);
+                    keyValuePair.Value.SetResourceAmount(resourceEntry.Key, contractAmount, true);
 
                     if (resourceAmount > 0 || contractAmount > 0)
                     {
@@ -1275,13 +1275,13 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
 
                     // Tutorial glow only marks a resource linked to the current tutorial, and only
                     // in the mode that tutorial is about.
-                    if(TutorialSequenceManager.instance.IsCurrentSequenceLinkedWithResource(keyValuePair2.Key))
+                    if(TutorialSequenceManager.instance.IsCurrentSequenceLinkedWithResource(resourceEntry.Key))
                     {
-                        keyValuePair2.Value.ToggleTutorialGlow((mode == WarehouseResourceMode.Donate && TutorialSequenceManager.instance.IsTutorialSequenceActive(GlowSequenceID.DonateResources)) || (mode == WarehouseResourceMode.Seize && TutorialSequenceManager.instance.IsTutorialSequenceActive(GlowSequenceID.SeizeResources)) ||(mode == WarehouseResourceMode.Buy && TutorialSequenceManager.instance.IsTutorialSequenceActive(GlowSequenceID.BuyResources)));
+                        resourceEntry.Value.ToggleTutorialGlow((mode == WarehouseResourceMode.Donate && TutorialSequenceManager.instance.IsTutorialSequenceActive(GlowSequenceID.DonateResources)) || (mode == WarehouseResourceMode.Seize && TutorialSequenceManager.instance.IsTutorialSequenceActive(GlowSequenceID.SeizeResources)) ||(mode == WarehouseResourceMode.Buy && TutorialSequenceManager.instance.IsTutorialSequenceActive(GlowSequenceID.BuyResources)));
                     }
                     else
                     {
-                        keyValuePair2.Value.ToggleTutorialGlow(false);
+                        resourceEntry.Value.ToggleTutorialGlow(false);
                     }
                 }
             }
@@ -1714,9 +1714,9 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
             {
                 foreach (KeyValuePair<ResourceType, UIWarehouseResourceCategoryItem> keyValuePair in categoryItemsPlayer)
                 {
-                    foreach (KeyValuePair<ResourceName, UIWarehouseResourceListItem> keyValuePair2 in keyValuePair.Value.categoryResourceItems)
+                    foreach (KeyValuePair<ResourceName, UIWarehouseResourceListItem> resourceEntry in keyValuePair.Value.categoryResourceItems)
                     {
-                        keyValuePair2.Value.SetMarketPresence(0);
+                        resourceEntry.Value.SetMarketPresence(0);
                     }
                 }
             }
@@ -1725,9 +1725,9 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
             {
                 foreach (KeyValuePair<ResourceType, UIWarehouseResourceCategoryItem> keyValuePair in categoryItemsOrganization)
                 {
-                    foreach (KeyValuePair<ResourceName, UIWarehouseResourceListItem> keyValuePair2 in keyValuePair.Value.categoryResourceItems)
+                    foreach (KeyValuePair<ResourceName, UIWarehouseResourceListItem> resourceEntry in keyValuePair.Value.categoryResourceItems)
                     {
-                        keyValuePair2.Value.SetMarketPresence(0);
+                        resourceEntry.Value.SetMarketPresence(0);
                     }
                 }
             }
@@ -1761,24 +1761,24 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
         {
             if (categoryItemsPlayer != null)
             {
-                foreach (KeyValuePair<BaseAnimal, UIWarehouseResourceListItem> keyValuePair2 in categoryItemsPlayer[ResourceType.Animal].categoryAnimalItems)
+                foreach (KeyValuePair<BaseAnimal, UIWarehouseResourceListItem> animalEntry in categoryItemsPlayer[ResourceType.Animal].categoryAnimalItems)
                 {
-                    keyValuePair2.Value.SetMarketPresence(0);
+                    animalEntry.Value.SetMarketPresence(0);
                 }
-                foreach (KeyValuePair<BaseAnimal, UIWarehouseResourceListItem> keyValuePair2 in categoryItemsPlayer[ResourceType.AnimalCorpse].categoryAnimalItems)
+                foreach (KeyValuePair<BaseAnimal, UIWarehouseResourceListItem> animalEntry in categoryItemsPlayer[ResourceType.AnimalCorpse].categoryAnimalItems)
                 {
-                    keyValuePair2.Value.SetMarketPresence(0);
+                    animalEntry.Value.SetMarketPresence(0);
                 }
             }
             if (categoryItemsOrganization != null)
             {
-                foreach (KeyValuePair<BaseAnimal, UIWarehouseResourceListItem> keyValuePair2 in categoryItemsOrganization[ResourceType.Animal].categoryAnimalItems)
+                foreach (KeyValuePair<BaseAnimal, UIWarehouseResourceListItem> animalEntry in categoryItemsOrganization[ResourceType.Animal].categoryAnimalItems)
                 {
-                    keyValuePair2.Value.SetMarketPresence(0);
+                    animalEntry.Value.SetMarketPresence(0);
                 }
-                foreach (KeyValuePair<BaseAnimal, UIWarehouseResourceListItem> keyValuePair2 in categoryItemsOrganization[ResourceType.AnimalCorpse].categoryAnimalItems)
+                foreach (KeyValuePair<BaseAnimal, UIWarehouseResourceListItem> animalEntry in categoryItemsOrganization[ResourceType.AnimalCorpse].categoryAnimalItems)
                 {
-                    keyValuePair2.Value.SetMarketPresence(0);
+                    animalEntry.Value.SetMarketPresence(0);
                 }
             }
         }
@@ -1792,12 +1792,12 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
     {
         foreach (KeyValuePair<ResourceType, UIWarehouseResourceCategoryItem> keyValuePair in categoryItems)
         {
-            foreach (KeyValuePair<ResourceName, UIWarehouseResourceListItem> keyValuePair2 in keyValuePair.Value.categoryResourceItems)
+            foreach (KeyValuePair<ResourceName, UIWarehouseResourceListItem> resourceEntry in keyValuePair.Value.categoryResourceItems)
             {
                 int sellValue = 0;
                 int purchaseValue = 0;
 
-                CookingIngredient ci = EconomyManager.instance.GetResourceIngredient(keyValuePair2.Key);
+                CookingIngredient ci = EconomyManager.instance.GetResourceIngredient(resourceEntry.Key);
                 if (ci != CookingIngredient.Undefined)
                 {
                     if (completeCookingList.ContainsKey(ci) || completeCookingList.ContainsKey(CookingIngredient.Undefined))
@@ -1807,12 +1807,12 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
                         {
                             // Cooking needs are given in weight and are converted to units rounded
                             // up. For example, 12 with 4 per unit gives 3.
-                            cookingSpecific = Mathf.CeilToInt(completeCookingList[ci] / EconomyManager.instance.GetResourceDefinition(keyValuePair2.Key).weightPerUnit);
+                            cookingSpecific = Mathf.CeilToInt(completeCookingList[ci] / EconomyManager.instance.GetResourceDefinition(resourceEntry.Key).weightPerUnit);
                         }
                         int generalAmount = 0;
                         if (completeCookingList.ContainsKey(CookingIngredient.Undefined))
                         {
-                            generalAmount = Mathf.CeilToInt(completeCookingList[CookingIngredient.Undefined] / EconomyManager.instance.GetResourceDefinition(keyValuePair2.Key).weightPerUnit);
+                            generalAmount = Mathf.CeilToInt(completeCookingList[CookingIngredient.Undefined] / EconomyManager.instance.GetResourceDefinition(resourceEntry.Key).weightPerUnit);
                         }
 
                         // The specific need and the general need overlap, so the larger one is
@@ -1821,16 +1821,16 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
                     }
                 }
 
-                if (completePurchaseList.ContainsKey(keyValuePair2.Key))
+                if (completePurchaseList.ContainsKey(resourceEntry.Key))
                 {
-                    purchaseValue += completePurchaseList[keyValuePair2.Key];
+                    purchaseValue += completePurchaseList[resourceEntry.Key];
                 }
-                if (sellList.ContainsKey(keyValuePair2.Key))
+                if (sellList.ContainsKey(resourceEntry.Key))
                 {
-                    sellValue += sellList[keyValuePair2.Key];
+                    sellValue += sellList[resourceEntry.Key];
                 }
 
-                keyValuePair2.Value.SetMarketPresence(sellValue > 0 ? -sellValue : purchaseValue);
+                resourceEntry.Value.SetMarketPresence(sellValue > 0 ? -sellValue : purchaseValue);
             }
         }
     }
@@ -1840,31 +1840,31 @@ public class UIWarehouseGenericTab : MonoBehaviour, IUITab
     /// </summary>
     public void UpdateMarketPresenceOnAnimals(Dictionary<ResourceType, UIWarehouseResourceCategoryItem> categoryItems, Dictionary<AnimalName, int> animalPurchaseMaleList, Dictionary<AnimalName, int> animalPurchaseFemaleList, Dictionary<AnimalName, int> animalSellList)
     {
-        foreach (KeyValuePair<BaseAnimal, UIWarehouseResourceListItem> keyValuePair2 in categoryItems[ResourceType.Animal].categoryAnimalItems)
+        foreach (KeyValuePair<BaseAnimal, UIWarehouseResourceListItem> animalEntry in categoryItems[ResourceType.Animal].categoryAnimalItems)
         {
             int sellValue = 0;
             int purchaseValue = 0;
 
-            if (keyValuePair2.Value.baseAnimal.gender == Gender.Male)
+            if (animalEntry.Value.baseAnimal.gender == Gender.Male)
             {
-                if (animalPurchaseMaleList.ContainsKey(keyValuePair2.Key.animalName))
+                if (animalPurchaseMaleList.ContainsKey(animalEntry.Key.animalName))
                 {
-                    purchaseValue += animalPurchaseMaleList[keyValuePair2.Key.animalName];
+                    purchaseValue += animalPurchaseMaleList[animalEntry.Key.animalName];
                 }
             }
             else
             {
-                if (animalPurchaseFemaleList.ContainsKey(keyValuePair2.Key.animalName))
+                if (animalPurchaseFemaleList.ContainsKey(animalEntry.Key.animalName))
                 {
-                    purchaseValue += animalPurchaseFemaleList[keyValuePair2.Key.animalName];
+                    purchaseValue += animalPurchaseFemaleList[animalEntry.Key.animalName];
                 }
             }
-            if (animalSellList.ContainsKey(keyValuePair2.Key.animalName))
+            if (animalSellList.ContainsKey(animalEntry.Key.animalName))
             {
-                sellValue += animalSellList[keyValuePair2.Key.animalName];
+                sellValue += animalSellList[animalEntry.Key.animalName];
             }
 
-            keyValuePair2.Value.SetMarketPresence(sellValue > 0 ? -sellValue : purchaseValue);
+            animalEntry.Value.SetMarketPresence(sellValue > 0 ? -sellValue : purchaseValue);
         }
     }
 
