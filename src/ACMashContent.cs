@@ -28,15 +28,15 @@ public class ACMashContent : AIActivity
 
     protected override bool ValidateTargetable(IAITargetable targetable)
     {
-        bool flag = false;
+        bool isValid = false;
         Structure structure = targetable as Structure;
         // Requires both the configured structure name and a MashingTubBehavior, so later as-casts
         // do not yield null.
         if (structure != null && structure.GetStructureAsset().structureName == this.structureName && structure.GetStructureBehavior() is StructureBehavior.MashingTubBehavior)
         {
-            flag = true;
+            isValid = true;
         }
-        return flag;
+        return isValid;
     }
 
     /// <summary>

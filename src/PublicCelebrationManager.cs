@@ -346,18 +346,18 @@ public class PublicCelebrationManager : MonoBehaviour, ISerializable
 	{
 		if (organization == selectedCateringOrganization)
 		{
-			bool flag = false;
+			bool ownsInn = false;
 			// The caterer is kept while it still owns at least one inn zone. Only losing its last
 			// inn cancels the celebration.
 			foreach (Zone ownedZone in organization.GetOwnedZones(false))
 			{
 				if (ownedZone.GetZoneBehaviour() is InnBehavior)
 				{
-					flag = true;
+					ownsInn = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!ownsInn)
 			{
 				RemoveOwnershipOfInnBars();
 				selectedCateringOrganization = null;

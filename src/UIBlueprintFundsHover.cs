@@ -38,13 +38,13 @@ public class UIBlueprintFundsHover : MonoBehaviour, IUIHoverItem
 			this.availableFunds.SetMoney(freeResourceAmount, false, false, null);
 			int amountValue = this.tooltip.amountValue;
 			// Equal funds count as sufficient, so a required amount of 0 is always met.
-			bool flag = freeResourceAmount >= amountValue;
-			this.fundsSufficientText.text = (flag ? LocalizationManager.GetUIText("UI_ContextMenu_SufficientFundsInfo") : LocalizationManager.GetUIText("UI_ContextMenu_InsufficientFundsInfo"));
-			this.fundsSufficientIcon.sprite = (flag ? this.sufficientIcon : this.insufficientIcon);
+			bool fundsSufficient = freeResourceAmount >= amountValue;
+			this.fundsSufficientText.text = (fundsSufficient ? LocalizationManager.GetUIText("UI_ContextMenu_SufficientFundsInfo") : LocalizationManager.GetUIText("UI_ContextMenu_InsufficientFundsInfo"));
+			this.fundsSufficientIcon.sprite = (fundsSufficient ? this.sufficientIcon : this.insufficientIcon);
 			// The shortfall row is hidden when funds suffice, so its old value is left untouched
 			// rather than recomputed.
-			this.missingFundsParent.SetActive(!flag);
-			if (!flag)
+			this.missingFundsParent.SetActive(!fundsSufficient);
+			if (!fundsSufficient)
 			{
 				// Always positive here, e.g. 30 free against 120 required shows 90 missing.
 				this.missingFunds.SetMoney(amountValue - freeResourceAmount, false, false, null);

@@ -102,19 +102,19 @@ public class UIDebuffCounterDiplay : MonoBehaviour
                 }
                 else
                 {
-                    bool flag = false;
+                    bool hasIncubatedDebuff = false;
                     foreach(Debuffs.DebuffWithHealthCondition<Debuffs.AgentHealthConditionDebuffType> debuff in healthConditionDebuffs)
                     {
                         // An NPC that has the debuff is counted only once at least one of its
                         // debuffs has incubated at the current world time.
                         if(debuff != null && debuff.HasIncubated(gameTime))
                         {
-                            flag = true;
+                            hasIncubatedDebuff = true;
                             break;
                         }
                     }
 
-                    if (flag)
+                    if (hasIncubatedDebuff)
                     {
                         count++;
                     }

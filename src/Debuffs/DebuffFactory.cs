@@ -20,7 +20,7 @@ namespace Debuffs
         /// </summary>
         public DebuffFactory()
         {
-            DebuffDefinition[] array = Resources.LoadAll<DebuffDefinition>("ScriptableObjects/DebuffDefinitions/");
+            DebuffDefinition[] debuffDefinitions = Resources.LoadAll<DebuffDefinition>("ScriptableObjects/DebuffDefinitions/");
             debuffAssetDictionary = new Dictionary<DebuffContext, Dictionary<int, DebuffDefinition>>();
             foreach (DebuffContext debuffContext in Enum.GetValues(typeof(DebuffContext)))
             {
@@ -29,7 +29,7 @@ namespace Debuffs
                     debuffAssetDictionary.Add(debuffContext, new Dictionary<int, DebuffDefinition>());
                 }
             }
-            foreach (DebuffDefinition debuff in array)
+            foreach (DebuffDefinition debuff in debuffDefinitions)
             {
                 // An asset whose context is Invalid has no inner dictionary, so the lookup throws.
                 debuffAssetDictionary[debuff.debuffContext].Add(debuff.GetDebuffTypeAsInt(), debuff);
