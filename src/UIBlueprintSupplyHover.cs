@@ -54,11 +54,11 @@ public class UIBlueprintSupplyHover : MonoBehaviour, IUIHoverItem
 				// than the one counted above.
 				foreach (ResourceSupplyTuple resourceSupplyTuple in this.tooltip.blueprint.GetSuppliedResources())
 				{
-					UIResourceTupleItem component = UnityEngine.Object.Instantiate<GameObject>(this.tupleItem.gameObject, this.content).GetComponent<UIResourceTupleItem>();
-					component.SetResourceOutOfAmount(resourceSupplyTuple.first, resourceSupplyTuple.second.first, resourceSupplyTuple.second.second);
+					UIResourceTupleItem resourceItem = UnityEngine.Object.Instantiate<GameObject>(this.tupleItem.gameObject, this.content).GetComponent<UIResourceTupleItem>();
+					resourceItem.SetResourceOutOfAmount(resourceSupplyTuple.first, resourceSupplyTuple.second.first, resourceSupplyTuple.second.second);
 					// The template row may be inactive, so each clone is switched on explicitly.
-					component.gameObject.SetActive(true);
-					this.currentItems.Add(component.gameObject);
+					resourceItem.gameObject.SetActive(true);
+					this.currentItems.Add(resourceItem.gameObject);
 				}
 			}
 		}

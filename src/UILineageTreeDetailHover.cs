@@ -11,10 +11,10 @@ public class UILineageTreeDetailHover : MonoBehaviour, IUIHoverItem
 	public void Spawn(Vector2 offset, UIOnHoverTooltip onHoverTooltip)
 	{
 		// Expects to sit under a lineage tree item and reads the person from it.
-		UINPCLineageTreeItem component = base.transform.parent.GetComponent<UINPCLineageTreeItem>();
-		if (component.isMissingPartnerMark || component.isMissingUnknownMark)
+		UINPCLineageTreeItem treeItem = base.transform.parent.GetComponent<UINPCLineageTreeItem>();
+		if (treeItem.isMissingPartnerMark || treeItem.isMissingUnknownMark)
 		{
-			if (component.isMissingPartnerMark)
+			if (treeItem.isMissingPartnerMark)
 			{
 				this.npcName.text = LocalizationManager.GetUIText("LineageTreeMissingPartner");
 			}
@@ -27,7 +27,7 @@ public class UILineageTreeDetailHover : MonoBehaviour, IUIHoverItem
 		}
 		else
 		{
-			BaseNPC npc = component.npc;
+			BaseNPC npc = treeItem.npc;
 			this.npcName.text = npc.GetFullNameWithTitle();
 			if (!npc.IsAlive())
 			{

@@ -84,17 +84,17 @@ public class UIRelationshipDetail : MonoBehaviour, IUIDialogue
     /// </summary>
     private void RefreshContent()
     {
-        Dictionary<BaseNPC, PersonalRelationship> dictionary = mainNPC.personalRelationships.GetDictionary();
+        Dictionary<BaseNPC, PersonalRelationship> relationships = mainNPC.personalRelationships.GetDictionary();
 
         foreach (var item in items)
         {
-            if (!dictionary.ContainsKey(item.Key) && item.Value != null)
+            if (!relationships.ContainsKey(item.Key) && item.Value != null)
             {
                 Destroy(item.Value.gameObject);
             }
         }
 
-        foreach (var item in dictionary)
+        foreach (var item in relationships)
         {
             BaseNPC key = item.Key;
             if (key != null)

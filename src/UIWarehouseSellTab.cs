@@ -1127,14 +1127,14 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
     /// </summary>
     public void OnPlayerInventoryResourcesAdded(List<ResourceCostTuple> resourcesAdded)
     {
-        HashSet<ResourceName> hashSet = new HashSet<ResourceName>();
+        HashSet<ResourceName> changedResources = new HashSet<ResourceName>();
         foreach (ResourceCostTuple item in resourcesAdded)
         {
-            hashSet.Add(item.first);
+            changedResources.Add(item.first);
         }
         foreach (UIWarehouseResourceCategoryOptionsItem categoryOptionItem in categoryOptionItems)
         {
-            categoryOptionItem.RefreshItems(hashSet);
+            categoryOptionItem.RefreshItems(changedResources);
         }
 
         Refresh();
@@ -1142,14 +1142,14 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
 
     public void OnPlayerInventoryResourcesFreed(Dictionary<ResourceName, int> resourcesFreed)
     {
-        HashSet<ResourceName> hashSet = new HashSet<ResourceName>();
+        HashSet<ResourceName> changedResources = new HashSet<ResourceName>();
         foreach (KeyValuePair<ResourceName, int> item in resourcesFreed)
         {
-            hashSet.Add(item.Key);
+            changedResources.Add(item.Key);
         }
         foreach (UIWarehouseResourceCategoryOptionsItem categoryOptionItem in categoryOptionItems)
         {
-            categoryOptionItem.RefreshItems(hashSet);
+            categoryOptionItem.RefreshItems(changedResources);
         }
 
         Refresh();
@@ -1157,14 +1157,14 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
 
     public void OnPlayerInventoryResourcesReserved(List<ResourceCostTuple> resourcesReserved)
     {
-        HashSet<ResourceName> hashSet = new HashSet<ResourceName>();
+        HashSet<ResourceName> changedResources = new HashSet<ResourceName>();
         foreach (ResourceCostTuple item in resourcesReserved)
         {
-            hashSet.Add(item.first);
+            changedResources.Add(item.first);
         }
         foreach (UIWarehouseResourceCategoryOptionsItem categoryOptionItem in categoryOptionItems)
         {
-            categoryOptionItem.RefreshItems(hashSet);
+            categoryOptionItem.RefreshItems(changedResources);
         }
 
         Refresh();
@@ -1172,14 +1172,14 @@ public class UIWarehouseSellTab : MonoBehaviour, IUITab
 
     public void OnResourcesSoldByPlayer(Dictionary<ResourceName, int> resourcesAdded)
     {
-        HashSet<ResourceName> hashSet = new HashSet<ResourceName>();
+        HashSet<ResourceName> changedResources = new HashSet<ResourceName>();
         foreach (KeyValuePair<ResourceName, int> item in resourcesAdded)
         {
-            hashSet.Add(item.Key);
+            changedResources.Add(item.Key);
         }
         foreach (UIWarehouseResourceCategoryOptionsItem categoryOptionItem in categoryOptionItems)
         {
-            categoryOptionItem.RefreshItems(hashSet);
+            categoryOptionItem.RefreshItems(changedResources);
         }
 
         Refresh();
