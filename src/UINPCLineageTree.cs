@@ -111,14 +111,14 @@ public class UINPCLineageTree : MonoBehaviour, IUIDialogue
         // member of the NPC's origin organization. Otherwise she goes to the indirect slot.
         if (npc.mom != null)
         {
-            BaseNPC parent2 = npc.mom;
-            if (parent2.worldNPC != null && parent2.IsDirectLineageMember(familyOrg))
+            BaseNPC mother = npc.mom;
+            if (mother.worldNPC != null && mother.IsDirectLineageMember(familyOrg))
             {
-                directParent = parent2;
+                directParent = mother;
             }
             else
             {
-                indirectParent = parent2;
+                indirectParent = mother;
             }
         }
         // The father fills whichever slot the mother left empty. If the mother is indirect, he
@@ -126,14 +126,14 @@ public class UINPCLineageTree : MonoBehaviour, IUIDialogue
         // parent" indicators show.
         if (npc.dad != null)
         {
-            BaseNPC parent = npc.dad;
+            BaseNPC father = npc.dad;
             if (directParent == null)
             {
-                directParent = parent;
+                directParent = father;
             }
             else
             {
-                indirectParent = parent;
+                indirectParent = father;
             }
         }
         if (directParent == null)

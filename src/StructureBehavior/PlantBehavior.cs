@@ -117,16 +117,16 @@ namespace StructureBehavior
             usedPlantMaterial = BuildManager.instance.GetPlantMaterial();
             this.ignoreSpriteCollider = ignoreSpriteCollider;
 
-            GameObject newObj = new GameObject("Crop");
-            newObj.transform.parent = structureParent.GetGraphicsTransform();
-            newObj.transform.localPosition = plantOffset;
-            cropSpriteRenderer = newObj.AddComponent<SpriteRenderer>();
+            GameObject cropObject = new GameObject("Crop");
+            cropObject.transform.parent = structureParent.GetGraphicsTransform();
+            cropObject.transform.localPosition = plantOffset;
+            cropSpriteRenderer = cropObject.AddComponent<SpriteRenderer>();
             cropSpriteRenderer.sortingLayerName = "Content";
 
-            GameObject newObj1 = new GameObject("Crop Shadow");
-            newObj1.transform.parent = parent.GetGraphicsTransform();
-            newObj1.transform.localPosition = plantOffset;
-            cropShadowSpriteRenderer = newObj1.AddComponent<SpriteRenderer>();
+            GameObject cropShadowObject = new GameObject("Crop Shadow");
+            cropShadowObject.transform.parent = parent.GetGraphicsTransform();
+            cropShadowObject.transform.localPosition = plantOffset;
+            cropShadowSpriteRenderer = cropShadowObject.AddComponent<SpriteRenderer>();
             cropShadowSpriteRenderer.sortingLayerName = "Content";
             cropShadowSpriteRenderer.sortingOrder = (int)ContentLayerOrder.ObjectsAndNPCShadows;
             cropShadowSpriteRenderer.material = BuildManager.instance.GetStructureMaterial();
