@@ -95,8 +95,7 @@ public class ACCoolDown : AIActivity
 		Needs.StableTemperatureAgentNeedDefinition temperatureDefinition = AIAgent.needs[Needs.AgentNeedName.StableTemperature].GetNeedDefinition() as Needs.StableTemperatureAgentNeedDefinition;
 		// The estimate for the progress bar is 60 × (excess temperature) × recovery minutes. For
 		// example, an excess of 2 with 5 minutes gives 600.
-		float targetTime = 60f * (npc.AIAgent.bodyTemperature - temperatureDefinition.stopRegulateBodyTempAbsThreshold) * temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes;
-		float totalTime = targetTime;
+		float totalTime = 60f * (npc.AIAgent.bodyTemperature - temperatureDefinition.stopRegulateBodyTempAbsThreshold) * temperatureDefinition.recoverTimeForBodyTempChange.durationMinutes;
 		if (AIAgent.progressBar != null)
 		{
 			AIAgent.progressBar.Begin(totalTime, timePassed);

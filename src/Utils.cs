@@ -801,8 +801,7 @@ public static class Utils
 
         // The culture is fixed to en-US, so the decimal separator is always a dot, regardless of
         // the player's locale. Example: 12345 gives "1.23" followed by the gold name.
-        var l = f.ToString("F2", System.Globalization.CultureInfo.CreateSpecificCulture("en-US")) +" "+LocalizationManager.GetDisplayName(ResourceName.GoldCoins);
-        return l;
+        return f.ToString("F2", System.Globalization.CultureInfo.CreateSpecificCulture("en-US")) +" "+LocalizationManager.GetDisplayName(ResourceName.GoldCoins);
     }
     /// <summary>
     /// The uint is cast to int, so values above int.MaxValue become negative.

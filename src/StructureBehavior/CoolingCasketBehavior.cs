@@ -74,8 +74,7 @@ namespace StructureBehavior
         }
         public string GetUIBehaviorDetailText()
         {
-            string result = LocalizationManager.GetDisplayName(parent.GetStructureAsset().structureName);
-            return result;
+            return LocalizationManager.GetDisplayName(parent.GetStructureAsset().structureName);
         }
 
         public int GetFillLevel()

@@ -41,8 +41,7 @@ namespace StructureBehavior
         }
         public string GetUIBehaviorDetailText()
         {
-            string result = LocalizationManager.GetDisplayName(parent.GetStructureAsset().structureName);
-            return result;
+            return LocalizationManager.GetDisplayName(parent.GetStructureAsset().structureName);
         }
         public void RefreshSprite()
         {

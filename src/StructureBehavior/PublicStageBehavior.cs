@@ -96,8 +96,7 @@ namespace StructureBehavior
 
         public string GetUIBehaviorDetailText()
         {
-            string text = LocalizationManager.GetDisplayName(parent.GetStructureAsset().structureName);
-            return text;
+            return LocalizationManager.GetDisplayName(parent.GetStructureAsset().structureName);
         }
         public void OnDestroy()
         {

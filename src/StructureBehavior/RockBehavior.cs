@@ -55,8 +55,7 @@ namespace StructureBehavior
         #endregion
         public string GetUIBehaviorDetailText()
         {
-            string text = LocalizationManager.GetDisplayName(parent.GetStructureAsset().structureName);
-            return text;
+            return LocalizationManager.GetDisplayName(parent.GetStructureAsset().structureName);
         }
 
         /// <summary>

@@ -277,8 +277,7 @@ namespace StructureBehavior
 
         public string GetUIBehaviorDetailText()
         {
-            string s1 = LocalizationManager.GetDisplayName(parent.GetStructureAsset().structureName);
-            return s1;
+            return LocalizationManager.GetDisplayName(parent.GetStructureAsset().structureName);
         }
 
         public void RefreshSprite()
