@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The promote general dialogue with two regiments: a general for each (issue 34).</summary>
+    /// <summary>The promote general dialogue with two regiments: a general for each.</summary>
     [Collection("Game singletons")]
     public class MilitaryTwoGeneralsTests : IClassFixture<StandardWorldMenuGame>
     {
