@@ -52,7 +52,7 @@ public class ACGoOnDate : AICooperativeActivity
         PersonalRelationship personalRelationship = relationships[datePartner.baseNPC];
         // The cooldown setting is in minutes and is multiplied by 60 here, so 30 minutes becomes
         // 1800 seconds of world time.
-        if (personalRelationship.CanPerformDate(worldTime, NPCManager.instance.relationshipData.directRelationshipDateCooldownMinutes * 60))
+        if (personalRelationship.CanPerformDate(worldTime, NPCManager.instance.relationshipData.directRelationshipDateCooldownMinutes * WorldTime.ticksPerMinute))
         {
             float partnerPriority;
             if (datePartner.AIAgent.TestCooperativePriority(goal, this, out partnerPriority, AIAgent))

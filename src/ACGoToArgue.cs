@@ -35,7 +35,7 @@ public class ACGoToArgue : AICooperativeActivity
         float relationshipValue = relationship.GetRelationshipValue();
         return relationshipValue < 0 &&
                 otherNPC.GetMood() < NPCManager.instance.relationshipData.moodArgumentThreshold &&
-                WorldTime.TimestampIsDeltaTimeAgo(worldTime, otherNPC.worldNPC.lastArgumentTimestamp, NPCManager.instance.relationshipData.anyPersonArgumentCooldownMinutes * 60) &&
+                WorldTime.TimestampIsDeltaTimeAgo(worldTime, otherNPC.worldNPC.lastArgumentTimestamp, NPCManager.instance.relationshipData.anyPersonArgumentCooldownMinutes * WorldTime.ticksPerMinute) &&
                 relationship.CanPerformArgument(worldTime, NPCManager.instance.relationshipData.specificPersonArgumentCooldownMinutes) &&
                 MathUtils.RollChance(UnityEngine.Mathf.Lerp(NPCManager.instance.relationshipData.maxArgumentChancePerHour, 0, relationshipValue + 1));
     }

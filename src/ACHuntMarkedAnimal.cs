@@ -37,7 +37,7 @@ public class ACHuntMarkedAnimal : AIActivity
         List<ActiveAnimal> deathMarkedAnimals = WorldManager.instance.deathMarkedAnimals;
         // The cooldown is stored in minutes and converted to seconds here, since the timestamps
         // compare in seconds.
-        uint hueCooldown = AnimalManager.instance.animalData.failedMarkedAnimalHuntCooldownMinutes * 60;
+        uint hueCooldown = AnimalManager.instance.animalData.failedMarkedAnimalHuntCooldownMinutes * WorldTime.ticksPerMinute;
        
         foreach (ActiveAnimal deathMarkedAnimal in deathMarkedAnimals) 
         {
@@ -78,7 +78,7 @@ public class ACHuntMarkedAnimal : AIActivity
         deathMarkedAnimals.Sort((animalA, animalB) => (animalA.GetPosInGrid() - pos).sqrMagnitude - (animalB.GetPosInGrid() - pos).sqrMagnitude);
 
         uint currTime = GameManager.instance.GetWorldTime();
-        uint hueCooldown = AnimalManager.instance.animalData.failedMarkedAnimalHuntCooldownMinutes * 60;
+        uint hueCooldown = AnimalManager.instance.animalData.failedMarkedAnimalHuntCooldownMinutes * WorldTime.ticksPerMinute;
         foreach (ActiveAnimal deathMarkedAnimal in deathMarkedAnimals)
         {
             if (WorldTime.TimestampIsDeltaTimeAgo(currTime, deathMarkedAnimal.GetLastFailedMarkedHuntTimestamp(), hueCooldown)

@@ -4512,7 +4512,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 
 		if (fightingTarget != null && fightingTarget.GetCombatState() == CombatState.Fleeing && 
 		    WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), startedCombatTimestamp,
-			    AIManager.instance.fightingData.minimumChaseTimeMinutes * 60))
+			    AIManager.instance.fightingData.minimumChaseTimeMinutes * WorldTime.ticksPerMinute))
 		{
 			float stopChanceChacePerMinute = AIManager.instance.fightingData.stopChaseChancePerMinute;
 
@@ -5333,7 +5333,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 					// roll.
 					if (MathUtils.RollChance(AIAgentType.GetInitialFightBackOnCombatTriggerChance()) || 
 					    !WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), stopFightingTimestamp,
-						    AIManager.instance.fightingData.timeSinceLastFightEndToOverruleFleeingMinutes * 60))
+						    AIManager.instance.fightingData.timeSinceLastFightEndToOverruleFleeingMinutes * WorldTime.ticksPerMinute))
 					{
 						SetCombatState(CombatState.Fighting);
 					}
@@ -5371,7 +5371,7 @@ public class AIAgent : ISerializable, IAIResourceFlowTarget
 
 	public bool IsCoolingDownFromFleeing()
 	{
-		return !WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), stopFleeTimestamp, AIManager.instance.fightingData.fleeCoolDownTimeInMinutes * 60);
+		return !WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), stopFleeTimestamp, AIManager.instance.fightingData.fleeCoolDownTimeInMinutes * WorldTime.ticksPerMinute);
 	}
 
 	/// <summary>

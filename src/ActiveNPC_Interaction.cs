@@ -39,7 +39,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 		uint worldTime = GameManager.instance.GetWorldTime();
 
 		// The cooldown is configured in minutes and compared against world time in seconds.
-		if (worldTime < worldNPC.lastInteractionTimestamp + NPCManager.instance.relationshipData.indirectTablePersonalInteractionCooldownMinutes * 60)
+		if (worldTime < worldNPC.lastInteractionTimestamp + NPCManager.instance.relationshipData.indirectTablePersonalInteractionCooldownMinutes * WorldTime.ticksPerMinute)
 		{
 			return;
 		}
@@ -57,7 +57,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 			ActiveNPC tableNPC = tableParticipants[i];
 			// Only table mates from player-controlled or player-owned organizations are
 			// considered.
-			if (tableNPC != this && tableNPC.worldNPC.GetActiveOrganization().IsControlledOrOwnedByPlayer() && CanIndirectlyInteractWithNPC(tableNPC, NPCManager.instance.relationshipData.indirectTableRelationshipInteractionCooldownMinutes * 60, relationshipsDict))
+			if (tableNPC != this && tableNPC.worldNPC.GetActiveOrganization().IsControlledOrOwnedByPlayer() && CanIndirectlyInteractWithNPC(tableNPC, NPCManager.instance.relationshipData.indirectTableRelationshipInteractionCooldownMinutes * WorldTime.ticksPerMinute, relationshipsDict))
 			{
 				if (UnityEngine.Random.Range(0f, 1f) <= NPCManager.instance.relationshipData.indirectTableInteractionChancePerMinute)
 				{
@@ -77,7 +77,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 	{
 		uint worldTime = GameManager.instance.GetWorldTime();
 
-		if (worldTime < worldNPC.lastInteractionTimestamp + NPCManager.instance.relationshipData.indirectVicinityPersonalInteractionCooldownMinutes * 60)
+		if (worldTime < worldNPC.lastInteractionTimestamp + NPCManager.instance.relationshipData.indirectVicinityPersonalInteractionCooldownMinutes * WorldTime.ticksPerMinute)
 		{
 			return;
 		}
@@ -99,7 +99,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 
 			bool isInRange = (GetPosInGrid() - interactingNPC.GetPosInGrid()).sqrMagnitude < maxInteractRangeSq;
 
-			if (interactingNPC == this || !isInRange || !CanIndirectlyInteractWithNPC(interactingNPC, NPCManager.instance.relationshipData.indirectVicinityRelationshipInteractionCooldownMinutes * 60, relationshipsDict) 
+			if (interactingNPC == this || !isInRange || !CanIndirectlyInteractWithNPC(interactingNPC, NPCManager.instance.relationshipData.indirectVicinityRelationshipInteractionCooldownMinutes * WorldTime.ticksPerMinute, relationshipsDict) 
 				|| interactingNPC.AIAgent.currentGoal is GGainEnergy || interactingNPC.AIAgent.currentGoal is GCommitCrime || interactingNPC.AIAgent.currentGoal is GFleeCrimeScene || ((interactingNPC.AIAgent.occupiedTargetable as Structure) != null && (interactingNPC.AIAgent.occupiedTargetable as Structure).GetStructureBehavior() is StructureBehavior.ChairBehavior))
 			{
 				continue;
@@ -162,17 +162,17 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 			return false; // Children can not fight
 		}
 
-		if (!WorldTime.TimestampIsDeltaTimeAgo(worldTime, worldNPC.lastFightTimestamp, NPCManager.instance.relationshipData.directPersonalFightCooldownMinutes * 60))
+		if (!WorldTime.TimestampIsDeltaTimeAgo(worldTime, worldNPC.lastFightTimestamp, NPCManager.instance.relationshipData.directPersonalFightCooldownMinutes * WorldTime.ticksPerMinute))
 		{
 			return false; // Worldnpc has fought not too long ago
 		}
 
-		if (!WorldTime.TimestampIsDeltaTimeAgo(worldTime, npc.worldNPC.lastFightTimestamp, NPCManager.instance.relationshipData.directPersonalFightCooldownMinutes * 60))
+		if (!WorldTime.TimestampIsDeltaTimeAgo(worldTime, npc.worldNPC.lastFightTimestamp, NPCManager.instance.relationshipData.directPersonalFightCooldownMinutes * WorldTime.ticksPerMinute))
 		{
 			return false; // Other worldnpc has fought not too long ago
 		}
 		
-		if (!relationship.CanPerformFight(worldTime, NPCManager.instance.relationshipData.directRelationshipFightCooldownMinutes * 60))
+		if (!relationship.CanPerformFight(worldTime, NPCManager.instance.relationshipData.directRelationshipFightCooldownMinutes * WorldTime.ticksPerMinute))
 		{
 			return false; // This relationship has fought not too long ago
 		}

@@ -77,7 +77,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 				// See if NPC is still pondering about joining an oppositition,
 				// or if it missed the timeframe and no longer is able to join in
 				uint currentTime = GameManager.instance.GetWorldTime();
-				uint cooldownSeconds = manager.oppositionData.reevaluateOppositionInclinedCooldown.durationMinutes * 60;
+				uint cooldownSeconds = manager.oppositionData.reevaluateOppositionInclinedCooldown.durationMinutes * WorldTime.ticksPerMinute;
 
 				// Once the join window has elapsed, the inclination is either renewed for a new
 				// window or dropped.

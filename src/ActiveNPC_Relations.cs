@@ -37,7 +37,7 @@ public partial class ActiveNPC : IAIAgentType, IAITargetable, IGridObject, IAIRe
 
 	public bool IsFinishedBossingAround()
 	{
-		return timeSpentOnBossingAroundNPCSeconds >= NPCManager.instance.relationshipData.bossAroundExecutionTimeMinutes * 60;
+		return timeSpentOnBossingAroundNPCSeconds >= NPCManager.instance.relationshipData.bossAroundExecutionTimeMinutes * WorldTime.ticksPerMinute;
 	}
 
 	public ActiveNPC GetBossAroundTargetNPC()

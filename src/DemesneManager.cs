@@ -288,7 +288,7 @@ public class DemesneManager : MonoBehaviour, ISerializable
     public bool IsFinishedCollectingIntelligenceOnVillager()
     {
         // The per-person limit is set in minutes, while time spent is tracked in seconds.
-        return timeSpentOnTargetIntelligenceNPCSeconds >= demesneData.collectIntelligenceTimePerPersonMinutes * 60;
+        return timeSpentOnTargetIntelligenceNPCSeconds >= demesneData.collectIntelligenceTimePerPersonMinutes * WorldTime.ticksPerMinute;
     }
 
     public void FinishedCollectingIntelligenceOnVillager()

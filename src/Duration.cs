@@ -20,6 +20,6 @@ public struct Duration
         durationHours = durationMinutes / 60f;
         durationDays = durationHours / 24f;
         // Example: 90 minutes gives 1.5 hours, 0.0625 days and 5400 seconds.
-        durationSeconds = durationMinutes * 60;
+        durationSeconds = durationMinutes * WorldTime.ticksPerMinute;
     }
 }

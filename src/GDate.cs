@@ -22,7 +22,7 @@ public class GDate : AICooperativeGoal
 		bool isMarried = activeNPC.GetPartner() != null;
 		// The cooldown is configured in minutes and converted to seconds. For a married agent it
 		// is then multiplied, so 60 minutes with a ×3 multiplier gives 10800 s.
-		uint deltaLastDateTime = NPCManager.instance.relationshipData.directPersonalDateCooldownMinutes * 60;
+		uint deltaLastDateTime = NPCManager.instance.relationshipData.directPersonalDateCooldownMinutes * WorldTime.ticksPerMinute;
 		if (isMarried)
 		{ 
 			deltaLastDateTime *= NPCManager.instance.relationshipData.directPersonalDateMarriedCooldownMultiplier;

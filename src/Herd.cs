@@ -228,7 +228,7 @@ public class Herd : IDBItem, ISerializable
         // This backdates the last relocation by a random amount, up to the bad-biome stay time, so
         // that herds spawned together do not all relocate at the same minute. The Max with 0 stops
         // the uint from wrapping below zero early in the game.
-        lastRelocationTimestamp = (uint)Mathf.Max(0, (int)GameManager.instance.GetWorldTime() - UnityEngine.Random.Range(0, AnimalManager.instance.animalData.maxTimeToStayInBadBiomeMinutes * 60));
+        lastRelocationTimestamp = (uint)Mathf.Max(0, (int)GameManager.instance.GetWorldTime() - UnityEngine.Random.Range(0, AnimalManager.instance.animalData.maxTimeToStayInBadBiomeMinutes * WorldTime.ticksPerMinute));
 
         Vector2Int minMaxDays = AnimalManager.instance.animalData.spawnData[(int)animalName].minMaxDaysToStayOnMap;
         // Random.Range with int arguments excludes the maximum, so + 1 makes minMaxDays.y
@@ -438,7 +438,7 @@ public class Herd : IDBItem, ISerializable
                     // && binds tighter than ||. So this relocates either when enough of the herd
                     // is hungry and the minimum gap since the last relocation has passed, or when
                     // the stay time has expired whatever the hunger.
-                    if (percentageOfHerdWantsToLeave >= AnimalManager.instance.animalData.minHerdPercentageAtHungerThresholdForAction && worldTimeNow >= lastRelocationTimestamp + AnimalManager.instance.animalData.minTimeForRelocationMinutes * 60 || worldTimeNow >= lastRelocationTimestamp + stayTime * 60)
+                    if (percentageOfHerdWantsToLeave >= AnimalManager.instance.animalData.minHerdPercentageAtHungerThresholdForAction && worldTimeNow >= lastRelocationTimestamp + AnimalManager.instance.animalData.minTimeForRelocationMinutes * WorldTime.ticksPerMinute || worldTimeNow >= lastRelocationTimestamp + stayTime * WorldTime.ticksPerMinute)
                     {
                         // The timestamp is updated before the attempt, so a failed or skipped
                         // relocation still waits a full interval before the next try.
@@ -1114,7 +1114,7 @@ public class Herd : IDBItem, ISerializable
     {
         // Scaring is allowed only if the herd is not already fleeing and the cooldown, given in
         // minutes and converted to seconds, has passed since the last scare.
-        return wasScaredAwayByVillager == false && WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), lastScaredAwayTimestamp, AnimalManager.instance.animalData.scareAwayCooldownMinutes * 60);
+        return wasScaredAwayByVillager == false && WorldTime.TimestampIsDeltaTimeAgo(GameManager.instance.GetWorldTime(), lastScaredAwayTimestamp, AnimalManager.instance.animalData.scareAwayCooldownMinutes * WorldTime.ticksPerMinute);
     }
 
     public void ScareAway()

@@ -102,7 +102,7 @@ public abstract class OccupyBarActivity : AIActivity
             // Each frame restores delta / (restore minutes * 60); e.g. a 60-minute restore time
             // clears the full need in 3600 game seconds.
             AIAgent.needs[Needs.AgentNeedName.Social].DecreaseNeed(delta/
-                                                                   ((AIAgent.needs[Needs.AgentNeedName.Social].GetNeedDefinition() as Needs.SocialNeedNPCDefinition).socialNeedOccupyStoreRestore.durationMinutes * 60));
+                                                                   ((AIAgent.needs[Needs.AgentNeedName.Social].GetNeedDefinition() as Needs.SocialNeedNPCDefinition).socialNeedOccupyStoreRestore.durationMinutes * WorldTime.ticksPerMinute));
                 
             yield return null;
         }

@@ -38,7 +38,7 @@ namespace Debuffs
             startTimeSeconds = GameManager.instance.GetWorldTime();
             // World time is in seconds and the duration in minutes, hence the factor of 60; the
             // sum is unchecked uint arithmetic.
-            endTimeSeconds = GameManager.instance.GetWorldTime() + durationMinutes * 60;
+            endTimeSeconds = GameManager.instance.GetWorldTime() + durationMinutes * WorldTime.ticksPerMinute;
             this.isInfinite = isInfinite;
             this.baseDebuffDefinition = baseDebuffDefinition;
             multiplierOverrideByDebuffHolder = 1.0f;
@@ -46,7 +46,7 @@ namespace Debuffs
 
         public void SetCustomDuration(uint durationMinutes)
         {
-            endTimeSeconds = GameManager.instance.GetWorldTime() + durationMinutes * 60;
+            endTimeSeconds = GameManager.instance.GetWorldTime() + durationMinutes * WorldTime.ticksPerMinute;
         }
         #endregion
 
