@@ -770,7 +770,7 @@ public class Wall : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 		//mark triggered next to places as well
 		for (int i = 0; i < 5; i++)
 		{
-			BuildManager.instance.TryMarkObjectsForRemoval(16, new List<Vector3Int>() { positionInGrid }, removeStructureInitiatorName, i);
+			BuildManager.instance.TryMarkObjectsForRemoval((int)BuildableObjectType.Decoration, new List<Vector3Int>() { positionInGrid }, removeStructureInitiatorName, i);
 		}
 
 		for (int j = 0; j < 4; j++)
@@ -784,7 +784,7 @@ public class Wall : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 			Wall wall = WorldManager.instance.mapData[nextPosition.x, nextPosition.y].wall;
 			if (wall != null)
 			{
-				BuildManager.instance.TryMarkObjectsForRemoval(16, new List<Vector3Int>() { nextPosition }, removeStructureInitiatorName, Dictionaries.placementIndicies[j]);
+				BuildManager.instance.TryMarkObjectsForRemoval((int)BuildableObjectType.Decoration, new List<Vector3Int>() { nextPosition }, removeStructureInitiatorName, Dictionaries.placementIndicies[j]);
 			}
 		}
 		
@@ -825,7 +825,7 @@ public class Wall : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 		//mark triggered next to places as well
 		for (int i = 0; i < 5; i++)
 		{
-			BuildManager.instance.TryRemoveMarkedObjectsForRemoval(16, new List<Vector3Int>() { positionInGrid }, removeStructureInitiatorName, i);
+			BuildManager.instance.TryRemoveMarkedObjectsForRemoval((int)BuildableObjectType.Decoration, new List<Vector3Int>() { positionInGrid }, removeStructureInitiatorName, i);
 		}
 		for (int j = 0; j < 4; j++)
 		{
@@ -838,7 +838,7 @@ public class Wall : ISelectable, IAITargetable, IGridObject, IAIResourceFlowTarg
 			Wall wall = WorldManager.instance.mapData[nextPosition.x, nextPosition.y].wall;
 			if (wall != null)
 			{
-				BuildManager.instance.TryRemoveMarkedObjectsForRemoval(16, new List<Vector3Int>() { nextPosition }, removeStructureInitiatorName, Dictionaries.placementIndicies[j]);
+				BuildManager.instance.TryRemoveMarkedObjectsForRemoval((int)BuildableObjectType.Decoration, new List<Vector3Int>() { nextPosition }, removeStructureInitiatorName, Dictionaries.placementIndicies[j]);
 			}
 		}
 
