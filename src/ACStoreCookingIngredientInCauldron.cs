@@ -425,10 +425,10 @@ public abstract class ACStoreCookingIngredientInCauldron : AIActivity
         // the meal count and each pool's use are recalculated.
         if (leftOverWeight != 0)
         {
-            mealsToProduce = (weightPerPool - leftOverWeight) / weightPerPool;
-            ingridientCollections[0].toUse = mealsToProduce * mealWeight;
+            mealsToProduce = mealsToProduce * (weightPerPool - leftOverWeight) / weightPerPool;
+            ingridientCollections[0].toUse = mealsToProduce * mealWeight / 2;
 
-            int resourceRestWeight = mealsToProduce * mealWeight;
+            int resourceRestWeight = mealsToProduce * mealWeight / 2;
             for (i = finalFillPosition; i < ingridientCollections.Count; i++)
             {
                 IngridientCollectionSortItem item = ingridientCollections[i];

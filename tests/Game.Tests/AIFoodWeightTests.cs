@@ -53,5 +53,33 @@ namespace Game.Tests
             Assert.True(partlyEased);
             game.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void ACookWithMuchMeatAndSomeWheatPlansANormalMealOfHalfEach()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            ActiveOrganization family = null;
+            world.NewGame(16, 16, w => family = w.npcs.SpawnFamilyImmediate(w.npcs.GenerateFamilyBusiness(0, NPCProfessionName.Farming, false, 0, false), new Vector3Int(8, 8, 0)));
+            ActiveNPC cook = family.GetActiveMembers()[0];
+            EconomyManager.instance.resourceFactory.GetResourceDefinition(ResourceName.Meat).cookingIngredient = CookingIngredient.Meat;
+            EconomyManager.instance.resourceFactory.GetResourceDefinition(ResourceName.Wheat).cookingIngredient = CookingIngredient.Grain;
+            // The family's home with a cauldron, and a chest of theirs holding 600 meat and 200 wheat (a unit weighs 1, a meal 250).
+            SocietyTown.DrawZone(ZoneName.Household, new Vector3Int(3, 3, 0), new Vector3Int(7, 7, 0), false, family);
+            SocietyTown.Build(scene, StructureName.Cauldron, new Vector3Int(5, 5, 0), InventoryType.WorkStation);
+            Structure chest = SocietyTown.Build(scene, StructureName.Chest, new Vector3Int(10, 5, 0), InventoryType.Chest);
+            family.GetOrganizationInanimateCollection().AddTargetable(chest);
+            ((Inventory)chest.GetInventory()).AddResource(ResourceName.Meat, 600);
+            ((Inventory)chest.GetInventory()).AddResource(ResourceName.Wheat, 200);
+            family.mealTargetsAreAutomated = false;
+            family.normalMealsTarget = 3;
+
+            GOAPPlanner.GOAPEdge edge = cook.AIAgent.availableActivities["ACStoreCookingIngredientInCauldronByFamily"].CalculateContext(new GOAPPlanner.GOAPNode(new GPrepareMeals(family), cook.AIAgent));
+
+            // Three meals would need 375 besides the meat; the 200 wheat cover one meal, half meat and half wheat.
+            Assert.Contains(edge.effects, effect => effect.first == "SCIC_" + (int)ResourceName.NormalMeal + "_1");
+            Assert.Equal(new[] { "Meat=125", "Wheat=125" }, edge.consumption.Select(cost => cost.first + "=" + cost.second).OrderBy(cost => cost));
+            world.AssertNoExceptionsLogged();
+        }
     }
 }
