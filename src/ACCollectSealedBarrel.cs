@@ -101,10 +101,11 @@ public class ACCollectSealedBarrel : AIActivity
 
         if (!executionInterrupted)
         {
-            // The tub is cleared before production is granted; both happen only on an
+            // The tub is cleared only once production is granted, and both happen only on an
             // uninterrupted run.
-            structureBehavior.Clear();
             executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
+            if (executedSuccessfuly)
+                structureBehavior.Clear();
         }
     }
 
