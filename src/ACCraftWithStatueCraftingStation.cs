@@ -146,8 +146,9 @@ public class ACCraftWithStatueCraftingStation : AIActivity
             {
                 executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
             }
-            // The context is cleared only on an uninterrupted run. An interrupted run leaves it set.
-            structureBehavior.RemoveProduceContext();
+            // The context is cleared only on success. A failed or interrupted run leaves it set.
+            if (executedSuccessfuly)
+                structureBehavior.RemoveProduceContext();
         }
     } 
     public override bool IsReservingAccessPoints(IAITargetable target)
