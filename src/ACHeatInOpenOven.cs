@@ -110,11 +110,14 @@ public class ACHeatInOpenOven : AIActivity
         this.ResetTimePassed();
         structureBehavior.FinishWorking();
         structureBehavior.Close();
-        // Success depends on ProcessProduction when there is production, and is assumed when there
-        // is none.
-        if (transaction != null && transaction.production != null)
-            executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
-        else executedSuccessfuly = true;
+        // Only an uninterrupted step succeeds: success then depends on ProcessProduction when there
+        // is production, and is assumed when there is none.
+        if (!executionInterrupted)
+        {
+            if (transaction != null && transaction.production != null)
+                executedSuccessfuly = AIAgent.ProcessProduction(transaction.production, activityExecutionTarget);
+            else executedSuccessfuly = true;
+        }
     }
 
     public override bool IsReservingAccessPoints(IAITargetable target)

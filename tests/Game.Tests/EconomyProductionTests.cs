@@ -39,6 +39,37 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AGlassmakerCalledAwayFromTheBlastFurnaceMakesNoBottle()
+        {
+            using var town = new EconomyTown();
+            ActiveOrganization family = null;
+            town.NewGame(w =>
+            {
+                town.Recipe("MakeGlassBottle", ResourceName.Glass, 1, ResourceName.GlassBottle, 1, 1800);
+                family = town.Family(NPCProfessionName.Glassmaking, new Vector3Int(8, 8, 0));
+            });
+            // The furnace smokes while it heats (the scene gives the build manager its smoke).
+            BuildManager.instance.smokeFX = town.world.Prefab<SpriteEffect>("Smoke");
+            town.Build(StructureName.BlastFurnace, new Vector3Int(5, 5, 0), InventoryType.WorkStation);
+            Structure chest = town.Build(StructureName.Chest, new Vector3Int(7, 5, 0), InventoryType.Chest);
+            Zone mill = town.Zone(ZoneName.GlassMill, new Vector3Int(4, 3, 0), new Vector3Int(8, 7, 0), ResourceName.Glass, ResourceName.GlassBottle, ResourceName.Sand);
+            EconomyTown.Grant(mill, family, ZoneTenure.TenureType.socage);
+            ((Inventory)chest.GetInventory()).AddResource(ResourceName.Glass, 10);
+            ActiveNPC heater = null;
+            town.RunUntil(() => (heater = family.GetActiveMembers().FirstOrDefault(n => n.AIAgent.CAPlanStep?.activity is ACHeatInOpenOven && n.AIAgent.IsExecutingActivity())) != null, 1000);
+            AIActivity heating = heater.AIAgent.CAPlanStep.activity;
+
+            // Called away as soon as he started: the furnace is left and nothing came of it.
+            heater.AIAgent.InterruptCurrentPlan();
+            town.RunUntil(() => heater.AIAgent.CAPlanStep?.activity != heating, 100);
+            Assert.NotSame(heating, heater.AIAgent.CAPlanStep?.activity);
+            Assert.Equal(0, heater.GetInventory().GetResourceAmount(ResourceName.GlassBottle));
+            Assert.Equal(0, family.GetInventory().GetResourceAmount(ResourceName.GlassBottle));
+            Assert.False(heating.HasBeenExecutedSuccesfuly());
+            town.world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void ABarrelClearedOfItsBrewTakesAWholeFillAgain()
         {
             using var town = new EconomyTown();
