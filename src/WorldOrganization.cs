@@ -518,9 +518,7 @@ public class WorldOrganization : ISerializable, IDBItem
         
         saveData.hasRolledAnimalPreference = this.hasRolledAnimalPreference;
         saveData.isPetLover = this.isPetLover;
-        // The preference is a float from 0 to 1 but is stored through an int cast, so any fraction
-        // is truncated before saving.
-        saveData.petDogCatPercentagePreference = (int)this.petDogCatPercentagePreference;
+        saveData.petDogCatPercentagePreference = this.petDogCatPercentagePreference;
 
         //Wealth
         saveData.wealthClass = (int)this.wealthClass;

@@ -147,6 +147,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APetLoverKeepsItsDogOrCatPreferenceAfterALoad()
+        {
+            using StartGame game = StartGame.NewGame();
+            WorldOrganization family = NPCManager.instance.worldOrganizationDB.GetAllItems().OrderBy(o => o.GetNumID()).First();
+            family.isPetLover = true;
+            family.petDogCatPercentagePreference = 0.75f;
+            Assert.True(game.loading.SaveGame("slot", false));
+            game.loading.LoadGame("slot.sgz");
+            game.FramesWhileLoading();
+            WorldOrganization loaded = NPCManager.instance.worldOrganizationDB.GetItemByID(family.GetNumID());
+            Assert.True(loaded.isPetLover);
+            Assert.Equal(0.75f, loaded.petDogCatPercentagePreference);
+        }
+
+        [Fact]
         public void SavingKeepsExistingSavesUnlessOverwrittenAndTheOldSaveWhenWritingFails()
         {
             using StartGame game = StartGame.First();
