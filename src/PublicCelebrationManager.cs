@@ -41,6 +41,7 @@ public class PublicCelebrationManager : MonoBehaviour, ISerializable
 		publicCelebrationManagerSaveData.selectedPeasantCelebrationZone = ((selectedCelebrationZone != null) ? selectedCelebrationZone.GetNumID() : 0);
 		publicCelebrationManagerSaveData.selectedInnOrganization = ((selectedCateringOrganization != null) ? selectedCateringOrganization.GetNumID() : 0);
 		publicCelebrationManagerSaveData.daysUntilNextCelebration = daysUntilNextCelebration;
+		publicCelebrationManagerSaveData.lastPublicCelebrationDayIndex = lastPublicCelebrationDayIndex;
 		publicCelebrationManagerSaveData.publicCelebrationBar = new List<int>();
 		// Bars of every zone are saved as one flat list, and loading regroups them by each
 		// structure's current owning zone.
@@ -61,9 +62,10 @@ public class PublicCelebrationManager : MonoBehaviour, ISerializable
 			yield break;
 		}
 		PublicCelebrationManagerSaveData publicCelebrationManagerSaveData = (PublicCelebrationManagerSaveData)saveData;
-		// Only the countdown is restored here. Zone, organization and bars are references,
-		// resolved in BindSaveData once the databases are loaded.
+		// Only the countdown and the day of the last celebration are restored here. Zone,
+		// organization and bars are references, resolved in BindSaveData once the databases are loaded.
 		daysUntilNextCelebration = publicCelebrationManagerSaveData.daysUntilNextCelebration;
+		lastPublicCelebrationDayIndex = publicCelebrationManagerSaveData.lastPublicCelebrationDayIndex;
 		yield return 0;
 	}
 

@@ -13,4 +13,5 @@ public class PublicCelebrationManagerSaveData : ISerializableItem
     public int daysUntilNextCelebration;
     public List<int> publicCelebrationBar;
     public int selectedInnOrganization;
+    public uint lastPublicCelebrationDayIndex;
 }

@@ -162,6 +162,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACelebrationJustHeldStillHoldsOffTheNextOneAfterALoad()
+        {
+            using StartGame game = StartGame.NewGame();
+            PublicCelebrationManager celebrations = PublicCelebrationManager.instance;
+            StartGame.Click(Object.FindObjectOfType<UIClock>().speedIV);
+            // A celebration set for tomorrow is held then and over the morning after.
+            celebrations.ScheduleNextCelebration(null, null, 1);
+            for (int morning = 0; morning < 2; morning++)
+            {
+                uint day = WorldTime.GetWorldTimeInDays(GameManager.instance.GetWorldTime()) + 1;
+                GameManager.instance.SetWorldTime(day * (uint)WorldTime.SecondsPerDay + 5 * 3600 - 1);
+                for (int i = 0; i < 100 && WorldTime.GetHourOfDay(GameManager.instance.GetWorldTime()) < 5; i++)
+                    game.Frames(1);
+            }
+            Assert.False(celebrations.IsPublicCelebrationDaySet());
+            Assert.False(celebrations.CanScheduleAgainstCooldown(0));
+
+            Assert.True(game.loading.SaveGame("slot", false));
+            game.loading.LoadGame("slot.sgz");
+            game.FramesWhileLoading();
+            Assert.False(PublicCelebrationManager.instance.CanScheduleAgainstCooldown(0));
+        }
+
+        [Fact]
         public void SavingKeepsExistingSavesUnlessOverwrittenAndTheOldSaveWhenWritingFails()
         {
             using StartGame game = StartGame.First();
