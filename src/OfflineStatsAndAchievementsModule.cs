@@ -175,8 +175,7 @@ public class OfflineStatsAndAchievementsModule : IStatsAndAchievementsModule
                         if (avgData != null)
                         {
                             string statAPIName = stat.GetStatAPINameStr();
-                            (float nominator, double denominator) loadedValue = (avgData.GetNominatorValue(), avgData.GetDenominatorValue());
-                            cachedStoredAverageStats[statAPIName] = loadedValue;
+                            (float nominator, double denominator) loadedValue = cachedStoredAverageStats[statAPIName];
                             // A zero count gives 0 instead of dividing by zero; for example, a sum
                             // of 9 over a count of 3 gives 3.
                             avgData.value = loadedValue.denominator > 0 ? (float)(loadedValue.nominator / loadedValue.denominator) : 0f;

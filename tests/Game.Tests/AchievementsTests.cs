@@ -42,5 +42,38 @@ namespace Game.Tests
             Assert.True(loadedAchievements[0].m_bAchieved);
             Assert.Equal(3, loadedStat.value);
         }
+
+        [Fact]
+        public void AnAverageStatIsLoadedBackFromItsStoredSumAndCount()
+        {
+            static (List<StatData>, AverageStatData, FloatStatData, FloatStatData) AverageDefinitions()
+            {
+                StatDefinition Definition(StatAPIName name, StatDefinition.StatType type)
+                {
+                    var definition = ScriptableObject.CreateInstance<StatDefinition>();
+                    definition.statAPIName = name;
+                    definition.statType = type;
+                    definition.nominatorStatAPIName = StatAPIName.ApplesHarvested;
+                    definition.denominatorStatAPIName = StatAPIName.PearsHarvested;
+                    return definition;
+                }
+                var average = new AverageStatData(Definition(StatAPIName.FishFished, StatDefinition.StatType.Average));
+                var sum = new FloatStatData(Definition(StatAPIName.ApplesHarvested, StatDefinition.StatType.Float));
+                var count = new FloatStatData(Definition(StatAPIName.PearsHarvested, StatDefinition.StatType.Float));
+                average.BindStats(sum, count);
+                return (new List<StatData> { average, sum, count }, average, sum, count);
+            }
+
+            var (stats, _, sum, count) = AverageDefinitions();
+            var module = new OfflineStatsAndAchievementsModule(new List<AchievementData>(), stats);
+            sum.value = 9;
+            count.value = 3;
+            module.MarkToStoreStats();
+            module.TryUnlockAchievementsAndStoreStats();
+
+            var (loadedStats, loadedAverage, _, _) = AverageDefinitions();
+            new OfflineStatsAndAchievementsModule(new List<AchievementData>(), loadedStats);
+            Assert.Equal(3f, loadedAverage.value);
+        }
     }
 }
