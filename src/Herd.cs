@@ -422,10 +422,7 @@ public class Herd : IDBItem, ISerializable
                 float percentageOfHerdWantsToRelocate = (float)animalsCrossedRelocationLevel / activeAnimalMembers.Count;
                 float percentageOfHerdWantsToLeave = (float)animalsCrossedLeaveLevel / activeAnimalMembers.Count;
 
-                // Counting animals past the relocation threshold leads to leaving the map, while
-                // animals past the leave threshold only lead to relocating below. The code is kept
-                // as it stands.
-                if (percentageOfHerdWantsToRelocate >= AnimalManager.instance.animalData.minHerdPercentageAtHungerThresholdForAction)
+                if (percentageOfHerdWantsToLeave >= AnimalManager.instance.animalData.minHerdPercentageAtHungerThresholdForAction)
                     wantsToLeave = true;
                 else
                 {
@@ -438,7 +435,7 @@ public class Herd : IDBItem, ISerializable
                     // && binds tighter than ||. So this relocates either when enough of the herd
                     // is hungry and the minimum gap since the last relocation has passed, or when
                     // the stay time has expired whatever the hunger.
-                    if (percentageOfHerdWantsToLeave >= AnimalManager.instance.animalData.minHerdPercentageAtHungerThresholdForAction && worldTimeNow >= lastRelocationTimestamp + AnimalManager.instance.animalData.minTimeForRelocationMinutes * WorldTime.ticksPerMinute || worldTimeNow >= lastRelocationTimestamp + stayTime * WorldTime.ticksPerMinute)
+                    if (percentageOfHerdWantsToRelocate >= AnimalManager.instance.animalData.minHerdPercentageAtHungerThresholdForAction && worldTimeNow >= lastRelocationTimestamp + AnimalManager.instance.animalData.minTimeForRelocationMinutes * WorldTime.ticksPerMinute || worldTimeNow >= lastRelocationTimestamp + stayTime * WorldTime.ticksPerMinute)
                     {
                         // The timestamp is updated before the attempt, so a failed or skipped
                         // relocation still waits a full interval before the next try.

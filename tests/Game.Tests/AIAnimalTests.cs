@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -42,6 +43,39 @@ namespace Game.Tests
             Assert.True(pecked);
             Assert.InRange(hen.AIAgent.needs[Needs.AgentNeedName.Eat].GetValue(), 0.25f, 0.5f);
             Assert.All(world.animals.activeAnimals, animal => Assert.True(animal.IsWithinHerdPositionArea()));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
+        public void AHerdHungryPastRelocatingButShortOfLeavingRelocatesAndStaysOnTheMap()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            Herd herd = null;
+            world.NewGame(16, 16, w =>
+            {
+                // Chickens about in every season, which stay long wherever they are: only hunger moves them.
+                AnimalAsset chicken = w.animals.GetAnimalAsset(AnimalName.Chicken);
+                chicken.activeSeasons = chicken.activeSeasonsTropics = SeasonName.Spring | SeasonName.Summer | SeasonName.Autumn | SeasonName.Winter;
+                w.animals.animalData.maxTimeToStayInBadBiomeMinutes = w.animals.animalData.maxTimeTOStayInGoodBiomeMinutes = 100000;
+                AnimalData.Data chickens = w.animals.animalData.spawnData[(int)AnimalName.Chicken];
+                chickens.minMaxFamiliesInHerd = new Vector2Int(3, 3);
+                herd = w.animals.GenerateHerd(chickens);
+                w.animals.SpawnHerdImmediate(herd, new Vector3Int(8, 8, 0));
+            });
+            // Hungrier than the relocation threshold (0.7), short of the leaving one (1).
+            foreach (ActiveAnimal hen in world.animals.activeAnimals)
+                hen.AIAgent.SetNeed(Needs.AgentNeedName.Eat, 0.8f);
+
+            uint start = world.game.GetWorldTime();
+            world.game.SetGameSpeedLvl(3);
+            while (world.game.GetWorldTime() < start + 10 * WorldTime.ticksPerMinute)
+                PlayerLoopDriver.RunFrame(1f / 30);
+
+            FieldInfo Field(string name) => typeof(Herd).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.False((bool)Field("wantsToLeave").GetValue(herd));
+            Assert.False(herd.ShouldLeaveMap());
+            Assert.True((uint)Field("lastRelocationTimestamp").GetValue(herd) > start);
             world.AssertNoExceptionsLogged();
         }
     }
