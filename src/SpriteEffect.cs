@@ -20,11 +20,15 @@ public class SpriteEffect : MonoBehaviour
         for (int i = 0; i < animations.Length; i++)
         {
             // Clip keys follow "R{rotation}_{index}". The rotation must be 0, 90, 180 or 270 to
-            // match one of them.
-            animationDict.Add("R0_" + i, animations[i].animationR0);
-            animationDict.Add("R90_" + i, animations[i].animationR90);
-            animationDict.Add("R180_" + i, animations[i].animationR180);
-            animationDict.Add("R270_" + i, animations[i].animationR270);
+            // match one of them; a rotation left unset is left out, so that stage shows nothing.
+            if (animations[i].animationR0 != null)
+                animationDict.Add("R0_" + i, animations[i].animationR0);
+            if (animations[i].animationR90 != null)
+                animationDict.Add("R90_" + i, animations[i].animationR90);
+            if (animations[i].animationR180 != null)
+                animationDict.Add("R180_" + i, animations[i].animationR180);
+            if (animations[i].animationR270 != null)
+                animationDict.Add("R270_" + i, animations[i].animationR270);
         }
 
         animator.SetAnimationClips(animationDict, 15);

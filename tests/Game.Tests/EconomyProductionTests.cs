@@ -85,5 +85,39 @@ namespace Game.Tests
             Assert.False(station.Cover());
             town.world.AssertNoExceptionsLogged();
         }
+
+        [Fact]
+        public void AnEffectStartedInARotationItsFirstStageIsNotDrawnInShowsNothingThenEndsAndGoes()
+        {
+            using var scene = new WorldScene();
+            // A beehive's dust as the scene builds it: a stage played once, one looping and one played once as it
+            // ends; the first is drawn facing down only.
+            SpriteAnimationByRotation Stage(bool loop)
+            {
+                var clip = ScriptableObject.CreateInstance<SpritesheetAnimation>();
+                Sprite blank = Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), Vector2.zero, 32);
+                clip.keyFrames = new[] { blank, blank };
+                clip.loopAnimation = loop;
+                return new SpriteAnimationByRotation { animationR0 = clip, animationR90 = clip, animationR180 = clip, animationR270 = clip };
+            }
+            var dust = new GameObject("Dust FX");
+            dust.SetActive(false);
+            dust.AddComponent<SpriteRenderer>();
+            var animator = dust.AddComponent<SpritesheetAnimator>();
+            var effect = dust.AddComponent<SpriteEffect>();
+            effect.animator = animator;
+            effect.animations = new[] { Stage(false), Stage(true), Stage(false) };
+            effect.animations[0].animationR90 = null;
+            dust.SetActive(true);
+
+            effect.StartEffect(90);
+            Assert.Null(dust.GetComponent<SpriteRenderer>().sprite);
+            effect.EndEffect();
+            Assert.NotNull(dust.GetComponent<SpriteRenderer>().sprite);
+            // Two frames at four a second, and the effect is gone.
+            for (int frame = 0; frame < 10 && dust != null; frame++)
+                PlayerLoopDriver.RunFrame(0.3f);
+            Assert.True(dust == null);
+        }
     }
 }
