@@ -561,6 +561,6 @@ public class UIAccountingReport : MonoBehaviour, IUIDialogue
 
     public UIDialogueName GetName()
     {
-        return UIDialogueName.CongratulationDialogue;
+        return UIDialogueName.AccountingReport;
     }
 }
