@@ -112,9 +112,9 @@ public class NPCTreeItem : MonoBehaviour
 		if (this.npc != null)
 		{
 			SetSelectionSprite(false);
-			this.isLineageTreeItem = isLineageTreeItem;
 			this.npc.baseNPC?.NPCChangedEvent.RemoveListener(UpdateNPCSprite);
 		}
+		this.isLineageTreeItem = isLineageTreeItem;
 
 		this.npc = npc;
 		// Links and marks from the previous NPC are cleared. Callers fill relatives and partner

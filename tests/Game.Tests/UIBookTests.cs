@@ -69,6 +69,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PopulationBookFamilyTreeSelectsTheClickedPartnerInTheirOwnFamily()
+        {
+            using StartGame game = StartGame.NewGame();
+            StartGame.Click(Hud<NPCListButton>("npcListButton"));
+            var book = StartGame.Open<UIPopulationBook>();
+            game.Frames(30);
+            WorldNPC partner = book.selectedNPC.GetPartner();
+            Assert.NotNull(partner);
+            // The family tree page shows the partner; a click on them goes through lineage selection, which selects
+            // them in their family's list, not the tree's slot.
+            StartGame.Click(book.familyTreeSubType.button);
+            game.Frames(5);
+            Assert.Same(partner, book.familyTreePartner.npc);
+            StartGame.Click(book.familyTreePartner.npcButton);
+            game.Frames(5);
+            Assert.Same(partner, book.selectedNPC);
+            Assert.NotSame(book.familyTreePartner, book.selectedTreeItem);
+            Assert.Contains(book.selectedTreeItem, book.familytreeContent.GetComponentsInChildren<NPCTreeItem>());
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void KingsReportSaysWhenTheKingHasAskedNothingAndShowsTheYearsTaxQuests()
         {
             using StartGame game = StartGame.NewGame(standard: true);
