@@ -93,52 +93,62 @@ public class UICombatSimulator : MonoBehaviour, IUIDialogue
         o = Instantiate(togglePrefab.gameObject, leftArmor);
         o.gameObject.SetActive(true);
         leftArmorNoneToggle = o.GetComponent<UICombatSimulatorToggle>();
+        leftArmorNoneToggle.slotName = EquipmentSlot.Body;
         leftArmorNoneToggle.SetNone(UICombatSimulatorToggle.CombatSimulatorToggleType.Equipment, true);
         leftArmorNoneToggle.toggle.group = leftArmor.GetComponent<ToggleGroup>();
         o = Instantiate(togglePrefab.gameObject, leftCape);
         o.gameObject.SetActive(true);
         leftHelmetNoneToggle = o.GetComponent<UICombatSimulatorToggle>();
+        leftHelmetNoneToggle.slotName = EquipmentSlot.Head;
         leftHelmetNoneToggle.SetNone(UICombatSimulatorToggle.CombatSimulatorToggleType.Equipment, true);
         leftHelmetNoneToggle.toggle.group = leftCape.GetComponent<ToggleGroup>();
         o = Instantiate(togglePrefab.gameObject, leftShoes);
         o.gameObject.SetActive(true);
         leftShoesNoneToggle = o.GetComponent<UICombatSimulatorToggle>();
+        leftShoesNoneToggle.slotName = EquipmentSlot.Feet;
         leftShoesNoneToggle.SetNone(UICombatSimulatorToggle.CombatSimulatorToggleType.Equipment, true);
         leftShoesNoneToggle.toggle.group = leftShoes.GetComponent<ToggleGroup>();
         o = Instantiate(togglePrefab.gameObject, leftWeapon);
         o.gameObject.SetActive(true);
         leftWeaponNoneToggle = o.GetComponent<UICombatSimulatorToggle>();
+        leftWeaponNoneToggle.slotName = EquipmentSlot.LeftHand;
         leftWeaponNoneToggle.SetNone(UICombatSimulatorToggle.CombatSimulatorToggleType.Equipment, true);
         leftWeaponNoneToggle.toggle.group = leftWeapon.GetComponent<ToggleGroup>();
         o = Instantiate(togglePrefab.gameObject, leftShield);
         o.gameObject.SetActive(true);
         leftShieldNoneToggle = o.GetComponent<UICombatSimulatorToggle>();
+        leftShieldNoneToggle.slotName = EquipmentSlot.RightHand;
         leftShieldNoneToggle.SetNone(UICombatSimulatorToggle.CombatSimulatorToggleType.Equipment, true);
         leftShieldNoneToggle.toggle.group = leftShield.GetComponent<ToggleGroup>();
         // right none
         o = Instantiate(togglePrefab.gameObject, rightArmor);
         o.gameObject.SetActive(true);
         rightArmorNoneToggle = o.GetComponent<UICombatSimulatorToggle>();
+        rightArmorNoneToggle.slotName = EquipmentSlot.Body;
         rightArmorNoneToggle.SetNone(UICombatSimulatorToggle.CombatSimulatorToggleType.Equipment, false);
         rightArmorNoneToggle.toggle.group = rightArmor.GetComponent<ToggleGroup>();
         o = Instantiate(togglePrefab.gameObject, rightCape);
         o.gameObject.SetActive(true);
         rightHelmetNoneToggle = o.GetComponent<UICombatSimulatorToggle>();
+        rightHelmetNoneToggle.slotName = EquipmentSlot.Head;
         rightHelmetNoneToggle.SetNone(UICombatSimulatorToggle.CombatSimulatorToggleType.Equipment, false);
         rightHelmetNoneToggle.toggle.group = rightCape.GetComponent<ToggleGroup>();
         o = Instantiate(togglePrefab.gameObject, rightShoes);
         o.gameObject.SetActive(true);
         rightShoesNoneToggle = o.GetComponent<UICombatSimulatorToggle>();
+        rightShoesNoneToggle.slotName = EquipmentSlot.Feet;
         rightShoesNoneToggle.SetNone(UICombatSimulatorToggle.CombatSimulatorToggleType.Equipment, false);
         rightShoesNoneToggle.toggle.group = rightShoes.GetComponent<ToggleGroup>();
         o = Instantiate(togglePrefab.gameObject, rightWeapon);
         o.gameObject.SetActive(true);
         rightWeaponNoneToggle = o.GetComponent<UICombatSimulatorToggle>();
+        rightWeaponNoneToggle.slotName = EquipmentSlot.LeftHand;
         rightWeaponNoneToggle.SetNone(UICombatSimulatorToggle.CombatSimulatorToggleType.Equipment, false);
         rightWeaponNoneToggle.toggle.group = rightWeapon.GetComponent<ToggleGroup>();
         o = Instantiate(togglePrefab.gameObject, rightShield);
         o.gameObject.SetActive(true);
         rightShieldNoneToggle = o.GetComponent<UICombatSimulatorToggle>();
+        rightShieldNoneToggle.slotName = EquipmentSlot.RightHand;
         rightShieldNoneToggle.SetNone(UICombatSimulatorToggle.CombatSimulatorToggleType.Equipment, false);
         rightShieldNoneToggle.toggle.group = rightShield.GetComponent<ToggleGroup>();
 
@@ -418,9 +428,9 @@ public class UICombatSimulator : MonoBehaviour, IUIDialogue
             else if (slot == EquipmentSlot.Head)
                 leftSelectedHelmet = null;
             else if (slot == EquipmentSlot.LeftHand)
-                leftSelectedShield = null;
-            else if (slot == EquipmentSlot.RightHand)
                 leftSelectedWeapon = null;
+            else if (slot == EquipmentSlot.RightHand)
+                leftSelectedShield = null;
         }
         else
         {
@@ -431,9 +441,9 @@ public class UICombatSimulator : MonoBehaviour, IUIDialogue
             else if (slot == EquipmentSlot.Head)
                 rightSelectedHelmet = null;
             else if (slot == EquipmentSlot.LeftHand)
-                rightSelectedShield = null;
-            else if (slot == EquipmentSlot.RightHand)
                 rightSelectedWeapon = null;
+            else if (slot == EquipmentSlot.RightHand)
+                rightSelectedShield = null;
         }
     }
     public void EquipmentTypeSelected(EquipmentName equipment, EquipmentSlot slot, bool isLeft)

@@ -193,6 +193,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InTheCombatSimulatorAWeaponOrShieldPutDownCountsNoMore()
+        {
+            StartGame.Click(GameObject.Find("Cheat Screen Button").GetComponent<Button>());
+            StartGame.Click(StartGame.Open<UICheatDialogue>().combatSimulator);
+            var simulator = StartGame.Open<UICombatSimulator>();
+            void Pick(Transform group, bool none) => StartGame.Click(group.GetComponentsInChildren<UICombatSimulatorToggle>().First(toggle => toggle.isNone == none).toggle);
+            string Hit()
+            {
+                StartGame.Click(simulator.leftHit);
+                return simulator.leftOutcomeOfHit.text.Split('\n')[0];
+            }
+            string bare = Hit();
+            // The left man takes up a weapon and puts it down: he strikes bare-handed again.
+            Pick(simulator.leftWeapon, false);
+            Assert.NotEqual(bare, Hit());
+            Pick(simulator.leftWeapon, true);
+            Assert.Equal(bare, Hit());
+            // The right man takes up a shield and puts it down: the left one's blow is as hard as before.
+            Pick(simulator.rightShield, false);
+            Assert.NotEqual(bare, Hit());
+            Pick(simulator.rightShield, true);
+            Assert.Equal(bare, Hit());
+            world.AssertNoExceptionsLoggedSince(logFrom);
+        }
+
+        [Fact]
         public void ATemplateCreatedOnAZoneIsListedInTheBuildMenu()
         {
             Vector3Int at = WorldMenuGame.FreeGround(4, 4, bare: false);
