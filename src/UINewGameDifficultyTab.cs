@@ -348,10 +348,17 @@ public class UINewGameDifficultyTab : MonoBehaviour, IUITab
     {
         foreach (KeyValuePair<DifficultyOption, GameSettingSlider> entry in this.difficultyOptionSliders)
         {
-            // Each option gets a uniform value in 0..1, written straight to the config even in
-            // single-page mode.
+            // Each option gets a uniform value in 0..1. In single-page mode it goes to the live
+            // game's values, otherwise to the new-game config, as the presets do.
             float randomValue = UnityEngine.Random.Range(0f, 1f);
-            LoadingManager.instance.lastGameConfig.SetDifficultyOptionValue(optionName:  entry.Key, value:  randomValue);
+            if (this.newGameScript.singlePageMode)
+            {
+                GameManager.instance.activeDifficulty[entry.Key] = randomValue;
+            }
+            else
+            {
+                LoadingManager.instance.lastGameConfig.SetDifficultyOptionValue(optionName:  entry.Key, value:  randomValue);
+            }
             entry.Value.RefreshValueWithoutNotify();
         }
         this.UpdateDifficultyOptionsImportCode();

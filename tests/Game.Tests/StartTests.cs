@@ -134,6 +134,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DifficultyRandomizedFromThePauseMenuChangesTheRunningGamesDifficulty()
+        {
+            // A standard game leaves its difficulty unlocked (a tutorial locks it).
+            using StartGame game = StartGame.NewGame(standard: true);
+            game.Frames(1);
+            StartGame.Click(Object.FindObjectOfType<MainMenuToggle>().menuButton);
+            game.Frames(1);
+            StartGame.Click(StartGame.MenuButtons.difficultyButton);
+            UINewGameDifficultyTab difficulty = StartGame.Open<UIMainMenuNewGame>().GetComponentInChildren<UINewGameDifficultyTab>();
+            var before = new System.Collections.Generic.Dictionary<DifficultyOption, float>(GameManager.instance.activeDifficulty);
+            string newGameCode = game.loading.lastGameConfig.GetDifficultyOptionsString();
+            // As the presets do, the random values go to the running game and its sliders show them; the new-game config keeps its own.
+            StartGame.Click(difficulty.difficultySettingsImportRandomize);
+            Assert.NotEqual(before, GameManager.instance.activeDifficulty);
+            Assert.All(difficulty.GetComponentsInChildren<GameSettingSlider>(), slider => Assert.Equal(GameManager.instance.activeDifficulty[slider.type.difficultyOption], slider.slider.value));
+            Assert.Equal(newGameCode, game.loading.lastGameConfig.GetDifficultyOptionsString());
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void SettingsChangedOnTheSettingsScreenAreSavedOnItsCloseAndAreTheNextStartsSettings()
         {
             using (StartGame game = StartGame.First())
