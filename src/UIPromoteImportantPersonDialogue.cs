@@ -133,6 +133,7 @@ public class UIPromoteImportantPersonDialogue : MonoBehaviour, IUIDialogue
     {
         if (messageConfirmedCallback != null && dropdown.value < regimentOptions.Count)
         {
+            messagecancelCallback = null;
             messageConfirmedCallback(regimentOptions[dropdown.value]);
         }
     }
@@ -143,7 +144,7 @@ public class UIPromoteImportantPersonDialogue : MonoBehaviour, IUIDialogue
     }
 
     /// <summary>
-    /// The cancel callback is invoked on every close, including one that follows OK.
+    /// The cancel callback is invoked on a close that follows neither Cancel nor a confirmed OK.
     /// </summary>
     public bool Close(bool forceClose)
     {

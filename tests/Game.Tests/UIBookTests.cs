@@ -91,6 +91,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PopulationBookPromotionConfirmedIsNotAlsoCancelled()
+        {
+            using StartGame game = StartGame.NewGame(standard: true);
+            // In the tutorial's promotion steps a cancel points back at the promote button; a confirm must not.
+            TutorialSequenceManager tutorial = TutorialSequenceManager.instance;
+            tutorial.StartSequence(new TutorialSequenceLinkedData(mainSequence: GlowSequenceID.PromoteGeneral));
+            StartGame.Click(Hud<NPCListButton>("npcListButton"));
+            var book = StartGame.Open<UIPopulationBook>();
+            StartGame.Click(book.familyTypeToggleGroup.demesneToggle.button);
+            StartGame.Click(book.familyList.GetActiveFamilyList().Single(group => group.activeWorkGroup?.GetWorkGroupName() == WorkGroupName.DayGuard).button);
+            NPCTreeItem item = book.GetComponentsInChildren<NPCTreeItem>().First(person => person.npc != null);
+            WorldNPC guard = item.npc;
+            StartGame.Click(item.npcButton);
+            StartGame.Click(book.promoteToGeneral);
+            UIPromoteImportantPersonDialogue promote = StartGame.Open<UIPromoteImportantPersonDialogue>();
+            Assert.True(tutorial.IsGlowElementActive(GlowElementID.SelectGeneralRegimentDropdown));
+            StartGame.Click(promote.okButton);
+            Assert.True(guard.baseNPC.IsImportantPerson());
+            Assert.False(tutorial.IsGlowElementActive(GlowElementID.RulingActionPromoteGeneral));
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void KingsReportSaysWhenTheKingHasAskedNothingAndShowsTheYearsTaxQuests()
         {
             using StartGame game = StartGame.NewGame(standard: true);
