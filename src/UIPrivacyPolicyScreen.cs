@@ -44,10 +44,10 @@ public class UIPrivacyPolicyScreen : MonoBehaviour, IUIDialogue
     }
 
     /// <summary>
-    /// Returns the credits dialogue name, so the UI manager identifies this screen by that name.
+    /// Returns the privacy policy's own name, the one it is opened and registered by.
     /// </summary>
     public UIDialogueName GetName()
     {
-        return UIDialogueName.CreditsDialogue;
+        return UIDialogueName.PrivacyPolicy;
     }
 }
