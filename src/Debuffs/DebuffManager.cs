@@ -691,7 +691,7 @@ namespace Debuffs
                 Vector3Int animalPos = animal.GetLowResCellID();
                 // Carnivores and herbivores near the low-res cell are merged into one candidate
                 // list before the radius check.
-                List<ActiveAnimal> animals = WorldManager.instance.carnivoreGrid.GetTargets(animalPos);
+                List<ActiveAnimal> animals = new List<ActiveAnimal>(WorldManager.instance.carnivoreGrid.GetTargets(animalPos));
                 animals.AddRange(WorldManager.instance.herbivoreGrid.GetTargets(animalPos));
 
                 Vector3Int pos = animal.GetPosInGrid();

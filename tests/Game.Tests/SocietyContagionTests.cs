@@ -46,6 +46,33 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void ASickHenPassesHerSicknessToHerHerdAndTheCarnivoresGridKeepsOnlyCarnivores()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            HealthConditionDebuffDefinition flu = Condition(AgentHealthConditionDebuffType.Flu, HealthConditionType.Sickness);
+            flu.probabilityToSpread = 1f;
+            Herd herd = null;
+            world.NewGame(16, 16, w =>
+            {
+                AnimalData.Data chickens = w.animals.animalData.spawnData[(int)AnimalName.Chicken];
+                chickens.minMaxFamiliesInHerd = new Vector2Int(3, 3);
+                herd = w.animals.GenerateHerd(chickens);
+                w.animals.SpawnHerdImmediate(herd, new Vector3Int(8, 8, 0));
+            });
+            world.game.activeGameModules = GameManager.DefaultGameModules;
+            DebuffManager.instance.healthConditionSpreadData.spreadRadius = 7;
+            ActiveAnimal hen = herd.GetActiveAnimals()[0];
+            ((IDebuffModuleOwner<AgentHealthConditionDebuffType>)hen.worldAnimal).GetDebuffModule().AddDebuff(DebuffManager.instance.CreateDebuff(AgentHealthConditionDebuffType.Flu));
+
+            SocietyTown.RunThroughHourTick(world);
+
+            Assert.Contains(herd.GetActiveAnimals(), other => other != hen && other.worldAnimal.healthConditionDebuffModule.HasDebuff(AgentHealthConditionDebuffType.Flu));
+            Assert.Empty(WorldManager.instance.carnivoreGrid.GetTargets(hen.GetLowResCellID()));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void AHitWorkAndAReturnFromWarInjureAtTheConditionsDefinedChance()
         {
             using var scene = new WorldScene();
