@@ -436,7 +436,7 @@ namespace Debuffs
         }
 
         /// <summary>
-        /// An owner that is neither a WorldNPC nor an ActiveAnimal gets a new empty set, so it can
+        /// An owner that is neither a WorldNPC nor a WorldAnimal gets a new empty set, so it can
         /// deal nothing.
         /// </summary>
         HashSet<AgentHealthConditionDebuffType> GetDealtCombatDebuffs(IDebuffModuleOwner<AgentHealthConditionDebuffType> dealer, HealthConditionType typeToCheck)
@@ -445,7 +445,7 @@ namespace Debuffs
             {
                 case WorldNPC:
                     return npcDealtHealthConditionTypeToConditionDict[typeToCheck];
-                case ActiveAnimal animal:
+                case WorldAnimal animal:
                     return animalDealtHealthConditionTypeToConditionDict[animal.animalName][typeToCheck];
                 default:
                     return new HashSet<AgentHealthConditionDebuffType>();
@@ -461,7 +461,7 @@ namespace Debuffs
             {
                 case WorldNPC:
                     return npcReceivableHealthConditionTypeToConditionDict[typesToCheck];
-                case ActiveAnimal animal:
+                case WorldAnimal animal:
                     return animalReceivableHealthConditionTypeToConditionDict[animal.animalName][typesToCheck];
                 default:
                     return new HashSet<AgentHealthConditionDebuffType>();

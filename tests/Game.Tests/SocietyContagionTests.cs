@@ -109,6 +109,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AWolfsBiteBitesTheVillagerItHits()
+        {
+            using var scene = new WorldScene();
+            using var world = new AIWorld().WithNPCData();
+            HealthConditionDebuffDefinition bite = Condition(AgentHealthConditionDebuffType.Bite, HealthConditionType.Injury);
+            bite.probabilityPerTrigger = 1f;
+            // Villagers can be bitten; wolves bite.
+            world.npcs.npcData.receivableHealthConditionDebuffs.Add(bite);
+            world.animals.GetAnimalAsset(AnimalName.Wolf).damageDealtHealthConditionDebuffs.Add(bite);
+            ActiveOrganization family = null;
+            Herd pack = null;
+            world.NewGame(16, 16, w =>
+            {
+                family = w.npcs.SpawnFamilyImmediate(w.npcs.GenerateFamilyBusiness(1, NPCProfessionName.Farming, false, 0, false), new Vector3Int(8, 8, 0));
+                pack = w.animals.GenerateHerd(w.animals.animalData.spawnData[(int)AnimalName.Wolf]);
+                w.animals.SpawnHerdImmediate(pack, new Vector3Int(4, 4, 0));
+            });
+            ActiveNPC villager = family.GetActiveMembers()[0];
+
+            villager.OnHit(pack.GetActiveAnimals()[0].AIAgent, 0.1f);
+
+            Assert.True(villager.worldNPC.healthConditionDebuffModule.HasDebuff(AgentHealthConditionDebuffType.Bite));
+            world.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void HeavyWorkDoneToItsEndSwellsAJointAtTheConditionsDefinedChance()
         {
             using var scene = new WorldScene();
