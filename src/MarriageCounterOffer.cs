@@ -29,15 +29,16 @@ public class MarriageCounterOffer : ISerializable
     public WorldNPC extraOurFamilyNPC;
 
     /// <summary>
-    /// All four NPCs must be set, since each one is dereferenced for its ID.
+    /// The initial NPCs must be set, since each one is dereferenced for its ID. A missing extra pair
+    /// is saved as -1, which the bind resolves to null.
     /// </summary>
     public ISerializableItem Serialize()
     {
         MarriageCounterOfferSaveData data = new MarriageCounterOfferSaveData();
         data.initialRulingFamilyNPCID = initialRulingFamilyNPC.GetNumID();
         data.initialOurFamilyNPCID = initialOurFamilyNPC.GetNumID();
-        data.extraRulingFamilyNPCID = extraRulingFamilyNPC.GetNumID();
-        data.extraOurFamilyNPCID = extraOurFamilyNPC.GetNumID();
+        data.extraRulingFamilyNPCID = extraRulingFamilyNPC == null ? -1 : extraRulingFamilyNPC.GetNumID();
+        data.extraOurFamilyNPCID = extraOurFamilyNPC == null ? -1 : extraOurFamilyNPC.GetNumID();
 
         return data;
     }

@@ -162,6 +162,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AMarriageOfferLeftStandingWithoutAnExtraPairDoesNotStopTheGameSaving()
+        {
+            using StartGame game = StartGame.NewGame();
+            WorldOrganization ruling = PlayerManager.instance.GetWorldRulingOrganization();
+            WorldOrganization family = NPCManager.instance.worldOrganizationDB.GetAllItems().First(o => o != ruling && o.HasRelationship(ruling) && o.GetMembers().Count > 0);
+            WorldNPC suitor = ruling.GetMembers()[0], bride = family.GetMembers()[0];
+            suitor.baseNPC.likeMale = suitor.baseNPC.likeFemale = bride.baseNPC.likeMale = bride.baseNPC.likeFemale = true;
+            family.ChangeRelationship(ruling, 2f);
+            // The family is the wealthier, so it asks for no extra pair; the player closes the
+            // dialogue without answering the offer.
+            ruling.totalLastDayFamilyWealth = NPCManager.instance.relationshipData.marriageProposalWealthThreshold;
+            family.totalLastDayFamilyWealth = ruling.totalLastDayFamilyWealth * 10 + 1000;
+            Assert.Equal(MarriageRequestResponse.Accept, family.OnRulingFamilyRequestedMarriage(suitor, bride, out MarriageCounterOffer offer));
+            Assert.Null(offer.extraOurFamilyNPC);
+
+            Assert.True(game.loading.SaveGame("slot", false));
+            game.loading.LoadGame("slot.sgz");
+            game.FramesWhileLoading();
+            Assert.False(game.loading.IsInMainMenu());
+        }
+
+        [Fact]
         public void ACelebrationJustHeldStillHoldsOffTheNextOneAfterALoad()
         {
             using StartGame game = StartGame.NewGame();
