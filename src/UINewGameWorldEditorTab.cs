@@ -676,8 +676,9 @@ public class UINewGameWorldEditorTab : MonoBehaviour, IUITab
 		// Only the toggle that matches the config's current map type starts on. Without notify,
 		// setting it does not trigger a refresh before Init has set up the sliders.
 		mapTypeToggle.toggle.SetIsOnWithoutNotify(mapTypeName == LoadingManager.instance.lastGameConfig.mapTypeName);
-		// Choosing a map type reloads all the controls from the config.
+		// Choosing a map type reloads all the controls and the import code from the config.
 		mapTypeToggle.onMapTypeToggleIsOn.AddListener(RefreshMapSettingsWithoutNotify);
+		mapTypeToggle.onMapTypeToggleIsOn.AddListener(UpdateMapSettingsImportCode);
 		return mapTypeToggle;
 	}
 

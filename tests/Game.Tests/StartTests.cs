@@ -117,6 +117,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AMapTypeChosenOnTheNewGameScreenShowsItsOwnMapImportCode()
+        {
+            using StartGame game = StartGame.First();
+            game.FramesUntilMainMenu();
+            StartGame.Click(StartGame.MenuButtons.newGameButton);
+            UIMainMenuNewGame newGame = StartGame.Open<UIMainMenuNewGame>();
+            UINewGameDefaultTab settlement = newGame.GetComponentInChildren<UINewGameDefaultTab>();
+            settlement.settlementNameField.text = "Oakvale";
+            StartGame.Click(settlement.gameModeParent.GetComponentsInChildren<ExtendedToggle>()
+                .Single(mode => mode.label.text == LocalizationManager.GetUIText("MainMenu_standard")).toggleToExtend);
+            StartGame.Click(newGame.nextButton);
+            UINewGameWorldEditorTab map = newGame.GetComponentInChildren<UINewGameWorldEditorTab>();
+            string before = map.mapSettingsImportCodeInputField.text;
+            // The forest type's levels are the code to copy or keep as a template, not the previous type's.
+            StartGame.Click(map.gameMapToggleGroup.GetComponentsInChildren<UIMapTypeToggle>().Single(type => type.mapTypeName == MapTypeName.Forest).toggle);
+            Assert.NotEqual(before, game.loading.lastGameConfig.GetMapTypeDefinitionString());
+            Assert.Equal(game.loading.lastGameConfig.GetMapTypeDefinitionString(), map.mapSettingsImportCodeInputField.text);
+            game.AssertNoExceptionsLogged();
+        }
+
+        [Fact]
         public void ThePauseMenuStopsTheClockAndContinueRestoresTheSpeed()
         {
             using StartGame game = StartGame.NewGame();
