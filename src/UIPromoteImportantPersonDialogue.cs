@@ -144,7 +144,7 @@ public class UIPromoteImportantPersonDialogue : MonoBehaviour, IUIDialogue
     }
 
     /// <summary>
-    /// The cancel callback is invoked on a close that follows neither Cancel nor a confirmed OK.
+    /// The cancel callback is invoked on every close except one that follows a confirmed OK.
     /// </summary>
     public bool Close(bool forceClose)
     {
